@@ -1,0 +1,7 @@
+namespace Fly
+{
+    public class ReturnsReceipt : Receipt
+    {
+        public ReceiptHeaderReturns header { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fly
+{
+    public class SalesReceipt : Receipt
+    {
+        public ReceiptHeader header { get; set; }
+    }
+}

@@ -1,0 +1,629 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing.Printing;
+using System.Linq;
+using System.Printing;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Json;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Media.Effects;
+using Fly;
+using Privemex.Framework;
+using Privemex.Framework.IdeaSync;
+using LiveCharts.Configurations;
+using QRCoder;
+using PrintDialog=System.Windows.Controls.PrintDialog;
+
+namespace Fly
+{
+    public partial class CafeFlyPOS: IdeaMdiChild, iAcceptCustomer, iAcceptTable, IPosWindow
+    {
+        private static string EscapeSqlLiteral(string value)
+        {
+            return (value ?? "").Replace("'", "''");
+        }
+
+        public bool SaveTicket()
+        {
+            if((_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery) && _Customer == null)
+            {
+                msg.MessageBox("mustSelectCustomersInSales".Translate(), 10);
+                return false;
+            }
+            
+            if (Settings.MustSelectCustomersInSales && _Customer == null)
+            {
+                msg.MessageBox("mustSelectCustomersInSales".Translate(), 10);
+                return false;
+            }
+            
+            _Total = _SubTotal - _DiscountOnTotal + _ServiceCharge + _VatTotal;
+            if (_CallcenterTicketID != 0)
+            {
+                List<int> orderedItems = new List<int>();
+                for(int i = 0; i < SalesGrid._Rows; i++)
+                {
+                    if(!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "Total")))
+                    {
+                        if(!orderedItems.Contains(SalesGrid._GetCellValue(i, "ItemID").ToInt()))
+                            orderedItems.Add(SalesGrid._GetCellValue(i, "ItemID").ToInt());
+                        if(!_OrderItems.Contains(SalesGrid._GetCellValue(i, "ItemID").ToInt()))
+                        {
+                            msg.MessageBox("theItem".Translate() + "\n" + SalesGrid._GetCellValue(i, "ItemID") + " - " + SalesGrid._GetCellValue(i, "ItemName") + "\n" + "wasNotFoundInTheSentOrder".Translate(), 10);
+                            return false;
+                        }
+                    }
+                }
+                foreach(int itemID in _OrderItems)
+                {
+                    ItemClass item;
+                    if(!(orderedItems.Contains(itemID)) && ItemsLoader.TryGetItem(itemID.ToString(), false, out item))
+                    {
+                        msg.MessageBox(string.Format("{0}\n{1} - {2}\n{3}",
+                                                     "theItem".Translate(),
+                                                     itemID,
+                                                     item.Name,
+                                                     "wasOrderedButNotFound".Translate()), 10);
+                        return false;
+                    }
+                }
+                if(_CallcenterOrderTotal.ToString("0.00").ToDouble() != (_Total + _DeliveryCharge).ToString("0.00").ToDouble())
+                {
+                    msg.MessageBox($"{"callcenterOrderTotalNotMatched".Translate()}", 10);
+                    return false;
+                }
+            }
+
+            if (Settings.SeparateCashier && IdeaSettings.OfflineMode)
+            {
+                msg.MessageBox("can not use offline mode with Separate Cashier", 10);
+                return false;
+            }
+            
+            if (_CustomerType == CustomerType.Credit || _CustomerType == CustomerType.CreditInsurance)
+            {
+                if (_CustomerID == 0)
+                {
+                    msg.MessageBox("Error Saving Sales", 10);
+                    ResetTicket();
+                    return false;
+                }
+            }
+
+
+            String eReceiptUUID_temp = "";
+            String eReceiptSigned_temp = "";
+            String eReceiptCode_temp = "";
+            DateTime ReceiptTime_temp = IdeaSettings.LogicalTime;
+            if (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.CallcenterBranchCollect || _CustomerType == CustomerType.Cash ||
+                (_CustomerType == CustomerType.DineIn && Settings.EReceiptForCashSales) ||
+                (_CustomerType == CustomerType.HomeDelivery) ||
+                ((_CustomerType == CustomerType.CallcenterDelivery) && Settings.EReceiptForDeliverySales) ||
+                (_CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales) ||
+                (_CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
+            {
+                if (Settings.CloudUserClaims.EReceiptEG && _Type == TicketType.Sales)
+                {
+                    geteReceiptJSON(out eReceiptUUID_temp, out eReceiptSigned_temp, out eReceiptCode_temp, out ReceiptTime_temp);
+                 }
+
+            }
+
+            long voucherId = 0;
+            string strVouchers = "";
+
+            bool retValue = true;
+
+            if(rewardsCanPayAmount>0 && consumedSales.Count>0)
+            {
+                if (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.HomeDelivery)
+                {
+                    IdeaBulkSql vBulk = new IdeaBulkSql();
+                    if(vBulk.OpenConnection())
+                    {
+                        vBulk.Exec("Insert Into Vouchers (Guid, VoucherCode, CustomerId, VoucherType, Value, CreationTime, CreationCloudLogin, CreationUserLogin, RedeemBefore, Consumed, ConsumedInSaleGuid, ConsumptionTime, ConsumptionBranchId, DateModified) Values " +
+                                                  string.Format("(NewID(), '{0}', {1}, 0, {2}, '<LocalTime>', '{3}', '{4}', DATEADD(month, {5}, '<LocalTime>'), 1, '{6}', '<LocalTime>', {7}, '<LocalTime>')", Engines.GetRandomString(15), _CustomerID, rewardsCanPayAmount, EscapeSqlLiteral(IdeaSettings.CloudUser.Login), EscapeSqlLiteral(Users.CurrentUser.Name), Settings.RewardExpirationInMonthes, _TicketGUID, Settings.BranchCurrent.ID));
+                        
+                        vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + String.Join(",", consumedSales) + ")");
+                        msg.PleasewaitShow((pleasewait) =>
+                        {
+                            vBulk.Exec(pleasewait);
+                        }, (pleasewait) =>
+                        {
+                        }, null, cTranslationKeys.None, false, false, 100);
+                    }
+                }
+            }
+            
+            if (consumedVouchers.Count > 0)
+            {
+                strVouchers = String.Join(",", consumedVouchers);
+            }
+
+            if (voucherId != 0)
+            {
+                strVouchers += string.Format("{0}{1}", consumedVouchers.Count > 0 ? "," : "", voucherId);
+            }
+            
+            IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave CafeFly");
+            if (bulk.OpenConnection(true))
+            {
+                int customerTypeForDataEntry = _InsuranceCustomer ? 9 : 2;
+
+                switch (_CustomerType)
+                {
+                    
+                    case CustomerType.Cash:
+                    case CustomerType.CallcenterBranchCollect:
+                        if (_CustomerCollectFromBranch == true)
+                        {
+                            bulk.Exec(
+                                "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) " +
+                                "Values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', {16}, {17}, '{18}', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26}, {27}, {28}, {29}, {30})",
+                                    (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                    (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                    (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                    0,
+                                    0,
+                                    _TicketGUID,
+                                    Settings.MachineName,
+                                    (int)CustomerType.CallcenterBranchCollect,
+                                    _Type == TicketType.Sales ? "1" : "2",
+                                    "0",
+                                    Users.CurrentUser.Id,
+                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                    (pinNumber == -1 ) ? "null" : pinNumber.ToString(),
+                                    EscapeSqlLiteral(_Memo),
+                                    Settings.DefaultStore,
+                                    (_CustomerID != 0 ) ? _CustomerID.ToString() : "''",
+                                    rewardsCanPayAmount,
+                                    strVouchers,
+                                    _paymentAccountID,
+                                    _paymentCardID,
+                                    _paymentByCardAmount,
+                                    Settings.ShiftCashUpdateInAccountNo,
+                                    Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                    eReceiptCode_temp,
+                                    eReceiptUUID_temp,
+                                    _CallcenterTicketID != 0 ? _CallcenterTicketID.ToString() : "Null",
+                                    _CallcenterOfficerID != 0 ? _CallcenterOfficerID.ToString() : "Null",
+                                    _ChannelID != null ? _ChannelID.ToString() : "Null",
+                                    _DeliveryChargeID != null ? _DeliveryChargeID.ToString() : "Null",
+                                    _CustomerCollectFromBranch != null ? ((_CustomerCollectFromBranch == true) ? "1" : "0") : "Null"));
+                        }
+                        else
+                        {
+                            bulk.Exec(
+                                "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) " +
+                                "Values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', {16}, {17}, '{18}', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26})",
+                                    (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                    (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                    (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                    Settings.SeparateCashier ? 0 : (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                    (_Type == TicketType.Sales ? 1 : -1) * _Tendered,
+                                    _TicketGUID,
+                                    Settings.MachineName,
+                                    Settings.SeparateCashier ? (int)CustomerType.SeparateCashier : (int)CustomerType.Cash,
+                                    _Type == TicketType.Sales ? "1" : "2",
+                                    Settings.SeparateCashier ? "0" : "1",
+                                    Users.CurrentUser.Id,
+                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                    (pinNumber == -1) ? "null" : pinNumber.ToString(),
+                                    EscapeSqlLiteral(_Memo),
+                                    Settings.DefaultStore,
+                                    (_CustomerID != 0) ? _CustomerID.ToString() : "''",
+                                    rewardsCanPayAmount,
+                                    strVouchers,
+                                    _paymentAccountID,
+                                    _paymentCardID,
+                                    _paymentByCardAmount,
+                                    Settings.ShiftCashUpdateInAccountNo,
+                                    Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                    eReceiptCode_temp,
+                                    eReceiptUUID_temp,
+                                    _ChannelID != null ? _ChannelID.ToString() : "Null"));
+
+
+
+
+                        }
+                        break;
+                    case CustomerType.Credit:
+                    case CustomerType.CreditInsurance:
+                        if (_Customer.Calculations[0].HandleSalesAsCash == true)
+                        {
+                            if (Settings.SeparateCashier)
+                                customerTypeForDataEntry = 5;
+                            else
+                                customerTypeForDataEntry = 1;
+                            if (_DeliveryChargeID != null)
+                                customerTypeForDataEntry = 3;
+                        }
+
+                        if (_DeliveryChargeID != null && _CallcenterTicketID > 0)
+                            customerTypeForDataEntry = 4;
+
+                        if ((_DeliveryChargeID == null && _CallcenterTicketID > 0) || _CustomerCollectFromBranch == true)
+                            customerTypeForDataEntry = 8;
+
+                        bulk.Exec(
+                            "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) " +
+                            "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}',{7}, '<LocalTime>', '{8}', {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, '{17}', {18}, '<LocalTime>', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26}, {27}, {28}, {29}, {30}, {31}, {32}, {33}, {34})",
+                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == TicketType.Sales ? 1 : -1) * (_Total + _Fees),
+                                Settings.SeparateCashier ? 0 : _PaidByCustomer - _DeliveryCharge,
+                                Settings.SeparateCashier ? 0 : _PaidByCustomer - _DeliveryCharge,
+                                _TicketGUID,
+                                (_Type == TicketType.Sales ? 1 : -1) * _NewDepit,
+                                Settings.MachineName,
+                                customerTypeForDataEntry,
+                                _Type == TicketType.Sales ? "1" : "2",
+                                (customerTypeForDataEntry == 1) ? "1" : "0", // if the customer is a cash customer then no depit
+                                Users.CurrentUser.Id,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (pinNumber == -1) ? "null" : pinNumber.ToString(),
+                                _CustomerID,
+                                rewardsCanPayAmount,
+                                EscapeSqlLiteral(_Memo),
+                                Settings.DefaultStore,
+                                _paymentAccountID,
+                                _paymentCardID,
+                                _paymentByCardAmount,
+                                Settings.ShiftCashUpdateInAccountNo,
+                                Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                eReceiptCode_temp,
+                                eReceiptUUID_temp,
+                                _SubCustomerID != null ? _SubCustomerID.ToString() : "NULL",
+                                _DeliveryCharge,
+                                _DeliveryChargeID != null ? _DeliveryChargeID.ToString() : "Null",
+                                (_DeliveryChargeID != null || _CustomerCollectFromBranch != null) ? "0" : "Null",
+                                _PaidByCustomer - _DeliveryCharge,
+                                _CallcenterTicketID != 0 ? _CallcenterTicketID.ToString() : "Null",
+                                _CallcenterOfficerID != 0 ? _CallcenterOfficerID.ToString() : "Null",
+                                _ChannelID != null ? _ChannelID.ToString() : "Null",
+                                _CustomerCollectFromBranch != null ? ((_CustomerCollectFromBranch == true) ? "1" : "0") : "Null"
+                                ));
+
+                        if (Settings.SeparateCashier && _PaidByCustomer != 0)
+                        {
+                            if (_DeliveryChargeID == null && _CustomerCollectFromBranch == null && customerTypeForDataEntry != 5)
+                            {
+                                bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" +
+                                          string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", _PaidByCustomer, _CustomerID, _NewDepit, _TicketGUID));
+                            }
+                        }
+                        break;
+                    case CustomerType.HomeDelivery:
+                    case CustomerType.CallcenterDelivery:
+                        bulk.Exec(
+                            "Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) " +
+                            "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, 0, '{5}','<LocalTime>', '{6}', {7}, {8}, 0, {9}, {10}, {11}, {12}, '{13}', {14}, '<LocalTime>', {15}, {16}, '{17}', {18}, {19}, {20}, <ServerCache>[CurrentShiftIDFor_{21}], {22}, '{23}', '{24}', {25}, {26}, 0)",
+                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                (_Type == TicketType.Sales ? 1 : -1) * -_PaidByCustomer,
+                                _TicketGUID,
+                                Settings.MachineName,
+                                (_CallcenterTicketID == 0) ? (int)CustomerType.HomeDelivery : (int)CustomerType.CallcenterDelivery,
+                                _Type == TicketType.Sales ? "1" : "2",
+                                Users.CurrentUser.Id,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (pinNumber == -1) ? "null" : pinNumber.ToString(),
+                                _CustomerID,
+                                EscapeSqlLiteral(_Memo),
+                                Settings.DefaultStore,
+                                _DeliveryBoyID,
+                                rewardsCanPayAmount,
+                                strVouchers,
+                                _CallcenterTicketID != 0 ? _CallcenterTicketID.ToString() : "Null",
+                                _CallcenterOfficerID != 0 ? _CallcenterOfficerID.ToString() : "Null",
+                                _DeliveryCharge,
+                                Settings.ShiftCashUpdateInAccountNo,
+                                Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                eReceiptCode_temp,
+                                eReceiptUUID_temp,
+                                _ChannelID != null ? _ChannelID.ToString() : "Null",
+                                _DeliveryChargeID != null ? _DeliveryChargeID.ToString() : "Null"
+                                ));
+                        break;
+                    
+                    case CustomerType.DineIn:
+                        bulk.Exec(
+                            "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DineInServiceChargePercent, ServiceCharge, TableID) " +
+                            "Values(" + string.Format("{0}, {1}, {2}, {3}, 0, 0, '{4}','<LocalTime>', '{5}', {6}, {7}, 0, {8}, {9}, {10}, '{11}', {12}, '<LocalTime>', {13}, {14}, '{15}', {16}, {17}, {18}, <ServerCache>[CurrentShiftIDFor_{19}], {20}, '{21}', '{22}', {23}, {24}, {25}, '{26}')",
+                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                _TicketGUID,
+                                Settings.MachineName,
+                                (int)_CustomerType,
+                                _Type == TicketType.Sales ? "1" : "2",
+                                Users.CurrentUser.Id,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (pinNumber == -1) ? "null" : pinNumber.ToString(),
+                                EscapeSqlLiteral(_Memo),
+                                Settings.DefaultStore,
+                                (_CustomerID != 0) ? _CustomerID.ToString() : "''",
+                                rewardsCanPayAmount,
+                                strVouchers,
+                                _paymentAccountID,
+                                _paymentCardID,
+                                _paymentByCardAmount,
+                                Settings.ShiftCashUpdateInAccountNo,
+                                Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                eReceiptCode_temp,
+                                eReceiptUUID_temp,
+                                _ChannelID != null ? _ChannelID.ToString() : "Null",
+                                _ServiceChargePercent,
+                                _ServiceCharge,
+                                EscapeSqlLiteral(TableID._Text)
+                                ));
+                        break;
+                    case CustomerType.SavedSales:
+                        bulk.Exec(
+                            "Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " +
+                            "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')",
+                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                Settings.SeparateCashier ? 0 : (_Type == TicketType.Sales ? 1 : -1) * _PaidByCustomer,
+                                _TicketGUID,
+                                EscapeSqlLiteral(_SaleName),
+                                Settings.MachineName,
+                                (int)CustomerType.SavedSales,
+                                _Type == TicketType.Sales ? "1" : "2",
+                                Users.CurrentUser.Id,
+                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (pinNumber == -1) ? "null" : pinNumber.ToString(),
+                                _CustomerID,
+                                EscapeSqlLiteral(_Memo),
+                                Settings.DefaultStore,
+                                Settings.ShiftCashUpdateInAccountNo,
+                                Offer._Text.Length == 0 ? "null" : Offer.Tag.ToString(),
+                                eReceiptCode_temp,
+                                eReceiptUUID_temp));
+
+
+                        break;
+                }
+
+                if (_CallcenterTicketID != 0)
+                {
+                    bulk.Then(
+                        string.Format("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal={0}, OrderStatus=3 Where ID={1}",
+                            _Total, _CallcenterTicketID));
+                }
+
+                if (_CustomerType == CustomerType.Cash ||
+                    (_CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales) ||
+                    (_CustomerType == CustomerType.HomeDelivery) ||
+                    ((_CustomerType == CustomerType.CallcenterDelivery) && Settings.EReceiptForDeliverySales) ||
+                    (_CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales) ||
+                    (_CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
+                {
+                    if (Settings.CloudUserClaims.EReceiptEG && _Type == TicketType.Sales)
+                    {
+                        bulk.Then(
+                            "INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '"
+                                + eReceiptUUID_temp + "', '"
+                                + eReceiptSigned_temp + "', 1, '"
+                                + eReceiptCode_temp + "', '"
+                                + ReceiptTime_temp.ToString("yyyy/MM/dd HH:mm:ss") + "')");
+                    }
+                }
+
+                string itemsIdForWork = "";
+                for (int i = 0; i < SalesGrid._Rows; i++)
+                {
+                    if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "Total")))
+                    {
+                        double itemCostPrice = SalesGrid._GetCellValue(i,"CostPrice").ToDouble();
+                        bool handled = false;
+
+                        List<RecipesClass> components;
+                        if (Recipes.TryGetRecipe(SalesGrid._GetCellValue(i, "ItemID").ToInt(), out components))
+                        {
+                            itemCostPrice = 0;
+                            foreach (RecipesClass component in components)
+                            {
+                                itemCostPrice += component.CostPrice *
+                                                 (component.Packs + component.Units / component.Parts.ToDouble());
+                                
+                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) " +
+                                              string.Format("Values (<LastInsertedID>, {0}, {1}, {2}, {3}, 1, {4}, 0, 0, {5})",
+                                                  component.RecipeItemID,
+                                                  (_Type == TicketType.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble() *
+                                                  component.Packs,
+                                                  (_Type == TicketType.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToInt() *
+                                                  component.Units,
+                                                  component.SalesPrice,
+                                                  component.CostPrice,
+                                                  component.Parts));
+                                bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " +
+                                          (Settings.ReorderEnableViaSales
+                                              ? ", ReOrderVisible=1, ReorderDifficult=0"
+                                              : "") +
+                                          ", DateModified='<LocalTime>' Where ItemID = " +
+                                          component.RecipeItemID);
+                            }
+
+                            if (double.IsNaN(itemCostPrice))
+                            {
+                                itemCostPrice = SalesGrid._GetCellValue(i, "SalesPrice").ToDouble() * 0.80d;
+                            }
+
+                            SalesGrid._SetCellValue(i, "CostPrice", itemCostPrice.ToString());
+                            handled = true;
+                        }
+
+                        if (double.IsNaN(itemCostPrice))
+                        {
+                            itemCostPrice = SalesGrid._GetCellValue(i, "SalesPrice").ToDouble() * 0.80d;
+                        }
+                        
+                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) " +
+                          "Values (<LastInsertedID>, " + SalesGrid._GetCellValue(i, "ItemID") + ", " + ((_Type == 0 ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble()) + ", " + ((_Type == 0 ? 1 : -1) * SalesGrid._GetCellValue(i, "Units").ToDouble()) + ", '" + (SalesGrid._GetCellValue(i, "ExpiryDate").Length > 0 ? DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + SalesGrid._GetCellValue(i, "SalesPrice") + ", " + 0 + ", " + itemCostPrice.ToString() + ", " + SalesGrid._GetCellValue(i, "Discount") + ", " + "0" + ", '', " + SalesGrid._GetCellValue(i, "VatPercent") + ", " + SalesGrid._GetCellValue(i, "Parts") + ", " + (SalesGrid._GetCellValue(i, "OfferID").Length == 0 ? "null" : SalesGrid._GetCellValue(i, "OfferID")) +  ")");
+
+                        bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !handled ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + SalesGrid._GetCellValue(i, "ItemID"));
+                    }
+                }
+
+                for (int i = 0; i < SalesGrid._Rows; i++)
+                {
+                    if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "Total")))
+                    {
+                        bool recipeAndNotService = !(bool.Parse(SalesGrid._GetCellValue(i, "ServiceItem")));
+
+                        List<RecipesClass> components;
+                        if (Recipes.TryGetRecipe(SalesGrid._GetCellValue(i, "ItemID").ToInt(), out components))
+                        {
+                            foreach (RecipesClass component in components)
+                            {
+                                itemsIdForWork += $"{component.RecipeItemID},";
+                                if (component.IsExpirable == true)
+                                {
+                                    DateTime maxExpiryDate = new DateTime(2099, 12, 31);
+                                    DataRow[] expiryDates =
+                                        ItemsLoader.work.Select(string.Format("Item_ID={0} and StoreID={1}", component.RecipeItemID, Settings.DefaultStore));
+
+                                    if (expiryDates.Length != 0)
+                                    {
+                                        DataTable sortedDates = expiryDates.CopyToDataTable();
+                                        DataView dv = sortedDates.DefaultView;
+                                        dv.Sort = "ExpiryDate DESC";
+                                        sortedDates = dv.ToTable();
+                                        if (sortedDates.Rows[0]["ExpiryDate"].ToString().Length > 0)
+                                        {
+                                            maxExpiryDate = DateTime.Parse(sortedDates.Rows[0]["ExpiryDate"].ToString());
+                                        }
+                                    }
+                                    
+                                    Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == TicketType.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, maxExpiryDate, recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                                }
+                                else
+                                {
+                                    Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == TicketType.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, recipeAndNotService, _CustomerID, pinNumber, -1);
+                                }
+                            }
+
+                            recipeAndNotService = false;
+                        }
+
+                        if (recipeAndNotService)
+                        {
+                            itemsIdForWork += $"{SalesGrid._GetCellValue(i, "ItemID").ToInt()},";
+                        }
+
+                        if (bool.Parse(SalesGrid._GetCellValue(i, "Expirable")) == true)
+                        {
+                            Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == TicketType.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")), recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                        }
+                        else
+                        {
+                            Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == TicketType.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), recipeAndNotService, _CustomerID, pinNumber, -1);
+                        }
+                    }
+                }
+
+                switch (_CustomerType)
+                {
+                    case CustomerType.Cash:
+
+                        if ((Settings.SeparateCashier == false) && (_CustomerCollectFromBranch != true))
+                        {
+                            if (_paymentInCashAmount != 0)
+                            {
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                            }
+
+                            if (_paymentByCardAmount != 0)
+                            {
+                                Functions.UpdateCards(bulk,_paymentCardID, _paymentByCardAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    "<FirstInsertedID>");
+                            }
+                        }
+                        break;
+                     
+                    case CustomerType.Credit:
+                        if (Settings.SeparateCashier == false && _PaidByCustomer != 0 && _DeliveryChargeID == null)
+                        {
+                            int caseNb = 2;
+                            if (customerTypeForDataEntry == 1 || customerTypeForDataEntry == 8) caseNb = 1;
+                            if (customerTypeForDataEntry == 3 || customerTypeForDataEntry == 4) caseNb = 3;
+                            if (_paymentInCashAmount != 0)
+                            {
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                            }
+
+                            if (_paymentByCardAmount != 0)
+                            {
+                                Functions.UpdateCards(bulk, _paymentCardID, _paymentByCardAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    "<FirstInsertedID>");
+                            }
+                        }
+                        break;
+                    
+                    case CustomerType.SavedSales:
+                        if (_PaidByCustomer != 0)
+                        {
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (_Type == TicketType.Sales ? 1 : -1) * _PaidByCustomer, 7, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                        }
+                        break;
+
+                    case CustomerType.HomeDelivery:
+                        if (_PaidByCustomer != 0)
+                        {
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo,
+                                (_Type == TicketType.Sales ? 1 : -1) * _paymentInCashAmount, 3, Users.CurrentUser.Id, _CustomerID,
+                                pinNumber, null,
+                                _Type == TicketType.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, 
+                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                        }
+                        break;
+                    
+                }
+
+                if (IdeaSettings.OfflineMode)
+                {
+                    MessageBox.Show("currently disabled");
+                }
+                else
+                {
+                    msg.PleasewaitShow((pleasewait) =>
+                    {
+                        pleasewait.SetMessage("exportingTicket".Translate());
+                        bulk.Exec(pleasewait);
+                    }, (pleasewait) =>
+                    {
+                    }, null, cTranslationKeys.None, false, false, 100);
+                }
+            }
+            else
+            {
+                retValue = false;
+            }
+            return retValue;
+        }
+
+    }
+}

@@ -1,0 +1,19 @@
+using Privemex.Framework;
+using System.ServiceModel;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace Fly
+{
+    /// <summary>
+    /// Interaction logic for ProductData.xaml
+    /// </summary>
+    public partial class ProductData : IdeaMdiChild
+    {
+        public ProductData()
+        {
+            InitializeComponent();
+        }
+    }
+}

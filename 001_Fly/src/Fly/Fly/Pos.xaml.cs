@@ -1,0 +1,46 @@
+using Privemex;
+using Privemex.DataAcquisition.UI;
+using Privemex.Framework;
+using Privemex.Navigation.UI;
+using Privemex.Security;
+using Privemex.Shared;
+using Privemex.Shared.Logging;
+using Privemex.Shared.Serialization;
+using Privemex.Shared.Settings;
+
+using Privemex.Xcelerator.PosIntegration;
+
+using QRCoder;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.ServiceModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+using EPS;
+using ColorConverter = System.Windows.Media.ColorConverter;
+
+
+namespace Fly
+{
+    public partial class Pos : IdeaMdiChild, iAcceptCustomer, IPosWindow
+    {
+
+        private void EscapeButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (SalesGrid._Rows <= 1) { this.Close(); return; }
+
+            PosEnd _cancel = new PosEnd();
+            _cancel.Owner = Application.Current.MainWindow;
+            _cancel._parent = this;
+            _cancel.ShowDialog();      
+        }
+
+        private void OptionsButton_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+}

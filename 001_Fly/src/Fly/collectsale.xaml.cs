@@ -1,0 +1,37 @@
+using Privemex.Framework;
+using System.Windows;
+
+
+namespace Fly
+{
+    public partial class CollectSale : IdeaWindow
+    {
+
+        public bool Cancel = false;
+
+        public CollectSale()
+        {
+            InitializeComponent();
+
+            TenderedTextbox.TextChanged += (s3, e3) =>
+            {
+
+                RemainsTextbox.Text = (TenderedTextbox.Text.ToString().ToDouble() - TotalTextbox.Text.ToDouble()).ToString(IdeaSettings.NumberFormat);
+
+
+            };
+        }
+
+        private void ExitButton_Click(object sender, RoutedEventArgs e)
+        {
+            Cancel = true;
+            Close();
+        }
+
+        private void SaveButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+    }
+}

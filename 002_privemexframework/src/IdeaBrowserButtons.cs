@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.CodeDom.Compiler;
+using Microsoft.CSharp;
+using System.Reflection;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Xml;
+using System.Data;
+using System.IO;
+using System.Windows;
+
+namespace Privemex.Framework
+{
+    public static class IdeaBrowserButtons
+    {
+        static IdeaDataSourceClass datasrc = new IdeaDataSourceClass
+        {
+            SqliteDbPath = @".\" + Engines.GetApplicationName + ".loader",
+            DatabaseType = DatabaseTypesEnum.Sqlite
+        };
+
+        public static Dictionary<string, BrowserButtonInfo> BrowserButtonsArray
+            = new Dictionary<string, BrowserButtonInfo>();
+
+        static string Method = @"public static void {0} (DataRow SelectedRow)
+        {
+            {1}
+        }";
+
+        static string NameSpaces = @"using Privemex.Framework;
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Xml;
+
+namespace Privemex.Controles
+{
+    public class ButtonsForBrowser 
+    {
+{0}
+    }
+}";
+
+        public static void Load()
+        {
+            bool ado;
+            var au = new IdeaAdo(datasrc, out ado, false, false, 10);
+            var dt = au.FindDataTable("select * from BrowserButtons Order By Tarteeb, ID ASC", false);
+
+            var sb = new System.Text.StringBuilder();
+
+            foreach (DataRow row in dt.Rows)
+            {
+                var ButtonIdentifer = row["ButtonIdentifer"].ToString();
+                if (BrowserButtonsArray.ContainsKey(ButtonIdentifer) == false)
+                {
+                    var ButtonCode = row["ButtonCode"].ToString();
+                    var ButtonXaml = row["ButtonXaml"].ToString()
+                                        .Replace("<Button ", "<Button xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' ");
+                    var BrowserID = row["BrowserID"].ToString();
+                    sb.AppendLine(Method.Replace("{0}", ButtonIdentifer)
+                        .Replace("{1}", ButtonCode));
+                        
+                    
+
+                    var button = (Button)XamlReader.Load(
+                        new XmlTextReader(new StringReader(ButtonXaml)));
+
+                    var x = new BrowserButtonInfo();
+                    x.Identifer = ButtonIdentifer;
+                    x.BrowserID = BrowserID;
+                    x.Button = button;
+
+                    BrowserButtonsArray.Add(x.Identifer, x);
+                }
+            }
+
+
+            CSharpCodeProvider codeProvider = new CSharpCodeProvider();
+            CompilerParameters compilerParams = new CompilerParameters()
+            {
+                GenerateInMemory = false,
+                GenerateExecutable = false,
+            };
+
+            var allasms = AppDomain.CurrentDomain.GetAssemblies();
+            for (int loop2 = 0; loop2 < allasms.Length; loop2++)
+            {
+                try
+                {
+                    var a = allasms[loop2];
+                    if (a.IsDynamic)
+                    {
+                        continue;
+                    }
+                    compilerParams.ReferencedAssemblies.Add(a.Location);
+                }
+                catch (Exception error)
+                {
+
+                }
+            }
+
+            compilerParams.ReferencedAssemblies.Add("Privemex.Framework.dll");
+
+            var NameSpaceRepl = NameSpaces.Replace("{0}", sb.ToString());
+
+            CompilerResults results = codeProvider.CompileAssemblyFromSource(compilerParams, NameSpaceRepl);
+            if (results.Errors.Count != 0)
+            {
+                var linnez = NameSpaceRepl.Split(new string[] { "\n" }, StringSplitOptions.None);
+                var lamin = (int)results.Errors[0].Line;
+                MessageBox.Show($"BrowserButtons error in the following line:\n\n{linnez[(int)lamin-1].Trim()}\n\n{results.Errors[0]}");
+            }
+            Assembly dllAssembly = results.CompiledAssembly;
+            var customerClass = dllAssembly.CreateInstance("Privemex.Controles.ButtonsForBrowser", true).GetType();
+            foreach (MethodInfo method in customerClass.GetMethods())
+            {
+                if (BrowserButtonsArray.ContainsKey(method.Name))
+                {
+                    BrowserButtonsArray[method.Name].Method = method;
+                }
+            }
+        }
+
+        public class BrowserButtonInfo
+        {
+            public string Identifer;
+            public Button Button;
+            public string BrowserID;
+            public int tarteeb = 0;
+            public MethodInfo Method;
+        }
+    }
+
+
+}

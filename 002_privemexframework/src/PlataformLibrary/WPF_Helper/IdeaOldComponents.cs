@@ -1,0 +1,6 @@
+using Jose;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Privemex.Framework {
+}
