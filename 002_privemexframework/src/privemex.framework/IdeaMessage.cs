@@ -36,7 +36,7 @@ namespace Privemex.Framework
         /// <summary>
         /// Gestisce la schermata di selezione da DataTable o Materia su Stored Procedures
         /// </summary>
-        private SelectorWindow2 selector2;
+        private SelectorWindow selector2;
         /// <summary>
         /// Proprietà binging dell'Id che il form di selezione può restituire
         /// quando si seleziona un record senza premere Ok sul form stesso
@@ -61,7 +61,7 @@ namespace Privemex.Framework
        /// </summary>
         private static List<BalloonWindows> ballons = new List<BalloonWindows>();
         /// <summary>
-        /// Proprietà interna che contiene il valore del SelectId del SelectorWindow2
+        /// Proprietà interna che contiene il valore del SelectId del SelectorWindow
        /// </summary>
         protected internal static int SelectReturn = -1;
         /// <summary>
@@ -521,11 +521,11 @@ namespace Privemex.Framework
         /// <returns></returns>
         public bool Selector(List<string> values, string Title, out int SelectIDReturn)
         {
-            selector2 = new SelectorWindow2();
+            selector2 = new SelectorWindow();
             SelectReturn = -1;
             try
             {
-                if (Application.Current.MainWindow.GetType() != typeof(SelectorWindow2))
+                if (Application.Current.MainWindow.GetType() != typeof(SelectorWindow))
                 {
                     selector2.Owner = System.Windows.Application.Current.MainWindow;
                 }
@@ -566,11 +566,11 @@ namespace Privemex.Framework
         /// <returns></returns>
         public bool Selector(Enum EnumValues, string Title, out int SelectIDReturn)
         {
-            selector2 = new SelectorWindow2();
+            selector2 = new SelectorWindow();
             SelectReturn = -1;
             try
             {
-                if (Application.Current.MainWindow.GetType() != typeof(SelectorWindow2))
+                if (Application.Current.MainWindow.GetType() != typeof(SelectorWindow))
                 {
                     selector2.Owner = System.Windows.Application.Current.MainWindow;
                 }

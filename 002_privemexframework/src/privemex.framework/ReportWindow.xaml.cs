@@ -729,7 +729,7 @@ namespace Privemex.Framework
                 oExcelApp.UserControl = false;
 
                 newExcelDocument.Close(Type.Missing, Type.Missing, Type.Missing);
-            }, title: TranslateExtension.Translate("Open In Excel"), cancelable: true, getProgress: true, maxRows: ReportDataGrid.Items.Count);
+            }, StatusMessage: TranslateExtension.Translate("Open In Excel"), IsCancelable: true, ShowProgressBar: true, ProgressBarMaximum: ReportDataGrid.Items.Count);
         }
         private bool checkExcel()
         {

@@ -26,6 +26,10 @@ namespace Privemex.Framework
 
         IdeaMessage msg = new IdeaMessage();
 
+        /// <summary>The grid filled by IdeaMessage's list selectors (text, index); the chosen index goes to IdeaMessage.SelectReturn.</summary>
+        internal IdeaGrid ListGrid { get { listMode = true; return datagrid; } }
+        bool listMode;
+
         public SelectorWindow()
         {
             InitializeComponent();
@@ -563,7 +567,7 @@ namespace Privemex.Framework
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            datagrid._DataSource = AllDataTable;
+            if (!listMode) datagrid._DataSource = AllDataTable;
             datagrid._AllowSorting = true;
             datagrid._AutoColumnSize = true;
             datagrid._SelectedRow = SelectRow;
@@ -628,6 +632,12 @@ namespace Privemex.Framework
         {
             if (datagrid._Rows == 0)
             {
+                return;
+            }
+            if (listMode)
+            {
+                IdeaMessage.SelectReturn = datagrid._GetCellValue(datagrid._SelectedRow, 1).ToInt();
+                Close();
                 return;
             }
             IdeaMessage.SelectorRetId = int.Parse(datagrid._GetCellValue(datagrid._SelectedRow, IdIndex));

@@ -8,7 +8,7 @@ using System.Windows.Interop;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Timers;
-using static Privemex.IdeaFormLable;
+
 
 namespace Privemex.Framework
 {

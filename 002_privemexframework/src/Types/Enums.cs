@@ -1,0 +1,183 @@
+namespace Privemex.Framework
+{
+    // Each meaning is declared once, under the name the framework's own code switches on;
+    // the other spellings that callers use are aliases of it.
+
+    public enum DatabaseTypesEnum
+    {
+        SqlServer,
+        Sqlite,
+        Barracuda,
+        MsSql = SqlServer, Mssql = SqlServer, mssql = SqlServer, Mssql2000 = SqlServer, mssqlDefault = SqlServer,
+        SQL = SqlServer, SQLSERVER = SqlServer, SQLServer = SqlServer, SQL_SERVER = SqlServer, Sql2012 = SqlServer,
+        SqlDatabase = SqlServer, SqlServer2010And = SqlServer, SqlServer2012 = SqlServer, SqlServerDB = SqlServer,
+        Standerd = SqlServer, Mysql = SqlServer, mysql = SqlServer
+    }
+
+    public enum ColumnDataTypesEnum
+    {
+        String,
+        intNumber,
+        longInt,
+        uint32Number,
+        doubleNumber,
+        simpleDate,
+        expiryDate,
+        time,
+        bit,
+        id = longInt,
+        notNumericStringSimple = String,
+        Text = String, text = String, TEXT = String, txt = String, TString = String, TypeString = String, StringType = String,
+        @string = String, _String = String, cdtString = String, ctString = String, eString = String, dataTypeString = String,
+        ColumnString = String, Varchar = String, varchar = String, NonNumericType = String, @object = String,
+        Enumeration = String, Bold = String, DoNotExport = String, NoChange = String, TextOrDate = String,
+        Int = intNumber, INT = intNumber, Int32 = intNumber, int32 = intNumber, Integer = intNumber, integer = intNumber,
+        Integer32 = intNumber, IntegerType = intNumber, IntegerNumericType = intNumber, _Int = intNumber, eInteger = intNumber,
+        int0 = intNumber, Whole = intNumber, ColumnInteger = intNumber, AutoIncrement = intNumber,
+        Long = longInt, Int64 = longInt, ctLong = longInt, dataTypeLong = longInt, eLong = longInt,
+        Double = doubleNumber, @double = doubleNumber, Decimal = doubleNumber, decimal4 = doubleNumber, TDecimal = doubleNumber,
+        _Decimal = doubleNumber, TypeDecimal = doubleNumber, TypeDouble = doubleNumber, DoubleType = doubleNumber,
+        DecimalNumericType = doubleNumber, Float = doubleNumber, Money = doubleNumber, Currency = doubleNumber,
+        Amount = doubleNumber, dataTypeCurrency = doubleNumber, dataTypeNumeric = doubleNumber, Numeric = doubleNumber,
+        numeric = doubleNumber, NumericType = doubleNumber, TNumeric = doubleNumber, Number = doubleNumber, num = doubleNumber,
+        RealNumbers = doubleNumber, Percent2 = doubleNumber, eDouble = doubleNumber, ColumnDouble = doubleNumber,
+        ColumnNumber = doubleNumber,
+        Date = simpleDate, DateType = simpleDate, TypeDate = simpleDate, ColumnDate = simpleDate, DateTime = simpleDate,
+        _DateTime = simpleDate, TDatetime = simpleDate, eDateTime = simpleDate, ColumnDatetime = simpleDate,
+        Monthyear = expiryDate,
+        Bool = bit, Boolean = bit, boolean = bit, eBool = bit
+    }
+
+    /// <summary>The kind of an IdeaGridEditable column; callers look their cells up by it, so every name is its own kind.</summary>
+    public enum ColumnType
+    {
+        Others, Barcode, Calendar, CheckBox, Code, Combo, ComboBox, DataColumn, Date, DateColumn, DateTime, DateTime1, Decimal,
+        DecimalNumber, Disable, Editable, EditableWithChooser, Integer, IsReadOnly, ItemID, Label, Lock, MoneyView, NORMAL,
+        NoEdit, None, Normal, Number, Numeric, NumericB, NumericC, NumericD, NumericTextBox, Packs, Price, Read, ReadOnly,
+        RoundSearch, Search, Selector, Text, TextBlock, TextBox, TextBoxPlus, TextColumn, WholeNumber, Write, Yearly,
+        comboBox, dataEditor, dataReadOnly, eInteger, eNumeric, ePositiveInteger, ePrice, eReadOnlyString, eString,
+        numericUpDown, text, textBoxNumeric, typeCheckBox, typeDate, typeDecimal, typeDouble, typeIDSelectoPack,
+        typeIDSelector, typeString
+    }
+
+    public enum RulesEnum
+    {
+        noRule,
+        String,
+        String_Capital,
+        numbers_Int,
+        numbers_Long,
+        numbers_Double,
+        dateTime_dd_mm_yyyy,
+        dateTime_mm_yyyy,
+        dateTime_Hh_Mm,
+        ALL,
+        All = ALL,
+        NoRules = noRule, NoRules_ = noRule, None = noRule, text = String, OnlyLetters = String,
+        NoChildrenPasswords = noRule, RequireNumber = noRule,
+        Integer = numbers_Int, WholeNumber = numbers_Int,
+        Numeric = numbers_Double, numeric = numbers_Double, DecimalNumbers = numbers_Double, DecimalOnly = numbers_Double,
+        OnlyDecimal = numbers_Double, numbersAndDotOnly = numbers_Double,
+        DateOnly = dateTime_dd_mm_yyyy, ShortDate = dateTime_dd_mm_yyyy,
+        ExpDate = dateTime_mm_yyyy, Month_Year = dateTime_mm_yyyy
+    }
+
+    public enum controlsValidationEnum
+    {
+        sString,
+        sNumeric,
+        sDate,
+        sEmail,
+        All = sString, TextBox = sString, SetRedBorderOnEmpty = sString, NoEmpty = sString, EmptiessCheck = sString,
+        IsNotZeroID = sString, Required = sString, required = sString, leaveEmptyAlert = sString, Empty = sString,
+        empty = sString, IDNotNull = sString, IdeaSelectors = sString, Mandatory = sString, MustNotBEmpty = sString,
+        NotEmpty = sString, Null = sString, Zero = sString, Light = sString, NonMandatory = sString,
+        Invaild_Number = sNumeric, NumberScale = sNumeric, PositiveDoubleOnly = sNumeric,
+        Date = sDate, MandatoryDate = sDate,
+        Email = sEmail
+    }
+
+    public enum DateTimeFormatEnum
+    {
+        yyyy_mm,
+        yyyy_mm_dd,
+        HH_MM,
+        HH_MM_SS,
+        HH_MM_SS_NNN,
+        yyyy_mm_dd_HH_MM,
+        yyyy_mm_dd_HH_MM_SS,
+        yyyy_mm_dd_HH_MM_SS_NNN,
+        Date = yyyy_mm_dd, DateFormat = yyyy_mm_dd, DateOnly = yyyy_mm_dd, ShortDate = yyyy_mm_dd, SimpleDate = yyyy_mm_dd,
+        date = yyyy_mm_dd, dateshort = yyyy_mm_dd, Day = yyyy_mm_dd, dayMonthYearSlashes = yyyy_mm_dd,
+        dayMonthYearSlashesB = yyyy_mm_dd, eDateMinus = yyyy_mm_dd, LongDate = yyyy_mm_dd,
+        Time = HH_MM, TimeOnly = HH_MM, TimeFormat = HH_MM, time = HH_MM,
+        TimeAndSec = HH_MM_SS,
+        DateTime = yyyy_mm_dd_HH_MM_SS, Full = yyyy_mm_dd_HH_MM_SS, DateTimeSql = yyyy_mm_dd_HH_MM_SS,
+        IsoDateTime = yyyy_mm_dd_HH_MM_SS, SortableDateTimeFormat = yyyy_mm_dd_HH_MM_SS, YMDTH = yyyy_mm_dd_HH_MM_SS,
+        yyyyMMddHHmmss = yyyy_mm_dd_HH_MM_SS, mysqlDefault = yyyy_mm_dd_HH_MM_SS, DateTimeWord = yyyy_mm_dd_HH_MM_SS,
+        datetimeMonthNamed = yyyy_mm_dd_HH_MM_SS, ddJanyyyyhhmmsstt = yyyy_mm_dd_HH_MM_SS, eMulti = yyyy_mm_dd_HH_MM_SS,
+        DateTimeEpocString = yyyy_mm_dd_HH_MM_SS_NNN
+    }
+
+    public enum LabelItemType
+    {
+        Text,
+        barCode,
+        ItemName,
+        Price,
+        PriceWithTax,
+        Price_After_Discount,
+        PartPrice,
+        Expiry_Date,
+        Customer_Name,
+        ItemDescription,
+        ItemCategory,
+        ItemMemo,
+        Itemid,
+        VendorID,
+        VendorName,
+        InvoiceMemo,
+        InvoiceRefrence,
+        InvoiceRef2,
+        GuarantyInfo,
+        BarCode = barCode, Barcode = barCode, Bar_Code = barCode, EANBarCode = barCode, I2of5 = barCode,
+        Name = ItemName, ExpiryDate = Expiry_Date
+    }
+
+    public enum TemplateTextAlignment { Left, Center, Right }
+
+    public enum TemplatePagesDefinition { All, FirstPage, LastPage, EveryPage }
+
+    public enum ChartsTypesEnum { Bar, Line, Pie }
+
+    public enum WindowStartupSizeEnum { Normal, FillWidth, FillHeight, FillWidthAndHeight }
+
+    public enum MenuTypes { MdiChildWindow, Browser, Code, SubMenu, Separator, ExitApplication }
+
+    public enum LanguagesEnum { English, Arabic }
+
+    public enum WhenBulkCompleteResultEnum { AllSuccess, OneOrMoreSuccess, AllFailed }
+}
+
+namespace Privemex.Framework
+{
+    /// <summary>
+    /// What an announcement carries: a list of cache identifiers to reload, a message to show,
+    /// changed data ("works", "items", "custm", "users" + JSON) or a call-center notice ("callc|...").
+    /// The many spellings that senders use are aliases of the kind that MainWindow handles.
+    /// </summary>
+    public enum AnnouncementsEnum
+    {
+        RefreshCache,
+        Message,
+        Insert,
+        CallCenter,
+        Cache_Refresh = Insert, Mini = RefreshCache, NewConnection = RefreshCache, UpdateOperation = RefreshCache,
+        CacheHandler = RefreshCache, reload = Insert, Refill = Insert, UsersChanged = Insert, SendTicket = Insert,
+        Data_Modified = Insert, SaveUpdate = Insert, NewCardData = Insert, DataUpdate = Insert, Channel_1 = Insert,
+        SkiwiSpecific = Insert, IdeaRefreshData = Insert, Updated_Settings = Insert, UpdateTable = Insert,
+        ReloadIds = Insert, Connection = Insert, decimalFormat = Insert, Post = Insert, Cache = Insert, DBChanged = Insert,
+        Work = Insert, UpdateStockQntProvider = Insert, CustomerExists = Insert, CLIENTS_NOTIFICATION = Insert,
+        message = CallCenter, tickets = CallCenter
+    }
+}

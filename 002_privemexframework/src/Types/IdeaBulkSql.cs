@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Privemex.Framework
+{
+    /// <summary>
+    /// A batch of SQL statements for the shop's database, run by the Barracuda server in one round trip.
+    /// Statements are added with Get (a query whose table comes back), Exec (a command), Then/Else (chained to the
+    /// statement before them: run when it found records or succeeded, or when it did not) and the When... statements
+    /// (run after the batch, judged by all its Gets); Execute sends the batch over IdeaSettings.Connection
+    /// and the answer comes back through the Results event.
+    /// Placeholders such as &lt;LastGet&gt;[n], &lt;LastInsertedID&gt;, &lt;LocalTime&gt; and &lt;ServerCache&gt;[name] are the server's to fill.
+    /// </summary>
+    public class IdeaBulkSql : IDisposable
+    {
+        /// <summary>Taken while the local cache files are read or written.</summary>
+        public static readonly object locker = new object();
+
+        static int lastRequestId;
+        static readonly ConcurrentDictionary<int, IdeaBulkSql> pending = new ConcurrentDictionary<int, IdeaBulkSql>();
+        static IdeaTcpClient listeningTo;
+
+        internal class Statement
+        {
+            public string Kind;
+            public string Sql;
+            public string Cache = "";
+            public List<string> ExcludedTables = new List<string>();
+            public string OrderBy = "";
+            public bool RebuildCache;
+            public string UpdateString = "";
+            public string ServerCacheName = "";
+            public string ServerCacheValue = "";
+        }
+
+        readonly List<Statement> statements = new List<Statement>();
+        readonly bool showErrors, hidePb, useTransaction;
+        readonly IdeaTcpClient connection;
+        readonly ManualResetEvent answered = new ManualResetEvent(false);
+        int requestId;
+        BulkSqlResult lastResult;
+        string serverFunctionAnswer;
+
+        public event ResultsEventHandler Results;
+
+        /// <summary>The name of the batch in the server's log, e.g. "PosSave".</summary>
+        public string Tag { get; set; }
+        public string LastErrorMessage { get; private set; } = "";
+        public int Count => statements.Count;
+
+        /// <param name="showErrors">Show the server's error to the user when the batch fails.</param>
+        /// <param name="hidePb">Run without showing the wait cursor (background work, or under a PleaseWaitWindow).</param>
+        /// <param name="useTransaction">Run the batch in one transaction: all of it is saved or none.</param>
+        /// <param name="identifier">The name of the batch in the server's log.</param>
+        /// <param name="connection">Another connection than IdeaSettings.Connection.</param>
+        public IdeaBulkSql(bool showErrors = true, bool hidePb = false, bool useTransaction = false, string identifier = "", IdeaTcpClient connection = null)
+        {
+            this.showErrors = showErrors;
+            this.hidePb = hidePb;
+            this.useTransaction = useTransaction;
+            this.connection = connection;
+            Tag = identifier ?? "";
+        }
+
+        IdeaTcpClient Connection => connection ?? IdeaSettings.Connection;
+
+        /// <summary>Makes sure the connection to the Barracuda server is up.</summary>
+        public bool OpenConnection(bool silent = false)
+        {
+            bool connected = Connection != null && Connection.ReConnect();
+            if (!connected)
+            {
+                LastErrorMessage = "ConnectionFailed";
+                if (showErrors && !silent) ShowError();
+            }
+            return connected;
+        }
+
+        public void CloseConnection()
+        {
+            if (connection != null) connection.Disconnect();
+        }
+
+        /// <summary>
+        /// A query; its table comes back in Result.Gets. With a cacheIdentifier the table is also kept in the local cache:
+        /// the server renews it when one of the query's tables changes (but for tablesExcludedFromCache), sorted by
+        /// orderByClauseAfterUpdate; rebuildCache makes it start again from the whole table. serverCacheName keeps
+        /// serverCacheValue (e.g. &lt;LastGet&gt;[0]) on the server for later batches.
+        /// </summary>
+        public void Get(string sql, string cacheIdentifier = "", List<string> tablesExcludedFromCache = null, string orderByClauseAfterUpdate = "",
+                        bool rebuildCache = false, string updateString = "", string serverCacheName = "", string serverCacheValue = "")
+        {
+            statements.Add(new Statement
+            {
+                Kind = "Get", Sql = sql, Cache = cacheIdentifier ?? "", ExcludedTables = tablesExcludedFromCache ?? new List<string>(),
+                OrderBy = orderByClauseAfterUpdate ?? "", RebuildCache = rebuildCache, UpdateString = updateString ?? "",
+                ServerCacheName = serverCacheName ?? "", ServerCacheValue = serverCacheValue ?? ""
+            });
+        }
+
+        /// <summary>A command; serverCacheName keeps serverCacheValue (e.g. &lt;InsertedID&gt;) on the server for later batches.</summary>
+        public void Exec(string sql, string serverCacheName = "", string serverCacheValue = "")
+        {
+            statements.Add(new Statement { Kind = "Exec", Sql = sql, ServerCacheName = serverCacheName ?? "", ServerCacheValue = serverCacheValue ?? "" });
+        }
+
+        /// <summary>Runs when the statement before it found records or succeeded.</summary>
+        public void Then(string sql) => Add("Then", sql);
+
+        /// <summary>Runs when the statement before it found no records or failed.</summary>
+        public void Else(string sql) => Add("Else", sql);
+
+        public void WhenAllSuccessThen(string sql, string cacheIdentifier = "")
+            => statements.Add(new Statement { Kind = "WhenAllSuccessThen", Sql = sql, Cache = cacheIdentifier ?? "" });
+
+        public void WhenAllFailedThen(string sql) => Add("WhenAllFailedThen", sql);
+
+        public void WhenOneOrMoreSuccessThen(string sql) => Add("WhenOneOrMoreSuccessThen", sql);
+
+        /// <summary>Saves what the transaction did so far; what comes after starts a new one.</summary>
+        public void Commit() => Add("Commit", "");
+
+        public void Reset() => statements.Clear();
+
+        void Add(string kind, string sql) => statements.Add(new Statement { Kind = kind, Sql = sql });
+
+        /// <summary>
+        /// Sends the batch; the answer comes through Results. Nothing is run when abortIfExists finds records
+        /// (Result.Abort). The caches named in refreshCaches are reloaded from the server after a successful batch.
+        /// </summary>
+        /// <param name="wait">Wait here for the answer instead of returning at once.</param>
+        public bool Execute(string abortIfExists = "", string refreshCaches = "", bool wait = false, bool silent = false, bool async = false,
+                            IdeaTcpClient via = null, string subAccountCloudLogin = "", int timeoutInSeconds = 0, bool serialize = false)
+        {
+            return Send(abortIfExists, refreshCaches, subAccountCloudLogin, timeoutInSeconds, wait && !async, silent, via);
+        }
+
+        /// <summary>Sends the batch and waits for the answer; affected is the number of rows the Execs changed.</summary>
+        public bool Execute(out int affected, out string results, string abortIfExists = "", string refreshCaches = "", bool silent = false,
+                            int timeoutInSeconds = 0, bool async = false, bool serialize = false, string SubAccountCloudLogin = "",
+                            string serverCacheName = "", bool flush = false, bool getSchemaFirst = false, IdeaTcpClient via = null, bool sync = true)
+        {
+            bool ok = Send(abortIfExists, refreshCaches, SubAccountCloudLogin ?? "", timeoutInSeconds, true, silent, via);
+            affected = lastResult == null ? 0 : lastResult.Execs.Sum(x => x.RowsAffected);
+            results = lastResult == null ? LastErrorMessage : lastResult.LastErrorMessage;
+            return ok;
+        }
+
+        /// <summary>Sends the batch with a time-out in seconds.</summary>
+        public bool Execute(int timeoutInSeconds) => Send("", "", "", timeoutInSeconds, false, false, null);
+
+        /// <summary>Runs a function of the Barracuda server and returns its answer, "" when there is none.</summary>
+        public string ExecuteServerFunction(string functionName, bool showErrors = false, List<string> args = null, int timeoutInMilliseconds = 60000)
+        {
+            requestId = Interlocked.Increment(ref lastRequestId);
+            var request = new JObject
+            {
+                ["Id"] = requestId, ["Function"] = functionName, ["Args"] = new JArray((args ?? new List<string>()).ToArray()),
+                ["Login"] = IdeaSettings.CloudUser?.Login ?? "", ["Token"] = IdeaSettings.Token ?? ""
+            };
+            serverFunctionAnswer = "";
+            if (!Transmit("func:" + request.ToString(Formatting.None), Connection)) return "";
+            answered.WaitOne(timeoutInMilliseconds);
+            pending.TryRemove(requestId, out _);
+            if (showErrors && serverFunctionAnswer.Length == 0) { LastErrorMessage = "serverFunctionFailed"; ShowError(); }
+            return serverFunctionAnswer;
+        }
+
+        bool Send(string abortIfExists, string refreshCaches, string subAccount, int timeoutInSeconds, bool wait, bool silent, IdeaTcpClient via)
+        {
+            requestId = Interlocked.Increment(ref lastRequestId);
+            string request = BuildRequest(abortIfExists, refreshCaches, subAccount, timeoutInSeconds, IdeaSettings.LogicalTime,
+                                          IdeaSettings.CloudUser?.Login ?? "", IdeaSettings.Token ?? "");
+            answered.Reset();
+            if (!hidePb) ShowBusy(true);
+            if (!Transmit("bulk:" + request, via ?? Connection))
+            {
+                OnAnswer(new BulkSqlResult { IsSuccessful = false, LastErrorMessage = "ConnectionFailed", LocalTime = IdeaSettings.LogicalTime }, silent);
+                return false;
+            }
+            if (!wait) return true;
+            if (!answered.WaitOne(timeoutInSeconds > 0 ? timeoutInSeconds * 1000 : 60000))
+            {
+                pending.TryRemove(requestId, out _);
+                OnAnswer(new BulkSqlResult { IsSuccessful = false, LastErrorMessage = "timeOut", LocalTime = IdeaSettings.LogicalTime }, silent);
+            }
+            return lastResult != null && lastResult.IsSuccessful;
+        }
+
+        bool Transmit(string message, IdeaTcpClient via)
+        {
+            if (via == null) return false;
+            Listen(via);
+            pending[requestId] = this;
+            via.Send(message);
+            return true;
+        }
+
+        static void Listen(IdeaTcpClient via)
+        {
+            lock (pending)
+            {
+                if (listeningTo == via) return;
+                via.MessageReceived += (s1, e1) => Received(Encoding.UTF8.GetString(e1.Message));
+                listeningTo = via;
+            }
+        }
+
+        /// <summary>Hands a server message ("bulk:" or "func:" + JSON with the request's Id) to the batch that asked.</summary>
+        internal static void Received(string message)
+        {
+            if (message.Length < 5) return;
+            string kind = message.Substring(0, 5);
+            if (kind != "bulk:" && kind != "func:") return;
+            JObject answer = JObject.Parse(message.Substring(5));
+            if (!pending.TryRemove((int)answer["Id"], out IdeaBulkSql bulk)) return;
+            if (kind == "func:")
+            {
+                bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
+                bulk.answered.Set();
+            }
+            else bulk.OnAnswer(ReadAnswer(answer), false);
+        }
+
+        internal void OnAnswer(BulkSqlResult result, bool silent)
+        {
+            lastResult = result;
+            LastErrorMessage = result.LastErrorMessage;
+            if (result.IsSuccessful) SaveToCache(result);
+            answered.Set();
+            if (!hidePb) ShowBusy(false);
+            if (!result.IsSuccessful && showErrors && !silent) ShowError();
+            Results?.Invoke(this, new ResultsEventArgs(result));
+        }
+
+        /// <summary>The batch as the server reads it.</summary>
+        internal string BuildRequest(string abortIfExists, string refreshCaches, string subAccount, int timeoutInSeconds, DateTime localTime,
+                                     string login, string token)
+        {
+            var request = new JObject
+            {
+                ["Id"] = requestId,
+                ["Identifier"] = Tag,
+                ["Login"] = login,
+                ["SubAccount"] = subAccount ?? "",
+                ["Token"] = token,
+                ["Transaction"] = useTransaction,
+                ["AbortIfExists"] = abortIfExists ?? "",
+                ["RefreshCaches"] = refreshCaches ?? "",
+                ["Timeout"] = timeoutInSeconds,
+                ["LocalTime"] = localTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                ["Statements"] = JArray.FromObject(statements)
+            };
+            return request.ToString(Formatting.None);
+        }
+
+        /// <summary>Reads the server's answer: tables as JSON arrays of rows, Execs with their last inserted ID, each with its Then results.</summary>
+        internal static BulkSqlResult ReadAnswer(JObject answer)
+        {
+            var result = new BulkSqlResult
+            {
+                IsSuccessful = (bool?)answer["IsSuccessful"] ?? false,
+                Abort = (bool?)answer["Abort"] ?? false,
+                LastErrorMessage = (string)answer["LastErrorMessage"] ?? "",
+                LocalTime = ReadTime(answer["LocalTime"]),
+                ServerTime = ReadTime(answer["ServerTime"])
+            };
+            foreach (JToken get in answer["Gets"] ?? new JArray())
+                result.Gets.Add(new BulkSqlResult.GetResultMini { Table = ReadTable(get["Table"]), Then = ReadThen(get["Then"]) });
+            foreach (JToken exec in answer["Execs"] ?? new JArray())
+                result.Execs.Add(ReadExec(exec));
+            if (Enum.TryParse((string)answer["WhenAllComplete"] ?? "", out WhenBulkCompleteResultEnum complete))
+                result.WhenAllComplete.BulkCompleteResult = complete;
+            return result;
+        }
+
+        static BulkSqlResult.ExecResultMini ReadExec(JToken exec) => new BulkSqlResult.ExecResultMini
+        {
+            RowsAffected = (int?)exec["RowsAffected"] ?? 0,
+            LastInsertedID = (long?)exec["LastInsertedID"] ?? 0,
+            Then = ReadThen(exec["Then"])
+        };
+
+        static BulkSqlResult.ThenResult ReadThen(JToken then)
+        {
+            var result = new BulkSqlResult.ThenResult();
+            if (then == null || then.Type != JTokenType.Object) return result;
+            foreach (JToken get in then["Gets"] ?? new JArray()) result.Gets.Add(ReadTable(get));
+            foreach (JToken exec in then["Execs"] ?? new JArray()) result.Execs.Add(ReadExec(exec));
+            return result;
+        }
+
+        static DataTable ReadTable(JToken table)
+        {
+            if (table == null || table.Type == JTokenType.Null) return new DataTable();
+            return table.ToObject<DataTable>() ?? new DataTable();
+        }
+
+        static DateTime ReadTime(JToken time)
+            => time == null || time.Type == JTokenType.Null ? DateTime.MinValue : DateTime.Parse(time.ToString(), CultureInfo.InvariantCulture);
+
+        void SaveToCache(BulkSqlResult result)
+        {
+            var gets = statements.Where(x => x.Kind == "Get").ToList();
+            for (int i = 0; i < gets.Count && i < result.Gets.Count; i++)
+                if (gets[i].Cache.Length > 0)
+                    lock (locker)
+                    {
+                        string path = System.IO.Path.Combine(IdeaSettings.CacheFolder, gets[i].Cache);
+                        System.IO.File.WriteAllText(path + ".cache", IdeaBuf.ToIdeaBuf(result.Gets[i].Table), Encoding.UTF8);
+                        System.IO.File.WriteAllText(path + ".date", result.ServerTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+                    }
+        }
+
+        void ShowError() => new IdeaMessage().MessageBox(LastErrorMessage.Translate());
+
+        static void ShowBusy(bool busy)
+        {
+            System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                System.Windows.Input.Mouse.OverrideCursor = busy ? System.Windows.Input.Cursors.Wait : null));
+        }
+
+        public void Dispose()
+        {
+            pending.TryRemove(requestId, out _);
+            answered.Dispose();
+        }
+    }
+}

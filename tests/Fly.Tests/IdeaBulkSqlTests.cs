@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Privemex.Framework;
+using Xunit;
+
+namespace Fly.Tests
+{
+    public class IdeaBulkSqlTests
+    {
+        [Fact]
+        public void ABatchBuiltAsTheBrowserDeletesSerialisesInOrder()
+        {
+            // IdeaBrowser's delete: look for the record's uses, then deactivate or delete it.
+            var sql = new IdeaBulkSql(true, true, true, "BrowserDelete");
+            sql.Get("Select ID From PosItems Where ItemID=7");
+            sql.WhenOneOrMoreSuccessThen("Update Items Set IsActive=0 Where ID=7");
+            sql.WhenAllFailedThen("Delete from Items Where ID=7");
+            sql.Exec("Insert Into Shifts (AccountID) Values (1)", "CurrentShiftIDFor_1", "<InsertedID>");
+            sql.Then("Update Shifts Set Cash=0 Where ID=<LastInsertedID>");
+            sql.Commit();
+
+            JObject request = JObject.Parse(sql.BuildRequest("Select 1 Where 0=1", "itemsLoader", "branch2", 20,
+                new DateTime(2026, 12, 10, 9, 30, 0), "shop1", "token1"));
+
+            Assert.Equal("BrowserDelete", (string)request["Identifier"]);
+            Assert.True((bool)request["Transaction"]);
+            Assert.Equal("shop1", (string)request["Login"]);
+            Assert.Equal("branch2", (string)request["SubAccount"]);
+            Assert.Equal("Select 1 Where 0=1", (string)request["AbortIfExists"]);
+            Assert.Equal("itemsLoader", (string)request["RefreshCaches"]);
+            Assert.Equal("2026-12-10 09:30:00", (string)request["LocalTime"]);
+            var kinds = request["Statements"].Select(x => (string)x["Kind"]).ToArray();
+            Assert.Equal(new[] { "Get", "WhenOneOrMoreSuccessThen", "WhenAllFailedThen", "Exec", "Then", "Commit" }, kinds);
+            Assert.Equal("CurrentShiftIDFor_1", (string)request["Statements"][3]["ServerCacheName"]);
+            Assert.Equal("<InsertedID>", (string)request["Statements"][3]["ServerCacheValue"]);
+            Assert.Equal(6, sql.Count);
+        }
+
+        [Fact]
+        public void AnAnswerComesBackThroughResultsWithTablesIdsAndChainedResults()
+        {
+            var bulk = new IdeaBulkSql(false, true);
+            BulkSqlResult received = null;
+            bulk.Results += (s, e) => received = e.Result;
+
+            bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse(@"{
+                'Id': 1, 'IsSuccessful': true, 'ServerTime': '2026-12-10 09:30:05', 'LocalTime': '2026-12-10 09:30:00',
+                'Gets': [ { 'Table': [ { 'ID': 5, 'Name': 'Panadol' } ] }, { 'Table': [] } ],
+                'Execs': [ { 'RowsAffected': 1, 'LastInsertedID': 1207, 'Then': { 'Gets': [ [ { 'Total': 12.5 } ] ], 'Execs': [ { 'RowsAffected': 3, 'LastInsertedID': 0 } ] } } ],
+                'WhenAllComplete': 'OneOrMoreSuccess' }")), true);
+
+            Assert.True(received.IsSuccessful);
+            Assert.True(received.Gets[0].HasRecords);
+            Assert.Equal("Panadol", received.Gets[0].Table.Rows[0]["Name"]);
+            Assert.False(received.Gets[1].HasRecords);
+            Assert.Equal(1207, ((BulkSqlResult.ExecResultMini)received.Execs[0]).LastInsertedID);
+            Assert.Equal(12.5, received.Execs[0].Then.Gets[0].Rows[0]["Total"]);
+            Assert.Equal(3, received.Execs[0].Then.Execs[0].RowsAffected);
+            Assert.Equal(WhenBulkCompleteResultEnum.OneOrMoreSuccess, received.WhenAllComplete.BulkCompleteResult);
+            Assert.Equal(new DateTime(2026, 12, 10, 9, 30, 5), received.ServerTime);
+        }
+
+        [Fact]
+        public void ARefusedOrAbortedBatchIsNotSuccessful()
+        {
+            var bulk = new IdeaBulkSql(false, true);
+            BulkSqlResult received = null;
+            bulk.Results += (s, e) => received = e.Result;
+
+            bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse("{ 'Id': 2, 'IsSuccessful': false, 'LastErrorMessage': 'subscriptionRequired' }")), true);
+            Assert.False(received.IsSuccessful);
+            Assert.Equal("subscriptionRequired", received.LastErrorMessage);
+            Assert.Equal("subscriptionRequired", bulk.LastErrorMessage);
+            Assert.Empty(received.Gets);
+
+            bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse("{ 'Id': 3, 'IsSuccessful': true, 'Abort': true }")), true);
+            Assert.True(received.Abort);
+        }
+
+        [Fact]
+        public void WithNoConnectionTheBatchFailsThroughResults()
+        {
+            var bulk = new IdeaBulkSql(false, true, false, "", null);
+            BulkSqlResult received = null;
+            bulk.Results += (s, e) => received = e.Result;
+            bulk.Get("Select 1");
+            Assert.False(bulk.Execute(out int affected, out string message));
+            Assert.False(received.IsSuccessful);
+            Assert.Equal("ConnectionFailed", message);
+            Assert.Equal(0, affected);
+        }
+    }
+}
