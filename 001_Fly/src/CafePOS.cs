@@ -14,7 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Effects;
 using Fly;
 using Privemex.Framework;
-using Privemex.Framework.IdeaSync;
 using LiveCharts.Configurations;
 using QRCoder;
 using PrintDialog=System.Windows.Controls.PrintDialog;

@@ -1,5 +1,5 @@
 using Privemex.Framework;
-using Privemex.Framework.BulkSqlResult;
+using static Privemex.Framework.BulkSqlResult;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

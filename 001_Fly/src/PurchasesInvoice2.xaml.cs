@@ -10,8 +10,6 @@ using System.Windows.Xps.Serialization;
 using System.Windows.Xps;
 using System.Printing;
 
-using Privemex.Framework.Tools;
-using Privemex.Framework.Printing;
 
 
 

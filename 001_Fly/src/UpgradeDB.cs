@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Forms;
 using Privemex.Framework;
 using System.Data.SqlClient;
-using Privemex.Framework.PointOS;
 namespace Fly {
     public static class UpgradeDB {
         public static void Upgrade() {

@@ -1357,7 +1357,7 @@ namespace Privemex.Framework
             }
         }
 
-        public void _AddColumn(string caption, string columnIdentifier, int width, ColumnDataTypesEnum dataType,
+        public void _AddColumn(string caption, string columnIdentifier, int width = 100, ColumnDataTypesEnum dataType = ColumnDataTypesEnum.String,
             TextAlignment align = TextAlignment.Left, Boolean AutoResponsive = false, Boolean HeaderAutoContentWidth = false, object DefaultValue = null,
             TextWrapping wrapping = TextWrapping.NoWrap, Brush BGColor = null, Brush ForegroundColor = null)
         {

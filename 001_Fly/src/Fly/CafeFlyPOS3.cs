@@ -8,8 +8,8 @@ using System.Windows.Media;
 using System.Threading.Tasks;
 using System.Net;
 using Privemex.Framework;
-using Menus;
-using Customers;
+using static Fly.Menus;
+using static Fly.Customers;
 using Newtonsoft.Json;
 using RestSharp;
 

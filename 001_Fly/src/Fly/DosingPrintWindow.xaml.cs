@@ -10,7 +10,7 @@ using System.Collections.ObjectModel;
 using System.Runtime.Serialization.Json;
 using System.Windows.Threading;
 using Privemex.Framework;
-using SalesMonitor;
+using static Fly.SalesMonitor;
 
 namespace Fly
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using Fly.Customers;
+using static Fly.Customers;
 using Privemex.Framework;
 
 namespace Fly

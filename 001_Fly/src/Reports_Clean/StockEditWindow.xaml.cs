@@ -1,5 +1,4 @@
 using Privemex.Framework;
-using Privemex.Framework.WPF;
 using Newtonsoft.Json;
 using System.Data;
 using System.Linq;

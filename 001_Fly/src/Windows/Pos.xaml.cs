@@ -1,5 +1,4 @@
-using Cashier;
-using Customers;
+using static Fly.Customers;
 using Privemex.Framework;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -17,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Vouchers;
 
 #pragma warning disable 1591
 

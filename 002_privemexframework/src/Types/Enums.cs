@@ -111,8 +111,7 @@ namespace Privemex.Framework
         date = yyyy_mm_dd, dateshort = yyyy_mm_dd, Day = yyyy_mm_dd, dayMonthYearSlashes = yyyy_mm_dd,
         dayMonthYearSlashesB = yyyy_mm_dd, eDateMinus = yyyy_mm_dd, LongDate = yyyy_mm_dd,
         Time = HH_MM, TimeOnly = HH_MM, TimeFormat = HH_MM, time = HH_MM,
-        TimeAndSec = HH_MM_SS,
-        DateTime = yyyy_mm_dd_HH_MM_SS, Full = yyyy_mm_dd_HH_MM_SS, DateTimeSql = yyyy_mm_dd_HH_MM_SS,
+        DateTime = yyyy_mm_dd_HH_MM_SS, TimeAndSec = yyyy_mm_dd_HH_MM_SS, Full = yyyy_mm_dd_HH_MM_SS, DateTimeSql = yyyy_mm_dd_HH_MM_SS,
         IsoDateTime = yyyy_mm_dd_HH_MM_SS, SortableDateTimeFormat = yyyy_mm_dd_HH_MM_SS, YMDTH = yyyy_mm_dd_HH_MM_SS,
         yyyyMMddHHmmss = yyyy_mm_dd_HH_MM_SS, mysqlDefault = yyyy_mm_dd_HH_MM_SS, DateTimeWord = yyyy_mm_dd_HH_MM_SS,
         datetimeMonthNamed = yyyy_mm_dd_HH_MM_SS, ddJanyyyyhhmmsstt = yyyy_mm_dd_HH_MM_SS, eMulti = yyyy_mm_dd_HH_MM_SS,
@@ -152,7 +151,8 @@ namespace Privemex.Framework
 
     public enum WindowStartupSizeEnum { Normal, FillWidth, FillHeight, FillWidthAndHeight }
 
-    public enum MenuTypes { MdiChildWindow, Browser, Code, SubMenu, Separator, ExitApplication }
+    /// <summary>The TYPE of a MENUITEMS/SUBMENUITEMS row of the .loader; Code rows (6) hold a method body that IdeaMdiParentMenuCommands compiles.</summary>
+    public enum MenuTypes { Separator = 0, MdiChildWindow = 1, Browser = 2, SubMenu = 3, ExitApplication = 4, Code = 6, TableMenu = SubMenu }
 
     public enum LanguagesEnum { English, Arabic }
 

@@ -149,5 +149,51 @@ namespace Privemex.Framework
             => textBlock.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
 
         public static string Translate(this string key) => TranslateExtension.Translate(key);
+
+        public static string FormatString(this string format, params object[] args) => string.Format(format, args);
+
+        /// <summary>The value with its floating-point noise dropped when it is a whole number (so 2.0000000001 prints as 2).</summary>
+        public static double ToIntegralDoubleIfNoFraction(this double value)
+        {
+            double whole = Math.Round(value);
+            return Math.Abs(value - whole) < 1e-9 ? whole : value;
+        }
+
+        /// <summary>Rounds to a multiple of toFraction (0.25 by default), up unless isIncrease is false.</summary>
+        public static double Fix(this double amount, double toFraction = 0.25, bool isIncrease = true) => Engines.Fix(amount, toFraction, isIncrease);
+
+        public static string GetSha256Hash(this string rawData) => Engines.GetSha256Hash(rawData);
+
+        public static string HashString(this string password) => Engines.HashString(password);
+
+        public static bool HashVerify(this string password, string hashedPassword) => Engines.HashVerify(password, hashedPassword);
+
+        /// <summary>Seconds since 1970-01-01 UTC.</summary>
+        public static long ToUnixTimeStamp(this DateTime time) => new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeSeconds();
+
+        public static Color ToMediaColor(this System.Drawing.Color color) => Color.FromArgb(color.A, color.R, color.G, color.B);
+
+        public static string ToIdeaBuf(this System.Data.DataTable table) => IdeaBuf.ToIdeaBuf(table);
+
+        /// <summary>A copy of the table with only the given columns, in the given order.</summary>
+        public static System.Data.DataTable DataTableSelectColumns(this System.Data.DataTable table, params int[] columns)
+        {
+            var result = new System.Data.DataTable(table.TableName);
+            foreach (int c in columns) result.Columns.Add(table.Columns[c].ColumnName, table.Columns[c].DataType);
+            foreach (System.Data.DataRow row in table.Rows)
+                if (row.RowState != System.Data.DataRowState.Deleted) result.Rows.Add(columns.Select(c => row[c]).ToArray());
+            return result;
+        }
+
+        /// <summary>Every outer item with its matching inner item, or default(TInner) when it has none.</summary>
+        public static IEnumerable<TResult> LeftOuterJoin<TOuter, TInner, TKey, TResult>(this IEnumerable<TOuter> outer, IEnumerable<TInner> inner,
+            Func<TOuter, TKey> outerKey, Func<TInner, TKey> innerKey, Func<TOuter, TInner, TResult> result)
+            => outer.GroupJoin(inner, outerKey, innerKey, (o, matches) => new { o, matches })
+                    .SelectMany(x => x.matches.DefaultIfEmpty(), (x, i) => result(x.o, i));
+
+        /// <summary>Validates the control as Engines.IsVaildated does, showing captionControl when it fails.</summary>
+        public static bool IsVaildated(this System.Windows.FrameworkElement control, controlsValidationEnum validation,
+            System.Windows.FrameworkElement captionControl, System.Windows.FrameworkElement onFalseFocusGoesTo = null)
+            => Engines.IsVaildated(control, validation, captionControl, onFalseFocusGoesTo);
     }
 }

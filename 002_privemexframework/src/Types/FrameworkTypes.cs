@@ -19,8 +19,8 @@ namespace Privemex.Framework
     /// <summary>A window that adds or edits one record of an IdeaBrowser.</summary>
     public interface IBrowserDataWindow
     {
-        IdeaBrowser _BrowserRef { get; set; }
-        int _Id { get; set; }
+        IdeaBrowser _BrowserRef { set; }
+        int _Id { set; }
         bool _Load();
     }
 
@@ -89,4 +89,19 @@ namespace Privemex.Framework
 {
     /// <summary>Time-outs that IdeaMessage.MessageBox takes by name: an error stays until the user closes it.</summary>
     public enum MessageTypes { ErrorOK = 0 }
+}
+
+namespace Privemex.Framework
+{
+    /// <summary>A message the user closes with OK: it does not close by itself.</summary>
+    public enum MessageFlagEnum { Okay = 0 }
+
+    /// <summary>Seconds a passing notice stays on screen.</summary>
+    public enum MessageBoxWindowTimeOut { shortTimeOut = 3 }
+
+    /// <summary>The icons a message can show, by the names the programs give them.</summary>
+    public static class Icons
+    {
+        public static readonly IdeaMessage.DialogIcons iStar = IdeaMessage.DialogIcons.info;
+    }
 }

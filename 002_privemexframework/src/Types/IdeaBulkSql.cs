@@ -26,7 +26,7 @@ namespace Privemex.Framework
 
         static int lastRequestId;
         static readonly ConcurrentDictionary<int, IdeaBulkSql> pending = new ConcurrentDictionary<int, IdeaBulkSql>();
-        static IdeaTcpClient listeningTo;
+        static readonly HashSet<IdeaTcpClient> listeningTo = new HashSet<IdeaTcpClient>();
 
         internal class Statement
         {
@@ -167,6 +167,7 @@ namespace Privemex.Framework
                 ["Login"] = IdeaSettings.CloudUser?.Login ?? "", ["Token"] = IdeaSettings.Token ?? ""
             };
             serverFunctionAnswer = "";
+            answered.Reset();
             if (!Transmit("func:" + request.ToString(Formatting.None), Connection)) return "";
             answered.WaitOne(timeoutInMilliseconds);
             pending.TryRemove(requestId, out _);
@@ -206,11 +207,10 @@ namespace Privemex.Framework
 
         static void Listen(IdeaTcpClient via)
         {
-            lock (pending)
+            lock (listeningTo)
             {
-                if (listeningTo == via) return;
+                if (!listeningTo.Add(via)) return;
                 via.MessageReceived += (s1, e1) => Received(Encoding.UTF8.GetString(e1.Message));
-                listeningTo = via;
             }
         }
 

@@ -491,7 +491,7 @@ namespace Privemex.Framework
     /// <param name="dt">The DateTime object to be formated</param>
     /// <param name="DatabaseType">Type of database used</param>
     /// <returns>Data formated string ready to be included in a sql query</returns>
-    public static string FormatFullDate(DateTime? dt, DatabaseTypesEnum DatabaseType)
+    public static string FormatFullDate(DateTime? dt, DatabaseTypesEnum DatabaseType = DatabaseTypesEnum.SqlServer)
     {
       switch (DatabaseType)
       {
@@ -517,7 +517,7 @@ namespace Privemex.Framework
     /// <param name="dt">The DateTime object to be formated</param>
     /// <param name="DatabaseType">Type of database used</param>
     /// <returns>Data formated string ready to be included in a sql query</returns>
-    public static string FormatSimpleDate(DateTime? dt, DatabaseTypesEnum DatabaseType)
+    public static string FormatSimpleDate(DateTime? dt, DatabaseTypesEnum DatabaseType = DatabaseTypesEnum.SqlServer)
     {
       switch (DatabaseType)
       {
@@ -529,6 +529,13 @@ namespace Privemex.Framework
       }
       return null;
     }
+
+    /// <summary>
+    /// Formats a text as a unicode string literal for a sql query, doubling its quotes
+    /// </summary>
+    /// <param name="text">The text to be quoted</param>
+    /// <returns>N'text', ready to be included in a sql query</returns>
+    public static string FormatString(string text) { return "N'" + (text ?? "").Replace("'", "''") + "'"; }
 
     /// <summary>
     /// Formats a Decimal value for properly formatted output for the current datatabase for 
@@ -565,7 +572,7 @@ namespace Privemex.Framework
     /// <param name="DateTimeColumnName">Name of the column to be formatted</param>
     /// <param name="DateTimeFormat">Predefined datetime format</param>
     /// <returns>the string version of the column, ready to be included in a sql query</returns>
-    public static string FormatSelectDateTime(string DateTimeColumnName, DateTimeFormatEnum DateTimeFormat) { return FormatSelectDateTime(DateTimeColumnName, DateTimeFormat, DatabaseTypesEnum.SqlServer); }
+    public static string FormatSelectDateTime(string DateTimeColumnName, DateTimeFormatEnum DateTimeFormat = DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) { return FormatSelectDateTime(DateTimeColumnName, DateTimeFormat, DatabaseTypesEnum.SqlServer); }
 
     /// <summary>
     /// Formats a DateTime String value (in varchar) for properly formatted output in sql query results

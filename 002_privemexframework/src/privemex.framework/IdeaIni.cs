@@ -40,7 +40,7 @@ namespace Privemex.Framework
 
     #region ------------- Windows only Methods -------------
 
-    public string ReadSetting(string section, string key, string defaultValue)
+    public string ReadSetting(string section, string key, string defaultValue = "")
     { return this.ReadSetting(section, key, defaultValue, true); }
 
     public string ReadSetting(string section, string key, string defaultValue, bool NotFoundCreateDefault)

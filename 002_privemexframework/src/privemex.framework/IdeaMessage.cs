@@ -96,7 +96,11 @@ namespace Privemex.Framework
             /// <summary>
             /// Messaggio per Eccezioni
             /// </summary>
-            error
+            error,
+            // other names the programs use for the same icons
+            ERROR = error, Error = error, Critical = error, Stop = error, DANGER = error,
+            Warning = attention, _Warrning = attention,
+            Information = info, OkRightAlign = info, y1ButtonNoIcon_10 = info
         }
         /// <summary>
         /// Evento Aggiuntivo del message Box per messaggi di tipo Questione che necessitano di conferma
@@ -306,7 +310,7 @@ namespace Privemex.Framework
         /// <param name="textBoxRule">Regola della produzione del Testo</param>
         /// <param name="MaxLength">Massima lunghezza del Testo</param>
         /// <returns>Testo interno</returns>
-        public string InputBox(string message, string defaultValue, RulesEnum textBoxRule = RulesEnum.noRule, int MaxLength = 100)
+        public string InputBox(string message, string defaultValue = "", RulesEnum textBoxRule = RulesEnum.noRule, int MaxLength = 100)
         {
             ib = new InputBoxForm();
             ib.textBox1.Text = message;
@@ -344,6 +348,32 @@ namespace Privemex.Framework
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
                 mb.textBox1.Text = message;
+                try
+                {
+                    if (Application.Current.MainWindow.GetType() != typeof(MessageBoxForm))
+                    {
+                        mb.Owner = System.Windows.Application.Current.MainWindow;
+                    }
+                }
+                catch { }
+                mb.ShowDialog();
+            }));
+        }
+
+        /// <summary>
+        /// Ritorna un messaggio verso l'utente con la sua icona
+        /// </summary>
+        /// <param name="message">Corpo del Messaggio</param>
+        /// <param name="icon">Icona del messaggio</param>
+        /// <param name="closureTimeout">Timeout Chiusura Automatica</param>
+        public void MessageBox(string message, DialogIcons icon, int closureTimeout = 10)
+        {
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => {
+                mb = new MessageBoxForm();
+                mb.timeOut = closureTimeout;
+                mb.textBox1.Text = message;
+                mb.IconImage.Source = Engines.GetImageSourceFromResource(icon.ToString() + ".png");
+                mb.IconImage.Visibility = Visibility.Visible;
                 try
                 {
                     if (Application.Current.MainWindow.GetType() != typeof(MessageBoxForm))

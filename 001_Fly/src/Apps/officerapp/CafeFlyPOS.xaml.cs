@@ -14,8 +14,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using RestSharp;
 using Xceed.Wpf.Toolkit;
-using static Fly.AuthorityClass;
-using Vat = Fly.VatClass;
 
 namespace Fly
 {

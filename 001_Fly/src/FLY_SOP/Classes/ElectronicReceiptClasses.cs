@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 namespace Fly
 {
-    internal class ElectronicReceiptClasses
+    public class ElectronicReceiptClasses
     {
-        internal class Header
+        public class Header
         {
             public string dateTimeIssued { get; set; }
             public string receiptNumber { get; set; }

@@ -1,14 +1,6 @@
 using Privemex;
-using Privemex.DataAcquisition.UI;
 using Privemex.Framework;
-using Privemex.Navigation.UI;
-using Privemex.Security;
-using Privemex.Shared;
-using Privemex.Shared.Logging;
-using Privemex.Shared.Serialization;
-using Privemex.Shared.Settings;
 
-using Privemex.Xcelerator.PosIntegration;
 
 using QRCoder;
 using System.Drawing;
@@ -19,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using EPS;
 using ColorConverter = System.Windows.Media.ColorConverter;
 
 

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Privemex.Framework;
-using Privemex.Framework.BulkSqlResult;
+using static Privemex.Framework.BulkSqlResult;
 using Newtonsoft.Json;
 using static Privemex.Framework.TranslateExtension;
 

@@ -1,7 +1,5 @@
-using EasySaleNetRestServices;
 using Fly;
 using Privemex.Framework;
-using Privemex.Framework.Server;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -20,7 +18,6 @@ using System.Windows.Threading;
 using System.Xml;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.Primitives;
-using static Fly.Subscriber;
 using Timer = System.Threading.Timer;
 using System.Deployment.Application;
 

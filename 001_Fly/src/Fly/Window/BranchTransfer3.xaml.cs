@@ -1,13 +1,11 @@
 using System;
 using System.Data;
-using Fly.ViewModels;
 using Privemex.Framework;
 using Newtonsoft.Json;
 using System.Windows;
 using System.Globalization;
 using System.Windows.Threading;
 using System.Collections.Generic;
-using static Fly.CloudServices;
 using System.Windows.Controls;
 
 namespace Fly

@@ -7,7 +7,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Threading;
 using static Fly.Functions;
-using static Fly.Functions.Storage;
 using Forms = System.Windows.Forms;
 
 

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using Privemex.Framework;
-using Privemex.Framework.ux;
-using Privemex.Framework.Controls;
 using RestSharp;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;

@@ -568,5 +568,15 @@ namespace Fly
                 }
             }
         }
+
+        private class itemsForOffer
+        {
+            public int itemsID;
+            public int supplierID;
+            public int categoryID;
+            public int departmentID;
+            public int row;
+            public double salesPrice;
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using ETA_Lib_Standard;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Net;

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using static Fly.Purchases;
 using static Privemex.Framework.Extensions;
 using System.Data;
-using static Fly.POSSettings;
 using System.Text.RegularExpressions;
 using LiveCharts;
 using LiveCharts.Wpf;

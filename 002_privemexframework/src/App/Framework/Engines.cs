@@ -580,6 +580,10 @@ public static class Engines
             catch (IOException) { }
         }
     }
+    public static bool IsVaildated(FrameworkElement ControlToValidate)
+    {
+        return Engines.IsVaildated(ControlToValidate, controlsValidationEnum.sString, ControlToValidate, null);
+    }
     public static bool IsVaildated(FrameworkElement ControlToValidate, controlsValidationEnum ValidationDataType, FrameworkElement CaptionControl)
     {
         return Engines.IsVaildated(ControlToValidate, ValidationDataType, CaptionControl, null);

@@ -1190,7 +1190,7 @@ namespace Privemex.Framework
             }
         }
 
-        public void _InitializeEdit(DataTable itemSource, bool Autosize = false, bool AutoAlig = false, int maxWidth = 200, bool AddEmptyRowAtEndOfGrid = true)
+        public void _InitializeEdit(DataTable itemSource = null, bool Autosize = false, bool AutoAlig = false, int maxWidth = 200, bool AddEmptyRowAtEndOfGrid = true)
         {
 
             if (Isinit)

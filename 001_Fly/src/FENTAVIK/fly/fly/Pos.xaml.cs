@@ -2,8 +2,6 @@ using System;
 
 // Framework
 // Models
-using Fly.Models;
-using Fly.Reports;
 using Privemex.Framework;
 using Microsoft.CSharp;
 using Microsoft.Win32;
@@ -14,7 +12,6 @@ using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 using System.Windows.Media; // Color type
 using System.Windows.Media.Animation;
-using Attribute = Privemex.Framework.Attribute;
 
 namespace Fly;
 

@@ -10,10 +10,8 @@ using Fly;
 using System.ComponentModel;
 using System.Globalization;
 using Xceed.Wpf.Toolkit;
-using Fly.Codes.Classes;
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using Fly.Codes.Windows;
 
 
 namespace Fly

@@ -1,4 +1,3 @@
-using encrypt;
 using Privemex.Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
