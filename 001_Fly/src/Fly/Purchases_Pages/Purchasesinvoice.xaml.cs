@@ -1665,7 +1665,7 @@ namespace Fly
         }
         bool SelectType()
         {
-            if (Settings.BusinessType != BusinessType._none)
+            if (Settings.BusinessType != BusinessTypes._none)
             {
                 _PurchasesType = PurchasesType._ByCost;
                 Gridinit(true);

@@ -95,8 +95,9 @@ namespace Fly
 
         StoreFly = 1,
 
-        CafeFly = 2
-
+        CafeFly = 2,
+        // other names the program uses
+        Standard = Pharmafly, StoreNode = StoreFly, _none = -1
     }
 
     public enum CashOperations
@@ -181,8 +182,9 @@ namespace Fly
 
         CreditInsurance = 9,
 
-        DineIn = 11
-
+        DineIn = 11,
+        // other names the program uses
+        Home = HomeDelivery, Debit = Credit, SeparateCashier = UncollectedSales
     }
 
     public enum ItemOperations
@@ -292,8 +294,10 @@ namespace Fly
 
         transferFromLegacyFly = 250,
 
-        productsResetQuantity = 251
-
+        productsResetQuantity = 251,
+        // other names the program uses
+        Sales = sales, PosOut = sales, CustomerReturn = salesReturn, Returns = salesReturn, PosReturn = salesReturn,
+        RecipeSales = salesOfIngredients, PosContentOut = salesOfIngredients, RecipeCustomerReturn = salesReturnOfIngredients, PosContentReturn = salesReturnOfIngredients
     }
 
     public enum Operations
@@ -324,8 +328,9 @@ namespace Fly
 
         percentageOfPrice = 2,
 
-        fixedValue = 3
-
+        fixedValue = 3,
+        // other names the program uses
+        percentageFromBasePrice = percentageOfPrice, valueFromBasePrice = fixedValue
     }
 
     public enum SalesTicketsPrintingItemsBehaviorEnum
@@ -338,8 +343,9 @@ namespace Fly
         AsEntered = 1,
 
         [System.ComponentModel.Description("As entered Alphabetically ordered (Order By Items.Name)")]
-        AsEnteredAlphabetOrdered = 2
-
+        AsEnteredAlphabetOrdered = 2,
+        // other names the program uses
+        AlphabetOrdered = AsEnteredAlphabetOrdered, DetailsContained = BySumAlphabetOrdered
     }
 
     public enum SalesTypeEnum
@@ -347,8 +353,9 @@ namespace Fly
 
         Sales = 0,
 
-        Return = 1
-
+        Return = 1,
+        // other names the program uses
+        Sale = Sales, Normal = Sales, NormalSales = Sales, normalSales = Sales
     }
 
     public static class Vat
