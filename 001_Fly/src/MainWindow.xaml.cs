@@ -482,7 +482,7 @@ namespace Fly
                                         IdeaBulkSql bulk = new IdeaBulkSql(false, true);
                                         if (bulk.OpenConnection())
                                         {
-                                            CacheHandler.RefreshCache(bulk, cacheIdents.ToArray(), compareVersion: false);
+                                            CacheHandler.RefreshCache(bulk, cacheIdents.ToArray(), RebuildCache: false);
                                             bulk.Results += (s1, e1) => { };
                                             bulk.Execute("", "", false, true, false, null, "", 0, true);
                                         }
@@ -1227,7 +1227,7 @@ namespace Fly
         {
             if (this.UiSettings.IsOpen)
             {
-                if (msg.Confirm(TranslateExtension.Translate("changeThemeConfirm") + "\n" + TranslateExtension.Translate("changeThemeInfo"), acceptByCurrentUserOnly: false) == true)
+                if (msg.Confirm(TranslateExtension.Translate("changeThemeConfirm") + "\n" + TranslateExtension.Translate("changeThemeInfo"), focusOnYes: false) == true)
                 {
                     ThemeClass theme = IdeaSettings.Themes.FindAll(themex => themex.Name == ThemeCombo.SelectedValue.ToString())[0];
                     new IdeaIni(IdeaSettings.IniPath).WriteSetting("Settings", "DefaultTheme", theme.Id);

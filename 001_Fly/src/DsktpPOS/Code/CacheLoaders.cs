@@ -26,7 +26,7 @@ namespace Fly
                 string identifier = default;
                 while (true)
                 {
-                        if (!que.TryDequeue(ref identifier, -1)) continue;
+                        if (!que.TryDequeue(out identifier, -1)) continue;
                         action(identifier);
                 }
         }

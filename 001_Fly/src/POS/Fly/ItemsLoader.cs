@@ -695,7 +695,7 @@ namespace Fly
             {
                 bool cacheWasAValid;
                 itemsLoaded = IdeaBuf.GetDataTableFromCache("itemsLoader", out cacheWasAValid);
-                work = IdeaBuf.GetDataTableFromCache("workLoader", out cacheWasAValid, orderBy: "ExpiryDate ASC");
+                work = IdeaBuf.GetDataTableFromCache("workLoader", out cacheWasAValid, OrderByClause: "ExpiryDate ASC");
                 internationalBarcode = IdeaBuf.GetDataTableFromCache("internationalBarcodeLoader", out cacheWasAValid);
                 suppliers = IdeaBuf.GetDataTableFromCache("suppliersLoader", out cacheWasAValid);
                 telephones = IdeaBuf.GetDataTableFromCache("telephonesLoader", out cacheWasAValid);
