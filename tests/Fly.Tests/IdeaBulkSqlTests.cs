@@ -20,7 +20,7 @@ namespace Fly.Tests
             sql.Then("Update Shifts Set Cash=0 Where ID=<LastInsertedID>");
             sql.Commit();
 
-            JObject request = JObject.Parse(sql.BuildRequest("Select 1 Where 0=1", "itemsLoader", "branch2", 20,
+            JObject request = JObject.Parse(sql.BuildRequest("Select 1 Where 0=1", "itemsLoader", true, "branch2", 20,
                 new DateTime(2026, 12, 10, 9, 30, 0), "shop1", "token1"));
 
             Assert.Equal("BrowserDelete", (string)request["Identifier"]);
@@ -29,6 +29,7 @@ namespace Fly.Tests
             Assert.Equal("branch2", (string)request["SubAccount"]);
             Assert.Equal("Select 1 Where 0=1", (string)request["AbortIfExists"]);
             Assert.Equal("itemsLoader", (string)request["RefreshCaches"]);
+            Assert.True((bool)request["RebuildCaches"]);
             Assert.Equal("2026-12-10 09:30:00", (string)request["LocalTime"]);
             var kinds = request["Statements"].Select(x => (string)x["Kind"]).ToArray();
             Assert.Equal(new[] { "Get", "WhenOneOrMoreSuccessThen", "WhenAllFailedThen", "Exec", "Then", "Commit" }, kinds);

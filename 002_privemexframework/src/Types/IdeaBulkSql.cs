@@ -46,7 +46,9 @@ namespace Privemex.Framework
         readonly IdeaTcpClient connection;
         readonly ManualResetEvent answered = new ManualResetEvent(false);
         int requestId;
+        bool waiting;
         BulkSqlResult lastResult;
+        static readonly object serialized = new object();
         string serverFunctionAnswer;
 
         public event ResultsEventHandler Results;
@@ -133,14 +135,17 @@ namespace Privemex.Framework
         void Add(string kind, string sql) => statements.Add(new Statement { Kind = kind, Sql = sql });
 
         /// <summary>
-        /// Sends the batch; the answer comes through Results. Nothing is run when abortIfExists finds records
-        /// (Result.Abort). The caches named in refreshCaches are reloaded from the server after a successful batch.
+        /// Sends the batch and waits for the answer, which comes through Results on this thread before Execute returns
+        /// (with async, Execute returns at once and Results comes later on the connection's thread). Nothing is run when
+        /// abortIfExists finds records (Result.Abort). The caches named in refreshCaches are renewed from the server after
+        /// a successful batch, or built again from their tables with rebuildCaches. With serialize, batches of this
+        /// program run one after the other.
         /// </summary>
-        /// <param name="wait">Wait here for the answer instead of returning at once.</param>
-        public bool Execute(string abortIfExists = "", string refreshCaches = "", bool wait = false, bool silent = false, bool async = false,
+        public bool Execute(string abortIfExists = "", string refreshCaches = "", bool rebuildCaches = false, bool silent = false, bool async = false,
                             IdeaTcpClient via = null, string subAccountCloudLogin = "", int timeoutInSeconds = 0, bool serialize = false)
         {
-            return Send(abortIfExists, refreshCaches, subAccountCloudLogin, timeoutInSeconds, wait && !async, silent, via);
+            if (!serialize) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, !async, silent, via);
+            lock (serialized) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, true, silent, via);
         }
 
         /// <summary>Sends the batch and waits for the answer; affected is the number of rows the Execs changed.</summary>
@@ -148,14 +153,14 @@ namespace Privemex.Framework
                             int timeoutInSeconds = 0, bool async = false, bool serialize = false, string SubAccountCloudLogin = "",
                             string serverCacheName = "", bool flush = false, bool getSchemaFirst = false, IdeaTcpClient via = null, bool sync = true)
         {
-            bool ok = Send(abortIfExists, refreshCaches, SubAccountCloudLogin ?? "", timeoutInSeconds, true, silent, via);
+            bool ok = Execute(abortIfExists, refreshCaches, false, silent, false, via, SubAccountCloudLogin ?? "", timeoutInSeconds, serialize);
             affected = lastResult == null ? 0 : lastResult.Execs.Sum(x => x.RowsAffected);
             results = lastResult == null ? LastErrorMessage : lastResult.LastErrorMessage;
             return ok;
         }
 
         /// <summary>Sends the batch with a time-out in seconds.</summary>
-        public bool Execute(int timeoutInSeconds) => Send("", "", "", timeoutInSeconds, false, false, null);
+        public bool Execute(int timeoutInSeconds) => Execute("", "", false, false, false, null, "", timeoutInSeconds);
 
         /// <summary>Runs a function of the Barracuda server and returns its answer, "" when there is none.</summary>
         public string ExecuteServerFunction(string functionName, bool showErrors = false, List<string> args = null, int timeoutInMilliseconds = 60000)
@@ -168,6 +173,7 @@ namespace Privemex.Framework
             };
             serverFunctionAnswer = "";
             answered.Reset();
+            waiting = true;
             if (!Transmit("func:" + request.ToString(Formatting.None), Connection)) return "";
             answered.WaitOne(timeoutInMilliseconds);
             pending.TryRemove(requestId, out _);
@@ -175,12 +181,14 @@ namespace Privemex.Framework
             return serverFunctionAnswer;
         }
 
-        bool Send(string abortIfExists, string refreshCaches, string subAccount, int timeoutInSeconds, bool wait, bool silent, IdeaTcpClient via)
+        bool Send(string abortIfExists, string refreshCaches, bool rebuildCaches, string subAccount, int timeoutInSeconds, bool wait, bool silent, IdeaTcpClient via)
         {
             requestId = Interlocked.Increment(ref lastRequestId);
-            string request = BuildRequest(abortIfExists, refreshCaches, subAccount, timeoutInSeconds, IdeaSettings.LogicalTime,
+            string request = BuildRequest(abortIfExists, refreshCaches, rebuildCaches, subAccount, timeoutInSeconds, IdeaSettings.LogicalTime,
                                           IdeaSettings.CloudUser?.Login ?? "", IdeaSettings.Token ?? "");
             answered.Reset();
+            lastResult = null;
+            waiting = wait;
             if (!hidePb) ShowBusy(true);
             if (!Transmit("bulk:" + request, via ?? Connection))
             {
@@ -188,12 +196,14 @@ namespace Privemex.Framework
                 return false;
             }
             if (!wait) return true;
-            if (!answered.WaitOne(timeoutInSeconds > 0 ? timeoutInSeconds * 1000 : 60000))
+            if (answered.WaitOne(timeoutInSeconds > 0 ? timeoutInSeconds * 1000 : 60000))
+                OnAnswer(lastResult, silent);
+            else
             {
                 pending.TryRemove(requestId, out _);
                 OnAnswer(new BulkSqlResult { IsSuccessful = false, LastErrorMessage = "timeOut", LocalTime = IdeaSettings.LogicalTime }, silent);
             }
-            return lastResult != null && lastResult.IsSuccessful;
+            return lastResult.IsSuccessful;
         }
 
         bool Transmit(string message, IdeaTcpClient via)
@@ -222,12 +232,10 @@ namespace Privemex.Framework
             if (kind != "bulk:" && kind != "func:") return;
             JObject answer = JObject.Parse(message.Substring(5));
             if (!pending.TryRemove((int)answer["Id"], out IdeaBulkSql bulk)) return;
-            if (kind == "func:")
-            {
-                bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
-                bulk.answered.Set();
-            }
-            else bulk.OnAnswer(ReadAnswer(answer), false);
+            if (kind == "func:") bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
+            else bulk.lastResult = ReadAnswer(answer);
+            if (bulk.waiting) bulk.answered.Set();
+            else bulk.OnAnswer(bulk.lastResult, false);
         }
 
         internal void OnAnswer(BulkSqlResult result, bool silent)
@@ -235,14 +243,13 @@ namespace Privemex.Framework
             lastResult = result;
             LastErrorMessage = result.LastErrorMessage;
             if (result.IsSuccessful) SaveToCache(result);
-            answered.Set();
             if (!hidePb) ShowBusy(false);
             if (!result.IsSuccessful && showErrors && !silent) ShowError();
             Results?.Invoke(this, new ResultsEventArgs(result));
         }
 
         /// <summary>The batch as the server reads it.</summary>
-        internal string BuildRequest(string abortIfExists, string refreshCaches, string subAccount, int timeoutInSeconds, DateTime localTime,
+        internal string BuildRequest(string abortIfExists, string refreshCaches, bool rebuildCaches, string subAccount, int timeoutInSeconds, DateTime localTime,
                                      string login, string token)
         {
             var request = new JObject
@@ -255,6 +262,7 @@ namespace Privemex.Framework
                 ["Transaction"] = useTransaction,
                 ["AbortIfExists"] = abortIfExists ?? "",
                 ["RefreshCaches"] = refreshCaches ?? "",
+                ["RebuildCaches"] = rebuildCaches,
                 ["Timeout"] = timeoutInSeconds,
                 ["LocalTime"] = localTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 ["Statements"] = JArray.FromObject(statements)
