@@ -196,10 +196,10 @@ namespace Fly
 
                         // Update Cash In & Cards Ids
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)eOpTypes.OpTypeSalesCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)eOpTypes.OpTypeSalesCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         // Execute
                         Sql1.Execute("Select Id From PosTickets Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");
@@ -213,9 +213,9 @@ namespace Fly
                         Sql1.Exec($"Update posTickets Set PaidByCustomer={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), xPaid={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), PaymentAccountID={_paymentAccountID}, PaymentCardID={_paymentCardID}, PaymentByCardAmount={collectSign * _paymentByCardAmount}, CollectionEmployeeID={_collectionEmployeeID} Where GUID='{Tickets._GetCellValue(index, "GUID")}'", "");
                         Sql1.Exec("Update PosSeparateCashierCredit Set Collected=1 Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=0", "");
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)eOpTypes.OpTypeSeparCasherCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)eOpTypes.OpTypeSeparCasherCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
                     
 
                         Sql1.Execute("Select Id From PosSeparateCashierCredit Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");

@@ -1,46 +1,50 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Net;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Threading;
 using Privemex.Framework;
+using static Privemex.Framework.BulkSqlResult;
+using Newtonsoft.Json;
+using static Privemex.Framework.TranslateExtension;
 
 namespace Fly {
     public partial class Pos : iAcceptCustomer, IPosWindow {
         public bool SaveTicket() {
-            Pos.SaveTicketState state = new Pos.SaveTicketState();
-            state.owner = this;
-            if (Settings.MustSelectCustomersInSales && Pos._Customer == null) {
+            if (Settings.MustSelectCustomersInSales && this._Customer == null) {
                 msg.MessageBox(TranslateExtension.Translate("mustSelectCustomersInSales"), 10);
                 return false;
             }
-            if (Pos._Customer != null && (Pos._CustomerType == CustomerType.Credit || Pos._CustomerType == CustomerType.CreditInsurance)) {
-                int? customerBranchId = Pos._Customer.BranchId;
-                if (!(customerBranchId.HasValue && customerBranchId.Value == Settings.BranchCurrent.ID) && Pos._Customer.OnlyUseInOwnerBranch) {
+            if (this._Customer != null && (this._CustomerType == CustomerType.Credit || this._CustomerType == CustomerType.CreditInsurance)) {
+                int? customerBranchId = this._Customer.BranchId;
+                if (!(customerBranchId.HasValue && customerBranchId.Value == Settings.BranchCurrent.ID) && this._Customer.OnlyUseInOwnerBranch) {
                     msg.MessageBox(TranslateExtension.Translate("customerNotBelongToThisBranch"), 10);
                     return false;
                 }
             }
-            Pos._Total = Pos._SubTotal + ((object)this.VatTotalTextbox._Text).ToDouble() - Pos._DiscountOnTotal;
-            if (Pos._CallcenterTicketID != 0) {
+            this._Total = this._SubTotal + ((object)this.VatTotalTextbox._Text).ToDouble() - this._DiscountOnTotal;
+            if (this._CallcenterTicketID != 0) {
                 List<int> gridItemIds = new List<int>();
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
                         if (!gridItemIds.Contains(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt()))
                             gridItemIds.Add(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt());
-                        if (!Pos._OrderItems.Contains(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt())) {
+                        if (!this._OrderItems.Contains(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt())) {
                             msg.MessageBox(TranslateExtension.Translate("theItem") + "\n" + this.SalesGrid._GetCellValue(index, "ItemID") + " - " + this.SalesGrid._GetCellValue(index, "ItemName") + "\n" + TranslateExtension.Translate("wasNotFoundInTheSentOrder"), 10);
                             return false;
                         }
                     }
                 }
-                foreach (int itemId in Pos._OrderItems) {
+                foreach (int itemId in this._OrderItems) {
                     ItemClass item;
                     if (!gridItemIds.Contains(itemId) && ItemsLoader.TryGetItem(itemId.ToString(), false, out item, false, false, 0, false, false, false)) {
                         msg.MessageBox(string.Format("{0}\n{1} - {2}\n{3}", TranslateExtension.Translate("theItem"), itemId, item.Name, TranslateExtension.Translate("wasOrderedButNotFound")), 10);
                         return false;
                     }
                 }
-                if (Pos._CallcenterOrderTotal.ToString("0.00").ToDouble() != (Pos._Total + Pos._DeliveryCharge).ToString("0.00").ToDouble()) {
+                if (this._CallcenterOrderTotal.ToString("0.00").ToDouble() != (this._Total + this._DeliveryCharge).ToString("0.00").ToDouble()) {
                     msg.MessageBox(TranslateExtension.Translate("callcenterOrderTotalNotMatched") ?? "", 10);
                     return false;
                 }
@@ -49,8 +53,8 @@ namespace Fly {
                 msg.MessageBox("can not use offline mode with Separate Cashier", 10);
                 return false;
             }
-            if (Pos._CustomerType == CustomerType.Credit || Pos._CustomerType == CustomerType.CreditInsurance) {
-                if (Pos._CustomerID == 0) {
+            if (this._CustomerType == CustomerType.Credit || this._CustomerType == CustomerType.CreditInsurance) {
+                if (this._CustomerID == 0) {
                     msg.MessageBox("Error Saving Sales", 10);
                     this.ResetTicket();
                     return false;
@@ -60,158 +64,161 @@ namespace Fly {
             string QrData = "";
             string InvoiceCode = "";
             DateTime signingDate = IdeaSettings.LogicalTime;
-            if (Pos._CustomerType == CustomerType.Cash || Pos._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || Pos._CustomerType == CustomerType.HomeDelivery || Pos._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || Pos._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || Pos._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales)
-                if (Settings.CloudUserClaims.EReceiptEG && Pos._Type == Pos.TicketType.Sale)
+            if (this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales)
+                if (Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
                     this.geteReceiptJSON(out TaxAuthority, out QrData, out InvoiceCode, out signingDate);
-            state.voucherId = 0L;
+            long voucherId = 0L;
             string usedVouchers = "";
             bool correct = true;
-            if (this.rewardsCanPayAmount > 0.0 && this.consumedSales.Count > 0 && (Pos._CustomerType == CustomerType.Cash || Pos._CustomerType == CustomerType.HomeDelivery)) {
-                Pos.VoucherSaveState voucherState = new Pos.VoucherSaveState();
-                voucherState.ticketState = state;
-                voucherState.vBulk = new IdeaBulkSql(true, false, true, "", (IdeaTcpClient)null);
-                if (voucherState.vBulk.OpenConnection(false)) {
-                    voucherState.vBulk.Exec("Insert Into Vouchers (Guid, VoucherCode, CustomerId, VoucherType, Value, CreationTime, CreationCloudLogin, CreationUserLogin, RedeemBefore, Consumed, ConsumedInSaleGuid, ConsumptionTime, ConsumptionBranchId, DateModified) Values (NewID(), '" + Engines.GetRandomString(15) + "', " + (object)Pos._CustomerID + ", 0, " + (object)this.rewardsCanPayAmount + ", '<LocalTime>', '" + EscapeSqlText(IdeaSettings.CloudUser.Login) + "', '" + EscapeSqlText(Users.CurrentUser.Name) + "', " + "DATEADD(month, " + (object)Settings.RewardExpirationInMonthes + ", '<LocalTime>'), 1, '" + Pos._TicketGUID + "', '<LocalTime>', " + (object)Settings.BranchCurrent.ID + ", '<LocalTime>')", "", "");
-                    voucherState.vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + string.Join(",", (IEnumerable<int>)this.consumedSales.ToArray()) + ")");
-                    msg.PleasewaitShow(new Action<PleaseWaitWindow>(voucherState.RunVoucherSave), (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
+            if (this.rewardsCanPayAmount > 0.0 && this.consumedSales.Count > 0 && (this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.HomeDelivery)) {
+                IdeaBulkSql vBulk = new IdeaBulkSql(true, false, true, "", (IdeaTcpClient)null);
+                if (vBulk.OpenConnection(false)) {
+                    vBulk.Exec("Insert Into Vouchers (Guid, VoucherCode, CustomerId, VoucherType, Value, CreationTime, CreationCloudLogin, CreationUserLogin, RedeemBefore, Consumed, ConsumedInSaleGuid, ConsumptionTime, ConsumptionBranchId, DateModified) Values (NewID(), '" + Engines.GetRandomString(15) + "', " + (object)this._CustomerID + ", 0, " + (object)this.rewardsCanPayAmount + ", '<LocalTime>', '" + EscapeSqlText(IdeaSettings.CloudUser.Login) + "', '" + EscapeSqlText(Users.CurrentUser.Name) + "', " + "DATEADD(month, " + (object)Settings.RewardExpirationInMonthes + ", '<LocalTime>'), 1, '" + this._TicketGUID + "', '<LocalTime>', " + (object)Settings.BranchCurrent.ID + ", '<LocalTime>')", "", "");
+                    vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + string.Join(",", (IEnumerable<int>)this.consumedSales.ToArray()) + ")");
+                    msg.PleasewaitShow(pleasewait => {
+                        // the voucher made of the redeemed sales pays this ticket: its ID joins the used vouchers below
+                        vBulk.Results += (s1, e1) => {
+                            if (e1.Result.IsSuccessful)
+                                voucherId = e1.Result.Execs[0].LastInsertedID;
+                        };
+                        vBulk.Execute("", "", true);
+                    }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
                 }
             }
             if (this.consumedVouchers.Count > 0)
                 usedVouchers = string.Join(",", (IEnumerable<int>)this.consumedVouchers.ToArray());
-            if (state.voucherId != 0L)
-                usedVouchers += string.Format("{0}{1}", this.consumedVouchers.Count > 0 ? (object)"," : (object)"", (object)state.voucherId);
-            state.bulk = new IdeaBulkSql(true, false, true, "PosSave", (IdeaTcpClient)null);
-            if (state.bulk.OpenConnection(true)) {
-                Pos.TicketSaveState saveState = new Pos.TicketSaveState();
-                saveState.ticketState = state;
+            if (voucherId != 0L)
+                usedVouchers += string.Format("{0}{1}", this.consumedVouchers.Count > 0 ? (object)"," : (object)"", (object)voucherId);
+            IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave", (IdeaTcpClient)null);
+            if (bulk.OpenConnection(true)) {
                 int ticketCustomerType = this._InsuranceCustomer ? 9 : 2;
-                switch (Pos._CustomerType) {
+                switch (this._CustomerType) {
                     case CustomerType.Cash:
                     case CustomerType.CallcenterBranchCollect:
-                        if (Pos._CustomerCollectFromBranch.GetValueOrDefault() == true && Pos._CustomerCollectFromBranch.HasValue) {
-                            string pin = Pos.pinNumber == -1 ? "null" : Pos.pinNumber.ToString();
-                            string customerId = Pos._CustomerID != 0 ? Pos._CustomerID.ToString() : "''";
+                        if (this._CustomerCollectFromBranch.GetValueOrDefault() == true && this._CustomerCollectFromBranch.HasValue) {
+                            string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
+                            string customerId = this._CustomerID != 0 ? this._CustomerID.ToString() : "''";
                             string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
-                            string callcenterOrderId = Pos._CallcenterTicketID != 0 ? Pos._CallcenterTicketID.ToString() : "Null";
-                            string callcenterOfficerId = Pos._CallcenterOfficerID != 0 ? Pos._CallcenterOfficerID.ToString() : "Null";
-                            string channelId = Pos._ChannelID.HasValue ? Pos._ChannelID.ToString() : "Null";
-                            string deliveryChargeId = Pos._DeliveryChargeID.HasValue ? Pos._DeliveryChargeID.ToString() : "Null";
-                            string collectedFromBranch = Pos._CustomerCollectFromBranch.HasValue ? (Pos._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
+                            string callcenterOrderId = this._CallcenterTicketID != 0 ? this._CallcenterTicketID.ToString() : "Null";
+                            string callcenterOfficerId = this._CallcenterOfficerID != 0 ? this._CallcenterOfficerID.ToString() : "Null";
+                            string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
+                            string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
+                            string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
                             string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) Values("
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._SubTotal) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnTotal) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Total) + ", 0, 0, '"
-                                + Pos._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', 8, "
-                                + (Pos._Type == Pos.TicketType.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnItems) + ", " + pin + ", '"
-                                + EscapeSqlText(Pos._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
-                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)Pos._PaymentAccountID + ", "
-                                + (object)Pos._paymentCardID + ", " + (object)Pos._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", 0, 0, '"
+                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', 8, "
+                                + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", '"
+                                + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
+                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
+                                + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
                                 + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', "
                                 + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + deliveryChargeId + ", " + collectedFromBranch + ")";
-                            saveState.ticketState.bulk.Exec(day, "", "");
+                            bulk.Exec(day, "", "");
                         }
                         else {
-                            string pin = Pos.pinNumber == -1 ? "null" : Pos.pinNumber.ToString();
-                            string customerId = Pos._CustomerID != 0 ? Pos._CustomerID.ToString() : "''";
+                            string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
+                            string customerId = this._CustomerID != 0 ? this._CustomerID.ToString() : "''";
                             string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
-                            string channelId = Pos._ChannelID.HasValue ? Pos._ChannelID.ToString() : "Null";
+                            string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                             string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) Values("
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._SubTotal) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnTotal) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Total) + ", "
-                                + (object)(Settings.SeparateCashier ? 0.0 : (Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Total) + ", "
-                                + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Tendered) + ", '"
-                                + Pos._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? 5 : 1) + ", "
-                                + (Pos._Type == Pos.TicketType.Sale ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
-                                + (object)Users.CurrentUser.Id + ", " + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnItems) + ", "
-                                + pin + ", '" + EscapeSqlText(Pos._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
-                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)Pos._PaymentAccountID + ", "
-                                + (object)Pos._paymentCardID + ", " + (object)Pos._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
+                                + (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Tendered) + ", '"
+                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? 5 : 1) + ", "
+                                + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
+                                + (object)Users.CurrentUser.Id + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
+                                + pin + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
+                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
+                                + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
                                 + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', " + channelId + ")";
-                            saveState.ticketState.bulk.Exec(day, "", "");
+                            bulk.Exec(day, "", "");
                         }
                         break;
                     case CustomerType.Credit:
                     case CustomerType.CreditInsurance: {
-                        if (Pos._Customer.Calculations[0].HandleSalesAsCash.GetValueOrDefault()) {
+                        if (this._Customer.Calculations[0].HandleSalesAsCash.GetValueOrDefault()) {
                             ticketCustomerType = !Settings.SeparateCashier ? 1 : 5;
-                            if (Pos._DeliveryChargeID.HasValue)
+                            if (this._DeliveryChargeID.HasValue)
                                 ticketCustomerType = 3;
                         }
-                        if (Pos._DeliveryChargeID.HasValue && Pos._CallcenterTicketID > 0)
+                        if (this._DeliveryChargeID.HasValue && this._CallcenterTicketID > 0)
                             ticketCustomerType = 4;
-                        if ((!Pos._DeliveryChargeID.HasValue && Pos._CallcenterTicketID > 0) || Pos._CustomerCollectFromBranch == true)
+                        if ((!this._DeliveryChargeID.HasValue && this._CallcenterTicketID > 0) || this._CustomerCollectFromBranch == true)
                             ticketCustomerType = 8;
-                        string pin = Pos.pinNumber == -1 ? "null" : Pos.pinNumber.ToString();
+                        string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
                         string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
-                        string subCustomerId = Pos._SubCustomerID.HasValue ? Pos._SubCustomerID.ToString() : "NULL";
-                        string deliveryChargeId = Pos._DeliveryChargeID.HasValue ? Pos._DeliveryChargeID.ToString() : "Null";
-                        string delivered = !Pos._DeliveryChargeID.HasValue && !Pos._CustomerCollectFromBranch.HasValue ? "Null" : "0";
-                        string callcenterOrderId = Pos._CallcenterTicketID != 0 ? Pos._CallcenterTicketID.ToString() : "Null";
-                        string callcenterOfficerId = Pos._CallcenterOfficerID != 0 ? Pos._CallcenterOfficerID.ToString() : "Null";
-                        string channelId = Pos._ChannelID.HasValue ? Pos._ChannelID.ToString() : "Null";
-                        string collectedFromBranch = Pos._CustomerCollectFromBranch.HasValue ? (Pos._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
-                        saveState.ticketState.bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) values("
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._SubTotal) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnTotal) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * (Pos._Total + Pos._Fees)) + ", "
-                            + (object)(Settings.SeparateCashier ? 0.0 : Pos._PaidByCustomer - Pos._DeliveryCharge) + ", "
-                            + (object)(Settings.SeparateCashier ? 0.0 : Pos._PaidByCustomer - Pos._DeliveryCharge) + ", '"
-                            + Pos._TicketGUID + "'," + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._NewDepit) + ", '<LocalTime>', '"
-                            + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (Pos._Type == Pos.TicketType.Sale ? "1" : "2") + ", "
+                        string subCustomerId = this._SubCustomerID.HasValue ? this._SubCustomerID.ToString() : "NULL";
+                        string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
+                        string delivered = !this._DeliveryChargeID.HasValue && !this._CustomerCollectFromBranch.HasValue ? "Null" : "0";
+                        string callcenterOrderId = this._CallcenterTicketID != 0 ? this._CallcenterTicketID.ToString() : "Null";
+                        string callcenterOfficerId = this._CallcenterOfficerID != 0 ? this._CallcenterOfficerID.ToString() : "Null";
+                        string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
+                        string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
+                        bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) values("
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * (this._Total + this._Fees)) + ", "
+                            + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", "
+                            + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", '"
+                            + this._TicketGUID + "'," + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
+                            + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", "
                             + (ticketCustomerType == 1 ? "1" : "0") + ", " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnItems) + ", " + pin + ", "
-                            + (object)Pos._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(Pos._Memo) + "', "
-                            + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)Pos._PaymentAccountID + ", " + (object)Pos._paymentCardID + ", "
-                            + (object)Pos._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + (object)Settings.ShiftCashUpdateInAccountNo + "], "
-                            + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', " + subCustomerId + ", " + (object)Pos._DeliveryCharge + ", "
-                            + deliveryChargeId + ", " + delivered + ", " + (object)(Pos._PaidByCustomer - Pos._DeliveryCharge) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + (object)this._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
+                            + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)this._PaymentAccountID + ", " + (object)this._paymentCardID + ", "
+                            + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + (object)Settings.ShiftCashUpdateInAccountNo + "], "
+                            + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', " + subCustomerId + ", " + (object)this._DeliveryCharge + ", "
+                            + deliveryChargeId + ", " + delivered + ", " + (object)(this._PaidByCustomer - this._DeliveryCharge) + ", "
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + collectedFromBranch + ")", "", "");
-                        if (Settings.SeparateCashier && Pos._PaidByCustomer != 0.0) {
-                            if (!Pos._DeliveryChargeID.HasValue) {
-                                if (!Pos._CustomerCollectFromBranch.HasValue && ticketCustomerType != 5)
-                                    saveState.ticketState.bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" + string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", (object)Pos._PaidByCustomer, (object)Pos._CustomerID, (object)Pos._NewDepit, (object)Pos._TicketGUID));
+                        if (Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
+                            if (!this._DeliveryChargeID.HasValue) {
+                                if (!this._CustomerCollectFromBranch.HasValue && ticketCustomerType != 5)
+                                    bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" + string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", (object)this._PaidByCustomer, (object)this._CustomerID, (object)this._NewDepit, (object)this._TicketGUID));
                             }
                         }
                         break;
                     }
                     case CustomerType.HomeDelivery:
                     case CustomerType.CallcenterDelivery: {
-                        string pin = Pos.pinNumber == -1 ? "null" : Pos.pinNumber.ToString();
-                        string callcenterOrderId = Pos._CallcenterTicketID != 0 ? Pos._CallcenterTicketID.ToString() : "Null";
-                        string callcenterOfficerId = Pos._CallcenterOfficerID != 0 ? Pos._CallcenterOfficerID.ToString() : "Null";
+                        string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
+                        string callcenterOrderId = this._CallcenterTicketID != 0 ? this._CallcenterTicketID.ToString() : "Null";
+                        string callcenterOfficerId = this._CallcenterOfficerID != 0 ? this._CallcenterOfficerID.ToString() : "Null";
                         string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
-                        string channelId = Pos._ChannelID.HasValue ? Pos._ChannelID.ToString() : "Null";
-                        string deliveryChargeId = Pos._DeliveryChargeID.HasValue ? Pos._DeliveryChargeID.ToString() : "Null";
-                        saveState.ticketState.bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) values("
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._SubTotal) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnTotal) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Total) + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * -Pos._PaidByCustomer) + ", 0, '"
-                            + Pos._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Pos._CallcenterTicketID == 0 ? 3 : 4) + ", "
-                            + (Pos._Type == Pos.TicketType.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnItems) + ", " + pin + ", "
-                            + (object)Pos._CustomerID + ", '" + EscapeSqlText(Pos._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
-                            + (object)Pos._DeliveryBoyID + ", " + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
-                            + callcenterOrderId + ", " + callcenterOfficerId + ", " + (object)Pos._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
+                        string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
+                        string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
+                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) values("
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
+                            + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(this._CallcenterTicketID == 0 ? 3 : 4) + ", "
+                            + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + (object)this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
+                            + (object)this._DeliveryBoyID + ", " + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
+                            + callcenterOrderId + ", " + callcenterOfficerId + ", " + (object)this._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
                             + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', "
                             + channelId + ", " + deliveryChargeId + ", 0)", "", "");
                         break;
                     }
                     case CustomerType.SavedSales:
-                        saveState.ticketState.bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._SubTotal), (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnTotal), (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._Total), (object)(Settings.SeparateCashier ? 0.0 : (Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._PaidByCustomer), (object)Pos._TicketGUID, (object)EscapeSqlText(Pos._SaleName), (object)Settings.MachineName, (object)(int)Pos._CustomerType, Pos._Type == Pos.TicketType.Sale ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._DiscountOnItems), (object)(Pos.pinNumber == -1 ? "null" : Pos.pinNumber.ToString()), (object)Pos._CustomerID, (object)EscapeSqlText(Pos._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)TaxAuthority), "", "");
+                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sale ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)TaxAuthority), "", "");
                         break;
                 }
-                if (Pos._CallcenterTicketID != 0)
-                    saveState.ticketState.bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)Pos._Total + ", OrderStatus=3 Where ID=" + (object)Pos._CallcenterTicketID);
-                if ((Pos._CustomerType == CustomerType.Cash || Pos._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || Pos._CustomerType == CustomerType.HomeDelivery || Pos._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || Pos._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || Pos._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && Pos._Type == Pos.TicketType.Sale)
-                    saveState.ticketState.bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + QrData + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
-                saveState.itemsIdForWork = "";
+                if (this._CallcenterTicketID != 0)
+                    bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
+                if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
+                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + QrData + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
+                string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
                         double paid = ((object)this.SalesGrid._GetCellValue(index, "CostPrice")).ToDouble();
@@ -221,8 +228,8 @@ namespace Fly {
                             paid = 0.0;
                             foreach (RecipesClass recipesClass in recipes) {
                                 paid += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / ((object)recipesClass.Parts).ToDouble());
-                                saveState.ticketState.bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((Pos._Type == Pos.TicketType.Sale ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
-                                saveState.ticketState.bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + (object)recipesClass.RecipeItemID);
+                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
+                                bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + (object)recipesClass.RecipeItemID);
                             }
                             if (double.IsNaN(paid))
                                 paid = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
@@ -231,8 +238,8 @@ namespace Fly {
                         }
                         if (double.IsNaN(paid))
                             paid = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
-                        saveState.ticketState.bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)paid + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
-                        saveState.ticketState.bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !postOrderItemToItemworkInThePostOrderItens ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
+                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)paid + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
+                        bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !postOrderItemToItemworkInThePostOrderItens ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
                     }
                 }
                 for (int index1 = 0; index1 < this.SalesGrid._Rows; ++index1) {
@@ -241,7 +248,7 @@ namespace Fly {
                         List<RecipesClass> RecipesClassList;
                         if (Recipes.TryGetRecipe(((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt(), out RecipesClassList)) {
                             foreach (RecipesClass recipesClass in RecipesClassList) {
-                                saveState.itemsIdForWork = saveState.itemsIdForWork + string.Format("{0},", (object)recipesClass.RecipeItemID);
+                                itemsIdForWork = itemsIdForWork + string.Format("{0},", (object)recipesClass.RecipeItemID);
                                 if (recipesClass.IsExpirable) {
                                     DateTime expiryDate = new DateTime(2099, 12, 31);
                                     DataRow[] dataRowArray = ItemsLoader.work.Select(string.Format("Item_ID={0} and StoreID={1}", (object)recipesClass.RecipeItemID, (object)Settings.DefaultStore));
@@ -253,66 +260,224 @@ namespace Fly {
                                         if (table.Rows[0]["ExpiryDate"].ToString().Length > 0)
                                             expiryDate = DateTime.Parse(table.Rows[0]["ExpiryDate"].ToString());
                                     }
-                                    Functions.ItemWork(saveState.ticketState.bulk, Pos._Type == Pos.TicketType.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, Pos._Type == Pos.TicketType.Sale ? ItemOperations.PosContentOut : ItemOperations.PosContentReturn, recipesClass.Parts, expiryDate, NotProcess, Pos._CustomerID, Pos.pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sale ? ItemOperations.PosContentOut : ItemOperations.PosContentReturn, recipesClass.Parts, expiryDate, NotProcess, this._CustomerID, this.pinNumber, -1, "");
                                 }
                                 else
-                                    Functions.ItemWork(saveState.ticketState.bulk, Pos._Type == Pos.TicketType.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, Pos._Type == Pos.TicketType.Sale ? ItemOperations.PosContentOut : ItemOperations.PosContentReturn, recipesClass.Parts, NotProcess, Pos._CustomerID, Pos.pinNumber, -1);
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sale ? ItemOperations.PosContentOut : ItemOperations.PosContentReturn, recipesClass.Parts, NotProcess, this._CustomerID, this.pinNumber, -1);
                             }
                             NotProcess = false;
                         }
                         if (NotProcess)
-                            saveState.itemsIdForWork += string.Format("{0},", (object)((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt());
+                            itemsIdForWork += string.Format("{0},", (object)((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt());
                         if (bool.Parse(this.SalesGrid._GetCellValue(index1, "Expirable")))
-                            Functions.ItemWork(saveState.ticketState.bulk, Pos._Type == Pos.TicketType.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), Pos._Type == Pos.TicketType.Sale ? ItemOperations.PosOut : ItemOperations.PosReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), NotProcess, Pos._CustomerID, Pos.pinNumber, -1, "");
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sale ? ItemOperations.PosOut : ItemOperations.PosReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), NotProcess, this._CustomerID, this.pinNumber, -1, "");
                         else
-                            Functions.ItemWork(saveState.ticketState.bulk, Pos._Type == Pos.TicketType.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), Pos._Type == Pos.TicketType.Sale ? ItemOperations.PosOut : ItemOperations.PosReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), NotProcess, Pos._CustomerID, Pos.pinNumber, -1);
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sale ? ItemOperations.PosOut : ItemOperations.PosReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), NotProcess, this._CustomerID, this.pinNumber, -1);
                     }
                 }
-                switch (Pos._CustomerType) {
+                switch (this._CustomerType) {
                     case CustomerType.Cash:
                         if (!Settings.SeparateCashier) {
-                            bool? collectFromBranch = Pos._CustomerCollectFromBranch;
+                            bool? collectFromBranch = this._CustomerCollectFromBranch;
                             if (collectFromBranch.HasValue) {
-                                collectFromBranch = Pos._CustomerCollectFromBranch;
+                                collectFromBranch = this._CustomerCollectFromBranch;
                                 bool notCollected = false;
                                 if (!(collectFromBranch.GetValueOrDefault() == notCollected & collectFromBranch.HasValue))
                                     break;
                             }
-                            if (Pos._paymentInCashAmount != 0.0)
-                                Functions.UpdateCash(saveState.ticketState.bulk, Settings.ShiftCashUpdateInAccountNo, Pos._paymentInCashAmount, 1, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, (string)null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", Pos._DiscountOnTotal + Pos._DiscountOnItems, 202);
-                            if (Pos._paymentByCardAmount != 0.0)
-                                Functions.UpdateCards(saveState.ticketState.bulk, Pos._paymentCardID, Pos._paymentByCardAmount, 1, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                            if (this._paymentInCashAmount != 0.0)
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                            if (this._paymentByCardAmount != 0.0)
+                                Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                         }
                         break;
                     case CustomerType.Credit:
-                        if (!Settings.SeparateCashier && Pos._PaidByCustomer != 0.0) {
-                            int? deliveryChargeId = Pos._DeliveryChargeID;
+                        if (!Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
+                            int? deliveryChargeId = this._DeliveryChargeID;
                             if (!deliveryChargeId.HasValue) {
                                 int PaymentAccountBatchFor = 2;
                                 if (ticketCustomerType == 1 || ticketCustomerType == 8)
                                     PaymentAccountBatchFor = 1;
                                 if (ticketCustomerType == 3 || ticketCustomerType == 4)
                                     PaymentAccountBatchFor = 3;
-                                if (Pos._paymentInCashAmount != 0.0)
-                                    Functions.UpdateCash(saveState.ticketState.bulk, Settings.ShiftCashUpdateInAccountNo, Pos._paymentInCashAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, (string)null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", Pos._DiscountOnTotal + Pos._DiscountOnItems, 202);
-                                if (Pos._paymentByCardAmount != 0.0)
-                                    Functions.UpdateCards(saveState.ticketState.bulk, Pos._paymentCardID, Pos._paymentByCardAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                                if (this._paymentInCashAmount != 0.0)
+                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                if (this._paymentByCardAmount != 0.0)
+                                    Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                             }
                         }
                         break;
                     case CustomerType.SavedSales:
-                        if (Pos._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(saveState.ticketState.bulk, Settings.ShiftCashUpdateInAccountNo, (Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._PaidByCustomer, 7, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, (string)null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", Pos._DiscountOnTotal + Pos._DiscountOnItems, 202);
+                        if (this._PaidByCustomer != 0.0)
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer, 7, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                         break;
                     case CustomerType.HomeDelivery:
-                        if (Pos._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(saveState.ticketState.bulk, Settings.ShiftCashUpdateInAccountNo, (Pos._Type == Pos.TicketType.Sale ? 1.0 : -1.0) * Pos._PaidByCustomer, 3, Users.CurrentUser.Id, Pos._CustomerID, Pos.pinNumber, (string)null, Pos._Type == Pos.TicketType.Sale ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", Pos._DiscountOnTotal + Pos._DiscountOnItems, 202);
+                        if (this._PaidByCustomer != 0.0)
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer, 3, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                         break;
                 }
                 if (IdeaSettings.OfflineMode)
                     MessageBox.Show("currently disabled");
                 else
-                    msg.PleasewaitShow(new Action<PleaseWaitWindow>(saveState.RunTicketSave), (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
+                    msg.PleasewaitShow(pleasewait => {
+                        bulk.Results += tmsc;
+                        bulk.Commit();
+                        if (itemsIdForWork.Length > 0)
+                            bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.eMulti) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                        bulk.Execute("Select ID From PosTickets WITH (NOLOCK) Where GUID='" + this._TicketGUID + "'", Settings.SeparateCashier ? "unCollectedSales" : "");
+                    }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
+
+                // after the save: the stock of the sold items, the call-centre order, the receipt, Roboost and RSD, then a new ticket
+                void tmsc(object s6, ResultsEventArgs e6) {
+                    Dispatcher.InvokeIfRequired(() => {
+                    if (e6.Result.Abort) {
+                        string ooa = "";
+                        if (_CallcenterTicketID != 0)
+                            ooa = $"{Translate("callcenterOrderCanceledOrTransfered")}\n{Translate("or")}\n";
+                        if (new IdeaMessage().Confirm($"{ooa}{Translate("bulkOperationExecutedBefore")}\nهل تود تصفير الأصناف؟", true)) {
+                            if (_Type == SalesTypeEnum.Sales)
+                                ResetTicket();
+                            else Close();
+                            return;
+                        }
+                        else _TicketGUID = Engines.GetGuid();
+                    }
+
+                    if (e6.Result.IsSuccessful) {
+                        if (itemsIdForWork.Length > 0 && e6.Result.Gets[e6.Result.Gets.Count - 1].Table.Rows.Count > 0) {
+                            CacheHandler.UpdateWorkLoader(e6.Result.Gets[e6.Result.Gets.Count - 1].Table);
+                            string workItems = JsonConvert.SerializeObject(e6.Result.Gets[e6.Result.Gets.Count - 1].Table) ?? "";
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Connection, "works" + workItems, Settings.BranchCurrent.LoginName);
+                        }
+
+                        if (_CallcenterTicketID != 0) {
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Message, "callCenterLoader", "*");
+                            if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(Translate("callCenterOrderNotify"), out IdeaMdiChild mdiChild))
+                                mdiChild.Close();
+                        }
+
+                        if ((Settings.ReceiptPrintingCashEnabled && (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.CallcenterBranchCollect || _CustomerType == CustomerType.UncollectedSales)) ||
+                            (Settings.ReceiptPrintingDeliveryEnabled && (_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery)) ||
+                            (Settings.ReceiptPrintingCreditEnabled && (_CustomerType == CustomerType.Credit || _CustomerType == CustomerType.CreditInsurance)))
+                            Printing.SalesReceipt(((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, Settings.SalesReceiptTemplate);
+
+                        if (Settings.CloudUserClaims.Roboost) {
+                            if ((_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery) || (_DeliveryChargeID != null && _SubCustomerID != null)) {
+                                string ord_date = e6.Result.LocalTime.ToString("yyyy-MM-ddTHH:mm:00Z");
+                                int dso_id = _SubCustomerID.HasValue ? _SubCustomerID.ToInt() : _CustomerID;
+
+                                if (!Customers.TryGetCustomer(dso_id.ToInt(), out Customers.CustomerClass selectedCustomer)) {
+                                    msg.MessageBox($"{Translate("customerNotFound")}");
+                                    return;
+                                }
+                                if (selectedCustomer.Addresses.Count == 0) {
+                                    msg.MessageBox($"{Translate("customerHasNoDeliveryAddress")}");
+                                    return;
+                                }
+                                string TEL = "";
+                                foreach (Customers.TelephoneClass item in selectedCustomer.Telephones) {
+                                    TEL += $"{item.Tel} - ";
+                                }
+                                if (TEL.Length > 0)
+                                    TEL = TEL.Substring(0, TEL.Length - 3);
+
+                                // Order Items
+                                string items = "", skills = "";
+                                for (int i = 0; i < SalesGrid._Rows; i++) {
+                                    if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "SalesPrice"))) {
+                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{SalesGrid._GetCellValue(i, "ItemName")}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, "SalesPrice")}, " +
+                                            $"\"Quantity\": {(SalesGrid._GetCellValue(i, "Packs").ToDouble() + SalesGrid._GetCellValue(i, "Units").ToDouble() / SalesGrid._GetCellValue(i, "Parts").ToDouble())}, \"Note\": \"\", \"IsTopPriority\": false}},";
+                                        if (SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists(@"\[SKILL\]"))
+                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{SalesGrid._GetCellValue(i, "ItemName")}\"}},";
+                                    }
+                                }
+                                if (items.Length > 0)
+                                    items = items.Substring(0, items.Length - 1);
+                                if (skills.Length > 0)
+                                    skills = skills.Substring(0, skills.Length - 1);
+                                // Order Items
+
+                                string roboostJSON = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
+                                    $"\"ID\": \"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\"," +
+                                    $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
+                                    $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
+                                    $"\"Total\": {_Total + _DeliveryCharge},\"BalanceDue\": {_Total + _DeliveryCharge}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{_Memo ?? ""}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
+                                    $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
+                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{selectedCustomer.Name}\",\"Mobile\": \"{TEL}\"," +
+                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + selectedCustomer.Addresses[0].District + "\",\"Street\": \"" + selectedCustomer.Addresses[0].Street + "\",\"Building\": \"" + selectedCustomer.Addresses[0].Building + "\",\"Floor\": \"" + selectedCustomer.Addresses[0].Floor + "\"," +
+                                    "\"Apartment\": \"" + selectedCustomer.Addresses[0].Apartment + "\",\"Landmark\": \"" + selectedCustomer.Addresses[0].ExtraAddressInformation + "\",\"Note\": \"\"},\"Note\": \"\"}," +
+                                    $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
+
+                                Task.Run(() => {
+                                    try {
+                                        var client = new RestSharp.RestClient(Settings.RoboostBaseURL);
+                                        client.Timeout = 10000;
+                                        RestSharp.RestRequest request = new RestSharp.RestRequest("/Integration/Post", RestSharp.Method.POST);
+                                        request.AddHeader("Content-Type", "application/json");
+                                        request.AddParameter("application/json", roboostJSON, RestSharp.ParameterType.RequestBody);
+                                        RestSharp.IRestResponse response = client.Execute(request);
+                                        if (response.StatusCode == HttpStatusCode.OK) {
+                                            dynamic jsonObj = JsonConvert.DeserializeObject(response.Content);
+                                            if (jsonObj["Success"] == "true")
+                                                msg.BalloonNotify($"{Translate("success")}", $"{Translate("doneSuccessfully")}", 5, IdeaMessage.DialogIcons.Information);
+                                            else msg.BalloonNotify($"{Translate("error")}", string.Format("{0}", jsonObj["Message"]), 15, IdeaMessage.DialogIcons.Error);
+                                        }
+                                        else msg.BalloonNotify($"{Translate("error")}", "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.Error);
+                                    }
+                                    catch (Exception) { msg.BalloonNotify($"{Translate("error")}", "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error); }
+                                    return;
+                                });
+                            }
+                        }
+
+                        #region RSD Sales Notification
+                        if (Settings.CloudUserClaims.Rsd && Settings.RSDIsEnabled) {
+                            if (_Type == SalesTypeEnum.Sales) {
+                                List<RSD.PharmacySaleService.product> rsdProducts = new List<RSD.PharmacySaleService.product>();
+                                for (int i = 0; i < SalesGrid._Rows; i++) {
+                                    if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "GTIN"))) {
+                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool()) {
+                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "");
+                                            rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = true, XD = dt });
+                                        }
+                                        else rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = false });
+                                    }
+                                }
+
+                                if (rsdProducts.Count > 0) {
+                                    Task.Run(() => {
+                                        RSDSalesNotify(rsdProducts.ToArray(), ((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, DateTime.Now, "0000000000000", "0000000000000", "0000000000000");
+                                    });
+                                }
+                            }
+                            else {
+                                List<RSD.PharmacySaleCancelService.product> rsdProducts = new List<RSD.PharmacySaleCancelService.product>();
+                                for (int i = 0; i < SalesGrid._Rows; i++) {
+                                    if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "GTIN"))) {
+                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool()) {
+                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "");
+                                            rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = true, XD = dt });
+                                        }
+                                        else rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = false });
+                                    }
+                                }
+
+                                if (rsdProducts.Count > 0) {
+                                    Task.Run(() => {
+                                        RSDSalesCancelNotify(rsdProducts.ToArray(), ((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, "0000000000000");
+                                    });
+                                }
+                            }
+                        }
+                        #endregion
+
+                        if (_Type == SalesTypeEnum.Sales)
+                            ResetTicket();
+                        else Close();
+                    }
+                    }, DispatcherPriority.Normal);
+                }
             }
             else {
                 return false;

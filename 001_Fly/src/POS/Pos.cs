@@ -21,6 +21,19 @@ namespace Fly
 {
 	public partial class Pos :  IdeaMdiChild, iAcceptCustomer, IPosWindow
 	{
+        // the state of the sale being finished by the keys below
+        PosCashIn cash;
+        PosCredit2 credit;
+        IdeaBulkSql _bulk;
+        double customerCredit;
+        double totalBefore;
+        double ticketTotal;
+        bool flashingOn;
+        bool failingToContinue;
+        string itemsIdForWork = "";
+        string strGetIndex = "";
+        int CancelIndex;
+
 		void Pos_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
@@ -668,7 +681,7 @@ namespace Fly
                         (
                             "Select Credit, DisableSelling, CreditMaximumTicketVolume, CreditLimit, MayHaveSub From Customers Where ID=" + Extensions.ToInt(_CustomerID),
                             "", // Name
-                            ""  // Tag
+                            null  // Tag
                         );
 
                         creditBulk.Get
@@ -678,7 +691,7 @@ namespace Fly
                             "Isnull(Sum(PaidByCustomer), 0) PaidBefore " +
                             "From PosTickets Where CustomerID=" + Extensions.ToInt(_CustomerID) + " And Collected=0 And (WholeSales=0 OR WholeSales IS NULL)",
                             "", // Name
-                            ""  // Tag
+                            null  // Tag
                         );
 
                         creditBulk.Results += new ResultsEventHandler(Bulk_CreditResult);
@@ -984,9 +997,7 @@ namespace Fly
                                     cost + ", " +
                                     extra + ", 0, " +
                                     "'', " +
-                                    Extensions.ToLong(SalesGrid._GetCellValue(i, "Parts")) + ")",
-                                    "", // Name
-                                    ""  // Tag
+                                    Extensions.ToLong(SalesGrid._GetCellValue(i, "Parts")) + ")"
                                 );
 
                             }
@@ -1003,9 +1014,7 @@ namespace Fly
                                     cost + ", " +
                                     extra + ", 0, " +
                                     "'', " +
-                                    Extensions.ToLong(SalesGrid._GetCellValue(i, "Parts")) + ")",
-                                    "", // Name
-                                    ""  // Tag
+                                    Extensions.ToLong(SalesGrid._GetCellValue(i, "Parts")) + ")"
                                 );
                             }
                         }
@@ -1336,5 +1345,115 @@ namespace Fly
                     break;
             }
         }
+
+        // F8: the stock of the selected item in every branch
+        void Bulk_BranchesResult(object sender, ResultsEventArgs e)
+        {
+            Dispatcher.InvokeIfRequired(() => ShowBranchesStock(e), DispatcherPriority.Normal);
+        }
+
+        // R: the customer's balance and limits, read before PosCredit2 opens
+        void Bulk_CreditResult(object sender, ResultsEventArgs e)
+        {
+            ReadCustomerInfo(e);
+        }
+
+        // Shift+"/" on the main keyboard: the "/" of the keypad, the sale of an uncoded item at the price the cashier enters
+        void _GetDoubleMagnitude(object sender, KeyEventArgs e)
+        {
+            KeyEventArgs divide = new KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, Key.Divide);
+            divide.RoutedEvent = e.RoutedEvent;
+            Pos_PreviewKeyDown(sender, divide);
+            e.Handled = divide.Handled;
+        }
+
+        private void WotkGet(string itemsIdForWork)
+        {
+            IdeaBulkSql _bulk;
+            _bulk = new IdeaBulkSql();
+            _bulk.Results += ( s6, e6 ) =>
+            {
+                if ( e6.Result.IsSuccessful && itemsIdForWork.Length > 0 )
+                {
+                    if ( e6.Result.Gets[e6.Result.Gets.Count - 1].Table.Rows.Count > 0 )
+                    {
+                        CacheHandler.UpdateWorkLoader( e6.Result.Gets[e6.Result.Gets.Count - 1].Table );
+                        string json = JsonConvert.SerializeObject( e6.Result.Gets[e6.Result.Gets.Count - 1].Table ) ?? "";
+                        IdeaSettings.Connection.Announce( AnnouncementsEnum.SaveUpdate, "works" + json, Settings.BranchCurrent.LoginName );
+                    }
+                }
+            };
+
+            _bulk.Commit();
+            if ( itemsIdForWork.Length > 0 )
+            {
+                _bulk.Get( "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime( "exp_date", DateTimeFormatEnum.DateTime ) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring( 0, itemsIdForWork.Length - 1 ) + ")" );
+            }
+            _bulk.Execute();
+        }
+
+        private void ReadCustomerInfo(ResultsEventArgs e1)
+        {
+            if (e1.Result.IsSuccessful)
+            {
+                totalBefore = e1.Result.Gets[1].Table.Rows[0]["TotalBefore"].ToDouble() - e1.Result.Gets[1].Table.Rows[0]["PaidBefore"].ToDouble();
+                this.customerCredit = e1.Result.Gets[0].Table.Rows[0]["Credit"].ToDouble();
+                _MayHaveSubCustomer = e1.Result.Gets[0].Table.Rows[0]["mayHaveSub"].ToBool();
+
+                if (_Type == SalesTypeEnum.Sales)
+                {
+                    if (e1.Result.Gets[0].Table.Rows[0]["DisableSelling"].ToBool())
+                    {
+                        this.failingToContinue = true;
+                        Dispatcher.InvokeIfRequired(() =>
+                        {
+                            msg.MessageBox("customerSellingIsDisabled".Translate(), 10);
+                        }, DispatcherPriority.Normal);
+                        return;
+                    }
+                    if (e1.Result.Gets[0].Table.Rows[0]["CreditMaximumTicketVolume"].ToDouble() > 0 && this.ticketTotal > e1.Result.Gets[0].Table.Rows[0]["CreditMaximumTicketVolume"].ToDouble())
+                    {
+                        this.failingToContinue = true;
+                        Dispatcher.InvokeIfRequired(() =>
+                        {
+                            msg.MessageBox("salesTicketLimitWarning".Translate(), 10);
+                        }, DispatcherPriority.Normal);
+                        return;
+                    }
+
+					if (e1.Result.Gets[0].Table.Rows[0]["CreditLimit"].ToDouble() > 0 && (totalBefore - customerCredit + this.ticketTotal) > e1.Result.Gets[0].Table.Rows[0]["CreditLimit"].ToDouble())
+                    {
+                        this.failingToContinue = true;
+                        Dispatcher.InvokeIfRequired(() =>
+                        {
+                            msg.MessageBox("creditLimitWarning".Translate(), 10);
+                        }, DispatcherPriority.Normal);
+                        return;
+                    }                    
+                }
+            }
+        }
+
+		private void BranchesStockMouseDown( object sender, System.Windows.Input.MouseButtonEventArgs e )
+		{
+            BranchesStockWindow BranchesStockWindow = new BranchesStockWindow();
+            BranchesStockWindow.itemNameText._Text = SalesGrid._GetCellValue(SalesGrid._SelectedRow - 1, "ItemName");
+			BranchesStockWindow.ShowDialog();
+			BranchesStockWindow.stocksGrid.Focus();
+			Keyboard.Focus( BranchesStockWindow.stocksGrid );
+		}
+
+		private void ShowBranchesStock( ResultsEventArgs e1 )
+		{
+			if ( e1.Result.Gets.Count == 0 )
+				return;
+
+			BranchesStockWindow branchesStockWindow = new BranchesStockWindow();
+			branchesStockWindow.itemNameText._Text = SalesGrid._GetCellValue( SalesGrid._SelectedRow - 1, "ItemName" );
+			branchesStockWindow.stocksGrid._DataSource = e1.Result.Gets[0].Table;
+			branchesStockWindow.ShowDialog();
+			branchesStockWindow.stocksGrid.Focus();
+			Keyboard.Focus( branchesStockWindow.stocksGrid );
+		}
     }
 }

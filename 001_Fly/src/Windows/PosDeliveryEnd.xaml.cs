@@ -6,6 +6,7 @@ using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using Privemex.Framework;
+using static Privemex.Framework.TranslateExtension;
 using RestSharp;
 using Newtonsoft.Json;
 using System.Windows.Media;

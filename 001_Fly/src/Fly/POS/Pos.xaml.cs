@@ -79,7 +79,7 @@ namespace Fly
             {
                 if (this.SalesGrid._GetCellValue(i, "Barcode").Length > 0)
                 {
-                    this.SalesGrid._SetCellValue(i, "Discount", "0", isTriggerCellChange: false);
+                    this.SalesGrid._SetCellValue(i, "Discount", "0", DisableRowValueChanged: true);
                 }
                 this.SalesGrid._SetCellValue(i, "OfferID", "", false);
             }
@@ -89,7 +89,7 @@ namespace Fly
             this._OfferDiscount = 0;
             this.lastRowWithOffer = -1;
             this.CalculateOffers();
-            this.Calculate(clearLogs: true);
+            this.Calculate(RecalculateDiscountOnTotal: true);
             this.CustomerSelectedPanel.Visibility = Visibility.Hidden;
             this.NoCustomerPanel.Visibility = Visibility.Visible;
         }
@@ -165,16 +165,16 @@ namespace Fly
                     if (this._Customer.Calculations[0].CategoriesDiscount != null && this._Customer.Calculations[0].CategoriesDiscount.TryGetValue(item.CategoryID, out relatedCategoryDiscount))
                         discountPercentage = relatedCategoryDiscount;
                     if (this._Customer.IsInsurance)
-                        this.SalesGrid._SetCellValue(i, "MaximumAllowedDiscountPercent", discountPercentage.ToString(), isTriggerCellChange: false);
+                        this.SalesGrid._SetCellValue(i, "MaximumAllowedDiscountPercent", discountPercentage.ToString(), DisableRowValueChanged: true);
                     else
                         this.SalesGrid._SetCellValue(i, "MaximumAllowedDiscountPercent",
-                            (item.MaximumAllowedDiscount == null ? Math.Max(discountPercentage, Settings.MaximumDiscount) : item.MaximumAllowedDiscount).ToString(), isTriggerCellChange: false);
+                            (item.MaximumAllowedDiscount == null ? Math.Max(discountPercentage, Settings.MaximumDiscount) : item.MaximumAllowedDiscount).ToString(), DisableRowValueChanged: true);
                     if (this._InsuranceCustomer)
-                        this.SalesGrid._SetCellValue(i, "Discount", discountPercentage.ToString(), isTriggerCellChange: false);
+                        this.SalesGrid._SetCellValue(i, "Discount", discountPercentage.ToString(), DisableRowValueChanged: true);
                     else
                     {
                         this.SalesGrid._SetCellValue(i, "Discount",
-                        Math.Min((item.MaximumAllowedDiscount == null ? 100d : item.MaximumAllowedDiscount).ToDouble(), discountPercentage).ToString(), isTriggerCellChange: false);
+                        Math.Min((item.MaximumAllowedDiscount == null ? 100d : item.MaximumAllowedDiscount).ToDouble(), discountPercentage).ToString(), DisableRowValueChanged: true);
                     }
                 }
             }
@@ -184,7 +184,7 @@ namespace Fly
             this._OfferDiscount = 0;
             this.lastRowWithOffer = -1;
             this.CalculateOffers();
-            this.Calculate(clearLogs: true);
+            this.Calculate(RecalculateDiscountOnTotal: true);
             this.CustomerSelectedPanel.Visibility = Visibility.Visible;
             this.NoCustomerPanel.Visibility = Visibility.Hidden;
         }

@@ -103,12 +103,12 @@ namespace Fly
                     {
                         if (double.Parse(RemainingPayment) >= GrandTotal)
                         {
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, GrandTotal, (int)PosOrderTypeEnum.SaveSales, 0, 0, 0, null, Functions.CashInOrOut.In);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, GrandTotal, (int)CashOperations.SavedSalesPayment, 0, 0, 0, null, Functions.CashInOrOut.In);
                             bulk.Exec($"Update PosTickets Set Collected=1, PaidByCustomer=Total, xPaid=Total, CustomerType=1 Where ID={PosTicketID}");
                         }
                         else
                         {
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, double.Parse(RemainingPayment), (int)PosOrderTypeEnum.SaveSales, 0, 0, 0, null, Functions.CashInOrOut.In);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, double.Parse(RemainingPayment), (int)CashOperations.SavedSalesPayment, 0, 0, 0, null, Functions.CashInOrOut.In);
                             bulk.Exec($"update posTickets set PaidByCustomer+=" + double.Parse(RemainingPayment).ToString() + " where ID = " + PosTicketID);
                         }
                         bulk.Execute();

@@ -13,7 +13,7 @@ namespace Fly
     public partial class PosCredit2 : IdeaWindow, iAcceptCustomer
     {
         internal Pos posRef { private get; set; }
-        internal double _MinimumPayment { private get; set; }
+        internal double _MinimumPayment { get; set; }
 
         internal int? _SubCustomerID { get; set; }
         internal int? _SubCustomerDeliveryChargeID { get; set; }

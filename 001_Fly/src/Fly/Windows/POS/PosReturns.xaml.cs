@@ -10,6 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Windows;
 using System.Windows.Controls;
+using Extensions = Privemex.Framework.Extensions;
 
 namespace Fly
 {

@@ -91,7 +91,7 @@ namespace Fly
                     var lastQuantity = _CafePosRef.SalesGrid._GetCellValue(Row, "Packs").ToInt() + _CafePosRef.SalesGrid._GetCellValue(Row, "Units").ToInt() / Parts;
                     var quantityInHand = ItemsLoader.work.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("item_id={0} And StoreID={1}", itemID, Settings.DefaultStore)).ToDouble();
                     var quantityinCart = _CafePosRef.SalesGrid._DataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / Parts - lastQuantity;
-                    if (quantityinCart > quantityInHand && _CafePosRef._Type == PosTypeEnum.Credit)
+                    if (quantityinCart > quantityInHand && _CafePosRef._Type == SalesTypeEnum.Sales)
                     {
                         if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
                         {
@@ -130,7 +130,7 @@ namespace Fly
                     var lastQuantity = PosInstance._SalesGrid._GetCellValue(Row, "Packs").ToInt() + PosInstance._SalesGrid._GetCellValue(Row, "Units").ToInt() / Parts;
                     var quantityInHand = ItemsLoader.work.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("item_id={0} And StoreID={1}", itemID, Settings.DefaultStore)).ToDouble();
                     var quantityinCart = PosInstance.SalesGrid._dataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / Parts - lastQuantity;
-                    if (quantityinCart > quantityInHand && PosInstance._Type == PosTypeEnum.Credit)
+                    if (quantityinCart > quantityInHand && PosInstance._Type == SalesTypeEnum.Sales)
                     {
                         if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
                         {
