@@ -30,6 +30,7 @@ namespace Fly
     public UnCollectedSales()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("unCollectedSales"); // MainWindow brings this window to the front by this title
         
             // Add Columns
             Tickets._AddColumn("id", "Id", 60, ColumnDataTypesEnum.txt, TextAlignment.Center);
@@ -228,6 +229,60 @@ namespace Fly
         }
 
         #region Buttons
+
+        //  Finalize Button (and double click on a ticket) -> the whole expected amount collected in cash
+        private void FinalizeButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (Tickets._Rows == 0)
+                return;
+
+            var employeeId = 0;
+            if (Settings.UsePinInSalesCashCollection)
+            {
+                employeeId = Functions.GetEmployeeID();
+                if (employeeId == -1)
+                    return;
+            }
+
+            double expectedCash = Tickets._GetCellValue(Tickets._SelectedRow, "expectedCash").ToDouble().ToString("0.00").ToDouble();
+            var collectDialog = new CollectSale { Owner = Application.Current.MainWindow };
+            collectDialog.TotalTextbox.Text = expectedCash.ToString(IdeaSettings.NumberFormat);
+
+            _selectedRowTicketGUID = Tickets._GetCellValue(Tickets._SelectedRow, "GUID");
+            _collectionDialogOpen = true;
+
+            IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
+            collectDialog.ShowDialog();
+            _collectionDialogOpen = false;
+            if (!collectDialog.Cancel)
+            {
+                _paymentAccountID = Settings.ShiftCashUpdateInAccountNo;
+                _paymentCardID = 0;
+                _paymentByCardAmount = 0;
+                _paymentInCashAmount = Math.Abs(expectedCash);
+                _collectionEmployeeID = employeeId;
+                FinalizeTicket();
+                msg.PleasewaitShow(
+                    (a) =>
+                    {
+                        loadData();
+                    },
+                    (a) => { });
+            }
+            else
+            {
+                if (_reloadDataRequired)
+                {
+                    msg.PleasewaitShow(
+                        (a) =>
+                        {
+                            loadData();
+                        },
+                        (a) => { });
+                    _reloadDataRequired = false;
+                }
+            }
+        }
 
         private void CardsButton_Click(object sender, RoutedEventArgs e)
         {

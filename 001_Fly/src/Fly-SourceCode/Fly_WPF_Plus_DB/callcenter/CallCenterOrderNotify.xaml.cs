@@ -27,6 +27,7 @@ namespace Fly
         public CallCenterOrderNotify()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("callCenterOrderNotify"); // the POS closes this window by this title once the order is sold
 
             ItemsGrid._AddColumn("itemID", "ItemID", 55, ColumnDataTypesEnum.Long, TextAlignment.Center, false);
             ItemsGrid._AddColumn("itemName", "ItemName", 240, ColumnDataTypesEnum.String, TextAlignment.Left, false);
