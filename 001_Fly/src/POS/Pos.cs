@@ -1078,7 +1078,7 @@ namespace Fly
                     }
 
                     
-                    msg.PleasewaitShow(pwx => { }, pwy => { });
+                    msg.PleasewaitShow(pwx => { _bulk.Execute("", "", true); }, pwy => { WotkGet(itemsIdForWork); });
 
                     if (_Type == SalesTypeEnum.Sales)
                     {
