@@ -30,6 +30,7 @@ namespace Fly
     public UnCollectedSales()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("unCollectedSales"); // MainWindow brings this window to the front by this title
         
             // Add Columns
             Tickets._AddColumn("id", "Id", 60, ColumnDataTypesEnum.txt, TextAlignment.Center);
@@ -196,10 +197,10 @@ namespace Fly
 
                         // Update Cash In & Cards Ids
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)eOpTypes.OpTypeSalesCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)eOpTypes.OpTypeSalesCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         // Execute
                         Sql1.Execute("Select Id From PosTickets Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");
@@ -213,9 +214,9 @@ namespace Fly
                         Sql1.Exec($"Update posTickets Set PaidByCustomer={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), xPaid={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), PaymentAccountID={_paymentAccountID}, PaymentCardID={_paymentCardID}, PaymentByCardAmount={collectSign * _paymentByCardAmount}, CollectionEmployeeID={_collectionEmployeeID} Where GUID='{Tickets._GetCellValue(index, "GUID")}'", "");
                         Sql1.Exec("Update PosSeparateCashierCredit Set Collected=1 Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=0", "");
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)eOpTypes.OpTypeSeparCasherCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)eOpTypes.OpTypeSeparCasherCollection, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, updateType: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketId: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
                     
 
                         Sql1.Execute("Select Id From PosSeparateCashierCredit Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");
@@ -228,6 +229,60 @@ namespace Fly
         }
 
         #region Buttons
+
+        //  Finalize Button (and double click on a ticket) -> the whole expected amount collected in cash
+        private void FinalizeButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (Tickets._Rows == 0)
+                return;
+
+            var employeeId = 0;
+            if (Settings.UsePinInSalesCashCollection)
+            {
+                employeeId = Functions.GetEmployeeID();
+                if (employeeId == -1)
+                    return;
+            }
+
+            double expectedCash = Tickets._GetCellValue(Tickets._SelectedRow, "expectedCash").ToDouble().ToString("0.00").ToDouble();
+            var collectDialog = new CollectSale { Owner = Application.Current.MainWindow };
+            collectDialog.TotalTextbox.Text = expectedCash.ToString(IdeaSettings.NumberFormat);
+
+            _selectedRowTicketGUID = Tickets._GetCellValue(Tickets._SelectedRow, "GUID");
+            _collectionDialogOpen = true;
+
+            IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
+            collectDialog.ShowDialog();
+            _collectionDialogOpen = false;
+            if (!collectDialog.Cancel)
+            {
+                _paymentAccountID = Settings.ShiftCashUpdateInAccountNo;
+                _paymentCardID = 0;
+                _paymentByCardAmount = 0;
+                _paymentInCashAmount = Math.Abs(expectedCash);
+                _collectionEmployeeID = employeeId;
+                FinalizeTicket();
+                msg.PleasewaitShow(
+                    (a) =>
+                    {
+                        loadData();
+                    },
+                    (a) => { });
+            }
+            else
+            {
+                if (_reloadDataRequired)
+                {
+                    msg.PleasewaitShow(
+                        (a) =>
+                        {
+                            loadData();
+                        },
+                        (a) => { });
+                    _reloadDataRequired = false;
+                }
+            }
+        }
 
         private void CardsButton_Click(object sender, RoutedEventArgs e)
         {
