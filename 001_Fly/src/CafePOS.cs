@@ -17,6 +17,9 @@ using Privemex.Framework;
 using LiveCharts.Configurations;
 using QRCoder;
 using PrintDialog=System.Windows.Controls.PrintDialog;
+using System.Net;
+using Newtonsoft.Json;
+using RestSharp;
 
 namespace Fly
 {
@@ -106,7 +109,7 @@ namespace Fly
                 (_CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales) ||
                 (_CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
             {
-                if (Settings.CloudUserClaims.EReceiptEG && _Type == TicketType.Sales)
+                if (Settings.CloudUserClaims.EReceiptEG && _Type == SalesTypeEnum.Sales)
                 {
                     geteReceiptJSON(out eReceiptUUID_temp, out eReceiptSigned_temp, out eReceiptCode_temp, out ReceiptTime_temp);
                  }
@@ -131,10 +134,10 @@ namespace Fly
                         vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + String.Join(",", consumedSales) + ")");
                         msg.PleasewaitShow((pleasewait) =>
                         {
-                            vBulk.Exec(pleasewait);
+                            vBulk.Execute(wait: true);
                         }, (pleasewait) =>
                         {
-                        }, null, cTranslationKeys.None, false, false, 100);
+                        }, null, "", false, false, 100);
                     }
                 }
             }
@@ -164,19 +167,19 @@ namespace Fly
                             bulk.Exec(
                                 "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) " +
                                 "Values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', {16}, {17}, '{18}', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26}, {27}, {28}, {29}, {30})",
-                                    (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                    (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                    (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
                                     0,
                                     0,
                                     _TicketGUID,
                                     Settings.MachineName,
                                     (int)CustomerType.CallcenterBranchCollect,
-                                    _Type == TicketType.Sales ? "1" : "2",
+                                    _Type == SalesTypeEnum.Sales ? "1" : "2",
                                     "0",
                                     Users.CurrentUser.Id,
-                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                     (pinNumber == -1 ) ? "null" : pinNumber.ToString(),
                                     EscapeSqlLiteral(_Memo),
                                     Settings.DefaultStore,
@@ -201,19 +204,19 @@ namespace Fly
                             bulk.Exec(
                                 "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) " +
                                 "Values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, {9}, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', {16}, {17}, '{18}', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26})",
-                                    (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                    (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                    (_Type == TicketType.Sales ? 1 : -1) * _Total,
-                                    Settings.SeparateCashier ? 0 : (_Type == TicketType.Sales ? 1 : -1) * _Total,
-                                    (_Type == TicketType.Sales ? 1 : -1) * _Tendered,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
+                                    Settings.SeparateCashier ? 0 : (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Tendered,
                                     _TicketGUID,
                                     Settings.MachineName,
                                     Settings.SeparateCashier ? (int)CustomerType.SeparateCashier : (int)CustomerType.Cash,
-                                    _Type == TicketType.Sales ? "1" : "2",
+                                    _Type == SalesTypeEnum.Sales ? "1" : "2",
                                     Settings.SeparateCashier ? "0" : "1",
                                     Users.CurrentUser.Id,
-                                    (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                    (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                     (pinNumber == -1) ? "null" : pinNumber.ToString(),
                                     EscapeSqlLiteral(_Memo),
                                     Settings.DefaultStore,
@@ -255,20 +258,20 @@ namespace Fly
                         bulk.Exec(
                             "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) " +
                             "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, {5}, '{6}',{7}, '<LocalTime>', '{8}', {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, '{17}', {18}, '<LocalTime>', {19}, {20}, {21}, <ServerCache>[CurrentShiftIDFor_{22}], {23}, '{24}', '{25}', {26}, {27}, {28}, {29}, {30}, {31}, {32}, {33}, {34})",
-                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                (_Type == TicketType.Sales ? 1 : -1) * (_Total + _Fees),
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * (_Total + _Fees),
                                 Settings.SeparateCashier ? 0 : _PaidByCustomer - _DeliveryCharge,
                                 Settings.SeparateCashier ? 0 : _PaidByCustomer - _DeliveryCharge,
                                 _TicketGUID,
-                                (_Type == TicketType.Sales ? 1 : -1) * _NewDepit,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _NewDepit,
                                 Settings.MachineName,
                                 customerTypeForDataEntry,
-                                _Type == TicketType.Sales ? "1" : "2",
+                                _Type == SalesTypeEnum.Sales ? "1" : "2",
                                 (customerTypeForDataEntry == 1) ? "1" : "0", // if the customer is a cash customer then no depit
                                 Users.CurrentUser.Id,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                 (pinNumber == -1) ? "null" : pinNumber.ToString(),
                                 _CustomerID,
                                 rewardsCanPayAmount,
@@ -306,17 +309,17 @@ namespace Fly
                         bulk.Exec(
                             "Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) " +
                             "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, 0, '{5}','<LocalTime>', '{6}', {7}, {8}, 0, {9}, {10}, {11}, {12}, '{13}', {14}, '<LocalTime>', {15}, {16}, '{17}', {18}, {19}, {20}, <ServerCache>[CurrentShiftIDFor_{21}], {22}, '{23}', '{24}', {25}, {26}, 0)",
-                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
-                                (_Type == TicketType.Sales ? 1 : -1) * -_PaidByCustomer,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * -_PaidByCustomer,
                                 _TicketGUID,
                                 Settings.MachineName,
                                 (_CallcenterTicketID == 0) ? (int)CustomerType.HomeDelivery : (int)CustomerType.CallcenterDelivery,
-                                _Type == TicketType.Sales ? "1" : "2",
+                                _Type == SalesTypeEnum.Sales ? "1" : "2",
                                 Users.CurrentUser.Id,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                 (pinNumber == -1) ? "null" : pinNumber.ToString(),
                                 _CustomerID,
                                 EscapeSqlLiteral(_Memo),
@@ -340,16 +343,16 @@ namespace Fly
                         bulk.Exec(
                             "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DineInServiceChargePercent, ServiceCharge, TableID) " +
                             "Values(" + string.Format("{0}, {1}, {2}, {3}, 0, 0, '{4}','<LocalTime>', '{5}', {6}, {7}, 0, {8}, {9}, {10}, '{11}', {12}, '<LocalTime>', {13}, {14}, '{15}', {16}, {17}, {18}, <ServerCache>[CurrentShiftIDFor_{19}], {20}, '{21}', '{22}', {23}, {24}, {25}, '{26}')",
-                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
                                 _TicketGUID,
                                 Settings.MachineName,
                                 (int)_CustomerType,
-                                _Type == TicketType.Sales ? "1" : "2",
+                                _Type == SalesTypeEnum.Sales ? "1" : "2",
                                 Users.CurrentUser.Id,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                 (pinNumber == -1) ? "null" : pinNumber.ToString(),
                                 EscapeSqlLiteral(_Memo),
                                 Settings.DefaultStore,
@@ -373,18 +376,18 @@ namespace Fly
                         bulk.Exec(
                             "Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " +
                             "values(" + string.Format("{0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')",
-                                (_Type == TicketType.Sales ? 1 : -1) * _SubTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnTotal,
-                                (_Type == TicketType.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
-                                (_Type == TicketType.Sales ? 1 : -1) * _Total,
-                                Settings.SeparateCashier ? 0 : (_Type == TicketType.Sales ? 1 : -1) * _PaidByCustomer,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _SubTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnTotal,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * VatValue._Text.ToDouble(),
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Total,
+                                Settings.SeparateCashier ? 0 : (_Type == SalesTypeEnum.Sales ? 1 : -1) * _PaidByCustomer,
                                 _TicketGUID,
                                 EscapeSqlLiteral(_SaleName),
                                 Settings.MachineName,
                                 (int)CustomerType.SavedSales,
-                                _Type == TicketType.Sales ? "1" : "2",
+                                _Type == SalesTypeEnum.Sales ? "1" : "2",
                                 Users.CurrentUser.Id,
-                                (_Type == TicketType.Sales ? 1 : -1) * _DiscountOnItems,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                 (pinNumber == -1) ? "null" : pinNumber.ToString(),
                                 _CustomerID,
                                 EscapeSqlLiteral(_Memo),
@@ -412,7 +415,7 @@ namespace Fly
                     (_CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales) ||
                     (_CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
                 {
-                    if (Settings.CloudUserClaims.EReceiptEG && _Type == TicketType.Sales)
+                    if (Settings.CloudUserClaims.EReceiptEG && _Type == SalesTypeEnum.Sales)
                     {
                         bulk.Then(
                             "INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '"
@@ -443,9 +446,9 @@ namespace Fly
                                 bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) " +
                                               string.Format("Values (<LastInsertedID>, {0}, {1}, {2}, {3}, 1, {4}, 0, 0, {5})",
                                                   component.RecipeItemID,
-                                                  (_Type == TicketType.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble() *
+                                                  (_Type == SalesTypeEnum.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble() *
                                                   component.Packs,
-                                                  (_Type == TicketType.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToInt() *
+                                                  (_Type == SalesTypeEnum.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToInt() *
                                                   component.Units,
                                                   component.SalesPrice,
                                                   component.CostPrice,
@@ -509,11 +512,11 @@ namespace Fly
                                         }
                                     }
                                     
-                                    Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == TicketType.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, maxExpiryDate, recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, maxExpiryDate, recipeAndNotService, _CustomerID, pinNumber, -1, "");
                                 }
                                 else
                                 {
-                                    Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == TicketType.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, recipeAndNotService, _CustomerID, pinNumber, -1);
+                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, recipeAndNotService, _CustomerID, pinNumber, -1);
                                 }
                             }
 
@@ -527,11 +530,11 @@ namespace Fly
 
                         if (bool.Parse(SalesGrid._GetCellValue(i, "Expirable")) == true)
                         {
-                            Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == TicketType.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")), recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")), recipeAndNotService, _CustomerID, pinNumber, -1, "");
                         }
                         else
                         {
-                            Functions.ItemWork(bulk, _Type == TicketType.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == TicketType.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), recipeAndNotService, _CustomerID, pinNumber, -1);
+                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), recipeAndNotService, _CustomerID, pinNumber, -1);
                         }
                     }
                 }
@@ -545,14 +548,14 @@ namespace Fly
                             if (_paymentInCashAmount != 0)
                             {
                                 Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
-                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
                             }
 
                             if (_paymentByCardAmount != 0)
                             {
                                 Functions.UpdateCards(bulk,_paymentCardID, _paymentByCardAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
-                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>");
                             }
                         }
@@ -567,14 +570,14 @@ namespace Fly
                             if (_paymentInCashAmount != 0)
                             {
                                 Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
-                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
                             }
 
                             if (_paymentByCardAmount != 0)
                             {
                                 Functions.UpdateCards(bulk, _paymentCardID, _paymentByCardAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
-                                    (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                                    (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>");
                             }
                         }
@@ -583,8 +586,8 @@ namespace Fly
                     case CustomerType.SavedSales:
                         if (_PaidByCustomer != 0)
                         {
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (_Type == TicketType.Sales ? 1 : -1) * _PaidByCustomer, 7, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
-                                (_Type == TicketType.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (_Type == SalesTypeEnum.Sales ? 1 : -1) * _PaidByCustomer, 7, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                 "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
                         }
                         break;
@@ -593,9 +596,9 @@ namespace Fly
                         if (_PaidByCustomer != 0)
                         {
                             Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo,
-                                (_Type == TicketType.Sales ? 1 : -1) * _paymentInCashAmount, 3, Users.CurrentUser.Id, _CustomerID,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _paymentInCashAmount, 3, Users.CurrentUser.Id, _CustomerID,
                                 pinNumber, null,
-                                _Type == TicketType.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, 
+                                _Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, 
                                 "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
                         }
                         break;
@@ -611,10 +614,10 @@ namespace Fly
                     msg.PleasewaitShow((pleasewait) =>
                     {
                         pleasewait.SetMessage("exportingTicket".Translate());
-                        bulk.Exec(pleasewait);
+                        DoPostTicket(bulk, itemsIdForWork);
                     }, (pleasewait) =>
                     {
-                    }, null, cTranslationKeys.None, false, false, 100);
+                    }, null, "", false, false, 100);
                 }
             }
             else
@@ -624,5 +627,208 @@ namespace Fly
             return retValue;
         }
 
+        // What follows the saving of a ticket: sends the batch (once per ticket GUID), then refreshes the stock of the sold items,
+        // prints the receipt, passes delivery orders to Roboost and starts the next ticket.
+        private void DoPostTicket(IdeaBulkSql bulk, string itemsIdForWork)
+        {
+            bulk.Results += (s6, e6) =>
+            {
+                Engines.InvokeIfRequired(Dispatcher, () =>
+                {
+                    if (e6.Result.Abort)
+                    {
+                        string callCenterOrder = "";
+                        if (_CallcenterTicketID != 0)
+                        {
+                            callCenterOrder = "callcenterOrderCanceledOrTransfered".Translate() + "\n" + "or".Translate() + "\n";
+                        }
+                        if (new IdeaMessage().Confirm(callCenterOrder + "bulkOperationExecutedBefore".Translate() + "\nهل تود تصفير الأصناف؟", true))
+                        {
+                            ResetTicket();
+                            new CafeFlyPOSMenu { _ref = this }.ShowDialog();
+                            return;
+                        }
+                        else
+                        {
+                            _TicketGUID = Engines.GetGuid();
+                        }
+                    }
+                    if (e6.Result.IsSuccessful)
+                    {
+                        if (itemsIdForWork.Length > 0 && e6.Result.Gets[e6.Result.Gets.Count - 1].Table.Rows.Count > 0)
+                        {
+                            CacheHandler.UpdateWorkLoader(e6.Result.Gets[e6.Result.Gets.Count - 1].Table);
+                            string serializedWorkTable = JsonConvert.SerializeObject(e6.Result.Gets[e6.Result.Gets.Count - 1].Table) ?? "";
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + serializedWorkTable, Settings.BranchCurrent.LoginName);
+                        }
+                        if (_CallcenterTicketID != 0)
+                        {
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*");
+                            IdeaMdiChild window;
+                            if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("callCenterOrderNotify".Translate(), out window, false))
+                            {
+                                window.Close();
+                            }
+                        }
+                        if (Settings.ReceiptPrintingCashEnabled)
+                        {
+                            Printing.SalesReceipt(e6.Result.Execs[0].LastInsertedID, Settings.SalesReceiptTemplate, "");
+                        }
+                        if (Settings.CloudUserClaims.Roboost)
+                        {
+                            if (_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery || (_DeliveryChargeID != null && _SubCustomerID != null))
+                            {
+                                RoboostPost(e6.Result.Execs[0].LastInsertedID, e6.Result.LocalTime);
+                            }
+                        }
+                        ResetTicket();
+                        new CafeFlyPOSMenu { _ref = this }.ShowDialog();
+                    }
+                }, System.Windows.Threading.DispatcherPriority.Normal);
+            };
+
+            bulk.Commit();
+            if (itemsIdForWork.Length > 0)
+            {
+                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Day) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+            }
+
+            if (_CallcenterTicketID != 0)
+            {
+                bulk.Execute($"Select ID From PosTickets Where GUID='{_TicketGUID}'|" +
+                    $"SELECT ID FROM CallCenterTickets WHERE (OrderStatus=5 OR DeliveryBranchID!={Settings.BranchCurrent.ID}) AND ID={_CallcenterTicketID}", Settings.SeparateCashier ? "unCollectedSales" : "", true);
+            }
+            else
+            {
+                bulk.Execute("Select ID From PosTickets Where GUID='" + _TicketGUID + "'", Settings.SeparateCashier ? "unCollectedSales" : "", true);
+            }
+        }
+
+        // Hands a delivery order to Roboost, the delivery service.
+        private void RoboostPost(long ticketID, DateTime ticketTime)
+        {
+            string roboostReadyTime = ticketTime.ToString("yyyy-MM-ddTHH:mm:00Z");
+            int customerID = _CustomerID;
+            if (_SubCustomerID != null)
+                customerID = _SubCustomerID.ToInt();
+
+            Customers.CustomerClass customer;
+            if (!Customers.TryGetCustomer(customerID.ToInt(), out customer))
+            {
+                msg.MessageBox("customerNotFound".Translate(), 10);
+                return;
+            }
+            if (customer.Addresses.Count == 0)
+            {
+                msg.MessageBox("customerHasNoDeliveryAddress".Translate(), 10);
+                return;
+            }
+
+            string telephones = "";
+            foreach (var telephone in customer.Telephones)
+            {
+                telephones += telephone.Tel + " - ";
+            }
+            if (telephones.Length > 0)
+                telephones = telephones.Substring(0, telephones.Length - 3);
+
+            string itemsJSON = "", skillsJSON = "";
+            for (int r = 0; r < SalesGrid._Rows; r++)
+            {
+                if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(r, "SalesPrice")))
+                {
+                    itemsJSON += string.Format("{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},",
+                        JsonText(SalesGrid._GetCellValue(r, "ItemID")),
+                        JsonText(SalesGrid._GetCellValue(r, "ItemName")),
+                        SalesGrid._GetCellValue(r, "SalesPrice"),
+                        SalesGrid._GetCellValue(r, "Packs").ToDouble() + (SalesGrid._GetCellValue(r, "Units").ToDouble() / SalesGrid._GetCellValue(r, "Parts").ToDouble()));
+
+                    if (Engines.IsRegexMatchExists(SalesGrid._GetCellValue(r, "ItemName"), @"\[SKILL\]"))
+                    {
+                        skillsJSON += "{\"Code\": \"" + JsonText(SalesGrid._GetCellValue(r, "ItemID")) + "\", \"Name\": \"" + JsonText(SalesGrid._GetCellValue(r, "ItemName")) + "\"},";
+                    }
+                }
+            }
+            if (itemsJSON.Length > 0)
+                itemsJSON = itemsJSON.Substring(0, itemsJSON.Length - 1);
+            if (skillsJSON.Length > 0)
+                skillsJSON = skillsJSON.Substring(0, skillsJSON.Length - 1);
+
+            string roboostJSON = "{\"APIKey\": \"" + JsonText(Settings.RoboostAPIKey) + "\"," +
+                "\"ID\": \"" + Settings.BranchCurrent.ID + "-" + ticketID + "\"," +
+                "\"StoreCode\": \"" + Settings.BranchCurrent.ID + "\"," +
+                "\"OrderNumber\":\"" + Settings.BranchCurrent.ID + "-" + ticketID + "\"," +
+                "\"Date\": \"" + roboostReadyTime + "\"," +
+                "\"Total\": " + (_Total + _DeliveryCharge) + "," +
+                "\"BalanceDue\": " + (_Total + _DeliveryCharge) + "," +
+                "\"PaymentMethodID\": 1," +
+                "\"Note\": \"" + JsonText(_Memo ?? "") + "\"," +
+                "\"IsTopPriority\": false," +
+                "\"Discount\": 0," +
+                "\"DeliveryFees\": " + _DeliveryCharge + "," +
+                "\"TaxAmount\": 0," +
+                "\"DeliveryVerificationCode\": \"\"," +
+                "\"CallbackUrl\": \"\"," +
+                "\"Status\": 0," +
+                "\"Customer\": {" +
+                    "\"ID\": \"" + customerID + "\"," +
+                    "\"Name\": \"" + JsonText(customer.Name) + "\"," +
+                    "\"Mobile\": \"" + JsonText(telephones) + "\"," +
+                    "\"Address\": {" +
+                        "\"Latitude\": 0," +
+                        "\"Longitude\": 0," +
+                        "\"District\": \"" + JsonText(customer.Addresses[0].District) + "\"," +
+                        "\"Street\": \"" + JsonText(customer.Addresses[0].Street) + "\"," +
+                        "\"Building\": \"" + JsonText(customer.Addresses[0].Building) + "\"," +
+                        "\"Floor\": \"" + JsonText(customer.Addresses[0].Floor) + "\"," +
+                        "\"Apartment\": \"" + JsonText(customer.Addresses[0].Apartment) + "\"," +
+                        "\"Landmark\": \"" + JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
+                        "\"Note\": \"\"" +
+                    "}," +
+                    "\"Note\": \"\"" +
+                "}," +
+                "\"Items\": [" + itemsJSON + "]," +
+                "\"Skills\": [" + skillsJSON + "]" +
+                "}";
+
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    var client = new RestClient(Settings.RoboostBaseURL);
+                    client.Timeout = 10000;
+                    var request = new RestRequest("/Integration/Post", Method.POST);
+                    request.AddHeader("Content-Type", "application/json");
+                    request.AddParameter("application/json", roboostJSON, ParameterType.RequestBody);
+                    IRestResponse response = client.Execute(request);
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        dynamic r = JsonConvert.DeserializeObject(response.Content);
+                        if (r["Success"] == "true")
+                        {
+                            msg.BalloonNotify("success".Translate(), "doneSuccessfully".Translate(), 5);
+                        }
+                        else
+                        {
+                            msg.BalloonNotify("error".Translate(), $"{r["Message"]}", 15, IdeaMessage.DialogIcons.Error);
+                        }
+                    }
+                    else
+                    {
+                        msg.BalloonNotify("error".Translate(), "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.Error);
+                    }
+                }
+                catch (Exception)
+                {
+                    msg.BalloonNotify("error".Translate(), "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error);
+                }
+            });
+        }
+
+        private static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
+        }
     }
 }

@@ -253,30 +253,34 @@ namespace Fly
                 var lastErrorMessage = "";
                 msg.PleasewaitShow(app =>
                 {
-                    if (bulk.Execute())
+                    bulk.Results += (s1, e1) =>
                     {
-                        var dataTable = bulk.Tables[0];
-                        if (bulk.GetRecord())
+                        if (e1.Result.IsSuccessful)
                         {
-                            var modifiersDataTable = bulk.Tables[1];
-                            if (!dataTable.Rows[0].IsNull(3))
+                            var dataTable = e1.Result.Gets[0].Table;
+                            if (e1.Result.Gets[0].HasRecords)
                             {
-                                menu = (Menus.MenuClass)Json.Deserialize(System.Text.Encoding.Unicode.GetString((byte[])dataTable.Rows[0][3]), typeof(Menus.MenuClass));
-                                result = true;
+                                if (!dataTable.Rows[0].IsNull(3))
+                                {
+                                    menu = JsonConvert.DeserializeObject<Menus.MenuClass>(dataTable.Rows[0][3].ToString());
+                                    result = true;
+                                    Engines.InvokeIfRequired(Dispatcher, ReFillMenu);
+                                }
+                            }
+                            else
+                            {
+                                lastErrorMessage = e1.Result.LastErrorMessage.Translate();
                             }
                         }
                         else
-                        {
-                            lastErrorMessage = bulk._LastErrorMessage.Translate();
-                        }
-                    }
-                    else
-                        lastErrorMessage = bulk._LastErrorMessage.Translate();
+                            lastErrorMessage = e1.Result.LastErrorMessage.Translate();
+                    };
+                    bulk.Execute(wait: true);
                 }, app =>
                 {
                     if (!string.IsNullOrEmpty(lastErrorMessage))
                     {
-                        msg.MessageBox(true, lastErrorMessage);
+                        msg.MessageBox(lastErrorMessage, IdeaMessage.DialogIcons.error);
                         app.Hide();
                     }
                     else

@@ -83,6 +83,32 @@ namespace Fly
                 }
             }
         }
+        public void ReFillMenu()
+        {
+            CategoriesPanel.Children.Clear();
+
+            DrawItemsGrid();
+
+            foreach (Menus.MenuCategoriesClass cat in menu.Categories.OrderBy((t) => { return t.Tarteeb; }).ToList())
+            {
+                Button b = new Button() { Height = 80, Style = null, Background = cat.BackColor.HexToBrush(), BorderBrush = cat.ForeColor.HexToBrush(), Margin = new Thickness(0, 0, 0, 0), Content = new TextBlock() { Text = cat.Name, Background = System.Windows.Media.Brushes.Transparent, Foreground = cat.ForeColor.HexToBrush() }, Tag = cat.Guid };
+                b.Background = cat.BackColor.HexToBrush();
+                b.BorderBrush = cat.ForeColor.HexToBrush();
+                b.Content = new TextBlock() { Text = cat.Name, Background = System.Windows.Media.Brushes.Transparent, Foreground = cat.ForeColor.HexToBrush() };
+
+                b.Click += (s4, e4) =>
+                {
+                    FillItems(b.Tag.ToString());
+                };
+
+                CategoriesPanel.Children.Add(b);
+            }
+            Button first = CategoriesPanel.Children.OfType<Button>().FirstOrDefault();
+            if (first != null)
+            {
+                FillItems(first.Tag.ToString());
+            }
+        }
         private void FillItems(string CatGUID)
         {
             var category = menu.Categories.FirstOrDefault(c => c.Guid == CatGUID);
