@@ -644,8 +644,7 @@ namespace Fly
                         }
                         if (new IdeaMessage().Confirm(callCenterOrder + "bulkOperationExecutedBefore".Translate() + "\nهل تود تصفير الأصناف؟", true))
                         {
-                            ResetTicket();
-                            new CafeFlyPOSMenu { _ref = this }.ShowDialog();
+                            StartNextTicket();
                             return;
                         }
                         else
@@ -681,8 +680,7 @@ namespace Fly
                                 RoboostPost(e6.Result.Execs[0].LastInsertedID, e6.Result.LocalTime);
                             }
                         }
-                        ResetTicket();
-                        new CafeFlyPOSMenu { _ref = this }.ShowDialog();
+                        StartNextTicket();
                     }
                 }, System.Windows.Threading.DispatcherPriority.Normal);
             };
@@ -702,6 +700,16 @@ namespace Fly
             {
                 bulk.Execute("Select ID From PosTickets Where GUID='" + _TicketGUID + "'", Settings.SeparateCashier ? "unCollectedSales" : "", true);
             }
+        }
+
+        // Empties the window and asks for the kind of the next sale, once the save that is running has ended.
+        private void StartNextTicket()
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ResetTicket();
+                new CafeFlyPOSMenu { _ref = this }.ShowDialog();
+            }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         }
 
         // Hands a delivery order to Roboost, the delivery service.

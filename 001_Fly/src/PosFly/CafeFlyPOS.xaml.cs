@@ -63,6 +63,7 @@ namespace Fly
 
             if (_CustomerType == CustomerType.DineIn)
             {
+                string tableName = TableID._Text; // the saved ticket starts the next one, which clears TableID
                 if (SaveTicket())
                 {
                     // Update Occupied Tables
@@ -72,20 +73,20 @@ namespace Fly
 
                         if (tables != null)
                         {
-                            var matchedTables = tables.Where(t => t.Name == TableID._Text).ToList();
+                            var matchedTables = tables.Where(t => t.Name == tableName).ToList();
                             if (matchedTables.Any())
                             {
                                 matchedTables.First().IsOccupied = true;
                             }
                             else
                             {
-                                tables.Add(new TableOnOrder { Name = TableID._Text, IsOccupied = true });
+                                tables.Add(new TableOnOrder { Name = tableName, IsOccupied = true });
                             }
                         }
                         else
                         {
                             tables = new List<TableOnOrder>();
-                            tables.Add(new TableOnOrder { Name = TableID._Text, IsOccupied = true });
+                            tables.Add(new TableOnOrder { Name = tableName, IsOccupied = true });
                         }
 
                         string serialized = JsonConvert.SerializeObject(tables, Formatting.Indented);
