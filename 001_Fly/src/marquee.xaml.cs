@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using Privemex.Framework;
 
 namespace Fly
 {
@@ -59,8 +60,44 @@ namespace Fly
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (!notesLoaded)
+            {
+                notesLoaded = true;
+                LoadRemarks();
+                ReminderWindow.StartReminders();
+            }
 
             this.BottomToTopMarquee();
+        }
+
+        static bool notesLoaded = false;
+
+        /// <summary>
+        /// Fills AllText with the notes kept in the Remarks table (the Remarks window adds and deletes them)
+        /// </summary>
+        private void LoadRemarks()
+        {
+            IdeaBulkSql bulk = new IdeaBulkSql(false, true);
+            if (bulk.OpenConnection(true))
+            {
+                bulk.Get("Select ID, Remark From Remarks");
+                bulk.Results += (s1, e1) =>
+                {
+                    if (!e1.Result.IsSuccessful) return;
+                    Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        foreach (System.Data.DataRow row in e1.Result.Gets[0].Table.Rows)
+                        {
+                            string remark = row["Remark"].ToString();
+                            if (remark.Length > 0 && !AllText.Contains(remark))
+                            {
+                                AllText.Add(remark);
+                            }
+                        }
+                    }));
+                };
+                bulk.Execute();
+            }
         }
 
 

@@ -77,7 +77,7 @@ namespace Fly
                                     }
                                     if (subMenu.ItemArray[8].ToString().Length != 0)
                                     {
-                                        if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenusEnum.TableMenu)
+                                        if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.TableMenu)
                                         {
                                             MenuItem newMiss = new MenuItem() { Header = subMenu[1].ToString().Translate() };
                                             DataRow[] rowsss = SubMenus.Select($"MENUID = {subMenu.ItemArray[11].ToString()}");
@@ -95,7 +95,7 @@ namespace Fly
                                                         }
                                                     }
                                                     if (int.Parse(subsubmenu.ItemArray[8].ToString()) ==
-                                                        (int)MenusEnum.Separator)
+                                                        (int)MenuTypes.Separator)
                                                     {
                                                         newMiss.Items.Add(new Separator());
                                                     }
@@ -108,7 +108,7 @@ namespace Fly
                                             }
                                             newMi.Items.Add(newMiss);
                                         }
-                                        else if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenusEnum.Separator)
+                                        else if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.Separator)
                                         {
                                             newMi.Items.Add(new Separator());
                                         }
@@ -157,7 +157,7 @@ namespace Fly
                                 {
                                     if (!e1.Result.IsSuccessful)
                                     {
-                                        new IdeaMessage().MessageBox("errorSavingData".Translate(), (int)MessageStyle.Ok);
+                                        new IdeaMessage().MessageBox("errorSavingData".Translate());
                                         return;
                                     }
                                     if (Users.TryGetUser(UserID, out Users.UserClass user))

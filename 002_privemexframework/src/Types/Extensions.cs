@@ -195,5 +195,15 @@ namespace Privemex.Framework
         public static bool IsVaildated(this System.Windows.FrameworkElement control, controlsValidationEnum validation,
             System.Windows.FrameworkElement captionControl, System.Windows.FrameworkElement onFalseFocusGoesTo = null)
             => Engines.IsVaildated(control, validation, captionControl, onFalseFocusGoesTo);
+
+        /// <summary>Shakes any window sideways as IdeaWindow._ShakeWindow does, for windows that are not IdeaWindows (a refused login).</summary>
+        public static void _ShakeWindow(System.Windows.Window window)
+        {
+            var shake = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { Duration = TimeSpan.FromMilliseconds(400) };
+            double left = window.Left;
+            foreach (double offset in new double[] { -12, 12, -8, 8, -4, 4, 0 })
+                shake.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(left + offset));
+            window.BeginAnimation(System.Windows.Window.LeftProperty, shake);
+        }
     }
 }

@@ -49,6 +49,7 @@ namespace Fly
         {
             InitializeComponent();
             this.Loaded += ApiKeyData_Loaded;
+            BranchesCombo._OnAfterSelect += BranchesCombo__OnAfterSelect; // the XAML resource has no x:Class, so it cannot name the handler
         }
 
         private void BranchesCombo__OnAfterSelect()

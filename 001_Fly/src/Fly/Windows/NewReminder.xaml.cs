@@ -53,6 +53,7 @@ namespace Fly
                 return;
             }
 
+            string message = Message.Text;
             IdeaBulkSql bulk = new IdeaBulkSql(true);
             if(bulk.OpenConnection())
             {
@@ -61,6 +62,7 @@ namespace Fly
                 {
                     if (e1.Result.IsSuccessful)
                     {
+                        ReminderWindow.AddReminder(new ReminderWindow.Remind { ID = (int)e1.Result.Execs[0].LastInsertedID, Recuring = true, xMemo = message, zTime = t });
                         Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 Close();

@@ -270,7 +270,7 @@ namespace Fly
 				{
 					Task.Run(() =>
 					{
-						var conn = new IdeaTcpClient(flapId: 0, null, true);
+						var conn = new IdeaTcpClient(PingEveryInSeconds: 0, null, true);
 						if (conn.Connect(IdeaSettings.MasterDataSource.BarracudaAddress, 4004, out _,	IdeaSettings.MasterDataSource.BarracudaConnectionTimeout))
 						{
 							var bulk = new IdeaBulkSql(false, false, false, null, conn);

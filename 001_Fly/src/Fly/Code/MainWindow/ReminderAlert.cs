@@ -29,6 +29,78 @@ namespace Fly
             public string xMemo = null;
             public DateTime LastShow;
             public DateTime zTime;
+
+            /// <summary>True when the reminder is to show at now: at its time, or AgainAfter minutes after it was last put off.</summary>
+            public bool IsDue(DateTime now)
+            {
+                if (Done) return false;
+                if (AgainAfter > 0) return LastShow.AddMinutes(AgainAfter) <= now;
+                return zTime <= now;
+            }
+        }
+
+        static DispatcherTimer reminderTimer;
+
+        /// <summary>
+        /// Loads the reminders not done yet into AllReminder and, every half minute, shows each one that is due.
+        /// Runs once for the whole session; NewReminder adds the reminders saved later.
+        /// </summary>
+        public static void StartReminders()
+        {
+            if (reminderTimer != null) return;
+            reminderTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(30) };
+            reminderTimer.Tick += (s, e) =>
+            {
+                foreach (Remind item in DueReminders(DateTime.Now))
+                {
+                    new ReminderWindow().Show(item);
+                }
+            };
+
+            IdeaBulkSql bulk = new IdeaBulkSql(false, true);
+            if (bulk.OpenConnection(true))
+            {
+                bulk.Get("Select ID, Recuring, xMemo, zTime From Reminder Where Done=0");
+                bulk.Results += (s1, e1) =>
+                {
+                    if (!e1.Result.IsSuccessful) return;
+                    foreach (System.Data.DataRow row in e1.Result.Gets[0].Table.Rows)
+                    {
+                        AddReminder(new Remind
+                        {
+                            ID = row["ID"].ToInt(),
+                            Recuring = row["Recuring"].ToBool(),
+                            xMemo = row["xMemo"].ToString(),
+                            zTime = DateTime.Parse(row["zTime"].ToString())
+                        });
+                    }
+                };
+                bulk.Execute();
+            }
+            reminderTimer.Start();
+        }
+
+        /// <summary>Adds a reminder to those waiting for their time, unless it is there already.</summary>
+        public static void AddReminder(Remind item)
+        {
+            lock (AllReminder)
+            {
+                if (!AllReminder.ContainsKey(item.ID)) AllReminder.Add(item.ID, item);
+            }
+        }
+
+        /// <summary>The reminders due at now.</summary>
+        public static List<Remind> DueReminders(DateTime now)
+        {
+            List<Remind> due = new List<Remind>();
+            lock (AllReminder)
+            {
+                foreach (Remind item in AllReminder.Values)
+                {
+                    if (item.IsDue(now)) due.Add(item);
+                }
+            }
+            return due;
         }
 
         public ReminderWindow()

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Data;
 using System.Net.Mail;
+using Privemex.Framework;
 
 namespace Fly
 {
