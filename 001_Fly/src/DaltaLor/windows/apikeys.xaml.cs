@@ -197,6 +197,16 @@ namespace Fly
             win.ShowDialog();
         }
 
+        private void DeleteButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (KeysGrid._Rows == 0 || KeysGrid._SelectedRow < 0)
+                return;
+            if (!msg.Confirm("deleteSelected".Translate()))
+                return;
+            KeysGrid._DeleteRow(KeysGrid._SelectedRow);
+            Save();
+        }
+
         private void Close_Click(object sender, RoutedEventArgs e)
         {
             base.Close();
@@ -236,7 +246,7 @@ namespace Fly
                     return;
                 case 3:
                     this.DeleteButton = (System.Windows.Controls.Button)target;
-                    this.DeleteButton.Click += new System.Windows.RoutedEventHandler(this.AddButton_Click);
+                    this.DeleteButton.Click += new System.Windows.RoutedEventHandler(this.DeleteButton_Click);
                     return;
                 case 4:
                     this.Close = (System.Windows.Controls.Button)target;

@@ -194,7 +194,7 @@ BranchFrom.ID= FromBranchID) ON BranchTo.ID = ToBranchID) ON
 Users.ID = LastEditUserID) ON Employees.ID = LastEditEmplyeeID
 Where Date Between '" + From.ToString("yyyy/MM/dd HH:mm:ss") + @"' And '" + To.ToString("yyyy/MM/dd HH:mm:ss") + @"'
  " + (StatusIn.Length > 0 ? "And Status IN (" + StatusIn + ")" : "") + @" " + (IdeaSettings.CloudUser.IsChainMaster ? "" : string.Format("AND (FromBranchID={0} OR ToBranchID={1})", Settings.BranchCurrent.ID, Settings.BranchCurrent.ID)) + @" Order By ID DESC"
-                , Name, "", true, 0, null, "", false, DatabaseTypesEnum.Sqlite, "");
+                , Name, "", true, 0, null, "", false, DatabaseTypesEnum.Barracuda, "");
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)

@@ -52,7 +52,7 @@ namespace Fly
                     TransactionInterest._Text = dr["TransactionInterest"].ToDouble().ToString(CultureInfo.InvariantCulture);
                 }, DispatcherPriority.Normal);
             };
-            return bulk.Execute("", "", true);
+            return bulk.Execute();
         }
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
