@@ -59,7 +59,7 @@ namespace Fly
 
                 if (IsFont)
                 {
-                    var index= FontFamily.Families.ToList().IndexOf(new FontFamily( Label.FontName)) ;
+                    var index= System.Drawing.FontFamily.Families.ToList().IndexOf(new FontFamily( Label.FontName)) ;
                     FontList.SelectedIndex = index;
                     FontList.ScrollIntoView(FontList.SelectedItem);
 
@@ -128,7 +128,7 @@ namespace Fly
 
             var FontListitems = new ObservableCollection<KeyValuePair<int, string>>();
             i = 0;
-            foreach (var item in FontFamily.Families)
+            foreach (var item in System.Drawing.FontFamily.Families)
             {
                 FontListitems.Add(new KeyValuePair<int, string>(i, item.Name));
                 i++;
@@ -315,8 +315,8 @@ namespace Fly
             }
             else
             {
-                var bulk = new IdeaBulkSql(live: false);
-                if (bulk.OpenConnection(live: false))
+                var bulk = new IdeaBulkSql();
+                if (bulk.OpenConnection())
                 {
                     dynamic FnName = FontList.SelectedItem;
                     bulk.Exec(string.Format("UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, (object)((string)FnName.Value).Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");

@@ -130,7 +130,7 @@ namespace Fly
                 new IdeaMessage().MessageBox("error can't found printer : " + printer);
                 return;
             }
-            windows.IdeaTemplatePrintingLabel tlabel = new windows.IdeaTemplatePrintingLabel(printer);
+            windows.IdeaTemplatePrintingLabel tlabel = new windows.IdeaTemplatePrintingLabel(printer, Settings.IsLabelPrinter);
             if(!tlabel.LoadLabel(Settings.DosingDesign))
             {
                 return;

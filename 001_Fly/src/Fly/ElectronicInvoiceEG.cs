@@ -323,8 +323,8 @@ namespace Fly
                     return "No slots found";
                 }
 
-                TokenInfo tokenInfo = slot.GetTokenInfo();
-                SlotInfo slotInfo = slot.GetSlotInfo();
+                ITokenInfo tokenInfo = slot.GetTokenInfo();
+                ISlotInfo slotInfo = slot.GetSlotInfo();
 
                 // Open session
                 using (ISession session = slot.OpenSession(SessionType.ReadOnly))

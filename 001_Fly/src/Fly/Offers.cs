@@ -84,7 +84,7 @@ namespace Fly
             ItemClass item;
             offers = null;
 
-            if (ItemsLoader.TryGetItem(ItemID.ToString(), false, out item, ignoreCheckOffers: false, Quantity: 0, Variant: false, ForSales: false, Combo: false))
+            if (ItemsLoader.TryGetItem(ItemID.ToString(), false, out item, AllowExpired: false, CheckStockAvailability: false, StoreID: 0, GetBatchNumber: false, ShowBatchNumbers: false))
             {
                 offers = _Offers.Where(x => x.StartDate <= DateTime.Now && x.EndDate >= DateTime.Now).ToList();
                 List<OfferClass> currentOffers = offers;
@@ -101,5 +101,10 @@ namespace Fly
             return false;
         }
 
+        /// <summary>Offers.OfferScope as OfferData saves it: 0 the listed items, 1 one supplier's items.</summary>
+        internal enum OfferScopesEnum { Item = 0, Supplier = 1, Department = 2, Category = 3, All = 4 }
+
+        /// <summary>Offers.DiscountType as OfferData saves it: 0 on all pieces, 1 on the last pieces only.</summary>
+        internal enum DiscountTypesEnum { DiscountOnAll = 0, DiscountOnLast = 1 }
     }
 }

@@ -155,7 +155,7 @@ namespace Fly
                 double val = double.Parse(TransGrid._GetCellValue(selectedRow, "Value"));
                 string accountID = TransGrid._GetCellValue(selectedRow, "AccountID");
 
-                IdeaBulkSql bulk = new IdeaBulkSql(alterQueries: false, async: true);
+                IdeaBulkSql bulk = new IdeaBulkSql();
                 if (bulk.OpenConnection())
                 {
                     bulk.Exec("Delete From PurchaseMotalabtPayment Where ID=" + TransGrid._GetCellValue(selectedRow, "ID").ToInt());
@@ -166,15 +166,15 @@ namespace Fly
                             bulk.Exec(string.Format("Update Suppliers Set Credit+={0} Where ID={1}", val, Supplier._ID));
                             break;
                         case 1:
-                            bulk.UpdateCash(c:accountID.ToInt() , amount: val, operationType: Functions.OperationTypes.المشتريات_مطالبات_الدفع_شيك_مؤجل, zUser: Users.CurrentUser.Id, Customer_Supplaier_Prof_ID: Supplier._ID, InOrOut:Functions.CashInOrOut.In, documentNumber:MotalabatName);
+                            Functions.UpdateCash(bulk, AccountID: accountID.ToInt(), Amount: val, OprationID: (int)CashOperations.PurchaseSettlement, UserID: Users.CurrentUser.Id, DealerID: Supplier._ID, InOrOut: Functions.CashInOrOut.In, Memo: MotalabatName);
                             break;
                         case 2:
                             bulk.Get("select id,AccountID,Amount from Checks where GUID = '" + TransGrid._GetCellValue(selectedRow, "GUID").Replace("'", "''") + "' and Collected=1");
-                            bulk.Then("update CashAccounts set Balance += <LastGet>[2], LastUserID = " + Users.CurrentUser.Id + ", LastzMemo='', LastOperation = " + ((int)Functions.OperationTypes.التسديد_للمورد_شيكات) + ", LastzTime='<LocalTime>' where ID = <LastGet>[1]");
+                            bulk.Then("update CashAccounts set Balance += <LastGet>[2], LastUserID = " + Users.CurrentUser.Id + ", LastzMemo='', LastOperation = " + ((int)CashOperations.PurchaseSettlement) + ", LastzTime='<LocalTime>' where ID = <LastGet>[1]");
                             bulk.Exec("Delete From Checks where GUID='" + TransGrid._GetCellValue(selectedRow, "GUID").Replace("'", "''") + "'");
                             break;
                         case 3:
-                            bulk.UpdateCash(c: accountID.ToInt(), amount: val, operationType: Functions.OperationTypes.المشتريات_مطالبات_الدفع_شيك_مؤجل, zUser: Users.CurrentUser.Id, Customer_Supplaier_Prof_ID: Supplier._ID, InOrOut: Functions.CashInOrOut.In, documentNumber: MotalabatName);
+                            Functions.UpdateCash(bulk, AccountID: accountID.ToInt(), Amount: val, OprationID: (int)CashOperations.PurchaseSettlement, UserID: Users.CurrentUser.Id, DealerID: Supplier._ID, InOrOut: Functions.CashInOrOut.In, Memo: MotalabatName);
                             break;
                     }
 
@@ -344,7 +344,7 @@ namespace Fly
             BranchClearingAccount._ID = b.headQuarterMoneyAccountID;
             BranchClearingAccount._Text = b.headQuarterMoneyAccountName;
 
-            IdeaBulkSql bulk = new IdeaBulkSql(serialize: false, alterQueries: false, async: false);
+            IdeaBulkSql bulk = new IdeaBulkSql();
             if (bulk.OpenConnection(true))
             {
                 bulk.Get(string.Format("Select PurchaseMotalabt.ID, PurchaseMotalabt.Name, Suppliers.ID As VendorID, Suppliers.Credit, PurchaseMotalabt.isComleted, Discount " +
@@ -426,7 +426,7 @@ namespace Fly
             double totalPaid = double.Parse(TotalPayment._Text) - invTotal;
 
 
-            IdeaBulkSql bulk = new IdeaBulkSql(true, async: true);
+            IdeaBulkSql bulk = new IdeaBulkSql(true);
 
             if (bulk.OpenConnection())
             {
@@ -480,7 +480,7 @@ namespace Fly
 
 
                 //Update Clearing Account
-                bulk.UpdateCash(c: BranchClearingAccount._ID, amount: TotalPayment._Text.ToDouble(), operationType: Functions.OperationTypes.التسويات_المشتريات_الفرعية_مرجع_رئيسي, zUser: Users.CurrentUser.Id, Customer_Supplaier_Prof_ID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, documentNumber: MotalabatName);
+                Functions.UpdateCash(bulk, AccountID: BranchClearingAccount._ID, Amount: TotalPayment._Text.ToDouble(), OprationID: (int)CashOperations.PurchaseSettlementForOtherBranch, UserID: Users.CurrentUser.Id, DealerID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, Memo: MotalabatName);
 
                 //Update payments
                 for (int i = 0; i < TransGrid._Rows; i++)
@@ -497,17 +497,17 @@ namespace Fly
                             break;
                         case 1:
                             //Cash
-                            bulk.UpdateCash(c: accountID.ToInt(), amount: val, operationType: Functions.OperationTypes.التسويات_المشتريات_الفرعية_مرجع_رئيسي, zUser: Users.CurrentUser.Id, Customer_Supplaier_Prof_ID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, documentNumber: MotalabatName);
+                            Functions.UpdateCash(bulk, AccountID: accountID.ToInt(), Amount: val, OprationID: (int)CashOperations.PurchaseSettlementForOtherBranch, UserID: Users.CurrentUser.Id, DealerID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, Memo: MotalabatName);
                             break;
                         case 2:
                             //Cheque, need to register it in Checks Table to be collected later
                             DateTime DueDate = DateTime.Parse(TransGrid._GetCellValue(i, "Date"));
                             bulk.Exec("Insert into Checks (AccountId, GUID, Amount, Benefeciary, checkNumber, DueDate, type, zTime) " +
-                                      "values (" + accountID.ToInt() + ", '" + TransGrid._GetCellValue(i, "GUID").Replace("'", "''") + "', " + val + ", " + Supplier._ID + ", '" + TransGrid._GetCellValue(i, "cID").Replace("'", "''") + "', " + IdeaAdo.FormatFullDate(DueDate) + " , " + (int)Functions.OperationTypes.المشتريات_مطالبات_الدفع_شيك + ", '<LocalTime>')");
+                                      "values (" + accountID.ToInt() + ", '" + TransGrid._GetCellValue(i, "GUID").Replace("'", "''") + "', " + val + ", " + Supplier._ID + ", '" + TransGrid._GetCellValue(i, "cID").Replace("'", "''") + "', " + IdeaAdo.FormatFullDate(DueDate) + " , " + (int)CashOperations.PurchaseSettlement + ", '<LocalTime>')");
                             break;
                         case 3:
                             //POST_DATED_CHEQUE 
-                            bulk.UpdateCash(c: accountID.ToInt(), amount: val, operationType: Functions.OperationTypes.التسويات_المشتريات_الفرعية_مرجع_رئيسي, zUser: Users.CurrentUser.Id, Customer_Supplaier_Prof_ID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, documentNumber: MotalabatName);
+                            Functions.UpdateCash(bulk, AccountID: accountID.ToInt(), Amount: val, OprationID: (int)CashOperations.PurchaseSettlementForOtherBranch, UserID: Users.CurrentUser.Id, DealerID: Supplier._ID, InOrOut: Functions.CashInOrOut.Out, Memo: MotalabatName);
 
                             break;
                     }

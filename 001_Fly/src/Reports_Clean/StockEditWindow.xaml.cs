@@ -146,14 +146,14 @@ namespace Fly
                         case DataRowState.Added:
                             modified = true;
                             bulk.Exec("Insert Into Work (Item_ID, Packs, Units, Exp_Date, StoreID, LastUserID, LastOperation, LastCostPrice, LastSalesPrice, LastOperationTime, LastMachineName, LastBranchID, LastEmployeeId, LastCardID) " +
-                                $"Values ({item.ID},{dr[3]},{dr[4]},{IdeaAdo.FormatSimpleDate(System.DateTime.Parse(dr[0].ToString()))},{StoreID}, {Users.CurrentUser.Id}, {(int)LastOperationsEnum.StockCountEdit}, " +
+                                $"Values ({item.ID},{dr[3]},{dr[4]},{IdeaAdo.FormatSimpleDate(System.DateTime.Parse(dr[0].ToString()))},{StoreID}, {Users.CurrentUser.Id}, {(int)ItemOperations.countInventory}, " +
                                 $"{item.AverageCost}, {item.SalesPrice}, '<LocalTime>', '{Settings.MachineName}', {Settings.BranchCurrent.ID}, -1, Null)");
                             break;
                         case DataRowState.Deleted:
                             break;
                         case DataRowState.Modified:
                             modified = true;
-                            bulk.Exec($"Update Work Set Packs={dr[3]}, Units={dr[4]}, LastUserID={Users.CurrentUser.Id}, LastOperation={(int)LastOperationsEnum.StockCountEdit}, " +
+                            bulk.Exec($"Update Work Set Packs={dr[3]}, Units={dr[4]}, LastUserID={Users.CurrentUser.Id}, LastOperation={(int)ItemOperations.countInventory}, " +
                                 $"LastCostPrice={item.AverageCost}, LastSalesPrice={item.SalesPrice}, LastOperationTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastBranchID={Settings.BranchCurrent.ID}, LastEmployeeId=-1, LastCardID=Null " +
                                 $"Where ID={dr[5]}");
                             break;

@@ -68,16 +68,16 @@ namespace Fly
                 bulk.Exec(string.Format("Insert Into CashTransfers (FromBranch, FromAccount, ToBranch, Amount, UserID, zTime, DateModified, MachineName, EmployeeID, IsReceived, ReceiveUserID, ReceiveEmployeeID, ReceiveTime) Values ({0}, {1}, {2}, {3}, {4}, '<LocalTime>', '<ServerTime>', '{5}', {6}, 1, {7}, {8}, '<LocalTime>')", Settings.BranchCurrent.ID, FromCashAccount._ID, ToBranch._ID, Amount._Text.ToDouble(), Users.CurrentUser.Id, Settings.MachineName, EmployeeID, Users.CurrentUser.Id, EmployeeID));
 
                 //Update Branch From Account
-                Functions.UpdateCash(bulk, FromCashAccount._ID, Amount._Text.ToDouble(), (int)TransactionsEnum.CashTransferBetweenBranches, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.Out, null, 0, 0);
+                Functions.UpdateCash(bulk, FromCashAccount._ID, Amount._Text.ToDouble(), (int)CashOperations.CashTransferBranchesOut, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.Out, null, 0, 0);
 
                 //Update Branch To ToBranchCashAccount
-                bulk.Exec(string.Format("Update {0}..CashAccounts Set Balance+={1}, LastDealerID={2}, LastOperation={3}, LastUserID=Null, LastEmployeeId={4}, LastzMemo='', LastzTime='<LocalTime>', LastMachineName='{5}', LastTicketID=NULL Where ID={6}", toBranch.Database, Amount._Text.ToDouble(), Settings.BranchCurrent.ID, (int)TransactionsEnum.CashTransferBetweenBranchesIn, EmployeeID, Settings.MachineName, ToBranchCashAccount._ID));
+                bulk.Exec(string.Format("Update {0}..CashAccounts Set Balance+={1}, LastDealerID={2}, LastOperation={3}, LastUserID=Null, LastEmployeeId={4}, LastzMemo='', LastzTime='<LocalTime>', LastMachineName='{5}', LastTicketID=NULL Where ID={6}", toBranch.Database, Amount._Text.ToDouble(), Settings.BranchCurrent.ID, (int)CashOperations.CashTransferBranchesIn, EmployeeID, Settings.MachineName, ToBranchCashAccount._ID));
 
                 bulk.Get(string.Format("SELECT Top 1 ID FROM {0}..Shifts WHERE AccountID={1} AND COUNTED IS NULL Order By ID DESC", toBranch.Database, ToBranchCashAccount._ID));
                 bulk.Then(string.Format("Update {0}..Shifts Set Cash=(Select Balance from {1}..CashAccounts Where ID={2}) Where id=<LastGet>[0]", toBranch.Database, toBranch.Database, ToBranchCashAccount._ID));
 
                 //Update the HQ Cash Account of the target branch
-                Functions.UpdateCash(bulk, toBranch.headQuarterMoneyAccountID, Amount._Text.ToDouble(), (int)TransactionsEnum.CashTransferBetweenBranchesIn, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.In, null, 0, 0);
+                Functions.UpdateCash(bulk, toBranch.headQuarterMoneyAccountID, Amount._Text.ToDouble(), (int)CashOperations.CashTransferBranchesIn, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.In, null, 0, 0);
             }
 
             else
@@ -85,10 +85,10 @@ namespace Fly
                 bulk.Exec(string.Format("Insert Into CashTransfers (FromBranch, FromAccount, ToBranch, Amount, UserID, zTime, DateModified, MachineName, EmployeeID, IsReceived) Values ({0}, {1}, {2}, {3}, {4}, '<LocalTime>', '<ServerTime>', '{5}', {6}, 1)", Settings.BranchCurrent.ID, FromCashAccount._ID, ToBranch._ID, Amount._Text.ToDouble(), Users.CurrentUser.Id, Settings.MachineName, EmployeeID));
 
                 //Update FromCashAccount
-                Functions.UpdateCash(bulk, FromCashAccount._ID, Amount._Text.ToDouble(), (int)TransactionsEnum.CashTransferBranchOut, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.Out, null, 0, 0);
+                Functions.UpdateCash(bulk, FromCashAccount._ID, Amount._Text.ToDouble(), (int)CashOperations.CashTransferOut, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.Out, null, 0, 0);
 
                 //Update ToCashAccount
-                Functions.UpdateCash(bulk, ToCashAccount._ID, Amount._Text.ToDouble(), (int)TransactionsEnum.CashTransferBranchIn, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.In, null, 0, 0);
+                Functions.UpdateCash(bulk, ToCashAccount._ID, Amount._Text.ToDouble(), (int)CashOperations.CashTransferIn, Users.CurrentUser.Id, ToBranch._ID, EmployeeID, null, Functions.CashInOrOut.In, null, 0, 0);
             }
 
             msg.PleasewaitShow(q =>

@@ -52,7 +52,7 @@ namespace Fly
 
             if (s.OpenConnection(true))
             {
-                string sql = "update Checks set DueDate = " + IdeaAdo.FormatFullDate(DateTime.Parse(DueDate._Text),Model.Sqltype) + ", Amount = " + amount.ToString(CultureInfo.InvariantCulture) + ", checkNumber='" + (Number._Text ?? "").Replace("'", "''") + "' where id =" + loadedid.ToString();
+                string sql = "update Checks set DueDate = " + IdeaAdo.FormatFullDate(DateTime.Parse(DueDate._Text),DatabaseTypesEnum.SqlServer) + ", Amount = " + amount.ToString(CultureInfo.InvariantCulture) + ", checkNumber='" + (Number._Text ?? "").Replace("'", "''") + "' where id =" + loadedid.ToString();
 
                 s.Exec(sql, "", "");
                 s.Results += (s1, e1) =>

@@ -24,7 +24,7 @@ namespace Fly
             //load
             msg.PleasewaitShow((n) =>
             {
-                IdeaBulkSql sql = new IdeaBulkSql(_online: true);
+                IdeaBulkSql sql = new IdeaBulkSql();
                 if (sql.OpenConnection())
                 {
                     sql.Get("Select Name from Customers " +
@@ -68,14 +68,14 @@ namespace Fly
             if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("salesMonitor".Translate(), out child))
             {
                 (child as SalesMonitor).MonitorNew(SalesMonitor.SalesTypesEnum.none,
-                                                   _Id);
+                                                   _Id, 0);
             }
             else
             {
                 SalesMonitor n = new SalesMonitor();
                 n.openFilter = false;
                 n.MonitorNew(SalesMonitor.SalesTypesEnum.none,
-                             _Id);
+                             _Id, 0);
 
                 (Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(n);
             }

@@ -141,7 +141,7 @@ namespace Fly
                 ib.Get("SELECT Counted, "+IdeaAdo.FormatSelectDateTime("zEndTime")+", AccountId From Shifts Where ID=" + dataGrid._GetCellValue(dataGrid._SelectedRow, "ID"));
 
                 ib.Then(string.Format(@"Update CashAccounts Set Balance=Balance+{0}-<LastGet>[0], LastUserID={1}, LastEmployeeId={2}, LastDealerId=null, LastzMemo = '', LastOperation={3} Where ID={4}", 
-                    countedAmount, Users.CurrentUser.Id, (empID == 0) ? "null" : empID.ToString(), (int)TransactionTypesEnum.CountedEdited_73, Settings.CountedCashPostToAccountNo.ToString()));
+                    countedAmount, Users.CurrentUser.Id, (empID == 0) ? "null" : empID.ToString(), (int)CashOperations.ShiftModification, Settings.CountedCashPostToAccountNo.ToString()));
 
                 ib.Then(@"UPDATE Shifts SET Counted=" + countedAmount + ", PinNumber=" + ((empID == 0) ? "null" : empID.ToString()) + " WHERE ID=" + dataGrid._GetCellValue(dataGrid._SelectedRow, "ID"));
 

@@ -409,7 +409,7 @@ namespace Fly.CallCenter
 
             if (HasParentCustomer.IsChecked == true && !Engines.IsVaildated(ParentCustomer, controlsValidationEnum.leaveEmptyAlert, ParentCustomer, SelectParentCustomer)) return;
 
-            IdeaBulkSql bulk = new IdeaBulkSql(true, showPleaseWaitWhenCommiting: true);
+            IdeaBulkSql bulk = new IdeaBulkSql(true, hidePb: false);
             if (bulk.OpenConnection())
             {
                 if (_Id == 0)
@@ -491,7 +491,7 @@ namespace Fly.CallCenter
                        });
                     bulk.Commit();
 
-                    CacheHandler.RefreshCache(bulk, new string[] { "callCenterLoader" }, throughNetwork: false, clearOnly: true);
+                    CacheHandler.RefreshCache(bulk, new string[] { "callCenterLoader" }, RebuildCache: false, SaveToDisk: true);
                     bulk.Execute("", "callCenterLoader", false, false);
                 });
 
@@ -662,7 +662,7 @@ namespace Fly.CallCenter
                         sb.Append("SELECT Isnull(Sum(Packs), 0)+Floor(Isnull(Sum(Units), 0)/Parts) TotalPacks, Isnull(Sum(Units), 0)-(Floor(Isnull(Sum(Units), 0)/Parts)*Parts) TotalUnits, '" + branch.BranchName + "' BranchName FROM " + branch.Database + "..Work With (NOLOCK) Inner Join Items With (NOLOCK) On Work.Item_Id=Items.ID WHERE item_id=" + Items._GetCellValue(Items._SelectedRow - 1, "ItemID").ToInt() +
                             " AND StoreId NOT IN (SELECT id FROM " + branch.Database + "..Stores WHERE Hidden=1) Group By Parts");
                     }
-                    IdeaBulkSql bulk = new IdeaBulkSql(onlyStoreBranches: false);
+                    IdeaBulkSql bulk = new IdeaBulkSql();
                     if (bulk.OpenConnection())
                     {
                         bulk.Get("Select Z.* From (" + sb.ToString() + ") As Z");
@@ -1042,7 +1042,7 @@ namespace Fly.CallCenter
             int returnId;
             string returnString;
 
-            if (msg.Selector(dt, "parentCustomer", new List<string>() { "Name", "ID" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Center }, returnColumn: 1, sortingColumn: 0, out returnId, out returnString, "NAME", false))
+            if (msg.Selector(dt, "parentCustomer", new List<string>() { "Name", "ID" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Center }, IdIndex: 1, NameIndex: 0, out returnId, out returnString, "NAME", false))
             {
                 _ParentCustomer = returnId;
                 ParentCustomer._Text = returnString;

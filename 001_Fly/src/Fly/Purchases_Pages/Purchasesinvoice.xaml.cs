@@ -262,7 +262,7 @@ namespace Fly
                         Supplier._Text = header[5];
                         HeaderGrid.IsEnabled = true;
                         Gridinit(true);
-                        ItemsGrid._InitializeEdit(null, isIndexed: false, false);
+                        ItemsGrid._InitializeEdit(null, Autosize: false, false);
                         ItemsGrid._dataSource.Rows.Clear();
 
                         for (int l = 0; l < lines.Count() - 1; l++)
@@ -740,7 +740,7 @@ namespace Fly
                                 subtotal += item.Field<double>("TotalCost");
                                 vatValue += item.Field<double>("VatValue");
                             }
-                            IdeaBulkSql _Bulk = new IdeaBulkSql(true, exceptionHandling: true, identifier: "Purchase Save");
+                            IdeaBulkSql _Bulk = new IdeaBulkSql(true, useTransaction: true, identifier: "Purchase Save");
                             if (_Bulk.OpenConnection())
                             {
                                 string itemsIdForWork = "";
@@ -757,7 +757,7 @@ namespace Fly
                                         _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", strItemCode, packs, CostPrice, _Bonus, _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), strItemCode));
                                         if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                         {
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: true, Supplier._ID.ToInt(), EmployeeId);
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
                                         }
                                         else
                                         {
@@ -779,7 +779,7 @@ namespace Fly
                                                 msg.MessageBox("Please Enter valid ExpiryDate");
                                                 return;
                                             }
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), create: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
                                         }
                                         itemsIdForWork += strItemCode + ",";
                                     }
@@ -925,7 +925,7 @@ namespace Fly
                         }
                         if (ee.Save)
                         {
-                            IdeaBulkSql _Bulk = new IdeaBulkSql(true, exceptionHandling: true);
+                            IdeaBulkSql _Bulk = new IdeaBulkSql(true, useTransaction: true);
                             if (!ValidateHeader()) return;
                             if (_PurchasesType == PurchasesType._ByCost)
                             {
@@ -1005,7 +1005,7 @@ namespace Fly
                                             _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", ItemId, packs, ItemsGrid._GetCellValue(i, "CostPrice"), ItemsGrid._GetCellValue(i, "bonus").ToInt(), _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), ItemId));
                                             if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
                                             }
                                             else
                                             {
@@ -1027,7 +1027,7 @@ namespace Fly
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), create: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
                                             }
                                             break;
                                         case DataRowState.Modified:
@@ -1040,16 +1040,16 @@ namespace Fly
                                             _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}), DateModified='<LocalTime>' Where itemID = ", pandu["ItemID"], -1 * loadedPandu, pandu["CostPrice"], -1 * pandu["Bonus"].ToInt()) + ItemId, "", "");
                                             if (ItemsGrid._GetCellValue(i, "Expirable") == "0" || pandu["ExpiryDate"].ToString().Length == 0)
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), create: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
                                             }
                                             else
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), create: true, Supplier._ID.ToInt(), EmployeeId, -1, "");
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, "");
                                             }
                                             _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", ItemId, packs1, ItemsGrid._GetCellValue(i, "CostPrice"), ItemsGrid._GetCellValue(i, "bonus").ToInt(), _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), ItemId));
                                             if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
                                             }
                                             else
                                             {
@@ -1071,7 +1071,7 @@ namespace Fly
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry1), create: true, Supplier._ID.ToInt(), EmployeeId, batchNumber: ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry1), Workable: true, Supplier._ID.ToInt(), EmployeeId, BatchNumber: ItemsGrid._GetCellValue(i, "BatchNumber"));
                                             }
                                             break;
                                         default:
@@ -1204,8 +1204,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditReturnItem,
-                                                            pandu["Parts"].ToInt(), create: false, 0, -1, -1);
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: false, 0, -1, -1);
+                                                            pandu["Parts"].ToInt(), Workable: false, 0, -1, -1);
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: false, 0, -1, -1);
                                                     }
                                                     else
                                                     {
@@ -1216,8 +1216,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditReturnItem,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), create: false, 0, -1, -1, "");
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), create: false, 0, -1, -1, "");
+                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: false, 0, -1, -1, "");
                                                     }
                                                 }
                                                 else if (ledRetB && !edRetB)
@@ -1233,8 +1233,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), create: false, 0, -1, -1);
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: true, 0, -1, -1);
+                                                            pandu["Parts"].ToInt(), Workable: false, 0, -1, -1);
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, 0, -1, -1);
                                                     }
                                                     else
                                                     {
@@ -1245,8 +1245,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), create: false, 0, -1, -1, "");
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), create: true, 0, -1, -1, "");
+                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, 0, -1, -1, "");
                                                     }
                                                 }
                                                 else if (!ledRetB && edRetB)
@@ -1262,8 +1262,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), create: true, 0, -1, -1);
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), create: false, 0, -1, -1);
+                                                            pandu["Parts"].ToInt(), Workable: true, 0, -1, -1);
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: false, 0, -1, -1);
 
                                                     }
                                                     else
@@ -1275,8 +1275,8 @@ namespace Fly
                                                             double.Parse(pandu["SalesPrice"].ToString()),
                                                             double.Parse(pandu["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), create: true, 0, -1, -1, "");
-                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), create: false, 0, -1, -1, "");
+                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: true, 0, -1, -1, "");
+                                                        Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: false, 0, -1, -1, "");
                                                     }
                                                 }
                                                 else
@@ -1910,7 +1910,7 @@ namespace Fly
             {
                 Dispatcher.BeginInvoke(new Action(delegate ()
                 {
-                    ItemsGrid._InitializeEdit(null, isIndexed: false, false);
+                    ItemsGrid._InitializeEdit(null, Autosize: false, false);
                     ExtraCharge._IsReadOnly = MemoTextbox._IsReadOnly = false;
                     ExtraDiscount._IsReadOnly = false;
                     ItemsGrid.Focus();

@@ -26,7 +26,7 @@ namespace Fly
             InitializeComponent();
 
             ItemsGrid._AddColumn("Code", "ItemID", 90, ColumnDataTypesEnum.String, TextAlignment.Center);
-            ItemsGrid._AddColumn("ItemName", "ItemName", 250, ColumnDataTypesEnum.String, TextAlignment.Left, readOnly: true);
+            ItemsGrid._AddColumn("ItemName", "ItemName", 250, ColumnDataTypesEnum.String, TextAlignment.Left);
             ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 90, ColumnDataTypesEnum.Double, TextAlignment.Center);
             ItemsGrid._AddColumn("Packs", "Packs", 70, ColumnDataTypesEnum.Int32, TextAlignment.Center);
             ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.Int32, TextAlignment.Center);

@@ -190,7 +190,7 @@ namespace Fly
             Lastpaginator = p;
             using (XpsDocument doc = new XpsDocument(Path.GetTempPath() + string.Format("FlyPrintPreview-({0})-{1}.xps", Engines.GetGuidShort(), templeteID), FileAccess.ReadWrite)) // unique name to allow multiple users
             {
-                XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(doc);
+                System.Windows.Xps.XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(doc);
                 writer.Write(p);
                 viewer.Document = doc.GetFixedDocumentSequence();
                 doc.Close();

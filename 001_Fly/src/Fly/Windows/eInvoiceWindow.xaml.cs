@@ -79,13 +79,13 @@ namespace Fly
                 return;
             }
 
-            if (!this.DateFrom._TextTryParseDate(ref this.DateFrom1))
+            if (!this.DateFrom._TextTryParseDate(out this.DateFrom1))
             {
                 this.msg.MessageBox(TranslateExtension.Translate("invalidDate"), 10);
                 this.DateFrom.Focus();
                 return;
             }
-            if (!this.DateTo._TextTryParseDate(ref this.DateTo1))
+            if (!this.DateTo._TextTryParseDate(out this.DateTo1))
             {
                 this.msg.MessageBox(TranslateExtension.Translate("invalidDate"), 10);
                 this.DateTo.Focus();

@@ -26,6 +26,9 @@ namespace Fly
         {
             Close();
         }
+
+        /// <summary>The send options that are not a customer type; numbered above CustomerType's values, which share the list.</summary>
+        enum IdsSettingsEnum { ReceiptPrintedSales = 101, RandomSalesSatisfyPurchasePercent = 102 }
     }
 
 

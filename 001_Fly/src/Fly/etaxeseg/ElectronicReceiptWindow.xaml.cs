@@ -73,7 +73,7 @@ namespace Fly
         {
             #region load data electronic tickets grid 
 
-            IdeaBulkSql TicketsEGSql = new IdeaBulkSql(ForceNonQuery: true,ExceptionWhenConnectionFailed:true);
+            IdeaBulkSql TicketsEGSql = new IdeaBulkSql(showErrors: true);
 
             if (TicketsEGSql.OpenConnection(false))
             {

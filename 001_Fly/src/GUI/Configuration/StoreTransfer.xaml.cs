@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Privemex.Framework;
 using Newtonsoft.Json;
+using static Privemex.Framework.TranslateExtension;
 
 namespace Fly
 {
@@ -300,7 +301,7 @@ namespace Fly
                             {
                                 bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.SimpleDate) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                             }
-                            bulk.Execute(flush: false, getSchemaFirst: false, then: ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows, isParallel: true);
+                            bulk.Execute(out _, out _, flush: false, getSchemaFirst: false, timeoutInSeconds: ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows, async: true);
                         }, (q) => { }
                           );
                     }
@@ -415,7 +416,7 @@ namespace Fly
                     {
                         dtItems = e2.Result.Gets[0].Table;
                     };
-                    bulk1.Execute(flush: true,getSchemaFirst: false,parallel: false);
+                    bulk1.Execute(out _, out _, flush: true,getSchemaFirst: false,async: false);
                 }
                 IdeaTemplatePrinting report = new IdeaTemplatePrinting(5, 3, 1, 1, null, "Segoe UI", 12, 2, 10);
                 report.InitTemplate("StoreTransfer.tml", "main");
@@ -449,7 +450,7 @@ namespace Fly
                         }
                         dt = e1.Result.Gets[0].Table;
                     };
-                    bulk.Execute(flush: true, getSchemaFirst: false, parallel: false);
+                    bulk.Execute(out _, out _, flush: true, getSchemaFirst: false, async: false);
                 }
                 , (q) => { }
                 );
@@ -514,7 +515,7 @@ namespace Fly
                         SalesValue._Text = costTotal.ToString(IdeaSettings.NumberFormat);
                     }, System.Windows.Threading.DispatcherPriority.Normal);
                     };
-                    bulk.Execute(flush: true, getSchemaFirst: false, parallel: false);
+                    bulk.Execute(out _, out _, flush: true, getSchemaFirst: false, async: false);
                 }, (q) => { });
             }
         }

@@ -38,7 +38,7 @@ namespace Fly
                         expensesDT = e1.Result.Gets[0].Table;
                         var sz = expensesDT.ToIdeaBuf();
                         bool result;
-                        expenseAccounts = sz.GetObject<expenseAccountsClass>(out result);
+                        expenseAccounts = IdeaBuf.GetObject<expenseAccountsClass>(sz, out result);
                     };
                     bulk.Execute();
                 }, q => { });

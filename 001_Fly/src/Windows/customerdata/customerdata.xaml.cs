@@ -46,7 +46,7 @@ public partial class CustomerData : IBrowserDataWindow
                 {
                     if (e1.Result.IsSuccessful)
                     {
-                        this.InvokeIfRequired(() =>
+                        Dispatcher.InvokeIfRequired(() =>
                         {
                             CustomerName._Text = e1.Result.Gets[0].Table.Rows[0]["Name"].ToString();
                             TotalDiscount._Text = e1.Result.Gets[0].Table.Rows[0]["Discount"].ToString();
@@ -238,7 +238,7 @@ public partial class CustomerData : IBrowserDataWindow
                 {
                     if (e1.Result.IsSuccessful)
                     {
-                        this.InvokeIfRequired(() =>
+                        Dispatcher.InvokeIfRequired(() =>
                         {
                             //telephons
                             var i = 0;
@@ -341,14 +341,14 @@ public partial class CustomerData : IBrowserDataWindow
 
                             _ParentForNewCustomer?._ActivateCustomer(_Id, CustomerType.Cash);
                         });
-                        this.InvokeIfRequired(() =>
+                        Dispatcher.InvokeIfRequired(() =>
                         {
                             Close();
                         });
                     }
                     else
                     {
-                        this.InvokeIfRequired(() =>
+                        Dispatcher.InvokeIfRequired(() =>
                         {
                             msg.MessageBox(TranslateExtension.Translate("errorSavingData"));
                         });

@@ -76,7 +76,7 @@ namespace Fly
 
                                     if (Settings.ShiftClosePrintReport == false && Settings.ShiftCloseShowDifference == false)
                                     {
-                                        msg.MessageBox((TranslateExtension.Translate("doneSuccessfully") ?? ""), seconds: 10);
+                                        msg.MessageBox((TranslateExtension.Translate("doneSuccessfully") ?? ""), closureTimeout: 10);
                                     }
 
                                     if (Settings.ShiftClosePrintReport == false && Settings.ShiftCloseShowDifference == true)
@@ -97,7 +97,7 @@ namespace Fly
                                                 "{0}: {1}",
                                                 TranslateExtension.Translate("countedCash"), SalesVal);
                                         }
-                                        msg.MessageBox(Report, seconds: 60);
+                                        msg.MessageBox(Report, closureTimeout: 60);
                                     }
                                 }));
                                 Engines.InvokeIfRequired(this.Dispatcher, new Action(() =>

@@ -78,13 +78,13 @@ namespace Fly
         {
             if ((System.Windows.Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("متابعة المبيعات", out IdeaMdiChild window, false))
             {
-                (window as SalesMonitor).MonitorNew(SalesMonitor.SalesTypesEnum.none, this.loadedID);
+                (window as SalesMonitor).MonitorNew(SalesMonitor.SalesTypesEnum.none, this.loadedID, 0);
             }
             else
             {
                 SalesMonitor salesMonitor = new SalesMonitor();
                 salesMonitor.openFilter = false;
-                salesMonitor.MonitorNew(SalesMonitor.SalesTypesEnum.none, this.loadedID);
+                salesMonitor.MonitorNew(SalesMonitor.SalesTypesEnum.none, this.loadedID, 0);
                 (System.Windows.Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(salesMonitor);
             }
         }

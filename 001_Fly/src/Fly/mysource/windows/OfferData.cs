@@ -298,7 +298,7 @@ namespace Fly
                         }
                     };
                     bulk.Commit();
-                    CacheHandler.RefreshCache(bulk, new[] { nameof(OffersLoader) }, false);
+                    CacheHandler.RefreshCache(bulk, new[] { "OffersLoader" }, false);
                     bulk.Execute("", "*OffersLoader", false, false);
                 }, (q) =>
                 {
@@ -480,7 +480,7 @@ namespace Fly
                         ProductsGrid._SetCellValue(rowID, "Barcode", text, false);
                     }
                 }
-                if (ItemsLoader.TryGetItem(text, false, out ItemClass ic, _IncludeNegativeQuantityItems: true))
+                if (ItemsLoader.TryGetItem(text, false, out ItemClass ic, CheckStockAvailability: false))
                 {
                     ProductsGrid._SetCellValue(rowID, "ItemID", ic.ID.ToString(), false);
                     ProductsGrid._SetCellValue(rowID, "ItemName", ic.Name, false);

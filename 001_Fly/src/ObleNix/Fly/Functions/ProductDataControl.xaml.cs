@@ -23,14 +23,14 @@ namespace Fly {
             InitializeComponent();
             if (IdeaSettings.CloudUser.IsChainMaster && Settings.Branches.Count > 1)
                 BranchesSalesprice.Visibility = this.Visibility;
-            RecipeGrid._AddColumn(IDmust: "ingredientName", Title: "IngredientName", W: 200, DataType: ColumnDataTypesEnum.String, AlignX: TextAlignment.Left, ReadOnly: true);
-            RecipeGrid._AddColumn(IDmust: "", Title: "IngredientID", W: 0, DataType: ColumnDataTypesEnum.Int, AlignX: TextAlignment.Left);
-            RecipeGrid._AddColumn(IDmust: "", Title: "Parts", W: 0, DataType: ColumnDataTypesEnum.Int, AlignX: TextAlignment.Left);
-            RecipeGrid._AddColumn(IDmust: "packs", Title: "Packs", W: 55, DataType: ColumnDataTypesEnum.Int, AlignX: TextAlignment.Center);
-            RecipeGrid._AddColumn(IDmust: "units", Title: "Units", W: 55, DataType: ColumnDataTypesEnum.Int, AlignX: TextAlignment.Center);
-            RecipeGrid._AddColumn(IDmust: "costPrice", Title: "CostPrice", W: 70, DataType: ColumnDataTypesEnum.Float, AlignX: TextAlignment.Center);
-            RecipeGrid._AddCalculatedColumn(IDmust: "total", Title: "Total", Formula: "(Packs+Units/Parts)*CostPrice", W: 90, DataType: ColumnDataTypesEnum.Float, AlignX: TextAlignment.Center);
-            RecipeGrid._AddColumn(IDmust: "", Title: "LoadedID", W: 0, DataType: ColumnDataTypesEnum.Int, AlignX: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "ingredientName", columnIdentifier: "IngredientName", width: 200, dataType: ColumnDataTypesEnum.String, align: TextAlignment.Left);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "IngredientID", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Left);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "Parts", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Left);
+            RecipeGrid._AddColumn(caption: "packs", columnIdentifier: "Packs", width: 55, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "units", columnIdentifier: "Units", width: 55, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "costPrice", columnIdentifier: "CostPrice", width: 70, dataType: ColumnDataTypesEnum.Float, align: TextAlignment.Center);
+            RecipeGrid._AddCalculatedColumn(caption: "total", columnIdentifier: "Total", expression: "(Packs+Units/Parts)*CostPrice", width: 90, dataType: ColumnDataTypesEnum.Float, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "LoadedID", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
             ProfitMethod._EnumToUseOnTheFly = ProfitMethods.averageCost;
 
         }
@@ -796,7 +796,7 @@ namespace Fly {
                                     }));
                             }
                         };
-                        SqlComm.Execute("", "", false, false, false, new List<String>() { "Items", "CrossRefrences", "Recipes" }, "", 0);
+                        SqlComm.Execute("", "", false, false, false, null, "", 0);
                     }, delegate(PleaseWaitWindow w) { });
 
                 }
@@ -928,7 +928,7 @@ namespace Fly {
                                     }
                                 }));
                         };
-                        SqlComm.Execute("", "", false, false, false, new List<String>() { "Items" }, "", 0);
+                        SqlComm.Execute("", "", false, false, false, null, "", 0);
                     }, delegate(PleaseWaitWindow w) { });
                 }
                 #endregion New Item
