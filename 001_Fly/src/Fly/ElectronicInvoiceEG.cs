@@ -74,13 +74,13 @@ namespace Fly
 
             if (_EnvironmentIsProduction)
             {
-                _IDSrvBaseURL = "https://id.eta.gov.eg/connect/token";
-                _ApiBaseURL = "https://api.invoicing.eta.gov.eg";
+                _IDSrvBaseURL = Settings.EtaIdentityUrl + "/connect/token";
+                _ApiBaseURL = Settings.EtaApiUrl;
             }
             else
             {
-                _IDSrvBaseURL = "https://id.preprod.eta.gov.eg/connect/token";
-                _ApiBaseURL = "https://api.preprod.invoicing.eta.gov.eg";
+                _IDSrvBaseURL = Settings.EtaPreprodIdentityUrl + "/connect/token";
+                _ApiBaseURL = Settings.EtaPreprodApiUrl;
             }
         }
         #endregion

@@ -30,13 +30,13 @@ namespace Fly
             this._PosClintId = ClientID;
             this._PosClintSecret = ClientSecret;
             this._IsProduction = IsProduction;
-            this._IDSrvBaseURL = "https://id.preprod.eta.gov.eg/connect/token";
-            this._ApiBaseURL = "https://api.preprod.invoicing.eta.gov.eg";
+            this._IDSrvBaseURL = Settings.EtaPreprodIdentityUrl + "/connect/token";
+            this._ApiBaseURL = Settings.EtaPreprodApiUrl;
 
             if (this._IsProduction)
             {
-                this._IDSrvBaseURL = "https://id.eta.gov.eg/connect/token";
-                this._ApiBaseURL = "https://api.invoicing.eta.gov.eg";
+                this._IDSrvBaseURL = Settings.EtaIdentityUrl + "/connect/token";
+                this._ApiBaseURL = Settings.EtaApiUrl;
             }
         }
 

@@ -155,6 +155,8 @@ namespace Fly
         internal static int TokenSubType;
         internal static string DocumentVersion;
         internal static bool ProductionEnvironment;
+        // The ETA's identity and API servers (production, preprod): [ETA] in the ini, the ETA's addresses by default.
+        internal static string EtaIdentityUrl, EtaApiUrl, EtaPreprodIdentityUrl, EtaPreprodApiUrl;
 
         internal static string ReceiptPosSerial;
         internal static string ReceiptSerialNumber;
@@ -229,6 +231,10 @@ namespace Fly
             Settings.FirmFloor = ini.ReadSetting("General", "FirmFloor", "1");
             Settings.FirmRoomNumber = ini.ReadSetting("General", "FirmRoomNumber", "101");
             Settings.ETaxWholeSale = ini.ReadSetting("General", "ETaxWholeSale", false);
+            Settings.EtaIdentityUrl = ini.ReadSetting("ETA", "IdentityUrl", "https://id.eta.gov.eg").TrimEnd('/');
+            Settings.EtaApiUrl = ini.ReadSetting("ETA", "ApiUrl", "https://api.invoicing.eta.gov.eg").TrimEnd('/');
+            Settings.EtaPreprodIdentityUrl = ini.ReadSetting("ETA", "PreprodIdentityUrl", "https://id.preprod.eta.gov.eg").TrimEnd('/');
+            Settings.EtaPreprodApiUrl = ini.ReadSetting("ETA", "PreprodApiUrl", "https://api.preprod.invoicing.eta.gov.eg").TrimEnd('/');
 
             Settings.DebugMode = ini.ReadSetting("Settings", "DebugMode", false);
             Settings.MachineName = ini.ReadSetting("settings", "MachineName", "POS");
