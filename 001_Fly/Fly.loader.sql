@@ -827,5 +827,9 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('اختيار نوع ا�
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نتيجه البحث عن فواتير المشتريات', 'Purchase invoices found', 'نتيجه البحث عن فواتير المشتريات');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نتيجه البحث عن العروض', 'Offers found', 'نتيجه البحث عن العروض');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نتيجه البحث عن مستند ', 'Documents found', 'نتيجه البحث عن مستند ');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('masterLogin', 'Master account', 'الحساب الرئيسي');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('chainMaster', 'Chain master', 'الفرع الرئيسي للسلسلة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('tokenExpiryDate', 'Token expiry date', 'تاريخ انتهاء الرمز');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('claims', 'Licensed features', 'الخصائص المرخصة');
 
 COMMIT;

@@ -134,7 +134,7 @@ namespace Fly
                         vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + String.Join(",", consumedSales) + ")");
                         msg.PleasewaitShow((pleasewait) =>
                         {
-                            vBulk.Execute(wait: true);
+                            vBulk.Execute();
                         }, (pleasewait) =>
                         {
                         }, null, "", false, false, 100);

@@ -81,7 +81,7 @@ namespace Fly {
                             if (e1.Result.IsSuccessful)
                                 voucherId = e1.Result.Execs[0].LastInsertedID;
                         };
-                        vBulk.Execute("", "", true);
+                        vBulk.Execute();
                     }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
                 }
             }

@@ -1078,7 +1078,7 @@ namespace Fly
                     }
 
                     
-                    msg.PleasewaitShow(pwx => { _bulk.Execute("", "", true); }, pwy => { WotkGet(itemsIdForWork); });
+                    msg.PleasewaitShow(pwx => { _bulk.Execute(); }, pwy => { WotkGet(itemsIdForWork); });
 
                     if (_Type == SalesTypeEnum.Sales)
                     {

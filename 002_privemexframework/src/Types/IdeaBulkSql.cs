@@ -242,7 +242,7 @@ namespace Privemex.Framework
         {
             lastResult = result;
             LastErrorMessage = result.LastErrorMessage;
-            if (result.IsSuccessful) SaveToCache(result);
+            if (result.IsSuccessful && statements.Any(x => x.Kind == "Get" && x.Cache.Length > 0)) SaveToCache(result);
             if (!hidePb) ShowBusy(false);
             if (!result.IsSuccessful && showErrors && !silent) ShowError();
             Results?.Invoke(this, new ResultsEventArgs(result));

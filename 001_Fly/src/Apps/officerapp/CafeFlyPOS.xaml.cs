@@ -275,7 +275,7 @@ namespace Fly
                         else
                             lastErrorMessage = e1.Result.LastErrorMessage.Translate();
                     };
-                    bulk.Execute(wait: true);
+                    bulk.Execute();
                 }, app =>
                 {
                     if (!string.IsNullOrEmpty(lastErrorMessage))

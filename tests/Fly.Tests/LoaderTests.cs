@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Fly.Tests
+{
+    /// <summary>Fly.loader (made from Fly.loader.sql) holds what the code looks up in it: menus, browsers, windows, texts.</summary>
+    public class LoaderTests
+    {
+        static readonly string Root = FindRoot();
+        static readonly List<Dictionary<string, string>> Rows = ReadInserts(File.ReadAllText(Path.Combine(Root, "001_Fly", "Fly.loader.sql")));
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Fly.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        /// <summary>Each INSERT INTO t (cols) VALUES (...) as column -> value, with "_table".</summary>
+        static List<Dictionary<string, string>> ReadInserts(string sql)
+        {
+            var rows = new List<Dictionary<string, string>>();
+            foreach (Match m in Regex.Matches(sql, @"INSERT INTO (\w+) \(([^)]*)\) VALUES \(((?:'(?:[^']|'')*'|[^')])*)\);"))
+            {
+                var columns = m.Groups[2].Value.Split(',').Select(c => c.Trim()).ToList();
+                var values = Regex.Matches(m.Groups[3].Value, @"'((?:[^']|'')*)'|([^,\s][^,]*)")
+                    .Cast<Match>().Select(v => v.Groups[1].Success ? v.Groups[1].Value.Replace("''", "'") : v.Groups[2].Value.Trim()).ToList();
+                var row = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["_table"] = m.Groups[1].Value.ToUpperInvariant() };
+                for (int i = 0; i < columns.Count && i < values.Count; i++) row[columns[i]] = values[i];
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        static IEnumerable<string> Column(string table, string column)
+            => Rows.Where(r => r["_table"] == table && r.ContainsKey(column)).Select(r => r[column]);
+
+        static IEnumerable<string> CodeMatches(string pattern)
+            => Directory.GetFiles(Path.Combine(Root, "001_Fly", "src"), "*.cs", SearchOption.AllDirectories)
+                .Concat(Directory.GetFiles(Path.Combine(Root, "002_privemexframework", "src"), "*.cs", SearchOption.AllDirectories))
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), pattern).Cast<Match>().Select(m => m.Groups[1].Value)).Distinct();
+
+        [Fact]
+        public void EveryMenuIdentifierTheCodeIndexesIsThere()
+        {
+            var items = new HashSet<string>(Column("MENUITEMS", "Identifier").Concat(Column("SUBMENUITEMS", "Identifier")));
+            var menus = new HashSet<string>(Column("MENUS", "Identifier"));
+            Assert.Empty(CodeMatches(@"_MenuItems\[""(\w+)""\]").Concat(CodeMatches(@"_MenuSeparators\[""(\w+)""\]")).Where(k => !items.Contains(k)));
+            Assert.Empty(CodeMatches(@"_Menu\[""(\w+)""\]").Where(k => !menus.Contains(k)));
+        }
+
+        [Fact]
+        public void EveryWindowRowOpensAWindowOfTheTree()
+        {
+            var paths = Rows.Where(r => (r["_table"] == "MENUITEMS" || r["_table"] == "SUBMENUITEMS") && r["TYPE"] == "1").Select(r => r["TYPEIDENTIFIER"]);
+            Assert.Empty(paths.Where(p => !File.Exists(Path.Combine(Root, "001_Fly", p + ".xaml"))));
+            var browsers = new HashSet<string>(Column("BROWSERS", "Identifier"));
+            Assert.Empty(Rows.Where(r => r["_table"] == "MENUITEMS" && r["TYPE"] == "2").Select(r => r["TYPEIDENTIFIER"]).Where(b => !browsers.Contains(b)));
+        }
+
+        [Fact]
+        public void EveryTranslatedKeyHasBothTexts()
+        {
+            var texts = Rows.Where(r => r["_table"] == "TRANSLATIONS").ToDictionary(r => r["Key"], r => r);
+            var keys = CodeMatches(@"Translate\(""([^""\\]+)""\)").Concat(CodeMatches(@"""([^""\\]+)""\.Translate\(\)"))
+                .Concat(Column("MENUS", "NAME")).Concat(Column("MENUITEMS", "NAME"));
+            Assert.Empty(keys.Where(k => k.Length > 0).Where(k => !texts.ContainsKey(k) || texts[k]["English"].Length == 0 || texts[k]["Arabic"].Length == 0));
+        }
+    }
+}
