@@ -196,7 +196,7 @@ namespace Privemex.Framework
             System.Windows.FrameworkElement captionControl, System.Windows.FrameworkElement onFalseFocusGoesTo = null)
             => Engines.IsVaildated(control, validation, captionControl, onFalseFocusGoesTo);
 
-        /// <summary>Shakes any window sideways as IdeaWindow._ShakeWindow does, for windows that are not IdeaWindows (a refused login).</summary>
+        /// <summary>Shakes a window sideways, as a refused entry does (wrong password or PIN, a quantity not allowed); also for windows that are not IdeaWindows.</summary>
         public static void _ShakeWindow(System.Windows.Window window)
         {
             var shake = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { Duration = TimeSpan.FromMilliseconds(400) };

@@ -213,14 +213,7 @@ namespace Privemex.Framework
         /// <summary>
         /// Shakes the window sideways, as a refused entry (wrong password or PIN, a quantity not allowed) does
         /// </summary>
-        public void _ShakeWindow()
-        {
-            var shake = new System.Windows.Media.Animation.DoubleAnimationUsingKeyFrames { Duration = TimeSpan.FromMilliseconds(400) };
-            double left = this.Left;
-            foreach (double offset in new double[] { -12, 12, -8, 8, -4, 4, 0 })
-                shake.KeyFrames.Add(new System.Windows.Media.Animation.LinearDoubleKeyFrame(left + offset));
-            this.BeginAnimation(Window.LeftProperty, shake);
-        }
+        public void _ShakeWindow() => Extensions._ShakeWindow(this);
 
         public void StartDispatcher(System.Action Code, DispatcherPriority Priority = System.Windows.Threading.DispatcherPriority.Normal)
         {
