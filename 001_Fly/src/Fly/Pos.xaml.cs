@@ -279,7 +279,7 @@ namespace Fly
                     vat = salesPrice - salesPriceNoVat;
                 }
                 SalesGrid._SetCellValue(rowID, "SalesPriceWithVat", salesPrice.ToString(), false);
-                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / item.Parts) * vat).ToString(), false);
+                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / (double)item.Parts) * vat).ToString(), false);
             }
             else
             {
@@ -288,7 +288,7 @@ namespace Fly
                     vat = salesPrice * Vat.VatPercent / 100;
                 }
                 SalesGrid._SetCellValue(rowID, "SalesPrice", salesPrice.ToString(), false);
-                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / item.Parts) * vat).ToString(), false);
+                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / (double)item.Parts) * vat).ToString(), false);
             }
             SalesGrid._SetCellValue(rowID, "VatPercent", (item.IsVatEnabled && Vat.OnSales ? Vat.VatPercent : 0).ToString(), false);
         }

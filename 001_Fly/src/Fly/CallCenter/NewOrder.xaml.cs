@@ -295,7 +295,7 @@ namespace Fly.CallCenter
                     }
 
                     Items._SetCellValue(rowID, "VatPercent", ((item.IsVatEnabled && Vat.OnSales) ? Vat.VatPercent : 0).ToString());
-                    Items._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / item.Parts) * ((item.IsVatEnabled && Vat.OnSales) ? (item.SalesPrice * Vat.VatPercent / 100) : 0)).ToString());
+                    Items._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / (double)item.Parts) * ((item.IsVatEnabled && Vat.OnSales) ? (item.SalesPrice * Vat.VatPercent / 100) : 0)).ToString());
                     
                     if (item.IsImported == true)
                     {

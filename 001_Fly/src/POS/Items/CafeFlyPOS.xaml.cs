@@ -546,7 +546,7 @@ namespace Fly
                         vatValue = salesPrice - price;
                     }
                     SalesGrid._SetCellValue(rowID, "SalesPriceWithVat", salesPrice.ToString());
-                    SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / item.Parts)) * vatValue).ToString());
+                    SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / (double)item.Parts)) * vatValue).ToString());
                 }
                 else
                 {
@@ -555,7 +555,7 @@ namespace Fly
                         vatValue = salesPrice * Vat.VatPercent / 100;
                     }
                     SalesGrid._SetCellValue(rowID, "SalesPrice", salesPrice.ToString());
-                    SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / item.Parts)) * vatValue).ToString());
+                    SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / (double)item.Parts)) * vatValue).ToString());
                 }
             }
             else
@@ -565,7 +565,7 @@ namespace Fly
                     vatValue = salesPrice * Vat.VatPercent / 100;
                 }
                 SalesGrid._SetCellValue(rowID, "SalesPrice", salesPrice.ToString());
-                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / item.Parts)) * vatValue).ToString());
+                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / (double)item.Parts)) * vatValue).ToString());
 	        }
             SalesGrid._SetCellValue(rowID, "VatPercent", ((item.IsVatEnabled && Vat.OnSales ? Vat.VatPercent : 0)).ToString());
 
