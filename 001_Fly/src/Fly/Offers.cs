@@ -59,7 +59,6 @@ namespace Fly
                     {
                         ScopeIDs.Add(Extensions.ToInt(str));
                     }
-                    foreach (string str in ScopeID)
                     {
                         _Offers.Add(new OfferClass()
                         {
