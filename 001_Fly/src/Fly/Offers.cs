@@ -59,7 +59,7 @@ namespace Fly
                     {
                         ScopeIDs.Add(Extensions.ToInt(str));
                     }
-                    foreach (string str in ScopeID)
+                    if (ScopeIDs.Count > 0)
                     {
                         _Offers.Add(new OfferClass()
                         {

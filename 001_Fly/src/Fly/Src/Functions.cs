@@ -293,7 +293,7 @@ namespace Fly
                     "BranchID," +
                     "EmployeeID"+
                     ") VALUES " +
-                    $"({CostPrice}, '{ExpiryDate.ToString("yyyy/MM/28")}', {ItemID}, {(int)Operation}, 0, {SalesPrice}, 0, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID},{EmployeeId})");
+                    $"({CostPrice}, '{ExpiryDate.ToString("yyyy/MM/28")}', {ItemID}, {(int)Operation}, {Packs}, {SalesPrice}, {Units}, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID},{EmployeeId})");
 
                 return;
             }
