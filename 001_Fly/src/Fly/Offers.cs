@@ -59,6 +59,7 @@ namespace Fly
                     {
                         ScopeIDs.Add(Extensions.ToInt(str));
                     }
+                    if (ScopeIDs.Count > 0)
                     {
                         _Offers.Add(new OfferClass()
                         {
