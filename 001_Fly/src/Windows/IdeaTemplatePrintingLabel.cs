@@ -193,7 +193,7 @@ namespace Fly.windows
             }
             else
             {
-                for (int j = (StartingRow == 0 ? Rows : Rows - 1 - StartingRow); j >= 0; j--) //each row
+                for (int j = (StartingRow == 0 ? Rows - 1 : Rows - 1 - StartingRow); j >= 0; j--) //each row
                 {
                     for (int i = (StartingColumn == 0 ? 0 : StartingColumn - 1); i < Columns; i++)
                     {
@@ -300,7 +300,7 @@ namespace Fly.windows
             for (i = 0; i <= numLength - 1; i++)
             {
                 Lcur = code.Substring(i, 1);
-                if (Convert.ToInt32(Lcur) <= Convert.ToInt32("9") & Convert.ToInt32(Lcur) >= Convert.ToInt32("0")) { Left = Left + Lcur; }
+                if (Lcur[0] <= '9' & Lcur[0] >= '0') { Left = Left + Lcur; }
             }
             num2 = Left;
             numLength2 = num2.Length;
