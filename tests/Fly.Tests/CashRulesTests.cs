@@ -7,10 +7,6 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>Tests that set Fly's static settings, the current user or the caches run one after the other.</summary>
-    [CollectionDefinition("Fly statics")]
-    public class FlyStaticsCollection { }
-
     static class Batch
     {
         /// <summary>The statements of a batch as the server receives them: (Kind, Sql).</summary>
@@ -20,7 +16,6 @@ namespace Fly.Tests
     }
 
     /// <summary>Functions.UpdateCash: what the cash windows (jobs 13, 16, 17-22) write to cash accounts and the open shift.</summary>
-    [Collection("Fly statics")]
     public class CashRulesTests
     {
         [Fact]

@@ -9,7 +9,6 @@ using Xunit;
 namespace Fly.Tests
 {
     /// <summary>Functions.ItemWork: the stock movements of store transfers, stock adjustment, purchases and item-card changes (jobs 24, 29-35).</summary>
-    [Collection("Fly statics")]
     public class StockRulesTests
     {
         static readonly DateTime Expiry = new DateTime(2027, 5, 14);
@@ -80,7 +79,6 @@ namespace Fly.Tests
     }
 
     /// <summary>Offers.Init: the offers the POS applies, from the OffersLoader query's answer (job 36).</summary>
-    [Collection("Fly statics")]
     public class OffersLoaderTests
     {
         [Fact]
