@@ -1103,7 +1103,7 @@ namespace Fly
                 if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out DateTime temp))
                     ItemsGrid._SetCellValue(i, "dt", temp.ToString("MM/yyyy"));
             }
-            DataTable chosen = ItemsGrid._dataSource.DataTableSelectColumns(14, 10, 24, 8, 3, 2, 4, 1);
+            DataTable chosen = ItemsGrid._dataSource.DataTableSelectColumns(15, 10, 27, 8, 3, 2, 4, 1);
             //Trim name?
             foreach (DataRow row in chosen.Rows)
             {

@@ -130,7 +130,7 @@ namespace Fly
         {
             IdeaTemplatePrinting idt = new IdeaTemplatePrinting();
             idt.InitTemplate("CountInventory.tml", "main");
-            idt.InitData(new string[] { "<ItemID>", "<ItemName>", "<CountedQnt>", "<SalesPrice>", "<Qnt>" }, ItemsGrid._DataSource.DataTableSelectColumns(new int[] { 0, 1, 14, 5, 13 }));
+            idt.InitData(new string[] { "<ItemID>", "<ItemName>", "<CountedQnt>", "<SalesPrice>", "<Qnt>" }, ItemsGrid._DataSource.DataTableSelectColumns(new int[] { 0, 1, 15, 5, 14 }));
             idt.SingleData("<Header>", "تقرير جرد المخزون");
             idt.SingleData("<FirmNameA>", Settings.FirmName);
             idt._PrinterToUse = Settings.ReportsPrinter;
