@@ -114,7 +114,7 @@ namespace Fly
 
 
             var TypeListitems = new ObservableCollection<KeyValuePair<int, string>>();
-            var TypeList = Enum.GetValues(typeof(LabelItemType));
+            var TypeList = Enum.GetValues(typeof(LabelItemType)).Cast<LabelItemType>().Distinct();
             var i = 0;
             foreach (var item in TypeList)
             {

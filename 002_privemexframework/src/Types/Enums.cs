@@ -139,7 +139,9 @@ namespace Privemex.Framework
         InvoiceRefrence,
         InvoiceRef2,
         GuarantyInfo,
-        BarCode = barCode, Barcode = barCode, Bar_Code = barCode, EANBarCode = barCode, I2of5 = barCode,
+        EANBarCode,
+        Bar_Code,
+        BarCode = barCode, Barcode = barCode, I2of5 = barCode,
         Name = ItemName, ExpiryDate = Expiry_Date
     }
 
