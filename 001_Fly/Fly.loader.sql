@@ -124,7 +124,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (420, 4, 'offers', 'offers', 2, 'Offers', 1, 'edit window Fly.OfferData');
 
 -- ---- 5. menuCustomers (MENUS.Identifier customers): Customer lists (jobs 12, 14, 15)
-INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (501, 5, 'customers', 'retailCustomers', 2, 'Customers', 1, 'edit window Fly.CustomerData; button "Options" opens Fly.CustomerOptions');
+INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (501, 5, 'retailCustomers', 'retailCustomers', 2, 'Customers', 1, 'edit window Fly.CustomerData; button "Options" opens Fly.CustomerOptions');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (502, 5, 'creditCustomers', 'creditCustomers', 2, 'CreditCustomers2', 1, 'Pos and CafeFlyPOS check _MenuItems["creditCustomers"].IsEnabled; edit window Fly.CustomersCreditData');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (503, 5, 'branchCustomers', 'branchCustomers', 2, 'BranchCustomers', 1, 'wholesale customers that are branches; hidden by MainWindow with one branch or Independent');
 
@@ -469,6 +469,16 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('preparingData', 'Prepar
 INSERT INTO Translations (Key, English, Arabic) VALUES ('gridLimitConfirm', 'The number is very large. Do you want to keep it?', 'الرقم كبير جدا. هل تريد الإبقاء عليه؟');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('searchCaption', 'Search by {0}:', 'بحث بـ {0}:');
 
+-- ---- code: the start (App.xaml.cs)
+INSERT INTO Translations (Key, English, Arabic) VALUES ('subscriptionRequired', 'The cloud subscription could not be confirmed. The program will close.', 'تعذر التأكد من الاشتراك السحابي. سيتم إغلاق البرنامج.');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('cloudLogin', 'Cloud account login:', 'اسم الدخول للحساب السحابي:');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('cloudPassword', 'Cloud account password:', 'كلمة مرور الحساب السحابي:');
+
+-- ---- window titles that the code looks windows up by (IsLoadedAlready(x.Title)) and that no menu NAME gives
+INSERT INTO Translations (Key, English, Arabic) VALUES ('productCard', 'Item Card', 'بطاقة الصنف');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('supplierClaims', 'Supplier Claims', 'مطالبات الموردين');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('reorderResult', 'Reorder Result', 'نتيجة إعادة الطلب');
+
 -- ---- code: main window
 INSERT INTO Translations (Key, English, Arabic) VALUES ('calculator', 'Calculator', 'الآلة الحاسبة');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('unCollectedSales', 'Uncollected Sales', 'مبيعات لم تحصل');
@@ -770,6 +780,17 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('UncollectedSales', 'Unc
 INSERT INTO Translations (Key, English, Arabic) VALUES ('SavedSales', 'Saved', 'محفوظة');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('CallcenterBranchCollect', 'Call-center, collect from branch', 'كول سنتر استلام من الفرع');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('DineIn', 'Dine in', 'صالة');
+-- the enum's other names for the same values (Enum.ToString may give either name of a value)
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Home', 'Home delivery', 'توصيل للمنازل');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Debit', 'Credit', 'آجل');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('SeparateCashier', 'Uncollected', 'غير محصلة');
+
+-- ---- translated through a variable: Notification.CallState (caller-ID popups, NoCallarData.ShowState)
+INSERT INTO Translations (Key, English, Arabic) VALUES ('OutGoing', 'Outgoing call', 'مكالمة صادرة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('InComing', 'Incoming call', 'مكالمة واردة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Answerd', 'Answered', 'تم الرد');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('MissedCall', 'Missed call', 'مكالمة فائتة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('End', 'Ended', 'انتهت');
 
 -- ---- translated through a variable: CallCenterOfficer.OrderStatusEnum
 INSERT INTO Translations (Key, English, Arabic) VALUES ('newOrder', 'New order', 'طلب جديد');
@@ -786,6 +807,9 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('averageCost', 'Average 
 INSERT INTO Translations (Key, English, Arabic) VALUES ('lastPurchaseCost', 'Last purchase cost', 'آخر سعر شراء');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('percentageOfPrice', 'Percentage of the price', 'نسبة من السعر');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('fixedValue', 'Fixed value', 'قيمة ثابتة');
+-- the enum's other names for the same values (Enum.ToString may give either; the selector lists every name)
+INSERT INTO Translations (Key, English, Arabic) VALUES ('percentageFromBasePrice', 'Percentage of the price', 'نسبة من السعر');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('valueFromBasePrice', 'Fixed value', 'قيمة ثابتة');
 
 -- ---- translated through a variable: month names (PurchasesVsSales, ProductConsumption translate CultureInfo month names)
 INSERT INTO Translations (Key, English, Arabic) VALUES ('January', 'January', 'يناير');
@@ -808,6 +832,17 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('creditSales', 'Credit s
 INSERT INTO Translations (Key, English, Arabic) VALUES ('receiptPrintedSales', 'Sales with a printed receipt', 'المبيعات المطبوع لها إيصال');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('randomSalesSatisfyPurchasePercent', 'Random sales up to the purchases percentage', 'مبيعات عشوائية بنسبة المشتريات');
 
+-- ---- translated through a variable: report titles (IdeaReport.ShowReport translates its title)
+INSERT INTO Translations (Key, English, Arabic) VALUES ('DBIndexesUsage', 'Database Index Usage', 'استخدام فهارس قاعدة البيانات');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('callcenterReport', 'Call-Center Orders Report', 'تقرير طلبات الكول سنتر');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('goodsMightGetExpiredReport', 'Goods Expected to Expire', 'أصناف متوقع انتهاء صلاحيتها');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Sales Profit Analysis ', 'Sales Profit Analysis', 'تحليل أرباح المبيعات');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('تقرير مدفوعات', 'Payments Report', 'تقرير مدفوعات');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('تقرير المبيعات - بالأصناف - مجمعة للعميل ', 'Sales by Item for the Customer', 'تقرير المبيعات - بالأصناف - مجمعة للعميل');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('تقرير حضور الموظفين', 'Employee Attendance Report', 'تقرير حضور الموظفين');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('صيدليه', 'Pharmacy', 'صيدلية');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('قائمة بأصناف لها ارصدة سالبة', 'Items with Negative Stock', 'قائمة بأصناف لها ارصدة سالبة');
+
 -- ---- translated through a variable: titles of selection windows (IdeaMessage.Selector translates its title)
 INSERT INTO Translations (Key, English, Arabic) VALUES ('select', 'Select', 'اختيار');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('customers', 'Customers', 'العملاء');
@@ -822,6 +857,9 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('Select From Cach', 'Sel
 INSERT INTO Translations (Key, English, Arabic) VALUES ('selectCustomer', 'Select the customer', 'اختر العميل');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('parentCustomer', 'Main customer', 'العميل الرئيسي');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('selectTable', 'Select the table', 'اختر الطاولة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Account', 'Select the cash account', 'اختر الحساب');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('Ingredient', 'Select the ingredient', 'اختر المكون');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('selectTemplate', 'Select the print template', 'اختر نموذج الطباعة');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('اختيار نوع الفاتوره', 'Select the invoice type', 'اختيار نوع الفاتوره');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('اختيار نوع التسعير', 'Select the price list', 'اختيار نوع التسعير');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نتيجه البحث عن فواتير المشتريات', 'Purchase invoices found', 'نتيجه البحث عن فواتير المشتريات');

@@ -20,6 +20,7 @@ namespace Fly
         public PurchaseSettlement()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("purchaseSettlement"); // SupplierOptions and MotalabatBrowser look for an open settlement by this title
             InvoGrid._AddColumn("MotalabtID", "MotalabtID", 0, ColumnDataTypesEnum.IntegerNumericType,TextAlignment.Center, false, false, null);
             InvoGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.IntegerNumericType, TextAlignment.Center, false, false, null);
             InvoGrid._AddColumn("invoiceCode", "inv_code", 100, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);

@@ -35,6 +35,7 @@ namespace Fly
         public PurchasesReturn()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("purchasesReturn"); // PurchaseSettlement looks for an open return by this title
             _GUID = Engines.GetGuid();
             ItemsGrid.OntextBoxMoving += ItemsGrid_OntextBoxMoveing;
             ItemsGrid.OnUserPressEnter += ItemsGrid_OnUserPressEnter;

@@ -39,10 +39,20 @@ namespace Fly.Tests
         static IEnumerable<string> Column(string table, string column)
             => Rows.Where(r => r["_table"] == table && r.ContainsKey(column)).Select(r => r[column]);
 
-        static IEnumerable<string> CodeMatches(string pattern)
-            => Directory.GetFiles(Path.Combine(Root, "001_Fly", "src"), "*.cs", SearchOption.AllDirectories)
-                .Concat(Directory.GetFiles(Path.Combine(Root, "002_privemexframework", "src"), "*.cs", SearchOption.AllDirectories))
+        static IEnumerable<string> CodeMatches(string pattern, string extension = "*.cs")
+            => Directory.GetFiles(Path.Combine(Root, "001_Fly", "src"), extension, SearchOption.AllDirectories)
+                .Concat(Directory.GetFiles(Path.Combine(Root, "002_privemexframework", "src"), extension, SearchOption.AllDirectories))
+                .Concat(Directory.GetFiles(Path.Combine(Root, "001_Fly"), "App" + extension))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), pattern).Cast<Match>().Select(m => m.Groups[1].Value)).Distinct();
+
+        /// <summary>The root element of a XAML file of the Fly project, without its prefix ("" when the file is missing).</summary>
+        static string XamlRoot(string path)
+        {
+            string file = Path.Combine(Root, "001_Fly", path + ".xaml");
+            if (!File.Exists(file)) return "";
+            string xaml = Regex.Replace(File.ReadAllText(file), @"<!--.*?-->|<\?.*?\?>", "", RegexOptions.Singleline);
+            return Regex.Match(xaml, @"<(?:\w+:)?(\w+)").Groups[1].Value;
+        }
 
         [Fact]
         public void EveryMenuIdentifierTheCodeIndexesIsThere()
@@ -57,9 +67,31 @@ namespace Fly.Tests
         public void EveryWindowRowOpensAWindowOfTheTree()
         {
             var paths = Rows.Where(r => (r["_table"] == "MENUITEMS" || r["_table"] == "SUBMENUITEMS") && r["TYPE"] == "1").Select(r => r["TYPEIDENTIFIER"]);
-            Assert.Empty(paths.Where(p => !File.Exists(Path.Combine(Root, "001_Fly", p + ".xaml"))));
+            Assert.Empty(paths.Where(p => XamlRoot(p) != "IdeaMdiChild")); // the menu casts what it loads to IdeaMdiChild
             var browsers = new HashSet<string>(Column("BROWSERS", "Identifier"));
             Assert.Empty(Rows.Where(r => r["_table"] == "MENUITEMS" && r["TYPE"] == "2").Select(r => r["TYPEIDENTIFIER"]).Where(b => !browsers.Contains(b)));
+        }
+
+        [Fact]
+        public void EveryBrowserEditWindowAndButtonTargetIsThere()
+        {
+            Assert.Empty(Column("BROWSERS", "AddEditWindow").Where(p => p.Length > 0 && XamlRoot(p) != "IdeaWindow")); // IdeaBrowser casts it to IdeaWindow
+            var browsers = new HashSet<string>(Column("BROWSERS", "Identifier"));
+            Assert.Empty(Column("BROWSERBUTTONS", "BrowserID").Where(b => !browsers.Contains(b)));
+            var targets = Column("BROWSERBUTTONS", "ButtonCode").SelectMany(c => Regex.Matches(c, @"LoadComponent\(new Uri\(""([^""]+)\.xaml""").Cast<Match>()).Select(m => m.Groups[1].Value).ToList();
+            Assert.NotEmpty(targets);
+            Assert.Empty(targets.Where(p => XamlRoot(p).Length == 0));
+        }
+
+        [Fact]
+        public void EveryTitleTheCodeLooksUpIsAWindowTitle()
+        {
+            // IsLoadedAlready(Translate("x")) and IsLoadedAlready("x".Translate()) find the window that sets Title = Translate("x");
+            // IsLoadedAlready("x") finds the one whose XAML says Title="x".
+            var set = new HashSet<string>(CodeMatches(@"Title\s*=\s*(?:TranslateExtension\.)?Translate\(""([^""]+)""\)").Concat(CodeMatches(@"^<[^>]*\sTitle=""([^""]+)""", "*.xaml")));
+            var wanted = CodeMatches(@"IsLoadedAlready\(\s*(?:TranslateExtension\.)?Translate\(""([^""]+)""\)")
+                .Concat(CodeMatches(@"IsLoadedAlready\(\s*""([^""]+)""(?:\.Translate\(\))?\s*[,)]"));
+            Assert.Empty(wanted.Where(k => !set.Contains(k)));
         }
 
         [Fact]

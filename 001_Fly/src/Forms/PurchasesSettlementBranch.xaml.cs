@@ -26,6 +26,7 @@ namespace Fly
         public PurchasesSettlementBranch()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("purchasesSettlementBranch"); // MotalabatBrowser looks for an open branch settlement by this title
 
             Loaded += (s, e) =>
             {

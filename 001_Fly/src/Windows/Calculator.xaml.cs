@@ -20,6 +20,7 @@ namespace Fly
         public Calculator()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("calculator"); // MainWindow opens the calculator once, finding it by this title
         }
 
         private void IdeaMdiChild_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)

@@ -84,7 +84,7 @@ namespace Fly
 
         private void SalesTrackButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("متابعة المبيعات", out var mdiChild, false))
+            if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("salesMonitor".Translate(), out var mdiChild, false))
             {
                 (mdiChild as SalesMonitor).MonitorNew(SalesMonitor.SalesTypesEnum.none, loadedID, 0, 0, 0, -1, -1);
             }

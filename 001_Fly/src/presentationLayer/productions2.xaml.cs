@@ -22,6 +22,7 @@ namespace Fly
 		public Products2()
 		{
 			InitializeComponent();
+			Title = TranslateExtension.Translate("products"); // MainWindow and the cache loaders refresh this window, finding it by this title
 			if (Settings.CloudUserClaims.Independent== true)
 				BracnhCount.Visibility = Visibility.Collapsed;
 

@@ -10,6 +10,7 @@ namespace Fly
         public CashierMonitorWindow()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("Cashier Monitor"); // CloseCashier brings this window to the front by this title
 
             dataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("startDate", "StartDate", 80, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);

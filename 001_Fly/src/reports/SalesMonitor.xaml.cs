@@ -72,6 +72,7 @@ namespace Fly
             : base()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("salesMonitor"); // the customer option windows reuse this window, finding it by this title
 
             TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.Int, TextAlignment.Center);
             TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.DateTime, TextAlignment.Center);

@@ -14,6 +14,7 @@ namespace Fly
         public ProductData()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("productCard"); // Products2 looks for an open item card by this title
         }
     }
 }

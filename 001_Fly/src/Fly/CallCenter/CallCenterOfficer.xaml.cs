@@ -38,6 +38,7 @@ namespace Fly
         public CallCenterOfficer()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("callCenterSystem"); // NewOrder and the cache loaders refresh this window, finding it by this title
 
             PreviewTextInput += CallCenterOfficer_PreviewTextInput;
             PreviewKeyDown += CallCenterOfficer_PreviewKeyDown;

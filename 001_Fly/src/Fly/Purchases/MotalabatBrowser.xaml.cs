@@ -19,6 +19,7 @@ namespace Fly
         public MotalabatBrowser()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("supplierClaims"); // the window shows itself only when no window of this title is open
     
             ItemsGrid._AddColumn("ID", "ID", 80, ColumnDataTypesEnum.Int, TextAlignment.Center); 
             ItemsGrid._AddColumn("name", "Name", 300, ColumnDataTypesEnum.Varchar);

@@ -28,6 +28,7 @@ namespace Fly
         public Purchasesinvoice()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("purchaseInvoice"); // PurchaseSettlement looks for an open invoice by this title
             IdeaBulkSql bulkItemsWork = new IdeaBulkSql(true, true, true, "PurchaseInvoice-ItemsWork");
             if (bulkItemsWork.OpenConnection())
             {

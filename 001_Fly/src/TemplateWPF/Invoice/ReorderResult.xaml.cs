@@ -21,6 +21,7 @@ namespace Fly {
         private List<int> toupdate = new List<int>();
         public ReorderResult() {
             this.InitializeComponent();
+            Title = TranslateExtension.Translate("reorderResult"); // Deficiencies replaces an open result window of this title
             this.Loaded += new System.Windows.RoutedEventHandler(this.ReorderResult_Loaded);
         }
         private void ReorderResult_Loaded(object sender, RoutedEventArgs e) {

@@ -16,6 +16,7 @@ namespace Fly
         public CloseCashier()
         {
             InitializeComponent();
+            Title = TranslateExtension.Translate("closeCashier"); // PosOptions and CashierMonitorWindow look for an open CloseCashier by this title
 
             Loaded += (s1, e1) => { CountedTextbox.Focus(); };
 

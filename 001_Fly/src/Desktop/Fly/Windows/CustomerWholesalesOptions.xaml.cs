@@ -76,7 +76,7 @@ namespace Fly
 
         private void SalesTrackButton_Click(object sender, RoutedEventArgs e)
         {
-            if ((System.Windows.Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("متابعة المبيعات", out IdeaMdiChild window, false))
+            if ((System.Windows.Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("salesMonitor".Translate(), out IdeaMdiChild window, false))
             {
                 (window as SalesMonitor).MonitorNew(SalesMonitor.SalesTypesEnum.none, this.loadedID, 0);
             }
