@@ -99,8 +99,24 @@ namespace Fly.Tests
         {
             var texts = Rows.Where(r => r["_table"] == "TRANSLATIONS").ToDictionary(r => r["Key"], r => r);
             var keys = CodeMatches(@"Translate\(""([^""\\]+)""\)").Concat(CodeMatches(@"""([^""\\]+)""\.Translate\(\)"))
-                .Concat(Column("MENUS", "NAME")).Concat(Column("MENUITEMS", "NAME"));
-            Assert.Empty(keys.Where(k => k.Length > 0).Where(k => !texts.ContainsKey(k) || texts[k]["English"].Length == 0 || texts[k]["Arabic"].Length == 0));
+                .Concat(Column("MENUS", "NAME")).Concat(Column("MENUITEMS", "NAME"))
+                .Concat(Column("BROWSERS", "Title")).Concat(Column("BROWSERS", "ColumnsTitlesList").SelectMany(t => t.Split('|')))
+                .Concat(Captions());
+            Assert.Empty(keys.Where(k => k.Any(char.IsLetter) && k != "HighLight").Where(k => !texts.ContainsKey(k) || texts[k]["English"].Length == 0 || texts[k]["Arabic"].Length == 0));
+        }
+
+        /// <summary>Literal captions the framework translates: a grid column's (first argument of _AddColumn, _AddCalculatedColumn,
+        /// _AddCheckBoxColumn), a selection window's title (second argument of IdeaMessage.Selector, but for a browser identifier)
+        /// and column list, a report's column list (ShowReport / showReport, inline or in a variable; * and # are marks) and title.</summary>
+        static IEnumerable<string> Captions()
+        {
+            var lists = CodeMatches(@"\.Selector\([^;{]*?\bnew\b[^{;]*\{([^}]*)\}")
+                .Concat(CodeMatches(@"[Ss]howReport\(\s*(?:""[^""]*""\s*,\s*""[^""]*""\s*,\s*)?\bnew\b[^{;]*\{([^}]*)\}"))
+                .Concat(CodeMatches(@"(?<v>\w+)\s*=\s*new\b[^{;]*\{([^}]*)\}(?=[\s\S]*?[Ss]howReport\(\s*\k<v>\b)"));
+            return CodeMatches(@"_Add(?:Calculated|CheckBox)?Column\(\s*(?:caption:\s*)?""([^""\\]+)""")
+                .Concat(CodeMatches(@"(?m)^(?!\s*//)[^\n]*?\.Selector\((?!\s*IdeaSettings\.MasterDataSource\b)[^,()]*(?:\([^()]*\))?[^,()]*,\s*""([^""\\]+)"""))
+                .Concat(CodeMatches(@"[Ss]howReport\(\s*""[^""]*""\s*,\s*""([^""\\]+)"""))
+                .Concat(lists.SelectMany(l => Regex.Matches(l, @"""([^""\\]*)""").Cast<Match>().Select(m => m.Groups[1].Value.Replace("*", "").Replace("#", ""))));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Fly
 				"day",
 				"date",
 				"timeIn",
-				"timeOut",
+				"attendanceTimeOut", // not "timeOut": that key is the text of a server time-out message
 				"*duration",
 				"branch"
 			};
