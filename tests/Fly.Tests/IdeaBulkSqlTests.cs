@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Privemex.Framework;
@@ -47,16 +48,22 @@ namespace Fly.Tests
 
             bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse(@"{
                 'Id': 1, 'IsSuccessful': true, 'ServerTime': '2026-12-10 09:30:05', 'LocalTime': '2026-12-10 09:30:00',
-                'Gets': [ { 'Table': [ { 'ID': 5, 'Name': 'Panadol' } ] }, { 'Table': [] } ],
-                'Execs': [ { 'RowsAffected': 1, 'LastInsertedID': 1207, 'Then': { 'Gets': [ [ { 'Total': 12.5 } ] ], 'Execs': [ { 'RowsAffected': 3, 'LastInsertedID': 0 } ] } } ],
+                'Gets': [ { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' }, { 'Name': 'Name', 'Type': 'String' }, { 'Name': 'Expiry', 'Type': 'DateTime' } ],
+                                       'Rows': [ [ 5, 'Panadol', '2027-06-30T00:00:00' ], [ 6, null, null ] ] } },
+                          { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' } ], 'Rows': [] } } ],
+                'Execs': [ { 'RowsAffected': 1, 'LastInsertedID': 1207, 'Then': { 'Gets': [ { 'Columns': [ { 'Name': 'Total', 'Type': 'Double' } ], 'Rows': [ [ 12 ] ] } ],
+                                                                                  'Execs': [ { 'RowsAffected': 3, 'LastInsertedID': 0 } ] } } ],
                 'WhenAllComplete': 'OneOrMoreSuccess' }")), true);
 
             Assert.True(received.IsSuccessful);
             Assert.True(received.Gets[0].HasRecords);
             Assert.Equal("Panadol", received.Gets[0].Table.Rows[0]["Name"]);
+            Assert.Equal(5, received.Gets[0].Table.Rows[0].Field<int>("ID"));
+            Assert.Equal(new DateTime(2027, 6, 30), received.Gets[0].Table.Rows[0].Field<DateTime>("Expiry"));
+            Assert.Equal(DBNull.Value, received.Gets[0].Table.Rows[1]["Name"]);
             Assert.False(received.Gets[1].HasRecords);
             Assert.Equal(1207, ((BulkSqlResult.ExecResultMini)received.Execs[0]).LastInsertedID);
-            Assert.Equal(12.5, received.Execs[0].Then.Gets[0].Rows[0]["Total"]);
+            Assert.Equal(12.0, received.Execs[0].Then.Gets[0].Rows[0].Field<double>("Total"));
             Assert.Equal(3, received.Execs[0].Then.Execs[0].RowsAffected);
             Assert.Equal(WhenBulkCompleteResultEnum.OneOrMoreSuccess, received.WhenAllComplete.BulkCompleteResult);
             Assert.Equal(new DateTime(2026, 12, 10, 9, 30, 5), received.ServerTime);

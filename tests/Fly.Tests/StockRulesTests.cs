@@ -86,16 +86,17 @@ namespace Fly.Tests
         {
             Settings.BranchCurrent = new BranchesClass { ID = 2 };
             // The table as ItemsLoader.LoadItems receives it (Gets[12]), columns of CacheHandler's "OffersLoader".
-            var answer = IdeaBulkSql.ReadAnswer(JObject.Parse(@"{ 'IsSuccessful': true, 'Gets': [ { 'Table': [
-                { 'ID': 1, 'OfferName': 'Buy 3 pay 2', 'DateFrom': '2026/01/01 00:00:00', 'DateTo': '2026/12/31 23:59:59', 'Branches': null, 'OfferScope': 0, 'ScopeID': '5,6',
-                  'DiscountType': 1, 'OfferDiscountPercent': 100.0, 'OfferMinimumQuantity': 3, 'LastPiecesCount': 1, 'Tarteeb': 1, 'ActiveTillStockLast': false, 'IsActive': true },
-                { 'ID': 2, 'OfferName': 'Supplier week', 'DateFrom': '2026/03/01 00:00:00', 'DateTo': '2026/03/08 00:00:00', 'Branches': '1,2', 'OfferScope': 1, 'ScopeID': '40',
-                  'DiscountType': 0, 'OfferDiscountPercent': 10.0, 'OfferMinimumQuantity': 1, 'LastPiecesCount': 0, 'Tarteeb': 2, 'ActiveTillStockLast': true, 'IsActive': true },
-                { 'ID': 3, 'OfferName': 'Other branches', 'DateFrom': '2026/01/01 00:00:00', 'DateTo': '2026/12/31 00:00:00', 'Branches': '1,12', 'OfferScope': 0, 'ScopeID': '5',
-                  'DiscountType': 0, 'OfferDiscountPercent': 5.0, 'OfferMinimumQuantity': 1, 'LastPiecesCount': 0, 'Tarteeb': 3, 'ActiveTillStockLast': false, 'IsActive': true },
-                { 'ID': 4, 'OfferName': 'Stopped', 'DateFrom': '2026/01/01 00:00:00', 'DateTo': '2026/12/31 00:00:00', 'Branches': '', 'OfferScope': 0, 'ScopeID': '5',
-                  'DiscountType': 0, 'OfferDiscountPercent': 5.0, 'OfferMinimumQuantity': 1, 'LastPiecesCount': 0, 'Tarteeb': 4, 'ActiveTillStockLast': false, 'IsActive': false }
-                ] } ] }"));
+            var answer = IdeaBulkSql.ReadAnswer(JObject.Parse(@"{ 'IsSuccessful': true, 'Gets': [ { 'Table': {
+                'Columns': [ { 'Name': 'ID', 'Type': 'Int32' }, { 'Name': 'OfferName', 'Type': 'String' }, { 'Name': 'DateFrom', 'Type': 'String' }, { 'Name': 'DateTo', 'Type': 'String' },
+                             { 'Name': 'Branches', 'Type': 'String' }, { 'Name': 'OfferScope', 'Type': 'Int32' }, { 'Name': 'ScopeID', 'Type': 'String' }, { 'Name': 'DiscountType', 'Type': 'Int32' },
+                             { 'Name': 'OfferDiscountPercent', 'Type': 'Double' }, { 'Name': 'OfferMinimumQuantity', 'Type': 'Int32' }, { 'Name': 'LastPiecesCount', 'Type': 'Int32' },
+                             { 'Name': 'Tarteeb', 'Type': 'Int32' }, { 'Name': 'ActiveTillStockLast', 'Type': 'Boolean' }, { 'Name': 'IsActive', 'Type': 'Boolean' } ],
+                'Rows': [
+                [ 1, 'Buy 3 pay 2', '2026/01/01 00:00:00', '2026/12/31 23:59:59', null, 0, '5,6', 1, 100.0, 3, 1, 1, false, true ],
+                [ 2, 'Supplier week', '2026/03/01 00:00:00', '2026/03/08 00:00:00', '1,2', 1, '40', 0, 10.0, 1, 0, 2, true, true ],
+                [ 3, 'Other branches', '2026/01/01 00:00:00', '2026/12/31 00:00:00', '1,12', 0, '5', 0, 5.0, 1, 0, 3, false, true ],
+                [ 4, 'Stopped', '2026/01/01 00:00:00', '2026/12/31 00:00:00', '', 0, '5', 0, 5.0, 1, 0, 4, false, false ]
+                ] } } ] }"));
 
             Offers.Init(answer.Gets[0].Table);
 

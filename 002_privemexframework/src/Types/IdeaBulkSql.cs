@@ -270,7 +270,7 @@ namespace Privemex.Framework
             return request.ToString(Formatting.None);
         }
 
-        /// <summary>Reads the server's answer: tables as JSON arrays of rows, Execs with their last inserted ID, each with its Then results.</summary>
+        /// <summary>Reads the server's answer: a table for each Get, the Execs with their last inserted ID, each with its Then results.</summary>
         internal static BulkSqlResult ReadAnswer(JObject answer)
         {
             var result = new BulkSqlResult
@@ -306,10 +306,27 @@ namespace Privemex.Framework
             return result;
         }
 
+        /// <summary>
+        /// A table as the server sends it: its columns with their .NET types (as SQL Server gives them: Int32, Int64,
+        /// Double, Decimal, String, Boolean, DateTime, Guid...) and its rows as arrays of values, null for DBNull.
+        /// </summary>
         static DataTable ReadTable(JToken table)
         {
-            if (table == null || table.Type == JTokenType.Null) return new DataTable();
-            return table.ToObject<DataTable>() ?? new DataTable();
+            var result = new DataTable();
+            if (table == null || table.Type != JTokenType.Object) return result;
+            foreach (JToken column in table["Columns"] ?? new JArray())
+                result.Columns.Add((string)column["Name"], Type.GetType("System." + (string)column["Type"]) ?? typeof(string));
+            foreach (JToken row in table["Rows"] ?? new JArray())
+            {
+                var values = new object[result.Columns.Count];
+                for (int i = 0; i < values.Length; i++)
+                {
+                    JToken value = row[i];
+                    values[i] = value == null || value.Type == JTokenType.Null ? DBNull.Value : value.ToObject(result.Columns[i].DataType);
+                }
+                result.Rows.Add(values);
+            }
+            return result;
         }
 
         static DateTime ReadTime(JToken time)
