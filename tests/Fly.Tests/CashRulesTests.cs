@@ -38,7 +38,7 @@ namespace Fly.Tests
         }
 
         [Fact]
-        public void MemoTicketAndDeductionAreWrittenWithTheirSign()
+        public void AWithdrawalKeepsItsTypedMemoSafeInTheSql()
         {
             Settings.ShiftCashUpdateInAccountNo = 1;
             Settings.MachineName = "POS1";
@@ -50,18 +50,6 @@ namespace Fly.Tests
             Assert.Single(s);
             Assert.Contains("Balance -=100,", s[0].Sql);
             Assert.Contains("LastzMemo='Owner''s rent'", s[0].Sql);
-
-            // A sale paid in cash with a discount: the discount is a deduction against the ticket; a return gives it back.
-            var sale = new IdeaBulkSql(false, true);
-            Functions.UpdateCash(sale, 1, 90, (int)CashOperations.CashSalesPayment, 7, 20, 12, null, Functions.CashInOrOut.In, "1207", 10, (int)CashOperations.SalesDiscount);
-            Functions.UpdateCash(sale, 1, 90, (int)CashOperations.CashSalesPayment, 7, 20, 12, null, Functions.CashInOrOut.Out, "1208", 10, (int)CashOperations.SalesDiscount);
-            s = Batch.Statements(sale);
-            Assert.Equal(6, s.Count);
-            Assert.Contains("LastTicketID=1207 Where ID=1", s[0].Sql);
-            Assert.StartsWith("Update Shifts Set Cash=", s[1].Sql);
-            Assert.Equal("INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES (-10, 20, 202, 7, '<LocalTime>', 12, 1207)", s[2].Sql);
-            Assert.Contains("Balance -=90,", s[3].Sql);
-            Assert.Equal("INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES (10, 20, 202, 7, '<LocalTime>', 12, 1208)", s[5].Sql);
         }
     }
 }

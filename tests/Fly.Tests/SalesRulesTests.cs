@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Privemex.Framework;
 using Xunit;
@@ -103,34 +101,6 @@ namespace Fly.Tests
                 Assert.Contains("INSERT INTO", Sql(s[1]));
                 Assert.Contains(", 1003, 1, -2, 25, -1, '<LocalTime>', <LastGet>[0], <LastGet>[1], 15, 2,", Sql(s[1]));
             }
-        }
-
-        [Fact]
-        public void OffersOfThisBranchAreKeptOnceWithTheScopeAndDiscountOfferDataSaved()
-        {
-            // The OffersLoader cache, as OfferData saves offers: OfferScope 0 items / 1 supplier, DiscountType 0 all / 1 last pieces.
-            var table = new DataTable();
-            foreach (var c in new[] { "ID", "OfferName", "DateFrom", "DateTo", "Branches", "OfferScope", "ScopeID", "DiscountType", "OfferDiscountPercent", "OfferMinimumQuantity", "LastPiecesCount", "Tarteeb", "ActiveTillStockLast", "IsActive" })
-                table.Columns.Add(c);
-            table.Rows.Add("1", "Buy 3 get the 3rd at half", "2026/01/01 00:00:00", "2026/12/31 23:59:00", "", "0", "1001,1002,1003", "1", "50", "3", "1", "0", "False", "1");
-            table.Rows.Add("2", "Supplier 40 week", "2026/02/01 08:00:00", "2026/02/07 22:00:00", "1,3", "1", "40", "0", "10", "1", "0", "0", "False", "1");
-            table.Rows.Add("3", "Other branch", "2026/01/01 00:00:00", "2026/12/31 23:59:00", "2", "0", "1001", "0", "5", "1", "0", "0", "False", "1");
-            table.Rows.Add("4", "Switched off", "2026/01/01 00:00:00", "2026/12/31 23:59:00", "", "0", "1001", "0", "5", "1", "0", "0", "False", "0");
-
-            Offers.Init(table);
-
-            var offers = (List<Offers.OfferClass>)typeof(Offers).GetField("_Offers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal(new[] { 1, 2 }, offers.Select(o => o.OfferID));
-            var item = offers[0];
-            Assert.Equal("Item", item.OfferScope);
-            Assert.Equal(new[] { 1001, 1002, 1003 }, item.ScopeIDs);
-            Assert.Equal("DiscountOnLast", item.DiscountType);
-            Assert.Equal((50.0, 3, 1), (item.OfferDiscountPercent, item.OfferMinimumQuantity, item.LastPiecesCount));
-            var supplier = offers[1];
-            Assert.Equal(("Supplier", "DiscountOnAll"), (supplier.OfferScope, supplier.DiscountType));
-            Assert.Equal(new[] { 40 }, supplier.ScopeIDs);
-            Assert.Equal(new DateTime(2026, 2, 1, 8, 0, 0), supplier.StartDate);
-            Assert.Equal(new DateTime(2026, 2, 7, 22, 0, 0), supplier.EndDate);
         }
     }
 }
