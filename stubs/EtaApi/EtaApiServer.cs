@@ -4,8 +4,10 @@
 //   POST /connect/token                  form grant_type=client_credentials, client_id, client_secret -> 200 access_token;
 //                                        an unknown client or wrong secret -> 400 {"error":"invalid_client"}.
 //   POST /api/v1/receiptsubmissions      Bearer; {"receipts":[...]}   -> 202 {submissionId, acceptedDocuments, rejectedDocuments}
-//   POST /api/v1.0/documentsubmissions   Bearer; {"documents":[...]}  -> the same; a payload identical to one of the last
-//                                        10 minutes -> 422 DuplicateSubmission.
+//   POST /api/v1.0/documentsubmissions   Bearer; {"documents":[...]}  -> the same, with a top-level "error" text when no
+//                                        document was accepted; a payload identical to one of the last 10 minutes -> 422
+//                                        {"error":"Request payload is identical to a previous payload ..."} (the texts
+//                                        ElectronicInvoiceEG.SignInvoices reads).
 //   GET  /api/v1.0/documents/{uuid}/raw  Bearer; the stored document with its status and validation steps.
 // submissionId is null when nothing was accepted; a rejected entry carries error.details[0].{message,target}.
 // Receipts are rejected unless header.receiptNumber, uuid and dateTimeIssued are given, uuid is the SHA-256 (hex) of the
@@ -178,7 +180,7 @@ namespace EtaApi
                 if (payloads.TryGetValue(payload, out DateTime at) && DateTime.UtcNow - at < TimeSpan.FromMinutes(10))
                 {
                     response.AddHeader("Retry-After", ((int)(at.AddMinutes(10) - DateTime.UtcNow).TotalSeconds + 1).ToString(CultureInfo.InvariantCulture));
-                    return (422, new JObject { ["error"] = Fault("DuplicateSubmission", "Request payload is identical to a previous payload submitted within last 10 minutes", null) });
+                    return (422, new JObject { ["error"] = "Request payload is identical to a previous payload submitted within last 10 minutes" });
                 }
                 payloads[payload] = DateTime.UtcNow;
             }
@@ -212,7 +214,9 @@ namespace EtaApi
                 }
                 accepted.Add(new JObject { ["uuid"] = uuid, ["longId"] = longId, ["internalId"] = internalId });
             }
-            return (202, Submission(accepted.Count > 0 ? submissionId : null, accepted, rejected));
+            var answer = Submission(accepted.Count > 0 ? submissionId : null, accepted, rejected);
+            if (accepted.Count == 0) answer["error"] = "None of the submitted documents was accepted";
+            return (202, answer);
         }
 
         static (string, string) CheckStructure(JObject doc)

@@ -118,29 +118,32 @@ namespace Privemex.Framework
         DateTimeEpocString = yyyy_mm_dd_HH_MM_SS_NNN
     }
 
+    /// <summary>The kind of a label element, stored as its number in LabelItems.ItemType: the numbers are those the
+    /// stored designs use (the dosing label writes 0 drug name, 4 pharmacist, 12 patient, 14 dose, 15 dispense date).
+    /// barCode is the interleaved 2 of 5 barcode, drawn in the I2of5 font; Bar_Code is a text line of its own.</summary>
     public enum LabelItemType
     {
-        Text,
-        barCode,
-        ItemName,
-        Price,
-        PriceWithTax,
-        Price_After_Discount,
-        PartPrice,
-        Expiry_Date,
-        Customer_Name,
-        ItemDescription,
-        ItemCategory,
-        ItemMemo,
-        Itemid,
-        VendorID,
-        VendorName,
-        InvoiceMemo,
-        InvoiceRefrence,
-        InvoiceRef2,
-        GuarantyInfo,
-        EANBarCode,
-        Bar_Code,
+        ItemName = 0,
+        barCode = 1,
+        Price = 2,
+        PriceWithTax = 3,
+        Bar_Code = 4,
+        PartPrice = 5,
+        Expiry_Date = 6,
+        ItemDescription = 7,
+        ItemCategory = 8,
+        ItemMemo = 9,
+        Itemid = 10,
+        VendorID = 11,
+        Customer_Name = 12,
+        VendorName = 13,
+        Price_After_Discount = 14,
+        Text = 15,
+        InvoiceMemo = 16,
+        InvoiceRefrence = 17,
+        InvoiceRef2 = 18,
+        GuarantyInfo = 19,
+        EANBarCode = 20,
         BarCode = barCode, Barcode = barCode, I2of5 = barCode,
         Name = ItemName, ExpiryDate = Expiry_Date
     }
