@@ -22,7 +22,7 @@ namespace Fly
             if (!IdeaSettings.IsTokenValid() && !SignIn())
             {
                 new IdeaMessage().MessageBox("subscriptionRequired".Translate());
-                Shutdown();
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
                 return;
             }
             Settings.CloudUserClaims = Barracuda.InitializeCloudClaims<CloudUserCustomClaims>(IdeaSettings.CloudUser.CustomClaims ?? "");
@@ -37,7 +37,10 @@ namespace Fly
             if (Settings.ForceUpdateDB) UpgradeDB.Upgrade();
             IdeaMdiParentMenuCommands.Load();
             IdeaBrowserButtons.Load();
-            if (!Users.Load()) Users.Sync();
+            Users.Load();
+            Users.Sync();
+            Customers.Load();
+            Customers.Sync();
             ItemsLoader.LoadItemsAsync();
 
             MainWindow = new MainWindow(splash);
@@ -76,6 +79,8 @@ namespace Fly
             var signedIn = new ManualResetEvent(false);
             var auth = new IdeaAuthenticate();
             auth._OnLoginSuccess += (token, tokenFull) => signedIn.Set();
+            auth._OnAccountExpired += loginName => signedIn.Set();
+            auth._OnLoginRefused += reason => signedIn.Set();
             auth.Login(login, password);
             signedIn.WaitOne(TimeSpan.FromSeconds(30));
             return IdeaSettings.IsTokenValid();

@@ -60,7 +60,7 @@ INSERT INTO MENUS (ID, NAME, TARTEEB, IsVisible, Identifier) VALUES (9, 'menuAdm
 INSERT INTO MENUS (ID, NAME, TARTEEB, IsVisible, Identifier) VALUES (10, 'menuTools', 10, 1, 'tools');  -- Everyday tools and exit
 
 -- =====================================================================================
--- MENUITEMS: ID = menu ID * 100 + position (items are shown in ID order). No item has a shortcut
+-- MENUITEMS: ID = menu ID * 100 + position (items are shown in ID order). No item but the calculator has a shortcut
 -- (GESTUREKEY NULL, GESTURE* 0: the POS and the grids use the function keys) or an icon (ICONASSET NULL);
 -- IsCheckable is 0 (it only matters for TYPE 6).
 -- =====================================================================================
@@ -180,7 +180,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (911, 9, 'bulkTest', 'bulkTest', 1, 'src/Fly/0_Development/DeleteMe/_BulkTest', 0, 'Fly._BulkTest - developer tool: kept hidden');
 
 -- ---- 10. menuTools (MENUS.Identifier tools): Everyday tools and exit (jobs 2, 45, 46)
-INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1001, 10, 'calculator', 'calculator', 1, 'src/Windows/Calculator', 1, 'Fly.Calculator - also on the MainWindow toolbar');
+INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, GESTUREKEY, GESTURECONTROL, GESTURESHIFT, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1001, 10, 'calculator', 'calculator', 'Y', 1, 1, 1, 'src/Windows/Calculator', 1, 'Fly.Calculator - also on the MainWindow toolbar, whose tooltip names Ctrl+Shift+Y');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1002, 10, 'attendance', 'attendance', 1, 'src/Fly/Windows/Attendance', 1, 'Fly.Attendance - clock in / clock out');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1003, 10, 'newReminder', 'newReminder', 1, 'src/Fly/Windows/ReminderAdd', 1, 'Fly.NewReminder');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1004, 10, 'remarks', 'remarks', 1, 'src/Fly/Windows/Remarks', 1, 'Fly.Remarks - notes shown in the status-bar ticker');
@@ -339,10 +339,9 @@ INSERT INTO BrowserButtons (ID, BrowserID, ButtonIdentifer, ButtonXaml, ButtonCo
 catch (Exception ex) { new IdeaMessage().MessageBox((ex.InnerException ?? ex).Message, 10); }', 1);
 
 -- =====================================================================================
--- Themes: Wheat as BuildMenu inserts it, and a dark theme.
+-- Themes: Wheat as BuildMenu inserts it.
 -- =====================================================================================
 INSERT INTO Themes (Id, Name, ApplicationBackground, WindowBackground, WindowForeground, WindowForegroundNegative, Accent1, Accent2, Accent3, IsActive) VALUES (1, 'Wheat', '#E8E8E8', '#E8E8E8', '#000000', '#FFFFFF', '#FF1010', '#8BC24A', '#FEC107', 1);  -- the theme BuildMenu creates
-INSERT INTO Themes (Id, Name, ApplicationBackground, WindowBackground, WindowForeground, WindowForegroundNegative, Accent1, Accent2, Accent3, IsActive) VALUES (2, 'Night', '#1E1E1E', '#2D2D30', '#F1F1F1', '#000000', '#FF5252', '#8BC24A', '#FEC107', 1);  -- dark theme
 
 -- =====================================================================================
 -- Translations: Key, English, Arabic. Keys are case-sensitive.

@@ -409,7 +409,7 @@ namespace Privemex.Framework
                     MdiChildName = e.Parameter.ToString();
                 }
                 IdeaMdiChild newWindow = (IdeaMdiChild)Application.LoadComponent(new Uri(MdiChildName + ".xaml", UriKind.Relative));
-                if (string.IsNullOrEmpty(newWindow.Title) && e.Parameter is MenuItem menuItem) newWindow.Title = menuItem.Header.ToString();
+                if (string.IsNullOrEmpty(newWindow.Title) && (e.Parameter as MenuItem ?? e.OriginalSource as MenuItem) is MenuItem menuItem) newWindow.Title = menuItem.Header.ToString();
                 List<IdeaMdiChild> instances = this.GetLoadedChilds(newWindow.Title);
                 if (instances.Count <= newWindow._AllowedCopies)
                 {

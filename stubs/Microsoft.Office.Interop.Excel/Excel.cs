@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Office.Interop.Excel (Excel is a host program, not rebuilt here).
-// It keeps the cells the framework's "open in Excel" export writes and SaveAs writes them to the file as
-// tab-separated text, so the export can run where Excel is not installed. Only the members the framework calls.
+// The framework compiles against it for ReportWindow.CreateExcelFile, an Excel-automation export nothing calls
+// ("Open In Excel" writes an .xlsx with EPPlus). It keeps the cells written to it and SaveAs writes them to the file
+// as tab-separated text. Only the members the framework calls.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -99,7 +99,7 @@ namespace Fly
         private Boolean CheckUser()
         {
             Users.UserClass us = _activeUsers.Find(x => x.Name == LoginTextbox.Text.ToString());
-            if (String.IsNullOrEmpty(us.Name))
+            if (String.IsNullOrEmpty(us?.Name))
             {
                 return false;
             }

@@ -37,7 +37,6 @@ namespace Privemex.Framework
         /// <summary>Reads the ini file and the loader's themes, and opens the connection to the Barracuda server.</summary>
         public static void Initialize()
         {
-            AddSQLiteProvider();
             IdeaIni ini = new IdeaIni(IniPath);
             MasterDataSource.BarracudaAddress = ini.ReadSetting("Barracuda", "Address", "127.0.0.1");
             MasterDataSource.BarracudaPort = ini.ReadSetting("Barracuda", "Port", 8005);
@@ -87,15 +86,6 @@ namespace Privemex.Framework
                 }
                 ThemeCurrent = Themes.Find(t => t.Id == defaultTheme) ?? Themes[0];
             }
-        }
-
-        /// <summary>Registers System.Data.SQLite with DbProviderFactories when App.config does not name it.</summary>
-        public static void AddSQLiteProvider()
-        {
-            DataTable factories = DbProviderFactories.GetFactoryClasses();
-            if (factories.Rows.Find("System.Data.SQLite") != null) return;
-            factories.Rows.Add("SQLite Data Provider", ".NET Framework Data Provider for SQLite", "System.Data.SQLite",
-                typeof(System.Data.SQLite.SQLiteFactory).AssemblyQualifiedName);
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ namespace Privemex.Framework
 
           case -2147024809:
             _LastErrorMessage = DataSource.DbProvider + " not found in the App.config file under <DbProviderFactories> section\n" +
-                                "You can call \nIdeaSettings.Initialize();\nOr IdeaSettings.AddSQLiteProvider();\nTo initialize the provider";
+                                "You can call \nIdeaAdo.AddSQLiteProvider();\nTo initialize the provider";
             Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => MessageBox.Show(this._LastErrorMessage)));                  //<--this will only happen if the caller doesset up the DataSource
             IsConnectedSuccessfully = false;
             break;
@@ -668,7 +668,7 @@ namespace Privemex.Framework
         switch (System.Runtime.InteropServices.Marshal.GetHRForException(e))
         {
           case -2147024809:
-            MessageBox.Show("System.Data.SQLite not found in the App.config file under <DbProviderFactories> section\nYou can call \nPrivemexSettings.AddSQLiteProvider();\nTo initialize the provider");
+            MessageBox.Show("System.Data.SQLite not found in the App.config file under <DbProviderFactories> section\nYou can call \nIdeaAdo.AddSQLiteProvider();\nTo initialize the provider");
             return false;
 
           case -2146232062:

@@ -32,7 +32,7 @@ namespace Privemex.Framework
         private System.Collections.Generic.List<string> mHeaderCaptions;
 
         public static readonly DependencyProperty HeaderTitleProperty = DependencyProperty.Register("HeaderTitle", typeof(string), typeof(ReportWindow), new UIPropertyMetadata(string.Empty));
-        public string HeaderTitle { get => (string)GetValue(HeaderTitleProperty); set => SetValue(HeaderTitleProperty, value); }
+        public string HeaderTitle { get => (string)GetValue(HeaderTitleProperty); set { SetValue(HeaderTitleProperty, value); Title = value; } }
 
 
         public static readonly DependencyProperty SubHeaderTitleProperty = DependencyProperty.Register("SubHeaderTitle", typeof(string), typeof(ReportWindow), new UIPropertyMetadata(string.Empty));

@@ -328,6 +328,11 @@ namespace Fly
                                         case "stores":
                                                 ItemsLoader.Stores = IdeaBuf.GetDataTableFromCache("stores", out isok);
                                                 break;
+                                        case "branchIdentity":
+                                                DataTable identity = IdeaBuf.GetDataTableFromCache("branchIdentity", out isok);
+                                                if (identity.Rows.Count > 0)
+                                                        Settings.BranchCurrent = new BranchesClass { ID = identity.Rows[0][0].ToInt(), BranchName = identity.Rows[0][2].ToString(), LoginName = identity.Rows[0][3].ToString(), BranchGUID = identity.Rows[0][5].ToString(), Database = identity.Rows[0][6].ToString(), AllowedSuppliers = identity.Rows[0]["AllowedSuppliersIDs"].ToString(), DefaultDeliveryChargeID = identity.Rows[0]["DefaultDeliveryChargeID"].ToInt() };
+                                                break;
                                         case "branchesLoader":
                                                 ItemsLoader.BranchesLoader = IdeaBuf.GetDataTableFromCache("branchesLoader", out isok);
                                                 if (isok)

@@ -757,7 +757,7 @@ namespace Fly
                 "itemsLoader", "workLoader", "internationalBarcodeLoader", "suppliersLoader", "telephonesLoader",//1 5
                 "dosingloader", "vatTypes", "cardsLoader", "settings", "defultCurrency",//6 10
                 "currencies", "empData", "OffersLoader", "CreditCards" , "customersWholeSales", //11 15
-                "Recipes"
+                "Recipes", "branchIdentity", "branchesLoader", "stores", "settingsGlobal"
                 }, Settings.RebuildCacheAtStartup);
 
 

@@ -22,6 +22,9 @@ namespace Privemex.Framework {
         public delegate void AccountExpired(string LoginName);
         public event AccountExpired _OnAccountExpired;
 
+        public delegate void LoginRefused(string Reason);
+        public event LoginRefused _OnLoginRefused;
+
         public delegate void RegisterSuccess();
         public event RegisterSuccess _OnRegisterSuccess;
 
@@ -83,6 +86,7 @@ namespace Privemex.Framework {
                             Application.Current.Dispatcher.BeginInvoke(new Action(() => {
                                 MessageBox.Show(incomming.Substring(2).Translate());
                             }));
+                            _OnLoginRefused?.Invoke(incomming.Substring(2));
                             break;
 
                         case "4:":

@@ -567,7 +567,7 @@ namespace Privemex.Framework
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!listMode) datagrid._DataSource = AllDataTable;
+            if (!listMode) datagrid._DataSource = AllDataTable; else SearchColumnName = datagrid._DataSource.Columns[0].ColumnName;
             datagrid._AllowSorting = true;
             datagrid._AutoColumnSize = true;
             datagrid._SelectedRow = SelectRow;
