@@ -28,6 +28,15 @@ namespace Fly
             this.ConsumptionsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.TEXT, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.ConsumptionsGrid.HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Hidden;
             this.ConsumptionsGrid._Rows = 6;
+            cv = new ChartValues<ObservableValue>
+            {
+                new ObservableValue(0),
+                new ObservableValue(0),
+                new ObservableValue(0),
+                new ObservableValue(0),
+                new ObservableValue(0),
+                new ObservableValue(0),
+            };
         }
 
         
@@ -47,15 +56,6 @@ namespace Fly
                 this.ConsumptionsGrid._SetCellValue(i, "RowHeader", string.Format("{0:MMMM}", DateTime.Now.AddMonths(-i)).Translate());
                 Labels[i] = string.Format("{0:MMMM}", DateTime.Now.AddMonths(-i)).Translate();
             }
-            cv = new ChartValues<ObservableValue>
-            {
-                new ObservableValue(0),
-                new ObservableValue(0),
-                new ObservableValue(0),
-                new ObservableValue(0),
-                new ObservableValue(0),
-                new ObservableValue(0),
-            };
             SeriesCollection = new SeriesCollection
             {
                 new LineSeries

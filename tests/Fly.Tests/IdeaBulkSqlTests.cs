@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -20,6 +21,7 @@ namespace Fly.Tests
             sql.Exec("Insert Into Shifts (AccountID) Values (1)", "CurrentShiftIDFor_1", "<InsertedID>");
             sql.Then("Update Shifts Set Cash=0 Where ID=<LastInsertedID>");
             sql.Commit();
+            Assert.Equal(6, sql.Count);
 
             JObject request = JObject.Parse(sql.BuildRequest("Select 1 Where 0=1", "itemsLoader", true, "branch2", 20,
                 new DateTime(2026, 12, 10, 9, 30, 0), "shop1", "token1"));
@@ -36,7 +38,6 @@ namespace Fly.Tests
             Assert.Equal(new[] { "Get", "WhenOneOrMoreSuccessThen", "WhenAllFailedThen", "Exec", "Then", "Commit" }, kinds);
             Assert.Equal("CurrentShiftIDFor_1", (string)request["Statements"][3]["ServerCacheName"]);
             Assert.Equal("<InsertedID>", (string)request["Statements"][3]["ServerCacheValue"]);
-            Assert.Equal(6, sql.Count);
         }
 
         [Fact]
@@ -45,6 +46,7 @@ namespace Fly.Tests
             var bulk = new IdeaBulkSql(false, true);
             BulkSqlResult received = null;
             bulk.Results += (s, e) => received = e.Result;
+            bulk.BuildRequest("", "", false, "", 0, DateTime.Now, "", "");
 
             bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse(@"{
                 'Id': 1, 'IsSuccessful': true, 'ServerTime': '2026-12-10 09:30:05', 'LocalTime': '2026-12-10 09:30:00',
@@ -75,6 +77,7 @@ namespace Fly.Tests
             var bulk = new IdeaBulkSql(false, true);
             BulkSqlResult received = null;
             bulk.Results += (s, e) => received = e.Result;
+            bulk.BuildRequest("", "", false, "", 0, DateTime.Now, "", "");
 
             bulk.OnAnswer(IdeaBulkSql.ReadAnswer(JObject.Parse("{ 'Id': 2, 'IsSuccessful': false, 'LastErrorMessage': 'subscriptionRequired' }")), true);
             Assert.False(received.IsSuccessful);
@@ -97,6 +100,26 @@ namespace Fly.Tests
             Assert.False(received.IsSuccessful);
             Assert.Equal("ConnectionFailed", message);
             Assert.Equal(0, affected);
+        }
+
+        [Fact]
+        public void AKeptBatchSendsEachActionsStatementsOnceToItsOwnHandlers()
+        {
+            // Remarks (Reminder.xaml.cs) keeps one IdeaBulkSql: it loads the remarks, then the user adds one.
+            var bulk = new IdeaBulkSql(false, true);
+            var answered = new List<string>();
+            bulk.Get("select ID,Remark from Remarks");
+            bulk.Results += (s, e) => answered.Add("load");
+            bulk.BuildRequest("", "", false, "", 0, DateTime.Now, "", "");
+            bulk.OnAnswer(new BulkSqlResult { IsSuccessful = true }, true);
+
+            bulk.Exec("insert into Remarks (Remark,zTime) values ('Call the supplier','<LocalTime>')");
+            bulk.Results += (s, e) => answered.Add("add");
+            JObject request = JObject.Parse(bulk.BuildRequest("", "", false, "", 0, DateTime.Now, "", ""));
+            bulk.OnAnswer(new BulkSqlResult { IsSuccessful = true }, true);
+
+            Assert.Equal(new[] { "Exec" }, request["Statements"].Select(x => (string)x["Kind"]));
+            Assert.Equal(new[] { "load", "add" }, answered);
         }
     }
 }

@@ -77,8 +77,9 @@ namespace Fly.Tests
             // Returned: back into the same expiry, as a sales return.
             var back = new IdeaBulkSql(false, true);
             Functions.ItemWork(back, Functions.StockInOrOut.StockIn, Settings.DefaultStore, 1001, 2, 3, 25, 18, ItemOperations.PosReturn, 10, expiry, true, 15, 3, -1, "");
-            Assert.StartsWith("Update Work Set Item_ID=1001, Packs=Packs+2, Units=Units+3,", Sql(Statements(back)[1]));
-            Assert.Contains("LastOperation=2,", Sql(Statements(back)[1]));
+            s = Statements(back);
+            Assert.StartsWith("Update Work Set Item_ID=1001, Packs=Packs+2, Units=Units+3,", Sql(s[1]));
+            Assert.Contains("LastOperation=2,", Sql(s[1]));
 
             // Non-expirable line: one work row per item and store.
             var plain = new IdeaBulkSql(false, true);

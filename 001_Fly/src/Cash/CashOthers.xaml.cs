@@ -32,7 +32,7 @@ namespace Fly.Cash
         {
             if (bulk.OpenConnection(true))
             {
-                bulk.Exec("select id,name from CashAccountsOthers where DebitCredit = " + type);
+                bulk.Get("select id,name from CashAccountsOthers where DebitCredit = " + type);
                 bulk.Results += (s, e1) =>
                 {
                     ObservableCollection<KeyValuePair<string, string>> Data = new ObservableCollection<KeyValuePair<string, string>>();

@@ -429,7 +429,7 @@ namespace Fly
                 //for each branch check reorder duplictions
                 if (_Bulk.OpenConnection())
                 {
-                    foreach (var order in OldOrderedItems.Values)
+                    foreach (var order in OldOrderedItems.Values.ToList())
                     {
                         string q1 = "SELECT IsNull(Sum(Packs+Units/CAST(Parts AS FLOAT)), 0)," + order.lngID.ToString() +
                             " FROM Items inner join ItemsWork on Items.id = ItemsWork.Itemid LEFT JOIN Work ON Items.id = work.item_id WHERE Name LIKE '" + order.strName.Substring(0, (order.strName.IndexOf(" ") > 0 ? order.strName.IndexOf(" ") - 1 : order.strName.Length)).Replace("'", "''") +

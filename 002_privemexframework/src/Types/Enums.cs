@@ -10,7 +10,7 @@ namespace Privemex.Framework
         Barracuda,
         MsSql = SqlServer, Mssql = SqlServer, mssql = SqlServer, Mssql2000 = SqlServer, mssqlDefault = SqlServer,
         SQL = SqlServer, SQLSERVER = SqlServer, SQLServer = SqlServer, SQL_SERVER = SqlServer, Sql2012 = SqlServer,
-        SqlDatabase = SqlServer, SqlServer2010And = SqlServer, SqlServer2012 = SqlServer, SqlServerDB = SqlServer,
+        SqlDatabase = SqlServer, SqlServer2010And = SqlServer, SqlServer2012 = Barracuda, SqlServerDB = SqlServer,
         Standerd = SqlServer, Mysql = SqlServer, mysql = SqlServer
     }
 

@@ -16,7 +16,8 @@ namespace Privemex.Framework
     /// Statements are added with Get (a query whose table comes back), Exec (a command), Then/Else (chained to the
     /// statement before them: run when it found records or succeeded, or when it did not) and the When... statements
     /// (run after the batch, judged by all its Gets); Execute sends the batch over IdeaSettings.Connection
-    /// and the answer comes back through the Results event.
+    /// and the answer comes back through the Results event. Each Execute takes the statements and the Results handlers
+    /// added since the one before: a window that keeps one IdeaBulkSql sends each action's statements once, to that action's handlers.
     /// Placeholders such as &lt;LastGet&gt;[n], &lt;LastInsertedID&gt;, &lt;LocalTime&gt; and &lt;ServerCache&gt;[name] are the server's to fill.
     /// </summary>
     public class IdeaBulkSql : IDisposable
@@ -42,6 +43,9 @@ namespace Privemex.Framework
         }
 
         readonly List<Statement> statements = new List<Statement>();
+        List<Statement> sent = new List<Statement>();
+        ResultsEventHandler sentResults;
+        System.Windows.Threading.Dispatcher dispatcher;
         readonly bool showErrors, hidePb, useTransaction;
         readonly IdeaTcpClient connection;
         readonly ManualResetEvent answered = new ManualResetEvent(false);
@@ -136,24 +140,25 @@ namespace Privemex.Framework
 
         /// <summary>
         /// Sends the batch and waits for the answer, which comes through Results on this thread before Execute returns
-        /// (with async, Execute returns at once and Results comes later on the connection's thread). Nothing is run when
-        /// abortIfExists finds records (Result.Abort). The caches named in refreshCaches are renewed from the server after
-        /// a successful batch, or built again from their tables with rebuildCaches. With serialize, batches of this
-        /// program run one after the other.
+        /// (with async, Execute returns at once and Results comes later, on the caller's dispatcher when it has one, else on
+        /// the connection's thread). Nothing is run when abortIfExists finds records (Result.Abort). The caches named in
+        /// refreshCaches are renewed from the server after a successful batch, or built again from their tables with
+        /// rebuildCaches. changedTables names the tables the batch changes, carried in its request. With serialize,
+        /// batches of this program run one after the other.
         /// </summary>
         public bool Execute(string abortIfExists = "", string refreshCaches = "", bool rebuildCaches = false, bool silent = false, bool async = false,
-                            IdeaTcpClient via = null, string subAccountCloudLogin = "", int timeoutInSeconds = 0, bool serialize = false)
+                            List<string> changedTables = null, string subAccountCloudLogin = "", int timeoutInSeconds = 0, bool serialize = false, IdeaTcpClient via = null)
         {
-            if (!serialize) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, !async, silent, via);
-            lock (serialized) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, true, silent, via);
+            if (!serialize) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, !async, silent, via, changedTables);
+            lock (serialized) return Send(abortIfExists, refreshCaches, rebuildCaches, subAccountCloudLogin, timeoutInSeconds, true, silent, via, changedTables);
         }
 
-        /// <summary>Sends the batch and waits for the answer; affected is the number of rows the Execs changed.</summary>
+        /// <summary>Sends the batch and waits for the answer (with async, returns at once); affected is the number of rows the Execs changed.</summary>
         public bool Execute(out int affected, out string results, string abortIfExists = "", string refreshCaches = "", bool silent = false,
                             int timeoutInSeconds = 0, bool async = false, bool serialize = false, string SubAccountCloudLogin = "",
                             string serverCacheName = "", bool flush = false, bool getSchemaFirst = false, IdeaTcpClient via = null, bool sync = true)
         {
-            bool ok = Execute(abortIfExists, refreshCaches, false, silent, false, via, SubAccountCloudLogin ?? "", timeoutInSeconds, serialize);
+            bool ok = Execute(abortIfExists, refreshCaches, false, silent, async, null, SubAccountCloudLogin ?? "", timeoutInSeconds, serialize, via);
             affected = lastResult == null ? 0 : lastResult.Execs.Sum(x => x.RowsAffected);
             results = lastResult == null ? LastErrorMessage : lastResult.LastErrorMessage;
             return ok;
@@ -181,14 +186,16 @@ namespace Privemex.Framework
             return serverFunctionAnswer;
         }
 
-        bool Send(string abortIfExists, string refreshCaches, bool rebuildCaches, string subAccount, int timeoutInSeconds, bool wait, bool silent, IdeaTcpClient via)
+        bool Send(string abortIfExists, string refreshCaches, bool rebuildCaches, string subAccount, int timeoutInSeconds, bool wait, bool silent, IdeaTcpClient via,
+                  List<string> changedTables)
         {
             requestId = Interlocked.Increment(ref lastRequestId);
             string request = BuildRequest(abortIfExists, refreshCaches, rebuildCaches, subAccount, timeoutInSeconds, IdeaSettings.LogicalTime,
-                                          IdeaSettings.CloudUser?.Login ?? "", IdeaSettings.Token ?? "");
+                                          IdeaSettings.CloudUser?.Login ?? "", IdeaSettings.Token ?? "", changedTables);
             answered.Reset();
             lastResult = null;
             waiting = wait;
+            dispatcher = wait ? null : System.Windows.Threading.Dispatcher.FromThread(Thread.CurrentThread);
             if (!hidePb) ShowBusy(true);
             if (!Transmit("bulk:" + request, via ?? Connection))
             {
@@ -234,24 +241,30 @@ namespace Privemex.Framework
             if (!pending.TryRemove((int)answer["Id"], out IdeaBulkSql bulk)) return;
             if (kind == "func:") bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
             else bulk.lastResult = ReadAnswer(answer);
+            BulkSqlResult result = bulk.lastResult;
             if (bulk.waiting) bulk.answered.Set();
-            else bulk.OnAnswer(bulk.lastResult, false);
+            else if (bulk.dispatcher != null) bulk.dispatcher.BeginInvoke(new Action(() => bulk.OnAnswer(result, false)));
+            else bulk.OnAnswer(result, false);
         }
 
         internal void OnAnswer(BulkSqlResult result, bool silent)
         {
             lastResult = result;
             LastErrorMessage = result.LastErrorMessage;
-            if (result.IsSuccessful && statements.Any(x => x.Kind == "Get" && x.Cache.Length > 0)) SaveToCache(result);
+            if (result.IsSuccessful && sent.Any(x => x.Kind == "Get" && x.Cache.Length > 0)) SaveToCache(result);
             if (!hidePb) ShowBusy(false);
             if (!result.IsSuccessful && showErrors && !silent) ShowError();
-            Results?.Invoke(this, new ResultsEventArgs(result));
+            sentResults?.Invoke(this, new ResultsEventArgs(result));
         }
 
-        /// <summary>The batch as the server reads it.</summary>
+        /// <summary>The batch as the server reads it. The statements and the Results handlers added so far are taken for it: the next batch starts empty.</summary>
         internal string BuildRequest(string abortIfExists, string refreshCaches, bool rebuildCaches, string subAccount, int timeoutInSeconds, DateTime localTime,
-                                     string login, string token)
+                                     string login, string token, List<string> changedTables = null)
         {
+            sent = statements.ToList();
+            statements.Clear();
+            sentResults = Results;
+            Results = null;
             var request = new JObject
             {
                 ["Id"] = requestId,
@@ -265,7 +278,8 @@ namespace Privemex.Framework
                 ["RebuildCaches"] = rebuildCaches,
                 ["Timeout"] = timeoutInSeconds,
                 ["LocalTime"] = localTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-                ["Statements"] = JArray.FromObject(statements)
+                ["ChangedTables"] = new JArray((changedTables ?? new List<string>()).ToArray()),
+                ["Statements"] = JArray.FromObject(sent)
             };
             return request.ToString(Formatting.None);
         }
@@ -334,7 +348,7 @@ namespace Privemex.Framework
 
         void SaveToCache(BulkSqlResult result)
         {
-            var gets = statements.Where(x => x.Kind == "Get").ToList();
+            var gets = sent.Where(x => x.Kind == "Get").ToList();
             for (int i = 0; i < gets.Count && i < result.Gets.Count; i++)
                 if (gets[i].Cache.Length > 0)
                     lock (locker)

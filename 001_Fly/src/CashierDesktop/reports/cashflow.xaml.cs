@@ -19,7 +19,7 @@ namespace Fly
             InitializeComponent();
             if (bulk.OpenConnection(true))
             {
-                bulk.Exec("select Id, Name from CashAccountsOthers", "", "");
+                bulk.Get("select Id, Name from CashAccountsOthers");
                 bulk.Results += (s, e1) =>
                 {
 

@@ -156,7 +156,6 @@ namespace Fly
             {
                 _load();
             };
-            Year.SelectedIndex = 0;
             _RefreshData = delegate ()
             {
                 _load();
@@ -185,6 +184,7 @@ namespace Fly
                 purchaseValues.Add(0);
 
             }
+            Year.SelectedIndex = 0;
             formatter = value => value.ToString("0");
 
             NotifyPropertyChanged("Formatter");

@@ -24,7 +24,7 @@ namespace Fly
 
             if (bulk.OpenConnection())
             {
-                bulk.Exec("select id,name from CashAccountsOthers", "", "");
+                bulk.Get("select id,name from CashAccountsOthers");
                 bulk.Results += new ResultsEventHandler((s, e1) =>
                 {
                     coll = new ObservableCollection<KeyValuePair<string, string>>();

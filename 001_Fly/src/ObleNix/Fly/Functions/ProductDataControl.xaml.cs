@@ -796,7 +796,7 @@ namespace Fly {
                                     }));
                             }
                         };
-                        SqlComm.Execute("", "", false, false, false, null, "", 0);
+                        SqlComm.Execute("", "", false, false, false, new List<String>() { "Items", "CrossRefrences", "Recipes" }, "", 0);
                     }, delegate(PleaseWaitWindow w) { });
 
                 }
@@ -928,7 +928,7 @@ namespace Fly {
                                     }
                                 }));
                         };
-                        SqlComm.Execute("", "", false, false, false, null, "", 0);
+                        SqlComm.Execute("", "", false, false, false, new List<String>() { "Items" }, "", 0);
                     }, delegate(PleaseWaitWindow w) { });
                 }
                 #endregion New Item
