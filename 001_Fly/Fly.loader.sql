@@ -265,6 +265,43 @@ INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, T
 -- TablesLayouts: Cafe table layouts (DataStore rows of Type 'Tabls', written by TablesLayoutDesigner): menu item TablesLayouts.
 INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (17, 'TablesLayouts', 'tablesLayouts', 500, 500, 'Name|ID|DateModified', 'DataStore', 'Name|ID|DateModified', 'Type=''Tabls''', 1, '', '', 'Name', '', 'IsActive', 'Left|Center|Center', 'DataStore', '', '', 0, '', '', 0, 'src/Fly/cafefly/TablesLayoutDesigner');
 
+-- CashAccounts: Cash, bank and branch clearing accounts (Type 0 cash, 1 bank, else branch clearing). Code: pickers Account, FromCashAccount, ToCashAccount, ToBranchCashAccount (CashTransfer hands it that branch list), AccountNum; columns as CashTransfer.ToBranch__OnAfterSelect reads the table.
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (18, 'CashAccounts', 'cashAccounts', 400, 500, 'Name|Type|ID', 'CashAccounts', 'Name|Case When Type=0 Then ''Cash'' Else Case When Type=1 Then ''Bank'' Else ''Branch Clearing'' End End Type|ID', '', 2, 'Select Top 1 AccountID From CashFlow Where AccountID=|Select Top 1 ID From Shifts Where AccountID=|Select Top 1 ID From CreditDebitCards Where AccountID=', '', 'Name', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
+  <Label Content="Account name" />
+  <TextBox idea:IdeaField.DbTableName="CashAccounts" idea:IdeaField.DbColumnName="Name" idea:IdeaField.Required="True" />
+  <Label Content="Type" />
+  <TabControl idea:IdeaField.DbTableName="CashAccounts" idea:IdeaField.DbColumnName="Type">
+    <TabItem Header="Cash" />
+    <TabItem Header="Bank" />
+    <TabItem Header="Branch clearing" />
+  </TabControl>
+</StackPanel>', 'IsActive', 'Left|Left|Center', 'CashAccounts', '', '', 0, '', '', 0, '');
+
+-- PaymentMethods: Payment methods of wholesale customers (Cards.MethodOfPaymentID). Code: pickers PaymentMethod (PosGomla, CustomerWholesalesData), whose queries name only Name and ID of this table (so no IsActive column).
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (19, 'PaymentMethods', 'paymentMethods', 400, 500, 'Name|ID', 'PaymentMethods', 'Name|ID', '', 1, '', '', 'Name', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
+  <Label Content="Payment method" />
+  <TextBox idea:IdeaField.DbTableName="PaymentMethods" idea:IdeaField.DbColumnName="Name" idea:IdeaField.Required="True" />
+</StackPanel>', '', 'Left|Center', 'PaymentMethods', '', '', 0, '', '', 0, '');
+
+-- SalesDelegates: Sales delegates of wholesale customers (Cards.IsSalesRep; Cards.SalesRepID and PosTickets.SalesRepIDW join Cards). Code: picker SalesDelegate (CustomerWholesalesData reads its name from Cards).
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (20, 'SalesDelegates', 'salesDelegates', 400, 500, 'Name|ID', 'Cards', 'Name|ID', 'IsSalesRep=1', 1, 'Select Top 1 ID From Cards Where SalesRepID=|Select Top 1 ID From PosTickets Where SalesRepIDW=', '', 'Name', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
+  <Label Content="Name" />
+  <TextBox idea:IdeaField.DbTableName="Cards" idea:IdeaField.DbColumnName="Name" idea:IdeaField.Required="True" />
+  <CheckBox Content="Sales delegate" IsChecked="True" idea:IdeaField.DbTableName="Cards" idea:IdeaField.DbColumnName="IsSalesRep" />
+</StackPanel>', 'IsActive', 'Left|Center', 'Cards', '', '', 0, '', '', 0, '');
+
+-- CreditDebitCards: Credit and debit cards the shop accepts (the CreditCards cache). Code: picker Credit (SelectCreditCard, whose ID goes to Functions.UpdateCards); edit window Fly.CardsData.
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (21, 'CreditDebitCards', 'creditDebitCards', 500, 500, 'Name|ID|TransactionFees|TransactionInterest', 'CreditDebitCards', 'Name|ID|TransactionFees|TransactionInterest', '', 1, 'Select Top 1 ID From PosTickets Where PaymentCardID=', '', 'Name', '', 'IsActive', 'Left|Center|Right|Right', 'CreditDebitCards', '', '', 0, '', '', 0, 'src/Fly/Windows/CardsData');
+
+-- DeliveryCharges: Headers of Settings.DeliveryCharges (name, value, id; read from the settings, no table of its own). Code: pickers DeliveryChargeSelector (NewOrder, customerdata, posCredit2) hand it that table.
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (22, 'DeliveryCharges', 'deliveryCharges', 400, 400, 'name|value|id', '', 'name|value|id', '', 2, '', '', 'name', '', '', 'Left|Right|Center', '', '', '', 0, '', '', 0, '');
+
+-- SalesChannels: Headers of Settings.SalesChannels (name, id; read from the settings, no table of its own). Code: picker OrderChannel (NewOrder) hands it that table.
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (23, 'SalesChannels', 'salesChannels', 400, 400, 'name|id', '', 'name|id', '', 1, '', '', 'name', '', '', 'Left|Center', '', '', '', 0, '', '', 0, '');
+
+-- Items: Headers of ItemsLoader.itemsLoaded (the itemsLoader cache: Id, Name, SalesPrice first), inactive items too. Code: picker Item (ProductsOperations) hands it that table.
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (24, 'Items', 'items', 500, 550, 'Id|Name|SalesPrice', '', 'Id|Name|SalesPrice', '', 0, '', '', 'Name', '', '', 'Center|Left|Right', '', '', '', 1, '', '', 0, '');
+
 -- =====================================================================================
 -- BrowserButtons: extra buttons of a browser (BrowserID = BROWSERS.Identifier). IdeaBrowserButtons.Load compiles
 -- every ButtonCode as "public static void <ButtonIdentifer>(DataRow SelectedRow)" (usings: Privemex.Framework,
@@ -1278,5 +1315,16 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الخصم', '
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربح', 'Profit %', 'نسبة الربح');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربحية', 'Profit %', 'نسبة الربحية');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نوعية البيع', 'Sales Type', 'نوعية البيع');
+
+-- issue 20: pickers
+INSERT INTO Translations (Key, English, Arabic) VALUES ('cashAccounts', 'Cash Accounts', 'حسابات الخزينة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('paymentMethods', 'Payment Methods', 'طرق الدفع');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('salesDelegates', 'Sales Delegates', 'مندوبو المبيعات');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('creditDebitCards', 'Credit and Debit Cards', 'بطاقات الائتمان والخصم');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('deliveryCharges', 'Delivery Charges', 'رسوم التوصيل');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('salesChannels', 'Sales Channels', 'قنوات البيع');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('items', 'Items', 'الأصناف');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('TransactionFees', 'Transaction Fees', 'رسوم العملية');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('TransactionInterest', 'Transaction Interest %', 'نسبة فائدة العملية');
 
 COMMIT;

@@ -84,6 +84,20 @@ namespace Fly.Tests
         }
 
         [Fact]
+        public void EveryBrowserAPickerNamesIsThereAndEveryTableBrowserHasItsForm()
+        {
+            var browsers = Rows.Where(r => r["_table"] == "BROWSERS").ToList();
+            var identifiers = new HashSet<string>(browsers.Select(r => r["Identifier"]));
+            var named = CodeMatches(@"_BrowserIdentifier\s*=\s*""([^""]+)""").Concat(CodeMatches(@"_BrowserIdentifier\s*=\s*""([^""]+)""", "*.xaml")).ToList();
+            Assert.NotEmpty(named);
+            Assert.Empty(named.Where(b => !identifiers.Contains(b)));
+            // IdeaBrowser adds and edits a table's rows through AddEditWindow, else through the BrowserDataXaml form; a row without
+            // a table only gives the headers of a table the code hands the picker (_DataTableToUseOnTheFly).
+            Assert.Empty(browsers.Where(r => r["TableName"].Length > 0 && r["BrowserDataXaml"].Trim().Length == 0 && XamlRoot(r["AddEditWindow"]) != "IdeaWindow")
+                .Select(r => r["Identifier"]));
+        }
+
+        [Fact]
         public void EveryTitleTheCodeLooksUpIsAWindowTitle()
         {
             // IsLoadedAlready(Translate("x")) and IsLoadedAlready("x".Translate()) find the window that sets Title = Translate("x");
