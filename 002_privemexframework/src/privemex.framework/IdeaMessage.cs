@@ -764,7 +764,7 @@ namespace Privemex.Framework
 
             if (selector.LoadCategories(DataSource, ColumnsCaptions, ColumnsAlignment, TableOrJoin, SelectColumns, WhereClause, OtherClause, IdIndex, NameIndex, SearchColumnName,IsActiveColumnName,HideID, SelectID, ExcludedIDs))
             {
-                if (SelectorRetId != -1)
+                if (SelectorRetId != 0)
                 {
                     SelectIDReturn = SelectorRetId;
                     SelectedNameReturn = SelectorRetName;
