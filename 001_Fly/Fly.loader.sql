@@ -7,7 +7,7 @@
 --
 -- Readers:
 --   MENUS, MENUITEMS, SUBMENUITEMS ... IdeaMdiParent.BuildMenu / BuildMenuItems, Windows/userallowence.xaml.cs,
---                                      IdeaMdiParentMenuCommands.Load (cs4.cs, rows of TYPE 6: none here)
+--                                      IdeaMdiParentMenuCommands.Load (cs4.cs, rows of TYPE 6: cashOthersDeposit)
 --   BROWSERS ......................... IdeaMdiParent.BrowserInsert, SelectorWindow.LoadCategories, IdeaBrowserData.OpenBrowser
 --   BrowserButtons ................... IdeaBrowserButtons.Load (buttons added to a browser whose Identifier is BrowserID)
 --   Themes ........................... IdeaSettings.LoadThemes (ini [Settings] DefaultTheme = Themes.Id)
@@ -140,6 +140,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (609, 6, 'cashSep2', '', 0, NULL, 1, NULL);
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (610, 6, 'creditCustomerPayment', 'creditCustomerPayment', 1, 'src/src_restored/580c1d8c-a679-41e4-bc99-7628eeac5052/CreditCustomerPayment', 1, 'Fly.CreditCustomerPayment');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (611, 6, 'wholesaleCustomerPayment', 'wholesaleCustomerPayment', 1, 'src/Windows/WholesaleCustomerPayment', 1, 'Fly.WholesaleCustomerPayment - hidden without the WholeSales claim');
+INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (612, 6, 'cashOthersDeposit', 'cashOthersDeposit', 6, '(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(new Fly.Cash.CashOthers { type = 1, Title = menuItem.Header.ToString() });', 1, 'code row (compiled by IdeaMdiParentMenuCommands.Load): Fly.Cash.CashOthers with type 1, the owner deposits (CashAccountsOthers with DebitCredit 1); the cashOthers row opens it with type -1');
 
 -- ---- 7. menuReports (MENUS.Identifier reports): Reports (jobs 41-45)
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (701, 7, 'salesReport', 'salesReport', 1, 'src/reports/Sales', 1, 'Fly.Sales');
@@ -1278,5 +1279,8 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الخصم', '
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربح', 'Profit %', 'نسبة الربح');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربحية', 'Profit %', 'نسبة الربحية');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نوعية البيع', 'Sales Type', 'نوعية البيع');
+
+-- issue 23
+INSERT INTO Translations (Key, English, Arabic) VALUES ('cashOthersDeposit', 'Owner Deposits', 'تمويل من صاحب المنشأة');
 
 COMMIT;

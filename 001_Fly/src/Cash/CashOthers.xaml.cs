@@ -62,7 +62,7 @@ namespace Fly.Cash
                 if (Ischeck)
                 {
                     string query = "insert into Checks (AccountId, GUID, Amount, Benefeciary, checkNumber, DueDate, type, zTime)" +
-                        " values (" + accountid.ToString()+", '', "+AmountText._Text.ToDouble().ToString(CultureInfo.InvariantCulture)+", 0, '"+(CheckNumber ?? "").Replace("'", "''")+"', "+ IdeaAdo.FormatFullDate(CheckDate)+" , "+ (OprationList.SelectedValue.ToInt()+(OprationList.SelectedIndex == 0 ?0:1000)).ToString()+ ", '<LocalTime>')";
+                        " values (" + accountid.ToString()+", '', "+AmountText._Text.ToDouble().ToString(CultureInfo.InvariantCulture)+", 0, '"+(CheckNumber ?? "").Replace("'", "''")+"', "+ IdeaAdo.FormatFullDate(CheckDate)+" , "+ ((int)Enum.Parse(typeof(CashOperations), OprationList.SelectedValue.ToString())).ToString()+ ", '<LocalTime>')";
                     bulk.Exec(query);
                 } else { 
                     object opType = Enum.Parse(typeof(CashOperations), OprationList.SelectedValue.ToString());

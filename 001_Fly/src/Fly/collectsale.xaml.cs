@@ -7,7 +7,7 @@ namespace Fly
     public partial class CollectSale : IdeaWindow
     {
 
-        public bool Cancel = false;
+        public bool Cancel = true; // false only once Save has run: closing with the window's X is a cancel
 
         public CollectSale()
         {
@@ -30,6 +30,7 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
+            Cancel = false;
             Close();
         }
 

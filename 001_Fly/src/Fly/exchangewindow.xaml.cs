@@ -64,7 +64,7 @@ namespace Fly
 
                         _BulkSql.Exec("update Exchange set Settled = 1, IsActive = 0, InDiscount = " + FromDiscountPerc.Text.ToDouble().ToString(CultureInfo.InvariantCulture) + ", OutDiscount = " + ToDiscountPerc.Text.ToDouble().ToString(CultureInfo.InvariantCulture) + " where ID = " + ID, "");
 
-                        Functions.UpdateCash(_BulkSql, AccountNum._ID, double.Parse(Difference.Text.ToString()), 61, Users.CurrentUser.Id, _ExchangeID, 0, null, Difference.Text.ToDouble() > 0 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, null, 0, 0);
+                        Functions.UpdateCash(_BulkSql, AccountNum._ID, Math.Abs(double.Parse(Difference.Text.ToString())), 61, Users.CurrentUser.Id, _ExchangeID, 0, null, Difference.Text.ToDouble() > 0 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, null, 0, 0);
 
 
                         _BulkSql.Results += (s, e2) =>

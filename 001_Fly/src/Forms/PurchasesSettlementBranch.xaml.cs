@@ -73,7 +73,7 @@ namespace Fly
         /// </summary>
         public void AddPayment(double Amount, DateTime TransactionDate, string AccountID, string AccountName, string PaymentType = "1", string CheckNumber = "")
         {
-            TransGrid.AddDataWithNewRow(PaymentType, CheckNumber, AccountID, AccountName, TransactionDate.ToString("yyyy/MM/dd"), Amount);
+            TransGrid.AddDataWithNewRow(PaymentType, CheckNumber, AccountID, AccountName, TransactionDate.ToString("yyyy/MM/dd"), Amount, null, PaymentType == "2" ? Engines.GetGuidShort() : null);
         }
 
         /// <summary>

@@ -1434,13 +1434,12 @@ namespace Fly
             }
         }
 
+		// the "F8 Branches Stock" label: what F8 does (the query of every branch, then ShowBranchesStock)
 		private void BranchesStockMouseDown( object sender, System.Windows.Input.MouseButtonEventArgs e )
 		{
-            BranchesStockWindow BranchesStockWindow = new BranchesStockWindow();
-            BranchesStockWindow.itemNameText._Text = SalesGrid._GetCellValue(SalesGrid._SelectedRow - 1, "ItemName");
-			BranchesStockWindow.ShowDialog();
-			BranchesStockWindow.stocksGrid.Focus();
-			Keyboard.Focus( BranchesStockWindow.stocksGrid );
+            KeyEventArgs f8 = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(this), 0, Key.F8);
+            f8.RoutedEvent = Keyboard.KeyDownEvent;
+            Pos_PreviewKeyDown(this, f8);
 		}
 
 		private void ShowBranchesStock( ResultsEventArgs e1 )

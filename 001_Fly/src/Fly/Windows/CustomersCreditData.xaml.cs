@@ -395,7 +395,6 @@ CanExceedBalancePaymentInSales={18}, BranchID={19}, OnlyUseInOwnerBranch={20}, C
         {
             var tab = new TabItemBottom();
             tab.Header = $"T{CalculationsTab.Items.Count +1}";
-            tab.Content = FirstTab.Content as UIElement;
             CalculationsTab.Items.Add(tab);
         }
     }

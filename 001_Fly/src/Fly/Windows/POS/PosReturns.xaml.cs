@@ -582,7 +582,7 @@ namespace Fly
                                         _Cost += (_Recipe.CostPrice * (_Recipe.Packs + _Recipe.Units / _Recipe.Parts.ToDouble()));
 
                                         bulk.Then(("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) " +
-                                            string.Format("Values (<LastInsertedID>, {0}, {1}, {2}, {3}, 1, {4}, 0, 0, {5})", _Recipe.RecipeItemID, -1 * ItemsGrid._GetCellValue(x, "Packs").ToDouble() * _Recipe.Packs, -1 * ItemsGrid._GetCellValue(x, "Packs").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, _Recipe.Parts)));
+                                            string.Format("Values (<LastInsertedID>, {0}, {1}, {2}, {3}, 1, {4}, 0, 0, {5})", _Recipe.RecipeItemID, -1 * ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() * _Recipe.Packs, -1 * ItemsGrid._GetCellValue(x, "ReturnPacks").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, _Recipe.Parts)));
                                     }
 
                                     if (_Cost == 0 || double.IsNaN(_Cost))
@@ -636,11 +636,11 @@ namespace Fly
                                                 }
                                             }
 
-                                            Functions.ItemWork(bulk, Functions.StockInOrOut.In, Settings.DefaultStore, _Recipe.RecipeItemID, ItemsGrid._GetCellValue(x, "Packs").ToInt() * _Recipe.Packs, ItemsGrid._GetCellValue(x, "Packs").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, ItemOperations.salesReturnOfIngredients, _Recipe.Parts, _ExpiryDate, _HandleServices, Customer._ID, _EmpID, _ReturnEmployeeID);
+                                            Functions.ItemWork(bulk, Functions.StockInOrOut.In, Settings.DefaultStore, _Recipe.RecipeItemID, ItemsGrid._GetCellValue(x, "ReturnPacks").ToInt() * _Recipe.Packs, ItemsGrid._GetCellValue(x, "ReturnPacks").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, ItemOperations.salesReturnOfIngredients, _Recipe.Parts, _ExpiryDate, _HandleServices, Customer._ID, _EmpID, _ReturnEmployeeID);
                                         }
                                         else
                                         {
-                                            Functions.ItemWork(bulk, Functions.StockInOrOut.In, Settings.DefaultStore, _Recipe.RecipeItemID, ItemsGrid._GetCellValue(x, "Packs").ToInt() * _Recipe.Packs, ItemsGrid._GetCellValue(x, "Packs").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, ItemOperations.salesReturnOfIngredients, _Recipe.Parts, _HandleServices, Customer._ID, _EmpID, _ReturnEmployeeID);
+                                            Functions.ItemWork(bulk, Functions.StockInOrOut.In, Settings.DefaultStore, _Recipe.RecipeItemID, ItemsGrid._GetCellValue(x, "ReturnPacks").ToInt() * _Recipe.Packs, ItemsGrid._GetCellValue(x, "ReturnPacks").ToInt() * _Recipe.Units, _Recipe.SalesPrice, _Recipe.CostPrice, ItemOperations.salesReturnOfIngredients, _Recipe.Parts, _HandleServices, Customer._ID, _EmpID, _ReturnEmployeeID);
                                         }
                                     }
                                     _HandleServices = false;
@@ -667,7 +667,7 @@ namespace Fly
                         {
                             if (_CustomerType == 9 || _CustomerType == 2)
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _PaidByCreditCustomer, 2, _ReturnEmployeeID, Customer._ID, _EmpID);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _PaidByCreditCustomer, 2, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
                             }
                             else if (_CustomerType == 3 || _CustomerType == 4 || _CustomerType == 8)
                             {
@@ -675,7 +675,7 @@ namespace Fly
                             }
                             else
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _OldDebit, 1, _ReturnEmployeeID, Customer._ID, _EmpID);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _OldDebit, 1, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
                             }
                         }
                         msg.PleasewaitShow(n =>

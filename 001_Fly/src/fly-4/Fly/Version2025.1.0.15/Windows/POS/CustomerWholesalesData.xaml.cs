@@ -242,7 +242,7 @@ namespace Fly
                                     dr["name"] = dr2["name"];
                                     dr["City"] = dr2["City"];
                                     dr["District"] = dr2["District"];
-                                    dr["Credit"] = 0;
+                                    dr["Credit"] = dr2["Credit"];
                                     dr["Extra_Charge"] = dr2["Extra_Charge"];
                                     dr["Extra_Discount"] = dr2["Extra_Discount"];
                                     dr["LineDiscount"] = dr2["LineDiscount"];
