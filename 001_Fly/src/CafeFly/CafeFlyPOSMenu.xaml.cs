@@ -86,7 +86,7 @@ namespace Fly
 
             if (bulk.OpenConnection())
             {
-                bulk.Get($"SELECT ID, TableID, Total FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
+                bulk.Get($"SELECT TableID, Total, ID FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
 
                 var lastErrorMessage = "";
                 msg.PleasewaitShow(q =>
