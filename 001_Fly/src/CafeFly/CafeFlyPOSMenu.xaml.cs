@@ -81,55 +81,41 @@ namespace Fly
 
         private void PrintCheck_Click(object sender, RoutedEventArgs e)
         {
-            IdeaMessage msg = new IdeaMessage();
-            IdeaBulkSql bulk = new IdeaBulkSql(true, true, false);
-
-            if (bulk.OpenConnection())
-            {
-                bulk.Get($"SELECT TableID, Total, ID FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
-
-                var lastErrorMessage = "";
-                msg.PleasewaitShow(q =>
-                {
-                    bulk.Results += ((s1, e1) =>
-                    {
-                        if (e1.Result.IsSuccessful == false)
-                        {
-                            lastErrorMessage = e1.Result.LastErrorMessage;
-                            return;
-                        }
-
-                        Engines.InvokeIfRequired(Dispatcher, () => {
-                            int id;
-                            string pleaseWaitMessage;
-                            if (msg.Selector(e1.Result.Gets[0].Table, "selectTable", new List<string>() { "tableID", "Total", "ID" },
-                                    new List<TextAlignment> { TextAlignment.Left, TextAlignment.Center, TextAlignment.Center },
-                                    2, 0, out id, out pleaseWaitMessage, "TableID") == true)
-                            {
-                                Printing.SalesReceipt(id, Settings.SalesReceiptTemplate);
-                            }
-                        });
-                    });
-                    bulk.Execute();
-                },
-                q =>
-                {
-                    if (lastErrorMessage.Length > 0)
-                        MessageBox.Show(lastErrorMessage);
-                });
-            }
+            SelectOpenDineInTicket((id, tableID, tickets) => Printing.SalesReceipt(id, Settings.SalesReceiptTemplate));
         }
 
         // A dine-in ticket is saved uncollected (CafePOS.SaveTicket): pick it as PrintCheck does, take its payment through PosCards
         // (cash and cards, as UnCollectedSales and PosDeliveryEnd collect), then FinalizeTicket
         private void CollectDineIn_Click(object sender, RoutedEventArgs e)
         {
+            SelectOpenDineInTicket((id, tableID, tickets) =>
+            {
+                var employeeId = 0;
+                if (Settings.UsePinInSalesCashCollection)
+                {
+                    employeeId = Functions.GetEmployeeID();
+                    if (employeeId == -1)
+                        return;
+                }
+
+                _collectTicketID = id;
+                _collectTableID = tableID;
+                _collectTotal = tickets.Select("ID=" + id)[0]["Total"].ToDouble();
+
+                IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
+                new PosCards { _ref = this, _collectionEmployeeID = employeeId, _mustCollect = _collectTotal.ToString("0.00").ToDouble() }.ShowDialog();
+            });
+        }
+
+        // The uncollected dine-in tickets in a selector (columns in the order of its captions: with one row it reads the ID and
+        // the table by position); picked gets the chosen ticket's ID, its table and the tickets
+        private void SelectOpenDineInTicket(System.Action<int, string, System.Data.DataTable> picked)
+        {
             IdeaMessage msg = new IdeaMessage();
             IdeaBulkSql bulk = new IdeaBulkSql(true, true, false);
 
             if (bulk.OpenConnection())
             {
-                // the columns in the order of the selector's captions: with one row the selector reads its ID and name by position
                 bulk.Get($"SELECT TableID, Total, ID FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
 
                 var lastErrorMessage = "";
@@ -145,25 +131,12 @@ namespace Fly
 
                         Engines.InvokeIfRequired(Dispatcher, () => {
                             int id;
-                            string tableName;
+                            string tableID;
                             if (msg.Selector(e1.Result.Gets[0].Table, "selectTable", new List<string>() { "tableID", "Total", "ID" },
                                     new List<TextAlignment> { TextAlignment.Left, TextAlignment.Center, TextAlignment.Center },
-                                    2, 0, out id, out tableName, "TableID") == true)
+                                    2, 0, out id, out tableID, "TableID") == true)
                             {
-                                var employeeId = 0;
-                                if (Settings.UsePinInSalesCashCollection)
-                                {
-                                    employeeId = Functions.GetEmployeeID();
-                                    if (employeeId == -1)
-                                        return;
-                                }
-
-                                _collectTicketID = id;
-                                _collectTableID = tableName;
-                                _collectTotal = e1.Result.Gets[0].Table.Select("ID=" + id)[0]["Total"].ToDouble();
-
-                                IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
-                                new PosCards { _ref = this, _collectionEmployeeID = employeeId, _mustCollect = _collectTotal.ToString("0.00").ToDouble() }.ShowDialog();
+                                picked(id, tableID, e1.Result.Gets[0].Table);
                             }
                         });
                     });
