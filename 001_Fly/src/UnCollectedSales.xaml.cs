@@ -262,26 +262,8 @@ namespace Fly
                 _paymentInCashAmount = Math.Abs(expectedCash);
                 _collectionEmployeeID = employeeId;
                 FinalizeTicket();
-                msg.PleasewaitShow(
-                    (a) =>
-                    {
-                        loadData();
-                    },
-                    (a) => { });
             }
-            else
-            {
-                if (_reloadDataRequired)
-                {
-                    msg.PleasewaitShow(
-                        (a) =>
-                        {
-                            loadData();
-                        },
-                        (a) => { });
-                    _reloadDataRequired = false;
-                }
-            }
+            ReloadAfterCollection(!collectDialog.Cancel);
         }
 
         private void CardsButton_Click(object sender, RoutedEventArgs e)
@@ -310,7 +292,13 @@ namespace Fly
             IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
             var r = cardsDialog.ShowDialog();
             _collectionDialogOpen = false;
-            if (r != null && r == true)
+            ReloadAfterCollection(r != null && r == true);
+        }
+
+        // after a collection dialog: the tickets again when one was collected, or when the list changed while it was open
+        private void ReloadAfterCollection(bool collected)
+        {
+            if (collected)
             {
                 msg.PleasewaitShow(
                     (a) =>
