@@ -779,7 +779,7 @@ namespace Fly
             if (bulk.OpenConnection())
             {
 
-                bulk.Exec("Insert into CallersLog (DateCalled, PhoneNumber, IsIncoming, IsMissed, NumberOfRings, DurationInSeconds, ModemLine) Values ('" + IdeaAdo.FormatFullDate(callStartTime, DatabaseTypesEnum.Mysql) + "', '" + phoneNumber.Replace("'", "''") + "', 0, 0, 0, " + callDurationInSeconds.ToString() + ", " + lineIndex.ToString() + ")");
+                bulk.Exec("Insert into CallersLog (DateCalled, PhoneNumber, IsIncoming, IsMissed, NumberOfRings, DurationInSeconds, ModemLine) Values (" + IdeaAdo.FormatFullDate(callStartTime, DatabaseTypesEnum.Mysql) + ", '" + phoneNumber.Replace("'", "''") + "', 0, 0, 0, " + callDurationInSeconds.ToString() + ", " + lineIndex.ToString() + ")");
                 bulk.Execute();
             }
 

@@ -52,7 +52,9 @@ namespace Fly.Tests
                 'Id': 1, 'IsSuccessful': true, 'ServerTime': '2026-12-10 09:30:05', 'LocalTime': '2026-12-10 09:30:00',
                 'Gets': [ { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' }, { 'Name': 'Name', 'Type': 'String' }, { 'Name': 'Expiry', 'Type': 'DateTime' } ],
                                        'Rows': [ [ 5, 'Panadol', '2027-06-30T00:00:00' ], [ 6, null, null ] ] } },
-                          { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' } ], 'Rows': [] } } ],
+                          { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' } ], 'Rows': [] } },
+                          { 'Table': { 'Columns': [ { 'Name': 'ID', 'Type': 'Int32' }, { 'Name': 'IsImported', 'Type': 'Boolean' }, { 'Name': 'ID', 'Type': 'Int32' }, { 'Name': 'IsImported', 'Type': 'Boolean' } ],
+                                       'Rows': [ [ 1, true, 2, false ] ] } } ],
                 'Execs': [ { 'RowsAffected': 1, 'LastInsertedID': 1207, 'Then': { 'Gets': [ { 'Columns': [ { 'Name': 'Total', 'Type': 'Double' } ], 'Rows': [ [ 12 ] ] } ],
                                                                                   'Execs': [ { 'RowsAffected': 3, 'LastInsertedID': 0 } ] } } ],
                 'WhenAllComplete': 'OneOrMoreSuccess' }")), true);
@@ -64,6 +66,9 @@ namespace Fly.Tests
             Assert.Equal(new DateTime(2027, 6, 30), received.Gets[0].Table.Rows[0].Field<DateTime>("Expiry"));
             Assert.Equal(DBNull.Value, received.Gets[0].Table.Rows[1]["Name"]);
             Assert.False(received.Gets[1].HasRecords);
+            // The start's itemsLoader repeats IsImported and branchIdentity two ID columns: they load, each value at its index.
+            Assert.Equal(new object[] { 1, true, 2, false }, received.Gets[2].Table.Rows[0].ItemArray);
+            Assert.Equal("ID1", received.Gets[2].Table.Columns[2].ColumnName);
             Assert.Equal(1207, ((BulkSqlResult.ExecResultMini)received.Execs[0]).LastInsertedID);
             Assert.Equal(12.0, received.Execs[0].Then.Gets[0].Rows[0].Field<double>("Total"));
             Assert.Equal(3, received.Execs[0].Then.Execs[0].RowsAffected);

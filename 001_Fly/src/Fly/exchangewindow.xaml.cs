@@ -102,12 +102,12 @@ namespace Fly
                         FromGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number);
                         FromGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         FromGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
-                        FromGrid._AddColumn("Value", "Value");
+                        FromGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);
 
                         ToGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number);
                         ToGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         ToGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
-                        ToGrid._AddColumn("Value", "Value");
+                        ToGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);
 
                         if (e.Result.IsSuccessful)
                         {

@@ -351,7 +351,7 @@ namespace Fly {
                         }
 
                         if (_CallcenterTicketID != 0) {
-                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Message, "callCenterLoader", "*");
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*");
                             if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(Translate("callCenterOrderNotify"), out IdeaMdiChild mdiChild))
                                 mdiChild.Close();
                         }

@@ -22,7 +22,7 @@ namespace Fly
             InitializeComponent();
 
             PosTicket._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Int, TextAlignment.Center);
-            PosTicket._AddColumn("customerName", "Name", 200, ColumnDataTypesEnum.Int, TextAlignment.Left, true);
+            PosTicket._AddColumn("customerName", "Name", 200, ColumnDataTypesEnum.String, TextAlignment.Left, true);
             PosTicket._AddColumn("time", "DateTime", 100);
             PosTicket._AddColumn("totalAndDiscount", "TotalAndDiscount", 80);
             PosTicket._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Double);
@@ -30,12 +30,12 @@ namespace Fly
             PosTicket._AddColumn("deliveryCharge", "DeliveryCharge", 60, ColumnDataTypesEnum.Double);
             PosTicket._AddColumn("rest", "TheRest", 65, ColumnDataTypesEnum.Double);
             PosTicket._AddColumn("expectedPay", "Expected", 80, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
-            PosTicket._AddColumn("soldByAndDeliveryBoy", "SoldByAndDeliveryBoy", 160, ColumnDataTypesEnum.Int, TextAlignment.Right);
+            PosTicket._AddColumn("soldByAndDeliveryBoy", "SoldByAndDeliveryBoy", 160, ColumnDataTypesEnum.String, TextAlignment.Right);
             PosTicket._AddColumn("CustomerID", "CustomerID", 0);
             PosTicket._AddColumn("deliveryBoyID", "DeliveryBoyID", 0, ColumnDataTypesEnum.String);
             PosTicket._AddColumn("", "CreditDelivery", 0, ColumnDataTypesEnum.Bool);
             PosTicket._AddColumn("", "SubCustomerID", 0);
-            PosTicket._AddColumn("deliveryBoyName", "DeliveryBoyName", 0, ColumnDataTypesEnum.Int, TextAlignment.Right, true);
+            PosTicket._AddColumn("deliveryBoyName", "DeliveryBoyName", 0, ColumnDataTypesEnum.String, TextAlignment.Right, true);
 
             if (Settings.DeliveryBoysEnabled)
             {

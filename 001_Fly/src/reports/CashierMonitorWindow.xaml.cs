@@ -23,12 +23,12 @@ namespace Fly
             dataGrid._AddColumn("expectedCardsValue", "CardPaymentsValue", 75, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("expectedCardsCount", "CardPaymentsCount", 65, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
 
-            dataGrid._AddColumn("userName", "UserName", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("employeeLastEdited", "EmpName", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("EmployeeAndUser", "EmployeeAndUser", 130, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center, true);
+            dataGrid._AddColumn("userName", "UserName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("employeeLastEdited", "EmpName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("EmployeeAndUser", "EmployeeAndUser", 130, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center, true);
 
             dataGrid._AddColumn("", "AccountID", 0, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("moneyAccountName", "AccountName", 100, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("moneyAccountName", "AccountName", 100, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
 
             if (Settings.Branches.Count > 1)
             {

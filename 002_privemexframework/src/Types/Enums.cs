@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Privemex.Framework
 {
     // Each meaning is declared once, under the name the framework's own code switches on;
@@ -14,38 +16,72 @@ namespace Privemex.Framework
         Standerd = SqlServer, Mysql = SqlServer, mysql = SqlServer
     }
 
+    /// <summary>A grid column's data type: IdeaGrid and IdeaGridEditable give the column the type that the name's
+    /// Description holds (every name has one, since ToString() may return any name of a value).</summary>
     public enum ColumnDataTypesEnum
     {
-        String,
-        intNumber,
-        longInt,
-        uint32Number,
-        doubleNumber,
-        simpleDate,
-        expiryDate,
-        time,
-        bit,
-        id = longInt,
-        notNumericStringSimple = String,
-        Text = String, text = String, TEXT = String, txt = String, TString = String, TypeString = String, StringType = String,
-        @string = String, _String = String, cdtString = String, ctString = String, eString = String, dataTypeString = String,
-        ColumnString = String, Varchar = String, varchar = String, NonNumericType = String, @object = String,
-        Enumeration = String, Bold = String, DoNotExport = String, NoChange = String, TextOrDate = String,
-        Int = intNumber, INT = intNumber, Int32 = intNumber, int32 = intNumber, Integer = intNumber, integer = intNumber,
-        Integer32 = intNumber, IntegerType = intNumber, IntegerNumericType = intNumber, _Int = intNumber, eInteger = intNumber,
-        int0 = intNumber, Whole = intNumber, ColumnInteger = intNumber, AutoIncrement = intNumber,
-        Long = longInt, Int64 = longInt, ctLong = longInt, dataTypeLong = longInt, eLong = longInt,
-        Double = doubleNumber, @double = doubleNumber, Decimal = doubleNumber, decimal4 = doubleNumber, TDecimal = doubleNumber,
-        _Decimal = doubleNumber, TypeDecimal = doubleNumber, TypeDouble = doubleNumber, DoubleType = doubleNumber,
-        DecimalNumericType = doubleNumber, Float = doubleNumber, Money = doubleNumber, Currency = doubleNumber,
-        Amount = doubleNumber, dataTypeCurrency = doubleNumber, dataTypeNumeric = doubleNumber, Numeric = doubleNumber,
-        numeric = doubleNumber, NumericType = doubleNumber, TNumeric = doubleNumber, Number = doubleNumber, num = doubleNumber,
-        RealNumbers = doubleNumber, Percent2 = doubleNumber, eDouble = doubleNumber, ColumnDouble = doubleNumber,
-        ColumnNumber = doubleNumber,
-        Date = simpleDate, DateType = simpleDate, TypeDate = simpleDate, ColumnDate = simpleDate, DateTime = simpleDate,
-        _DateTime = simpleDate, TDatetime = simpleDate, eDateTime = simpleDate, ColumnDatetime = simpleDate,
-        Monthyear = expiryDate,
-        Bool = bit, Boolean = bit, boolean = bit, eBool = bit
+        [Description("System.String")] String,
+        [Description("System.Int32")] intNumber,
+        [Description("System.Int64")] longInt,
+        [Description("System.Int64")] uint32Number, // ReportWindow puts every int, long and short column in it, negatives too
+        [Description("System.Double")] doubleNumber,
+        [Description("System.DateTime")] simpleDate,
+        [Description("System.DateTime")] expiryDate,
+        [Description("System.DateTime")] time,
+        [Description("System.Boolean")] bit,
+        [Description("System.Int64")] id = longInt,
+        [Description("System.String")] notNumericStringSimple = String, [Description("System.String")] Text = String,
+        [Description("System.String")] text = String, [Description("System.String")] TEXT = String,
+        [Description("System.String")] txt = String, [Description("System.String")] TString = String,
+        [Description("System.String")] TypeString = String, [Description("System.String")] StringType = String,
+        [Description("System.String")] @string = String, [Description("System.String")] _String = String,
+        [Description("System.String")] cdtString = String, [Description("System.String")] ctString = String,
+        [Description("System.String")] eString = String, [Description("System.String")] dataTypeString = String,
+        [Description("System.String")] ColumnString = String, [Description("System.String")] Varchar = String,
+        [Description("System.String")] varchar = String, [Description("System.String")] NonNumericType = String,
+        [Description("System.String")] @object = String, [Description("System.String")] Enumeration = String,
+        [Description("System.String")] Bold = String, [Description("System.String")] DoNotExport = String,
+        [Description("System.String")] NoChange = String, [Description("System.String")] TextOrDate = String,
+        [Description("System.Int32")] Int = intNumber, [Description("System.Int32")] INT = intNumber,
+        [Description("System.Int32")] Int32 = intNumber, [Description("System.Int32")] int32 = intNumber,
+        [Description("System.Int32")] Integer = intNumber, [Description("System.Int32")] integer = intNumber,
+        [Description("System.String")] Integer32 = String,
+        [Description("System.Int32")] IntegerType = intNumber,
+        [Description("System.Int32")] IntegerNumericType = intNumber, [Description("System.Int32")] _Int = intNumber,
+        [Description("System.Int32")] eInteger = intNumber, [Description("System.Int32")] int0 = intNumber,
+        [Description("System.Int32")] Whole = intNumber, [Description("System.Int32")] ColumnInteger = intNumber,
+        [Description("System.Int32")] AutoIncrement = intNumber,
+        [Description("System.Int64")] Long = longInt, [Description("System.Int64")] Int64 = longInt,
+        [Description("System.Int64")] ctLong = longInt, [Description("System.Int64")] dataTypeLong = longInt,
+        [Description("System.Int64")] eLong = longInt,
+        [Description("System.Double")] Double = doubleNumber, [Description("System.Double")] @double = doubleNumber,
+        [Description("System.Double")] Decimal = doubleNumber, [Description("System.Double")] decimal4 = doubleNumber,
+        [Description("System.Double")] TDecimal = doubleNumber, [Description("System.Double")] _Decimal = doubleNumber,
+        [Description("System.Double")] TypeDecimal = doubleNumber,
+        [Description("System.Double")] TypeDouble = doubleNumber,
+        [Description("System.Double")] DoubleType = doubleNumber,
+        [Description("System.Double")] DecimalNumericType = doubleNumber,
+        [Description("System.Double")] Float = doubleNumber, [Description("System.Double")] Money = doubleNumber,
+        [Description("System.Double")] Currency = doubleNumber, [Description("System.Double")] Amount = doubleNumber,
+        [Description("System.Double")] dataTypeCurrency = doubleNumber,
+        [Description("System.Double")] dataTypeNumeric = doubleNumber,
+        [Description("System.Double")] Numeric = doubleNumber, [Description("System.Double")] numeric = doubleNumber,
+        [Description("System.Double")] NumericType = doubleNumber,
+        [Description("System.Double")] TNumeric = doubleNumber, [Description("System.Double")] Number = doubleNumber,
+        [Description("System.Double")] num = doubleNumber, [Description("System.Double")] RealNumbers = doubleNumber,
+        [Description("System.Double")] Percent2 = doubleNumber, [Description("System.Double")] eDouble = doubleNumber,
+        [Description("System.Double")] ColumnDouble = doubleNumber,
+        [Description("System.Double")] ColumnNumber = doubleNumber,
+        [Description("System.DateTime")] Date = simpleDate, [Description("System.DateTime")] DateType = simpleDate,
+        [Description("System.DateTime")] TypeDate = simpleDate,
+        [Description("System.DateTime")] ColumnDate = simpleDate,
+        [Description("System.DateTime")] DateTime = simpleDate, [Description("System.DateTime")] _DateTime = simpleDate,
+        [Description("System.DateTime")] TDatetime = simpleDate,
+        [Description("System.DateTime")] eDateTime = simpleDate,
+        [Description("System.DateTime")] ColumnDatetime = simpleDate,
+        [Description("System.DateTime")] Monthyear = expiryDate,
+        [Description("System.Boolean")] Bool = bit, [Description("System.Boolean")] Boolean = bit,
+        [Description("System.Boolean")] boolean = bit, [Description("System.Boolean")] eBool = bit
     }
 
     /// <summary>The kind of an IdeaGridEditable column; callers look their cells up by it, so every name is its own kind.</summary>
@@ -78,8 +114,7 @@ namespace Privemex.Framework
         Integer = numbers_Int, WholeNumber = numbers_Int,
         Numeric = numbers_Double, numeric = numbers_Double, DecimalNumbers = numbers_Double, DecimalOnly = numbers_Double,
         OnlyDecimal = numbers_Double, numbersAndDotOnly = numbers_Double,
-        DateOnly = dateTime_dd_mm_yyyy, ShortDate = dateTime_dd_mm_yyyy,
-        ExpDate = dateTime_mm_yyyy, Month_Year = dateTime_mm_yyyy
+        ExpDate = dateTime_mm_yyyy, DateOnly = dateTime_mm_yyyy, ShortDate = dateTime_mm_yyyy, Month_Year = dateTime_mm_yyyy
     }
 
     public enum controlsValidationEnum
@@ -92,8 +127,8 @@ namespace Privemex.Framework
         IsNotZeroID = sString, Required = sString, required = sString, leaveEmptyAlert = sString, Empty = sString,
         empty = sString, IDNotNull = sString, IdeaSelectors = sString, Mandatory = sString, MustNotBEmpty = sString,
         NotEmpty = sString, Null = sString, Zero = sString, Light = sString, NonMandatory = sString,
-        Invaild_Number = sNumeric, NumberScale = sNumeric, PositiveDoubleOnly = sNumeric,
-        Date = sDate, MandatoryDate = sDate,
+        Invaild_Number = sNumeric, NumberScale = sNumeric,
+        Date = sDate, PositiveDoubleOnly = sDate, MandatoryDate = sDate,
         Email = sEmail
     }
 

@@ -329,7 +329,12 @@ namespace Privemex.Framework
             var result = new DataTable();
             if (table == null || table.Type != JTokenType.Object) return result;
             foreach (JToken column in table["Columns"] ?? new JArray())
-                result.Columns.Add((string)column["Name"], Type.GetType("System." + (string)column["Type"]) ?? typeof(string));
+            {
+                // A repeated name is numbered as a data adapter numbers it (ID, ID1, ID2...): each value keeps its index.
+                string name = (string)column["Name"];
+                for (int n = 1; result.Columns.Contains(name); n++) name = (string)column["Name"] + n;
+                result.Columns.Add(name, Type.GetType("System." + (string)column["Type"]) ?? typeof(string));
+            }
             foreach (JToken row in table["Rows"] ?? new JArray())
             {
                 var values = new object[result.Columns.Count];

@@ -339,7 +339,7 @@ namespace Fly
 			    {
 				    Engines.InvokeIfRequired(this.Dispatcher, delegate
 				    {
-					    IdeaSettings.Connection.Announce(AnnouncementsEnum.Data_Modified, "settingsGlobal", "*");
+					    IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "settingsGlobal", "*");
 					    this.Close();
 				    }, DispatcherPriority.Normal);
 			    };
