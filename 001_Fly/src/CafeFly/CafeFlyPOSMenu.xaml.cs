@@ -100,14 +100,16 @@ namespace Fly
 
                 _collectTicketID = id;
                 _collectTableID = tableID;
-                _collectTotal = tickets.Select("ID=" + id)[0]["Total"].ToDouble();
+                var ticket = tickets.Select("ID=" + id)[0];
+                _collectTotal = ticket["Total"].ToDouble() - ticket["PaidByVouchers"].ToDouble();
 
                 IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
                 new PosCards { _ref = this, _collectionEmployeeID = employeeId, _mustCollect = _collectTotal.ToString("0.00").ToDouble() }.ShowDialog();
             });
         }
 
-        // The uncollected dine-in tickets in a selector (columns in the order of its captions: with one row it reads the ID and
+        // The uncollected dine-in tickets in a selector (columns in the order of its captions, then PaidByVouchers, which Collect
+        // dine-in subtracts from the Total as UnCollectedSales does: with one row it reads the ID and
         // the table by position); picked gets the chosen ticket's ID, its table and the tickets
         private void SelectOpenDineInTicket(System.Action<int, string, System.Data.DataTable> picked)
         {
@@ -116,7 +118,7 @@ namespace Fly
 
             if (bulk.OpenConnection())
             {
-                bulk.Get($"SELECT TableID, Total, ID FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
+                bulk.Get($"SELECT TableID, Total, ID, PaidByVouchers FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
 
                 var lastErrorMessage = "";
                 msg.PleasewaitShow(q =>
