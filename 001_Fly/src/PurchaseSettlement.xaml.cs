@@ -700,7 +700,7 @@ namespace Fly
                     if (Bulk.OpenConnection(false))
                     {
 
-                        Bulk.Exec("update PurchaseInvoices set MotalabtID = 0 where id =" + InvoGrid._GetCellValue(InvoGrid._SelectedRow, "ID"));
+                        Bulk.Exec("update PurchaseInvoices set Settled=0, MotalabtID=Null where id =" + InvoGrid._GetCellValue(InvoGrid._SelectedRow, "ID"));
                         Bulk.Results += (s, e2) =>
                         {
                             Dispatcher.BeginInvoke(new Action(delegate
@@ -759,7 +759,9 @@ namespace Fly
                 Fly.PurchasesReturn Invo = new Fly.PurchasesReturn();
                 if (!(Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(Invo.Title))
                 {
-                    Invo.LoadInvo("", 0, "", InvoGrid._GetCellValue(InvoGrid._SelectedRow, "ID"));
+                    // After PurchasesReturn's Loaded, which resets the header and rebuilds the grid (as SupplierOptions loads PurchaseSettlement)
+                    string id = InvoGrid._GetCellValue(InvoGrid._SelectedRow, "ID");
+                    Invo.Loaded += (s2, e2) => Invo.LoadInvo("", 0, "", id);
                     (Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(Invo);
                 }
             }
