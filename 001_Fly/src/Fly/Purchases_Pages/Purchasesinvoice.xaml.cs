@@ -243,7 +243,7 @@ namespace Fly
                             msg.Selector(tb, "Select From Cach", new List<string>() { "ID", "Date", "Vendor", "guid", "n" }, new List<TextAlignment>() { TextAlignment.Center, TextAlignment.Center, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 4, 3, out int selected, out selecteditem, "ID", true);
                             if (selecteditem.Length == 0) return;
                         }
-                        string pp = selecteditem.Length > 0 ? selecteditem : files.First();
+                        string pp = selecteditem.Length > 0 ? "PurchasesCach\\" + selecteditem + ".txt" : files.First();
                         var lines = File.ReadAllLines(pp);
                         var header = lines[0].Split('|');
                         if (header.Length < 5)
