@@ -444,8 +444,8 @@ namespace Fly {
                         }
                         row[6] = item.strVendor;
                         row[7] = item.LastPurchaseCost;
-                        row[8] = item.strStatus;
-                        row[9] = chainItems2.Key;
+                        row[9] = item.strStatus;
+                        row[10] = chainItems2.Key;
                         dt.Rows.Add(row);
                     }
                 }
