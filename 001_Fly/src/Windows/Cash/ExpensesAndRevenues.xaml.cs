@@ -168,7 +168,7 @@ namespace Fly
                         Grid._GetCellValue(q, "Memo"),
                         Functions.CashInOrOut.Out);
                   
-                    if (BranchesCombo.Visibility == Visibility.Visible)
+                    if (BranchesCombo.BranchesContainer.Visibility == Visibility.Visible)
                     {
                         Functions.UpdateCash(bulk,
                             BranchesCombo._SelectedBranches[0].headQuarterMoneyAccountID,
