@@ -21,7 +21,7 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql(true);
             if (bulk.OpenConnection(true))
             {
-                bulk.Exec(sql);
+                bulk.Get(sql);
                 bulk.Results += (s, e1) =>
                 {
                     coll = new ObservableCollection<KeyValuePair<string, string>>();
