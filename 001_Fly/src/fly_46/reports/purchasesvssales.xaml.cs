@@ -24,7 +24,7 @@ namespace Fly
     /// Interaction logic for PurchasesVsSales.xaml
     /// </summary>
 
-    public partial class PurchasesVsSales : IdeaMdiChild
+    public partial class PurchasesVsSales : IdeaMdiChild, INotifyPropertyChanged
     {
         public SeriesCollection SeriesCollection { get; set; }
         public List<string> labels { get; set; }
@@ -187,9 +187,9 @@ namespace Fly
             Year.SelectedIndex = 0;
             formatter = value => value.ToString("0");
 
-            NotifyPropertyChanged("Formatter");
+            NotifyPropertyChanged("formatter");
             NotifyPropertyChanged("SeriesCollection");
-            NotifyPropertyChanged("Labels");
+            NotifyPropertyChanged("labels");
 
         }
 
