@@ -1385,4 +1385,12 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('TransactionInterest', '
 -- issue 23
 INSERT INTO Translations (Key, English, Arabic) VALUES ('cashOthersDeposit', 'Owner Deposits', 'تمويل من صاحب المنشأة');
 
+-- issue 28: SalesCalendar sales-type and display-type choices
+INSERT INTO Translations (Key, English, Arabic) VALUES ('allSales', 'All sales', 'كل المبيعات');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('insuranceSales', 'Insurance sales', 'مبيعات التأمين');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('callCenterSales', 'Call-center sales', 'مبيعات الكول سنتر');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('cashAndDeliverySales', 'Cash and delivery sales', 'المبيعات النقدية والتوصيل');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('nonWholesaleSales', 'Sales without wholesale', 'المبيعات بدون الجملة');
+INSERT INTO Translations (Key, English, Arabic) VALUES ('salesCount', 'Number of sales', 'عدد الفواتير');
+
 COMMIT;

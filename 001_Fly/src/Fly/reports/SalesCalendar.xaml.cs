@@ -34,6 +34,12 @@ namespace Privemex.Framework
                 { MonthCombo.Items.Add(new ComboBoxItem() { Content = i, IsSelected = true }); }
                 else { MonthCombo.Items.Add(new ComboBoxItem() { Content = i }); }
             }
+            foreach (string salesType in new[] { "allSales".Translate(), "cashSales".Translate(), "creditSales".Translate(), "insuranceSales".Translate(), "deliverySales".Translate(), "callCenterSales".Translate(), "cashAndDeliverySales".Translate(), "wholeSales".Translate(), "nonWholesaleSales".Translate() })
+                SalesTypeCombo.Items.Add(new ComboBoxItem() { Content = salesType });
+            SalesTypeCombo.SelectedIndex = 0;
+            foreach (string displayType in new[] { "salesValue".Translate(), "salesCount".Translate() })
+                DisplayTypeCombo.Items.Add(new ComboBoxItem() { Content = displayType });
+            DisplayTypeCombo.SelectedIndex = 0;
             LoadData();
             _RefreshData = () => { LoadData(); };
             this.SalesTypeCombo.SelectionChanged += SalesTypeCombo_SelectionChanged;
