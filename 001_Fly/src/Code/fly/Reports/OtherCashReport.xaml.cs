@@ -29,8 +29,8 @@ namespace Fly
                 {
                     coll = new ObservableCollection<KeyValuePair<string, string>>();
                     coll.Add(new KeyValuePair<string, string>("0", "الكل"));
-                    coll.Add(new KeyValuePair<string, string>("51", "سحب من صاحب المنشأه"));
-                    coll.Add(new KeyValuePair<string, string>("50", "تمويل من صاحب المنشأه"));
+                    coll.Add(new KeyValuePair<string, string>("41", "سحب من صاحب المنشأه"));
+                    coll.Add(new KeyValuePair<string, string>("42", "تمويل من صاحب المنشأه"));
 
                     foreach (DataRow r in e1.Result.Gets[0].Table.Rows)
                     {
@@ -190,7 +190,7 @@ namespace Fly
 
                 " (Operation > 1000 OR Operation = 41 OR Operation = 42)" :
 
-                  "Operation = " + (Types.SelectedValue.ToInt() + 1000).ToString()));
+                  "Operation = " + (Types.SelectedValue.ToInt() + (Types.SelectedIndex < 3 ? 0 : 1000)).ToString()));
             }
 
             string sql = "Select " +
@@ -201,7 +201,7 @@ namespace Fly
             new IdeaReport().ShowReport(headers,
                 sql,
                 Settings.FirmName + " صيدليه",
-                "حركه العمليات السحب والايداع على المنشأه ", true, 3,
+                "حركه العمليات السحب والايداع على المنشأه ", true, 4,
                 sums,
                 "",
                 false);
