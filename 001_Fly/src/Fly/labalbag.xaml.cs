@@ -113,8 +113,9 @@ namespace Fly.windows
             }
         }
 
-        public void LoadLabels(long InvoID = 0, bool LoadBagLabels = true)
+        public bool LoadLabels(long InvoID = 0, bool LoadBagLabels = true)
         {
+            bool closed = false; // the answer comes before Execute returns: an empty bag closes the window before its caller could show it
             IdeaBulkSql bulk = new IdeaBulkSql(true, false, false);
             if (bulk.OpenConnection())
             {
@@ -147,6 +148,7 @@ namespace Fly.windows
                                 emptyBagQuestion = false;
                                 loaded = true;
                                 Close();
+                                closed = true;
                                 return;
                             }
                             else if (!LoadBagLabels)
@@ -187,6 +189,7 @@ namespace Fly.windows
             }
             else
                 new IdeaMessage().MessageBox("Error \n Faild To Connect To Server");
+            return !closed;
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {

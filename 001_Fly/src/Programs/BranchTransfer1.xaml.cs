@@ -528,7 +528,7 @@ namespace Fly
            
 
             var newWindow = new LabalBag();
-            newWindow.LoadLabels((long)0, true);
+            newWindow.LoadLabels((long)0, false);
             newWindow.ItemsGrid._dataSource.Rows.Clear();
             for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
             {

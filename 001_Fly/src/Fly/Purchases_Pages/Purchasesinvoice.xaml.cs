@@ -855,8 +855,8 @@ namespace Fly
                                                 if (!SendToBag)
                                                 {
                                                     windows.LabalBag labalBag = new windows.LabalBag();
-                                                    labalBag.LoadLabels(InvoiceID, true);
-                                                    labalBag.ShowDialog();
+                                                    if (labalBag.LoadLabels(InvoiceID, true))
+                                                        labalBag.ShowDialog();
                                                 }
                                                 RestHeader();
                                                 await ItemsLoader.LoadItemsAsync();
@@ -887,8 +887,8 @@ namespace Fly
                                                 if (!SendToBag)
                                                 {
                                                     windows.LabalBag labalBag = new windows.LabalBag();
-                                                    labalBag.LoadLabels(InvoiceID, true);
-                                                    labalBag.ShowDialog();
+                                                    if (labalBag.LoadLabels(InvoiceID, true))
+                                                        labalBag.ShowDialog();
                                                 }
                                                 RestHeader();
                                                 await ItemsLoader.LoadItemsAsync();
@@ -1766,8 +1766,8 @@ namespace Fly
         private void LabelsBag_Click(object sender, RoutedEventArgs e)
         {
             windows.LabalBag labalBag = new windows.LabalBag();
-            labalBag.LoadLabels(0, true);
-            labalBag.ShowDialog();
+            if (labalBag.LoadLabels(0, true))
+                labalBag.ShowDialog();
         }
         private void print_Click(object sender, RoutedEventArgs e)
         {

@@ -77,7 +77,7 @@ namespace Fly
         {
             LabalBag bag = new LabalBag();
             bag.ItemsGrid._dataSource.Rows.Clear();
-            bag.LoadLabels(0);
+            bag.LoadLabels(0, false);
             for (int index = 0; index < ItemsGrid._dataSource.Rows.Count; index++)
             {
                 System.Data.DataRow row = ItemsGrid._dataSource.Rows[index];
