@@ -43,8 +43,8 @@ namespace Fly
                             PageWidth._Text= Row["PgWidth"].ToString();
                             TopGap._Text = Row["TopMargin"].ToString();
                             LeftGap._Text = Row["LeftMargin"].ToString();
-                            Columns._Text = Row["VerticalCount"].ToString();
-                            Rows._Text = Row["HorizontalCount"].ToString();
+                            Columns._Text = Row["HorizontalCount"].ToString();
+                            Rows._Text = Row["VerticalCount"].ToString();
                             RowsGap._Text = Row["HGap"].ToString();
                             ColumnsGap._Text = Row["VGap"].ToString();
                             Name._Text = Row["Name"].ToString();
@@ -86,11 +86,11 @@ namespace Fly
                 if(LoadedID == 0)
                 {
                     sTemp = "INSERT INTO Labels (Height, HGap, HorizontalCount, LabelType, LeftMargin, Name, PgHeight, PgWidth, TopMargin, VerticalCount, VGap, Width) ";
-                    sTemp += "VALUES (" + SqlNumber(Height._Text) + ", " + SqlNumber(RowsGap._Text) +  ", " + SqlNumber(Rows._Text) + ", 1, " + SqlNumber(LeftGap._Text) + ", '" + SqlText(Name._Text) + "', " + SqlNumber(PageHeight._Text) + ", " + SqlNumber(PageWidth._Text) + ", " + SqlNumber(TopGap._Text) + ", " + SqlNumber(Columns._Text) + ", " + SqlNumber(ColumnsGap._Text) + ", " + SqlNumber(Width._Text) + ")";
+                    sTemp += "VALUES (" + SqlNumber(Height._Text) + ", " + SqlNumber(RowsGap._Text) +  ", " + SqlNumber(Columns._Text) + ", 1, " + SqlNumber(LeftGap._Text) + ", '" + SqlText(Name._Text) + "', " + SqlNumber(PageHeight._Text) + ", " + SqlNumber(PageWidth._Text) + ", " + SqlNumber(TopGap._Text) + ", " + SqlNumber(Rows._Text) + ", " + SqlNumber(ColumnsGap._Text) + ", " + SqlNumber(Width._Text) + ")";
                 }
                 else
                 {
-                    sTemp = $"UPDATE Labels SET Height={SqlNumber(Height._Text)}, HGap={SqlNumber(RowsGap._Text)}, HorizontalCount={SqlNumber(Rows._Text)}, LeftMargin={SqlNumber(LeftGap._Text)}, Name='{SqlText(Name._Text)}', PgHeight={SqlNumber(PageHeight._Text)}, PgWidth={SqlNumber(PageWidth._Text)}, TopMargin={SqlNumber(TopGap._Text)}, VerticalCount={SqlNumber(Columns._Text)}, VGap={SqlNumber(ColumnsGap._Text)}, Width={SqlNumber(Width._Text)} Where ID={LoadedID}";
+                    sTemp = $"UPDATE Labels SET Height={SqlNumber(Height._Text)}, HGap={SqlNumber(RowsGap._Text)}, HorizontalCount={SqlNumber(Columns._Text)}, LeftMargin={SqlNumber(LeftGap._Text)}, Name='{SqlText(Name._Text)}', PgHeight={SqlNumber(PageHeight._Text)}, PgWidth={SqlNumber(PageWidth._Text)}, TopMargin={SqlNumber(TopGap._Text)}, VerticalCount={SqlNumber(Rows._Text)}, VGap={SqlNumber(ColumnsGap._Text)}, Width={SqlNumber(Width._Text)} Where ID={LoadedID}";
                 }
 
                 SqlSend.Exec(sTemp, "","");
