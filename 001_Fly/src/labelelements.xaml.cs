@@ -318,8 +318,8 @@ namespace Fly
                 var bulk = new IdeaBulkSql();
                 if (bulk.OpenConnection())
                 {
-                    dynamic FnName = FontList.SelectedItem;
-                    bulk.Exec(string.Format("UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, (object)((string)FnName.Value).Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
+                    string FnName = FontList.SelectedItem != null ? ((KeyValuePair<int, string>)FontList.SelectedItem).Value : "Segoe UI";
+                    bulk.Exec(string.Format("UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, FnName.Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
                     bulk.Results +=(s1, e1) => {  };
                     bulk.Execute();
 
@@ -330,6 +330,7 @@ namespace Fly
 
 
 
+            TypeList.IsEnabled = true;
             Buttons.Visibility = ElemntsGrid.Visibility = Visibility.Visible;
             OptionGrid.IsEnabled = false;
 
