@@ -161,9 +161,9 @@ namespace Fly
                             this.NewButton.Visibility = this.SearchButton.Visibility = Visibility.Collapsed;
                             DataRow row = e2.Result.Gets[0].Table.Rows[0];
                             OfferName._Text = row["Name"].ToString();
-                            DateFrom._Text = row["StartDate"].ToString();
+                            DateFrom._Text = DateTime.Parse(row["StartDate"].ToString()).ToString("dd/MM/yyyy");
                             TimeFrom._Text = row["TimeFrom"].ToString();
-                            DateTo._Text = row["EndDate"].ToString();
+                            DateTo._Text = DateTime.Parse(row["EndDate"].ToString()).ToString("dd/MM/yyyy");
                             TimeTo._Text = row["TimeTo"].ToString();
                             ItemGrid._AddColumn("كود الصنف", "Code", 90, ColumnDataTypesEnum.Integer, ColumnType.EditableWithChooser, TextAlignment.Center, null, null, true, true);
                             ItemGrid._AddColumn("اسم الصنف", "ItemName", 220, ColumnDataTypesEnum.DoNotExport, ColumnType.ReadOnly, TextAlignment.Left, null, null);
