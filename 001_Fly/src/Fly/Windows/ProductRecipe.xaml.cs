@@ -34,18 +34,16 @@ namespace Fly
                     return;
                 }
 
-                if (double.TryParse(ParentRef.RecipeGrid._DataSource.Compute("Sum(Total)", "").ToString(), out double currentIngratinsAmount))
+                double currentIngratinsAmount = ParentRef.RecipeGrid._DataSource.Compute("Sum(Total)", "").ToDouble(); // DBNull (0) while the recipe is empty
+                currentIngratinsAmount += (Packs._Text.ToDouble() + (Units._Text.ToDouble() / selectedItem.Parts)) * selectedItem.AverageCost;
+                if (currentIngratinsAmount > ParentRef.SalesPricetxt._Text.ToDouble())
                 {
-                    currentIngratinsAmount += (Packs._Text.ToDouble() + (Units._Text.ToDouble() / selectedItem.Parts)) * selectedItem.AverageCost;
-                    if (currentIngratinsAmount > ParentRef.SalesPricetxt._Text.ToDouble())
-                    {
-                        msg.MessageBox(TranslateExtension.Translate("recipeCostExceededParentSalesprice"), (int)MessageFlagEnum.Okay);
-                        return;
-                    }
-                    ParentRef.RecipeTotalCost._Text = currentIngratinsAmount.ToString("0.00");
-                    ParentRef.SalesTypeTab.SelectedIndex = 1;
-                    ParentRef.LastCostPricetext._Text = currentIngratinsAmount.ToString("0.00");
+                    msg.MessageBox(TranslateExtension.Translate("recipeCostExceededParentSalesprice"), (int)MessageFlagEnum.Okay);
+                    return;
                 }
+                ParentRef.RecipeTotalCost._Text = currentIngratinsAmount.ToString("0.00");
+                ParentRef.SalesTypeTab.SelectedIndex = 1;
+                ParentRef.LastCostPricetext._Text = currentIngratinsAmount.ToString("0.00");
 
                 int newRowIndex = ParentRef.RecipeGrid._Rows;
                 ParentRef.RecipeGrid._Rows = ParentRef.RecipeGrid._Rows + 1;
