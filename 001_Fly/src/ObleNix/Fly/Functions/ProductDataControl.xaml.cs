@@ -1191,10 +1191,8 @@ namespace Fly {
                 RecipeGrid._DeleteRow(RecipeGrid._SelectedRow);
             }
 
-            double totalCost;
-            if (Double.TryParse(RecipeGrid._DataSource.Compute("Sum(Total)", "").ToString(), out totalCost)) {
-                this.RecipeTotalCost._Text = totalCost.ToString("0.00");
-            }
+            double totalCost = RecipeGrid._DataSource.Compute("Sum(Total)", "").ToDouble(); // DBNull (0) once the last ingredient is gone
+            this.RecipeTotalCost._Text = totalCost.ToString("0.00");
         }
 
         private void ProfitMethod__OnAfterSelect(int SelectedID) {
