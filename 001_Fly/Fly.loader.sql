@@ -234,8 +234,8 @@ INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, T
   <CheckBox IsChecked="True" Visibility="Collapsed" idea:IdeaField.DbTableName="Cards" idea:IdeaField.DbColumnName="IsActive" />
 </StackPanel>', 'IsActive', 'Left|Center', 'Cards', '', '', 0, '', '', 0, '');
 
--- Exchange: Exchange partners. Code: Selector "Exchange" (POS/Pos.cs, key K). The windows name only ID, InDiscount, OutDiscount, Settled and IsActive of this table, so the ID stands for the name; the form also writes Name (DataTransfer copies Exchange.Name).
-INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (7, 'Exchange', 'exchangeAccounts', 400, 500, 'ID|InDiscount|OutDiscount', 'Exchange', 'ID|InDiscount|OutDiscount', '', 0, 'Select Top 1 ID From PosTicketsX Where ExchangeID=', '', 'InDiscount', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
+-- Exchange: Exchange partners. Code: Selector "Exchange" (POS/Pos.cs, key K). The form writes Name, which ProductsOperations, ProductDataControl and cashflow read (DataTransfer copies Exchange.Name).
+INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (7, 'Exchange', 'exchangeAccounts', 400, 500, 'Name|ID|InDiscount|OutDiscount', 'Exchange', 'Name|ID|InDiscount|OutDiscount', '', 1, 'Select Top 1 ID From PosTicketsX Where ExchangeID=', '', 'Name', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
   <Label Content="Name" />
   <TextBox idea:IdeaField.DbTableName="Exchange" idea:IdeaField.DbColumnName="Name" idea:IdeaField.Required="True" />
   <Label Content="In discount %" />
@@ -243,7 +243,7 @@ INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, T
   <Label Content="Out discount %" />
   <TextBox idea:IdeaField.DbTableName="Exchange" idea:IdeaField.DbColumnName="OutDiscount" Text="0" />
   <CheckBox IsChecked="True" Visibility="Collapsed" idea:IdeaField.DbTableName="Exchange" idea:IdeaField.DbColumnName="IsActive" />
-</StackPanel>', 'IsActive', 'Center|Right|Right', 'Exchange', '', '', 0, '', '', 0, '');
+</StackPanel>', 'IsActive', 'Left|Center|Right|Right', 'Exchange', '', '', 0, '', '', 0, '');
 
 -- Categories: Item categories (Items.form_id). Code: Selector "Categories" (reports/Reorder.xaml.cs).
 INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, TableName, SelectColumns, WhereClause, IdIndex, NotToDeleteWhenList, ExtraRowsFromOtherTablesToDeleteList, SearchColumnName, BrowserDataXaml, IsActiveColumnName, ColumnsAlignment, BrowserDataTableName, BrowserDataCode, OtherSQL, NameIndex, BarracudaTablesExcludedFromCache, BarracudaOrderByClauseAfterUpdate, HideID, AddEditWindow) VALUES (8, 'Categories', 'categories', 400, 500, 'Name|ID', 'Categories', 'Name|ID', '', 1, 'Select Top 1 ID From Items Where form_id=', '', 'Name', '<StackPanel xmlns:idea="clr-namespace:Privemex.Framework;assembly=Privemex.Framework" Margin="10">
