@@ -68,6 +68,7 @@ namespace Privemex.Framework
         string addEditWindow;
 
         public DataTable _DataTableToUseOnTheFly { private get; set; }
+        public string _Identifier { get { return identifier; } }
         protected internal static bool ignoreClickFocusHandle = false;
 
         // Constructors

@@ -32,6 +32,13 @@ namespace Fly
             };
         }
 
+        /// <summary>The table the browser lists from now on: the BranchCustomers browser keeps to the customers attached to a branch (its WhereClause).</summary>
+        private DataTable BrowserTable()
+        {
+            if (_BrowserRef._Identifier != "BranchCustomers") return ItemsLoader.customersWholeSales;
+            return new DataView(ItemsLoader.customersWholeSales, "AttachedBranchID Is Not Null", "", DataViewRowState.CurrentRows).ToTable();
+        }
+
         private static string SqlText(string text)
         {
             return (text ?? "").Replace("'", "''");
@@ -187,7 +194,7 @@ namespace Fly
                                 dr["TaxRegistrationNumber"] = dr2["TaxRegistrationNumber"];
                                 ItemsLoader.customersWholeSales.Rows.Add(dr);
                                 ItemsLoader.customersWholeSales.AcceptChanges();
-                                _BrowserRef._DataTableToUseOnTheFly = ItemsLoader.customersWholeSales;
+                                _BrowserRef._DataTableToUseOnTheFly = BrowserTable();
                                 this.Close();
                             }, System.Windows.Threading.DispatcherPriority.Normal);
                         };
@@ -260,7 +267,7 @@ namespace Fly
                                     ItemsLoader.customersWholeSales.AcceptChanges();
                                 }
 
-                                _BrowserRef._DataTableToUseOnTheFly = ItemsLoader.customersWholeSales;
+                                _BrowserRef._DataTableToUseOnTheFly = BrowserTable();
                                 this.Close();
                             }, System.Windows.Threading.DispatcherPriority.Normal);
                         };
