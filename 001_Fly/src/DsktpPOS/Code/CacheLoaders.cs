@@ -327,6 +327,7 @@ namespace Fly
                                                 break;
                                         case "stores":
                                                 ItemsLoader.Stores = IdeaBuf.GetDataTableFromCache("stores", out isok);
+                                                if (isok) Settings.CheckDefaultStore();
                                                 break;
                                         case "branchIdentity":
                                                 DataTable identity = IdeaBuf.GetDataTableFromCache("branchIdentity", out isok);

@@ -245,23 +245,7 @@ namespace Fly
             Settings.DefaultStore = ini.ReadSetting("settings", "DefaultStore", 1);
             Settings.EReceiptPrintQRThisMachine = ini.ReadSetting("Printing", "EReceiptPrintQRThisMachine", true);
 
-            if (ItemsLoader.Stores != null)
-            {
-                DataRow drow = ItemsLoader.Stores.Select("ID=" + DefaultStore.ToString()).FirstOrDefault();
-                if (drow == null)
-                {
-                    drow = ItemsLoader.Stores.Rows.Count > 0 ? ItemsLoader.Stores.Rows[0] : null;
-                    if (drow != null)
-                    {
-                        Settings.DefaultStore = drow["ID"].ToString().ToInt();
-                        new IdeaIni(IdeaSettings.IniPath).WriteSetting("Settings", "DefaultStore", drow["ID"].ToString());
-                    }
-                }
-                if (drow != null)
-                {
-                    StoreName = drow["name"].ToString();
-                }
-            }
+            CheckDefaultStore();
             Settings.BusinessType = (BusinessTypes)ini.ReadSetting("settings", "BusinessType", (int)Fly.BusinessTypes.Standard);
             Settings.CashDrawerPort = ini.ReadSetting("settings", "CashDrawerPort", "");
             Settings.ItemsReadOnly = ini.ReadSetting("settings", "ItemsReadOnly", false);
@@ -357,6 +341,28 @@ namespace Fly
             drowz[1] = "3";
             SaleingTypeDataTable.Rows.Add(drowz);
             Settings.CustomersSearchCharacters = ini.ReadSetting("Settings", "CustomersSearchCharacters", 3);
+        }
+
+        /// <summary>DefaultStore must be one of the stores (else the first one) and StoreName its name: from Init, and again when the stores table arrives (CacheHandler).</summary>
+        internal static void CheckDefaultStore()
+        {
+            if (ItemsLoader.Stores != null)
+            {
+                DataRow drow = ItemsLoader.Stores.Select("ID=" + DefaultStore.ToString()).FirstOrDefault();
+                if (drow == null)
+                {
+                    drow = ItemsLoader.Stores.Rows.Count > 0 ? ItemsLoader.Stores.Rows[0] : null;
+                    if (drow != null)
+                    {
+                        Settings.DefaultStore = drow["ID"].ToString().ToInt();
+                        new IdeaIni(IdeaSettings.IniPath).WriteSetting("Settings", "DefaultStore", drow["ID"].ToString());
+                    }
+                }
+                if (drow != null)
+                {
+                    StoreName = drow["name"].ToString();
+                }
+            }
         }
         public Settings()
         { }
