@@ -46,7 +46,7 @@ namespace Privemex.Framework
         {
             if (items == null) return;
             string text = SearchText.Text.Replace("'", "''").Replace("[", "[[]").Replace("%", "[%]").Replace("*", "[*]");
-            items.DefaultView.RowFilter = text.Length == 0 ? "" : $"Name LIKE '%{text}%' OR Barcode LIKE '%{text}%'";
+            ItemsGrid._DataSource.DefaultView.RowFilter = text.Length == 0 ? "" : $"Name LIKE '%{text}%' OR Barcode LIKE '%{text}%'";
         }
 
         private void SearchText_PreviewKeyDown(object sender, KeyEventArgs e)
