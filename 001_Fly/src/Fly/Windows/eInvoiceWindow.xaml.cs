@@ -520,18 +520,22 @@ namespace Fly
 
         private void DownloadPDF_Click(object sender, RoutedEventArgs e)
         {
+            string url_;
             if (Settings.ProductionEnvironment)
             {
-                string url_ = "https://id.eta.gov.eg/documents/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXUUID")
+                url_ = "https://id.eta.gov.eg/documents/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXUUID")
                 + "/share/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXLONGID");
             }
             else
             {
-                string url_ = "https://preprod.invoicing.eta.gov.eg/documents/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXUUID")
+                url_ = "https://preprod.invoicing.eta.gov.eg/documents/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXUUID")
                 + "/share/" + this.TicketsGrid._GetCellValue(this.TicketsGrid._SelectedRow, "ETAXLONGID");
             }
-
-            
+            Process.Start(new ProcessStartInfo
+            {
+                FileName = url_,
+                UseShellExecute = true
+            });
         }
 
         private void TicketsGrid_CheckboxClicked(int Row, string ColumnIdentifier, ref bool Cancel)

@@ -28,7 +28,7 @@ namespace Fly
             TicketsGrid._AddColumn("customerName", "CustomerName", 200, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false);
             TicketsGrid._AddColumn("mustSend", "ReceiptMust", 50, ColumnDataTypesEnum.Bool, TextAlignment.Center, false, false);
             TicketsGrid._AddColumn("sent", "Sent", 60, ColumnDataTypesEnum.Bool, TextAlignment.Center, false, false);
-            TicketsGrid._AddCheckBoxColumn("S", "Checked",  40);
+            TicketsGrid._AddCheckBoxColumn("S", "Checked",  40, true);
             TicketsGrid._AddColumn("value", "SubTotal", 0, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);
             TicketsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);
             TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);

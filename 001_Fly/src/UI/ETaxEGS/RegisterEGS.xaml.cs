@@ -81,6 +81,7 @@ namespace Fly
                                 strError = e1.Result.LastErrorMessage;
                                 return;
                             }
+                            Dispatcher.InvokeIfRequired(() => ItemsGrid._DataSource = e1.Result.Gets[0].Table); // the rows Send To Tax Authority writes
                             if (e1.Result.Gets[0].Table.Rows.Count > 0)
                             {
                                 // Split into chunks of 1000 rows per workbook.
