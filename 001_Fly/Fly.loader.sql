@@ -292,7 +292,7 @@ INSERT INTO BROWSERS (ID, Identifier, Title, Width, Height, ColumnsTitlesList, T
   <TextBox idea:IdeaField.DbTableName="Branches" idea:IdeaField.DbColumnName="UserLogin" />
   <Label Content="Database name" />
   <TextBox idea:IdeaField.DbTableName="Branches" idea:IdeaField.DbColumnName="DatabaseName" />
-  <idea:IdeaSelectorControl _Title="Head quarter money account" _ColumnsTitles="Name|ID" _ColumnsAlignment="Left|Center" _TableName="CashAccounts" _SelectColumns="Name, ID" _NameColumnIndex="0" _IDColumnIndex="1"
+  <idea:IdeaSelectorControl _Title="Head quarter money account" _ColumnsTitles="Name|ID" _ColumnsAlignment="Left|Center" _TableName="CashAccounts" _SelectColumns="Name, ID" _WhereClause="" _NameColumnIndex="0" _IDColumnIndex="1"
                             idea:IdeaField.DbTableName="Branches" idea:IdeaField.DbColumnName="headQuarterMoneyAccountID" idea:IdeaField.LoadedFromTableName="CashAccounts" idea:IdeaField.LoadedFromColumnName="Name" />
   <Label Content="Allowed suppliers IDs (comma separated)" />
   <TextBox idea:IdeaField.DbTableName="Branches" idea:IdeaField.DbColumnName="AllowedSuppliersIDs" />
