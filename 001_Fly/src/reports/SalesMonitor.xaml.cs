@@ -75,9 +75,9 @@ namespace Fly
             Title = TranslateExtension.Translate("salesMonitor"); // the customer option windows reuse this window, finding it by this title
 
             TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.Int, TextAlignment.Center);
-            TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
-            TicketsGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
-            TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
+            TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.String, TextAlignment.Center);
+            TicketsGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String, TextAlignment.Center);
+            TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.String, TextAlignment.Center);
 
             if (Users.CurrentUser.IsAdmin || Users.CurrentUser.SalesMonitorTotalsAreVisible)
             {
@@ -95,26 +95,26 @@ namespace Fly
                 PaymentPanel.Visibility = Visibility.Collapsed;
             }
 
-            TicketsGrid._AddColumn("", "CustomerName", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
-            TicketsGrid._AddColumn("", "SoldBy", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
-            TicketsGrid._AddColumn("", "PaidByCustomer", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
-            TicketsGrid._AddColumn("", "Memo", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
-            TicketsGrid._AddColumn("", "xPaid", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
+            TicketsGrid._AddColumn("", "CustomerName", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
+            TicketsGrid._AddColumn("", "SoldBy", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
+            TicketsGrid._AddColumn("", "PaidByCustomer", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
+            TicketsGrid._AddColumn("", "Memo", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
+            TicketsGrid._AddColumn("", "xPaid", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
             TicketsGrid._AddColumn("", "VatValue", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
             TicketsGrid._AddColumn("", "CustomerType", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "PaidByVouchers", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "PaidUsingVouchers", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "PaymentByCardAmount", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "ETAXUUID", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "PaidByVouchers", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "PaidUsingVouchers", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "PaymentByCardAmount", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "ETAXUUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("", "DeliveryCharge", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
 
-            ItemsGrid._AddColumn("itemName", "Name", 185, ColumnDataTypesEnum.DateTime, TextAlignment.Left);
+            ItemsGrid._AddColumn("itemName", "Name", 185, ColumnDataTypesEnum.String, TextAlignment.Left);
             ItemsGrid._AddColumn("salesPrice", "SalesPrice", 55, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
             ItemsGrid._AddColumn("packs", "Packs", 50, ColumnDataTypesEnum.Int, TextAlignment.Center);
             ItemsGrid._AddColumn("units", "Units", 45, ColumnDataTypesEnum.Double, TextAlignment.Center);
             ItemsGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
             ItemsGrid._AddColumn("total", "SalesValue", 65, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("FullQnt", "FullQnt", 0, ColumnDataTypesEnum.DateTime, TextAlignment.Center);   
+            ItemsGrid._AddColumn("FullQnt", "FullQnt", 0, ColumnDataTypesEnum.String, TextAlignment.Center);   
             ItemsGrid._AddColumn("VatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
             ItemsGrid._AddColumn("LineVat", "LineVat", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
             Loaded += (s, e) => { if (openFilter) OpenFilterWindow(); };

@@ -1717,46 +1717,46 @@ namespace Fly
             ItemsGrid._AddColumn("name", "Name", 220, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Left, null, null, false, false, true, false, null);
             ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.Double, ColumnType.NumericB, TextAlignment.Center, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Integer, ColumnType.NumericD, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericD, TextAlignment.Center, null, null, false, false, false, false, 0);
             if (_PurchasesType == PurchasesType._ByCost)
             {
-                ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-                ItemsGrid._AddColumn("costPrice", "CostPrice", 60, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
-                ItemsGrid._AddCalculatedColumn("discount", "trade_discount", "(SalesPrice-CostPrice)/SalesPrice*100", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
+                ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddColumn("costPrice", "CostPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
+                ItemsGrid._AddCalculatedColumn("discount", "trade_discount", "(SalesPrice-CostPrice)/SalesPrice*100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
                 ItemsGrid._AddCalculatedColumn("extraDiscount", "ExtraDiscount", "0", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
                 ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
                 ItemsGrid._AddColumn("batchNumber", "BatchNumber", Settings.BatchNumberEnabled ? 70 : 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, Settings.BatchNumberEnabled, Settings.BatchNumberEnabled, false, false, null);
                 ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-                ItemsGrid._AddCalculatedColumn("profitPercent", "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
+                ItemsGrid._AddCalculatedColumn("profitPercent", "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
                 ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
                 ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
             }
             else
             {
-                ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-                ItemsGrid._AddColumn("discount", "trade_discount", 65, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-                ItemsGrid._AddColumn("extraDiscount", "ExtraDiscount", 50, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-                ItemsGrid._AddCalculatedColumn("costPrice", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100-tax", 60, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, null);
+                ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddColumn("discount", "trade_discount", 65, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddColumn("extraDiscount", "ExtraDiscount", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddCalculatedColumn("costPrice", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100-tax", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, null);
                 ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
                 ItemsGrid._AddColumn("batchNumber", "BatchNumber", Settings.BatchNumberEnabled ? 70 : 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, Settings.BatchNumberEnabled, Settings.BatchNumberEnabled, false, false, null);
                 ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
                 ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
             }
-            ItemsGrid._AddColumn("vatPercent", "VatPercent", 55, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
+            ItemsGrid._AddColumn("vatPercent", "VatPercent", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
             ItemsGrid._AddColumn("", "ItemVatEnabled", 0, ColumnDataTypesEnum.Double, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddCalculatedColumn("totalCost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
-            ItemsGrid._AddCalculatedColumn("vatValue", "VatValue", "((bonus+packs+Units/Parts)*CostPrice)*VatPercent/100", 55, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
-            ItemsGrid._AddCalculatedColumn("", "SalesVatValue", string.Format("((bonus+packs+Units/Parts)*SalesPrice)*{0}/100*ItemVatEnabled", Vat.OnSales ? Vat.VatPercent : 0), 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
-            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.Integer, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
+            ItemsGrid._AddCalculatedColumn("totalCost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
+            ItemsGrid._AddCalculatedColumn("vatValue", "VatValue", "((bonus+packs+Units/Parts)*CostPrice)*VatPercent/100", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
+            ItemsGrid._AddCalculatedColumn("", "SalesVatValue", string.Format("((bonus+packs+Units/Parts)*SalesPrice)*{0}/100*ItemVatEnabled", Vat.OnSales ? Vat.VatPercent : 0), 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
+            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
             ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
+            ItemsGrid._AddColumn("SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
             ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
             ItemsGrid._AddColumn("return", "return", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
             ItemsGrid._AddColumn("Loadedreturn", "Loadedreturn", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);

@@ -84,7 +84,7 @@ namespace Fly
             SalesGrid._AddColumn("Bonus", "Bonus", 50, ColumnDataTypesEnum.Long, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
             SalesGrid._AddCalculatedColumn("Total", "Total", "((Packs+Units/parts)*SalesPrice)-totalDiscount", 90, ColumnDataTypesEnum.Double, ColumnType.Date, TextAlignment.Center, null, null, false);
             SalesGrid._AddColumn("الكود", "ItemID", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, true, false, false);
-            SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.Bool, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
             SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.Double, ColumnType.Date, TextAlignment.Center, null, null, false);
             SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
             SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
