@@ -99,12 +99,12 @@ namespace Fly
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        FromGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number);
+                        FromGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
                         FromGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         FromGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
                         FromGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);
 
-                        ToGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number);
+                        ToGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
                         ToGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         ToGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
                         ToGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);

@@ -34,7 +34,7 @@ namespace Fly
         {
             _DataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Integer);
             _DataGrid._AddColumn("date", "Date", 80, ColumnDataTypesEnum.Date);
-            _DataGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.Date);
+            _DataGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String);
             _DataGrid._AddColumn("total", "Total", 60, ColumnDataTypesEnum.Numeric);
             _DataGrid._AddColumn("discount", "Discount", 80, ColumnDataTypesEnum.Numeric);
             _DataGrid._AddColumn("afterDiscount", "AfterDiscount", 100, ColumnDataTypesEnum.Numeric);
