@@ -101,7 +101,7 @@ namespace Fly
                             {
                                 time = Convert.ToDateTime(row["zTime"].ToString());
                                 Tickets._SetCellValue(rowIndex, "Id", row["Id"].ToString());
-                                Tickets._SetCellValue(rowIndex, "DateTime", string.Format("{0:yyyy/MM//dd}\n{1:HH:mm:ss}", time, time));
+                                Tickets._SetCellValue(rowIndex, "DateTime", string.Format("{0:yyyy/MM/dd}\n{1:HH:mm:ss}", time, time));
                                 Tickets._SetCellValue(rowIndex, "GUID", row["GUID"].ToString());
                                 if (row["GUID"].ToString().CompareTo(guid)==0) selectedRowId = rowIndex;
                                 Tickets._SetCellValue(rowIndex, "SalesType", "credit".Translate());
@@ -119,7 +119,7 @@ namespace Fly
                             {
                                 time = Convert.ToDateTime(row["zTime"].ToString());
                                 Tickets._SetCellValue(rowIndex, "Id", row["Id"].ToString());
-                                Tickets._SetCellValue(rowIndex, "DateTime", string.Format("{0:yyyy/MM//dd}\n{1:HH:mm:ss}", time, time));
+                                Tickets._SetCellValue(rowIndex, "DateTime", string.Format("{0:yyyy/MM/dd}\n{1:HH:mm:ss}", time, time));
                                 Tickets._SetCellValue(rowIndex, "GUID", row["GUID"].ToString());
                                 if (row["GUID"].ToString().CompareTo(guid) == 0) selectedRowId = rowIndex;
                                 Tickets._SetCellValue(rowIndex, "SalesType", "cash".Translate());

@@ -99,7 +99,7 @@ namespace Fly
 				TextAlignment.Center, 
 				TextAlignment.Center, 
 				TextAlignment.Center 
-			}, 0, 1, out SelectedID, out Desc);
+			}, 0, 1, out SelectedID, out Desc, "customerName");
 
 			//	Finish
 			Close();

@@ -64,7 +64,7 @@ namespace Fly
                                 }
 
                                 msg.Selector(e2.Result.Gets[0].Table, "selectTransfer", new List<string>() { "transferDate", "fromBranch", "toBranch", "salesValue", "id" },
-                                    new List<TextAlignment>() { TextAlignment.Center, TextAlignment.Left, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 4, 0, out selectedID, out string dbname, "BranchName");
+                                    new List<TextAlignment>() { TextAlignment.Center, TextAlignment.Left, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 4, 0, out selectedID, out string dbname, "fromBranch");
 
                                 if (selectedID > 0)
                                     Load(selectedID);

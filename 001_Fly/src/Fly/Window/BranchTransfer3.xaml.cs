@@ -88,7 +88,7 @@ namespace Fly
                 new IdeaMessage().Selector(pendingDT, "Select Transction",
                     new List<string> { "date", "fromBranch", "toBranch", "ID" },
                     new List<TextAlignment> { TextAlignment.Center, TextAlignment.Left, TextAlignment.Left, TextAlignment.Center },
-                    3, 0, out selectedID, out _, "BranchName");
+                    3, 0, out selectedID, out _, "fromBranch");
 
                 if (selectedID > 0)
                 {

@@ -124,7 +124,7 @@ namespace Fly
             if (msg.Selector(resultsTable, "selectTransfer"
                     , new List<string> { "transferCode", "transferDate", "fromStore", "toStore", "receiveStatus", "ID" }
                     , new List<TextAlignment> { TextAlignment.Left, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center }
-                    , 5, 0, out int result, out string resultString, "NAME"))
+                    , 5, 0, out int result, out string resultString, "transferCode"))
             {
                 FindButton.Visibility = Visibility.Collapsed;
                 LoadTransfer(result);

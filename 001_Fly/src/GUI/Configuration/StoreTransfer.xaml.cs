@@ -406,7 +406,7 @@ namespace Fly
             DataTable dtItems = null;
             int id;
             string basic;
-            if (msg.Selector(dt1.DataTableSelectColumns(2, 4, 0, 8), Translate("selectTransferToPrint"), new List<string> { "fromStore", "toStore", "date", "id" }, new List<System.Windows.TextAlignment> { TextAlignment.Left, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 3, 0, out id, out basic, "storeFrom"))
+            if (msg.Selector(dt1.DataTableSelectColumns(2, 4, 0, 8), Translate("selectTransferToPrint"), new List<string> { "fromStore", "toStore", "date", "id" }, new List<System.Windows.TextAlignment> { TextAlignment.Left, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 3, 0, out id, out basic, "fromStore"))
             {
                 IdeaBulkSql bulk1 = new IdeaBulkSql(true);
                 if (bulk1.OpenConnection(false))
@@ -458,7 +458,7 @@ namespace Fly
             if (dt == null) return;
             int id;
             string basic;
-            if (msg.Selector(dt, "selectTransfer", new List<string> { "transferCode", "transferDate", "fromStore", "toStore", "receiveStatus", "ID" }, new List<System.Windows.TextAlignment> { TextAlignment.Left, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center }, 5, 0, out id, out basic, "NAME") == true)
+            if (msg.Selector(dt, "selectTransfer", new List<string> { "transferCode", "transferDate", "fromStore", "toStore", "receiveStatus", "ID" }, new List<System.Windows.TextAlignment> { TextAlignment.Left, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center }, 5, 0, out id, out basic, "transferCode") == true)
             {
                 NewButton.Visibility = Visibility.Collapsed;
                 FindButton.Visibility = Visibility.Collapsed;
