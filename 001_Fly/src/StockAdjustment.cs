@@ -22,15 +22,15 @@ namespace Fly
         private void InventoryAdjustment_Loaded(object sender, RoutedEventArgs e)
         {
             ((DataGrid)ItemsGrid).ColumnHeaderHeight = 50;
-            ItemsGrid._AddColumn("Code", "ItemID", 80, ColumnDataTypesEnum.Number, ColumnType.Code, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("Name", "Name", 200, ColumnDataTypesEnum.Number, ColumnType.Text, TextAlignment.Left, null, null, false, true);
+            ItemsGrid._AddColumn("Code", "ItemID", 80, ColumnDataTypesEnum.String, ColumnType.Code, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("Name", "Name", 200, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, true);
             ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 70, ColumnDataTypesEnum.Decimal, ColumnType.DateTime1, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.Whole, ColumnType.Packs, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
             ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
             ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
             ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
             ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 90, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("Memo", "Memo", 170, ColumnDataTypesEnum.Number, ColumnType.Text, TextAlignment.Left, null, null, false, false);
+            ItemsGrid._AddColumn("Memo", "Memo", 170, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, false);
             ItemsGrid._AddColumn("OP", "OP", 0, ColumnDataTypesEnum.Number, ColumnType.Text, TextAlignment.Left, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);

@@ -67,7 +67,7 @@ namespace Fly.windows
                         null, null, false, false, false, false, null);
             ItemsGrid._AddColumn("IsVatEnabled", "IsVatEnabled", 0, ColumnDataTypesEnum.boolean, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("SalesPriceWithVat", "SalesPriceWithVat", 0, ColumnDataTypesEnum.decimal4, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("SalesPriceWithVat", "SalesPriceWithVat", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
             ItemsGrid._InitializeEdit(null, false, false, 200);
 

@@ -12,16 +12,16 @@ namespace Fly
             InitializeComponent();
             Title = TranslateExtension.Translate("Cashier Monitor"); // CloseCashier brings this window to the front by this title
 
-            dataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("startDate", "StartDate", 80, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("startTime", "StartTime", 60, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("endDate", "EndDate", 80, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("endTime", "EndTime", 60, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("startDate", "StartDate", 80, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("startTime", "StartTime", 60, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("endDate", "EndDate", 80, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("endTime", "EndTime", 60, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("expected", "Cash", 80, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, new System.Windows.Media.SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
             dataGrid._AddColumn("counted", "Counted", 80, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
             dataGrid._AddCalculatedColumn("difference", "Difference", "Counted-cash", 60, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("expectedCardsValue", "CardPaymentsValue", 75, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("expectedCardsCount", "CardPaymentsCount", 65, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("expectedCardsCount", "CardPaymentsCount", 65, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Center);
 
             dataGrid._AddColumn("userName", "UserName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("employeeLastEdited", "EmpName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
@@ -36,7 +36,7 @@ namespace Fly
                 this.Width += 30;
             }
 
-            dataGrid._AddColumn("memo", "Memo", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("memo", "Memo", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("zStartTime", "zStartTime", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("zEndTime", "zEndTime", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
 

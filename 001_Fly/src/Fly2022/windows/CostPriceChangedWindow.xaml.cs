@@ -22,7 +22,7 @@ namespace Fly.windows
             ItemsGrid._AddColumn("Code", "ItemID", 0, ColumnDataTypesEnum.Text, ColumnType.Numeric, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("bonus", "bonus", 0, ColumnDataTypesEnum.Text, ColumnType.Decimal, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Text, ColumnType.Decimal, TextAlignment.Center, null, null, true, false);
-            ItemsGrid._AddColumn("اسم الصنف", "Name", 300, ColumnDataTypesEnum.Numeric, ColumnType.Text, TextAlignment.Left, null, null, false, false);
+            ItemsGrid._AddColumn("اسم الصنف", "Name", 300, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, false);
 
             ItemsGrid._AddColumn("", "sperator1", 1, ColumnDataTypesEnum.Numeric, ColumnType.Text, TextAlignment.Left, Brushes.Gray, Brushes.Gray, false, false);
 

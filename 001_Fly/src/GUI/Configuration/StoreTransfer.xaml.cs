@@ -42,21 +42,21 @@ namespace Fly
 
             ItemsGrid._AddColumn("Code", "Barcode", 100, ColumnDataTypesEnum.String, ColumnType.NoEdit, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("ItemName", "Name", 300, ColumnDataTypesEnum.String, ColumnType.TextBox, TextAlignment.Left, null, null, false, false, true);
-            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Int, ColumnType.Disable, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Disable, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.DateTime, ColumnType.TextBoxPlus, TextAlignment.Center, null, null, false, false, false, false);
-            ItemsGrid._AddColumn("Packs", "Packs", 60, ColumnDataTypesEnum.Decimal, ColumnType.NumericTextBox, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.Decimal, ColumnType.ComboBox, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.NumericTextBox, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.intNumber, ColumnType.ComboBox, TextAlignment.Center, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Decimal, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 1);
             ItemsGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.Decimal, ColumnType.NoEdit, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("averageCost", "AverageCost", 0, ColumnDataTypesEnum.Int, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddCalculatedColumn("costValue", "costValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.Int, ColumnType.TextBox, TextAlignment.Center, null, null);
-            ItemsGrid._AddCalculatedColumn("salesValue", "salesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.Int, ColumnType.TextBox, TextAlignment.Center, null, null);
-            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Boolean, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Boolean, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("averageCost", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddCalculatedColumn("costValue", "costValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null);
+            ItemsGrid._AddCalculatedColumn("salesValue", "salesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null);
+            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.intNumber, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("M", "M", 0, ColumnDataTypesEnum.String, ColumnType.TextBox, TextAlignment.Center, null, null, true, false, false, false);
-            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.Boolean, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.intNumber, ColumnType.ComboBox, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn("qnt", "qnt", "Convert(Packs, 'System.String') + ' : ' + Units", 0, ColumnDataTypesEnum.String, ColumnType.TextBox, TextAlignment.Center, null, null);
-                ItemsGrid._AddCalculatedColumn("tot", "tot", "(Packs*SalesPrice)", 0, ColumnDataTypesEnum.Int, ColumnType.TextBox, TextAlignment.Center, null, null);
+                ItemsGrid._AddCalculatedColumn("tot", "tot", "(Packs*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null);
             ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false);
 
             ItemsGrid.OnUserPressEnter += ItemsGrid_OnUserPressEnter;
