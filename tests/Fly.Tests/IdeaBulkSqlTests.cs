@@ -66,9 +66,10 @@ namespace Fly.Tests
             Assert.Equal(new DateTime(2027, 6, 30), received.Gets[0].Table.Rows[0].Field<DateTime>("Expiry"));
             Assert.Equal(DBNull.Value, received.Gets[0].Table.Rows[1]["Name"]);
             Assert.False(received.Gets[1].HasRecords);
-            // The start's itemsLoader repeats IsImported and branchIdentity two ID columns: they load, each value at its index.
+            // The start's itemsLoader repeats IsImported and branchIdentity two ID columns: they load, each value at its index,
+            // the repeat named with an X as the stock count reads its second Name (NameX).
             Assert.Equal(new object[] { 1, true, 2, false }, received.Gets[2].Table.Rows[0].ItemArray);
-            Assert.Equal("ID1", received.Gets[2].Table.Columns[2].ColumnName);
+            Assert.Equal("IDX", received.Gets[2].Table.Columns[2].ColumnName);
             Assert.Equal(1207, ((BulkSqlResult.ExecResultMini)received.Execs[0]).LastInsertedID);
             Assert.Equal(12.0, received.Execs[0].Then.Gets[0].Rows[0].Field<double>("Total"));
             Assert.Equal(3, received.Execs[0].Then.Execs[0].RowsAffected);

@@ -330,9 +330,10 @@ namespace Privemex.Framework
             if (table == null || table.Type != JTokenType.Object) return result;
             foreach (JToken column in table["Columns"] ?? new JArray())
             {
-                // A repeated name is numbered as a data adapter numbers it (ID, ID1, ID2...): each value keeps its index.
+                // A repeated name gets an X (Name, NameX, NameXX...), as the stock count reads the store name of its
+                // "Items.Name, ..., Stores.Name" queries (StockCountResult.Fill): each value keeps its index.
                 string name = (string)column["Name"];
-                for (int n = 1; result.Columns.Contains(name); n++) name = (string)column["Name"] + n;
+                while (result.Columns.Contains(name)) name += "X";
                 result.Columns.Add(name, Type.GetType("System." + (string)column["Type"]) ?? typeof(string));
             }
             foreach (JToken row in table["Rows"] ?? new JArray())
