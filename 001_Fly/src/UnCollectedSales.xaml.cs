@@ -236,13 +236,9 @@ namespace Fly
             if (Tickets._Rows == 0)
                 return;
 
-            var employeeId = 0;
-            if (Settings.UsePinInSalesCashCollection)
-            {
-                employeeId = Functions.GetEmployeeID();
-                if (employeeId == -1)
-                    return;
-            }
+            var employeeId = Functions.GetCollectionEmployeeID();
+            if (employeeId == -1)
+                return;
 
             double expectedCash = Tickets._GetCellValue(Tickets._SelectedRow, "expectedCash").ToDouble().ToString("0.00").ToDouble();
             var collectDialog = new CollectSale { Owner = Application.Current.MainWindow };
@@ -271,13 +267,9 @@ namespace Fly
             if (Tickets._Rows == 0)
                 return;
 
-            var employeeId = 0;
-            if (Settings.UsePinInSalesCashCollection)
-            {
-                employeeId = Functions.GetEmployeeID();
-                if (employeeId == -1)
-                    return;
-            }
+            var employeeId = Functions.GetCollectionEmployeeID();
+            if (employeeId == -1)
+                return;
 
             var cardsDialog = new PosCards
             {

@@ -90,13 +90,9 @@ namespace Fly
         {
             SelectOpenDineInTicket((id, tableID, tickets) =>
             {
-                var employeeId = 0;
-                if (Settings.UsePinInSalesCashCollection)
-                {
-                    employeeId = Functions.GetEmployeeID();
-                    if (employeeId == -1)
-                        return;
-                }
+                var employeeId = Functions.GetCollectionEmployeeID();
+                if (employeeId == -1)
+                    return;
 
                 _collectTicketID = id;
                 _collectTableID = tableID;

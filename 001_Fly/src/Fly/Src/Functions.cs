@@ -49,6 +49,9 @@ namespace Fly
             
         }
 
+        /// <summary>The employee who collects a sale: 0 when collections ask for no PIN, -1 when the PIN was not given.</summary>
+        public static int GetCollectionEmployeeID() => Settings.UsePinInSalesCashCollection ? GetEmployeeID() : 0;
+
         public static int GetEmployeeID()
         {
             IdeaMessage msg = new IdeaMessage();
