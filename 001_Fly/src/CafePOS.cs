@@ -512,11 +512,11 @@ namespace Fly
                                         }
                                     }
                                     
-                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, maxExpiryDate, recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.salesOfIngredients : Fly.ItemOperations.salesReturnOfIngredients, component.Parts, maxExpiryDate, recipeAndNotService, _CustomerID, pinNumber, -1, "");
                                 }
                                 else
                                 {
-                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.RecipeSales : Fly.ItemOperations.RecipeCustomerReturn, component.Parts, recipeAndNotService, _CustomerID, pinNumber, -1);
+                                    Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, component.RecipeItemID, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Packs, SalesGrid._GetCellValue(i, "Packs").ToInt() * component.Units, component.SalesPrice, component.CostPrice, _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.salesOfIngredients : Fly.ItemOperations.salesReturnOfIngredients, component.Parts, recipeAndNotService, _CustomerID, pinNumber, -1);
                                 }
                             }
 
@@ -530,11 +530,11 @@ namespace Fly
 
                         if (bool.Parse(SalesGrid._GetCellValue(i, "Expirable")) == true)
                         {
-                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")), recipeAndNotService, _CustomerID, pinNumber, -1, "");
+                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.sales : Fly.ItemOperations.salesReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")), recipeAndNotService, _CustomerID, pinNumber, -1, "");
                         }
                         else
                         {
-                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.Sales : Fly.ItemOperations.CustomerReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), recipeAndNotService, _CustomerID, pinNumber, -1);
+                            Functions.ItemWork(bulk, _Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(SalesGrid._GetCellValue(i, "ItemID")), int.Parse(SalesGrid._GetCellValue(i, "Packs")), int.Parse(SalesGrid._GetCellValue(i, "Units")), SalesGrid._GetCellValue(i, "SalesPrice").ToDouble(), SalesGrid._GetCellValue(i, "CostPrice").ToDouble(), _Type == SalesTypeEnum.Sales ? Fly.ItemOperations.sales : Fly.ItemOperations.salesReturn, SalesGrid._GetCellValue(i, "Parts").ToInt(), recipeAndNotService, _CustomerID, pinNumber, -1);
                         }
                     }
                 }

@@ -456,6 +456,12 @@ namespace Privemex.Framework
             switch (_Rule)
             {
                 case RulesEnum.numbers_Double:
+                    string separator = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                    if (("1234567890" + separator).Contains(e.Text) == false || (e.Text == separator && Text.Contains(separator)))
+                    {
+                        e.Handled = true;
+                    }
+                    break;
                 case RulesEnum.numbers_Int:
                 case RulesEnum.dateTime_Hh_Mm:
                 case RulesEnum.dateTime_mm_yyyy:

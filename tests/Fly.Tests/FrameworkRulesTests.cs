@@ -43,7 +43,7 @@ namespace Fly.Tests
             Assert.Equal("1,2,3", new System.Collections.Generic.List<int> { 1, 2, 3 }.ToConcatenatedString(false, ","));
             Assert.Equal("'a','O''Neil'", new System.Collections.Generic.List<string> { "a", "O'Neil" }.ToConcatenatedString(true, ","));
             Assert.Equal("1,234.50", 1234.5.ToStringFormated("#,##0.00"));
-            Assert.Equal("05/03/2026", new System.DateTime(2026, 3, 5, 14, 0, 0).ToFormatedString(false));
+            Assert.Equal("2026/03/05", new System.DateTime(2026, 3, 5, 14, 0, 0).ToFormatedString(false));
         }
 
         [Fact]

@@ -76,6 +76,16 @@ namespace Fly.Tests
             Assert.EndsWith($"VALUES (21.5, Null, 30, {(int)ItemOperations.itemChangeAverageCost}, 0, 25, 0, '<LocalTime>', <LastGet>[0], <LastGet>[1], Null, 1, Null, Null , 'POS1' , 5,2,9)", s[1].Sql);
             Assert.EndsWith($"VALUES (18, '2027/05/28', 30, {(int)ItemOperations.purchaseEditReturnItem}, -5, 25, -2, '<LocalTime>', <LastGet>[0], <LastGet>[1], Null, 1, Null, Null, 'POS1', 5, 2,-1)", s[3].Sql);
         }
+
+        [Fact]
+        public void ItemMovementListsEachOperationOnceAndTheProfitPickerNamesTheChosenMethod()
+        {
+            // ProductDataControl's Item Movement and the products operations report key each GetValues entry; the picker shows GetNames[id].
+            var operations = new Dictionary<int, string>();
+            foreach (int op in Enum.GetValues(typeof(ItemOperations))) operations.Add(op, ((ItemOperations)op).ToString());
+            Assert.Equal("salesReturn", operations[2]);
+            Assert.Equal("fixedValue", Enum.GetNames(typeof(ProfitMethods))[(int)ProfitMethods.fixedValue]);
+        }
     }
 
     /// <summary>Offers.Init: the offers the POS applies, from the OffersLoader query's answer (job 36).</summary>

@@ -97,9 +97,9 @@ namespace Privemex.Framework
         typeIDSelector, typeString
     }
 
+    /// <summary>String (0, also noRule and ALL) is free text with spaces: a box with no rule set takes it.</summary>
     public enum RulesEnum
     {
-        noRule,
         String,
         String_Capital,
         numbers_Int,
@@ -108,8 +108,7 @@ namespace Privemex.Framework
         dateTime_dd_mm_yyyy,
         dateTime_mm_yyyy,
         dateTime_Hh_Mm,
-        ALL,
-        All = ALL,
+        noRule = String, ALL = String, All = String,
         NoRules = noRule, NoRules_ = noRule, None = noRule, text = String, OnlyLetters = String,
         NoChildrenPasswords = noRule, RequireNumber = noRule,
         Integer = numbers_Int, WholeNumber = numbers_Int,
@@ -211,8 +210,8 @@ namespace Privemex.Framework
     {
         RefreshCache,
         Message,
-        Insert,
         CallCenter,
+        Insert,
         Cache_Refresh = Insert, Mini = RefreshCache, NewConnection = RefreshCache, UpdateOperation = RefreshCache,
         CacheHandler = RefreshCache, reload = Insert, Refill = Insert, UsersChanged = Insert, SendTicket = Insert,
         Data_Modified = Insert, SaveUpdate = Insert, NewCardData = Insert, DataUpdate = Insert, Channel_1 = Insert,

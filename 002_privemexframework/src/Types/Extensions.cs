@@ -69,9 +69,9 @@ namespace Privemex.Framework
         /// <summary>The value in the given .NET format, e.g. IdeaSettings.NumberFormat or "0.00".</summary>
         public static string ToStringFormated(this double value, string format) => value.ToString(format, Invariant);
 
-        /// <summary>The date as the framework writes it: dd/MM/yyyy, with HH:mm:ss when the time is wanted.</summary>
+        /// <summary>The date as the framework writes it for SQL and caches, year first (yyyy/MM/dd), with HH:mm:ss when the time is wanted.</summary>
         public static string ToFormatedString(this DateTime value, bool withTime = true)
-            => value.ToString(withTime ? "dd/MM/yyyy HH:mm:ss" : "dd/MM/yyyy", Invariant);
+            => value.ToString(withTime ? "yyyy/MM/dd HH:mm:ss" : "yyyy/MM/dd", Invariant);
 
         /// <summary>Joins the items with the separator; quoted puts each item in single quotes (for SQL IN lists).</summary>
         public static string ToConcatenatedString<T>(this IEnumerable<T> items, bool quoted, string separator = ",")
@@ -81,9 +81,16 @@ namespace Privemex.Framework
 
         public static bool IsRegexMatchExists(this string value, string pattern) => Engines.IsRegexMatchExists(value ?? "", pattern);
 
-        /// <summary>Re-reads a text that was decoded with the system code page as UTF-8.</summary>
+        /// <summary>Re-reads a UTF-8 text that was decoded with the system code page; a text that is already right
+        /// (not code-page bytes, or not UTF-8 bytes) comes back unchanged.</summary>
         public static string ToUtf8(this string value)
-            => value == null ? null : Encoding.UTF8.GetString(Encoding.Default.GetBytes(value));
+        {
+            if (value == null) return null;
+            byte[] bytes = Encoding.Default.GetBytes(value);
+            if (Encoding.Default.GetString(bytes) != value) return value;
+            try { return new UTF8Encoding(false, true).GetString(bytes); }
+            catch (DecoderFallbackException) { return value; }
+        }
 
         public static Brush ToBrush(this Color color)
         {

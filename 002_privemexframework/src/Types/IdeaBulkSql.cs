@@ -365,7 +365,14 @@ namespace Privemex.Framework
                     }
         }
 
-        void ShowError() => new IdeaMessage().MessageBox(LastErrorMessage.Translate());
+        /// <summary>Shows the error on the application's dispatcher: a batch may run on a pool thread (PleaseWaitWindow), whose dispatcher never runs.</summary>
+        void ShowError()
+        {
+            string message = LastErrorMessage.Translate();
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            if (dispatcher == null) new IdeaMessage().MessageBox(message);
+            else dispatcher.BeginInvoke(new Action(() => new IdeaMessage().MessageBox(message)));
+        }
 
         static void ShowBusy(bool busy)
         {

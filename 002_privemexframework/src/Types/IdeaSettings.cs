@@ -15,7 +15,7 @@ namespace Privemex.Framework
     /// </summary>
     public static class IdeaSettings
     {
-        public static string NumberFormat = "#,##0.00";
+        public static string NumberFormat = "0.00";
         /// <summary>The theme in use: the ini's DefaultTheme among the loader's Themes, else the loader's own first theme (Wheat).</summary>
         public static ThemeClass ThemeCurrent;
         public static List<ThemeClass> Themes;

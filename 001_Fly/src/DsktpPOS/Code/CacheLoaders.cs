@@ -50,7 +50,7 @@ namespace Fly
                         " Right JOIN (Suppliers With (NOLOCK) Right JOIN Items With (NOLOCK) ON Suppliers.Id=Items.vendor_id) ON Categories.id = Items.form_id) ON Departments.id=Items.MainCategoryID) On ItemsWork.ItemID=Items.ID");
 
                 CacheIdentifiers.Add("internationalBarcodeLoader", "SELECT Id, ItemID, Ref FROM CrossRefrences With (NOLOCK)");
-                CacheIdentifiers.Add("workLoader", "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.TimeAndSec)
+                CacheIdentifiers.Add("workLoader", "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd)
                         + " ExpiryDate, StoreID, BatchNumbers from Work With (NOLOCK) Order By Exp_date ASC");
 
                 CacheIdentifiers.Add("suppliersLoader", "Select ShortName, Name, Id, IsActive, Credit, GUID, EnablePurchasing From Suppliers With (NOLOCK)"); // suppliers

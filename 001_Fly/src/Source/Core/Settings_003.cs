@@ -294,10 +294,8 @@ namespace Fly
 
         transferFromLegacyFly = 250,
 
-        productsResetQuantity = 251,
-        // other names the program uses
-        Sales = sales, PosOut = sales, CustomerReturn = salesReturn, Returns = salesReturn, PosReturn = salesReturn,
-        RecipeSales = salesOfIngredients, PosContentOut = salesOfIngredients, RecipeCustomerReturn = salesReturnOfIngredients, PosContentReturn = salesReturnOfIngredients
+        productsResetQuantity = 251
+
     }
 
     public enum Operations
@@ -328,9 +326,8 @@ namespace Fly
 
         percentageOfPrice = 2,
 
-        fixedValue = 3,
-        // other names the program uses
-        percentageFromBasePrice = percentageOfPrice, valueFromBasePrice = fixedValue
+        fixedValue = 3
+
     }
 
     public enum SalesTicketsPrintingItemsBehaviorEnum

@@ -1197,11 +1197,11 @@ namespace Fly {
 
         private void ProfitMethod__OnAfterSelect(int SelectedID) {
             switch (SelectedID) {
-                case (int)ProfitMethods.percentageFromBasePrice:
+                case (int)ProfitMethods.percentageOfPrice:
                     this.ProfitValue._Title = TranslateExtension.Translate("percent");
                     this.ProfitValue.Visibility = System.Windows.Visibility.Visible;
                     break;
-                case (int)ProfitMethods.valueFromBasePrice:
+                case (int)ProfitMethods.fixedValue:
                     this.ProfitValue._Title = TranslateExtension.Translate("value");
                     this.ProfitValue.Visibility = System.Windows.Visibility.Visible;
                     break;

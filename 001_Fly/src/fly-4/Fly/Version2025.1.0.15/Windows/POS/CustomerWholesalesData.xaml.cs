@@ -32,11 +32,13 @@ namespace Fly
             };
         }
 
-        /// <summary>The table the browser lists from now on: the BranchCustomers browser keeps to the customers attached to a branch (its WhereClause).</summary>
+        /// <summary>The table the browser lists from now on: the BranchCustomers browser keeps to the customers attached to a branch (its WhereClause);
+        /// with no active one left it gets none and lists them by its own query (IdeaBrowser.LoadData cannot copy no rows).</summary>
         private DataTable BrowserTable()
         {
             if (_BrowserRef._Identifier != "BranchCustomers") return ItemsLoader.customersWholeSales;
-            return new DataView(ItemsLoader.customersWholeSales, "AttachedBranchID Is Not Null", "", DataViewRowState.CurrentRows).ToTable();
+            DataTable branchCustomers = new DataView(ItemsLoader.customersWholeSales, "AttachedBranchID Is Not Null", "", DataViewRowState.CurrentRows).ToTable();
+            return branchCustomers.Select("IsActive=1").Length > 0 ? branchCustomers : null;
         }
 
         private static string SqlText(string text)
