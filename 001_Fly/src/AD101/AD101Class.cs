@@ -23,8 +23,11 @@ internal class ad101Class
 	[DllImport("user32")]
 	private static extern IntPtr SetWindowLong(IntPtr hWnd, Int32 nIndex, Win32WndProc newProc);
 
+	[DllImport("user32", EntryPoint = "SetWindowLongPtr")]
+	private static extern IntPtr SetWindowLongPtr(IntPtr hWnd, Int32 nIndex, Win32WndProc newProc);
+
 	[DllImport("user32")]
-	private static extern Int32 CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam);
+	private static extern IntPtr CallWindowProc(IntPtr lpPrevWndFunc, IntPtr hWnd, Int32 Msg, IntPtr wParam, IntPtr lParam);
 	#endregion
 
 	#region AD101Device
@@ -109,7 +112,7 @@ internal class ad101Class
 				newWndProc = new Win32WndProc(MyWndProc);
 
 				// Replace the window 
-				oldWndProc = SetWindowLong(WindowInteropHelperHandle, GWL_WNDPROC, newWndProc);
+				oldWndProc = IntPtr.Size == 8 ? SetWindowLongPtr(WindowInteropHelperHandle, GWL_WNDPROC, newWndProc) : SetWindowLong(WindowInteropHelperHandle, GWL_WNDPROC, newWndProc);
 
 				// Initialize the device handle
 				if (AD101_InitDevice(WindowInteropHelperHandle.ToInt32()) == 0)
@@ -230,15 +233,15 @@ internal class ad101Class
 	#endregion
 
 	// Windows function interface
-	delegate Int32 Win32WndProc(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam);
+	delegate IntPtr Win32WndProc(IntPtr hWnd, Int32 Msg, IntPtr wParam, IntPtr lParam);
 
 	// Replaces the window message event handler
-	private Int32 MyWndProc(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam)
+	private IntPtr MyWndProc(IntPtr hWnd, Int32 Msg, IntPtr wParam, IntPtr lParam)
 	{
 		if (Msg == WM_USBLINEMSG)
 		{
-			OnDeviceMsg(wParam, lParam);
-			return 0;
+			OnDeviceMsg((Int32)(long)wParam, (Int32)(long)lParam);
+			return IntPtr.Zero;
 		}
 		else
 		{
@@ -318,7 +321,7 @@ internal class ad101Class
 								lines[hByte].CallEndTime = DateTime.Now;
 								if (lines[hByte].isIncomming)
 								{
-									hangUpIncomming(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].CallEndTime, lines[hByte].CallDuration, lines[hByte].RingsCount);
+									if (hangUpIncomming != null) hangUpIncomming(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].CallEndTime, lines[hByte].CallDuration, lines[hByte].RingsCount);
 								}
 								else
 								{
@@ -355,7 +358,7 @@ internal class ad101Class
 								lines[hByte].CallEndTime = DateTime.Now;
 								if (lines[hByte].isIncomming)
 								{
-									hangUpIncomming(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].CallEndTime, lines[hByte].CallDuration, lines[hByte].RingsCount);
+									if (hangUpIncomming != null) hangUpIncomming(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].CallEndTime, lines[hByte].CallDuration, lines[hByte].RingsCount);
 								}
 								else
 								{
@@ -387,11 +390,11 @@ internal class ad101Class
 
 						if (mReversePolarity)
 						{
-							hookOn(hByte, false , 5);
+							if (hookOn != null) hookOn(hByte, false , 5);
 							lines[hByte].lineIsOpen = true;
 							if (lines[hByte].isIncomming && lines[hByte].PhoneNumber.Length > 0)
 							{
-								answerCall(hByte, lines[hByte].PhoneNumber, lines[hByte].RingsCount);
+								if (answerCall != null) answerCall(hByte, lines[hByte].PhoneNumber, lines[hByte].RingsCount);
 							}
 							else
 							{
@@ -410,11 +413,11 @@ internal class ad101Class
 
 						if (!mReversePolarity)
 						{
-							hookOn(hByte, false , 5);
+							if (hookOn != null) hookOn(hByte, false , 5);
 							lines[hByte].lineIsOpen = true;
 							if (lines[hByte].isIncomming && lines[hByte].PhoneNumber.Length > 0)
 							{
-								answerCall(hByte, lines[hByte].PhoneNumber, lines[hByte].RingsCount);
+								if (answerCall != null) answerCall(hByte, lines[hByte].PhoneNumber, lines[hByte].RingsCount);
 							}
 							else
 							{
@@ -437,7 +440,7 @@ internal class ad101Class
 					case RINGONSTATE:		  //rings
 						int NumberOfRings = AD101_GetRingIndex(hByte);
 						lines[hByte].RingsCount = NumberOfRings;
-						ringing(hByte, lines[hByte].PhoneNumber, NumberOfRings);
+						if (ringing != null) ringing(hByte, lines[hByte].PhoneNumber, NumberOfRings);
 
 						break;
 
@@ -477,7 +480,7 @@ internal class ad101Class
 				if (lines[hByte].lineIsOpen)
 				{
 					lines[hByte].PhoneNumber = DialDigitBuffer.ToString();
-					dialingOutProgress(hByte, DialDigitBuffer.ToString());
+					if (dialingOutProgress != null) dialingOutProgress(hByte, DialDigitBuffer.ToString());
 				}
 				break;
 
@@ -485,7 +488,7 @@ internal class ad101Class
 				// Only send the event if the phone number was reported, otherwise we will not be able to add to database. 
 				if (lines[hByte].PhoneNumber.Length > 0)
 				{
-					missedCall(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].RingsCount);
+					if (missedCall != null) missedCall(hByte, lines[hByte].PhoneNumber, lines[hByte].CallStartTime, lines[hByte].RingsCount);
 				}
 				//Clear the line records early
 				resetLine(hByte);
