@@ -489,7 +489,8 @@ namespace Fly
 			{
 				NoCustomerPanel.Visibility = Visibility.Collapsed;
 				_ActivateCustomer(selected, CustomerType.Credit);
-				_CustomerType = CustomerType.Credit;
+				if (_CustomerID == selected)
+					_CustomerType = CustomerType.Credit;
 			}
 		}
 

@@ -120,7 +120,7 @@ namespace Fly
                             }
 
                            
-                            string rowStr = msg.InputBox("voidItemConfirm".Translate(), (SalesGrid._SelectedRow < 1 ? 1 : SalesGrid._SelectedRow).ToString(), RulesEnum.Numeric, 100);
+                            string rowStr = msg.InputBox("voidItemConfirm".Translate(), (SalesGrid._SelectedRow < 0 ? 1 : SalesGrid._SelectedRow + 1).ToString(), RulesEnum.Numeric, 100);
                             if (rowStr.Length > 0)
                             {
                                 var row = int.Parse(rowStr) - 1;

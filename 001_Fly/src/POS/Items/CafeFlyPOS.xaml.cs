@@ -484,7 +484,14 @@ namespace Fly
             {
                 if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "Salesprice")))
                 {
-                    SalesGrid._SetCellValue(i, "Discount", "0");
+                    double lineDiscount = 0;
+                    if (_Customer != null && ItemsLoader.TryGetItem(SalesGrid._GetCellValue(i, "ItemID"), false, out ItemClass lineItem))
+                    {
+                        lineDiscount = lineItem.IsImported == true ? _Customer.Calculations[0].ImportedLineDiscount : _Customer.Calculations[0].LocalLineDiscount;
+                        if (!_Customer.IsInsurance)
+                            lineDiscount = Math.Min((lineItem.MaximumAllowedDiscount ?? 100).ToDouble(), lineDiscount);
+                    }
+                    SalesGrid._SetCellValue(i, "Discount", lineDiscount.ToString());
                     SalesGrid._SetCellValue(i, "OfferID", "");
                 }
             }
@@ -546,7 +553,7 @@ namespace Fly
                         vatValue = salesPrice - price;
                     }
                     SalesGrid._SetCellValue(rowID, "SalesPriceWithVat", salesPrice.ToString());
-                    SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + (item.Units / (double)item.Parts)) * vatValue).ToString());
+                    SalesGrid._SetCellValue(rowID, "Vat", vatValue.ToString());
                 }
                 else
                 {
