@@ -19,7 +19,7 @@ namespace Fly
 		List<string> GetCountryList() {
 			List<string> countries = new List<string>();
 		    foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures)) {
-		        RegionInfo info = new RegionInfo(culture.LCID);
+		        RegionInfo info = new RegionInfo(culture.Name);
 		        if (!countries.Contains(info.EnglishName)){
 		        	countries.Add(info.EnglishName);
 		        }
