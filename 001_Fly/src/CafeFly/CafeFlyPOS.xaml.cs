@@ -417,7 +417,7 @@ namespace Fly
 			_CustomerCollectFromBranch = null;
 			_DeliveryChargeID = Settings.BranchCurrent.DefaultDeliveryChargeID;
 			_DeliveryCharge = 0;
-			var rows = Settings.DeliveryCharges.Select($"ID=1");
+			var rows = Settings.DeliveryCharges.Select($"ID={_DeliveryChargeID}");
 			if (rows.Length > 0)
 				_DeliveryCharge = rows[0]["Value"].ToDouble();
 
