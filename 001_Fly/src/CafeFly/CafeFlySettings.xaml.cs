@@ -43,6 +43,8 @@ namespace Fly
                         if (e1.Result.Gets[0].Table.Rows.Count > 0)
                         {
                             var settings = JsonConvert.DeserializeObject<CafeFlySettingsClass>(e1.Result.Gets[0].Table.Rows[0]["CafeFlySettings"].ToString());
+                            if (settings == null)
+                                return;
 
                             Engines.InvokeIfRequired(Dispatcher, () => {
                                 TableLayout._ID = settings.TableLayoutID;
