@@ -408,8 +408,8 @@ namespace Fly
                             _Total, _CallcenterTicketID));
                 }
 
-                if (_CustomerType == CustomerType.Cash ||
-                    (_CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales) ||
+                if (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.CallcenterBranchCollect ||
+                    (_CustomerType == CustomerType.DineIn && Settings.EReceiptForCashSales) ||
                     (_CustomerType == CustomerType.HomeDelivery) ||
                     ((_CustomerType == CustomerType.CallcenterDelivery) && Settings.EReceiptForDeliverySales) ||
                     (_CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales) ||
@@ -420,7 +420,7 @@ namespace Fly
                         bulk.Then(
                             "INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '"
                                 + eReceiptUUID_temp + "', '"
-                                + eReceiptSigned_temp + "', 1, '"
+                                + EscapeSqlLiteral(eReceiptSigned_temp) + "', 1, '"
                                 + eReceiptCode_temp + "', '"
                                 + ReceiptTime_temp.ToString("yyyy/MM/dd HH:mm:ss") + "')");
                     }
