@@ -84,7 +84,12 @@ namespace Fly.Cash
         private void From_Button(object sender, RoutedEventArgs e)
         {
             var dialog = new AddPayment();dialog.Owner = System.Windows.Application.Current.MainWindow;
+            // AddPayment sets no DialogResult: its Select closes it only once an account and amount are chosen
+            bool closing = false, chosen = false;
+            dialog.Closing += (s1, e1) => closing = true;
+            dialog.Select.Click += (s1, e1) => chosen = closing;
             dialog.ShowDialog();
+            if (!chosen) return;
             switch (dialog.Tabs.SelectedIndex)
             {
                 case 0: accountid = dialog.CashAccountDG._GetCellValue(dialog.CashAccountDG._SelectedRow, 1).ToInt();
