@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -198,7 +199,7 @@ namespace Fly
             if (!usersDeleted && usersUpdated.Count == 0)
                 return true;
 
-            if (usersUpdated.Count >= allUsers.Count)
+            if (usersDeleted || usersUpdated.Count >= allUsers.Count)
                 SaveMerged = true;
 
 
@@ -235,6 +236,7 @@ namespace Fly
                 }
 
                 usersUpdated.Clear();
+                usersDeleted = false;
                 return true;
             }
             catch (Exception ex)
@@ -258,15 +260,15 @@ namespace Fly
                     $"CanSellMultipleExpiries, CanModifyStockCountTotal, SalesMonitorTotalsAreVisible, CanPrintSalesReceiptAfter24Hours, CanGiveDiscountForNonCustomerSales, " +
                     $"CanDispatchZeroStockItemsNonSales, CanModifyCustomerDiscounts, CanModifyDeliveryCharges, CanAcceptSalesReturnsOlderThanAcceptedRange, " +
                     $"CanAcceptSalesReturnsForNonReturnables, CanExchange, IsActive From Users With (NOLOCK) " +
-                    (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
+                    (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
 
                 //Get Users Permissions
                 bulk.Get(@"SELECT MenuItemID, UserID, IsEnabled, ID FROM UsersAllowence With (NOLOCK) " +
-                    (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
+                    (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
 
                 //Get Deleted
                 bulk.Get(@"SELECT TableName, DeletedID FROM zDeletedRows WHERE TableName IN ('Users', 'UsersAllowence') " +
-                    (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
+                    (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
 
 
 
@@ -346,6 +348,7 @@ namespace Fly
                         };
                         if (TryGetUser(ur["UserID"].ToInt(), out var usr))
                         {
+                            usr.Menus.RemoveAll(m => m.RowID == perm.RowID);
                             usr.Menus.Add(perm);
                             Update(usr);
                         }
