@@ -65,6 +65,8 @@ namespace Fly
         private void showBranchClaims()
         {
             ClaimsList.Items.Clear();
+            if (chainBranches == null)
+                return;
             DataRow branchClaims =
                         chainBranches.Select("Login='" + BranchesCombo._SelectedBranches[0].LoginName.ToLower().Replace("'", "''") + "'").FirstOrDefault();
 
@@ -99,7 +101,7 @@ namespace Fly
             _ref.KeysGrid._SetCellValue(rowId, "ID", (rowId + 1).ToString());
             _ref.KeysGrid._SetCellValue(rowId, "Name", Name._Text);
             _ref.KeysGrid._SetCellValue(rowId, "Key", Engines.GetGuid());
-            _ref.KeysGrid._SetCellValue(rowId, "KeyExpiry", DateTime.Parse(KeyExpiry._Text).ToString("yyyy/MM/dd"));
+            _ref.KeysGrid._SetCellValue(rowId, "KeyExpiry", DateTime.Now.AddDays(KeyExpiry._Text.ToDouble()).ToString("yyyy/MM/dd"));
             _ref.KeysGrid._SetCellValue(rowId, "BranchName", BranchesCombo._SelectedBranches[0].LoginName);
             _ref.KeysGrid._SetCellValue(rowId, "ServiceName", ClaimsList._GetCheckedItems[0].Content.Split(new char[] { '=' })[0]);
             _ref.KeysGrid._SelectedRow = rowId;
