@@ -165,8 +165,8 @@ namespace Fly
                                 newRow["name"] = row[1].ToString();
                                 newRow["key"] = row[2].ToString();
                                 newRow["keyExpiry"] = DateTime.Parse(row[3]).ToString("yyyy/MM/dd");
-                                newRow["serviceName"] = row[4].ToString();
-                                newRow["branchName"] = row[5].ToString();
+                                newRow["serviceName"] = row[5].ToString();
+                                newRow["branchName"] = row[4].ToString();
                                 newRow["id"] = row[0].ToInt();
 
                                 apiKeyDT.Rows.Add(newRow);
