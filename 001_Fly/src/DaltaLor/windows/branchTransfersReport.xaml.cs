@@ -192,7 +192,7 @@ Employees RIGHT JOIN(Users RIGHT JOIN
  (Branches BranchFrom INNER JOIN BranchTransfers ON
 BranchFrom.ID= FromBranchID) ON BranchTo.ID = ToBranchID) ON
 Users.ID = LastEditUserID) ON Employees.ID = LastEditEmplyeeID
-Where Date Between '" + From.ToString("yyyy/MM/dd HH:mm:ss") + @"' And '" + To.ToString("yyyy/MM/dd HH:mm:ss") + @"'
+Where Date Between '" + From.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + @"' And '" + To.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + @"'
  " + (StatusIn.Length > 0 ? "And Status IN (" + StatusIn + ")" : "") + @" " + (IdeaSettings.CloudUser.IsChainMaster ? "" : string.Format("AND (FromBranchID={0} OR ToBranchID={1})", Settings.BranchCurrent.ID, Settings.BranchCurrent.ID)) + @" Order By ID DESC"
                 , Name, "", true, 0, null, "", false, DatabaseTypesEnum.Barracuda, "");
         }
