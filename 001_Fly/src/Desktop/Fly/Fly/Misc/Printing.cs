@@ -28,7 +28,7 @@ namespace Fly
                 {
                     case SalesTicketsPrintingItemsBehaviorEnum.BySumAlphabetOrdered:
                         Sql.Then("Select ROW_NUMBER() OVER(ORDER BY Items.Name ASC) AS RowNumber, Items.Name, Left(Items.Name, 22) ItemNameShort,  dbo.FormatNumber(PosItems.SalesPrice) SalesPrice, dbo.FormatNumber(PosItems.SalesPrice*(1+VatPercent/100)) SalesPriceWithVat, VatPercent, Case When sum(Units) = 0 then Cast(sum(Packs) as Varchar(6)) else Cast(sum(Packs) as Varchar(6)) + ':' + Cast(sum(Units) as Varchar(6)) End QNT, dbo.FormatNumber(PosItems.SalesPrice * (100 - IsNull(Discount, 0)) / 100 * (100 - IsNull(PosItems.ExtraDiscount, 0)) / 100 * (Sum(Packs) + sum(Units) / Convert(Float, Isnull(PosItems.Parts, Items.Parts)))) LineTotalNoVat, dbo.FormatNumber(PosItems.SalesPrice*(VatPercent/100) * (100 - IsNull(Discount, 0)) / 100 * (100 - IsNull(PosItems.ExtraDiscount, 0)) / 100 * (Sum(Packs) + sum(Units) / Convert(Float, Isnull(PosItems.Parts, Items.Parts)))) LineVat, dbo.FormatNumber(PosItems.SalesPrice*(1+VatPercent/100) * (100 - IsNull(Discount, 0)) / 100 * (100 - IsNull(PosItems.ExtraDiscount, 0)) / 100 * (Sum(Packs) + sum(Units) / Convert(Float, Isnull(PosItems.Parts, Items.Parts)))) LineTotalWithVat, dbo.FormatNumber(IsNull(PosItems.Discount, 0)), dbo.FormatNumber(IsNull(PosItems.ExtraDiscount, 0)), dbo.FormatNumber(PosItems.SalesPrice*(100-Isnull(Discount, 0))/100 *(100-Isnull(PosItems.ExtraDiscount, 0))/100) SellingPrice, PosItems.HasGuaranteeInfo, SerialNumberID, LineMemo, Items.GuarantyInfo, Items.ID, Bonus, Description, Isnull(PosItems.Parts, Items.Parts), IsNull(case when description='' then Items.Name else Description End, Items.Name), Case When ExpDate<'2000/01/01' Then '' Else " + IdeaAdo.FormatSelectDateTime("ExpDate", DateTimeFormatEnum.Date) + " End ExpiryDate, Sum(Packs), Sum(Units), ReceiptAlternativeName From PosItems inner join items on items.id=PosItems.ItemID " +
-                                $"Where TicketID={TicketID} And IsContent=0 " +
+                                "Where TicketID=" + (TicketID == 0 ? " (select max(id) from PosTickets)" : TicketID.ToString()) + " And IsContent=0 " +
                                 "Group by ItemID, Items.name, PosItems.SalesPrice, PosItems.Parts, Items.Parts, VatPercent, PosItems.ExtraDiscount, PosItems.Tax, Discount, PosItems.HasGuaranteeInfo, SerialNumberID, LineMemo, Items.GuarantyInfo, Items.ID, Cost, SalesTaxPerPiece, Bonus, Description, ExpDate, ReceiptAlternativeName Order By Items.Name ASC");
                         break;
                     case SalesTicketsPrintingItemsBehaviorEnum.AsEntered:
@@ -106,7 +106,7 @@ namespace Fly
                         break;
                 }
 
-                Sql.Get($"Select Amount From PosSeparateCashierCredit Where TicketID={TicketID}");
+                Sql.Get("Select Amount From PosSeparateCashierCredit Where TicketID=" + (TicketID == 0 ? " (select max(id) from PosTickets)" : TicketID.ToString()));
 
                 Sql.Results += (s, e) =>
                 {
@@ -473,9 +473,9 @@ namespace Fly
                             printer.SingleData("<Address>", result[15].ToString());
                             printer.SingleData("<MethodOfPayment>", result[19].ToString());
                             printer.SingleData("<SalesRepName>", result[28].ToString());
-                            printer.SingleData("<DateTime>", DateTime.Now.ToString("yyyy/MM/dd Hh:nn:ss"));
+                            printer.SingleData("<DateTime>", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
                             printer.SingleData("<Date>", DateTime.Parse(result[0].ToString()).ToString("yyyy/MM/dd"));
-                            printer.SingleData("<Time>", DateTime.Parse(result[0].ToString()).ToString("Hh:nn"));
+                            printer.SingleData("<Time>", DateTime.Parse(result[0].ToString()).ToString("HH:mm"));
                             printer.SingleData("<CustomerID>", result[5].ToString().Length == 0 ? "" : result[5].ToString());
 
 
