@@ -111,8 +111,9 @@ namespace Fly
             Dictionary<int, string> cashOpZip = new Dictionary<int, string>();
             foreach (int val in Enum.GetValues(typeof(CashOperations)))
                 cashOpZip.Add(val, Enum.GetName(typeof(CashOperations), val));
-            foreach (var p in coll)
-                cashOpZip.Add(p.Key.ToInt() + 1000, p.Value);
+            if (coll != null)
+                foreach (var p in coll)
+                    cashOpZip.Add(p.Key.ToInt() + 1000, p.Value);
             ReportsFunctions.showReport(new List<string> { "date", "time", "*amount", "cashAccountName", "operation", "account", "branch", "user", "employee", "memo", "machine" },
                 BranchesCombo._SelectedBranches,
                 "spendingsReport".Translate(),
