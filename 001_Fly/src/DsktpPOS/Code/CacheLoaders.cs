@@ -27,7 +27,11 @@ namespace Fly
                 while (true)
                 {
                         if (!que.TryDequeue(out identifier, -1)) continue;
-                        action(identifier);
+                        try
+                        {
+                                action(identifier);
+                        }
+                        catch { }
                 }
         }
         private static IdeaQueue<string> que = new IdeaQueue<string>(-1);
@@ -339,7 +343,10 @@ namespace Fly
                                                 if (isok)
                                                 {
                                                         if (Settings.CloudUserClaims.Independent && Settings.BranchCurrent.ID != 0)
-                                                                ItemsLoader.BranchesLoader = ItemsLoader.BranchesLoader.Select($"ID={Settings.BranchCurrent.ID}").CopyToDataTable();
+                                                        {
+                                                                DataRow[] branchRows = ItemsLoader.BranchesLoader.Select($"ID={Settings.BranchCurrent.ID}");
+                                                                ItemsLoader.BranchesLoader = branchRows.Length > 0 ? branchRows.CopyToDataTable() : ItemsLoader.BranchesLoader.Clone();
+                                                        }
                                                         Settings.Branches.Clear();
                                                         foreach (DataRow dr in ItemsLoader.BranchesLoader.Rows)
                                                         {
@@ -363,7 +370,7 @@ namespace Fly
                                                 DataTable dt = IdeaBuf.GetDataTableFromCache("callCenterLoader", out isok, "", "ID DESC");
                                                 if (isok) Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
                                                 {
-                                                        if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("callCenterSystem".Translate(), out IdeaMdiChild res)
+                                                        if (Application.Current.MainWindow is IdeaMdiParent mdiParent && mdiParent.IsLoadedAlready("callCenterSystem".Translate(), out IdeaMdiChild res)
                                                         && (res as CallCenterOfficer).searchLabel._Text.Length == 0) (res as CallCenterOfficer).PoppulateGrid(dt); // refresh grid if open.
                                                 });
                                                 break;
