@@ -88,9 +88,9 @@ namespace Fly
 
                 if (!IsServiceItem)
                 {
-                    var lastQuantity = _CafePosRef.SalesGrid._GetCellValue(Row, "Packs").ToInt() + _CafePosRef.SalesGrid._GetCellValue(Row, "Units").ToInt() / Parts;
+                    var lastQuantity = _CafePosRef.SalesGrid._GetCellValue(Row, "Packs").ToInt() + _CafePosRef.SalesGrid._GetCellValue(Row, "Units").ToInt() / (double)Parts;
                     var quantityInHand = ItemsLoader.work.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("item_id={0} And StoreID={1}", itemID, Settings.DefaultStore)).ToDouble();
-                    var quantityinCart = _CafePosRef.SalesGrid._DataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / Parts - lastQuantity;
+                    var quantityinCart = _CafePosRef.SalesGrid._DataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / (double)Parts - lastQuantity;
                     if (quantityinCart > quantityInHand && _CafePosRef._Type == SalesTypeEnum.Sales)
                     {
                         if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
@@ -127,9 +127,9 @@ namespace Fly
 
                 if (!IsServiceItem)
                 {
-                    var lastQuantity = PosInstance._SalesGrid._GetCellValue(Row, "Packs").ToInt() + PosInstance._SalesGrid._GetCellValue(Row, "Units").ToInt() / Parts;
+                    var lastQuantity = PosInstance._SalesGrid._GetCellValue(Row, "Packs").ToInt() + PosInstance._SalesGrid._GetCellValue(Row, "Units").ToInt() / (double)Parts;
                     var quantityInHand = ItemsLoader.work.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("item_id={0} And StoreID={1}", itemID, Settings.DefaultStore)).ToDouble();
-                    var quantityinCart = PosInstance.SalesGrid._dataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / Parts - lastQuantity;
+                    var quantityinCart = PosInstance.SalesGrid._dataSource.Compute(string.Format("Sum(Packs)+(Sum(Units)/{0})", Parts), string.Format("ItemID={0}", itemID)).ToDouble() + PacksTextBox.Text.ToInt() + UnitsTextBox.Text.ToInt() / (double)Parts - lastQuantity;
                     if (quantityinCart > quantityInHand && PosInstance._Type == SalesTypeEnum.Sales)
                     {
                         if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
