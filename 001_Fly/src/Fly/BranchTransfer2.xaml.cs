@@ -94,8 +94,17 @@ namespace Fly
                 {
                     _Bulk.Results += (s, e) =>
                     {
+                        if (!e.Result.IsSuccessful)
+                            return;
+
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            if (e.Result.Gets[0].Table.Rows.Count == 0)
+                            {
+                                msg.MessageBox("noRecords".Translate());
+                                return;
+                            }
+
                             TOBranchID = e.Result.Gets[0].Table.Rows[0]["TOBranchID"].ToInt();
                             Datetxt.Text = e.Result.Gets[0].Table.Rows[0][0].ToString();
                             FromBrancetxt.Text = e.Result.Gets[0].Table.Rows[0][1].ToString();
