@@ -27,6 +27,12 @@ namespace Fly
             public double salesPrice;
         }
 
+        private static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
         public void ReFillMenu()
         {
             using (IdeaBulkSql bulk = new IdeaBulkSql())
@@ -335,7 +341,7 @@ namespace Fly
                                                 {
 
                                                     jsonItems += "{\"ProductID\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemID")
-                                                    + "\", \"ProductName\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemName")
+                                                    + "\", \"ProductName\": \"" + JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName"))
                                                     + "\", \"UnitPrice\": " + wnd.SalesGrid._GetCellValue(i, "SalesPrice")
                                                     + ", \"Quantity\": " + (wnd.SalesGrid._GetCellValue(i, "Packs").ToDouble() + (wnd.SalesGrid._GetCellValue(i, "Units").ToDouble() / wnd.SalesGrid._GetCellValue(i, "Parts").ToDouble()))
                                                     + ", \"Note\": \"" + "" + "\", \"IsTopPriority\": false},";
@@ -343,7 +349,7 @@ namespace Fly
                                                     if (wnd.SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists("\\[SKILL\\]"))
                                                     {
                                                         jsonSkills += "{\"Code\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemID")
-                                                        + "\", \"Name\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemName") + "\"},";
+                                                        + "\", \"Name\": \"" + JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName")) + "\"},";
                                                     }
                                                 }
                                             }
@@ -364,7 +370,7 @@ namespace Fly
                                             "\"Total\": " + (wnd._Total + wnd._DeliveryCharge) + "," +
                                             "\"BalanceDue\": " + (wnd._Total + wnd._DeliveryCharge) + "," +
                                             "\"PaymentMethodID\": 1," +
-                                            "\"Note\": \"" + (wnd._Memo ?? "") + "\"," +
+                                            "\"Note\": \"" + JsonText(wnd._Memo ?? "") + "\"," +
                                             "\"IsTopPriority\": false," +
                                             "\"Discount\": 0," +
                                             "\"DeliveryFees\": " + wnd._DeliveryCharge + "," +
@@ -374,17 +380,17 @@ namespace Fly
                                             "\"Status\": 0," +
                                             "\"Customer\": {" +
                                                 "\"ID\": \"" + subCustomerID + "\"," +
-                                                "\"Name\": \"" + customer.Name + "\"," +
-                                                "\"Mobile\": \"" + customerPhone + "\"," +
+                                                "\"Name\": \"" + JsonText(customer.Name) + "\"," +
+                                                "\"Mobile\": \"" + JsonText(customerPhone) + "\"," +
                                                 "\"Address\": {" +
                                                     "\"Latitude\": 0," +
                                                     "\"Longitude\": 0," +
-                                                    "\"District\": \"" + customer.Addresses[0].District + "\"," +
-                                                    "\"Street\": \"" + customer.Addresses[0].Street + "\"," +
-                                                    "\"Building\": \"" + customer.Addresses[0].Building + "\"," +
-                                                    "\"Floor\": \"" + customer.Addresses[0].Floor + "\"," +
-                                                    "\"Apartment\": \"" + customer.Addresses[0].Apartment + "\"," +
-                                                    "\"Landmark\": \"" + customer.Addresses[0].ExtraAddressInformation + "\"," +
+                                                    "\"District\": \"" + JsonText(customer.Addresses[0].District) + "\"," +
+                                                    "\"Street\": \"" + JsonText(customer.Addresses[0].Street) + "\"," +
+                                                    "\"Building\": \"" + JsonText(customer.Addresses[0].Building) + "\"," +
+                                                    "\"Floor\": \"" + JsonText(customer.Addresses[0].Floor) + "\"," +
+                                                    "\"Apartment\": \"" + JsonText(customer.Addresses[0].Apartment) + "\"," +
+                                                    "\"Landmark\": \"" + JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
                                                     "\"Note\": \"" + "" + "\"" +
                                                 "}," +
                                                 "\"Note\": \"" + "" + "\"" +
@@ -509,7 +515,7 @@ namespace Fly
                 {
                     if (itemsForOffer.Select(c => c.itemsID).Contains(int.Parse(id)))
                     {
-                        itemsForOffer.OrderBy(c => c.salesPrice);
+                        itemsForOffer = itemsForOffer.OrderBy(c => c.salesPrice).ToList();
                     }
                     else
                     {
@@ -542,16 +548,17 @@ namespace Fly
                         continue;
                     }
 
+                    int offerUnitsForItem = 0;
                     if (counter <= offerRemainderCounter)
                     {
-                        offerRemainderCounter = offerRemainderCounter - (int)counter;
+                        offerUnitsForItem = (int)counter;
                     }
                     else if (counter > offerRemainderCounter)
                     {
-                        offerRemainderCounter = 0;
+                        offerUnitsForItem = offerRemainderCounter;
                     }
 
-                    for (int y = offerRemainderCounter; y > 0; y -= (int)counter)
+                    for (int y = offerUnitsForItem; y > 0; y -= (int)counter)
                     {
                         sumOfOfferUnits = y;
                         if (counter < y)
@@ -573,6 +580,7 @@ namespace Fly
 
                         if (!freeItemAlreadyAdded)
                         {
+                            int rowsBeforeOffer = SalesGrid._Rows;
                             if (itemsByItemSupplierCategoryDepartment.TryGetValue($"{r.itemsID}:{r.supplierID}:{r.departmentID}:{r.categoryID}", out var sk))
                             {
                                 if (sk.Purchase.Length > 0 && sk.Sales.Length > 0)
@@ -598,7 +606,7 @@ namespace Fly
                                     {
                                         for (int l = 0; l < StockItemTable.Rows.Count; l++)
                                         {
-                                            if (StockItemTable.Rows[l]["it_id"].ToInt() == id.ToInt() && StockItemTable.Rows[l]["dep_id"].ToInt() == StockItemTable.Rows[r.row]["dep_id"].ToInt())
+                                            if (StockItemTable.Rows[l]["it_id"].ToInt() == id.ToInt() && StockItemTable.Rows[l]["dep_id"].ToInt() == r.departmentID)
                                             {
                                                 SalesGrid._AddRow(ListEngines.GetIndex(itemMenuRow[x], "itemID").ToString(), Extensions.ToDouble(StockItemTable.Rows[l]["it_tag"]).ToString());
                                                 SalesGrid._SetCellValue(SalesGrid._Rows - 1, "PurchasePrice", StockItemTable.Rows[l]["INV"].ToString());
@@ -611,6 +619,10 @@ namespace Fly
                                 break;
                             }
                             SetColor();
+                            if (SalesGrid._Rows == rowsBeforeOffer)
+                            {
+                                break;
+                            }
                             SalesGrid._SetCellValue(SalesGrid._Rows - 1, "ItemName", "offer_");
                             _Total += Extensions.ToDo(SalesGrid._GetCellValue(SalesGrid._Rows - 1, "ItemTotal"), sumOfOfferUnits - (counter == 1 ? 0 : 1));
                             SalesGrid._SetCellValue(SalesGrid._Rows - 1, "Total", _Total.ToString());
@@ -623,7 +635,7 @@ namespace Fly
                             }
                             else
                             {
-                                SalesGrid._SetCellValue(SalesGrid._Rows - 1, "Packs", Convert.ToString(sumOfOfferUnits / thePiecesInPack));
+                                SalesGrid._SetCellValue(SalesGrid._Rows - 1, "Packs", Convert.ToString(Math.Floor(sumOfOfferUnits / thePiecesInPack)));
                                 SalesGrid._SetCellValue(SalesGrid._Rows - 1, "Units", Convert.ToString(sumOfOfferUnits % thePiecesInPack));
                             }
                             Engines.RefreshCells(SalesGrid._Grid);
