@@ -94,6 +94,8 @@ namespace Fly.CallCenter
                            if (!Customers.TryGetCustomer(_CustomerID, out customer)) return;
 
                            _Customer = customer;
+                           _ImportedLineDiscount = _Customer.Calculations[0].ImportedLineDiscount;
+                           _LocalLineDiscount = _Customer.Calculations[0].LocalLineDiscount;
                            CustomerEdit.Visibility = Visibility.Visible;
 
                            loadingProgress = true;
@@ -581,9 +583,12 @@ namespace Fly.CallCenter
             {
                 Branch._ID = branch.FirstOrDefault().ID;
                 Branch._Text = branch.FirstOrDefault().BranchName;
-                DeliveryChargeSelector._ID = branch.FirstOrDefault().DefaultDeliveryChargeID;
-                DeliveryChargeSelector._Text = Settings.DeliveryCharges.Rows[DeliveryChargeSelector._ID - 1]["Name"].ToString();
-                _DeliveryCharge = Settings.DeliveryCharges.Rows[DeliveryChargeSelector._ID - 1]["Value"].ToDouble();
+                if (_Customer.Addresses.Count == 0 || !(_Customer.Addresses[0].DeliveryChargeId > 0))
+                {
+                    DeliveryChargeSelector._ID = branch.FirstOrDefault().DefaultDeliveryChargeID;
+                    DeliveryChargeSelector._Text = Settings.DeliveryCharges.Rows[DeliveryChargeSelector._ID - 1]["Name"].ToString();
+                    _DeliveryCharge = Settings.DeliveryCharges.Rows[DeliveryChargeSelector._ID - 1]["Value"].ToDouble();
+                }
             }
 
             if (_Customer.Addresses.Count > 0)
@@ -621,9 +626,10 @@ namespace Fly.CallCenter
                     if (Items._SelectedRow == 0) return;
 
                     string rowIDString = msg.InputBox("voidItemConfirm".Translate(), $"{(Items._SelectedRow < 1 ? 1 : Items._SelectedRow)}");
-                    if (rowIDString.Length > 0)
+                    int rowNumber;
+                    if (rowIDString.Length > 0 && int.TryParse(rowIDString, out rowNumber))
                     {
-                        int rowIndex = int.Parse(rowIDString) - 1;
+                        int rowIndex = rowNumber - 1;
                         bool offers = false;
                         if(Items._GetCellValue(rowIndex, "OfferID").Length > 0)
                         {
@@ -822,7 +828,10 @@ namespace Fly.CallCenter
             {
                 if (!String.IsNullOrEmpty(Items._GetCellValue(i, "Salesprice")))
                 {
-                    Items._SetCellValue(i, "Discount", "0");
+                    ItemClass lineItem;
+                    Items._SetCellValue(i, "Discount", ItemsLoader.TryGetItem(Items._GetCellValue(i, "ItemId"), false, out lineItem)
+                        ? Math.Min((lineItem.MaximumAllowedDiscount ?? 100).ToDouble(), lineItem.IsImported == true ? _ImportedLineDiscount : _LocalLineDiscount).ToString()
+                        : "0");
                     Items._SetCellValue(i, "OfferID", "");
                 }
             }
@@ -1077,6 +1086,7 @@ namespace Fly.CallCenter
         {
             _ParentCustomer = 0;
             ParentCustomer._Text = "";
+            if (_Customer == null) return;
             _TotalDiscount = _Customer.Calculations[0].Discount;
             _ImportedLineDiscount = _Customer.Calculations[0].ImportedLineDiscount;
             _LocalLineDiscount = _Customer.Calculations[0].LocalLineDiscount;
