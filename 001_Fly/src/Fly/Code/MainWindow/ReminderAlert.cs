@@ -133,7 +133,7 @@ namespace Fly
         {
             remind = item;
             remind.Done = true;
-            Message.Text = string.Format(remind.xMemo).Replace("\\n", "\n");
+            Message.Text = (remind.xMemo ?? "").Replace("\\n", "\n");
             this.Show();
         }
 
