@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -157,6 +158,10 @@ namespace Fly
                     customersUpdated.Add(updatedCustomer.Id, updatedCustomer);
                 }
 
+                CreditCustomersList.RemoveAll(p => p.Id == updatedCustomer.Id);
+                CustomersThisBranchList.RemoveAll(p => p.Id == updatedCustomer.Id);
+                CustomersList.RemoveAll(p => p.Id == updatedCustomer.Id);
+
                 if (updatedCustomer.IsCreditCustomer)
                 {
                     var item1 = CreditCustomersList.FirstOrDefault(p => p.Id == updatedCustomer.Id);
@@ -242,7 +247,7 @@ namespace Fly
             if (!customersDeleted && customersUpdated.Count == 0)
                 return true; //Return true if no change
 
-            if (customersUpdated.Count >= allCustomers.Count) SaveMerged = true;
+            if (customersDeleted || customersUpdated.Count >= allCustomers.Count) SaveMerged = true;
 
             try
             {
@@ -282,6 +287,7 @@ namespace Fly
                 }
 
                 customersUpdated.Clear();
+                customersDeleted = false;
                 return true;
             }
             catch (Exception ex)
@@ -361,6 +367,10 @@ namespace Fly
                             allCustomers[customer.Id] = customer;
                             customersUpdated[customer.Id] = customer;
 
+                            CreditCustomersList.RemoveAll(p => p.Id == customer.Id);
+                            CustomersThisBranchList.RemoveAll(p => p.Id == customer.Id);
+                            CustomersList.RemoveAll(p => p.Id == customer.Id);
+
                             if (customer.IsCreditCustomer)
                             {
                                 var item1 = CreditCustomersList.FirstOrDefault(p => p.Id == customer.Id);
@@ -418,10 +428,10 @@ namespace Fly
             IdeaBulkSql b = new IdeaBulkSql(true, true, false, "CustomersSync");
             if (b.OpenConnection(false))
             {
-                b.Get("SELECT Id, Name, Discount, IsLoyalityEnabled, Login, Password, Email, IsDeliveryCustomer, IsCreditCustomer, IsInsurance, IsWebCustomer, IsActive, MayHaveSub, Credit, CreditAddOnFees, CreditConditions, CreditLimit, CreditMaximumTicketVolume, CreditPercentToPayBeforeDiscount, CreditPercentToPayAfterDiscount, BranchID, LocalLineDiscount, ImportedLineDiscount, IsVatEnabled, Title, DisableSelling, TaxRegistrationNumber, CanExceedDiscount, OffersEnabled, CanExceedBalancePaymentInSales, HandleSalesAsCash, OnlyUseInOwnerBranch, CategoriesDiscount From Customers " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                b.Get("SELECT Id, CustomerID, Building, Street, District, Floor, Appartment, ExtraAddressInformation, City, PreferedBranchID, Isnull(DeliveryChargeID, 0) DeliveryChargeID From CustomersAddresses " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                b.Get("SELECT Tel, CustomerID, Id From CustomersTelephones " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                b.Get("SELECT TableName, DeletedID FROM zDeletedRows WHERE TableName IN ('Customers', 'CustomersAddresses', 'CustomersTelephones') " + (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
+                b.Get("SELECT Id, Name, Discount, IsLoyalityEnabled, Login, Password, Email, IsDeliveryCustomer, IsCreditCustomer, IsInsurance, IsWebCustomer, IsActive, MayHaveSub, Credit, CreditAddOnFees, CreditConditions, CreditLimit, CreditMaximumTicketVolume, CreditPercentToPayBeforeDiscount, CreditPercentToPayAfterDiscount, BranchID, LocalLineDiscount, ImportedLineDiscount, IsVatEnabled, Title, DisableSelling, TaxRegistrationNumber, CanExceedDiscount, OffersEnabled, CanExceedBalancePaymentInSales, HandleSalesAsCash, OnlyUseInOwnerBranch, CategoriesDiscount From Customers " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                b.Get("SELECT Id, CustomerID, Building, Street, District, Floor, Appartment, ExtraAddressInformation, City, PreferedBranchID, Isnull(DeliveryChargeID, 0) DeliveryChargeID From CustomersAddresses " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                b.Get("SELECT Tel, CustomerID, Id From CustomersTelephones " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                b.Get("SELECT TableName, DeletedID FROM zDeletedRows WHERE TableName IN ('Customers', 'CustomersAddresses', 'CustomersTelephones') " + (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
                 b.Get("Select ID, Name From Categories");
 
                 var lastErrorMessage = "";
@@ -545,6 +555,12 @@ namespace Fly
                                 };
 
                                 customer.Telephones.Add(telephone);
+                            }
+
+                            if (TryGetCustomer(customer.Id, out var oldCustomer))
+                            {
+                                customer.Addresses.AddRange(oldCustomer.Addresses.Where(o => !customer.Addresses.Any(n => n.RowID == o.RowID)));
+                                customer.Telephones.AddRange(oldCustomer.Telephones.Where(o => !customer.Telephones.Any(n => n.RowID == o.RowID)));
                             }
 
                             if (Exists(customer.Id))
