@@ -165,7 +165,7 @@ namespace Fly
                 var res = new IdeaMessage().Confirm("هل انت متاكد من حذف :" + (sender as ComboBox).SelectedValue.ToString());
                 if (res)
                 {
-                    Items[itemsDatagrid.SelectedIndex].Dosing = "";
+                    if (itemsDatagrid.SelectedIndex > -1) Items[itemsDatagrid.SelectedIndex].Dosing = "";
                     string sc = (sender as ComboBox).SelectedValue.ToString();
 
                     ItemsLoader.DosingNames.Remove(sc);
