@@ -136,7 +136,7 @@ namespace Fly
                     var signature = SignWithCMS(curSerializeValue);
 
                     JObject odSignature = new JObject(new JProperty("signatureType", "I"), new JProperty("value", signature));
-                    if (odSignature["value"].ToString() == "No slots found")
+                    if (odSignature["value"].ToString() == "No slots found" || odSignature["value"].ToString() == "Certificate not found" || odSignature["value"].ToString() == "no device detected")
                     {
                         msg.MessageBox(Privemex.Framework.TranslateExtension.Translate("taxAuthorityTokenNotFound"), 10);
                         return false;
@@ -173,7 +173,7 @@ namespace Fly
                     dynamic deserializeObject = JsonConvert.DeserializeObject(response.Content);
                     if (deserializeObject["submissionId"] == null)
                     {
-                        string ErrCompiled = deserializeObject["error"].Value;
+                        string ErrCompiled = deserializeObject["error"] == null ? "" : (string)deserializeObject["error"].Value;
                         if (ErrCompiled.Contains("Request payload is identical to a previous payload"))
                         {
                             System.Windows.MessageBox.Show(ErrCompiled);
