@@ -217,7 +217,7 @@ namespace Fly {
                 if (this._CallcenterTicketID != 0)
                     bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
                 if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
-                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + QrData + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
+                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + EscapeSqlText(QrData) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
                 string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
@@ -385,10 +385,10 @@ namespace Fly {
                                 string items = "", skills = "";
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "SalesPrice"))) {
-                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{SalesGrid._GetCellValue(i, "ItemName")}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, "SalesPrice")}, " +
+                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, "SalesPrice")}, " +
                                             $"\"Quantity\": {(SalesGrid._GetCellValue(i, "Packs").ToDouble() + SalesGrid._GetCellValue(i, "Units").ToDouble() / SalesGrid._GetCellValue(i, "Parts").ToDouble())}, \"Note\": \"\", \"IsTopPriority\": false}},";
                                         if (SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists(@"\[SKILL\]"))
-                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{SalesGrid._GetCellValue(i, "ItemName")}\"}},";
+                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\"}},";
                                     }
                                 }
                                 if (items.Length > 0)
@@ -402,11 +402,11 @@ namespace Fly {
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
                                     $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
                                     $"\"Total\": {_Total + _DeliveryCharge},\"BalanceDue\": {_Total + _DeliveryCharge}," +
-                                    $"\"PaymentMethodID\": 1,\"Note\": \"{_Memo ?? ""}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
-                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{selectedCustomer.Name}\",\"Mobile\": \"{TEL}\"," +
-                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + selectedCustomer.Addresses[0].District + "\",\"Street\": \"" + selectedCustomer.Addresses[0].Street + "\",\"Building\": \"" + selectedCustomer.Addresses[0].Building + "\",\"Floor\": \"" + selectedCustomer.Addresses[0].Floor + "\"," +
-                                    "\"Apartment\": \"" + selectedCustomer.Addresses[0].Apartment + "\",\"Landmark\": \"" + selectedCustomer.Addresses[0].ExtraAddressInformation + "\",\"Note\": \"\"},\"Note\": \"\"}," +
+                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{JsonText(TEL)}\"," +
+                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
+                                    "\"Apartment\": \"" + JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
                                     $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
 
                                 Task.Run(() => {
@@ -437,8 +437,7 @@ namespace Fly {
                                 List<RSD.PharmacySaleService.product> rsdProducts = new List<RSD.PharmacySaleService.product>();
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "GTIN"))) {
-                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool()) {
-                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "");
+                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool() && DateTime.TryParse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "", out DateTime dt)) {
                                             rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = true, XD = dt });
                                         }
                                         else rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = false });
@@ -455,8 +454,7 @@ namespace Fly {
                                 List<RSD.PharmacySaleCancelService.product> rsdProducts = new List<RSD.PharmacySaleCancelService.product>();
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "GTIN"))) {
-                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool()) {
-                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "");
+                                        if (SalesGrid._GetCellValue(i, "Expirable").ToBool() && DateTime.TryParse(SalesGrid._GetCellValue(i, "ExpiryDate") ?? "", out DateTime dt)) {
                                             rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = true, XD = dt });
                                         }
                                         else rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, "GTIN"), BN = SalesGrid._GetCellValue(i, "BN"), SN = SalesGrid._GetCellValue(i, "SN"), XDSpecified = false });
@@ -487,6 +485,11 @@ namespace Fly {
 
         private static string EscapeSqlText(string value) {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string JsonText(object value) {
+            string quoted = JsonConvert.ToString(value?.ToString() ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

@@ -60,11 +60,11 @@ namespace Fly {
 
                                 if (!Customers.TryGetCustomer(dso_id.ToInt(), out Customers.CustomerClass selectedCustomer)) {
                                     msg.MessageBox($"{Translate("customerNotFound")}");
-                                    return;
+                                    goto rsdNotification;
                                 }
                                 if (selectedCustomer.Addresses.Count == 0) {
                                     msg.MessageBox($"{Translate("customerHasNoDeliveryAddress")}");
-                                    return;
+                                    goto rsdNotification;
                                 }
                                 string TEL = "";
                                 foreach (Customers.TelephoneClass item in selectedCustomer.Telephones) {
@@ -77,10 +77,10 @@ namespace Fly {
                                 string items = "", skills = "";
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}"))) {
-                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, $"{nameof(ItemID)}")}\", \"ProductName\": \"{SalesGrid._GetCellValue(i, $"{nameof(ItemName)}")}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}")}, " +
+                                        items += $"{{\"ProductID\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}")}, " +
                                             $"\"Quantity\": {(SalesGrid._GetCellValue(i, $"{nameof(Packs)}").ToDouble() + SalesGrid._GetCellValue(i, $"{nameof(Units)}").ToDouble() / SalesGrid._GetCellValue(i, $"{nameof(Parts)}").ToDouble())}, \"Note\": \"\", \"IsTopPriority\": false}},";
                                         if (SalesGrid._GetCellValue(i, $"{nameof(ItemName)}").IsRegexMatchExists(@"\[SKILL\]"))
-                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, $"{nameof(ItemID)}")}\", \"Name\": \"{SalesGrid._GetCellValue(i, $"{nameof(ItemName)}")}\"}},";
+                                            skills += $"{{\"Code\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"Name\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\"}},";
                                     }
                                 }
                                 if (items.Length > 0)
@@ -94,11 +94,11 @@ namespace Fly {
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
                                     $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
                                     $"\"Total\": {_Total + _DeliveryCharge},\"BalanceDue\": {_Total + _DeliveryCharge}," +
-                                    $"\"PaymentMethodID\": 1,\"Note\": \"{_Memo ?? ""}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
-                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{selectedCustomer.Name}\",\"Mobile\": \"{TEL}\"," +
-                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + selectedCustomer.Addresses[0].District + "\",\"Street\": \"" + selectedCustomer.Addresses[0].Street + "\",\"Building\": \"" + selectedCustomer.Addresses[0].Building + "\",\"Floor\": \"" + selectedCustomer.Addresses[0].Floor + "\"," +
-                                    "\"Apartment\": \"" + selectedCustomer.Addresses[0].Apartment + "\",\"Landmark\": \"" + selectedCustomer.Addresses[0].ExtraAddressInformation + "\",\"Note\": \"\"},\"Note\": \"\"}," +
+                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{JsonText(TEL)}\"," +
+                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
+                                    "\"Apartment\": \"" + JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
                                     $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
 
                                 Task.Run(() => {
@@ -123,14 +123,14 @@ namespace Fly {
                             }
                         }
 
+                        rsdNotification:
                         #region RSD Sales Notification
                         if (Settings.CloudUserClaims.Rsd && Settings.RSDIsEnabled) {
                             if (_Type == TransferType.Original) {
                                 List<RSD.PharmacySaleService.product> rsdProducts = new List<RSD.PharmacySaleService.product>();
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"))) {
-                                        if (SalesGrid._GetCellValue(i, $"{nameof(Expirable)}").ToBool()) {
-                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, $"{nameof(ExpiryDate)}") ?? "");
+                                        if (SalesGrid._GetCellValue(i, $"{nameof(Expirable)}").ToBool() && DateTime.TryParse(SalesGrid._GetCellValue(i, $"{nameof(ExpiryDate)}") ?? "", out DateTime dt)) {
                                             rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"), BN = SalesGrid._GetCellValue(i, $"{nameof(BN)}"), SN = SalesGrid._GetCellValue(i, $"{nameof(SN)}"), XDSpecified = true, XD = dt });
                                         }
                                         else rsdProducts.Add(new RSD.PharmacySaleService.product() { GTIN = SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"), BN = SalesGrid._GetCellValue(i, $"{nameof(BN)}"), SN = SalesGrid._GetCellValue(i, $"{nameof(SN)}"), XDSpecified = false });
@@ -147,8 +147,7 @@ namespace Fly {
                                 List<RSD.PharmacySaleCancelService.product> rsdProducts = new List<RSD.PharmacySaleCancelService.product>();
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"))) {
-                                        if (SalesGrid._GetCellValue(i, $"{nameof(Expirable)}").ToBool()) {
-                                            DateTime dt = DateTime.Parse(SalesGrid._GetCellValue(i, $"{nameof(ExpiryDate)}") ?? "");
+                                        if (SalesGrid._GetCellValue(i, $"{nameof(Expirable)}").ToBool() && DateTime.TryParse(SalesGrid._GetCellValue(i, $"{nameof(ExpiryDate)}") ?? "", out DateTime dt)) {
                                             rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"), BN = SalesGrid._GetCellValue(i, $"{nameof(BN)}"), SN = SalesGrid._GetCellValue(i, $"{nameof(SN)}"), XDSpecified = true, XD = dt });
                                         }
                                         else rsdProducts.Add(new RSD.PharmacySaleCancelService.product() { GTIN = SalesGrid._GetCellValue(i, $"{nameof(GTIN)}"), BN = SalesGrid._GetCellValue(i, $"{nameof(BN)}"), SN = SalesGrid._GetCellValue(i, $"{nameof(SN)}"), XDSpecified = false });
@@ -181,6 +180,11 @@ namespace Fly {
             catch (Exception x) {
                 new IdeaMessage().BalloonNotify($"{Translate("saveError")}", $"{x.Message}", 15, IdeaMessage.DialogIcons.Error);
             }
+        }
+
+        private static string JsonText(object value) {
+            string quoted = JsonConvert.ToString(value?.ToString() ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

@@ -552,7 +552,19 @@ namespace Fly
             for (var p = lastRowWithOffer + 1; p < SalesGrid._Rows; p++)
                 if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(p, "Salesprice")))
                 {
-                    SalesGrid._SetCellValue(p, "Discount", "0");
+                    var lineDiscount = 0d;
+                    if (_Customer != null && ItemsLoader.TryGetItem(SalesGrid._GetCellValue(p, "ItemID"), false, out ItemClass lineItem))
+                    {
+                        lineDiscount = lineItem.IsImported == true
+                            ? _Customer.Calculations[0].ImportedLineDiscount
+                            : _Customer.Calculations[0].LocalLineDiscount;
+                        if (_Customer.Calculations[0].CategoriesDiscount != null &&
+                            _Customer.Calculations[0].CategoriesDiscount.TryGetValue(lineItem.CategoryID, out double packDiscount))
+                            lineDiscount = packDiscount;
+                        if (!_InsuranceCustomer)
+                            lineDiscount = Math.Min(lineItem.MaximumAllowedDiscount ?? 100, lineDiscount);
+                    }
+                    SalesGrid._SetCellValue(p, "Discount", lineDiscount.ToString());
                     SalesGrid._SetCellValue(p, "OfferID", "");
                 }
 
