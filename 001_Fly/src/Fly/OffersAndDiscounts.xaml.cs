@@ -288,6 +288,11 @@ namespace Fly
         {
             if (!vailded())
                 return;
+            if (DateFrom1 > DateTo1)
+            {
+                new IdeaMessage().MessageBox("تاريخ بدايه العرض اكبر من تاريخ انتهائه");
+                return;
+            }
             if (ItemGrid._Rows > 0)
             {
                 IdeaBulkSql BS = new IdeaBulkSql(true, false, true);
@@ -344,6 +349,7 @@ namespace Fly
                                     BS.Then("Insert Into DiscountOffersItems (TicketID, MinmumQnt, ItemID, StartDate, EndDate, Discount, Enabled) Values " +
                                     "(" + LoadedID + ", " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code"))  + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
                                     break;
+                                case DataRowState.Unchanged:
                                 case DataRowState.Modified:
                                     if (ItemGrid._GetCellValue(i, "ID") == "")
                                     {
