@@ -313,7 +313,8 @@ namespace Fly
             {
                 this.NoCustomerPanel.Visibility = Visibility.Hidden;
                 this._ActivateCustomer(custID, CustomerType.Credit);
-                this._CustomerType = CustomerType.Credit;
+                if (this.CustomerSelectedPanel.Visibility == Visibility.Visible)
+                    this._CustomerType = CustomerType.Credit;
             }
         }
 
