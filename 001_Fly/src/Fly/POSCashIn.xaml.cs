@@ -149,7 +149,7 @@ namespace Fly
                     DiscountGrid.Visibility = Visibility.Visible;
                     break;
                 case Key.F5:
-                    if (Settings.SeparateCashier == true)
+                    if (Settings.SeparateCashier == true || this.CardsButton.Visibility != Visibility.Visible)
                     {
                         return;
                     }
@@ -327,7 +327,7 @@ namespace Fly
             if (posRef._TotalNoDiscount != 0 && posRef._Type == SalesTypeEnum.Sales)
             {
                 //validate discount wrt max discount
-                double discountPercent = (posRef._DiscountOnItems - posRef._OfferDiscount + Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text)) / (posRef._TotalNoDiscount - posRef._OfferTotal) * 100;
+                double discountPercent = (posRef._TotalNoDiscount - posRef._OfferTotal != 0) ? (posRef._DiscountOnItems - posRef._OfferDiscount + Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text)) / (posRef._TotalNoDiscount - posRef._OfferTotal) * 100 : 0;
                 if (posRef._Customer == null)
                 {
                     if (posRef._OfferTotal > 0)
