@@ -279,7 +279,7 @@ namespace Fly
                     vat = salesPrice - salesPriceNoVat;
                 }
                 SalesGrid._SetCellValue(rowID, "SalesPriceWithVat", salesPrice.ToString(), false);
-                SalesGrid._SetCellValue(rowID, "Vat", ((item.Packs + item.Units / (double)item.Parts) * vat).ToString(), false);
+                SalesGrid._SetCellValue(rowID, "Vat", vat.ToString(), false);
             }
             else
             {
