@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -159,7 +160,7 @@ namespace Fly
         public static bool Save(bool SaveMerged = false)
         {
             if (!itemsDeleted && itemsUpdated.Count == 0) return true;
-            if (itemsUpdated.Count >= ItemCollection.Count) SaveMerged = true;
+            if (itemsDeleted || itemsUpdated.Count >= ItemCollection.Count) SaveMerged = true;
 
             string jsonString = "", path = "";
             try
@@ -195,6 +196,7 @@ namespace Fly
                 }
 
                 itemsUpdated.Clear();
+                itemsDeleted = false;
                 return true;
             }
             catch (Exception exc)
@@ -286,10 +288,10 @@ namespace Fly
             IdeaBulkSql sql = new IdeaBulkSql(showErrors: true, hidePb: false, identifier: "Items Sync");
             if (sql.OpenConnection(false))
             {
-                sql.Get("Select Items.Id, Items.Name, Isnull(BranchSalesPrice, SalesPrice) SalesPrice, dbo.GetItemCost(Items.Id) AverageCost, Isnull(VariableSalesPrice, 0) VariableSalesPrice, Parts, Expiry Expirable, Barcode, IsVatEnabled, ContainerItem, ContentItem, ItemsWork.CostPrice, Discount1, Discount2, ExtraDiscount, form_id, Categories.Name CategoryName, LastVendor, ServiceItem, ShowInStock, tax, trade_discount, vendor_id, Suppliers.Name VendorName, xMemo, Isnull(HasSerialNumber, 0) HasSerialNumber, Isnull(HasGuarantyInfo, 0) HasGuarantyInfo, GuarantyInfo, Items.Taxable, Archived, ProfitMethod, Isnull(ProfitMethodValue, 0) ProfitMethodValue, ItemsWork.LastPurchaseCost LastPurchaseCost, MainCategoryID, Departments.Name MainCategoryName, DESCRIPTION, IsMedicine, IsImported, items.IsActive, IsImported, DisableSalesReturns, Salesprice ChainSalesPrice, ETaxBrickCode, ETAXCode, Isnull(FreezedItem, 0) FreezedItem, ReceiptAlternativeName, MaximumAllowedDiscount From ItemsWork With (NOLOCK) Right Join (Departments With (NOLOCK) RIGHT JOIN (Categories With (NOLOCK) Right JOIN (Suppliers With (NOLOCK) Right JOIN Items With (NOLOCK) ON Suppliers.Id=Items.vendor_id) ON Categories.id = Items.form_id) ON Departments.id=Items.MainCategoryID) On ItemsWork.ItemID=Items.ID " + (lastSyncDate.Year == 1 ? "" : " Where Items.DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "' OR ItemsWork.DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                sql.Get("SELECT Id, ItemID, Ref FROM CrossRefrences With (NOLOCK) " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                sql.Get("SELECT ID, MasterItemID, IngredientItemID, Packs, Units FROM Recipes With (NOLOCK) " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
-                sql.Get("SELECT TableName, DeletedID FROM zDeletedRows WHERE TableName IN ('Items', 'CrossRefrences', 'Recipes') " + (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss") + "'"));
+                sql.Get("Select Items.Id, Items.Name, Isnull(BranchSalesPrice, SalesPrice) SalesPrice, dbo.GetItemCost(Items.Id) AverageCost, Isnull(VariableSalesPrice, 0) VariableSalesPrice, Parts, Expiry Expirable, Barcode, IsVatEnabled, ContainerItem, ContentItem, ItemsWork.CostPrice, Discount1, Discount2, ExtraDiscount, form_id, Categories.Name CategoryName, LastVendor, ServiceItem, ShowInStock, tax, trade_discount, vendor_id, Suppliers.Name VendorName, xMemo, Isnull(HasSerialNumber, 0) HasSerialNumber, Isnull(HasGuarantyInfo, 0) HasGuarantyInfo, GuarantyInfo, Items.Taxable, Archived, ProfitMethod, Isnull(ProfitMethodValue, 0) ProfitMethodValue, ItemsWork.LastPurchaseCost LastPurchaseCost, MainCategoryID, Departments.Name MainCategoryName, DESCRIPTION, IsMedicine, IsImported, items.IsActive, IsImported, DisableSalesReturns, Salesprice ChainSalesPrice, ETaxBrickCode, ETAXCode, Isnull(FreezedItem, 0) FreezedItem, ReceiptAlternativeName, MaximumAllowedDiscount From ItemsWork With (NOLOCK) Right Join (Departments With (NOLOCK) RIGHT JOIN (Categories With (NOLOCK) Right JOIN (Suppliers With (NOLOCK) Right JOIN Items With (NOLOCK) ON Suppliers.Id=Items.vendor_id) ON Categories.id = Items.form_id) ON Departments.id=Items.MainCategoryID) On ItemsWork.ItemID=Items.ID " + (lastSyncDate.Year == 1 ? "" : " Where Items.DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "' OR ItemsWork.DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                sql.Get("SELECT Id, ItemID, Ref FROM CrossRefrences With (NOLOCK) " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                sql.Get("SELECT ID, MasterItemID, IngredientItemID, Packs, Units FROM Recipes With (NOLOCK) " + (lastSyncDate.Year == 1 ? "" : " Where DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
+                sql.Get("SELECT TableName, DeletedID FROM zDeletedRows WHERE TableName IN ('Items', 'CrossRefrences', 'Recipes') " + (lastSyncDate.Year == 1 ? "" : " AND DateModified>'" + lastSyncDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'"));
                 string lastErrorMessage = "";
                 sql.Results += (s1, e1) =>
                 {
@@ -310,8 +312,12 @@ namespace Fly
                                 Delete(row["DeletedID"].ToInt());
                                 break;
                             case "crossrefrences":
+                                foreach (var itm in ItemCollection.Values.ToList())
+                                    if (itm.Barcodes != null && itm.Barcodes.RemoveAll(b => b.RowID == row["DeletedID"].ToInt()) > 0) Update(itm);
                                 break;
                             case "recipes":
+                                foreach (var itm in ItemCollection.Values.ToList())
+                                    if (itm.Recipes != null && itm.Recipes.RemoveAll(r => r.RowID == row["DeletedID"].ToInt()) > 0) Update(itm);
                                 break;
                         }
                     }
@@ -366,8 +372,8 @@ namespace Fly
                             FreezeSelling = row["FreezedItem"].ToBool(),
                             ReceiptAlternativeName = row["ReceiptAlternativeName"].ToString(),
                             MaximumAllowedDiscount = string.IsNullOrEmpty(row["MaximumAllowedDiscount"].ToString()) ? (double?)null : row["MaximumAllowedDiscount"].ToDouble(),
-                            Barcodes = new List<BarcodeClass>(),
-                            Recipes = new List<RecipeClass>()
+                            Barcodes = TryGetItem(row["Id"].ToInt(), out ItemClass oldItem) && oldItem.Barcodes != null ? new List<BarcodeClass>(oldItem.Barcodes) : new List<BarcodeClass>(),
+                            Recipes = oldItem != null && oldItem.Recipes != null ? new List<RecipeClass>(oldItem.Recipes) : new List<RecipeClass>()
                         };
 
                         var brcds = barcodes.Select(string.Format("ItemID = {0}", newItem.Id));
@@ -383,6 +389,17 @@ namespace Fly
 
                         if (Exists(newItem.Id)) Update(newItem);
                         else Add(newItem);
+                    }
+
+                    foreach (DataRow brcd in barcodes.Rows)
+                    {
+                        if (TryGetItem(brcd["ItemID"].ToInt(), out ItemClass barcodeItem))
+                        {
+                            if (barcodeItem.Barcodes == null) barcodeItem.Barcodes = new List<BarcodeClass>();
+                            barcodeItem.Barcodes.RemoveAll(b => b.RowID == brcd["Id"].ToInt());
+                            barcodeItem.Barcodes.Add(new BarcodeClass() { Barcode = brcd["Ref"].ToString(), RowID = brcd["Id"].ToInt() });
+                            Update(barcodeItem);
+                        }
                     }
 
                     lastSyncDate = e1.Result.ServerTime;
@@ -404,6 +421,7 @@ namespace Fly
                             };
                             if (TryGetItem(row["MasterItemID"].ToInt(), out ItemClass newItem))
                             {
+                                newItem.Recipes.RemoveAll(r => r.RowID == recipeRow.RowID);
                                 newItem.Recipes.Add(recipeRow);
                                 Update(newItem);
                             }
