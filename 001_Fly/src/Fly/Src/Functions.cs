@@ -81,7 +81,7 @@ namespace Fly
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.DefaultConnectionLimit = 9999;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             RestSharp.RestClient client = new RestSharp.RestClient("https://" + IdeaSettings.MasterDataSource.BarracudaAddress + ":4430");
             client.Timeout = -1;
             RestSharp.RestRequest request = new RestSharp.RestRequest("/api/userInfo", RestSharp.Method.POST);
@@ -106,7 +106,7 @@ namespace Fly
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.DefaultConnectionLimit = 9999;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => true;
+                ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 RestSharp.RestClient client = new RestSharp.RestClient("https://" + IdeaSettings.MasterDataSource.BarracudaAddress + ":4430");
                 client.Timeout = 3000;
                 RestSharp.RestRequest request = new RestSharp.RestRequest("/api/readCache", RestSharp.Method.GET);
@@ -131,7 +131,7 @@ namespace Fly
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.DefaultConnectionLimit = 9999;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             RestSharp.RestClient client = new RestSharp.RestClient("https://" + IdeaSettings.MasterDataSource.BarracudaAddress + ":4430");
             client.Timeout = 3000;
             RestSharp.RestRequest request = new RestSharp.RestRequest("/api/writeCache", RestSharp.Method.POST);
@@ -156,7 +156,7 @@ namespace Fly
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.DefaultConnectionLimit = 9999;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-            ServicePointManager.ServerCertificateValidationCallback += (s, certificate, chain, sslPolicyErrors) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             RestSharp.RestClient client = new RestSharp.RestClient("https://" + IdeaSettings.MasterDataSource.BarracudaAddress + ":4430");
             client.Timeout = 3000;
             RestSharp.RestRequest request = new RestSharp.RestRequest("/api/deleteCache", RestSharp.Method.GET);
@@ -489,7 +489,7 @@ namespace Fly
                             switch (workDataRow.Count())
                             {
                                 case 1:
-                                    if (((workDataRow[0]["Packs"].ToInt() + (workDataRow[0]["Units"].ToInt() / row["Parts"].ToInt())) <= 0) && DateTime.Parse(workDataRow[0]["Exp_Date"].ToString()) < DateTime.Now.AddMonths(-1))
+                                    if (((workDataRow[0]["Packs"].ToInt() + (workDataRow[0]["Units"].ToInt() / row["Parts"].ToInt())) <= 0) && workDataRow[0]["Exp_Date"].ToString().Length != 0 && DateTime.Parse(workDataRow[0]["Exp_Date"].ToString()) < DateTime.Now.AddMonths(-1))
                                     {
                                         ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), workDataRow[0]["Packs"].ToInt(),
                                         workDataRow[0]["Units"].ToInt(), row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment32, row["Parts"].ToInt(),
@@ -585,7 +585,7 @@ namespace Fly
                                     {
                                        
                                         Workadjusted = false;
-                                        if ((i == workDataRow.Count() - 1) & row[7] == workDataRow[i][3])
+                                        if ((i == workDataRow.Count() - 1) & row[7].Equals(workDataRow[i][3]))
                                         {
                                             Workadjusted = true;
                                             int AJStock;
@@ -612,7 +612,7 @@ namespace Fly
                                             break;
                                         }
 
-                                        if (workDataRow[i]["Exp_Date"].ToString().Length == 0 && row[7].ToString().Length != 0)
+                                        if (workDataRow[i]["Exp_Date"].ToString().Length != 0 && row[7].ToString().Length != 0)
                                         {
                                             if (!Workadjusted && (DateTime)row[7] < (DateTime)workDataRow[i][3] && !(row[4] == workDataRow[i][0])
                                              && (DateTime)row[7] < (DateTime)workDataRow[i][3] && (DateTime)workDataRow[i][3] > DateTime.Now
