@@ -110,8 +110,17 @@ namespace Fly
                 {
                     _Bulk.Results += delegate (object s, ResultsEventArgs e)
                     {
+                        if (!e.Result.IsSuccessful)
+                            return;
+
                         Dispatcher.BeginInvoke((Action)delegate
                         {
+                            if (e.Result.Gets[0].Table.Rows.Count == 0)
+                            {
+                                msg.MessageBox("noRecords".Translate());
+                                return;
+                            }
+
                             _GUID = e.Result.Gets[0].Table.Rows[0]["GUID"].ToString();
                             FromBranchID = e.Result.Gets[0].Table.Rows[0]["FromBranchID"].ToInt();
                             Datetxt.Text = e.Result.Gets[0].Table.Rows[0][0].ToString();
@@ -173,7 +182,7 @@ namespace Fly
                                 ItemsLoader.TryGetItem(ItemsGrid._GetCellValue(i, "ItemID"), false, out ItemClass it);
                                 double q = double.Parse(ItemsGrid._GetCellValue(i, "Packs")) + (double.Parse(ItemsGrid._GetCellValue(i, "Units")) / it.Parts);
                                 _Bulk.Exec(string.Format("Update Itemswork set ReorderVisible=1, AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, 0), DateModified='<LocalTime>' " + "Where itemID={3}"
-                                    , it.ID, q, double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")).ToString(CultureInfo.InvariantCulture), it.ID));
+                                    , it.ID, q.ToString(CultureInfo.InvariantCulture), double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")).ToString(CultureInfo.InvariantCulture), it.ID));
                                 if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out DateTime h))
                                 {
                                     Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemsGrid._GetCellValue(i, "ItemID")), int.Parse(ItemsGrid._GetCellValue(i, "Packs")), int.Parse(ItemsGrid._GetCellValue(i, "Units")), double.Parse(ItemsGrid._GetCellValue(i, "SalesPrice")), double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")), ItemOperations.branchTransferIn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), h, true, FromBranchID, pinNumber);
