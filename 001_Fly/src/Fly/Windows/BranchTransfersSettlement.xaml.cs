@@ -158,6 +158,11 @@ namespace Fly
                 {
                     Engines.InvokeIfRequired(Dispatcher, () =>
                     {
+                        if (!e1.Result.IsSuccessful)
+                        {
+                            msg.MessageBox("errorSavingData".Translate());
+                            return;
+                        }
                         msg.MessageBox("doneSuccessfully".Translate());
                         Close();
                     });
