@@ -23,6 +23,7 @@ namespace Fly
     {
         public IdeaLabelViewr Lastpaginator;
         IdeaMessage msg = new IdeaMessage();
+        XpsDocument previewXps;
 
         public LabelDesigner()
         {
@@ -188,12 +189,13 @@ namespace Fly
             viewer.Zoom = 300;
             p.PageSize = new System.Windows.Size(0, 0);
             Lastpaginator = p;
-            using (XpsDocument doc = new XpsDocument(Path.GetTempPath() + string.Format("FlyPrintPreview-({0})-{1}.xps", Engines.GetGuidShort(), templeteID), FileAccess.ReadWrite)) // unique name to allow multiple users
+            XpsDocument doc = new XpsDocument(Path.GetTempPath() + string.Format("FlyPrintPreview-({0})-{1}.xps", Engines.GetGuidShort(), templeteID), FileAccess.ReadWrite); // unique name to allow multiple users
             {
                 System.Windows.Xps.XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(doc);
                 writer.Write(p);
                 viewer.Document = doc.GetFixedDocumentSequence();
-                doc.Close();
+                previewXps?.Close();
+                previewXps = doc;
             }
 
         }
@@ -262,9 +264,9 @@ namespace Fly
                                    {
                                        StringBuilder output = new StringBuilder();
                                        System.Data.DataRow row = e1.Result.Gets[0].Table.Rows[0];
-                                       output.Append($"{row["Name"]}:=:{row["Width"]}:=:{row["Height"]}:=:{row["TopMargin"]}:=:{row["LeftMargin"]}:=:{row["HGap"]}:=:{row["VGap"]}:=:{row["HorizontalCount"]}:=:{row["VerticalCount"]}:=:{row["PgWidth"]}:=:{row["PgHeight"]}:=:{row["LabelType"]}\r\n");
+                                       output.Append(FormattableString.Invariant($"{row["Name"]}:=:{row["Width"]}:=:{row["Height"]}:=:{row["TopMargin"]}:=:{row["LeftMargin"]}:=:{row["HGap"]}:=:{row["VGap"]}:=:{row["HorizontalCount"]}:=:{row["VerticalCount"]}:=:{row["PgWidth"]}:=:{row["PgHeight"]}:=:{row["LabelType"]}\r\n"));
                                        foreach (System.Data.DataRow row1 in e1.Result.Gets[1].Table.Rows)
-                                           output.Append($"{row1["ItemType"]}:=:{row1["X"]}:=:{row1["Y"]}:=:{row1["Alignment"]}:=:{row1["FontName"]}:=:{row1["FontSize"]}:=:{row1["FontBold"]}:=:{row1["Angle"]}:=:{row1["ExampleData"]}\r\n");
+                                           output.Append(FormattableString.Invariant($"{row1["ItemType"]}:=:{row1["X"]}:=:{row1["Y"]}:=:{row1["Alignment"]}:=:{row1["FontName"]}:=:{row1["FontSize"]}:=:{row1["FontBold"]}:=:{row1["Angle"]}:=:{row1["ExampleData"]}\r\n"));
                                        
                                        Engines.InvokeIfRequired(Dispatcher, (Action)delegate ()
                                        {
@@ -392,8 +394,8 @@ namespace Fly
                 float dpiY;
                 using (Graphics g = Graphics.FromHwnd(IntPtr.Zero))
                 {
-                    dpiX = g.DpiX;
-                    dpiY = g.DpiY;
+                    dpiX = 96f;
+                    dpiY = 96f;
                 }
                 System.Windows.Media.DrawingVisual drawingVisual = new System.Windows.Media.DrawingVisual();
 
@@ -402,7 +404,7 @@ namespace Fly
                     ctx.DrawRectangle(System.Windows.Media.Brushes.Transparent, new System.Windows.Media.Pen
                     {
                         Brush = System.Windows.Media.Brushes.Black,
-                    }, new System.Windows.Rect(0, 0, this.PageSize.Width * dpiY / 2.54, this.PageSize.Height * dpiY / 2.54));
+                    }, new System.Windows.Rect(0, 0, this.PageSize.Width * dpiX / 2.54, this.PageSize.Height * dpiY / 2.54));
                     foreach (IdeaTemplatePrintingLabel.LabelSettingType st in this.LabelData.Values)
                     {
                         System.Windows.Media.FormattedText ft = GetFormattedText(st.Example, st.FontName, st.FontSize, st.FontBold, false, false, st.HighLight);
@@ -474,7 +476,7 @@ namespace Fly
                 for (i = 0; i <= intLen - 1; i++)
                 {
                     strvalue = ICode.Substring(i, 1);
-                    if ((System.Convert.ToInt32(strvalue) <= System.Convert.ToInt32("9") & System.Convert.ToInt32(strvalue) >= System.Convert.ToInt32("0")))
+                    if (strvalue[0] >= '0' && strvalue[0] <= '9')
                     {
                         strResult = strResult + strvalue;
                     }
@@ -610,7 +612,7 @@ namespace Fly
 
                 if (valign == System.Windows.VerticalAlignment.Top)
                 {
-                    move_to_origin.Y -= bounds.Height / 2;
+                    move_to_origin.Y += bounds.Height / 2;
                 }
                 else if (valign == System.Windows.VerticalAlignment.Bottom)
                 {
