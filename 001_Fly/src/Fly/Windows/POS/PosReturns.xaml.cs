@@ -789,7 +789,7 @@ namespace Fly
             List<ReceiptItemData> receiptItemData = new List<ReceiptItemData>();
             for (int x = 0; x < ItemsGrid._Rows; x++)
             {
-                if (!String.IsNullOrEmpty(ItemsGrid._GetCellValue(x, "Total")))
+                if (ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble() != 0)
                 {
                     if (!ItemsLoader.TryGetItem(ItemsGrid._GetCellValue(x, "ItemID"), false, out var _Item))
                     {
@@ -832,7 +832,7 @@ namespace Fly
                         rate = ItemsGrid._GetCellValue(x, "VatPercent").ToDouble(),
                         taxType = "T1",
                         subType = "V009",
-                        amount = ((ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100 * ItemsGrid._GetCellValue(x, "VatPercent").ToDouble() / 100).ToString("0.000").ToDouble()
+                        amount = ((ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100 * ItemsGrid._GetCellValue(x, "VatPercent").ToDouble() / 100).ToString("0.000").ToDouble()
                     });
 
                     receiptItemData.Add(new ReceiptItemData()
@@ -842,7 +842,7 @@ namespace Fly
                         description = ItemsGrid._GetCellValue(x, "ItemName").ToString(),
                         unitType = "CS", // Case
                         itemType = "GS1",
-                        quantity = (ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()).ToString("0.000").ToDouble(),
+                        quantity = (ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()).ToString("0.000").ToDouble(),
                         itemDiscountData = new List<ReceiptItemDiscountData>()
                         {
                             new ReceiptItemDiscountData()
@@ -856,7 +856,7 @@ namespace Fly
                             new ReceiptCommercialDiscountData()
                             {
                                 description = "discount",
-                                amount = (ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * ItemsGrid._GetCellValue(x, "Discount").ToDouble() / 100
+                                amount = (ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * ItemsGrid._GetCellValue(x, "Discount").ToDouble() / 100
                             },
                             new ReceiptCommercialDiscountData()
                             {
@@ -865,10 +865,10 @@ namespace Fly
                             }
                         },
                         unitPrice = ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble(),
-                        totalSale = ((ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble()).ToString("0.000").ToDouble(),
+                        totalSale = ((ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble()).ToString("0.000").ToDouble(),
                         taxableItems = taxableItems,
-                        netSale = ((ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100).ToString("0.000").ToDouble(),
-                        total = ((ItemsGrid._GetCellValue(x, "Packs").ToDouble() + ItemsGrid._GetCellValue(x, "Units").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100 + taxableItems[0].amount).ToString("0.000").ToDouble(),
+                        netSale = ((ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100).ToString("0.000").ToDouble(),
+                        total = ((ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()) * ItemsGrid._GetCellValue(x, "SalesPrice").ToDouble() * (100 - ItemsGrid._GetCellValue(x, "Discount").ToDouble()) / 100 + taxableItems[0].amount).ToString("0.000").ToDouble(),
                         valueDifference = 0
                     });
                 }
