@@ -19,7 +19,12 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            double PaidByCustomer = double.Parse(TenderedTextbox.Text.ToString());
+            double PaidByCustomer;
+            if (!double.TryParse(TenderedTextbox.Text.ToString(), out PaidByCustomer))
+            {
+                new IdeaMessage().MessageBox("يرجي ادخال المبلغ المدفوع ", 10);
+                return;
+            }
 
             if (PaidByCustomer > double.Parse(TotalTextbox.Text))
             {
