@@ -1,5 +1,6 @@
 using Privemex.Framework;
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 
@@ -109,7 +110,7 @@ namespace Fly
                         else
                         {
                             Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, double.Parse(RemainingPayment), (int)CashOperations.SavedSalesPayment, 0, 0, 0, null, Functions.CashInOrOut.In);
-                            bulk.Exec($"update posTickets set PaidByCustomer+=" + double.Parse(RemainingPayment).ToString() + " where ID = " + PosTicketID);
+                            bulk.Exec($"update posTickets set PaidByCustomer+=" + double.Parse(RemainingPayment).ToString(CultureInfo.InvariantCulture) + " where ID = " + PosTicketID);
                         }
                         bulk.Execute();
                         Close();
