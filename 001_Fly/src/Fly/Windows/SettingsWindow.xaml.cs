@@ -430,7 +430,7 @@ namespace Fly
 		    dt.Columns.Add(new DataColumn("ID"));
 		    foreach(System.Globalization.CultureInfo CurrentCulture in System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures))
 		    {
-			    System.Globalization.RegionInfo RegionalInfo = new System.Globalization.RegionInfo(CurrentCulture.LCID);
+			    System.Globalization.RegionInfo RegionalInfo = new System.Globalization.RegionInfo(CurrentCulture.Name);
 			    c++;
 			    dt.Rows.Add(RegionalInfo.EnglishName, c);
 		    }
@@ -609,7 +609,8 @@ namespace Fly
 			    if(s.Length > 0)
 			    {
                     int newRow = OrderReferalChannelsGrid._Rows; OrderReferalChannelsGrid._Rows += 1;
-                    OrderReferalChannelsGrid._SetCellValue(newRow, "ID", (newRow + 1).ToString());
+                    int maxId = 0; for(int c1 = 0; c1 < newRow; c1++) maxId = Math.Max(maxId, OrderReferalChannelsGrid._GetCellValue(c1, "ID").ToInt());
+                    OrderReferalChannelsGrid._SetCellValue(newRow, "ID", (maxId + 1).ToString());
 				    OrderReferalChannelsGrid._SetCellValue(newRow, "Name", s);
 				    OrderReferalChannelsGrid._SelectedRow = newRow;
 			    }
@@ -737,7 +738,8 @@ namespace Fly
 		    if(s.Length > 0)
 		    {
                 int newRow = SalesReturnsReasonsGrid._Rows; SalesReturnsReasonsGrid._Rows += 1;
-                SalesReturnsReasonsGrid._SetCellValue(newRow, "ID", (newRow + 1).ToString());
+                int maxId = 0; for(int c1 = 0; c1 < newRow; c1++) maxId = Math.Max(maxId, SalesReturnsReasonsGrid._GetCellValue(c1, "ID").ToInt());
+                SalesReturnsReasonsGrid._SetCellValue(newRow, "ID", (maxId + 1).ToString());
 			    SalesReturnsReasonsGrid._SetCellValue(newRow, "Name", s);
 			    SalesReturnsReasonsGrid._SelectedRow = newRow;
 		    }
