@@ -224,7 +224,7 @@ namespace Fly
                         }, DispatcherPriority.Normal);
 
                         //update permissions
-                        user.IsActive = true;
+                        user.IsActive = _Id == 0 || user.IsActive;
                         user.Menus ??= new List<UserMenuPermission>();
                         if (Users.Exists(user.Id))
                         {
