@@ -1,4 +1,5 @@
 using Privemex.Framework;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -210,7 +211,7 @@ namespace Fly
                                         "}," +
                                         string.Format("\"type\": \"{0}\",\"id\": \"{1}\",\"name\": \"{2}\"" +
                                         "}},\"documentType\": \"{3}\",\"documentTypeVersion\": \"{4}\",\"dateTimeIssued\": \"{5}\"," +
-                                        "\"taxpayerActivityCode\": \"{6}\",", dr[0]["TaxRegistrationNumber"].ToString().Length > 0 ? "B" : "P", dr[0]["TaxRegistrationNumber"], this.Customer._Text,
+                                        "\"taxpayerActivityCode\": \"{6}\",", dr[0]["TaxRegistrationNumber"].ToString().Length > 0 ? "B" : "P", dr[0]["TaxRegistrationNumber"], JsonText(this.Customer._Text),
                                         dr[0]["SalesReturn"].ToString() == "1" ? "i" : "c", Settings.DocumentVersion, issuedTime, Settings.TaxActivityCode) +
                                         "\"internalID\": \"InvCode-XXX\"," +
                                         "\"purchaseOrderReference\": \"\"," +
@@ -288,7 +289,7 @@ namespace Fly
                                             }));
                                             return;
                                         }
-                                        loc += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{item.Name}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
+                                        loc += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{JsonText(item.Name)}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
                                             $"\"unitType\": \"EA\", \"quantity\": {units.ToString("0.00000").ToDouble().ToIntegralDoubleIfNoFraction()}," +
                                                 $"\"unitValue\": {{ \"currencySold\": \"EGP\", \"amountSold\": 0.0, \"currencyExchangeRate\": 0.0, \"amountEGP\": {r["SalesPrice"]:0.00000} }}," +
                                                 $"\"salesTotal\": {subTotal:0.00000}, " +
@@ -449,6 +450,12 @@ namespace Fly
             return Convert.ToString(value).Replace("'", "''");
         }
 
+        private static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value));
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
         private void ExitButton_Click(object sender, RoutedEventArgs e)
         {
             if (AnyInvoiceSelected())
@@ -483,7 +490,7 @@ namespace Fly
                                 IdeaBulkSql bulk = new IdeaBulkSql(true, false, true);
                                 if (bulk.OpenConnection(false))
                                 {
-                                    bulk.Exec($"Update PosTickets Set ETAXSTATUS='{SqlText(invoiceStatus)}', ETAXERROR='{rejectingReason?.Replace("'", "''")}' Where ETAXUUID='{SqlText(this.TicketsGrid._GetCellValue(i, "ETAXUUID"))}'");
+                                    bulk.Exec($"Update {Settings.Branches.FirstOrDefault(o => o.ID.ToString() == this.TicketsGrid._GetCellValue(i, "BranchID"))?.Database}..PosTickets Set ETAXSTATUS='{SqlText(invoiceStatus)}', ETAXERROR='{rejectingReason?.Replace("'", "''")}' Where ETAXUUID='{SqlText(this.TicketsGrid._GetCellValue(i, "ETAXUUID"))}'");
                                     
                                 }
                                 bulk.Execute();
