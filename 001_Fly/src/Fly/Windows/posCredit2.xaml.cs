@@ -158,7 +158,8 @@ namespace Fly
                 if (!posRef._Customer.Calculations[0].CanExceedDiscount && posRef._CustomerDiscount == 0 &&
                     (posRef._Customer.Calculations[0].LocalLineDiscount == 0) &&
                     (posRef._Customer.Calculations[0].ImportedLineDiscount == 0) &&
-                    (((posRef._DiscountOnItems + posRef._DiscountOnTotal) / posRef._TotalNoDiscount) * 100) >
+                    (((posRef._DiscountOnItems - posRef._OfferDiscount) + posRef._DiscountOnTotal) /
+                     (posRef._TotalNoDiscount - posRef._OfferTotal) * 100) >
                     Math.Max(Settings.MaximumDiscount, posRef._CustomerDiscount))
                 {
                     new IdeaMessage().MessageBox(
@@ -232,6 +233,7 @@ namespace Fly
                     if (e1.Result.IsSuccessful)
                     {
                         _SubCustomerID = CustomerId;
+                        _SubCustomerDeliveryChargeID = null;
 
                         var customerTels = "";
                         foreach (DataRow row in e1.Result.Gets[1].Table.Rows)
@@ -292,9 +294,18 @@ namespace Fly
                                                 Paid.Text = CustomerMinimumPayment._Text;
                                                 Paid._DefaultValueIfNull = Paid.Text;
                                                 CalculateNewDepit();
+                                                if (IsLoaded)
+                                                {
+                                                    DeliverToCustomer.IsChecked = true;
+                                                }
                                             }
                                         }
                                     }
+                                }
+
+                                if (_SubCustomerDeliveryChargeID == null && DeliverToCustomer.IsChecked == true)
+                                {
+                                    DeliverToCustomer_Checked(null, null);
                                 }
 
                                 DeliveryAddress._Text = string.Format(
