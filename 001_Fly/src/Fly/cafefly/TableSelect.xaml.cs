@@ -85,13 +85,13 @@ namespace Fly
                                                 else
                                                 {
                                                     Point occupiedPoint = new Point { X = table.X, Y = table.Y };
-                                                    AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.free ? false : true);
+                                                    AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
                                                 }
                                             }
                                             else
                                             {
                                                 Point occupiedPoint = new Point { X = table.X, Y = table.Y };
-                                                AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.free ? false : true);
+                                                AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
                                             }
                                         }
                                     }
@@ -145,7 +145,7 @@ namespace Fly
             }
             i.Height = 80;
             
-            i.Width = (image.Width / i.Height) * image.Height;
+            i.Width = (image.Width / image.Height) * i.Height;
             grid.Width = double.NaN;
             grid.Height = double.NaN;
             grid.Children.Add(i);
