@@ -109,7 +109,7 @@ namespace Fly
             int currentAngle = 0;
             i.Source = image.Source;
             i.Height = 80;
-            i.Width = (image.Width / i.Height) * image.Height;
+            i.Width = (image.Width / image.Height) * i.Height;
             grid.Width = double.NaN;
             grid.Height = double.NaN;
             grid.Children.Add(i);
@@ -300,9 +300,12 @@ namespace Fly
                     {
                         MessageBox.Show(lastErrorMessage);
                     }
+                    else
+                    {
+                        Engines.InvokeIfRequired(Dispatcher, () => this.Close(), System.Windows.Threading.DispatcherPriority.Normal);
+                    }
                 });
             }
-            this.Close();
         }
         private void ExitButton_Click(object sender, RoutedEventArgs e)
         {
