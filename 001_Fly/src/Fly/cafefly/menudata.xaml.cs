@@ -71,7 +71,7 @@ namespace Fly
                                     btnCat.Background = c.BackColor.HexToBrush();
                                     btnCat.BorderBrush = c.ForeColor.HexToBrush();
                                     btnCat.Content = new TextBlock { Text = c.Name, Background = Brushes.Transparent, Foreground = c.ForeColor.HexToBrush() };
-                                    currentCatGUID = c.Guid;
+                                    if (currentCatGUID.Length == 0) currentCatGUID = c.Guid;
                                     btnCat.Click += (s4, e4) =>
                                     {
                                         currentCatGUID = btnCat.Tag.ToString()!;
