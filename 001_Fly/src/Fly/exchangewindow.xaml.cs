@@ -69,10 +69,16 @@ namespace Fly
 
                         _BulkSql.Results += (s, e2) =>
                         {
+                            Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                if (e2.Result.IsSuccessful)
+                                    Close();
+                                else
+                                    new IdeaMessage().MessageBox("The exchange could not be settled", 10);
+                            }));
                         };
                         _BulkSql.Execute();
                     }
-                    Close();
                 }
             }
             else
