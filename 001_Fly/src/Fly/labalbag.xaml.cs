@@ -157,16 +157,19 @@ namespace Fly.windows
                             {
                                 this.LabelPrinting.IsChecked = true;
                                 Dictionary<int, string> list = new Dictionary<int, string>();
+                                int selectedIndex = -1;
                                 for (int i = 0; i < e.Result.Gets[0].Table.Rows.Count; i++)
                                 {
                                     var r = e.Result.Gets[0].Table.Rows[i];
                                     int id = int.Parse(r["ID"].ToString());
                                     if (id == TempleteID)
-                                        LabelDesginList.SelectedIndex = id;
+                                        selectedIndex = list.Count;
                                     list.Add(id, r["Name"].ToString());
 
                                 }
                                 LabelDesginList.ItemsSource = list;
+                                if (selectedIndex > -1)
+                                    LabelDesginList.SelectedIndex = selectedIndex;
                                 if (LoadBagLabels)
                                 {
                                     ItemsGrid._Reset(false);
