@@ -280,7 +280,7 @@ namespace Fly
                 if (_Id == 0) // add new
                 {
                     bulk.Exec($"INSERT INTO Offers (OfferName, DateFrom, DateTo, Branches, OfferScope, ScopeID, DiscountType, OfferDiscountPercent, OfferMinimumQuantity, LastPiecesCount, ActiveTillStockLast, Tarteeb, IsActive) " +
-                        $"Values ('{offerName}', {(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss")}'")}, {(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss")}'")}, '{checkedList}', {(ProductRadio.IsChecked == true ? 0 : SupplierRadio.IsChecked == true ? 1 : -1)}, '{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', {(DiscountOnAllRadio.IsChecked == true ? 0 : 1)}, {SqlNumber(DiscountPercent._Text)}, {SqlNumber(MinimumOfferQuantity._Text)}, {SqlNumber(LastQuantityToDiscount._Text)}, 0, 0, 1)");
+                        $"Values ('{offerName}', {(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss")}'")}, {(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss")}'")}, '{checkedList}', {(ProductRadio.IsChecked == true ? 0 : SupplierRadio.IsChecked == true ? 1 : -1)}, '{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', {(DiscountOnAllRadio.IsChecked == true ? 0 : 1)}, {SqlNumber(DiscountPercent._Text)}, {SqlNumber(MinimumOfferQuantity._Text)}, {SqlNumber(LastQuantityToDiscount._Text)}, 0, 0, {(IsActiveCheck.IsChecked == true ? 1 : 0)})");
                 }
                 else
                 {
