@@ -179,7 +179,7 @@ namespace Fly
                         if (unionQuery.Length > 0)
                             unionQuery.Append(" UNION ALL ");
 
-                        unionQuery.Append("Select items.ID ItemId, Items.Name ItemName, sum(Packs) Packs, sum(Units) UTS, Sum(Bonus) BNS, Sprice, SPrice*(Sum(Packs)+Sum(Bonus)+Sum(Units)/Cast(Parts as Float)) TotalSalesValue, Sum(CostPrice*(Packs+Units/Parts)) TotalCostValue, Departments.Name Department, Categories.Name CategotyName, Suppliers.Name Supllier, '" + branch.BranchName + "' Branch"
+                        unionQuery.Append("Select items.ID ItemId, Items.Name ItemName, sum(Packs) Packs, sum(Units) UTS, Sum(Bonus) BNS, Sprice, SPrice*(Sum(Packs)+Sum(Bonus)+Sum(Units)/Cast(Parts as Float)) TotalSalesValue, Sum(CostPrice*(Packs+Units/Cast(Parts as Float))) TotalCostValue, Departments.Name Department, Categories.Name CategotyName, Suppliers.Name Supllier, '" + branch.BranchName + "' Branch"
                             + " From Departments With (NOLOCK) Inner join (Categories With (NOLOCK) Inner Join (Suppliers With (NOLOCK) Inner Join (Items With (NOLOCK) inner join (" + branch.Database + "..PurchaseItems inner join " + branch.Database + "..PurchaseInvoices on PurchaseItems.inv_id = PurchaseInvoices.id) on items.id=PurchaseItems.item_id) On Suppliers.ID = Items.Vendor_id) On Categories.ID = Items.Form_Id) On Departments.Id=Items.MainCategoryId "
                             + condition + " Group by items.ID, items.Name, sprice, parts, Suppliers.Name, Categories.Name, Departments.Name");
                     }
