@@ -71,7 +71,12 @@ namespace Fly.windows
                 {
                     var CostPrice = ItemsGrid._GetCellValue(i, "CostPrice");
                     var GainValue = ItemsGrid._GetCellValue(i, "GainValue");
-                    var SalesPrice = (double.Parse(CostPrice) / (double.Parse("100") - double.Parse(GainValue))) * 100;
+                    double Cost, Gain;
+                    if (!double.TryParse(CostPrice, out Cost) || !double.TryParse(GainValue, out Gain))
+                        continue;
+                    var SalesPrice = (Cost / (double.Parse("100") - Gain)) * 100;
+                    if (double.IsNaN(SalesPrice) || double.IsInfinity(SalesPrice))
+                        continue;
                     ItemsGrid._SetCellValue(i, "SalesPrice", SalesPrice.ToString(), false);
                 }
             }
