@@ -368,12 +368,11 @@ namespace Fly {
 
                                 if (!Customers.TryGetCustomer(dso_id.ToInt(), out Customers.CustomerClass selectedCustomer)) {
                                     msg.MessageBox($"{Translate("customerNotFound")}");
-                                    return;
                                 }
-                                if (selectedCustomer.Addresses.Count == 0) {
+                                else if (selectedCustomer.Addresses.Count == 0) {
                                     msg.MessageBox($"{Translate("customerHasNoDeliveryAddress")}");
-                                    return;
                                 }
+                                else {
                                 string TEL = "";
                                 foreach (Customers.TelephoneClass item in selectedCustomer.Telephones) {
                                     TEL += $"{item.Tel} - ";
@@ -428,6 +427,7 @@ namespace Fly {
                                     catch (Exception) { msg.BalloonNotify($"{Translate("error")}", "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error); }
                                     return;
                                 });
+                                }
                             }
                         }
 
