@@ -284,6 +284,11 @@ namespace Fly
                         {
                             bulk.Results += (s2, e2) =>
                             {
+                                if (!e2.Result.IsSuccessful)
+                                {
+                                    Dispatcher.BeginInvoke(new Action(() => { new IdeaMessage().MessageBox("Faild To Save Transfer"); }));
+                                    return;
+                                }
                                 if (e2.Result.IsSuccessful && itemsIdForWork.Length > 0 && e2.Result.Gets[e2.Result.Gets.Count - 1].Table.Rows.Count > 0)
                                 {
                                         CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
