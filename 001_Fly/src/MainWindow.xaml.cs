@@ -1098,6 +1098,8 @@ namespace Fly
                         int currentMainResult = 0;
                         for (int i = 0; i < e1.Result.Gets.Count; i = i + 2)
                         {
+                            mSquence = -1;
+                            insertCount = 0;
                             for (int r = 0; r < e1.Result.Gets[i].Table.Rows.Count; r++)
                             {
                                 string insertString = "Insert Into " + syncList[currentMainResult].destinationTable + " (";
