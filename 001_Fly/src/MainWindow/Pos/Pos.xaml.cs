@@ -69,6 +69,7 @@ namespace Fly
                                         SalesGrid.Focus();
                                         msg.MessageBox($"{"discountItemMaximumDiscount".Translate()}\n{MaxAllowedDiscount}%", 10);
                                         cancel = true;
+                                        return;
                                     }
 
                                     break;
@@ -78,6 +79,7 @@ namespace Fly
                                         SalesGrid._SetCellValue(rowID, "SalesPrice", item.SalesPrice.ToString("0.00"), false);
                                         SalesGrid.Focus();
                                         cancel = true;
+                                        return;
                                     }
 
                                     break;
