@@ -470,7 +470,7 @@ namespace Fly {
                 }
             }
             foreach (IdeaListBox.values item in this.EanCodeList._Values.ToArray()) {
-                if (item.value.Length >= 16) {
+                if (item.value.Length >= 16 && item.value.StartsWith("01")) {
                     item.value = item.value.Substring(3, 13);
                 }
             }
@@ -558,9 +558,6 @@ namespace Fly {
                     if (!VaildElementString(child))
                         return;
                 }
-            }
-            if (this.Parent.GetType() == typeof(ProductDataWindow)) {
-                ((ProductDataWindow)((Window)Parent)).DialogResult = true;
             }
             int employeeID = -1;
             employeeID = Functions.GetEmployeeID();
@@ -778,6 +775,9 @@ namespace Fly {
                                         }
                                         IdeaSettings.Connection.Announce(AnnouncementsEnum.Data_Modified, "items" + ItemJsonAnnounce);
 
+                                        if (this.Parent.GetType() == typeof(ProductDataWindow)) {
+                                            ((ProductDataWindow)((Window)Parent)).DialogResult = true;
+                                        }
                                         Window window = Window.GetWindow(this);
                                         if (window != null) {
                                             if (window.GetType().BaseType == typeof(IdeaWindow)) {
@@ -858,7 +858,6 @@ namespace Fly {
                                             ItemsLoader.items[IDtxt._Text.ToInt()] = item;
                                         }
                                         String ItemJsonAnnounce = JsonConvert.SerializeObject(item) + ":=:";
-                                        ItemJsonAnnounce += ":=:";
                                         List<EanClass> modifiedEan = new List<EanClass>();
 
                                         foreach (IdeaListBox.values item1 in EanCodeList._Values) {
@@ -901,6 +900,9 @@ namespace Fly {
                                         }
                                         IdeaSettings.Connection.Announce(AnnouncementsEnum.Data_Modified, "items" + ItemJsonAnnounce);
 
+                                        if (this.Parent.GetType() == typeof(ProductDataWindow)) {
+                                            ((ProductDataWindow)((Window)Parent)).DialogResult = true;
+                                        }
                                         if (System.Windows.Window.GetWindow(this).GetType().BaseType == typeof(IdeaWindow)) {
                                             ((IdeaWindow)System.Windows.Window.GetWindow(this)).Close();
                                         }
