@@ -480,6 +480,7 @@ namespace Fly
         }
         private bool ApplyOffer(IEnumerable<itemsForOffer> suspectItems, Offers.OfferClass offer)
         {
+            if (suspectItems.Count() >= offer.OfferMinimumQuantity)
             for (int i = lastRowWithOffer + 1; i < SalesGrid._Rows; i++)
             {
                 if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "Salesprice")))
