@@ -34,7 +34,9 @@ namespace Fly
         {
             DiscountPercent.TextChanged += (object s1, TextChangedEventArgs e1) =>
             {
-                DiscountValue.Text = ((Double.Parse(TotalTextbox.Text.ToString()) * Double.Parse(DiscountPercent.Text.ToString())) / 100).ToString(IdeaSettings.NumberFormat);
+                Double percent;
+                Double.TryParse(DiscountPercent.Text.ToString(), out percent);
+                DiscountValue.Text = ((Double.Parse(TotalTextbox.Text.ToString()) * percent) / 100).ToString(IdeaSettings.NumberFormat);
 
                 Calculate();
             };
@@ -53,7 +55,7 @@ namespace Fly
             f.ShowDialog();
             if (double.Parse(f.Amounttxt.Text) > 0)
             {
-                this.PaymentGrid.AddDataWithNewRow(new object[] { f.Credit._Text, f.Amounttxt.Text, f.Credit._ID, 1, f.CardNum.Text });
+                this.PaymentGrid.AddDataWithNewRow(new object[] { f.Credit._Text, f.Amounttxt.Text, 1, 1, f.CardNum.Text });
             }
             Calculate();
         }
@@ -151,7 +153,7 @@ namespace Fly
                             {
                                 if (dt.Rows[0]["ISCollected"].ToInt() != 0) { new IdeaMessage().MessageBox(" this voucher used befor", 10); return; }
                                 if(dt.Rows[0]["value"].ToDouble() > TotalTextbox.Text.ToDouble()) { new IdeaMessage().MessageBox(" voucher can't be bigger then sales value \n Voucher Value: " + dt.Rows[0]["value"].ToDouble().ToString() + " \n Sales Value : "+ TotalTextbox.Text.ToDouble().ToString(), 10); return; }
-                                PaymentGrid.AddDataWithNewRow(new object[] { "Voucher", dt.Rows[0]["value"], 0, 2, dt.Rows[0]["ID"] });
+                                PaymentGrid.AddDataWithNewRow(new object[] { "Voucher", dt.Rows[0]["value"], 1, 2, dt.Rows[0]["ID"] });
                                 Calculate();
                             }
                             else
