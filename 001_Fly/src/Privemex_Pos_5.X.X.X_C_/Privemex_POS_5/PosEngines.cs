@@ -148,7 +148,7 @@ namespace Fly
                 cash.CashReceiveTextbox._Text = ticket.DocValue5; //sales credit all into paid always
             }
 
-			if ( title.Text == "Supply Invoice (KES)" && cash.MpesaOption.Value == false && supplyFlag == false )
+			if ( title.Text == "Supply Invoice (KES)" && cash.MpesaOption.Value == false && supplyFlag == false && !(SupplySales.IsChecked == true) )
             {
 				ticket.DocValue7 = ticket.Debit + ticket.DocValue8; //supply sales debit into value 7 always
 				ticket.Debit = 0; //supply sales credit all into paid always
