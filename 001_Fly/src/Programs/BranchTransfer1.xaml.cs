@@ -609,7 +609,16 @@ namespace Fly
 
                 _Bulk.Results += (s, e) =>
                 {
+                    if (!e.Result.IsSuccessful)
+                        return;
+                    if (e.Result.Gets[0].Table.Rows.Count == 0)
+                    {
+                        this.Dispatcher.BeginInvoke(new Action(() => msg.MessageBox(TranslateExtension.Translate("noRecords"))));
+                        return;
+                    }
+
                     loadedTransferID = selectedID;
+                    this.selectedID = selectedID;
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         WindowStatus = 2;
