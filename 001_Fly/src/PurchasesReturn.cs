@@ -146,7 +146,7 @@ namespace Fly
                 {
                     //try getting the row before the currently selected
                     
-                    i = ItemsGrid._GetCellValue(Math.Min(ItemsGrid._SelectedRow - 1, 0), "ItemID").ToInt();
+                    i = ItemsGrid._GetCellValue(Math.Min(ItemsGrid._SelectedRow - 1, ItemsGrid._Rows - 2), "ItemID").ToInt();
                 }
                 if (i == 0) return;
                 IdeaBulkSql bulk = new IdeaBulkSql(true);
@@ -193,7 +193,7 @@ namespace Fly
                 if (i == 0)
                 {
                     //try getting the row before the currently selected
-                    i = ItemsGrid._GetCellValue(Math.Min(ItemsGrid._SelectedRow - 1, 0), "ItemID").ToInt();
+                    i = ItemsGrid._GetCellValue(Math.Min(ItemsGrid._SelectedRow - 1, ItemsGrid._Rows - 2), "ItemID").ToInt();
                 }
                 if (i == 0) return;
                 ProductConsumption pc = new ProductConsumption();
@@ -285,6 +285,11 @@ namespace Fly
                     isBranchTransfer = true;
                     toBranchID = branch["ID"].ToInt();
                 }
+                else
+                {
+                    isBranchTransfer = false;
+                    toBranchID = 0;
+                }
             }
         }
 
@@ -358,7 +363,7 @@ namespace Fly
                 case "Units":
                     if (Users.CurrentUser.IsAdmin || Users.CurrentUser.CanDispatchZeroStockItemsNonSales)
                         break;
-                    double OldRemaing = ItemsLoader.work.Compute("Sum(Packs)+(Sum(Units)/" + ItemsGrid._GetCellValue(rowID, "Parts") + ")", string.Format("item_id={0} And StoreID={1}", ItemsGrid._GetCellValue(rowID, "ItemID"), Settings.DefaultStore)).ToDouble();
+                    double OldRemaing = ItemsLoader.work.Compute("Sum(Packs)+(Sum(Units)/" + ItemsGrid._GetCellValue(rowID, "Parts") + ")", string.Format("item_id={0} And StoreID={1}", ItemsGrid._GetCellValue(rowID, "ItemID"), Store._ID)).ToDouble();
                     //In used to keep track of how many ITEMS the user is deducking from stock
                     double TotalNewRemaining = ItemsGrid._dataSource.Compute($"Sum(Packs)+(Sum(Units)/{ItemsGrid._GetCellValue(rowID, "Parts")})", $"ItemID='{ItemsGrid._GetCellValue(rowID, "ItemID")}'").ToDouble();
                     if (SelectedColumn.columnIdentifier == "packs")
