@@ -170,6 +170,11 @@ namespace Fly
                         {
                             Engines.InvokeIfRequired(Dispatcher, () =>
                             {
+                                if (!e1.Result.IsSuccessful)
+                                {
+                                    modified = false;
+                                    return;
+                                }
                                 if (e1.Result.IsSuccessful && itemsIdForWork.Length > 0 && e1.Result.Gets.Last().Table.Rows.Count > 0)
                                 {
                                     CacheHandler.UpdateWorkLoader(e1.Result.Gets.Last().Table);
