@@ -68,8 +68,14 @@ namespace Fly
             }
             else //failed
             {
-                dynamic Result = JsonConvert.DeserializeObject(response.Content);
-                AccessToken = $"{response.StatusDescription}\n{Result.error}";
+                string Error = "";
+                try
+                {
+                    dynamic Result = JsonConvert.DeserializeObject(response.Content);
+                    if (Result != null) Error = Convert.ToString(Result.error);
+                }
+                catch (Exception) { }
+                AccessToken = $"{response.StatusDescription}\n{Error}";
                 return false;
             }
         }
@@ -118,6 +124,17 @@ namespace Fly
                             {
                                 ReceiptNumber = ReceiptNumber["receiptNumber"].Value
                             });
+                        }
+                        if (Result["rejectedDocuments"] != null)
+                        {
+                            foreach (var ReceiptNumber in Result["rejectedDocuments"])
+                            {
+                                ret.RejectedReceipts.Add(new ReceiptReturnClass()
+                                {
+                                    ReceiptNumber = ReceiptNumber["receiptNumber"].Value,
+                                    ErrorMessage = ReceiptNumber["error"]["details"][0]["message"].Value
+                                });
+                            }
                         }
                     }
                     else
