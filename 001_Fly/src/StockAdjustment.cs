@@ -301,21 +301,21 @@ namespace Fly
                                         case "1":
                                             if (izExpired == "1")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinus, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinus, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             else
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinus, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinus, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             break;
                                         case "2":
                                             if (izExpired == "1")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustAdd, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustAdd, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             else
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustAdd, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustAdd, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             if (labelsEnabled)
                                             {
@@ -324,17 +324,17 @@ namespace Fly
                                             }
                                             break;
                                         case "3":
-                                            _Bulk.Exec(string.Format("Update Work Set Packs=0, Units=0, LastCostPrice={0}, LastSalesPrice={1}, LastOperation={2}, LastOperationTime='<LocalTime>', LastCardID=Null, LastMachineName='{3}', LastUserID={4}, LastBranchID={5}, LastEmployeeID={6} Where item_id={7}"
-                                                , costPrice, salesPriceValue, 63, (Settings.MachineName ?? "").Replace("'", "''"), Users.CurrentUser.Id, Settings.BranchCurrent.ID, empID, itemIdValue), "", "");
+                                            _Bulk.Exec(string.Format("Update Work Set Packs=0, Units=0, LastCostPrice={0}, LastSalesPrice={1}, LastOperation={2}, LastOperationTime='<LocalTime>', LastCardID=Null, LastMachineName='{3}', LastUserID={4}, LastBranchID={5}, LastEmployeeID={6} Where item_id={7} and StoreID={8}"
+                                                , costPrice, salesPriceValue, 63, (Settings.MachineName ?? "").Replace("'", "''"), Users.CurrentUser.Id, Settings.BranchCurrent.ID, empID, itemIdValue, Settings.DefaultStore), "", "");
                                             break;
                                         case "4":
                                             if (izExpired == "1")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinusLost, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinusLost, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             else
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), int.Parse(cPacks), int.Parse(cUnits), double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinusLost, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinusLost, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), true, 0, empID, Users.CurrentUser.Id);
                                             }
                                             break;
                                     }
