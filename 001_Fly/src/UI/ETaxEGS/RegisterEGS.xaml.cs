@@ -69,7 +69,7 @@ namespace Fly
                 {
                     ib.Get(@"SELECT DISTINCT i.id ID, i.name NAME, i.DESCRIPTION DESCRIPTION, c.ETaxBrickCode ETaxBrickCode " +
                             "FROM (Categories c INNER JOIN (itemsWork iw INNER join Items i ON iw.itemID=i.ID) ON c.id=i.form_id) LEFT JOIN CrossRefrences r ON i.ID = r.ItemID " +
-                            "WHERE (r.ref IS NULL OR r.ref NOT LIKE '622%') AND (i.ETAXCode IS NULL OR i.ETAXCode='') AND (i.id IN (SELECT DISTINCT Item_ID FROM Work) OR iw.LastSold IS NOT NULL OR i.ServiceItem=1)",
+                            "WHERE NOT EXISTS (SELECT 1 FROM CrossRefrences r2 WHERE r2.ItemID = i.ID AND r2.ref LIKE '622%') AND (i.ETAXCode IS NULL OR i.ETAXCode='') AND (i.id IN (SELECT DISTINCT Item_ID FROM Work) OR iw.LastSold IS NOT NULL OR i.ServiceItem=1)",
                            "", null, "", false, "", "", "");
                     string strError = "";
                     msg.PleasewaitShow(q =>
