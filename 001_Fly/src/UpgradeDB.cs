@@ -79,7 +79,11 @@ namespace Fly {
 			        DECLARE @employeeID BIGINT;
 			        SET @packsOld=0;
 			        SET @unitsOld=0;
-			        SELECT @workID=i.ID, @packsNew=i.Packs, @unitsNew=i.Units, @expiryDate=i.Exp_Date, @storeID=i.StoreID, @itemID=i.Item_ID, @costPrice=i.LastCostPrice, @salesPrice=i.LastSalesPrice, @operation=i.LastOperation, @operationTime=i.LastOperationTime, @cardID=i.LastCardID, @machineName=i.LastMachineName, @userID=i.LastUserID, @branchID=i.LastBranchID, @employeeID=i.LastEmployeeID from inserted i;
+			        DECLARE workCursor CURSOR LOCAL FAST_FORWARD FOR SELECT i.ID, i.Packs, i.Units, i.Exp_Date, i.StoreID, i.Item_ID, i.LastCostPrice, i.LastSalesPrice, i.LastOperation, i.LastOperationTime, i.LastCardID, i.LastMachineName, i.LastUserID, i.LastBranchID, i.LastEmployeeID from inserted i;
+			        OPEN workCursor;
+			        FETCH NEXT FROM workCursor INTO @workID, @packsNew, @unitsNew, @expiryDate, @storeID, @itemID, @costPrice, @salesPrice, @operation, @operationTime, @cardID, @machineName, @userID, @branchID, @employeeID;
+			        WHILE @@FETCH_STATUS = 0
+			        BEGIN
 			        SET @packsDiff = @packsNew - @packsOld;
 			        SET @units = @unitsNew - @unitsOld;
 			        SELECT @parts=Parts, @storePacks=sum(packs)+floor(sum(units)/Parts), @storeUnits=sum(Units)-floor(sum(units)/Parts)*parts FROM " + IdeaSettings.CloudUserFull.ItemsDB + @"..items LEFT JOIN Work ON items.id=work.item_id WHERE item_id=@itemID AND StoreID=@storeID GROUP BY Parts
@@ -93,7 +97,11 @@ namespace Fly {
 			        SET @allPacks=@allPacks-1
 			        SET @allUnits=@allUnits+@parts
 			        END
-			        INSERT INTO dbo.ItemCards (CostPrice, ExpiryDate, ItemID, Operation, Packs, SalesPrice, Units, ztime, NewPacks, NewUnits, CardID, StoreID, StoreNewPacks, StoreNewUnits, MachineName, UserID, BranchID, EmployeeID) VALUES (@costPrice, @expiryDate, @itemID, @operation, @packsDiff, @salesPrice, @units, @operationTime, @allPacks, @allUnits, @cardID, @storeID, @storePacks, @storeUnits, @machineName, @userID, @branchID, @employeeID);", "", "");
+			        INSERT INTO dbo.ItemCards (CostPrice, ExpiryDate, ItemID, Operation, Packs, SalesPrice, Units, ztime, NewPacks, NewUnits, CardID, StoreID, StoreNewPacks, StoreNewUnits, MachineName, UserID, BranchID, EmployeeID) VALUES (@costPrice, @expiryDate, @itemID, @operation, @packsDiff, @salesPrice, @units, @operationTime, @allPacks, @allUnits, @cardID, @storeID, @storePacks, @storeUnits, @machineName, @userID, @branchID, @employeeID);
+			        FETCH NEXT FROM workCursor INTO @workID, @packsNew, @unitsNew, @expiryDate, @storeID, @itemID, @costPrice, @salesPrice, @operation, @operationTime, @cardID, @machineName, @userID, @branchID, @employeeID;
+			        END
+			        CLOSE workCursor;
+			        DEALLOCATE workCursor;", "", "");
                 bulk.Exec($"[Work]ALTER TRIGGER Work_Updating ON Work AFTER UPDATE " + @"
                     AS IF NOT UPDATE(DateModified)
                     BEGIN
@@ -122,8 +130,11 @@ namespace Fly {
                     DECLARE @branchID BIGINT;
                     DECLARE @employeeID BIGINT;
 
-                    SELECT @packsOld=d.Packs, @unitsOld=d.Units from deleted d;
-                    SELECT @workID=i.ID, @packsNew=i.Packs, @unitsNew=i.Units, @expiryDate=i.Exp_Date, @storeID=i.StoreID, @itemID=i.Item_ID, @costPrice=i.LastCostPrice, @salesPrice=i.LastSalesPrice, @operation=i.LastOperation, @operationTime=i.LastOperationTime, @cardID=i.LastCardID, @machineName=i.LastMachineName, @userID=i.LastUserID, @branchID=i.LastBranchID, @employeeID=i.LastEmployeeID from inserted i;
+                    DECLARE workCursor CURSOR LOCAL FAST_FORWARD FOR SELECT d.Packs, d.Units, i.ID, i.Packs, i.Units, i.Exp_Date, i.StoreID, i.Item_ID, i.LastCostPrice, i.LastSalesPrice, i.LastOperation, i.LastOperationTime, i.LastCardID, i.LastMachineName, i.LastUserID, i.LastBranchID, i.LastEmployeeID from inserted i INNER JOIN deleted d ON d.ID=i.ID;
+                    OPEN workCursor;
+                    FETCH NEXT FROM workCursor INTO @packsOld, @unitsOld, @workID, @packsNew, @unitsNew, @expiryDate, @storeID, @itemID, @costPrice, @salesPrice, @operation, @operationTime, @cardID, @machineName, @userID, @branchID, @employeeID;
+                    WHILE @@FETCH_STATUS = 0
+                    BEGIN
                     SET @packsDiff = @packsNew - @packsOld;
                     SET @units = @unitsNew - @unitsOld;
                     SELECT @parts=Parts, @storePacks=sum(packs)+floor(sum(units)/Parts), @storeUnits=sum(Units)-floor(sum(units)/Parts)*parts FROM " + IdeaSettings.CloudUserFull.ItemsDB + @"..items LEFT JOIN Work ON items.id=work.item_id WHERE item_id=@itemID AND StoreID=@storeID GROUP BY Parts;
@@ -138,6 +149,10 @@ namespace Fly {
                     SET @allUnits=@allUnits+@parts
                     END
                     INSERT INTO dbo.ItemCards (CostPrice, ExpiryDate, ItemID, Operation, Packs, SalesPrice, Units, ztime, NewPacks, NewUnits, CardID, StoreID, StoreNewPacks, StoreNewUnits, MachineName, UserID, BranchID, EmployeeID) VALUES (@costPrice, @expiryDate, @itemID, @operation, @packsDiff, @salesPrice, @units, @operationTime, @allPacks, @allUnits, @cardID, @storeID, @storePacks, @storeUnits, @machineName, @userID, @branchID, @employeeID);
+                    FETCH NEXT FROM workCursor INTO @packsOld, @unitsOld, @workID, @packsNew, @unitsNew, @expiryDate, @storeID, @itemID, @costPrice, @salesPrice, @operation, @operationTime, @cardID, @machineName, @userID, @branchID, @employeeID;
+                    END
+                    CLOSE workCursor;
+                    DEALLOCATE workCursor;
                     END;", "", "");
                 bulk.Exec("[Work]" + AlterFunctionScalar("GetItemCost", "@ItemID BigInt", @"Declare @WorkCount Bigint = (select count(*) from itemswork where ItemID = @ItemID)
 If @WorkCount = 0 
@@ -337,7 +352,7 @@ BEGIN
 	SELECT @id=ID FROM DELETED;
 	IF EXISTS (SELECT 1 FROM DELETED)
 	BEGIN
-		INSERT INTO zDeletedRows (TableName, DeletedID, DateModified) VALUES ('" + TableName + @"', @id, getdate());
+		INSERT INTO zDeletedRows (TableName, DeletedID, DateModified) SELECT '" + TableName + @"', ID, getdate() FROM DELETED;
 	END
 END
 END");
