@@ -38,7 +38,10 @@ namespace Fly
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            if (DateTime.Now > DateTime.Parse(DueDate._Text))
+            DateTime dueDate;
+            if (!DateTime.TryParse(DueDate._Text, out dueDate))
+                return;
+            if (DateTime.Now > dueDate)
             {
                 new IdeaMessage().MessageBox("لا يمكن تعديل تاريخ الشيك ", 10);
                 return;
