@@ -59,6 +59,7 @@ namespace Fly
                         }
                     });
                     timer.Start();
+                    Closed += (s2, e2) => timer.Dispose();
                     Grid._SetCellValue(q, "Visual", usercontrol);
                     Grid._SelectedRow = q;
                 }
