@@ -152,7 +152,7 @@ namespace Fly.windows
                 new IdeaMessage().MessageBox("can't set postion on label printer");
                 return;
             }
-            if (Row > Rows || Column > Columns)
+            if (Row >= Rows || Column > Columns)
             {
                 new IdeaMessage().MessageBox("invaild Postion");
                 return;
@@ -180,10 +180,10 @@ namespace Fly.windows
                             if (k.ItemType == LabelItemType.Barcode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, (float)(i * (LabelWidth) + (k.dblX + VGap) + leftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + topMargin), (float)k.Angle);
+                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + TopMargin), (float)k.Angle);
                             }
                             else
-                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + leftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + topMargin), (float)k.Angle);
+                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + TopMargin), (float)k.Angle);
                         }
 
 
@@ -207,10 +207,10 @@ namespace Fly.windows
                             if (k.ItemType == LabelItemType.Barcode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, ((i * (LabelWidth) + (float)(k.dblX + VGap) + leftMargin)), ((j * (LabelHeight) + (float)(k.dblY + HGap)) + topMargin), (float)(k.Angle));
+                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, ((i * (LabelWidth) + (float)(k.dblX + VGap) + LeftMargin)), ((j * (LabelHeight) + (float)(k.dblY + HGap)) + TopMargin), (float)(k.Angle));
                             }
                             else
-                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + leftMargin), (float)(j * (LabelHeight) + (k.dblY + HGap) + topMargin), (float)k.Angle);
+                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + (k.dblY + HGap) + TopMargin), (float)k.Angle);
                         }
                         LabelItems.RemoveAt(0);
                     }
