@@ -11,6 +11,7 @@ using RestSharp;
 using Newtonsoft.Json;
 using System.Windows.Media;
 using System.Threading;
+using System.Globalization;
 
 
 namespace Fly
@@ -98,10 +99,10 @@ namespace Fly
                 {
                     if (PosTicket._GetCellValue(PosTicket._SelectedRow, "CreditDelivery").ToBool())
                         _Bulk.Exec(string.Format("Update PosTickets Set PaidByCustomer={0}, XPaid={1}, CollectionEmployeeID={2}, Collected={3}, PaymentAccountID={4}, PaymentCardID={5}, PaymentByCardAmount={6}, Delivered=1, zEndTime='<LocalTime>' Where ID={7}",
-                            creditDeliveryPaid.ToString(), creditDeliveryPaid.ToString(), _collectionEmployeeID, (creditDeliveryPaid == Total ? "1" : "0"), _paymentAccountID, _paymentCardID, ((creditDeliveryPaid < 0 ? -1 : 1) * _paymentByCardAmount).ToString(), PosID.ToString()));
+                            creditDeliveryPaid.ToString(CultureInfo.InvariantCulture), creditDeliveryPaid.ToString(CultureInfo.InvariantCulture), _collectionEmployeeID, (creditDeliveryPaid == Total ? "1" : "0"), _paymentAccountID, _paymentCardID, ((creditDeliveryPaid < 0 ? -1 : 1) * _paymentByCardAmount).ToString(CultureInfo.InvariantCulture), PosID.ToString()));
                     else
                         _Bulk.Exec(string.Format("Update PosTickets Set PaidByCustomer={0}, XPaid={1}, CollectionEmployeeID={2}, Collected=1, PaymentAccountID={3}, PaymentCardID={4}, PaymentByCardAmount={5}, Delivered=1, zEndTime='<LocalTime>' Where ID={6}",
-                            Total.ToString(), Total.ToString(), _collectionEmployeeID, _paymentAccountID, _paymentCardID, ((Total < 0 ? -1 : 1) * _paymentByCardAmount).ToString(), PosID.ToString())); //Fully Paid
+                            Total.ToString(CultureInfo.InvariantCulture), Total.ToString(CultureInfo.InvariantCulture), _collectionEmployeeID, _paymentAccountID, _paymentCardID, ((Total < 0 ? -1 : 1) * _paymentByCardAmount).ToString(CultureInfo.InvariantCulture), PosID.ToString())); //Fully Paid
 
                     //Var 1 - CallCenter Order
                     _Bulk.Get(String.Format("Select CallcenterOrderID From PosTickets Where ID={0} AND CallcenterOrderID IS NOT NULL", PosID));
@@ -337,10 +338,10 @@ namespace Fly
                         {
                             foreach (DataRow item in e1.Result.Gets[0].Table.Rows)
                             {
-                                roboostItems += string.Format("{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], item["Name"], item["Salesprice"], item["QNT"]);
+                                roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
 
                                 if (Engines.IsRegexMatchExists(item["Name"].ToString(), @"\[SKILL\]"))
-                                    skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], item["Name"]);
+                                    skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], JsonText(item["Name"]));
                             }
 
                             if (roboostItems.Length > 0)
@@ -379,9 +380,9 @@ namespace Fly
                     customerTelephones = customerTelephones.Substring(0, (customerTelephones.Length - 3));
 
                 String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
-                                     String.Format("\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, proReplacement.Name, customerTelephones) +
-                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + proReplacement.Addresses[0].District + "\",\"Street\": \"" + proReplacement.Addresses[0].Street + "\",\"Building\": \"" + proReplacement.Addresses[0].Building + "\",\"Floor\": \"" + proReplacement.Addresses[0].Floor + "\",\"Apartment\": \"" + proReplacement.Addresses[0].Apartment + "\",\"Landmark\": \"" + proReplacement.Addresses[0].ExtraAddressInformation + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                     String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
+                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, JsonText(proReplacement.Name), JsonText(customerTelephones)) +
+                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
                 try
                 {
@@ -409,6 +410,12 @@ namespace Fly
                     MessageBox.Show("Post failed\n" + ex.Message);
                 }
             }
+        }
+
+        private static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
@@ -523,10 +530,10 @@ namespace Fly
                     {
                         foreach (DataRow item in e1.Result.Gets[0].Table.Rows)
                         {
-                            roboostItems += string.Format("{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], item["Name"], item["Salesprice"], item["QNT"]);
+                            roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
 
                             if (Engines.IsRegexMatchExists(item["Name"].ToString(), @"\[SKILL\]"))
-                                skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], item["Name"]);
+                                skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], JsonText(item["Name"]));
                         }
 
                         if (roboostItems.Length > 0)
@@ -546,9 +553,9 @@ namespace Fly
             }
 
             String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
-                                 String.Format("\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, proReplacement.Name, customerTelephones) +
-                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + proReplacement.Addresses[0].District + "\",\"Street\": \"" + proReplacement.Addresses[0].Street + "\",\"Building\": \"" + proReplacement.Addresses[0].Building + "\",\"Floor\": \"" + proReplacement.Addresses[0].Floor + "\",\"Apartment\": \"" + proReplacement.Addresses[0].Apartment + "\",\"Landmark\": \"" + proReplacement.Addresses[0].ExtraAddressInformation + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                 String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
+                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, JsonText(proReplacement.Name), JsonText(customerTelephones)) +
+                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
             try
             {
