@@ -35,11 +35,11 @@ namespace Fly
 
         void BuildUI()
         {
-            Boolean gets;
+            Boolean gets, itemsGets;
             DataTable cats = IdeaBuf.GetDataTableFromCache("FastMovingCats", out gets);
-            DataTable items = IdeaBuf.GetDataTableFromCache("FastMovingItems", out gets);
+            DataTable items = IdeaBuf.GetDataTableFromCache("FastMovingItems", out itemsGets);
 
-            if (!gets)
+            if (!gets || !itemsGets)
             {
                 var bulk = new IdeaBulkSql(true, false, false, "", null);
                 if (bulk.OpenConnection())
@@ -49,6 +49,10 @@ namespace Fly
 
                     bulk.Results += (s1, e1) =>
                     {
+                        if (!e1.Result.IsSuccessful)
+                        {
+                            return;
+                        }
                         cats = e1.Result.Gets[0].Table;
                         items = e1.Result.Gets[1].Table;
                     };
