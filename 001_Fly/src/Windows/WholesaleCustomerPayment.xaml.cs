@@ -91,6 +91,10 @@ namespace Fly
 
                               this.UnPaidTotal._Text = unpaid.ToString(IdeaSettings.NumberFormat);
 
+                              this.BranchMoneyAccount._ID = 0;
+                              this.BranchMoneyAccount.Visibility = System.Windows.Visibility.Collapsed;
+                              Account.Visibility = System.Windows.Visibility.Visible;
+
                               if (e2.Result.Gets[1].Table.Rows[0]["AttachedBranchID"].ToInt() != 0)
                               {
                                   var branch = Settings.Branches.Where(o => o.ID.Equals(e2.Result.Gets[1].Table.Rows[0]["AttachedBranchID"])).FirstOrDefault();
@@ -184,7 +188,7 @@ namespace Fly
                 // update customer credit
                 var credit = Credit._Text.ToDouble() + Payment._Text.ToDouble() - AfterDiscount._Text.ToDouble();
 
-                _Bulk.Then(string.Format("Update Cards set Credit={0} Where Id={1}", credit, Customer._ID));
+                _Bulk.Then(string.Format("Update Cards set Credit={0} Where Id={1}", credit.ToString(System.Globalization.CultureInfo.InvariantCulture), Customer._ID));
 
                 // update cash 
                 if (Payment._Text.ToDouble() > 0)
