@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -18,6 +19,7 @@ namespace Fly
         public int TemplateID { get; set; }
         public LabelDesigner LabelDesigner;
         LabelSettingType OrignalElemnt;
+        XpsDocument previewXps;
 
         public LabelElements()
         {
@@ -77,7 +79,7 @@ namespace Fly
 
                 var xpsDocumentPath = Path.GetTempPath() + $"FlyPrintPreview-({Privemex.Framework.Engines.GetGuidShort()})-{this.TemplateID}.xps";
 
-                using (var xpsDocument = new XpsDocument(xpsDocumentPath, FileAccess.ReadWrite))
+                var xpsDocument = new XpsDocument(xpsDocumentPath, FileAccess.ReadWrite);
                 {
 
                     var xpsDocumentWriter = XpsDocument.CreateXpsDocumentWriter(xpsDocument);
@@ -85,7 +87,8 @@ namespace Fly
                     this.LabelDesigner.viewer.Document = xpsDocument.GetFixedDocumentSequence();
 
 
-                    xpsDocument.Close();
+                    previewXps?.Close();
+                    previewXps = xpsDocument;
                 }
             }
 
@@ -306,7 +309,7 @@ namespace Fly
                 if (bulk.OpenConnection())
                 {
                     bulk.Exec(@"INSERT INTO LabelItems (Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y)" +
-                        "VALUES(" + label.Alignment + ", " + label.Angle + ", '" + label.Example.Replace("'", "''") + "', " + (label.FontBold ? "1" : "0") + ", '" + label.FontName.Replace("'", "''") + "', " + label.FontSize + ", " + (int)label.ItemType + ", " + this.TemplateID + "," + label.dblX + ", " + label.dblY + ")", "", "");
+                        "VALUES(" + label.Alignment + ", " + label.Angle.ToString(CultureInfo.InvariantCulture) + ", '" + label.Example.Replace("'", "''") + "', " + (label.FontBold ? "1" : "0") + ", '" + label.FontName.Replace("'", "''") + "', " + label.FontSize + ", " + (int)label.ItemType + ", " + this.TemplateID + "," + label.dblX.ToString(CultureInfo.InvariantCulture) + ", " + label.dblY.ToString(CultureInfo.InvariantCulture) + ")", "", "");
                     bulk.Execute();
                 }
 
@@ -319,7 +322,7 @@ namespace Fly
                 if (bulk.OpenConnection())
                 {
                     string FnName = FontList.SelectedItem != null ? ((KeyValuePair<int, string>)FontList.SelectedItem).Value : "Segoe UI";
-                    bulk.Exec(string.Format("UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, FnName.Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
+                    bulk.Exec(string.Format(CultureInfo.InvariantCulture, "UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, FnName.Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
                     bulk.Results +=(s1, e1) => {  };
                     bulk.Execute();
 
