@@ -180,7 +180,7 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
         {
             Functions.UpdateCash(bulk,Account._ID,Total._Text.ToDouble(),86,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.In);
             
-            Functions.UpdateCash(bulk,BranchMoneyAccount._ID,Total._Text.ToDouble(),86,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.In);
+            Functions.UpdateCash(bulk,BranchMoneyAccount._ID,Total._Text.ToDouble(),86,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.Out);
             
             // تحديث حالة الوردية الى تم استلام الوردية
             for (int i = 0; i < dataGrid._Rows; i++)
