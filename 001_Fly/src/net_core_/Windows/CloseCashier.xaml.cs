@@ -48,16 +48,16 @@ namespace Fly
                     bulk.Get("SELECT ID, Cash FROM Shifts WHERE ID=<ServerCache>[CurrentShiftIDFor_" + Settings.ShiftCashUpdateInAccountNo + "]");
 
                     bulk.Exec(string.Format("Update Shifts set zEndTime='<LocalTime>', MachineName='{0}', UserId={1}, Counted={2} {3}, Memo='{4}' Where ID=<LastGet>[0]",
-                        Settings.MachineName, Users.CurrentUser.Id, SalesVal, EmpPinNumber != -1 ? ", PinNumber=" + EmpPinNumber : "", SqlText(MemoTextbox._Text)));
+                        Settings.MachineName, Users.CurrentUser.Id, SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), EmpPinNumber != -1 ? ", PinNumber=" + EmpPinNumber : "", SqlText(MemoTextbox._Text)));
 
                     bulk.Exec(string.Format("Insert Into Shifts (AccountID, Cash, MachineName, zStartTime) values ({0}, {1}, '{2}', '<LocalTime>')",
                         Settings.ShiftCashUpdateInAccountNo, 0, Settings.MachineName), "CurrentShiftIDFor_" + Settings.ShiftCashUpdateInAccountNo, "<InsertedID>");
                     
                     bulk.Exec(string.Format("Update CashAccounts Set Balance-={0}, LastUserID={1}, LastEmployeeId={2}, LastzMemo='{3}', LastOperation={4}, LastZTime='<LocalTime>' Where ID={5}",
-                        SalesVal, Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 71, Settings.ShiftCashUpdateInAccountNo));
+                        SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 71, Settings.ShiftCashUpdateInAccountNo));
 
                     bulk.Exec(string.Format("Update CashAccounts Set Balance+={0}, LastUserID={1}, LastEmployeeId={2}, LastzMemo='{3}', LastOperation={4}, LastZTime='<LocalTime>' Where ID={5}",
-                        SalesVal, Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 72, Settings.CountedCashPostToAccountNo));
+                        SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 72, Settings.CountedCashPostToAccountNo));
 
                     bulk.Get(string.Format("Select ID From CashAccounts Where Balance!=0 and ID={0}", Settings.ShiftCashUpdateInAccountNo));
                     bulk.Then(string.Format("Update CashAccounts Set Balance=0, LastUserID={0}, LastEmployeeId={1}, LastzMemo='{2}', LastOperation={3}, LastZTime='<LocalTime>' Where ID=<LastGet>[0]",
@@ -70,6 +70,12 @@ namespace Fly
                         {
                             bulk.Results += (s2, e2) =>
                             {
+                                if (e2.Result.IsSuccessful == false) { return; } // the batch (showErrors) has shown the server's error
+                                if (e2.Result.Gets.Count == 0 || e2.Result.Gets[0].Table.Rows.Count == 0)
+                                {
+                                    Dispatcher.BeginInvoke(new System.Action(() => msg.MessageBox(TranslateExtension.Translate("noRecords"))));
+                                    return;
+                                }
                                 closedShiftID = e2.Result.Gets[0].Table.Rows[0]["ID"].ToInt();
                                 Dispatcher.BeginInvoke(new System.Action(() =>
                                 {
