@@ -102,7 +102,7 @@ namespace Fly
             foreach (var branch in this.BranchesCombo._SelectedBranches)
             {
                 if (sb.Length > 0) sb.Append(" UNION ALL ");
-                sb.Append(string.Format(@"Select convert(varchar(7), ztime, 121) MonthYear, sum(isnull(Packs, 0)) Packs, sum(isnull(Units, 0)) Units, Positems.Parts Parts From {0}..PosItems inner join {1}..PosTickets on PosItems.TicketID = PosTickets.Id Where ItemID={2} and ztime Between DateAdd(m, -5, '<LocalTime>') And '<LocalTime>' Group by Convert(varchar(7), ztime, 121), Positems.Parts", branch.Database, branch.Database, item.ID));
+                sb.Append(string.Format(@"Select convert(varchar(7), ztime, 121) MonthYear, sum(isnull(Packs, 0)) Packs, sum(isnull(Units, 0)) Units, Positems.Parts Parts From {0}..PosItems inner join {1}..PosTickets on PosItems.TicketID = PosTickets.Id Where ItemID={2} and ztime Between DateAdd(m, DateDiff(m, 0, '<LocalTime>') - 5, 0) And '<LocalTime>' Group by Convert(varchar(7), ztime, 121), Positems.Parts", branch.Database, branch.Database, item.ID));
             }
             sql = "Select Z.MonthYear MonthYear, Sum(Z.Packs), Sum(Z.Units) From (" + sb.ToString() + ") As Z Group By MonthYear";
             if (sqlProduction.OpenConnection(false) == true)
