@@ -432,8 +432,8 @@ namespace Fly
                     foreach (var order in OldOrderedItems.Values.ToList())
                     {
                         string q1 = "SELECT IsNull(Sum(Packs+Units/CAST(Parts AS FLOAT)), 0)," + order.lngID.ToString() +
-                            " FROM Items inner join ItemsWork on Items.id = ItemsWork.Itemid LEFT JOIN Work ON Items.id = work.item_id WHERE Name LIKE '" + order.strName.Substring(0, (order.strName.IndexOf(" ") > 0 ? order.strName.IndexOf(" ") - 1 : order.strName.Length)).Replace("'", "''") +
-                            @"%' AND SalesPrice = " + order.dblSalesPrice.ToString() + @" /" + order.intParts.ToString() + @"*Parts AND items.id<>" + order.lngID.ToString() + @" AND ItemsWork.ReOrderVisible=1 And StoreID = " + Settings.DefaultStore.ToString() + @" And Parts <> " + order.intParts.ToString() + " AND Form_ID = " + order.CategoryID.ToString();
+                            " FROM Items inner join " + krow.Value + ".dbo.ItemsWork on Items.id = ItemsWork.Itemid LEFT JOIN " + krow.Value + ".dbo.Work ON Items.id = work.item_id WHERE Name LIKE '" + order.strName.Substring(0, (order.strName.IndexOf(" ") > 0 ? order.strName.IndexOf(" ") - 1 : order.strName.Length)).Replace("'", "''") +
+                            @"%' AND SalesPrice = CAST(" + order.dblSalesPrice.ToString() + @" AS FLOAT) /" + order.intParts.ToString() + @"*Parts AND items.id<>" + order.lngID.ToString() + @" AND ItemsWork.ReOrderVisible=1 And StoreID = " + Settings.DefaultStore.ToString() + @" And Parts <> " + order.intParts.ToString() + " AND Form_ID = " + order.CategoryID.ToString();
 
                         _Bulk.Get(q1);
 
@@ -444,7 +444,7 @@ namespace Fly
                         {
                             foreach (var dataRow in e2.Result.Gets)
                             {
-                                if (dataRow.Table.Rows.Count > 0 && int.Parse(dataRow.Table.Rows[0][0].ToString()) > 0)
+                                if (dataRow.Table.Rows.Count > 0 && double.Parse(dataRow.Table.Rows[0][0].ToString()) > 0)
                                 {
                                     OldOrderedItems.Remove(uint.Parse(dataRow.Table.Rows[0][1].ToString()));
                                 }
