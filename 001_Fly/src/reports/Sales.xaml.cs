@@ -243,23 +243,24 @@ selectBuilder.Append("select Case " +
                         "When CustomerType=2 And (WholeSales=0 OR WholeSales Is Null) Then '" + ("credit".Translate()) + "' " +
                         "When CustomerType=2 And (WholeSales=1) Then '" + ("wholeSales".Translate()) + "' " +
                         "Else 'نقدية غير مسددة' End SalesType, " +
-                        "Customers.Name CustomerName, " +
+                        "Case When WholeSales=1 Then Cards.Name Else Customers.Name END CustomerName, " +
                         "Sum(Total) Total, " +
                         "Case When SalesReturn=1 Then (-1*Sum(posTickets.Discount)) Else Sum(posTickets.Discount) End DiscountValue, " +
                         "Sum(PaidByCustomer) PaidByCustomerValue, " +
-                        "Sum(Total-Case When SalesReturn=1 Then Sum(posTickets.Discount) Else (-1*Sum(posTickets.Discount)) End-PaidByCustomer) Remains" +
+                        "Sum(Total-Case When SalesReturn=1 Then posTickets.Discount Else (-1*posTickets.Discount) End-PaidByCustomer) Remains" +
                         (Settings.CloudUserClaims.WholeSales ? ", Cards.District, Cards.City, CardsSR.Name" : "") +
                         ", '" + (xBranch.BranchName ?? "").Replace("'", "''") + "' BranchName" +
                         ", Stores.Name StoreName, MachineName, Users.Login UserLogin From " +
                         (xBranch.Database + "..Stores Right Join (") +
                         (xBranch.Database + "..Cards CardsSR Right Join (" +
-                        xBranch.Database + "..Users Right Join ((CustomersAddresses With (NOLOCK) Right Join Customers With (NOLOCK) On CustomersAddresses.CustomerID=Customers.ID) " +
-                        "Right Join " + xBranch.Database + "..posTickets On " + xBranch.Database + "..Cards.ID=" + xBranch.Database + "..PosTickets.CustomerID) " +
+                        xBranch.Database + "..Users Right Join (" + xBranch.Database + "..Cards Right Join ((CustomersAddresses With (NOLOCK) Right Join Customers With (NOLOCK) On CustomersAddresses.CustomerID=Customers.ID) " +
+                        "Right Join " + xBranch.Database + "..posTickets On Customers.ID=" + xBranch.Database + "..PosTickets.CustomerID) " +
+                        "On " + xBranch.Database + "..Cards.ID=" + xBranch.Database + "..PosTickets.CustomerID) " +
                         "On " + xBranch.Database + "..Users.ID=" + xBranch.Database + "..PosTickets.SalesRepID) " +
                         "On CardsSR.ID=" + xBranch.Database + "..PosTickets.SalesRepIDW) " +
                         "On " + xBranch.Database + "..Stores.ID=PosTickets.StoreID ") +
                         extraFilter +
-                        " Group By CustomerType, Cards.Name, SalesReturn" +
+                        " Group By CustomerType, WholeSales, Customers.Name, Cards.Name, SalesReturn" +
                         (Settings.CloudUserClaims.WholeSales ? ", Cards.District, Cards.City, CardsSR.Name" : "") +
                         ", MachineName, Users.Login, Stores.Name");
                 }
