@@ -169,7 +169,7 @@ namespace Fly
                         "Name, 0, 0, 0, IsNull(xMemo, ''), 0, 0, WholeSales" +
                         " from" +
                         " (Cards Right Join POSTicketsX On Cards.ID = POSTicketsX.CustomerID) " + where +
-                        "{0} order by POSTicketsX.ID DESC";
+                        "[0] order by POSTicketsX.ID DESC";
                 }
                 else
                     if (ExchangeID != 0)
@@ -182,7 +182,7 @@ namespace Fly
                             "on positemsX.TicketID = POSTicketsX.ID {2}{3} Group By POSTicketsX.ID, ztime, VatValue, CustomerType, " +
                             "SalesReturn, Total, ISNULL(PosTicketsX.Discount, 0), CustomerID, subCustomer, Cards.Name, " +
                             "xMemo, WholeSales Order by POSTicketsX.ID DESC",
-                            MaxCount, TranslateExtension.Translate("returnFrom"), where, 0);
+                            MaxCount, TranslateExtension.Translate("returnFrom"), where, "[0]");
                     }
                     else
                     {
@@ -190,7 +190,7 @@ namespace Fly
                             ", CustomerID, subCustomer, Name, 0, 0, 0, (Case When SalesReturn=2 AND ParentSalesID Is Not Null Then '{1}: '+Cast(ParentSalesID As Varchar) + ' - ' END) + xMemo xMemo, 0, 0, WholeSales from " +
                             "(Cards With (NOLOCK) Right Join POSTicketsX With (NOLOCK) On Cards.ID = POSTicketsX.CustomerID) " +
                             "{2}{3} order by POSTicketsX.ID DESC",
-                         MaxCount, TranslateExtension.Translate("returnFrom"), where, 0);
+                         MaxCount, TranslateExtension.Translate("returnFrom"), where, "[0]");
                     }
                 }
                 else
@@ -404,7 +404,7 @@ namespace Fly
                 {
                     string fullQuery2 = @where ? FullQuery.Replace("[0]", " And POSTickets.ID < " + min) : FullQuery.Replace("[0]", " Where POSTickets.ID < " + min);
                     bulk.Get(fullQuery2);
-                    bulk.Results += bulk_Results;
+                    bulk.Results += (s2, e2) => { if (e2.Result.IsSuccessful && e2.Result.Gets[0].Table.Rows.Count == 0) return; bulk_Results(s2, e2); };
                     isOk = false;
                     bulk.Execute();
                 }
