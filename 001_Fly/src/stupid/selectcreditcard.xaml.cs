@@ -27,6 +27,7 @@ namespace Fly
             if (Credit._ID <= 0)
             {
                 new IdeaMessage().MessageBox("Please Select a Credit Type", MsgTypeEnum.Error);
+                return;
             }
            
             this.Close();
