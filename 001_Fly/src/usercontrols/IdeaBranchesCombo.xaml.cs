@@ -147,14 +147,14 @@ namespace Fly
                     {
                         if (BranchesCombo.SelectedItem == AllBranchesItem)
                         {
-                            return Settings.Branches;
+                            return Settings.Branches.Where(o => !IsExcludedBranch(o)).ToList();
                         }
                         else if (BranchesCombo.SelectedItem == AllBranchesExceptThisItem)
                         {
                             List<BranchesClass> otherBranches = new List<BranchesClass>();
                             foreach (BranchesClass b in Settings.Branches)
                             {
-                                if (b.ID != Settings.BranchCurrent.ID)
+                                if (b.ID != Settings.BranchCurrent.ID && !IsExcludedBranch(b))
                                 {
                                     otherBranches.Add(b);
                                 }
@@ -174,6 +174,12 @@ namespace Fly
                     }
                 }
             }
+        }
+
+        private static bool IsExcludedBranch(BranchesClass b)
+        {
+            return Privemex.Framework.IdeaSettings.CloudUser.ExcludedBranches != null
+                && Array.IndexOf(Privemex.Framework.IdeaSettings.CloudUser.ExcludedBranches, b.LoginName) != -1;
         }
 
         bool RaiseSelectionChanges;
