@@ -444,6 +444,9 @@ public static class Engines
                 using (var file = entry.Open())
                 {
                     var filePath = Path.GetFullPath(Path.Combine(DestinationFolder, entry.FullName));
+                    var destRoot = Path.GetFullPath(DestinationFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    if (!filePath.StartsWith(destRoot, StringComparison.OrdinalIgnoreCase))
+                        return false;
                     var dirPath = Path.GetDirectoryName(filePath);
                     if (!Directory.Exists(dirPath))
                         Directory.CreateDirectory(dirPath);
@@ -792,7 +795,7 @@ public static class Engines
     {
         string Result = "";
         long FullNumberToBreakUp = SizeInBytes;
-        int Unit = 8;
+        int Unit = 4;
         double fact = Math.Pow(1024, Unit);
         while (FullNumberToBreakUp > 0)
         {
@@ -800,10 +803,10 @@ public static class Engines
             {
                 Result = Result +
                 Math.Floor(FullNumberToBreakUp / fact) +
-                (Unit == 8 ? "TB, " : Unit == 4 ? "GB, " : Unit == 2 ? "MB, " : Unit == 1 ? "KB, " : "Bytes");
-                FullNumberToBreakUp = int.Parse((FullNumberToBreakUp - (Math.Floor(FullNumberToBreakUp / fact) * fact)).ToString());
+                (Unit == 4 ? "TB, " : Unit == 3 ? "GB, " : Unit == 2 ? "MB, " : Unit == 1 ? "KB, " : "Bytes");
+                FullNumberToBreakUp = (long)(FullNumberToBreakUp - (Math.Floor(FullNumberToBreakUp / fact) * fact));
             }
-            Unit = (Unit == 8 ? 4 : Unit == 4 ? 2 : Unit == 2 ? 1 : 0);
+            Unit = (Unit == 4 ? 3 : Unit == 3 ? 2 : Unit == 2 ? 1 : 0);
             fact = Math.Pow(1024, Unit);
         }
         return Result;
@@ -893,7 +896,7 @@ public static class Engines
         for (i = 0; i <= N - 1; i++)
         {
             m = Cd.Substring(i, 1);
-            if (Convert.ToInt32(m) <= Convert.ToInt32("9") & Convert.ToInt32(m) >= Convert.ToInt32("0"))
+            if (m[0] <= '9' & m[0] >= '0')
             {
                 s += m;
             }
