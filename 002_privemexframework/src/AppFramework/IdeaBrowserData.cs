@@ -35,7 +35,9 @@ namespace Privemex.Framework
         public int _ID { get { return _id; } 
             set
             {
-                obj._ID = _id = value;
+                _id = value;
+                if (obj != null)
+                    obj._ID = value;
              }
         }
 
@@ -158,7 +160,7 @@ namespace Privemex.Controles
 
             var mycontrole = GetLogicalChildCollection<UIElement>(grid);
 
-            var output = mycontrole.GroupBy(kvp => IdeaField.GetDbTableName(kvp))
+            var output = mycontrole.GroupBy(kvp => IdeaField.GetDbTableName(kvp)).OrderBy(group => !string.Equals(group.Key, SaveToTable, StringComparison.OrdinalIgnoreCase))
                 .ToDictionary(group => group.Key,
                             group => group.Select(kvp => kvp).ToList());
 
@@ -213,7 +215,7 @@ namespace Privemex.Controles
                             {
 
                             if (controle2 is IdeaTextBoxControl)
-                                (controle2 as IdeaTextBoxControl)._Text = table.Rows[0][dbcolumnname].ToString();
+                                (controle2 as IdeaTextBoxControl)._Text = (controle2 as IdeaTextBoxControl)._Rule == RulesEnum.dateTime_dd_mm_yyyy && table.Rows[0][dbcolumnname] is DateTime ? ((DateTime)table.Rows[0][dbcolumnname]).ToString(""dd/MM/yyyy"", System.Globalization.CultureInfo.InvariantCulture) : table.Rows[0][dbcolumnname].ToString();
                            else if (controle2 is IdeaSelectorControl)
                             {
                                 string txtid = IdeaField.GetLoadedFromTableName(controle2) + IdeaField.GetLoadedFromColumnName(controle2) + controle2.PersistId;
@@ -223,7 +225,7 @@ namespace Privemex.Controles
                                     (controle2 as IdeaSelectorControl)._ID = int.Parse(table.Rows[0][dbcolumnname].ToString());
                             }
                           else  if (controle2 is TextBox || controle2 is IdeaTextbox)
-                                (controle2 as TextBox).Text = table.Rows[0][dbcolumnname].ToString();
+                                (controle2 as TextBox).Text = controle2 is IdeaTextbox && (controle2 as IdeaTextbox)._Rule == RulesEnum.dateTime_dd_mm_yyyy && table.Rows[0][dbcolumnname] is DateTime ? ((DateTime)table.Rows[0][dbcolumnname]).ToString(""dd/MM/yyyy"", System.Globalization.CultureInfo.InvariantCulture) : table.Rows[0][dbcolumnname].ToString();
                           else  if (controle2 is PasswordBox)
                                 (controle2 as PasswordBox).Password = table.Rows[0][dbcolumnname].ToString();
                            else if (controle2 is CheckBox)
@@ -418,7 +420,7 @@ namespace Privemex.Controles
                                     insert.Append(columnName + "","");
                                     if ((child as IdeaTextbox)._Rule == RulesEnum.dateTime_dd_mm_yyyy)
                                     {
-                                        values.Append("""" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextbox).Text), DatabaseTypesEnum.SqlServer) + "","");
+                                        values.Append("""" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextbox).Text, new System.Globalization.CultureInfo(""en-GB"")), DatabaseTypesEnum.SqlServer) + "","");
                                     }
                                     else
                                         values.Append(""'"" + SqlText((child as IdeaTextbox).Text) + ""',"");
@@ -431,7 +433,7 @@ namespace Privemex.Controles
                                     insert.Append(columnName + "","");
                                     if ((child as IdeaTextBoxControl)._Rule == RulesEnum.dateTime_dd_mm_yyyy)
                                     {
-                                        values.Append("""" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextBoxControl)._Text), DatabaseTypesEnum.SqlServer) + "","");
+                                        values.Append("""" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextBoxControl)._Text, new System.Globalization.CultureInfo(""en-GB"")), DatabaseTypesEnum.SqlServer) + "","");
                                     }
                                     else
                                      values.Append(""'"" + SqlText((child as IdeaTextBoxControl)._Text) + ""',"");
@@ -566,7 +568,7 @@ namespace Privemex.Controles
                                 case ""IdeaTextbox"":
                                     if ((child as IdeaTextbox)._Rule == RulesEnum.dateTime_dd_mm_yyyy)
                                     {
-                                        update.Append(columnName + "" = "" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextbox).Text), DatabaseTypesEnum.SqlServer) + "","");
+                                        update.Append(columnName + "" = "" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextbox).Text, new System.Globalization.CultureInfo(""en-GB"")), DatabaseTypesEnum.SqlServer) + "","");
                                     }
                                     else
                                         update.Append(columnName + ""  = '"" + SqlText((child as IdeaTextbox).Text) + ""',"");
@@ -577,7 +579,7 @@ namespace Privemex.Controles
                                 case ""IdeaTextBoxControl"":
                                     if ((child as IdeaTextBoxControl)._Rule == RulesEnum.dateTime_dd_mm_yyyy)
                                     {
-                                        update.Append(columnName + "" = "" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextBoxControl)._Text), DatabaseTypesEnum.SqlServer) + "","");
+                                        update.Append(columnName + "" = "" + IdeaAdo.FormatFullDate(DateTime.Parse((child as IdeaTextBoxControl)._Text, new System.Globalization.CultureInfo(""en-GB"")), DatabaseTypesEnum.SqlServer) + "","");
                                     }
                                     else
                                         update.Append(columnName + ""  = '"" + SqlText((child as IdeaTextBoxControl)._Text) + ""',"");
@@ -830,6 +832,8 @@ namespace Privemex.Controles
                 {
                    MessageBox.Show(ce.ToString() + ce.Line + ce.ErrorNumber + ce.ErrorText);
                 }
+                if (cr.Errors.HasErrors)
+                    return;
             }
 
 
