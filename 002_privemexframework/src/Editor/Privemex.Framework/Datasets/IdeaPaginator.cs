@@ -547,6 +547,9 @@ namespace Privemex.Framework
                         dc.DrawText(formattedText, new Point(x + (header.Width * growCloumnBy) / 2 - formattedText.Width / 2, y + _callerRefrence.TopPadding));
                         break;
                     case TemplateTextAlignment.Right:
+                        dc.DrawText(formattedText, new Point(x + header.Width * growCloumnBy - formattedText.Width - _callerRefrence.LeftPadding, y + _callerRefrence.TopPadding));
+                        break;
+                    default:
                         dc.DrawText(formattedText, new Point(x + _callerRefrence.LeftPadding, y + _callerRefrence.TopPadding));
                         break;
                 }
@@ -587,6 +590,9 @@ namespace Privemex.Framework
                             dc.DrawText(formattedText, new Point(xPos + (field.Width * growCloumnBy) / 2 - formattedText.Width / 2, yPosition + _callerRefrence.TopPadding / 2));
                             break;
                         case TemplateTextAlignment.Right:
+                            dc.DrawText(formattedText, new Point(xPos + field.Width * growCloumnBy - formattedText.Width - _callerRefrence.LeftPadding, yPosition + _callerRefrence.TopPadding / 2));
+                            break;
+                        default:
                             dc.DrawText(formattedText, new Point(xPos + _callerRefrence.LeftPadding, yPosition + _callerRefrence.TopPadding / 2));
                             break;
                     }
