@@ -120,7 +120,9 @@ namespace Privemex.Controles
             {
                 var linnez = NameSpaceRepl.Split(new string[] { "\n" }, StringSplitOptions.None);
                 var lamin = (int)results.Errors[0].Line;
-                MessageBox.Show($"BrowserButtons error in the following line:\n\n{linnez[(int)lamin-1].Trim()}\n\n{results.Errors[0]}");
+                MessageBox.Show($"BrowserButtons error in the following line:\n\n{(lamin > 0 ? linnez[(int)lamin-1].Trim() : string.Empty)}\n\n{results.Errors[0]}");
+                if (results.Errors.HasErrors)
+                    return;
             }
             Assembly dllAssembly = results.CompiledAssembly;
             var customerClass = dllAssembly.CreateInstance("Privemex.Controles.ButtonsForBrowser", true).GetType();
