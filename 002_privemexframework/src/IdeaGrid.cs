@@ -112,9 +112,7 @@ namespace Privemex.Framework
             SelectedCellsChanged += IdeaGrid_SelectedCellsChanged;
             Loaded += IdeaGrid_Loaded;
             _dataSource = new DataTable();
-            _dataSource.RowChanged += new DataRowChangeEventHandler((s1, e1) => {
-                this._OnRowValueChanged?.Invoke(RowID);
-            });
+            _dataSource.RowChanged += new DataRowChangeEventHandler(_dataSource_RowChanged);
 
 
             KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.Once);
@@ -124,6 +122,11 @@ namespace Privemex.Framework
         }
 
         //Events
+        private void _dataSource_RowChanged(object s1, DataRowChangeEventArgs e1)
+        {
+            this._OnRowValueChanged?.Invoke(((DataTable)s1).Rows.IndexOf(e1.Row));
+        }
+
         void IdeaGrid_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (Columns.Count == 0)
@@ -180,7 +183,7 @@ namespace Privemex.Framework
                 var row = (DataGridRow)ItemContainerGenerator.ContainerFromIndex(_SelectedRow);
                 this.SelectedItems.Clear();
                 SelectedIndex = _SelectedRow;
-                SelectedItem = row;
+                SelectedItem = row != null ? row.Item : SelectedItem;
                 this.SelectedItems.Add(SelectedItem);
             }
             else
@@ -489,13 +492,13 @@ namespace Privemex.Framework
                 SetValue(SelectedCellForegroundColorProperty, value);
                 if (Columns.Count > 0)
                 {
-                    Style dgCellStyle = new Style();
-                    dgCellStyle.TargetType = typeof(DataGridCell);
-                    Trigger trigColour = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-                    trigColour.Setters.Add(new Setter(Control.ForegroundProperty, value));
-                    dgCellStyle.Triggers.Add(trigColour);
                     foreach (DataGridColumn c in this.Columns)
                     {
+                        Style dgCellStyle = new Style();
+                        dgCellStyle.TargetType = typeof(DataGridCell);
+                        Trigger trigColour = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
+                        trigColour.Setters.Add(new Setter(Control.ForegroundProperty, value));
+                        dgCellStyle.Triggers.Add(trigColour);
                         if (c.CellStyle != null)
                             dgCellStyle.BasedOn = c.CellStyle;
                         c.CellStyle = dgCellStyle;
@@ -1051,7 +1054,8 @@ namespace Privemex.Framework
                         b.Source = c;
                         b.Path = new PropertyPath(UserControl.ForegroundProperty);
 
-                        BindingOperations.SetBinding((elemnt as UserControl), UserControl.ForegroundProperty, b);
+                        if (elemnt is UserControl)
+                            BindingOperations.SetBinding((elemnt as UserControl), UserControl.ForegroundProperty, b);
                         c.Content = elemnt; }
                     catch (Exception ex) { if (Engines.IsRunningInIde) System.Windows.MessageBox.Show("datagrid set cell value\n" + ex.Message); }
                 }
@@ -1158,7 +1162,7 @@ namespace Privemex.Framework
         }
         public Boolean _DeleteRowCurrent()
         {
-            this._dataSource.Rows.RemoveAt(RowID);
+            this._dataSource.Rows.Remove(_IsFilterd ? this._dataSource.DefaultView[RowID].Row : this._dataSource.Rows[RowID]);
             if (RowID > 0)
                 _SelectedRow -= 1;
 
@@ -1296,7 +1300,7 @@ namespace Privemex.Framework
                 System.Windows.MessageBox.Show("this Row index didn't found");
                 return;
             }
-            for (int i = 0; i < columnCount; i++)
+            for (int i = 0; i < Math.Min(columnCount, param.Count()); i++)
             {
                 try
                 {
