@@ -381,7 +381,7 @@ namespace Privemex.Framework
                                     (element as ListBox).SelectedItem = (element as ListBox).Items[0];
 
                                 (element as ListBox).UpdateLayout();
-                                ((element as ListBox).ItemContainerGenerator.ContainerFromItem((element as ListBox).SelectedItem) as ListBoxItem).Focus();
+                                ((element as ListBox).ItemContainerGenerator.ContainerFromItem((element as ListBox).SelectedItem) as ListBoxItem)?.Focus();
                             }
                             else
                             {
