@@ -400,6 +400,11 @@ namespace Privemex.Framework
             string MdiChildName = "";//Url child form
             try
             {
+                if (e.Parameter == null || (e.Parameter is MenuItem && ((MenuItem)e.Parameter).CommandParameter == null))
+                {
+                    System.Windows.MessageBox.Show("WindowCommand Error: TypeIdentifier was not set");
+                    return;
+                }
                 if (e.Parameter.GetType() == typeof(MenuItem))
                 {
                     MdiChildName = ((MenuItem)e.Parameter).CommandParameter.ToString();
@@ -613,7 +618,7 @@ namespace Privemex.Framework
             if (lastMenu != null)
             {
                 NewChildWindow = (IdeaMdiChild)Application.LoadComponent(new Uri(MdiChildWindowName + ".xaml", UriKind.Relative));
-                lastMenu.Items.Add(NewMenu(MenuText, WindowCommand, null, MenuIconPath, kg, NewChildWindow));
+                lastMenu.Items.Add(NewMenu(MenuText, WindowCommand, null, MenuIconPath, kg, MdiChildWindowName));
             }
         }
         public void _AddMenuItemWindow(string MenuText, IdeaMdiChild MdiChildWindow, string MenuIconPath = null, KeyGesture kg = null)
@@ -778,7 +783,7 @@ namespace Privemex.Framework
                         if (!this._UserIsAdmin && !Allowed)
                         {
                             MenuItem cMenuItem = NewMenu(drSub[1].ToString().Translate(), null, ((drSub[10] == null) ? null : drSub[10].ToString()), null, null, null);
-                            IdeaMdiParentMenuCommands.MenusCommandsArray[drSub[10].ToString()].Menu = cMenuItem;
+                            if (IdeaMdiParentMenuCommands.MenusCommandsArray.ContainsKey(drSub[10].ToString())) IdeaMdiParentMenuCommands.MenusCommandsArray[drSub[10].ToString()].Menu = cMenuItem;
                             cMenuItem.IsEnabled = false;
                             addedItem = cMenuItem;
                             M.Items.Add(cMenuItem);
@@ -802,7 +807,7 @@ namespace Privemex.Framework
                                 cMenuItem = NewMenu(drSub[1].ToString().Translate(), CodeCommand, ((drSub[10] == null) ? null : drSub[10].ToString()), null, Kg, drSub[10].ToString());
                             }
 
-                            IdeaMdiParentMenuCommands.MenusCommandsArray[drSub[10].ToString()].Menu = cMenuItem;
+                            if (IdeaMdiParentMenuCommands.MenusCommandsArray.ContainsKey(drSub[10].ToString())) IdeaMdiParentMenuCommands.MenusCommandsArray[drSub[10].ToString()].Menu = cMenuItem;
                             cMenuItem.IsCheckable = (drSub[12]).ToBool();
                             addedItem = cMenuItem;
                             M.Items.Add(cMenuItem);
@@ -811,7 +816,7 @@ namespace Privemex.Framework
                     case MenuTypes.SubMenu:
                         MenuItem menu = new MenuItem();
                         menu.Header = drSub[1].ToString().Translate();
-                        DataRow[] drSubSub = SubSubMenu.Select("MENUID = " + drSub.ItemArray[11].ToString());
+                        DataRow[] drSubSub = SubSubMenu != null ? SubSubMenu.Select("MENUID = " + drSub.ItemArray[11].ToString()) : new DataRow[0];
                         if (drSubSub.Count() > 0)
                         {
                             DataTable dtSub = drSubSub.CopyToDataTable();
