@@ -263,7 +263,8 @@ namespace Privemex.Framework
                 {
                     bool endOfFile = false;
                     byte[] lastfive = new byte[5];
-                    Array.Copy(buffer, bytesRead - 5, lastfive, 0, 5);
+                    if (bytesRead >= 5)
+                        Array.Copy(buffer, bytesRead - 5, lastfive, 0, 5);
 
                     if (Encoding.UTF8.GetString(lastfive).CompareTo("<eof>") == 0)
                         endOfFile = true;
@@ -377,6 +378,11 @@ namespace Privemex.Framework
                     OnDisconnected(new EventArgs());
                 }
                 else if (ex.ErrorCode == 10060)
+                {
+                    this.Disconnect();
+                    OnDisconnected(new EventArgs());
+                }
+                else
                 {
                     this.Disconnect();
                     OnDisconnected(new EventArgs());
@@ -609,7 +615,10 @@ namespace Privemex.Framework
                     if (client.Connected)
                         client.Disconnect(false);
                     if (client != null)
-                        client.Shutdown(SocketShutdown.Both);
+                    {
+                        try { client.Shutdown(SocketShutdown.Both); }
+                        catch (SocketException) { }
+                    }
                     if (client != null)
                         client.Close();
                     if (client != null)
