@@ -126,6 +126,10 @@ namespace Privemex.Framework
                     {
                         if (this._ReturnKeyMovesFocus == false || this._MultiLine==true )
                             return;
+                        if (_CommitByPressEnter == true)
+                        {
+                            PreviousText = this.Text;
+                        }
                         this.FocusNext(e);
                         e.Handled = true;
                         return;
@@ -209,8 +213,8 @@ namespace Privemex.Framework
             {
                 if (string.IsNullOrEmpty(this.Text) == false)
                 {
-                    float value;
-                    if (this._Rule == RulesEnum.numbers_Double && float.TryParse(this.Text, out value))
+                    double value;
+                    if (this._Rule == RulesEnum.numbers_Double && double.TryParse(this.Text, out value))
                     {
                         this.Text = string.Format("{0:" + this._DefaultFormat + "}", value);
                     }
@@ -239,7 +243,7 @@ namespace Privemex.Framework
                     {
                         if (this.Text.EndsWith("/"))
                         {
-                            Text = this.Text.Substring(0, this.Text.Length - 2);
+                            Text = this.Text.Substring(0, Math.Max(0, this.Text.Length - 2));
                             this.CaretIndex = this.Text.Length;
                             e.Handled = true;
                         }
@@ -424,7 +428,7 @@ namespace Privemex.Framework
                         IamValied = false;
                     }
                 }
-                else { this.IamValied = true; }
+                else { this.IamValied = false; }
             }
             else
             {
@@ -465,6 +469,7 @@ namespace Privemex.Framework
                 case RulesEnum.numbers_Int:
                 case RulesEnum.dateTime_Hh_Mm:
                 case RulesEnum.dateTime_mm_yyyy:
+                case RulesEnum.dateTime_dd_mm_yyyy:
                     if ("1234567890".Contains(e.Text) == false)
                     {
                         e.Handled = true;
