@@ -56,6 +56,8 @@ namespace Privemex.Framework
                 Grid tblock = Create(typeof(TextBlock), _header, _Alignment);
 
                 this.FindVisualChildren<TextBlock>(tblock).FirstOrDefault().TextWrapping = _TextWrapping;
+
+                Header = tblock;
             }
         }
         public int BeginStretchWidth { get; set; }
