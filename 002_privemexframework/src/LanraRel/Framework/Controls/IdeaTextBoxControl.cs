@@ -29,7 +29,8 @@ namespace Privemex.Framework
         public static readonly DependencyProperty _ReturnKeyMovesFocusProperty = DependencyProperty.Register("_ReturnKeyMovesFocus", typeof(bool), typeof(IdeaTextBoxControl));
         public static readonly DependencyProperty _TitleProperty = DependencyProperty.Register("_Title", typeof(string), typeof(IdeaTextBoxControl));
         public static readonly DependencyProperty _TitleTextAlignmentProperty = DependencyProperty.Register("_TitleTextAlignment", typeof(System.Windows.TextAlignment), typeof(IdeaTextBoxControl));
-        public static readonly DependencyProperty _IsFlashingProperty = DependencyProperty.Register("_IsFlashing", typeof(bool), typeof(IdeaTextBoxControl));
+        public static readonly DependencyProperty _IsFlashingProperty = DependencyProperty.Register("_IsFlashing", typeof(bool), typeof(IdeaTextBoxControl),
+                                                                            new PropertyMetadata(false, new PropertyChangedCallback(FlashingChanged)));
         public static readonly DependencyProperty _IsReadOnlyProperty = DependencyProperty.Register("_IsReadOnly", typeof(bool), typeof(IdeaTextBoxControl),
                                                                             new PropertyMetadata(false, new PropertyChangedCallback(ReadonlyChanged)));
         public static readonly DependencyProperty _MultiLineProperty = DependencyProperty.Register("_MultiLine", typeof(bool), typeof(IdeaTextBoxControl));
@@ -55,6 +56,7 @@ namespace Privemex.Framework
 
 
         System.Timers.Timer flashingTimer = new System.Timers.Timer(500);
+        System.Timers.ElapsedEventHandler flashingHandler;
         string storedvalueText = "";
         public IdeaTextBoxControl()
         {
@@ -113,7 +115,8 @@ namespace Privemex.Framework
                 {
                     bool flashingOn = true;
 
-                    flashingTimer.Elapsed += (s1, e1) =>
+                    flashingTimer.Elapsed -= flashingHandler;
+                    flashingTimer.Elapsed += flashingHandler = (s1, e1) =>
                     {
                         Engines.InvokeIfRequired(Dispatcher, () =>
                         {
@@ -138,10 +141,16 @@ namespace Privemex.Framework
                 }
             }
         }
+        private static void FlashingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((IdeaTextBoxControl)d)._IsFlashing = (bool)e.NewValue;
+        }
         private static void ReadonlyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             IdeaTextBoxControl me = d as IdeaTextBoxControl;
+            string oldText = (bool)e.OldValue ? me.Textblock?.Text : me.Textbox?.Text;
             me._IsReadOnly = (bool)e.NewValue;
+            if (oldText != null) me._Text = oldText;
 
 
         }
@@ -167,6 +176,7 @@ namespace Privemex.Framework
                     this.Textbox.Visibility = Visibility.Visible;
                     this.Textblock.Visibility = Visibility.Collapsed;
                     Bordertext.Visibility = Visibility.Collapsed;
+                    this.Textbox.TextChanged -= Textbox_TextChanged;
                     this.Textbox.TextChanged += Textbox_TextChanged;
                 }
                 _Text = storedtext;
