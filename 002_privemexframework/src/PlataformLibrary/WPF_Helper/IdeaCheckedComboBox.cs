@@ -99,6 +99,7 @@ namespace Privemex.Framework {
                 if (checkedItemsChanged) _OnAcceptedCheckChanges?.Invoke();
                 checkedItemsChanged = false;
                 string str = "";
+                Text = str;
                 if (checkAll.IsChecked == true) {
                     Text = " -- " + "allItemsChecked".Translate() + " -- ";
                 } else {
