@@ -166,6 +166,7 @@ namespace Privemex.Framework
 
         public void _DrawMonth()
         {
+            if (MainGrid == null) return;
             MainGrid.Children.Clear();
             int weekindex = (int)(DayWeek)Enum.Parse(typeof(DayWeek), firstDay.DayOfWeek.ToString());
             if (daysCount + weekindex <= 35)
@@ -243,7 +244,8 @@ namespace Privemex.Framework
 
                     foreach (DayControl item in MainGrid.Children)
                     {
-                        if (item.Daynum.Text == day.ToString())
+                        item.ApplyTemplate();
+                        if (item.Daynum != null && item.Daynum.Text == day.ToString())
                         {
                             item.DayContent.Text = content;
                             break;
@@ -255,9 +257,10 @@ namespace Privemex.Framework
         }
         public string _GetDayContent(int day)
         {
+            if (MainGrid == null) return "";
             foreach (DayControl item in MainGrid.Children)
             {
-                if (item.Daynum.Text == day.ToString())
+                if (item.Daynum != null && item.Daynum.Text == day.ToString())
                 {
 
                     return item.DayContent.Text;
