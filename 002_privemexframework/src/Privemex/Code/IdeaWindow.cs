@@ -88,8 +88,8 @@ namespace Privemex.Framework
                 if ((this.Top + this.Height) > SystemParameters.VirtualScreenHeight)
                 { this.Top = SystemParameters.VirtualScreenHeight - this.Height; }
 
-                if (this.Left < 0)
-                { this.Left = 0; }
+                if (this.Left < SystemParameters.VirtualScreenLeft)
+                { this.Left = SystemParameters.VirtualScreenLeft; }
 
                 if (this.Top < 0)
                 { this.Top = 0; }
@@ -289,7 +289,7 @@ namespace Privemex.Framework
                                     {
                                         if (elmt.GetType() == typeof(Button))
                                         {
-                                            if (((Button)elmt).IsDefault == true || ((Button)elmt).IsFocused == true)
+                                            if (((Button)elmt).IsEnabled == true && (((Button)elmt).IsFocused == true || (((Button)elmt).IsDefault == true && !(Keyboard.FocusedElement is Button))))
                                             {
                                                 ((Button)elmt).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                                 e.Handled = true;
@@ -306,7 +306,7 @@ namespace Privemex.Framework
                                     {
                                         if (elmt.GetType() == typeof(Button))
                                         {
-                                            if (((Button)elmt).IsCancel == true)
+                                            if (((Button)elmt).IsCancel == true && ((Button)elmt).IsEnabled == true)
                                             {
                                                 ((Button)elmt).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                             }
