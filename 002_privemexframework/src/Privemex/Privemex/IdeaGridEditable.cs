@@ -294,12 +294,12 @@ namespace Privemex.Framework
                 SetValue(SelectedCellForegroundColorProperty, value);
                 if (Columns.Count() > 0)
                 {
-                    Style style = new Style { TargetType = typeof(DataGridCell) };
-                    Trigger t1 = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
-                    t1.Setters.Add(new Setter(ForegroundProperty, value));
-                    style.Triggers.Add(t1);
                     foreach (var item in Columns)
                     {
+                        Style style = new Style { TargetType = typeof(DataGridCell) };
+                        Trigger t1 = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
+                        t1.Setters.Add(new Setter(ForegroundProperty, value));
+                        style.Triggers.Add(t1);
                         if (item.CellStyle != null)
                             style.BasedOn = item.CellStyle;
                         item.CellStyle = style;
@@ -423,9 +423,9 @@ namespace Privemex.Framework
                         {
                             if (_dataSource.Columns[Counter].DataType == typeof(string))
                             {
-                                Style styleText = new Style();
+                                Style styleText = new Style { TargetType = typeof(DataGridCell) };
 
-                                if (item.CellStyle is IFrameworkInputElement)
+                                if (item.CellStyle != null)
                                     styleText.BasedOn = item.CellStyle;
                                 styleText.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Left));
                                 item.CellStyle = styleText;
@@ -437,9 +437,9 @@ namespace Privemex.Framework
                             }
                             else
                             {
-                                Style styleText = new Style();
+                                Style styleText = new Style { TargetType = typeof(DataGridCell) };
                                 styleText.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
-                                if (item.CellStyle is IFrameworkInputElement)
+                                if (item.CellStyle != null)
                                     styleText.BasedOn = item.CellStyle;
                                 item.CellStyle = styleText;
                                 Style headerStyle = new Style(typeof(DataGridColumnHeader));
@@ -756,7 +756,7 @@ namespace Privemex.Framework
                 {
                     return;
                 }
-                if (col.colDataType == ColumnDataTypesEnum.intNumber || col.colDataType == ColumnDataTypesEnum.longInt || col.colDataType == ColumnDataTypesEnum.doubleNumber)
+                if (col != null && (col.colDataType == ColumnDataTypesEnum.intNumber || col.colDataType == ColumnDataTypesEnum.longInt || col.colDataType == ColumnDataTypesEnum.doubleNumber))
                 {
                     if (CellContent.Length > 9)
                     {
@@ -1205,6 +1205,7 @@ namespace Privemex.Framework
             IsEnabled = true;
             SelectionUnit = DataGridSelectionUnit.Cell;
             Visibility = Visibility.Visible;
+            firstEditableColumnIndex = 0;
             foreach (var column in Columns)
             {
                 if (!column.IsReadOnly)
@@ -1345,7 +1346,8 @@ namespace Privemex.Framework
                 ColumnID = firstEditableColumnIndex;
                 this.Focus();
                 this.BeginEdit();
-                _ReFoucseCell(0, firstEditableColumnIndex);
+                if (Items.Count > 0 && firstEditableColumnIndex < Columns.Count)
+                    _ReFoucseCell(firstEditableColumnIndex, 0);
             }
 
         }
