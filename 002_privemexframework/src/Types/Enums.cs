@@ -128,7 +128,7 @@ namespace Privemex.Framework
         empty = sString, IDNotNull = sString, IdeaSelectors = sString, Mandatory = sString, MustNotBEmpty = sString,
         NotEmpty = sString, Null = sString, Zero = sString, Light = sString, NonMandatory = sString,
         Invaild_Number = sNumeric, NumberScale = sNumeric,
-        Date = sDate, PositiveDoubleOnly = sDate, MandatoryDate = sDate,
+        Date = sDate, PositiveDoubleOnly = sNumeric, MandatoryDate = sDate,
         Email = sEmail
     }
 
