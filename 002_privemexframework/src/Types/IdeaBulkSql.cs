@@ -54,6 +54,8 @@ namespace Privemex.Framework
         BulkSqlResult lastResult;
         static readonly object serialized = new object();
         string serverFunctionAnswer;
+        readonly ConcurrentDictionary<int, Tuple<List<Statement>, ResultsEventHandler, System.Windows.Threading.Dispatcher>> batches
+            = new ConcurrentDictionary<int, Tuple<List<Statement>, ResultsEventHandler, System.Windows.Threading.Dispatcher>>();
 
         public event ResultsEventHandler Results;
 
@@ -197,8 +199,10 @@ namespace Privemex.Framework
             waiting = wait;
             dispatcher = wait ? null : System.Windows.Threading.Dispatcher.FromThread(Thread.CurrentThread);
             if (!hidePb) ShowBusy(true);
+            if (!wait) batches[requestId] = Tuple.Create(sent, sentResults, dispatcher);
             if (!Transmit("bulk:" + request, via ?? Connection))
             {
+                batches.TryRemove(requestId, out _);
                 OnAnswer(new BulkSqlResult { IsSuccessful = false, LastErrorMessage = "ConnectionFailed", LocalTime = IdeaSettings.LogicalTime }, silent);
                 return false;
             }
@@ -238,23 +242,39 @@ namespace Privemex.Framework
             string kind = message.Substring(0, 5);
             if (kind != "bulk:" && kind != "func:") return;
             JObject answer = JObject.Parse(message.Substring(5));
-            if (!pending.TryRemove((int)answer["Id"], out IdeaBulkSql bulk)) return;
-            if (kind == "func:") bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
-            else bulk.lastResult = ReadAnswer(answer);
-            BulkSqlResult result = bulk.lastResult;
-            if (bulk.waiting) bulk.answered.Set();
-            else if (bulk.dispatcher != null) bulk.dispatcher.BeginInvoke(new Action(() => bulk.OnAnswer(result, false)));
-            else bulk.OnAnswer(result, false);
+            int id = (int)answer["Id"];
+            if (!pending.TryRemove(id, out IdeaBulkSql bulk)) return;
+            if (bulk.waiting && id == bulk.requestId)
+            {
+                if (kind == "func:") bulk.serverFunctionAnswer = (string)answer["Result"] ?? "";
+                else bulk.lastResult = ReadAnswer(answer);
+                bulk.answered.Set();
+            }
+            else if (kind == "bulk:") bulk.AnswerLater(id, ReadAnswer(answer));
+        }
+
+        void AnswerLater(int id, BulkSqlResult result)
+        {
+            if (!batches.TryRemove(id, out var batch)) return;
+            Action answer = () => Answer(result, false, batch.Item1, batch.Item2);
+            if (batch.Item3 != null) batch.Item3.BeginInvoke(answer);
+            else answer();
         }
 
         internal void OnAnswer(BulkSqlResult result, bool silent)
         {
             lastResult = result;
+            Answer(result, silent, sent, sentResults);
+        }
+
+        /// <summary>Gives an answer to the batch it belongs to (its statements and Results handlers), leaving those of a later batch alone.</summary>
+        void Answer(BulkSqlResult result, bool silent, List<Statement> batch, ResultsEventHandler handlers)
+        {
             LastErrorMessage = result.LastErrorMessage;
-            if (result.IsSuccessful && sent.Any(x => x.Kind == "Get" && x.Cache.Length > 0)) SaveToCache(result);
+            if (result.IsSuccessful && batch.Any(x => x.Kind == "Get" && x.Cache.Length > 0)) SaveToCache(result, batch);
             if (!hidePb) ShowBusy(false);
             if (!result.IsSuccessful && showErrors && !silent) ShowError();
-            sentResults?.Invoke(this, new ResultsEventArgs(result));
+            handlers?.Invoke(this, new ResultsEventArgs(result));
         }
 
         /// <summary>The batch as the server reads it. The statements and the Results handlers added so far are taken for it: the next batch starts empty.</summary>
@@ -352,9 +372,9 @@ namespace Privemex.Framework
         static DateTime ReadTime(JToken time)
             => time == null || time.Type == JTokenType.Null ? DateTime.MinValue : DateTime.Parse(time.ToString(), CultureInfo.InvariantCulture);
 
-        void SaveToCache(BulkSqlResult result)
+        void SaveToCache(BulkSqlResult result, List<Statement> batch)
         {
-            var gets = sent.Where(x => x.Kind == "Get").ToList();
+            var gets = batch.Where(x => x.Kind == "Get").ToList();
             for (int i = 0; i < gets.Count && i < result.Gets.Count; i++)
                 if (gets[i].Cache.Length > 0)
                     lock (locker)
