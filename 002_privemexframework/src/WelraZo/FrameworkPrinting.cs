@@ -136,31 +136,31 @@ namespace Privemex.Framework
                                 break;
                             case "intext":
                                 TemplateInTextClass2 inT = new TemplateInTextClass2();
-                                inT.Left = double.Parse(STR[1]);
-                                inT.Top = double.Parse(STR[2]);
-                                inT.Width = double.Parse(STR[3]);
-                                inT.Height = double.Parse(STR[4]);
+                                inT.Left = double.Parse(STR[1], CultureInfo.InvariantCulture);
+                                inT.Top = double.Parse(STR[2], CultureInfo.InvariantCulture);
+                                inT.Width = double.Parse(STR[3], CultureInfo.InvariantCulture);
+                                inT.Height = double.Parse(STR[4], CultureInfo.InvariantCulture);
                                 inT.Alignment = STR[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : STR[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : STR[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
                                 inT.Text = TranslateExtension.Translate(STR[6]);
                                 inT.FontName = STR[7];
-                                inT.FontSize = double.Parse(STR[8]);
+                                inT.FontSize = double.Parse(STR[8], CultureInfo.InvariantCulture);
                                 inT.FontBold = bool.Parse(STR[9]);
                                 inT.FontItalic = bool.Parse(STR[10]);
                                 inT.FontUnderline = bool.Parse(STR[11]);
-                                inT.RotationAngle = double.Parse(STR[12]);
+                                inT.RotationAngle = double.Parse(STR[12], CultureInfo.InvariantCulture);
                                 inT.Pages = STR[13].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[13].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
                                 InText.Add(inT);
                                 break;
                             case "outtext":
                                 TemplateOutTextClass2 outT = new TemplateOutTextClass2();
-                                outT.Left = double.Parse(STR[1]);
-                                outT.Top = double.Parse(STR[2]);
-                                outT.Width = double.Parse(STR[3]);
-                                outT.Height = double.Parse(STR[4]);
+                                outT.Left = double.Parse(STR[1], CultureInfo.InvariantCulture);
+                                outT.Top = double.Parse(STR[2], CultureInfo.InvariantCulture);
+                                outT.Width = double.Parse(STR[3], CultureInfo.InvariantCulture);
+                                outT.Height = double.Parse(STR[4], CultureInfo.InvariantCulture);
                                 outT.Alignment = STR[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : STR[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : STR[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
                                 outT.Identifier = STR[6];
                                 outT.FontName = STR[7];
-                                outT.FontSize = double.Parse(STR[8]);
+                                outT.FontSize = double.Parse(STR[8], CultureInfo.InvariantCulture);
                                 outT.FontBold = bool.Parse(STR[9]);
                                 outT.FontItalic = bool.Parse(STR[10]);
                                 outT.Pages = STR[11].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[11].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
@@ -173,19 +173,19 @@ namespace Privemex.Framework
                                 TemplateImagesClass2 img = new TemplateImagesClass2();
                                 System.Drawing.Bitmap BitmapForImage = new System.Drawing.Bitmap(STR[1]);
                                 img.bitmap = BitmapForImage;
-                                img.Left = double.Parse(STR[2]);
-                                img.Top = double.Parse(STR[3]);
-                                img.Width = double.Parse(STR[4]);
-                                img.Height = double.Parse(STR[5]);
+                                img.Left = double.Parse(STR[2], CultureInfo.InvariantCulture);
+                                img.Top = double.Parse(STR[3], CultureInfo.InvariantCulture);
+                                img.Width = double.Parse(STR[4], CultureInfo.InvariantCulture);
+                                img.Height = double.Parse(STR[5], CultureInfo.InvariantCulture);
                                 img.Pages = STR[6].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[6].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
                                 Images.Add(img);
                                 break;
                             case "line":
                                 TemplateLinesClass2 TL = new TemplateLinesClass2();
-                                TL.X1 = double.Parse(STR[1]);
-                                TL.Y1 = double.Parse(STR[2]);
-                                TL.X2 = double.Parse(STR[3]);
-                                TL.Y2 = double.Parse(STR[4]);
+                                TL.X1 = double.Parse(STR[1], CultureInfo.InvariantCulture);
+                                TL.Y1 = double.Parse(STR[2], CultureInfo.InvariantCulture);
+                                TL.X2 = double.Parse(STR[3], CultureInfo.InvariantCulture);
+                                TL.Y2 = double.Parse(STR[4], CultureInfo.InvariantCulture);
                                 TL.Rectangle = bool.Parse(STR[5]);
                                 TL.Obaque = bool.Parse(STR[6]);
                                 TL.FillColor = int.Parse(STR[7]);
@@ -235,7 +235,7 @@ namespace Privemex.Framework
 
             RemainHeight -= (GetFormattedText("A", FontName, FontSize, false, false, false).Height + (TopPadding * 2));
             rowHeight = this.GetFormattedText("A", FontName, FontSize, false, false, false).Height + TopPadding;
-            rowsPerPage = (int)(RemainHeight / rowHeight);
+            rowsPerPage = Math.Max(1, (int)(RemainHeight / rowHeight));
             //Get the number of pages per main table.
             if (_dataTable != null)
             {
