@@ -48,13 +48,13 @@ namespace Privemex.Framework
 			}
 		}
 
-		public bool _IsAllChecked { get { return checkAll.IsChecked == true; } }
+		public bool _IsAllChecked { get { return checkAll != null && checkAll.IsChecked == true; } }
 
 		public IdeaCheckedListBox()
 		{
 			this.Loaded += (s1, e1) =>
 			{
-				if (!_HideCheckAllItem)
+				if (!_HideCheckAllItem && checkAll == null)
 				{
 					checkAll = _AddItem(-999, "checkAll", 0);
 					checkAll.Checked += (s2, e2) =>
