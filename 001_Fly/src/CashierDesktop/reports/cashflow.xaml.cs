@@ -151,10 +151,11 @@ namespace Fly
             {
                 diDict.Add(i, Enum.GetName(typeof(CashOperations), i));
             }
-            foreach (KeyValuePair<string, string> kvp in coll)
-            {
-                diDict.Add(Extensions.ToInt(kvp.Key) + 1000, kvp.Value);
-            }
+            if (coll != null)
+                foreach (KeyValuePair<string, string> kvp in coll)
+                {
+                    diDict.Add(Extensions.ToInt(kvp.Key) + 1000, kvp.Value);
+                }
 
             ReportsFunctions.showReport(
                 new List<string>{"date", 

@@ -134,17 +134,18 @@ namespace Fly
             Dictionary<int, string> sums = new Dictionary<int, string>();
             int index = 0;
 
-            foreach (KeyValuePair<string, string> pair in coll)
-            {
-                index++;
-                if (pair.Key.ToInt() != 0)
+            if (coll != null)
+                foreach (KeyValuePair<string, string> pair in coll)
                 {
-                    if (index <= 3)
-                        sums.Add(pair.Key.ToInt(), pair.Value);
-                    else
-                        sums.Add(pair.Key.ToInt() + 1000, pair.Value);
+                    index++;
+                    if (pair.Key.ToInt() != 0)
+                    {
+                        if (index <= 3)
+                            sums.Add(pair.Key.ToInt(), pair.Value);
+                        else
+                            sums.Add(pair.Key.ToInt() + 1000, pair.Value);
+                    }
                 }
-            }
 
             List<string> headers = new List<string>
             {
