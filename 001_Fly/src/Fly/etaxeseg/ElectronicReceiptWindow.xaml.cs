@@ -183,6 +183,15 @@ namespace Fly
                 Engines.InvokeIfRequired(Dispatcher, () => { MessageBox.Show(errMsgX); }, DispatcherPriority.Normal);
                 return;
             }
+            if (ResultRegisterPos.RejectedReceipts.Count > 0)
+            {
+                string rejected = "";
+                foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in ResultRegisterPos.RejectedReceipts)
+                {
+                    rejected += Rr.ReceiptNumber + " => " + Rr.ErrorMessage + "\n";
+                }
+                Engines.InvokeIfRequired(Dispatcher, () => { MessageBox.Show(rejected); }, DispatcherPriority.Normal);
+            }
 
             string ReceiptsList = "";
             foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in ResultRegisterPos.AcceptedReceipts)
