@@ -59,7 +59,7 @@ namespace Fly
             this._CustomerCollectFromBranch = null;
             this._DeliveryChargeID = Settings.BranchCurrent.DefaultDeliveryChargeID;
             this._DeliveryCharge = 0.0;
-            DataRow[] deliveryCharges = Settings.DeliveryCharges.Select("ID=1");
+            DataRow[] deliveryCharges = Settings.DeliveryCharges.Select($"ID={this._DeliveryChargeID}");
             if (deliveryCharges.Length > 0)
             {
                 this._DeliveryCharge = deliveryCharges[0]["Value"].ToDouble();
