@@ -355,7 +355,7 @@ namespace Fly
 
 						if (_TotalNoDiscount != 0 && _Type == SalesTypeEnum.Sales)
                         {
-                            double totalDiscountPercentAfterLineDiscount = ((_DiscountOnItems - _OfferDiscount + Extensions.ToDouble(DiscountTextbox._Text)) / (_TotalNoDiscount - _OfferTotal)) * 100;
+                            double totalDiscountPercentAfterLineDiscount = (_TotalNoDiscount - _OfferTotal != 0) ? ((_DiscountOnItems - _OfferDiscount + Extensions.ToDouble(DiscountTextbox._Text)) / (_TotalNoDiscount - _OfferTotal)) * 100 : 0;
 
                             if ((_Customer == null && _OfferTotal > 0) && totalDiscountPercentAfterLineDiscount > Settings.MaximumDiscount)
                             {

@@ -109,7 +109,7 @@ namespace Fly
 
                     if (_TotalNoDiscount != 0 && _Type == SalesTypeEnum.Normal)
                     {
-                        double discPer = ((_DiscountOnItems - _OfferDiscount + Discount._Text.ToDouble()) / (_TotalNoDiscount - _OfferTotal)) * 100;
+                        double discPer = (_TotalNoDiscount - _OfferTotal != 0) ? ((_DiscountOnItems - _OfferDiscount + Discount._Text.ToDouble()) / (_TotalNoDiscount - _OfferTotal)) * 100 : 0;
 
                         if (_Customer == null && _OfferTotal > 0 && discPer > Settings.MaximumDiscount)
                         {
