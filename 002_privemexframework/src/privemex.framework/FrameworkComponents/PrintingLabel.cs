@@ -177,7 +177,7 @@ namespace Privemex.Framework
                 new IdeaMessage().MessageBox("can't set postion on label printer", 10);
                 return;
             }
-            if (Row > this.Rows || Column > this.Columns)
+            if (Row >= this.Rows || Column > this.Columns)
             {
                 new IdeaMessage().MessageBox("invaild Postion", 10);
                 return;
@@ -227,11 +227,11 @@ namespace Privemex.Framework
                                 Font Font2 = new System.Drawing.Font(
                                    "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
 
-                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + leftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + topMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
                             else
                             {
-                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + leftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + topMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
                         }
                         #endregion
@@ -274,11 +274,11 @@ namespace Privemex.Framework
                                 Font Font2 = new System.Drawing.Font(
                                    "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
 
-                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + leftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + topMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
                             else
                             {
-                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + leftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + topMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
                         }
                         #endregion
