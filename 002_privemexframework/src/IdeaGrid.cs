@@ -310,7 +310,7 @@ namespace Privemex.Framework
                     case Key.Enter:
                         foreach (Button b in FindVisualChildren<Button>(FindParent<Window>(this)))
                         {
-                            if (b.IsDefault)
+                            if (b.IsDefault && b.IsEnabled)
                             {
                                 b.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                 e.Handled = true;
@@ -650,8 +650,8 @@ namespace Privemex.Framework
                         {
                             if (_dataSource.Columns[counter].DataType == typeof(string))
                             {
-                                Style rw = new Style();
-                                if (c.CellStyle is IFrameworkInputElement)
+                                Style rw = new Style { TargetType = typeof(DataGridCell) };
+                                if (c.CellStyle != null)
                                     rw.BasedOn = c.CellStyle;
                                 rw.Setters.Add(new Setter(System.Windows.Controls.TextBlock.TextAlignmentProperty, TextAlignment.Left));
                                 c.CellStyle = rw;
@@ -662,9 +662,9 @@ namespace Privemex.Framework
                             }
                             else
                             {
-                                Style rw = new Style();
+                                Style rw = new Style { TargetType = typeof(DataGridCell) };
                                 rw.Setters.Add(new Setter(System.Windows.Controls.TextBlock.TextAlignmentProperty, TextAlignment.Center));
-                                if (c.CellStyle is IFrameworkInputElement)
+                                if (c.CellStyle != null)
                                     rw.BasedOn = c.CellStyle;
                                 c.CellStyle = rw;
 

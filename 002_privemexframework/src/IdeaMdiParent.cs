@@ -117,7 +117,7 @@ namespace Privemex.Framework
                                     {
                                         if (abc.GetType() == typeof(Button))
                                         {
-                                            if (((Button)abc).IsDefault && ((Button)abc).IsVisible)
+                                            if (((Button)abc).IsDefault && ((Button)abc).IsVisible && ((Button)abc).IsEnabled)
                                             {
                                                 ((Button)abc).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                                 e.Handled = true;
@@ -151,7 +151,7 @@ namespace Privemex.Framework
                                     {
                                         if (abc.GetType() == typeof(Button))
                                         {
-                                            if (((Button)abc).IsCancel)
+                                            if (((Button)abc).IsCancel && ((Button)abc).IsEnabled)
                                             {
                                                 ((Button)abc).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                                 break;

@@ -170,7 +170,12 @@ namespace Privemex.Framework
 
         System.Timers.Timer flashingTimer;
         public static readonly DependencyProperty _IsFlashingProperty =
-                DependencyProperty.Register("_IsFlashing", typeof(bool), typeof(IdeaSelectorControl));
+                DependencyProperty.Register("_IsFlashing", typeof(bool), typeof(IdeaSelectorControl),
+                    new PropertyMetadata(false, new PropertyChangedCallback(FlashingChanged)));
+        private static void FlashingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((IdeaSelectorControl)d)._IsFlashing = (bool)e.NewValue;
+        }
 
         public bool _IsFlashing
         {
