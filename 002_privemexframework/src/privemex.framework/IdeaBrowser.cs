@@ -475,6 +475,7 @@ namespace Privemex.Framework
                             return;
                         }
                         IdeaBrowserData browserData = new IdeaBrowserData(identifier, browserDataTableName, browserDataXaml, browserDataCode);
+                        if (browserData.UI == null) { return; }
                         IdeaWindow window = new IdeaWindow()
                         {
                             Content = browserData.UI,
@@ -534,6 +535,7 @@ namespace Privemex.Framework
                             return;
                         }
                         IdeaBrowserData browserData = new IdeaBrowserData(identifier, browserDataTableName, browserDataXaml, browserDataCode);
+                        if (browserData.UI == null) { return; }
                         browserData._ID = id;
                         IdeaWindow window = new IdeaWindow()
                         {
@@ -841,7 +843,7 @@ namespace Privemex.Framework
                                 dtg = datagrid;
                             }
                             if (dtg.Items.Count > 0)
-                                item.Method.Invoke(null, new object[] { (dtg.Items[(int)dtg._SelectedRow] as DataRowView).Row });
+                                item.Method?.Invoke(null, new object[] { (dtg.Items[(int)dtg._SelectedRow] as DataRowView).Row });
                         }
                     ;
                 }

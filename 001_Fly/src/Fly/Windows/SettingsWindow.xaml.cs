@@ -501,9 +501,11 @@ namespace Fly
 	
 	    private void MainCurrency_Click(object sender, RoutedEventArgs e)
 	    {
+            var browser = IdeaBrowserData.OpenBrowser("currencies", 1);
+            if (browser == null) return;
             new IdeaWindow()
             {
-                Content = IdeaBrowserData.OpenBrowser("currencies", 1),
+                Content = browser,
                 SizeToContent = SizeToContent.Height,
                 Title = "defaultCurrency".Translate(),
                 ShowInTaskbar = false,

@@ -34,6 +34,7 @@ namespace Privemex.Framework
         {
             
             IdeaBrowserData aa = new IdeaBrowserData("test", "Departments", xmlcode.Text, ccode.Text);
+            if (aa.UI == null) return;
             IdeaWindow kk = new IdeaWindow();
             kk.Content = aa.UI;
             kk.ShowDialog();
