@@ -214,7 +214,7 @@ namespace Privemex.Framework
                 }
                 else
                 {
-                    c.Alignment = TemplateTextAlignment.Right;
+                    c.Alignment = ((column) as IdeaTextColumn).Alignment == TextAlignment.Left ? TemplateTextAlignment.Left : TemplateTextAlignment.Right;
                 }
                 header.Add(c);
             }
@@ -238,7 +238,7 @@ namespace Privemex.Framework
                     }
                     else
                     {
-                        cl.Alignment = TemplateTextAlignment.Right;
+                        cl.Alignment = (column as IdeaTextColumn).Alignment == TextAlignment.Left ? TemplateTextAlignment.Left : TemplateTextAlignment.Right;
                     }
                     fields.Add(cl);
                 }
