@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Printing;
@@ -745,10 +746,10 @@ namespace Fly
             {
                 if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(r, "SalesPrice")))
                 {
-                    itemsJSON += string.Format("{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},",
+                    itemsJSON += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},",
                         JsonText(SalesGrid._GetCellValue(r, "ItemID")),
                         JsonText(SalesGrid._GetCellValue(r, "ItemName")),
-                        SalesGrid._GetCellValue(r, "SalesPrice"),
+                        double.Parse(SalesGrid._GetCellValue(r, "SalesPrice")),
                         SalesGrid._GetCellValue(r, "Packs").ToDouble() + (SalesGrid._GetCellValue(r, "Units").ToDouble() / SalesGrid._GetCellValue(r, "Parts").ToDouble()));
 
                     if (Engines.IsRegexMatchExists(SalesGrid._GetCellValue(r, "ItemName"), @"\[SKILL\]"))
@@ -767,13 +768,13 @@ namespace Fly
                 "\"StoreCode\": \"" + Settings.BranchCurrent.ID + "\"," +
                 "\"OrderNumber\":\"" + Settings.BranchCurrent.ID + "-" + ticketID + "\"," +
                 "\"Date\": \"" + roboostReadyTime + "\"," +
-                "\"Total\": " + (_Total + _DeliveryCharge) + "," +
-                "\"BalanceDue\": " + (_Total + _DeliveryCharge) + "," +
+                "\"Total\": " + (_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture) + "," +
+                "\"BalanceDue\": " + (_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture) + "," +
                 "\"PaymentMethodID\": 1," +
                 "\"Note\": \"" + JsonText(_Memo ?? "") + "\"," +
                 "\"IsTopPriority\": false," +
                 "\"Discount\": 0," +
-                "\"DeliveryFees\": " + _DeliveryCharge + "," +
+                "\"DeliveryFees\": " + _DeliveryCharge.ToString(CultureInfo.InvariantCulture) + "," +
                 "\"TaxAmount\": 0," +
                 "\"DeliveryVerificationCode\": \"\"," +
                 "\"CallbackUrl\": \"\"," +

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
@@ -217,7 +218,7 @@ namespace Fly {
                 if (this._CallcenterTicketID != 0)
                     bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
                 if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
-                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + EscapeSqlText(QrData) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
+                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + EscapeSqlText(QrData) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "')");
                 string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
@@ -384,8 +385,8 @@ namespace Fly {
                                 string items = "", skills = "";
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "SalesPrice"))) {
-                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, "SalesPrice")}, " +
-                                            $"\"Quantity\": {(SalesGrid._GetCellValue(i, "Packs").ToDouble() + SalesGrid._GetCellValue(i, "Units").ToDouble() / SalesGrid._GetCellValue(i, "Parts").ToDouble())}, \"Note\": \"\", \"IsTopPriority\": false}},";
+                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\", \"UnitPrice\": {double.Parse(SalesGrid._GetCellValue(i, "SalesPrice")).ToString(CultureInfo.InvariantCulture)}, " +
+                                            $"\"Quantity\": {(SalesGrid._GetCellValue(i, "Packs").ToDouble() + SalesGrid._GetCellValue(i, "Units").ToDouble() / SalesGrid._GetCellValue(i, "Parts").ToDouble()).ToString(CultureInfo.InvariantCulture)}, \"Note\": \"\", \"IsTopPriority\": false}},";
                                         if (SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists(@"\[SKILL\]"))
                                             skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\"}},";
                                     }
@@ -400,8 +401,8 @@ namespace Fly {
                                     $"\"ID\": \"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\"," +
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
                                     $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
-                                    $"\"Total\": {_Total + _DeliveryCharge},\"BalanceDue\": {_Total + _DeliveryCharge}," +
-                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
+                                    $"\"Total\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)},\"BalanceDue\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge.ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
                                     $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{JsonText(TEL)}\"," +
                                     $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using System.Configuration;
 using System.Data;
+using System.Globalization;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using System.IO;
@@ -496,10 +497,10 @@ namespace Privemex.Framework
       switch (DatabaseType)
       {
         case DatabaseTypesEnum.SqlServer:
-          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy/MM/dd HH:mm:ss") + "'" : "''");
+          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "'" : "''");
 
         case DatabaseTypesEnum.Sqlite:
-          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy-MM-dd HH:mm:ss") + "'" : "''");
+          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'" : "''");
       }
       return null;
     }
@@ -522,10 +523,10 @@ namespace Privemex.Framework
       switch (DatabaseType)
       {
         case DatabaseTypesEnum.SqlServer:
-          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy/MM/dd") + "'" : "''");
+          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + "'" : "''");
 
         case DatabaseTypesEnum.Sqlite:
-          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy-MM-dd") + "'" : "''");
+          return (dt != null ? "'" + ((DateTime)dt).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" : "''");
       }
       return null;
     }

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
@@ -213,41 +214,41 @@ namespace Fly
 
             double FeesAmmount = Amount * card.TransactionInterest / 100 + card.TransactionFees;
             Amount -= FeesAmmount;
-            bulk.Exec($"Update CashAccounts Set Balance{(InOrOut == CashInOrOut.In ? "+=" : "-=")}{Amount}, LastDealerID={DealerID}, LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}', LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={card.AccountID}");
+            bulk.Exec($"Update CashAccounts Set Balance{(InOrOut == CashInOrOut.In ? "+=" : "-=")}{Amount.ToString(CultureInfo.InvariantCulture)}, LastDealerID={DealerID}, LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}', LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={card.AccountID}");
 
             if (FeesAmmount > 0)
             {
-                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({-FeesAmmount}, {DealerID}, 201, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
+                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({(-FeesAmmount).ToString(CultureInfo.InvariantCulture)}, {DealerID}, 201, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
             }
-            bulk.Exec($"Update Shifts Set {(Settings.ShiftCashUpdateInAccountNo == card.AccountID ? $"Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID={card.AccountID}), " : "")} CardsAmount{(InOrOut == CashInOrOut.In ? "+=" : "-=")}{Amount}, CardsCount+=1 Where id=<ServerCache>[CurrentShiftIDFor_{Settings.ShiftCashUpdateInAccountNo}]");
+            bulk.Exec($"Update Shifts Set {(Settings.ShiftCashUpdateInAccountNo == card.AccountID ? $"Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID={card.AccountID}), " : "")} CardsAmount{(InOrOut == CashInOrOut.In ? "+=" : "-=")}{Amount.ToString(CultureInfo.InvariantCulture)}, CardsCount+=1 Where id=<ServerCache>[CurrentShiftIDFor_{Settings.ShiftCashUpdateInAccountNo}]");
 
         }
 
         public static void UpdateCash(IdeaBulkSql bulk, int AccountID, double Amount, int OprationID, int UserID, int DealerID, int EmployeeId = -1, string Memo = null, CashInOrOut InOrOut = CashInOrOut.In, string TicketID=null , double ExtraDeduction =0,int DeductionOperationID= 0)
         {
 
-            bulk.Exec($"Update CashAccounts Set Balance {(InOrOut == CashInOrOut.In ? "+" : "-")}={Amount}, LastDealerID={DealerID}, LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}', LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={AccountID}");
+            bulk.Exec($"Update CashAccounts Set Balance {(InOrOut == CashInOrOut.In ? "+" : "-")}={Amount.ToString(CultureInfo.InvariantCulture)}, LastDealerID={DealerID}, LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}', LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={AccountID}");
 
             if (AccountID == Settings.ShiftCashUpdateInAccountNo)
             {
                 bulk.Exec($"Update Shifts Set Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID={AccountID}) Where id=<ServerCache>[CurrentShiftIDFor_{Settings.ShiftCashUpdateInAccountNo}]");
             }
             if (ExtraDeduction!=0)
-                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({(InOrOut==CashInOrOut.In ?-1:1 )*ExtraDeduction}, {DealerID}, {DeductionOperationID}, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
+                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({((InOrOut==CashInOrOut.In ?-1:1 )*ExtraDeduction).ToString(CultureInfo.InvariantCulture)}, {DealerID}, {DeductionOperationID}, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
 
         }
 
         public static void UpdateCash(IdeaBulkSql bulk, string DependencyExec, int AccountID, double Ammount, int OprationID, int UserID, int DealerID, int EmployeeId = -1, string Memo = null, CashInOrOut InOrOut = CashInOrOut.In, string TicketID = null, double ExtraDeduction = 0, int DeductionOperationID = 0)
         {
             bulk.Exec(DependencyExec);
-            bulk.Then($"Update CashAccounts Set Balance{(InOrOut == CashInOrOut.In ? "+" : "-") }={ Ammount}, LastDealerID={DealerID} , LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}' , LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={AccountID}");
+            bulk.Then($"Update CashAccounts Set Balance{(InOrOut == CashInOrOut.In ? "+" : "-") }={ Ammount.ToString(CultureInfo.InvariantCulture)}, LastDealerID={DealerID} , LastOperation={OprationID}, LastUserID={UserID}, LastEmployeeId={EmployeeId}, LastzMemo='{Memo?.Replace("'", "''")}' , LastzTime='<LocalTime>', LastMachineName='{Settings.MachineName}', LastTicketID={TicketID??"NULL"} Where ID={AccountID}");
             if (AccountID == Settings.ShiftCashUpdateInAccountNo)
             {
                 bulk.Then($"Update Shifts Set Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID={AccountID}) Where ID=<ServerCache>[CurrentShiftIDFor_{Settings.ShiftCashUpdateInAccountNo}]");
             }
 
             if (ExtraDeduction != 0)
-                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({(InOrOut == CashInOrOut.In ? -1 : 1) * ExtraDeduction}, {DealerID}, {DeductionOperationID}, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
+                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({((InOrOut == CashInOrOut.In ? -1 : 1) * ExtraDeduction).ToString(CultureInfo.InvariantCulture)}, {DealerID}, {DeductionOperationID}, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
 
         }
         public static string AdjustIIF(string iif, string value1, string value2)
@@ -296,12 +297,12 @@ namespace Fly
                     "BranchID," +
                     "EmployeeID"+
                     ") VALUES " +
-                    $"({CostPrice}, '{ExpiryDate.ToString("yyyy/MM/28")}', {ItemID}, {(int)Operation}, {Packs}, {SalesPrice}, {Units}, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID},{EmployeeId})");
+                    $"({CostPrice.ToString(CultureInfo.InvariantCulture)}, '{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}', {ItemID}, {(int)Operation}, {Packs}, {SalesPrice.ToString(CultureInfo.InvariantCulture)}, {Units}, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID},{EmployeeId})");
 
                 return;
             }
 
-            bulk.Get($"Select Id From Work WITH (NOLOCK) Where Item_ID={ItemID} and StoreID={StoreID} And Exp_Date='{ExpiryDate.ToString("yyyy/MM/28")}'",
+            bulk.Get($"Select Id From Work WITH (NOLOCK) Where Item_ID={ItemID} and StoreID={StoreID} And Exp_Date='{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}'",
                 "", null, "", false, $"Select Id From Work WITH (NOLOCK) Where Packs=0 And Units=0");
 
             string EscapedBatchNumber = BatchNumber.Replace("'", "''");
@@ -314,9 +315,9 @@ namespace Fly
                 $"Packs=Packs+{Packs}, " +
                 $"Units=Units+{Units}, " +
                 $"StoreID={StoreID}, " +
-                $"Exp_Date='{ExpiryDate.ToString("yyyy/MM/28")}', " +
-                $"LastCostPrice={CostPrice}, " +
-                $"LastSalesPrice={SalesPrice}, " +
+                $"Exp_Date='{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}', " +
+                $"LastCostPrice={CostPrice.ToString(CultureInfo.InvariantCulture)}, " +
+                $"LastSalesPrice={SalesPrice.ToString(CultureInfo.InvariantCulture)}, " +
                 $"LastOperation={(int)Operation}, " +
                 $"LastOperationTime='<LocalTime>', " +
                 $"LastCardID={(CardID == 0 ? "Null" : $"{CardID}")}, " +
@@ -336,9 +337,9 @@ namespace Fly
                    $"Packs=Packs+{Packs}, " +
                    $"Units=Units+{Units}, " +
                    $"StoreID={StoreID}, " +
-                   $"Exp_Date='{ExpiryDate.ToString("yyyy/MM/28")}', " +
-                   $"LastCostPrice={CostPrice}, " +
-                   $"LastSalesPrice={SalesPrice}, " +
+                   $"Exp_Date='{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}', " +
+                   $"LastCostPrice={CostPrice.ToString(CultureInfo.InvariantCulture)}, " +
+                   $"LastSalesPrice={SalesPrice.ToString(CultureInfo.InvariantCulture)}, " +
                    $"LastOperation={(int)Operation}, " +
                    $"LastOperationTime='<LocalTime>', " +
                    $"LastCardID={(CardID == 0 ? "Null" : $"{CardID}")}, " +
@@ -346,14 +347,14 @@ namespace Fly
                    $"LastUserID={UserID}, " +
                    $"LastBranchID={Settings.BranchCurrent.ID}, " +
                    $"LastEmployeeID={EmployeeId}, " +
-                   $"BatchNumbers=CASE WHEN Exp_Date<>'{ExpiryDate.ToString("yyyy/MM/28")}' THEN '{EscapedBatchNumber}' WHEN CHARINDEX('{EscapedBatchNumber}', BatchNumbers)=0 THEN CASE WHEN BatchNumbers IS NULL OR BatchNumbers='' THEN '{EscapedBatchNumber}' ELSE BatchNumbers+':-:{EscapedBatchNumber}' END ELSE BatchNumbers END " +
+                   $"BatchNumbers=CASE WHEN Exp_Date<>'{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}' THEN '{EscapedBatchNumber}' WHEN CHARINDEX('{EscapedBatchNumber}', BatchNumbers)=0 THEN CASE WHEN BatchNumbers IS NULL OR BatchNumbers='' THEN '{EscapedBatchNumber}' ELSE BatchNumbers+':-:{EscapedBatchNumber}' END ELSE BatchNumbers END " +
                    $"Where ID=<LastGet>[0]"
                    );
             }
 
             bulk.Else(
                 $"Insert Into Work (Item_ID, StoreID, Packs, Units, Exp_Date, LastCostPrice, LastSalesPrice, LastOperation, LastOperationTime, LastCardID, LastMachineName, LastUserID, LastBranchID, LastEmployeeID, BatchNumbers) " +
-                $"Values ({ItemID}, {StoreID}, {Packs}, {Units}, '{ExpiryDate.ToString("yyyy/MM/28")}', {CostPrice}, {SalesPrice}, {(int)Operation}, '<LocalTime>', {(CardID == 0 ? "Null" : $"{CardID}")}, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID}, {EmployeeId}, '{EscapedBatchNumber}')"
+                $"Values ({ItemID}, {StoreID}, {Packs}, {Units}, '{ExpiryDate.ToString("yyyy/MM/28", CultureInfo.InvariantCulture)}', {CostPrice.ToString(CultureInfo.InvariantCulture)}, {SalesPrice.ToString(CultureInfo.InvariantCulture)}, {(int)Operation}, '<LocalTime>', {(CardID == 0 ? "Null" : $"{CardID}")}, '{Settings.MachineName}', {UserID}, {Settings.BranchCurrent.ID}, {EmployeeId}, '{EscapedBatchNumber}')"
                 );
           }
 
@@ -399,7 +400,7 @@ namespace Fly
                     "BranchID," +
                     "EmployeeID"+
                     ") VALUES " +
-                    $"({CostPrice}, Null, {ItemID}, {(int)Operation}, {Packs}, {SalesPrice}, {Units}, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null , '{Settings.MachineName}' , {UserID},{Settings.BranchCurrent.ID},{EmployeeId})");
+                    $"({CostPrice.ToString(CultureInfo.InvariantCulture)}, Null, {ItemID}, {(int)Operation}, {Packs}, {SalesPrice.ToString(CultureInfo.InvariantCulture)}, {Units}, '<LocalTime>', <LastGet>[0], <LastGet>[1], {((CardID == 0) ? "Null" : $"{CardID}")}, {StoreID}, Null, Null , '{Settings.MachineName}' , {UserID},{Settings.BranchCurrent.ID},{EmployeeId})");
 
 
 
@@ -418,8 +419,8 @@ namespace Fly
                 $"Units=Units+{Units}, " +
                 $"StoreID={StoreID}, " +
                 $"Exp_Date=NULL, " +
-                $"LastCostPrice={CostPrice}, " +
-                $"LastSalesPrice={SalesPrice}, " +
+                $"LastCostPrice={CostPrice.ToString(CultureInfo.InvariantCulture)}, " +
+                $"LastSalesPrice={SalesPrice.ToString(CultureInfo.InvariantCulture)}, " +
                 $"LastOperation={(int)Operation}, " +
                 $"LastOperationTime='<LocalTime>', " +
                 $"LastCardID={(CardID == 0 ? "Null" : $"{CardID}")}, " +
@@ -432,7 +433,7 @@ namespace Fly
                 $"Insert Into Work " +
                 $"(Item_ID, StoreID, Packs, Units, LastCostPrice, LastSalesPrice, LastOperation, " +
                 $"LastOperationTime, LastCardID, LastMachineName, LastUserID, LastBranchID, LastEmployeeID) " +
-                $"Values ({ItemID}, {StoreID}, {Packs}, {Units}, {CostPrice}, {SalesPrice}, {(int)Operation}, " +
+                $"Values ({ItemID}, {StoreID}, {Packs}, {Units}, {CostPrice.ToString(CultureInfo.InvariantCulture)}, {SalesPrice.ToString(CultureInfo.InvariantCulture)}, {(int)Operation}, " +
                 $"'<LocalTime>', {(CardID == 0 ? "Null" : $"{CardID}")}, '{Settings.MachineName}', {UserID},{Settings.BranchCurrent.ID},{EmployeeId})");
           
           
@@ -648,7 +649,7 @@ namespace Fly
                                         }
                                         
                                     }
-                                    if (!Workadjusted && !(row[4] == workDataRow[workDataRow.Count() - 1][0]) && (DateTime)row[7] < (DateTime)workDataRow[workDataRow.Count() - 1][3]
+                                    if (!Workadjusted && !(row[4] == workDataRow[workDataRow.Count() - 1][0]) && row[7].ToString().Length != 0 && workDataRow[workDataRow.Count() - 1]["Exp_Date"].ToString().Length != 0 && (DateTime)row[7] < (DateTime)workDataRow[workDataRow.Count() - 1][3]
                                          && (DateTime)workDataRow[workDataRow.Count() - 1][3] > DateTime.Now)
                                     {
                                         int AJStock;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -556,23 +557,23 @@ namespace Privemex.Framework
                     case "line":
                         var newLinesItems = new TemplateLinesClass2();
                         newLinesItems.SectionName = section;
-                        newLinesItems.X1 = float.Parse(heat[1]);
-                        newLinesItems.Y1 = float.Parse(heat[2]);
-                        newLinesItems.X2 = float.Parse(heat[3]);
-                        newLinesItems.Y2 = float.Parse(heat[4]);
+                        newLinesItems.X1 = float.Parse(heat[1], CultureInfo.InvariantCulture);
+                        newLinesItems.Y1 = float.Parse(heat[2], CultureInfo.InvariantCulture);
+                        newLinesItems.X2 = float.Parse(heat[3], CultureInfo.InvariantCulture);
+                        newLinesItems.Y2 = float.Parse(heat[4], CultureInfo.InvariantCulture);
                         newLinesItems.Rectangle = bool.Parse(heat[5]);
                         newLinesItems.Obaque = bool.Parse(heat[6]);
                         newLinesItems.FillColor = int.Parse(heat[7]);
-                        newLinesItems.AfterFillTOP = float.Parse(heat[8]);
+                        newLinesItems.AfterFillTOP = float.Parse(heat[8], CultureInfo.InvariantCulture);
                         LinesList.Add(newLinesItems);
                         continue;
                     case "intext":
                         var newInTextItem = new TemplateInTextClass2();
                         newInTextItem.SectionName = section;
-                        newInTextItem.Left = float.Parse(heat[1]);
-                        newInTextItem.Top = float.Parse(heat[2]);
-                        newInTextItem.Width = float.Parse(heat[3]);
-                        newInTextItem.Height = float.Parse(heat[4]);
+                        newInTextItem.Left = float.Parse(heat[1], CultureInfo.InvariantCulture);
+                        newInTextItem.Top = float.Parse(heat[2], CultureInfo.InvariantCulture);
+                        newInTextItem.Width = float.Parse(heat[3], CultureInfo.InvariantCulture);
+                        newInTextItem.Height = float.Parse(heat[4], CultureInfo.InvariantCulture);
                         newInTextItem.Alignment =
                             heat[5].ToLower().CompareTo("right") == 0
                                 ? TemplateTextAlignment.Right
@@ -581,22 +582,22 @@ namespace Privemex.Framework
                                     : TemplateTextAlignment.Left;
                         newInTextItem.Text = heat[6];
                         newInTextItem.FontName = heat[7];
-                        newInTextItem.FontSize = float.Parse(heat[8]);
+                        newInTextItem.FontSize = float.Parse(heat[8], CultureInfo.InvariantCulture);
                         newInTextItem.FontBold = bool.Parse(heat[9]);
                         newInTextItem.FontItalic = bool.Parse(heat[10]);
                         newInTextItem.FontUnderline = bool.Parse(heat[11]);
-                        newInTextItem.RotationAngle = double.Parse(heat[12]);
-                        newInTextItem.AfterFillTOP = float.Parse(heat[13]);
+                        newInTextItem.RotationAngle = double.Parse(heat[12], CultureInfo.InvariantCulture);
+                        newInTextItem.AfterFillTOP = float.Parse(heat[13], CultureInfo.InvariantCulture);
                         InTextList.Add(newInTextItem);
                         continue;
                     case "outtext":
                     case "multiline":
                         var newTemplateOutText = new TemplateOutTextClass2();
                         newTemplateOutText.SectionName = section;
-                        newTemplateOutText.Left = float.Parse(heat[1]);
-                        newTemplateOutText.Top = float.Parse(heat[2]);
-                        newTemplateOutText.Width = float.Parse(heat[3]);
-                        newTemplateOutText.Height = float.Parse(heat[4]);
+                        newTemplateOutText.Left = float.Parse(heat[1], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Top = float.Parse(heat[2], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Width = float.Parse(heat[3], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Height = float.Parse(heat[4], CultureInfo.InvariantCulture);
                         newTemplateOutText.Alignment =
                             heat[5].ToLower().CompareTo("right") == 0
                                 ? TemplateTextAlignment.Right
@@ -605,18 +606,18 @@ namespace Privemex.Framework
                                     : TemplateTextAlignment.Left;
                         newTemplateOutText.Identifier = heat[6];
                         newTemplateOutText.FontName = heat[7];
-                        newTemplateOutText.FontSize = float.Parse(heat[8]);
+                        newTemplateOutText.FontSize = float.Parse(heat[8], CultureInfo.InvariantCulture);
                         newTemplateOutText.FontBold = bool.Parse(heat[9]);
                         newTemplateOutText.FontItalic = bool.Parse(heat[10]);
                         if (heat[0].ToLower() == "outtext")
                         {
-                            newTemplateOutText.AfterFillTOP = float.Parse(heat[11]);
+                            newTemplateOutText.AfterFillTOP = float.Parse(heat[11], CultureInfo.InvariantCulture);
                             OutTextList.Add(newTemplateOutText);
                         }
                         else
                         {
                             newTemplateOutText.DrawRectAround = heat[11].ToBool();
-                            newTemplateOutText.AfterFillTOP = float.Parse(heat[12]);
+                            newTemplateOutText.AfterFillTOP = float.Parse(heat[12], CultureInfo.InvariantCulture);
                             MultiLineList.Add(newTemplateOutText);
                         }
 
@@ -627,11 +628,11 @@ namespace Privemex.Framework
                             var newTemplateImage = new TemplateImagesClass2();
                             var orininalImage = new Bitmap(heat[1]);
                             newTemplateImage.bitmap = orininalImage;
-                            newTemplateImage.Left = float.Parse(heat[2]);
-                            newTemplateImage.Top = float.Parse(heat[3]);
-                            newTemplateImage.Width = float.Parse(heat[4]);
-                            newTemplateImage.Height = float.Parse(heat[5]);
-                            newTemplateImage.AfterFillTOP = float.Parse(heat[6]);
+                            newTemplateImage.Left = float.Parse(heat[2], CultureInfo.InvariantCulture);
+                            newTemplateImage.Top = float.Parse(heat[3], CultureInfo.InvariantCulture);
+                            newTemplateImage.Width = float.Parse(heat[4], CultureInfo.InvariantCulture);
+                            newTemplateImage.Height = float.Parse(heat[5], CultureInfo.InvariantCulture);
+                            newTemplateImage.AfterFillTOP = float.Parse(heat[6], CultureInfo.InvariantCulture);
                             ImagesList.Add(newTemplateImage);
                         }
 

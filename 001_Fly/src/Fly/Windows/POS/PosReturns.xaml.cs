@@ -563,7 +563,7 @@ namespace Fly
                             {
                                 if (_SalesReceiptUUID.Length > 0)
                                 {
-                                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + uuid + "', '" + signedTicket.Replace("'", "''") + "', 1, '" + receiptCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss") + "')");
+                                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + uuid + "', '" + signedTicket.Replace("'", "''") + "', 1, '" + receiptCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')");
                                 }
                             }
                         }
