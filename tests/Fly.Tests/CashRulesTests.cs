@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Privemex.Framework;
@@ -35,6 +36,17 @@ namespace Fly.Tests
             Assert.Equal("Update Shifts Set Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID=1) Where id=<ServerCache>[CurrentShiftIDFor_1]", s[1].Sql);
             Assert.StartsWith("Update CashAccounts Set Balance +=250.5, LastDealerID=3, LastOperation=82,", s[2].Sql);
             Assert.EndsWith(" Where ID=4", s[2].Sql);
+
+            // The same transfer on a machine whose decimal separator is a comma: the SQL still reads 250.5.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var comma = new IdeaBulkSql(true, false, true);
+                Functions.UpdateCash(comma, 1, 250.5, (int)CashOperations.CashTransferOut, 7, 3, 12, null, Functions.CashInOrOut.Out, null, 0, 0);
+                Assert.StartsWith("Update CashAccounts Set Balance -=250.5, LastDealerID=3,", Batch.Statements(comma)[0].Sql);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

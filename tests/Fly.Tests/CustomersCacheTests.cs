@@ -33,6 +33,13 @@ namespace Fly.Tests
             // The POS's credit-customer selector shows it once, with the new card; it is not a retail customer.
             Assert.Same(edited, Assert.Single(Customers.CreditCustomersList));
             Assert.Empty(Customers.CustomersList);
+
+            // Its credit taken away: it leaves the credit customers and is a retail customer of this branch, once.
+            var retail = Customer(10, "Nile Insurance Co.", false, 2, 0, 0, "0101234567");
+            Customers.Update(retail, false);
+            Assert.Empty(Customers.CreditCustomersList);
+            Assert.Same(retail, Assert.Single(Customers.CustomersList));
+            Assert.Same(retail, Assert.Single(Customers.CustomersThisBranchList));
         }
 
         [Fact]

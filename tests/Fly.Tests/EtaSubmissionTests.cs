@@ -101,6 +101,11 @@ namespace Fly.Tests
 
             Assert.False(PosClient("wrong-secret").RegisterPOS(out string refusal));
             Assert.Contains("invalid_client", refusal);
+
+            // An identity server that answers with no body (here a path the stand-in does not serve): refused, not a crash.
+            Settings.EtaPreprodIdentityUrl += "/nowhere";
+            Assert.False(PosClient().RegisterPOS(out refusal));
+            Assert.StartsWith("Unauthorized", refusal);
         }
 
         [Fact]
@@ -133,6 +138,14 @@ namespace Fly.Tests
             Assert.Equal(new[] { "R-0002", "R-0003" }, result.RejectedReceipts.Select(r => r.ReceiptNumber));
             Assert.Contains("totalAmount", result.RejectedReceipts[0].ErrorMessage);
             Assert.Contains("uuid", result.RejectedReceipts[1].ErrorMessage);
+
+            // One good and one bad receipt: the submission goes through and still tells which receipt was rejected, and why.
+            var mixed = pos.SignSalesTickets(token, new List<string> { Receipt("R-0004"), Receipt("R-0005", r => r.totalAmount += 10) });
+            Assert.True(mixed.IsSuccess, mixed.ErrorMessage);
+            Assert.Equal("R-0004", Assert.Single(mixed.AcceptedReceipts).ReceiptNumber);
+            var rejected = Assert.Single(mixed.RejectedReceipts);
+            Assert.Equal("R-0005", rejected.ReceiptNumber);
+            Assert.Contains("totalAmount", rejected.ErrorMessage);
         }
     }
 }

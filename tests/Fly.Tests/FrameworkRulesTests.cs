@@ -117,6 +117,15 @@ namespace Fly.Tests
             Assert.Equal("Convert(VarChar(19), ztime, 121)", IdeaAdo.FormatSelectDateTime("ztime"));
             Assert.Equal("strftime('%Y-%m-%d', ztime)", IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.DateOnly, DatabaseTypesEnum.Sqlite));
             Assert.Equal("N'O''Neil ماجد'", IdeaAdo.FormatString("O'Neil ماجد"));
+
+            // A machine whose date separator is not a slash writes the same literal.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal("'2026/03/05 14:07:09'", IdeaAdo.FormatFullDate(when));
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
     }
 }

@@ -104,6 +104,12 @@ namespace Fly.Tests
             Assert.Equal(new[] { "##.", ".##" }, PrintPage(sheet, out bool more));
             Assert.False(more);
 
+            // A design with a left margin of one label's width: the sheet's first label prints in its second column.
+            var margin = Design(1, 2, false);
+            typeof(IdeaTemplatePrintingLabel).GetField("LeftMargin", Private).SetValue(margin, 5f);   // as LoadLabel reads it
+            margin.AddLabelData(Bag("6221", "Vit C"), 1);
+            Assert.Equal(new[] { ".#" }, PrintPage(margin, out more));
+
             var roll = Design(1, 1, true);
             roll.AddLabelData(Bag("6221", "Vit C"), 2);
             Assert.Equal(new[] { "#" }, PrintPage(roll, out more));
