@@ -747,14 +747,14 @@ namespace Fly
                 if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(r, "SalesPrice")))
                 {
                     itemsJSON += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},",
-                        JsonText(SalesGrid._GetCellValue(r, "ItemID")),
-                        JsonText(SalesGrid._GetCellValue(r, "ItemName")),
+                        Functions.JsonText(SalesGrid._GetCellValue(r, "ItemID")),
+                        Functions.JsonText(SalesGrid._GetCellValue(r, "ItemName")),
                         double.Parse(SalesGrid._GetCellValue(r, "SalesPrice")),
                         SalesGrid._GetCellValue(r, "Packs").ToDouble() + (SalesGrid._GetCellValue(r, "Units").ToDouble() / SalesGrid._GetCellValue(r, "Parts").ToDouble()));
 
                     if (Engines.IsRegexMatchExists(SalesGrid._GetCellValue(r, "ItemName"), @"\[SKILL\]"))
                     {
-                        skillsJSON += "{\"Code\": \"" + JsonText(SalesGrid._GetCellValue(r, "ItemID")) + "\", \"Name\": \"" + JsonText(SalesGrid._GetCellValue(r, "ItemName")) + "\"},";
+                        skillsJSON += "{\"Code\": \"" + Functions.JsonText(SalesGrid._GetCellValue(r, "ItemID")) + "\", \"Name\": \"" + Functions.JsonText(SalesGrid._GetCellValue(r, "ItemName")) + "\"},";
                     }
                 }
             }
@@ -763,7 +763,7 @@ namespace Fly
             if (skillsJSON.Length > 0)
                 skillsJSON = skillsJSON.Substring(0, skillsJSON.Length - 1);
 
-            string roboostJSON = "{\"APIKey\": \"" + JsonText(Settings.RoboostAPIKey) + "\"," +
+            string roboostJSON = "{\"APIKey\": \"" + Functions.JsonText(Settings.RoboostAPIKey) + "\"," +
                 "\"ID\": \"" + Settings.BranchCurrent.ID + "-" + ticketID + "\"," +
                 "\"StoreCode\": \"" + Settings.BranchCurrent.ID + "\"," +
                 "\"OrderNumber\":\"" + Settings.BranchCurrent.ID + "-" + ticketID + "\"," +
@@ -771,7 +771,7 @@ namespace Fly
                 "\"Total\": " + (_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture) + "," +
                 "\"BalanceDue\": " + (_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture) + "," +
                 "\"PaymentMethodID\": 1," +
-                "\"Note\": \"" + JsonText(_Memo ?? "") + "\"," +
+                "\"Note\": \"" + Functions.JsonText(_Memo ?? "") + "\"," +
                 "\"IsTopPriority\": false," +
                 "\"Discount\": 0," +
                 "\"DeliveryFees\": " + _DeliveryCharge.ToString(CultureInfo.InvariantCulture) + "," +
@@ -781,17 +781,17 @@ namespace Fly
                 "\"Status\": 0," +
                 "\"Customer\": {" +
                     "\"ID\": \"" + customerID + "\"," +
-                    "\"Name\": \"" + JsonText(customer.Name) + "\"," +
-                    "\"Mobile\": \"" + JsonText(telephones) + "\"," +
+                    "\"Name\": \"" + Functions.JsonText(customer.Name) + "\"," +
+                    "\"Mobile\": \"" + Functions.JsonText(telephones) + "\"," +
                     "\"Address\": {" +
                         "\"Latitude\": 0," +
                         "\"Longitude\": 0," +
-                        "\"District\": \"" + JsonText(customer.Addresses[0].District) + "\"," +
-                        "\"Street\": \"" + JsonText(customer.Addresses[0].Street) + "\"," +
-                        "\"Building\": \"" + JsonText(customer.Addresses[0].Building) + "\"," +
-                        "\"Floor\": \"" + JsonText(customer.Addresses[0].Floor) + "\"," +
-                        "\"Apartment\": \"" + JsonText(customer.Addresses[0].Apartment) + "\"," +
-                        "\"Landmark\": \"" + JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
+                        "\"District\": \"" + Functions.JsonText(customer.Addresses[0].District) + "\"," +
+                        "\"Street\": \"" + Functions.JsonText(customer.Addresses[0].Street) + "\"," +
+                        "\"Building\": \"" + Functions.JsonText(customer.Addresses[0].Building) + "\"," +
+                        "\"Floor\": \"" + Functions.JsonText(customer.Addresses[0].Floor) + "\"," +
+                        "\"Apartment\": \"" + Functions.JsonText(customer.Addresses[0].Apartment) + "\"," +
+                        "\"Landmark\": \"" + Functions.JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
                         "\"Note\": \"\"" +
                     "}," +
                     "\"Note\": \"\"" +
@@ -832,12 +832,6 @@ namespace Fly
                     msg.BalloonNotify("error".Translate(), "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error);
                 }
             });
-        }
-
-        private static string JsonText(object value)
-        {
-            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
-            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

@@ -27,12 +27,6 @@ namespace Fly
             public double salesPrice;
         }
 
-        private static string JsonText(object value)
-        {
-            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
-            return quoted.Substring(1, quoted.Length - 2);
-        }
-
         public void ReFillMenu()
         {
             using (IdeaBulkSql bulk = new IdeaBulkSql())
@@ -341,7 +335,7 @@ namespace Fly
                                                 {
 
                                                     jsonItems += "{\"ProductID\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemID")
-                                                    + "\", \"ProductName\": \"" + JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName"))
+                                                    + "\", \"ProductName\": \"" + Functions.JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName"))
                                                     + "\", \"UnitPrice\": " + wnd.SalesGrid._GetCellValue(i, "SalesPrice")
                                                     + ", \"Quantity\": " + (wnd.SalesGrid._GetCellValue(i, "Packs").ToDouble() + (wnd.SalesGrid._GetCellValue(i, "Units").ToDouble() / wnd.SalesGrid._GetCellValue(i, "Parts").ToDouble()))
                                                     + ", \"Note\": \"" + "" + "\", \"IsTopPriority\": false},";
@@ -349,7 +343,7 @@ namespace Fly
                                                     if (wnd.SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists("\\[SKILL\\]"))
                                                     {
                                                         jsonSkills += "{\"Code\": \"" + wnd.SalesGrid._GetCellValue(i, "ItemID")
-                                                        + "\", \"Name\": \"" + JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName")) + "\"},";
+                                                        + "\", \"Name\": \"" + Functions.JsonText(wnd.SalesGrid._GetCellValue(i, "ItemName")) + "\"},";
                                                     }
                                                 }
                                             }
@@ -370,7 +364,7 @@ namespace Fly
                                             "\"Total\": " + (wnd._Total + wnd._DeliveryCharge) + "," +
                                             "\"BalanceDue\": " + (wnd._Total + wnd._DeliveryCharge) + "," +
                                             "\"PaymentMethodID\": 1," +
-                                            "\"Note\": \"" + JsonText(wnd._Memo ?? "") + "\"," +
+                                            "\"Note\": \"" + Functions.JsonText(wnd._Memo ?? "") + "\"," +
                                             "\"IsTopPriority\": false," +
                                             "\"Discount\": 0," +
                                             "\"DeliveryFees\": " + wnd._DeliveryCharge + "," +
@@ -380,17 +374,17 @@ namespace Fly
                                             "\"Status\": 0," +
                                             "\"Customer\": {" +
                                                 "\"ID\": \"" + subCustomerID + "\"," +
-                                                "\"Name\": \"" + JsonText(customer.Name) + "\"," +
-                                                "\"Mobile\": \"" + JsonText(customerPhone) + "\"," +
+                                                "\"Name\": \"" + Functions.JsonText(customer.Name) + "\"," +
+                                                "\"Mobile\": \"" + Functions.JsonText(customerPhone) + "\"," +
                                                 "\"Address\": {" +
                                                     "\"Latitude\": 0," +
                                                     "\"Longitude\": 0," +
-                                                    "\"District\": \"" + JsonText(customer.Addresses[0].District) + "\"," +
-                                                    "\"Street\": \"" + JsonText(customer.Addresses[0].Street) + "\"," +
-                                                    "\"Building\": \"" + JsonText(customer.Addresses[0].Building) + "\"," +
-                                                    "\"Floor\": \"" + JsonText(customer.Addresses[0].Floor) + "\"," +
-                                                    "\"Apartment\": \"" + JsonText(customer.Addresses[0].Apartment) + "\"," +
-                                                    "\"Landmark\": \"" + JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
+                                                    "\"District\": \"" + Functions.JsonText(customer.Addresses[0].District) + "\"," +
+                                                    "\"Street\": \"" + Functions.JsonText(customer.Addresses[0].Street) + "\"," +
+                                                    "\"Building\": \"" + Functions.JsonText(customer.Addresses[0].Building) + "\"," +
+                                                    "\"Floor\": \"" + Functions.JsonText(customer.Addresses[0].Floor) + "\"," +
+                                                    "\"Apartment\": \"" + Functions.JsonText(customer.Addresses[0].Apartment) + "\"," +
+                                                    "\"Landmark\": \"" + Functions.JsonText(customer.Addresses[0].ExtraAddressInformation) + "\"," +
                                                     "\"Note\": \"" + "" + "\"" +
                                                 "}," +
                                                 "\"Note\": \"" + "" + "\"" +

@@ -385,10 +385,10 @@ namespace Fly {
                                 string items = "", skills = "";
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "SalesPrice"))) {
-                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\", \"UnitPrice\": {double.Parse(SalesGrid._GetCellValue(i, "SalesPrice")).ToString(CultureInfo.InvariantCulture)}, " +
+                                        items += $"{{\"ProductID\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"ProductName\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\", \"UnitPrice\": {double.Parse(SalesGrid._GetCellValue(i, "SalesPrice")).ToString(CultureInfo.InvariantCulture)}, " +
                                             $"\"Quantity\": {(SalesGrid._GetCellValue(i, "Packs").ToDouble() + SalesGrid._GetCellValue(i, "Units").ToDouble() / SalesGrid._GetCellValue(i, "Parts").ToDouble()).ToString(CultureInfo.InvariantCulture)}, \"Note\": \"\", \"IsTopPriority\": false}},";
                                         if (SalesGrid._GetCellValue(i, "ItemName").IsRegexMatchExists(@"\[SKILL\]"))
-                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\"}},";
+                                            skills += $"{{\"Code\": \"{SalesGrid._GetCellValue(i, "ItemID")}\", \"Name\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, "ItemName"))}\"}},";
                                     }
                                 }
                                 if (items.Length > 0)
@@ -402,11 +402,11 @@ namespace Fly {
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
                                     $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
                                     $"\"Total\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)},\"BalanceDue\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)}," +
-                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge.ToString(CultureInfo.InvariantCulture)}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{Functions.JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge.ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
-                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{JsonText(TEL)}\"," +
-                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
-                                    "\"Apartment\": \"" + JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
+                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{Functions.JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{Functions.JsonText(TEL)}\"," +
+                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
+                                    "\"Apartment\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
                                     $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
 
                                 Task.Run(() => {
@@ -486,11 +486,6 @@ namespace Fly {
 
         private static string EscapeSqlText(string value) {
             return value == null ? null : value.Replace("'", "''");
-        }
-
-        private static string JsonText(object value) {
-            string quoted = JsonConvert.ToString(value?.ToString() ?? "");
-            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

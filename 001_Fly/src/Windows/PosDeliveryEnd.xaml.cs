@@ -338,10 +338,10 @@ namespace Fly
                         {
                             foreach (DataRow item in e1.Result.Gets[0].Table.Rows)
                             {
-                                roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
+                                roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], Functions.JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
 
                                 if (Engines.IsRegexMatchExists(item["Name"].ToString(), @"\[SKILL\]"))
-                                    skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], JsonText(item["Name"]));
+                                    skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], Functions.JsonText(item["Name"]));
                             }
 
                             if (roboostItems.Length > 0)
@@ -381,8 +381,8 @@ namespace Fly
 
                 String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
                                      String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, JsonText(proReplacement.Name), JsonText(customerTelephones)) +
-                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(proReplacement.Name), Functions.JsonText(customerTelephones)) +
+                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
                 try
                 {
@@ -410,12 +410,6 @@ namespace Fly
                     MessageBox.Show("Post failed\n" + ex.Message);
                 }
             }
-        }
-
-        private static string JsonText(object value)
-        {
-            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
-            return quoted.Substring(1, quoted.Length - 2);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
@@ -530,10 +524,10 @@ namespace Fly
                     {
                         foreach (DataRow item in e1.Result.Gets[0].Table.Rows)
                         {
-                            roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
+                            roboostItems += string.Format(CultureInfo.InvariantCulture, "{{\"ProductID\": \"{0}\", \"ProductName\": \"{1}\", \"UnitPrice\": {2}, \"Quantity\": {3}, \"Note\": \"\", \"IsTopPriority\": false}},", item["ItemID"], Functions.JsonText(item["Name"]), item["Salesprice"], item["QNT"]);
 
                             if (Engines.IsRegexMatchExists(item["Name"].ToString(), @"\[SKILL\]"))
-                                skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], JsonText(item["Name"]));
+                                skillsItems += string.Format("{{\"Code\": \"{0}\", \"Name\": \"{1}\"}},", item["ItemID"], Functions.JsonText(item["Name"]));
                         }
 
                         if (roboostItems.Length > 0)
@@ -554,8 +548,8 @@ namespace Fly
 
             String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
                                  String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, JsonText(proReplacement.Name), JsonText(customerTelephones)) +
-                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(proReplacement.Name), Functions.JsonText(customerTelephones)) +
+                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
             try
             {

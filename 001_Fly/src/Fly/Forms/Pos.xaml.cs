@@ -77,10 +77,10 @@ namespace Fly {
                                 string items = "", skills = "";
                                 for (int i = 0; i < SalesGrid._Rows; i++) {
                                     if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}"))) {
-                                        items += $"{{\"ProductID\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"ProductName\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}")}, " +
+                                        items += $"{{\"ProductID\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"ProductName\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\", \"UnitPrice\": {SalesGrid._GetCellValue(i, $"{nameof(SalesPrice)}")}, " +
                                             $"\"Quantity\": {(SalesGrid._GetCellValue(i, $"{nameof(Packs)}").ToDouble() + SalesGrid._GetCellValue(i, $"{nameof(Units)}").ToDouble() / SalesGrid._GetCellValue(i, $"{nameof(Parts)}").ToDouble())}, \"Note\": \"\", \"IsTopPriority\": false}},";
                                         if (SalesGrid._GetCellValue(i, $"{nameof(ItemName)}").IsRegexMatchExists(@"\[SKILL\]"))
-                                            skills += $"{{\"Code\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"Name\": \"{JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\"}},";
+                                            skills += $"{{\"Code\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemID)}"))}\", \"Name\": \"{Functions.JsonText(SalesGrid._GetCellValue(i, $"{nameof(ItemName)}"))}\"}},";
                                     }
                                 }
                                 if (items.Length > 0)
@@ -94,11 +94,11 @@ namespace Fly {
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
                                     $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
                                     $"\"Total\": {_Total + _DeliveryCharge},\"BalanceDue\": {_Total + _DeliveryCharge}," +
-                                    $"\"PaymentMethodID\": 1,\"Note\": \"{JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
+                                    $"\"PaymentMethodID\": 1,\"Note\": \"{Functions.JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
-                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{JsonText(TEL)}\"," +
-                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
-                                    "\"Apartment\": \"" + JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
+                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{Functions.JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{Functions.JsonText(TEL)}\"," +
+                                    $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
+                                    "\"Apartment\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
                                     $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
 
                                 Task.Run(() => {
@@ -180,11 +180,6 @@ namespace Fly {
             catch (Exception x) {
                 new IdeaMessage().BalloonNotify($"{Translate("saveError")}", $"{x.Message}", 15, IdeaMessage.DialogIcons.Error);
             }
-        }
-
-        private static string JsonText(object value) {
-            string quoted = JsonConvert.ToString(value?.ToString() ?? "");
-            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

@@ -29,6 +29,13 @@ namespace Fly
 {
     public static class Functions
     {
+        /// <summary>A text as it stands between the quotes of a JSON string: quotes, backslashes and line breaks escaped.</summary>
+        internal static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value) ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
         public static bool UserPermissionRequired(string StatusMessage, out Users.UserClass user)
         {
             UserPermissionRequired UPR=new UserPermissionRequired();

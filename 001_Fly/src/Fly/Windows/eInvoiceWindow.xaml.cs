@@ -1,5 +1,4 @@
 using Privemex.Framework;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -211,7 +210,7 @@ namespace Fly
                                         "}," +
                                         string.Format("\"type\": \"{0}\",\"id\": \"{1}\",\"name\": \"{2}\"" +
                                         "}},\"documentType\": \"{3}\",\"documentTypeVersion\": \"{4}\",\"dateTimeIssued\": \"{5}\"," +
-                                        "\"taxpayerActivityCode\": \"{6}\",", dr[0]["TaxRegistrationNumber"].ToString().Length > 0 ? "B" : "P", dr[0]["TaxRegistrationNumber"], JsonText(this.Customer._Text),
+                                        "\"taxpayerActivityCode\": \"{6}\",", dr[0]["TaxRegistrationNumber"].ToString().Length > 0 ? "B" : "P", dr[0]["TaxRegistrationNumber"], Functions.JsonText(this.Customer._Text),
                                         dr[0]["SalesReturn"].ToString() == "1" ? "i" : "c", Settings.DocumentVersion, issuedTime, Settings.TaxActivityCode) +
                                         "\"internalID\": \"InvCode-XXX\"," +
                                         "\"purchaseOrderReference\": \"\"," +
@@ -289,7 +288,7 @@ namespace Fly
                                             }));
                                             return;
                                         }
-                                        loc += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{JsonText(item.Name)}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
+                                        loc += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{Functions.JsonText(item.Name)}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
                                             $"\"unitType\": \"EA\", \"quantity\": {units.ToString("0.00000").ToDouble().ToIntegralDoubleIfNoFraction()}," +
                                                 $"\"unitValue\": {{ \"currencySold\": \"EGP\", \"amountSold\": 0.0, \"currencyExchangeRate\": 0.0, \"amountEGP\": {r["SalesPrice"]:0.00000} }}," +
                                                 $"\"salesTotal\": {subTotal:0.00000}, " +
@@ -448,12 +447,6 @@ namespace Fly
         private static string SqlText(object value)
         {
             return Convert.ToString(value).Replace("'", "''");
-        }
-
-        private static string JsonText(object value)
-        {
-            string quoted = JsonConvert.ToString(Convert.ToString(value));
-            return quoted.Substring(1, quoted.Length - 2);
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)
