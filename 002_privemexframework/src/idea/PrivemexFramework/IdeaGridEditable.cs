@@ -74,10 +74,14 @@ namespace Privemex.Framework
 
 		private void MoveToNextCell(DataGridCellInfo currentCell)
 		{
+			if (currentCell.Column == null)
+			{
+				return;
+			}
 			int nextColumnIndex = currentCell.Column.DisplayIndex + 1;
 			if (nextColumnIndex < this.Columns.Count)
 			{
-				this.CurrentCell = new DataGridCellInfo(this.CurrentItem, this.Columns[nextColumnIndex]);
+				this.CurrentCell = new DataGridCellInfo(this.CurrentItem, this.ColumnFromDisplayIndex(nextColumnIndex));
 			}
 			else
 			{
@@ -87,10 +91,14 @@ namespace Privemex.Framework
 
 		private void MoveToPreviousCell(DataGridCellInfo currentCell)
 		{
+			if (currentCell.Column == null)
+			{
+				return;
+			}
 			int previousColumnIndex = currentCell.Column.DisplayIndex - 1;
 			if (previousColumnIndex >= 0)
 			{
-				this.CurrentCell = new DataGridCellInfo(this.CurrentItem, this.Columns[previousColumnIndex]);
+				this.CurrentCell = new DataGridCellInfo(this.CurrentItem, this.ColumnFromDisplayIndex(previousColumnIndex));
 			}
 			else
 			{
