@@ -21,7 +21,10 @@ namespace Privemex.Framework
 					MaxLines = 99; //for forcing rows on text box via maxlength
 				}
 				else
-				{ this._ArrowKeysMovesFocus = true; this._ReturnKeyMovesFocus = true; }
+				{
+					if (this.ReadLocalValue(ArrowKeysMovesFocusProperty) == DependencyProperty.UnsetValue) { this._ArrowKeysMovesFocus = true; }
+					if (this.ReadLocalValue(ReturnKeyMovesFocusProperty) == DependencyProperty.UnsetValue) { this._ReturnKeyMovesFocus = true; }
+				}
 
 				if (_Rule == RulesEnum.String_Capital)
 				{ CharacterCasing = System.Windows.Controls.CharacterCasing.Upper; }
@@ -140,7 +143,7 @@ namespace Privemex.Framework
 			if (this._DefaultFormat.Length > 0 && Text.Length > 0)
 			{
 				if (this._Rule == RulesEnum.numbers_Int || this._Rule == RulesEnum.numbers_Double)
-				{ Text = string.Format("{0:" + this._DefaultFormat + "}", float.Parse(Text)); }
+				{ if (decimal.TryParse(Text, out decimal value)) { Text = string.Format("{0:" + this._DefaultFormat + "}", value); } }
 			}
 
 			base.OnLostFocus(e);
@@ -174,18 +177,16 @@ namespace Privemex.Framework
 			switch (e.Key)
 			{
 				case Key.Up:
-					if (this._ArrowKeysMovesFocus) { FocusPrevious(e); }
-					e.Handled = true;
+					if (this._ArrowKeysMovesFocus) { FocusPrevious(e); e.Handled = true; }
 					break;
 
 				case Key.Down:
-					if (this._ArrowKeysMovesFocus) { FocusNext(e); }
-					e.Handled = true;
+					if (this._ArrowKeysMovesFocus) { FocusNext(e); e.Handled = true; }
 					break;
 
 				case Key.Return:
 					if (this._ReturnKeyMovesFocus && !this._MultiLine) { FocusNext(e); }
-					e.Handled = true;
+					if (!this._MultiLine) { e.Handled = true; }
 					return;
 
 				case Key.End:
@@ -200,7 +201,7 @@ namespace Privemex.Framework
 				{
 					if (double.Parse(Text) == 0) { e.Handled = true; return; }
 					var index = this.SelectionStart;
-					Text = (-1 * float.Parse(Text)).ToString();
+					Text = (-1 * decimal.Parse(Text)).ToString();
 					if (double.Parse(Text) < 0 && index < Text.Length) { this.SelectionStart = index + 1; }
 					else if (double.Parse(Text) > 0 && index > 1) { this.SelectionStart = index - 1; }
 					else { this.SelectionStart = Text.Length; }
