@@ -96,9 +96,9 @@ namespace Privemex.Framework
                         double maximuemValue = Math.Abs(ListColumn.Max(c => c.Value));
                         double summationValue = ListColumn.Sum(c => c.Value);
 
-                        int axeMartoah = Convert.ToInt32(maximuemValue) / 5;
+                        double axeMartoah = maximuemValue / 5;
                         int axeMartoahRes = Convert.ToInt32(chartsHeight < chartsHeightLimit ? chartsHeightLimit : chartsHeight);
-                        int axeMartoahCounter = 0;
+                        double axeMartoahCounter = 0;
 
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 2), new Rect(new Point(leftOffset - 10, topOffset - 10), new Size(Double.IsNegativeInfinity(chartsWidth) ? rightOffset : chartsWidth, Double.IsNegativeInfinity(chartsHeight + bottomOffsetWtDAleem - bottomOffset) ? bottomOffset : chartsHeight + bottomOffsetWtDAleem - bottomOffset)));
 
@@ -239,9 +239,9 @@ namespace Privemex.Framework
                         double maximuemValueLine = Math.Abs(ListColumn.Max(c => c.Value));
                         double summationValueLine = ListColumn.Sum(c => c.Value);
 
-                        int axeMartoahLine = Convert.ToInt32(maximuemValueLine) / 5;
+                        double axeMartoahLine = maximuemValueLine / 5;
                         int axeMartoahResLine = Convert.ToInt32(chartsHeight < chartsHeightLimitLine ? chartsHeightLimitLine : chartsHeight);
-                        int axeMartoahCounterLine = 0;
+                        double axeMartoahCounterLine = 0;
 
                         dc.DrawRectangle(null, new Pen(Brushes.Black, 2), new Rect(new Point(leftOffset - 10, topOffset - 10), new Size(Double.IsNegativeInfinity(chartsWidth) ? rightOffset : chartsWidth, Double.IsNegativeInfinity(chartsHeight + bottomOffsetWtDAleemLine - bottomOffset) ? bottomOffset : chartsHeight + bottomOffsetWtDAleemLine - bottomOffset)));
 
@@ -283,7 +283,7 @@ namespace Privemex.Framework
                             if (currentColumnValueToPrint != 0)
                             {
                                 /*if first point then we should declare the path of the figure*/
-                                if (xTict == 0)
+                                if (polyLineSegment_Line.Points.Count == 0)
                                 {
                                     pathFigure_Line.StartPoint = new Point(lastColumnLeftPositionLine, chartsHeight < chartsHeightLimitLine ? chartsHeightLimitLine : chartsHeight - longeurPetrole * incrementedLongeurPetrole);
                                 }
@@ -371,14 +371,17 @@ namespace Privemex.Framework
                             if (sumOfValues < 1)
                             {
                                 initialAngle = initialAngle + spaceBarAngle;
+                                spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
+                                    displayableColor = Convert.ToInt32(currentColumnValue * 360);
                                     spaceBarAngle = 2 * Math.PI * currentColumnValue;
                                 }
                             }
                             else if (sumOfValues >= 1)
                             {
                                 initialAngle = initialAngle + spaceBarAngle;
+                                spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
                                     displayableColor = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
@@ -466,6 +469,7 @@ namespace Privemex.Framework
                             if (sumOfValues < 1)
                             {
                                 initialAngle = initialAngle + spaceBarAngle;
+                                spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
                                     spaceBarAngle = 2 * Math.PI * currentColumnValue;
@@ -474,6 +478,7 @@ namespace Privemex.Framework
                             else if (sumOfValues >= 1)
                             {
                                 initialAngle = initialAngle + spaceBarAngle;
+                                spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
                                     displayableColor = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
