@@ -93,6 +93,7 @@ namespace Privemex.Framework
                 }
             }
 
+            pd.PrintPage -= pd_PrintPage;
             pd.PrintPage += pd_PrintPage;
             ppd.Document = pd;
             ppd.Show();
@@ -113,6 +114,7 @@ namespace Privemex.Framework
                 }
             }
 
+            pd.PrintPage -= pd_PrintPage;
             pd.PrintPage += pd_PrintPage;
             pd.Print();
         }
@@ -156,6 +158,10 @@ namespace Privemex.Framework
         private void pd_PrintPage(object sender, PrintPageEventArgs e)
         {
             printerMargin(e);
+            lastTop = 0;
+            MaxTOP = 0;
+            idIndex = 0;
+            lineHeight = 0;
             e.Graphics.PageUnit = GraphicsUnit.Millimeter;
             foreach (var item in MultiLineList) //Pre Fill
             {
@@ -237,6 +243,7 @@ namespace Privemex.Framework
             //Loaded Reports
             foreach (var datatable in DataTableList)
             {
+                idIndex = 0;
                 for (var i = idIndex; i < datatable.data.Rows.Count; i++)
                 {
                     float subLogoIndex = 0;
@@ -453,6 +460,7 @@ namespace Privemex.Framework
             var x = ((x1 - leftMargin) * 10) + leftMarginAdjustment * 10;
             var y = (y1 - topMargin) * 10;
             var width = (x2 - x1) * 10;
+            txt = txt ?? "";
             var words = txt.Split(' ');
             var currentLine = new StringBuilder();
             var wrappedLines = new List<string>();
