@@ -157,18 +157,18 @@ namespace Privemex.Framework
         private static void MinimumPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             o.CoerceValue(MaximumProperty);
-            ((IdeaSpeedo)o)._Minimum = (double)e.NewValue;
+            o.SetCurrentValue(MinimumProperty, (double)e.NewValue);
         }
 
         private static void TictPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            ((IdeaSpeedo)o)._Tict = (int)e.NewValue;
+            o.SetCurrentValue(TictProperty, (int)e.NewValue);
         }
 
         private static void MaximumPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             o.CoerceValue(MinimumProperty);
-            ((IdeaSpeedo)o)._Maximum = (double)e.NewValue;
+            o.SetCurrentValue(MaximumProperty, (double)e.NewValue);
         }
 
         private static void CurrentValuePropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
@@ -207,7 +207,7 @@ namespace Privemex.Framework
         {
             if ((IdeaSpeedo)o != null)
             {
-                ((IdeaSpeedo)o)._IndicatorLength = (int)e.NewValue;
+                o.SetCurrentValue(IndicatorLengthProperty, (int)e.NewValue);
             }
         }
 
@@ -215,14 +215,14 @@ namespace Privemex.Framework
         {
             if ((IdeaSpeedo)o != null)
             {
-                ((IdeaSpeedo)o)._IndicatorSize = (int)e.NewValue;
+                o.SetCurrentValue(IndicatorSizeProperty, (int)e.NewValue);
             }
         }
         private static void TicktLengthPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             if ((IdeaSpeedo)o != null)
             {
-                ((IdeaSpeedo)o)._TicktLength = (int)e.NewValue;
+                o.SetCurrentValue(TicktLengthProperty, (int)e.NewValue);
             }
         }
 
@@ -230,7 +230,7 @@ namespace Privemex.Framework
         {
             if ((IdeaSpeedo)o != null)
             {
-                ((IdeaSpeedo)o)._DistanceBetweenArcs = (int)e.NewValue;
+                o.SetCurrentValue(DistanceBetweenArcsProperty, (int)e.NewValue);
             }
         }
 
@@ -238,7 +238,7 @@ namespace Privemex.Framework
         {
             if ((IdeaSpeedo)o != null)
             {
-                ((IdeaSpeedo)o)._InternalArcVisibility = (Boolean)e.NewValue;
+                o.SetCurrentValue(InternalArcVisibilityProperty, (Boolean)e.NewValue);
             }
         }
 
@@ -334,7 +334,7 @@ namespace Privemex.Framework
             double OldTotalMinute2 = (OldTotalMinute1) * 10 * ((double)18 / (double)_Tict);
             var oldAngle = -0.017453292519943295 * (OldTotalMinute2);
             var radius = CoordinateForCenterX < CoordinateForCenterY ?
-                CoordinateForCenterX - rightOffset + leftOffset < 0 ? rightOffset + leftOffset : CoordinateForCenterX - (rightOffset + leftOffset)
+                CoordinateForCenterX - (rightOffset + leftOffset) < 0 ? rightOffset + leftOffset : CoordinateForCenterX - (rightOffset + leftOffset)
                 : CoordinateForCenterY - topOffset < 0 ? topOffset : CoordinateForCenterY - topOffset;
             #region Arc
             var pathGeometry = new PathGeometry();
