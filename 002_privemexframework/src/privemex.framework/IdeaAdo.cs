@@ -200,6 +200,8 @@ namespace Privemex.Framework
       if (isDisposed)
         MessageBox.Show("IdeaAdo.FindDataReader Error: ObjectDisposedException('iAdo')");
       DbCommand dbCommand = this.CN.CreateCommand();
+      if (this.transaction != null)
+        dbCommand.Transaction = this.transaction;
       dbCommand.CommandText = sqlStatementString;
       dbCommand.CommandType = CommandType.Text;
       return dbCommand.ExecuteReader();
@@ -607,13 +609,13 @@ namespace Privemex.Framework
             case DateTimeFormatEnum.yyyy_mm_dd: return ("strftime('%Y-%m-%d', " + DateTimeColumnName + ")");                    //yyyy-mm-dd
             case DateTimeFormatEnum.HH_MM: return ("strftime('%H:%M', " + DateTimeColumnName + ")");                             //hh:mm 
             case DateTimeFormatEnum.HH_MM_SS: return ("strftime('%H:%M:%S', " + DateTimeColumnName + ")");                      //hh:mm:ss
-            case DateTimeFormatEnum.HH_MM_SS_NNN: return ("strftime('%H:%M:%S:%f', " + DateTimeColumnName + ")");               //hh:mm:dd.xxn
-            case DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS_NNN: return ("strftime('%Y-%m-%d %H:%M:%S:%f', " + DateTimeColumnName + ")");                          //yyyy-mm-dd hh:mm:ss:dd.xxn
+            case DateTimeFormatEnum.HH_MM_SS_NNN: return ("strftime('%H:%M:%f', " + DateTimeColumnName + ")");               //hh:mm:dd.xxn
+            case DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS_NNN: return ("strftime('%Y-%m-%d %H:%M:%f', " + DateTimeColumnName + ")");                          //yyyy-mm-dd hh:mm:ss:dd.xxn
           }
           break;
       }
 
-      return "DateTimeColumnName";
+      return DateTimeColumnName;
     }
 
     /// <summary>
