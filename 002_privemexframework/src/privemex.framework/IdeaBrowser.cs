@@ -116,6 +116,7 @@ namespace Privemex.Framework
             if (ExtraRowsFromOtherTablesToBeDeleted == null) { ExtraRowsFromOtherTablesToBeDeleted = new List<string>(); }
             extraRowsFromOtherTablesToBeDeleted = ExtraRowsFromOtherTablesToBeDeleted;
             searchColumnName = "Name";
+            searchColumnList.Add(searchColumnName);
             hideID = HideID;
             browserDataXaml = "";
             browserDataCode = "";
@@ -228,7 +229,8 @@ namespace Privemex.Framework
             int selected = (int)datagrid._SelectedRow;
             if (_DataTableToUseOnTheFly != null)
             {
-                allDataTable = _DataTableToUseOnTheFly.Select(isActiveColumnName + "=1").CopyToDataTable();
+                DataRow[] activeRows = _DataTableToUseOnTheFly.Select(isActiveColumnName + "=1");
+                allDataTable = activeRows.Length > 0 ? activeRows.CopyToDataTable() : _DataTableToUseOnTheFly.Clone();
                 datagrid._DataSource = allDataTable;
                 if (_DataTableToUseOnTheFly.Select(isActiveColumnName + "=0").Length > 0)
                 {
