@@ -141,15 +141,15 @@ namespace Privemex.Framework
         /// <param name="operationId">Id dell'operazione da associargli</param>
         public void BalloonNotify(string title, string message, int autoCloseTimeoutInSeconds = 0, DialogIcons icon = DialogIcons.info, Color? backColor = null, Window parentWindow = null, bool showPositiveNegativeButtons = false, string positiveCaption = "positive", string negativeCaption = "negative", int operationId = 0)
         {
-            //Controllo che non esistano messaggi uguali
-            BalloonWindows repeatedBalloon = null;
-            foreach (var item in ballons)
-            {
-                if (item.MessageText.Text == message && item.TitleText.Text == title && item._OperationId == operationId)
-                    repeatedBalloon = item;
-            }
             Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
             {
+                //Controllo che non esistano messaggi uguali
+                BalloonWindows repeatedBalloon = null;
+                foreach (var item in ballons)
+                {
+                    if (item.MessageText.Text == message && item.TitleText.Text == title && item._OperationId == operationId)
+                        repeatedBalloon = item;
+                }
 
                 if (repeatedBalloon != null)
                     repeatedBalloon.Close();
@@ -344,7 +344,7 @@ namespace Privemex.Framework
         public void MessageBox(string message, int closureTimeout = 10)
         {
             
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => {
+            Application.Current.Dispatcher.BeginInvoke(new System.Action(() => {
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
                 mb.textBox1.Text = message;
@@ -368,11 +368,12 @@ namespace Privemex.Framework
         /// <param name="closureTimeout">Timeout Chiusura Automatica</param>
         public void MessageBox(string message, DialogIcons icon, int closureTimeout = 10)
         {
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() => {
+            Application.Current.Dispatcher.BeginInvoke(new System.Action(() => {
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
                 mb.textBox1.Text = message;
-                mb.IconImage.Source = Engines.GetImageSourceFromResource(icon.ToString() + ".png");
+                string iconName = icon == DialogIcons.error ? "error" : icon == DialogIcons.attention ? "attention" : icon == DialogIcons.question ? "question" : "info";
+                mb.IconImage.Source = Engines.GetImageSourceFromResource(iconName + ".png");
                 mb.IconImage.Visibility = Visibility.Visible;
                 try
                 {
