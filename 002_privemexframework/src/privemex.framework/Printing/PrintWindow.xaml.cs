@@ -127,7 +127,7 @@ namespace Privemex.Framework
         private void fromTxt_PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             IdeaTextbox tb = (sender as IdeaTextbox);
-            if (Convert.ToInt32(tb.Text) > report.PageCount)
+            if (!string.IsNullOrEmpty(tb.Text) && Convert.ToInt32(tb.Text) > report.PageCount)
             {
                 MessageBox.Show("Value Cannot be greater than " + report.PageCount.ToString());
                 tb.Text = report.PageCount.ToString();
