@@ -407,7 +407,7 @@ namespace Privemex.Framework
                     //remove column after enumerated
                     foreach (var c in removeColumn)
                     {
-                        ReportDataGrid._DataSource.Columns.RemoveAt(c.DisplayIndex);
+                        ReportDataGrid._DataSource.Columns.Remove(((Binding)c.Binding).Path.Path.Replace("[", "").Replace("]", ""));
                         ReportDataGrid.Columns.Remove(c);
                     }
 
