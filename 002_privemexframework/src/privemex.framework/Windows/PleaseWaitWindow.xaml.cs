@@ -29,6 +29,7 @@ namespace Privemex.Framework
                 Task.Run(() => TaskToDO?.Invoke(this)).ContinueWith(t => Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (cancelled) OnCancel?.Invoke(this);
+                    else if (t.IsFaulted) new IdeaMessage().MessageBox(t.Exception.GetBaseException().Message, IdeaMessage.DialogIcons.error);
                     else OnComplete?.Invoke(this);
                     Close();
                 })));
