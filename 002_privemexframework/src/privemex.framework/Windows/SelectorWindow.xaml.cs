@@ -29,10 +29,12 @@ namespace Privemex.Framework
         /// <summary>The grid filled by IdeaMessage's list selectors (text, index); the chosen index goes to IdeaMessage.SelectReturn.</summary>
         internal IdeaGrid ListGrid { get { listMode = true; return datagrid; } }
         bool listMode;
+        bool closed;
 
         public SelectorWindow()
         {
             InitializeComponent();
+            Closed += (s1, e1) => closed = true;
         }
 
         internal bool LoadCategories(IdeaDataSourceClass DataSource, string BrowserIdentifier, DataTable DataTableToUseOnTheFly, int SelectedID = 0, List<int> ExcludedIDs = null, 
@@ -106,12 +108,24 @@ namespace Privemex.Framework
                 AllDataTable = DataTableToUseOnTheFly;
                 if (IsActiveColumn.Length > 0)
                 {
-                    AllDataTable = DataTableToUseOnTheFly.Select(IsActiveColumn + "=1").CopyToDataTable();
+                    DataRow[] ActiveRows = DataTableToUseOnTheFly.Select(IsActiveColumn + "=1");
+                    if (ActiveRows.Length == 0)
+                    {
+                        msg.MessageBox("noRecords".Translate(), 10);
+                        return false;
+                    }
+                    AllDataTable = ActiveRows.CopyToDataTable();
                 }
 
                 if (ResultSelectFilter.Length > 0)
                 {
-                    AllDataTable = AllDataTable.Select(ResultSelectFilter).CopyToDataTable();
+                    DataRow[] FilteredRows = AllDataTable.Select(ResultSelectFilter);
+                    if (FilteredRows.Length == 0)
+                    {
+                        msg.MessageBox("noRecords".Translate(), 10);
+                        return false;
+                    }
+                    AllDataTable = FilteredRows.CopyToDataTable();
                 }
 
                 if (GetOnlyOneId != 0)
@@ -130,12 +144,18 @@ namespace Privemex.Framework
                         {                            
                             Close();
                         });
+                        return false;
                     }
                 }
 
                 if (ExcludedIDs != null && ExcludedIDs.Count > 0)
                 {
-                    AllDataTable = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")").CopyToDataTable();
+                    DataRow[] RemainingRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
+                    if (RemainingRows.Length == 0)
+                    {
+                        return false;
+                    }
+                    AllDataTable = RemainingRows.CopyToDataTable();
                 }
 
                 if (AllDataTable.Rows.Count > 0)
@@ -201,7 +221,13 @@ namespace Privemex.Framework
 
                                 if (ResultSelectFilter.Length > 0)
                                 {
-                                    AllDataTable = AllDataTable.Select(ResultSelectFilter).CopyToDataTable();
+                                    DataRow[] FilteredResultRows = AllDataTable.Select(ResultSelectFilter);
+                                    if (FilteredResultRows.Length == 0)
+                                    {
+                                        ShowNoRecordsAndClose();
+                                        return;
+                                    }
+                                    AllDataTable = FilteredResultRows.CopyToDataTable();
                                 }
 
                                 if (GetOnlyOneId != 0)
@@ -220,12 +246,19 @@ namespace Privemex.Framework
                                         {
                                             Close();
                                         });
+                                        return;
                                     }
                                 }
 
                                 if (ExcludedIDs != null && ExcludedIDs.Count > 0)
                                 {
-                                    AllDataTable = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")").CopyToDataTable();
+                                    DataRow[] RemainingResultRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
+                                    if (RemainingResultRows.Length == 0)
+                                    {
+                                        ShowNoRecordsAndClose();
+                                        return;
+                                    }
+                                    AllDataTable = RemainingResultRows.CopyToDataTable();
                                 }
 
                                 if (AllDataTable.Rows.Count > 0)
@@ -273,6 +306,7 @@ namespace Privemex.Framework
                         }
                     };
                     MyBulkSql.Execute("", "", false);
+                    if (closed) return false;
                 }                
             }
             else
@@ -401,7 +435,13 @@ namespace Privemex.Framework
 
                     if (ExcludedIDs != null && ExcludedIDs.Count > 0)
                     {
-                        AllDataTable = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")").CopyToDataTable();
+                        DataRow[] RemainingResultRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
+                        if (RemainingResultRows.Length == 0)
+                        {
+                            ShowNoRecordsAndClose();
+                            return;
+                        }
+                        AllDataTable = RemainingResultRows.CopyToDataTable();
                     }
 
                     if (AllDataTable.Rows.Count > 0)
@@ -430,6 +470,7 @@ namespace Privemex.Framework
                     }
                 };
                 MyBulkSql.Execute("", "", false);
+                if (closed) return false;
             }
             return true;
         }
@@ -533,6 +574,15 @@ namespace Privemex.Framework
             datagrid._DataSource = AllDataTable;
 
             return true;
+        }
+
+        private void ShowNoRecordsAndClose()
+        {
+            Engines.InvokeIfRequired(Dispatcher, new Action(() =>
+            {
+                msg.MessageBox("noRecords".Translate(), 10);
+                Close();
+            }), System.Windows.Threading.DispatcherPriority.Normal);
         }
 
         private void SearchDataGrid(string ColumnName)
