@@ -128,7 +128,7 @@ namespace Privemex.Framework
 
                 foreach (string CR in Row.Split(new char[] { (char)1 }))
                 {
-                    string[] ColnValue = CR.Split(new char[] { '|' });
+                    string[] ColnValue = CR.Split(new char[] { '|' }, 2);
                     int Indx = int.Parse(ColnValue[0]);
 
                     if (Indx == ID)
@@ -149,6 +149,8 @@ namespace Privemex.Framework
                                 propField.SetValue(tobj, ColnValue[1].ToBool());
                                 break;
                             case "Single":
+                                propField.SetValue(tobj, (float)ColnValue[1].ToDouble());
+                                break;
                             case "Double":
                                 propField.SetValue(tobj, ColnValue[1].ToDouble());
                                 break;
@@ -263,7 +265,7 @@ namespace Privemex.Framework
 
                         foreach (string ClmnValue in ClmnValues)
                         {
-                            string[] Clmn_Value = ClmnValue.Split(new char[] { '|' });
+                            string[] Clmn_Value = ClmnValue.Split(new char[] { '|' }, 2);
                             int ClmnIndx = int.Parse(Clmn_Value[0]);
                             drw[ClmnIndx] = Clmn_Value[1];
                             if (ClmnIndx == ColnIndexIDOnly)
@@ -299,7 +301,7 @@ namespace Privemex.Framework
 
                         foreach (string ClmnValue in Row.Split(new char[] { (char)1 }))
                         {
-                            string[] Clmn_Value = ClmnValue.Split(new char[] { '|' });
+                            string[] Clmn_Value = ClmnValue.Split(new char[] { '|' }, 2);
                             int ClmnIndx = int.Parse(Clmn_Value[0]);
 
                             if (ClmnIndx == ColnIndexIDOnly)
@@ -317,7 +319,7 @@ namespace Privemex.Framework
                             {
                                 System.Globalization.CultureInfo c = System.Globalization.CultureInfo.InvariantCulture;
                                 string DateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
-                                Clmn_Value[1] = Clmn_Value[1].Substring(0, 19);
+                                if (!Regex.IsMatch(Clmn_Value[1], @"\p{L}\.?\s*$")) Clmn_Value[1] = Clmn_Value[1].Substring(0, 19);
                                 if (Clmn_Value[1].Contains("-") && !DateFormat.Contains("-"))
                                 {
                                     Clmn_Value[1] = DateTime.ParseExact(Clmn_Value[1], "yyyy-MM-dd HH:mm:ss", c).ToFormatedString(false);
