@@ -66,7 +66,7 @@ namespace Privemex.Framework
             string plaintext = null;
             using (Aes aesAlg = Aes.Create())
             {
-                aesAlg.Padding = PaddingMode.None;
+                aesAlg.Padding = PaddingMode.PKCS7;
                 aesAlg.Key = Key;
                 aesAlg.IV = cipherText.Take(16).ToArray();
                 cipherText = cipherText.Skip(16).Take(cipherText.Length - 16).ToArray();
@@ -82,7 +82,7 @@ namespace Privemex.Framework
                     }
                 }
             }
-            return Regex.Replace(plaintext, @"[^؟-ەa-zA-Z0-9`!@#$%^&*()_+|\-=\\{}\[\]:\""';<>?,./ ]", "");
+            return plaintext;
         }
     }
 }
