@@ -39,6 +39,7 @@ namespace Privemex.Framework
             catch (Exception ex)
             {
                 msg.MessageBox("Error: \n" + ex.Message, 10);
+                return;
             }
             if (Line1.Length < 20) Line1 += new string(' ', 20 - Line1.Length);
 
