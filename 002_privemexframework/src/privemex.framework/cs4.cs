@@ -117,6 +117,8 @@ namespace Privemex.Controls
                 foreach (var err in results.Errors)
                     MessageBox.Show(err.ToString());
             }
+            if (results.Errors.HasErrors)
+                return;
 
             foreach (MethodInfo method in results.CompiledAssembly.CreateInstance("Privemex.Controls.MdiParentMenuCommands", true).GetType().GetMethods())
             {
