@@ -166,6 +166,7 @@ namespace Privemex.Framework
                 }
             }
             ppd.Document = pd;
+            pd.PrintPage -= new PrintPageEventHandler(pd_PrintPage);
             pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
             ppd.Show();
         }
@@ -243,7 +244,7 @@ namespace Privemex.Framework
             }
             else
             {
-                for (int row = StartingRow== 0 ? Rows : Rows - 1 - StartingRow; row >= 0; row--)
+                for (int row = StartingRow== 0 ? Rows - 1 : Rows - 1 - StartingRow; row >= 0; row--)
                 {
                     for (int col = StartingColumn == 0 ?  0: StartingColumn - 1; col < Columns; col++)
                     {
@@ -312,7 +313,7 @@ namespace Privemex.Framework
                     x = (x1 - leftMargin) * 10;
                     break;
                 case textAlignment.Right:
-                    x = ((LabelWidth - leftMargin) * 10 )- g.MeasureString(txt, font).Width;
+                    x = ((LabelWidth - leftMargin) * 10 )- g.MeasureString(txt, font).Width + (x1 * 10);
                     break;
                 case textAlignment.Center:
                     x = defX + (x1*10);
@@ -363,6 +364,7 @@ namespace Privemex.Framework
                     return;
                 }
             }
+            pd.PrintPage -= new PrintPageEventHandler(pd_PrintPage);
             pd.PrintPage += new PrintPageEventHandler(pd_PrintPage);
             pd.Print();
         }
