@@ -224,7 +224,7 @@ namespace Fly.windows
         private void drawText(Graphics g, string txt, textAlignment alignment, Font font, float x1, float y1, float Angel = 0)
         {
             float centerx = ((LabelWidth * 10) - g.MeasureString(txt, font).Width) / 2;
-            float x = alignment == textAlignment.Right ? (LabelWidth - leftMargin) * 10 - g.MeasureString(txt, font).Width
+            float x = alignment == textAlignment.Right ? (LabelWidth - leftMargin) * 10 - g.MeasureString(txt, font).Width + (x1 * 10)
             : alignment == textAlignment.Center ? centerx + (x1 * 10) : (x1 - leftMargin) * 10;
             if (Angel == 0)
                 g.DrawString(txt, font, Brushes.Black, x, (y1 - topMargin) * 10);
