@@ -110,6 +110,13 @@ namespace Fly.Tests
             margin.AddLabelData(Bag("6221", "Vit C"), 1);
             Assert.Equal(new[] { ".#" }, PrintPage(margin, out more));
 
+            // Right-aligned texts end at the right edge of their own label, in every column.
+            var right = Design(1, 2, false);
+            var settings = (Dictionary<LabelItemType, IdeaTemplatePrintingLabel.LabelSettingType>)typeof(IdeaTemplatePrintingLabel).GetField("LabelData", Private).GetValue(right);
+            foreach (var setting in settings.Values) { setting.Alignment = 2; setting.dblX = 0; }
+            right.AddLabelData(Bag("6221", "Vit C"), 2);
+            Assert.Equal(new[] { "##" }, PrintPage(right, out more));
+
             var roll = Design(1, 1, true);
             roll.AddLabelData(Bag("6221", "Vit C"), 2);
             Assert.Equal(new[] { "#" }, PrintPage(roll, out more));
