@@ -10,7 +10,7 @@ namespace Privemex.Framework
         private bool _valid = false;
         #region "Properties"
         public bool _AutoMoveFocusWhenMaxLengthReached { get; set; }
-        public bool _ArrowKeysMovesFocus { get; set; }
+        public bool _ArrowKeysMovesFocus { get; set; } = true;
         public bool _AllowNegative { get; set; }
         public bool _DontMoveIfNotVaildated {get;set;}
         public string _DefaultFormat { get; set; }
@@ -93,12 +93,6 @@ namespace Privemex.Framework
                     this.TextWrapping = System.Windows.TextWrapping.Wrap;
                     this.VerticalContentAlignment = System.Windows.VerticalAlignment.Top;
                     this.MaxLines = 99;
-                }
-                else
-                {
-
-                    this._ArrowKeysMovesFocus = true;
-                    this._ReturnKeyMovesFocus = true;
                 }
                      
                 switch (_Rule)
