@@ -296,12 +296,7 @@ namespace Privemex.Framework
                             }
                             else
                             {
-                                Engines.InvokeIfRequired(Dispatcher, new Action(() =>
-                                {
-                                    msg.MessageBox("noRecords".Translate(), 10);
-                                    Close();
-
-                                }), System.Windows.Threading.DispatcherPriority.Normal);
+                                ShowNoRecordsAndClose();
                             }
                         }
                     };
