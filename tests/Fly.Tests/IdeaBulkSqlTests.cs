@@ -111,7 +111,7 @@ namespace Fly.Tests
         [Fact]
         public void AKeptBatchSendsEachActionsStatementsOnceToItsOwnHandlers()
         {
-            // Remarks (Reminder.xaml.cs) keeps one IdeaBulkSql: it loads the remarks, then the user adds one.
+            // Remarks (Remarks.xaml.cs) keeps one IdeaBulkSql: it loads the remarks, then the user adds one.
             var bulk = new IdeaBulkSql(false, true);
             var answered = new List<string>();
             bulk.Get("select ID,Remark from Remarks");

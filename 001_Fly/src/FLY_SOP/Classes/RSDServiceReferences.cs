@@ -1,4 +1,4 @@
-// Service-reference types (svcutil, XmlSerializer format) for the RSD services' contracts in Source/Core/Settings_003.cs.
+// Service-reference types (svcutil, XmlSerializer format) for the RSD services' contracts in Source/Core/CoreTypes.cs.
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
