@@ -65,7 +65,7 @@ INSERT INTO MENUS (ID, NAME, TARTEEB, IsVisible, Identifier) VALUES (10, 'menuTo
 -- IsCheckable is 0 (it only matters for TYPE 6).
 -- =====================================================================================
 
--- ---- 1. menuSales (MENUS.Identifier sales): Selling at the counter, returns, delivery, monitoring, e-receipts (jobs 3-9, 40, 51, 52)
+-- ---- 1. menuSales (MENUS.Identifier sales): Selling at the counter, returns, delivery, monitoring, e-receipts
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (101, 1, 'pos', 'pos', 1, 'src/Fly/Pos', 1, 'Fly.Pos - retail/pharmacy POS; swaps itself for CafeFlyPOS when the CafeFly claim and PreferCafeflyPOS are on');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (102, 1, 'AcceptReturn', 'salesReturns', 1, 'src/Fly/Windows/POS/PosReturns', 1, 'Fly.PosReturns - SalesMonitor checks _MenuItems["AcceptReturn"].IsEnabled');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (103, 1, 'homeDeliveryOrders', 'homeDeliveryOrders', 1, 'src/Windows/PosDeliveryEnd', 1, 'Fly.PosDeliveryEnd');
@@ -79,13 +79,13 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (111, 1, 'electronicReceiptsEG', 'electronicReceiptsEG', 1, 'src/Fly/etaxeseg/ElectronicReceiptWindow', 1, 'Fly.ElectronicReceiptWindow - needs the EReceiptEG claim');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (112, 1, 'salesInvoiceSigningEG', 'salesInvoiceSigningEG', 1, 'src/Fly/Windows/eInvoiceWindow', 1, 'Fly.EInvoiceWindow - needs the EInvoiceEG claim');
 
--- ---- 2. menuWholesale (MENUS.Identifier wholeSale): Wholesale (MainWindow disables and hides _Menu["wholeSale"] without the WholeSales claim) (jobs 11, 12, 31)
+-- ---- 2. menuWholesale (MENUS.Identifier wholeSale): Wholesale (MainWindow disables and hides _Menu["wholeSale"] without the WholeSales claim)
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (201, 2, 'wholesaleInvoice', 'wholesaleInvoice', 1, 'src/Fly/Codes/Windows.Custom/PosGomla', 1, 'Fly.PosGomla');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (202, 2, 'wholesaleCustomers', 'wholesaleCustomers', 2, 'CustomersWholeSales', 1, 'Cards with IsCustomer=1; edit window Fly.CustomerWholesalesData');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (203, 2, 'wholesaleSep1', '', 0, NULL, 1, NULL);
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (204, 2, 'purchaseReturnsFromBranches', 'purchaseReturnsFromBranches', 1, 'src/Windows/Purchase/PurchaseReturnsFromBranches', 1, 'Fly.PurchaseReturnsFromBranches - head office / wholesale side');
 
--- ---- 3. menuPurchases (MENUS.Identifier purchases): Purchasing and suppliers (jobs 24-28, 30)
+-- ---- 3. menuPurchases (MENUS.Identifier purchases): Purchasing and suppliers
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (301, 3, 'purchaseInvoice', 'purchaseInvoice', 1, 'src/Fly/Purchases_Pages/Purchasesinvoice', 1, 'Fly.Purchasesinvoice');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (302, 3, 'purchaseReturn', 'purchasesReturn', 1, 'src/PurchaseReturn', 1, 'Fly.PurchasesReturn');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (303, 3, 'purchaseInvoice2', 'purchaseInvoice2', 1, 'src/PurchasesInvoice2', 0, 'Fly.PurchasesInvoice2 - unfinished second version (no save): kept hidden');
@@ -101,7 +101,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (313, 3, 'purchasesTransfersFromWholesalesSep', '', 0, NULL, 1, 'hidden by MainWindow with one branch or Independent');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (314, 3, 'suppliers', 'suppliers', 2, 'Suppliers', 1, 'button "Options" opens Fly.SupplierOptions');
 
--- ---- 4. menuStock (MENUS.Identifier stock): Products, counting, transfers, labels, offers (jobs 29, 32-38)
+-- ---- 4. menuStock (MENUS.Identifier stock): Products, counting, transfers, labels, offers
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (401, 4, 'products', 'products', 1, 'src/presentationLayer/productions2', 1, 'Fly.Products2 - found by title "products"');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (402, 4, 'categories', 'categories', 2, 'Categories', 1, NULL);
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (403, 4, 'departments', 'departments', 2, 'Departments', 1, 'main categories');
@@ -123,12 +123,12 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (419, 4, 'offersAndDiscounts', 'offersAndDiscounts', 1, 'src/Fly/OffersAndDiscounts', 1, 'Fly.OffersAndDiscounts');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (420, 4, 'offers', 'offers', 2, 'Offers', 1, 'edit window Fly.OfferData');
 
--- ---- 5. menuCustomers (MENUS.Identifier customers): Customer lists (jobs 12, 14, 15)
+-- ---- 5. menuCustomers (MENUS.Identifier customers): Customer lists
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (501, 5, 'retailCustomers', 'retailCustomers', 2, 'Customers', 1, 'edit window Fly.CustomerData; button "Options" opens Fly.CustomerOptions');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (502, 5, 'creditCustomers', 'creditCustomers', 2, 'CreditCustomers2', 1, 'Pos and CafeFlyPOS check _MenuItems["creditCustomers"].IsEnabled; edit window Fly.CustomersCreditData');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (503, 5, 'branchCustomers', 'branchCustomers', 2, 'BranchCustomers', 1, 'wholesale customers that are branches; hidden by MainWindow with one branch or Independent');
 
--- ---- 6. menuCash (MENUS.Identifier cash): Shifts, cash accounts, cheques, customer payments (jobs 13, 16-23)
+-- ---- 6. menuCash (MENUS.Identifier cash): Shifts, cash accounts, cheques, customer payments
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (601, 6, 'closeCashier', 'closeCashier', 1, 'src/net_core_/Windows/CloseCashier', 1, 'Fly.CloseCashier');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (602, 6, 'cashierMonitor', 'Cashier Monitor', 1, 'src/reports/CashierMonitorWindow', 1, 'Fly.CashierMonitorWindow');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (603, 6, 'shiftsCashTransfer', 'shiftsCashTransfer', 1, 'src/modWindows/ShiftsCashTransfer', 1, 'Fly.ShiftsCashTransfer - chain master only');
@@ -142,7 +142,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (611, 6, 'wholesaleCustomerPayment', 'wholesaleCustomerPayment', 1, 'src/Windows/WholesaleCustomerPayment', 1, 'Fly.WholesaleCustomerPayment - hidden without the WholeSales claim');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (612, 6, 'cashOthersDeposit', 'cashOthersDeposit', 6, '(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(new Fly.Cash.CashOthers { type = 1, Title = menuItem.Header.ToString() });', 1, 'code row (compiled by IdeaMdiParentMenuCommands.Load): Fly.Cash.CashOthers with type 1, the owner deposits (CashAccountsOthers with DebitCredit 1); the cashOthers row opens it with type -1');
 
--- ---- 7. menuReports (MENUS.Identifier reports): Reports (jobs 41-45)
+-- ---- 7. menuReports (MENUS.Identifier reports): Reports
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (701, 7, 'salesReport', 'salesReport', 1, 'src/reports/Sales', 1, 'Fly.Sales');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (702, 7, 'salesProfit', 'salesProfit', 1, 'src/reports/SalesProfit', 1, 'Fly.SalesProfit');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (703, 7, 'salesCalendar', 'salesCalendar', 1, 'src/Fly/reports/SalesCalendar', 1, 'Privemex.Framework.SalesCalendar (class in the Fly assembly)');
@@ -164,10 +164,10 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (719, 7, 'reportsSep4', '', 0, NULL, 1, NULL);
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (720, 7, 'attendanceReport', 'attendanceReport', 1, 'src/Fly/reports/AttendanceReport', 1, 'Fly.AttendanceReport');
 
--- ---- 8. menuCallCenter (MENUS.Identifier callCenter): Call center (MainWindow disables and hides _Menu["callCenter"] without the CallCenter claim and CallCenterClientEnabled) (job 55)
+-- ---- 8. menuCallCenter (MENUS.Identifier callCenter): Call center (MainWindow disables and hides _Menu["callCenter"] without the CallCenter claim and CallCenterClientEnabled)
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (801, 8, 'callCenterOfficer', 'callCenterSystem', 1, 'src/Fly/CallCenter/CallCenterOfficer', 1, 'Fly.CallCenterOfficer - found by title "callCenterSystem"');
 
--- ---- 9. menuAdministration (MENUS.Identifier administration): Settings, users, branches, master data, cloud account, data transfer (jobs 10, 47-50, 60)
+-- ---- 9. menuAdministration (MENUS.Identifier administration): Settings, users, branches, master data, cloud account, data transfer
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (901, 9, 'settings', 'settings', 1, 'src/Fly/Windows/SettingsWindow', 1, 'Fly.SettingsWindow');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (902, 9, 'users', 'users', 2, 'Users', 1, 'edit window Fly.UserData; button "Menu permissions" opens Fly.UserAllowence');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (903, 9, 'employees', 'employees', 2, 'Employees', 1, 'employees who sign operations with their PIN');
@@ -180,7 +180,7 @@ INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVis
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (910, 9, 'dataTransfer', 'dataTransfer', 1, 'src/Programs/DataTransfer', 1, 'Fly.DataTransfer');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (911, 9, 'bulkTest', 'bulkTest', 1, 'src/Fly/Development/DeleteMe/_BulkTest', 0, 'Fly._BulkTest - developer tool: kept hidden');
 
--- ---- 10. menuTools (MENUS.Identifier tools): Everyday tools and exit (jobs 2, 45, 46)
+-- ---- 10. menuTools (MENUS.Identifier tools): Everyday tools and exit
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, GESTUREKEY, GESTURECONTROL, GESTURESHIFT, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1001, 10, 'calculator', 'calculator', 'Y', 1, 1, 1, 'src/Windows/Calculator', 1, 'Fly.Calculator - also on the MainWindow toolbar, whose tooltip names Ctrl+Shift+Y');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1002, 10, 'attendance', 'attendance', 1, 'src/Fly/Windows/Attendance', 1, 'Fly.Attendance - clock in / clock out');
 INSERT INTO MENUITEMS (ID, MENUID, Identifier, NAME, TYPE, TYPEIDENTIFIER, IsVisible, MyMemo) VALUES (1003, 10, 'newReminder', 'newReminder', 1, 'src/Fly/Windows/ReminderAdd', 1, 'Fly.NewReminder');
@@ -1371,7 +1371,7 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربح', '
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نسبة الربحية', 'Profit %', 'نسبة الربحية');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('نوعية البيع', 'Sales Type', 'نوعية البيع');
 
--- issue 20: pickers
+-- ---- pickers: titles of the CashAccounts ... Items browsers and the CreditDebitCards column titles
 INSERT INTO Translations (Key, English, Arabic) VALUES ('cashAccounts', 'Cash Accounts', 'حسابات الخزينة');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('paymentMethods', 'Payment Methods', 'طرق الدفع');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('salesDelegates', 'Sales Delegates', 'مندوبو المبيعات');
@@ -1382,10 +1382,10 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('items', 'Items', 'ال�
 INSERT INTO Translations (Key, English, Arabic) VALUES ('TransactionFees', 'Transaction Fees', 'رسوم العملية');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('TransactionInterest', 'Transaction Interest %', 'نسبة فائدة العملية');
 
--- issue 23
+-- ---- menu name of the cash menu's code item cashOthersDeposit
 INSERT INTO Translations (Key, English, Arabic) VALUES ('cashOthersDeposit', 'Owner Deposits', 'تمويل من صاحب المنشأة');
 
--- issue 28: SalesCalendar sales-type and display-type choices
+-- ---- SalesCalendar sales-type and display-type choices
 INSERT INTO Translations (Key, English, Arabic) VALUES ('allSales', 'All sales', 'كل المبيعات');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('insuranceSales', 'Insurance sales', 'مبيعات التأمين');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('callCenterSales', 'Call-center sales', 'مبيعات الكول سنتر');

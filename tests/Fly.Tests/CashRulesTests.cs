@@ -16,7 +16,7 @@ namespace Fly.Tests
                 .Select(s => ((string)s["Kind"], (string)s["Sql"])).ToList();
     }
 
-    /// <summary>Functions.UpdateCash: what the cash windows (jobs 13, 16, 17-22) write to cash accounts and the open shift.</summary>
+    /// <summary>Functions.UpdateCash: what the cash windows write to cash accounts and the open shift.</summary>
     public class CashRulesTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>The Customers cache the customer windows and the POS read (jobs 14-16).</summary>
+    /// <summary>The Customers cache the customer windows and the POS read.</summary>
     public class CustomersCacheTests
     {
         static Customers.CustomerClass Customer(int id, string name, bool credit, int branch, double balance, double limit, params string[] tels) => new Customers.CustomerClass

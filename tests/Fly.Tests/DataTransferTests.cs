@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>DataTransfer's Customers Import (job 50): the legacy PharmaFly customers as statements in the transfer file.</summary>
+    /// <summary>DataTransfer's Customers Import: the legacy PharmaFly customers as statements in the transfer file.</summary>
     public class LegacyCustomersTests
     {
         /// <summary>Cards as LegacyCustomers.CustomersSelect reads it from the legacy SQL Server.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>Printing the label bag and dosing labels (jobs 37, 39) through Fly.windows.IdeaTemplatePrintingLabel.</summary>
+    /// <summary>Printing the label bag and dosing labels through Fly.windows.IdeaTemplatePrintingLabel.</summary>
     public class LabelPrintingTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;

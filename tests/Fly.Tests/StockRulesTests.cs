@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>Functions.ItemWork: the stock movements of store transfers, stock adjustment, purchases and item-card changes (jobs 24, 29-35).</summary>
+    /// <summary>Functions.ItemWork: the stock movements of store transfers, stock adjustment, purchases and item-card changes.</summary>
     public class StockRulesTests
     {
         static readonly DateTime Expiry = new DateTime(2027, 5, 14);
@@ -88,7 +88,7 @@ namespace Fly.Tests
         }
     }
 
-    /// <summary>Offers.Init: the offers the POS applies, from the OffersLoader query's answer (job 36).</summary>
+    /// <summary>Offers.Init: the offers the POS applies, from the OffersLoader query's answer.</summary>
     public class OffersLoaderTests
     {
         [Fact]

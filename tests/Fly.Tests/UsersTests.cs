@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Fly.Tests
 {
-    /// <summary>The users cache (job 47) as the supervisor override and the password change look a login up in it.</summary>
+    /// <summary>The users cache as the supervisor override and the password change look a login up in it.</summary>
     public class UsersTests
     {
         [Fact]
