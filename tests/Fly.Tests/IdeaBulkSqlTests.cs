@@ -70,7 +70,7 @@ namespace Fly.Tests
             // the repeat named with an X as the stock count reads its second Name (NameX).
             Assert.Equal(new object[] { 1, true, 2, false }, received.Gets[2].Table.Rows[0].ItemArray);
             Assert.Equal("IDX", received.Gets[2].Table.Columns[2].ColumnName);
-            Assert.Equal(1207, ((BulkSqlResult.ExecResultMini)received.Execs[0]).LastInsertedID);
+            Assert.Equal(1207, received.Execs[0].LastInsertedID);
             Assert.Equal(12.0, received.Execs[0].Then.Gets[0].Rows[0].Field<double>("Total"));
             Assert.Equal(3, received.Execs[0].Then.Execs[0].RowsAffected);
             Assert.Equal(WhenBulkCompleteResultEnum.OneOrMoreSuccess, received.WhenAllComplete.BulkCompleteResult);

@@ -33,7 +33,7 @@ namespace Fly.Tests
         {
             // Pos.SaveTicket, cash customer: paid 90 in cash, 10 given as discounts (on total + on items), ticket not yet numbered.
             var sale = new IdeaBulkSql(false, true);
-            Functions.UpdateCash(sale, Settings.ShiftCashUpdateInAccountNo, 90, 1, Users.CurrentUser.Id, 15, 3, null, Functions.CashInOrOut.In, "<FirstInsertedID>", 10, 202);
+            Functions.UpdateCash(sale, Settings.ShiftCashUpdateInAccountNo, 90, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, 15, 3, null, Functions.CashInOrOut.In, "<FirstInsertedID>", 10, (int)CashOperations.SalesDiscount);
             var s = Statements(sale);
             Assert.Equal(3, s.Length);
             Assert.StartsWith("Update CashAccounts Set Balance +=90, LastDealerID=15, LastOperation=1, LastUserID=7, LastEmployeeId=3,", Sql(s[0]));
@@ -43,7 +43,7 @@ namespace Fly.Tests
 
             // The same ticket returned: the cash leaves the drawer and the discount comes back.
             var refund = new IdeaBulkSql(false, true);
-            Functions.UpdateCash(refund, Settings.ShiftCashUpdateInAccountNo, 90, 1, Users.CurrentUser.Id, 15, 3, null, Functions.CashInOrOut.Out, "<FirstInsertedID>", 10, 202);
+            Functions.UpdateCash(refund, Settings.ShiftCashUpdateInAccountNo, 90, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, 15, 3, null, Functions.CashInOrOut.Out, "<FirstInsertedID>", 10, (int)CashOperations.SalesDiscount);
             s = Statements(refund);
             Assert.StartsWith("Update CashAccounts Set Balance -=90,", Sql(s[0]));
             Assert.StartsWith("INSERT INTO CashDeductions", Sql(s[2]));
@@ -51,8 +51,8 @@ namespace Fly.Tests
 
             // No discount: no deduction row. Cash put in another account than the shift's: the shift is left alone.
             var plain = new IdeaBulkSql(false, true);
-            Functions.UpdateCash(plain, Settings.ShiftCashUpdateInAccountNo, 50, 1, 7, 0, -1, null, Functions.CashInOrOut.In, "<FirstInsertedID>", 0, 202);
-            Functions.UpdateCash(plain, 9, 50, 61, 7, 0);
+            Functions.UpdateCash(plain, Settings.ShiftCashUpdateInAccountNo, 50, (int)CashOperations.CashSalesPayment, 7, 0, -1, null, Functions.CashInOrOut.In, "<FirstInsertedID>", 0, (int)CashOperations.SalesDiscount);
+            Functions.UpdateCash(plain, 9, 50, (int)CashOperations.Exchange, 7, 0);
             s = Statements(plain);
             Assert.Equal(new[] { "Update CashAccounts", "Update Shifts", "Update CashAccounts" }, s.Select(x => Sql(x).Substring(0, Sql(x).IndexOf(' ', 7))));
             Assert.EndsWith("Where ID=9", Sql(s[2]));
