@@ -819,17 +819,17 @@ namespace Fly
                         }
                         else
                         {
-                            msg.BalloonNotify("error".Translate(), $"{r["Message"]}", 15, IdeaMessage.DialogIcons.Error);
+                            msg.BalloonNotify("error".Translate(), $"{r["Message"]}", 15, IdeaMessage.DialogIcons.error);
                         }
                     }
                     else
                     {
-                        msg.BalloonNotify("error".Translate(), "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.Error);
+                        msg.BalloonNotify("error".Translate(), "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.error);
                     }
                 }
                 catch (Exception)
                 {
-                    msg.BalloonNotify("error".Translate(), "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error);
+                    msg.BalloonNotify("error".Translate(), "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.error);
                 }
             });
         }

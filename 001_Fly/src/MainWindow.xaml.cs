@@ -562,14 +562,14 @@ namespace Fly
                                     {
                                         var bell = new SoundPlayer(Properties.Resources.doorbell2);
                                         bell.Play();
-                                        msgBox.BalloonNotify(TranslateExtension.Translate("callCenterOrderCancel"), parts2[1], 0, IdeaMessage.DialogIcons.Error, Colors.Red);
+                                        msgBox.BalloonNotify(TranslateExtension.Translate("callCenterOrderCancel"), parts2[1], 0, IdeaMessage.DialogIcons.error, Colors.Red);
                                     }
 
                                     if (parts2.Length == 3)
                                     {
                                         var bell = new SoundPlayer(Properties.Resources.doorbell4);
                                         bell.Play();
-                                        msgBox.BalloonNotify(TranslateExtension.Translate("callCenterOrder"), parts2[2], 0, IdeaMessage.DialogIcons.Warning, null, null, true, TranslateExtension.Translate("accept"), TranslateExtension.Translate("close"), parts2[1].ToInt());
+                                        msgBox.BalloonNotify(TranslateExtension.Translate("callCenterOrder"), parts2[2], 0, IdeaMessage.DialogIcons.attention, null, null, true, TranslateExtension.Translate("accept"), TranslateExtension.Translate("close"), parts2[1].ToInt());
                                         msgBox._OnBalloonPositiveButtonClick += (int OperationId, out bool Cancel) =>
                                         {
                                             CallCenterOrderNotify callcenterordernotifyWindow = new CallCenterOrderNotify();

@@ -56,24 +56,24 @@ public partial class Pos : iAcceptCustomer, IPosWindow
             }  // حالات الخطأ المعروفة في الخدمة
             catch (System.ServiceModel.Security.MessageSecurityException)
             {
-                msg.BalloonNotify(TranslateExtension.Translate("error"), "RSD Login/Password Error", 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify(TranslateExtension.Translate("error"), "RSD Login/Password Error", 5, IdeaMessage.DialogIcons.error);
 
                 return;
             }
             catch (System.ServiceModel.FaultException e)
             {
-                msg.BalloonNotify("RSD FaultException", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD FaultException", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                msg.BalloonNotify("RSD CommunicationException", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD CommunicationException", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
             // أي استثناء آخر غير متوقع
             catch (Exception e)
             {
-                msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
         }
@@ -123,24 +123,24 @@ public partial class Pos : iAcceptCustomer, IPosWindow
             // حالات الخطأ المعروفة في الخدمة
             catch (System.ServiceModel.Security.MessageSecurityException)
             {
-                msg.BalloonNotify(TranslateExtension.Translate("error"), "RSD Login/Password Error", 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify(TranslateExtension.Translate("error"), "RSD Login/Password Error", 5, IdeaMessage.DialogIcons.error);
 
                 return;
             }
             catch (System.ServiceModel.FaultException e)
             {
-                msg.BalloonNotify("RSD FaultException", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD FaultException", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                msg.BalloonNotify("RSD CommunicationException", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD CommunicationException", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
             // أي استثناء آخر غير متوقع
             catch (Exception e)
             {
-                msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.ERROR);
+                msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
         }

@@ -274,14 +274,14 @@ namespace Fly
         {
             if (Exampletext._Text.Length == 0)
             {
-                new IdeaMessage().MessageBox("يجب اضافه عينه للعنصر", IdeaMessageBoxType.Stop);
+                new IdeaMessage().MessageBox("يجب اضافه عينه للعنصر", IdeaMessage.DialogIcons.error);
                 return;
             }
             if (WindowState == 0)
             {
                 if (this.LabelDesigner.Lastpaginator.LabelData.ContainsKey((LabelItemType)TypeList.SelectedIndex))
                 {
-                    new IdeaMessage().MessageBox("نوع العنصر موجود من قبل", IdeaMessageBoxType.Stop);
+                    new IdeaMessage().MessageBox("نوع العنصر موجود من قبل", IdeaMessage.DialogIcons.error);
                     return;
                 }
 

@@ -26,7 +26,7 @@ namespace Fly
         {
             if (Credit._ID <= 0)
             {
-                new IdeaMessage().MessageBox("Please Select a Credit Type", MsgTypeEnum.Error);
+                new IdeaMessage().MessageBox("Please Select a Credit Type", IdeaMessage.DialogIcons.error);
                 return;
             }
            

@@ -160,7 +160,7 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                     ItemsChecked = CategList.Where(p => p.IsChecked);
                     if (ItemsChecked.Count() < 1)
                     {
-                        new IdeaMessage().MessageBox("يجب اختيار فئه واحده على الاقل ", MsgTypeEnum.Error);
+                        new IdeaMessage().MessageBox("يجب اختيار فئه واحده على الاقل ", IdeaMessage.DialogIcons.error);
                         return;
                     }
                     else
@@ -220,7 +220,7 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                 case 2://To Item End List
                     if (Listitem.SelectedIndex == -1)
                     {
-                        new IdeaMessage().MessageBox("يرجا اختيار الصنف الذي ستبداء به الجرد ", MsgTypeEnum.Error);
+                        new IdeaMessage().MessageBox("يرجا اختيار الصنف الذي ستبداء به الجرد ", IdeaMessage.DialogIcons.error);
                         return;
                     }
                     else
@@ -243,7 +243,7 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                 case 3://To Result
                     if (Listitem2.SelectedIndex == -1)
                     {
-                        new IdeaMessage().MessageBox("يرجا اختيار الصنف الذي ستنهي به الجرد ", MsgTypeEnum.Error);
+                        new IdeaMessage().MessageBox("يرجا اختيار الصنف الذي ستنهي به الجرد ", IdeaMessage.DialogIcons.error);
                         return;
                     }
                     var ssql = "select distinct items.id, Items.Name, " +

@@ -413,18 +413,18 @@ namespace Fly
                                                         }
                                                         else
                                                         {
-                                                            wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), $"{r["Message"]}", 15, Privemex.Framework.IdeaMessage.DialogIcons.Error);
+                                                            wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), $"{r["Message"]}", 15, Privemex.Framework.IdeaMessage.DialogIcons.error);
                                                         }
 
                                                     }
                                                     else
                                                     {
-                                                        wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, Privemex.Framework.IdeaMessage.DialogIcons.Error);
+                                                        wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, Privemex.Framework.IdeaMessage.DialogIcons.error);
                                                     }
                                                 }
                                                 catch (Exception)
                                                 {
-                                                    wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), "Roboost Communication Error\nOr Service is not reachable", 5, Privemex.Framework.IdeaMessage.DialogIcons.Error);
+                                                    wnd.msg.BalloonNotify(TranslateExtension.Translate("error"), "Roboost Communication Error\nOr Service is not reachable", 5, Privemex.Framework.IdeaMessage.DialogIcons.error);
                                                 }
 
 

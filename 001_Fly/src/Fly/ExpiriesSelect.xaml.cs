@@ -44,7 +44,7 @@ namespace Fly
                   {
                       if(DateTime.Compare(new DateTime(DateTime.Now.Year, DateTime.Now.Month, 28), result.AddDays(27))==1)
                       {
-                          msg.MessageBox("Expired Product", MessageBoxEnum.y1ButtonNoIcon_10);
+                          msg.MessageBox("Expired Product", IdeaMessage.DialogIcons.info);
                           Close();
                       }
                   }

@@ -63,12 +63,12 @@ namespace Fly
                             {
                                 if (!e.Result.IsSuccessful)
                                 {
-                                    new IdeaMessage().MessageBox(TranslateExtension.Translate("errorLoading"), Privemex.Framework.Icons.iStar);
+                                    new IdeaMessage().MessageBox(TranslateExtension.Translate("errorLoading"), IdeaMessage.DialogIcons.info);
                                     return;
                                 }
                                 if (e.Result.Gets[0].Table.Rows.Count == 0)
                                 {
-                                    new IdeaMessage().MessageBox(TranslateExtension.Translate("noRecords"), Privemex.Framework.Icons.iStar);
+                                    new IdeaMessage().MessageBox(TranslateExtension.Translate("noRecords"), IdeaMessage.DialogIcons.info);
                                     Close();
                                     return;
                                 }

@@ -122,7 +122,7 @@ namespace Fly
                 case Key.F2:
                     if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanGiveDiscountForNonCustomerSales && posRef._Customer == null)
                     {
-                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), ErrorTypeConstants.Warning);
+                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), IdeaMessage.DialogIcons.attention);
                         return;
                     }
                     this.DiscountButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -131,7 +131,7 @@ namespace Fly
                 case Key.F3:
                     if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanGiveDiscountForNonCustomerSales && posRef._Customer == null)
                     {
-                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), ErrorTypeConstants.Warning);
+                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), IdeaMessage.DialogIcons.attention);
                         return;
                     }
                     FixTheChange();
@@ -140,7 +140,7 @@ namespace Fly
                 case Key.F4:
                     if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanGiveDiscountForNonCustomerSales && posRef._Customer == null)
                     {
-                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), ErrorTypeConstants.Warning);
+                        msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), IdeaMessage.DialogIcons.attention);
                         return;
                     }
                     double tmpAfterDiscount = Engines.Fix(double.Parse(Total._Text) - double.Parse(Total._Text) * Settings.DefaultDiscount / 100.0, Settings.SalesTotalRounding, true);
@@ -166,7 +166,7 @@ namespace Fly
         {
             if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanGiveDiscountForNonCustomerSales && posRef._Customer == null)
             {
-                msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), ErrorTypeConstants.Warning);
+                msg.MessageBox(TranslateExtension.Translate("notAllowedDiscountNonCustomerSales"), IdeaMessage.DialogIcons.attention);
                 return;
             }
 
@@ -191,7 +191,7 @@ namespace Fly
                 if (posRef._CustomerType == CustomerType.HomeDelivery || posRef._CustomerType == CustomerType.CallcenterDelivery)
                 {
                     msg.MessageBox(TranslateExtension.Translate("deliveryChargeIsLessThanMinimumAllowed") + "\n" + posRef._DeliveryCharge + " " + Settings.CurrencySymbol,
-                        ErrorTypeConstants.Warning);
+                        IdeaMessage.DialogIcons.attention);
                     this.DeliveryCharge._Text = Math.Max(posRef._DeliveryCharge, posRef._DeliveryCharge).ToString();
                     DeliveryCharge.Visibility = Visibility.Visible;
                     Calculate();
@@ -213,7 +213,7 @@ namespace Fly
                 {
                     if (discountPercent > Settings.MaximumDiscount)
                     {
-                        new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString("0.00") + "%", ErrorTypeConstants.Warning);
+                        new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString("0.00") + "%", IdeaMessage.DialogIcons.attention);
                         return;
                     }
                 }
@@ -223,7 +223,7 @@ namespace Fly
                     {
                         if (posRef._OfferTotal > 0)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -234,7 +234,7 @@ namespace Fly
                     {
                         if (discountPercent > finalMaxDiscount)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -242,7 +242,7 @@ namespace Fly
                     {
                         if (discountPercent > finalMaxDiscount)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -254,14 +254,14 @@ namespace Fly
                                                  TranslateExtension.Translate("allowedDiscount") + ": " +
                                                  ((posRef._MaximumAllowedDiscount - posRef._DiscountOnItems) /
                                                   posRef._TotalNoDiscount * 100).ToString("0.00") + "%",
-                                                 ErrorTypeConstants.Warning);
+                                                 IdeaMessage.DialogIcons.attention);
                     return;
                 }
                 if ((posRef._OfferDiscount == 0) && (Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text) > 0) && (Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text) + posRef._DiscountOnItems > posRef._MaximumAllowedDiscount))
                 {
                     new IdeaMessage().MessageBox(TranslateExtension.Translate("exceedingAllowedDiscount") + "\n" + 
                         TranslateExtension.Translate("allowedDiscount") + ": " + ((posRef._MaximumAllowedDiscount - posRef._DiscountOnItems) / posRef._TotalNoDiscount * 100).ToString("0.00") + "%", 
-                        ErrorTypeConstants.Warning);
+                        IdeaMessage.DialogIcons.attention);
                     return;
                 }
             }
@@ -334,7 +334,7 @@ namespace Fly
                     {
                         if (discountPercent > Settings.MaximumDiscount)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -345,7 +345,7 @@ namespace Fly
                     {
                         if (posRef._OfferTotal > 0)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -356,7 +356,7 @@ namespace Fly
                     {
                         if (discountPercent > finalMaxDiscount)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -364,7 +364,7 @@ namespace Fly
                     {
                         if (discountPercent > finalMaxDiscount)
                         {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", ErrorTypeConstants.Warning);
+                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
                             return;
                         }
                     }
@@ -373,7 +373,7 @@ namespace Fly
                 if (posRef._OfferDiscount == 0 && Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text) > 0 && Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text) + posRef._DiscountOnItems > posRef._MaximumAllowedDiscount)
                 {
                     new IdeaMessage().MessageBox(TranslateExtension.Translate("exceedingAllowedDiscount") + "\n" + TranslateExtension.Translate("allowedDiscount") + ": " + ((posRef._MaximumAllowedDiscount - posRef._DiscountOnItems) / posRef._TotalNoDiscount * 100).ToString("0.00") + "%",
-                        ErrorTypeConstants.Warning);
+                        IdeaMessage.DialogIcons.attention);
                     return;
                 }
                 if ((posRef._DiscountOnItems - posRef._OfferDiscount + Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text)) / (posRef._TotalNoDiscount - posRef._OfferTotal) * 100 > ((posRef._CustomerType == CustomerType.Cash) ? Settings.AllowedCashDiscount : Settings.AllowedDeliveryDiscount) && new IdeaMessage().Confirm(TranslateExtension.Translate("exceedingAllowedDiscount") + "\n" + TranslateExtension.Translate("allowedDiscount") + ": " + ((posRef._CustomerType == CustomerType.Cash) ? Settings.AllowedCashDiscount : Settings.AllowedDeliveryDiscount).ToString() + "%", false) == false)

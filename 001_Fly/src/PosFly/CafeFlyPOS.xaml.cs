@@ -26,23 +26,23 @@ namespace Fly
             {
                 if (_Customer == null)
                 {
-                    msg.MessageBox("mustSelectCustomer".Translate(), MessageLevel.Information);
+                    msg.MessageBox("mustSelectCustomer".Translate(), IdeaMessage.DialogIcons.info);
                     return false;
                 }
                 Customers.CustomerClass newCustomer;
                 if (!Customers.TryGetCustomer(_CustomerID.ToInt(), out newCustomer))
                 {
-                    msg.MessageBox("customerNotFound".Translate(), MessageLevel.Information);
+                    msg.MessageBox("customerNotFound".Translate(), IdeaMessage.DialogIcons.info);
                     return false;
                 }
                 if (!_Customer.IsDeliveryCustomer)
                 {
-                    msg.MessageBox("customerHasNoDeliveryAddress".Translate(), MessageLevel.Information);
+                    msg.MessageBox("customerHasNoDeliveryAddress".Translate(), IdeaMessage.DialogIcons.info);
                     return false;
                 }
                 if (_Customer.Addresses.Count == 0)
                 {
-                    msg.MessageBox("customerHasNoDeliveryAddress".Translate(), MessageLevel.Information);
+                    msg.MessageBox("customerHasNoDeliveryAddress".Translate(), IdeaMessage.DialogIcons.info);
                     return false;
                 }
                 _Customer = newCustomer;
@@ -50,7 +50,7 @@ namespace Fly
 
             if (_Customer != null && _Customer.IsCreditCustomer)
             {
-                msg.MessageBox("cashOrDeliverySalesNotAllowedForCreditCustomer".Translate() ?? "", MessageLevel.Information);
+                msg.MessageBox("cashOrDeliverySalesNotAllowedForCreditCustomer".Translate() ?? "", IdeaMessage.DialogIcons.info);
                 return false;
             }
 
@@ -113,14 +113,14 @@ namespace Fly
 
                         if (_Customer == null && _OfferTotal > 0 && discPer > Settings.MaximumDiscount)
                         {
-                            (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", MessageLevel.Information);
+                            (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.info);
                             return false;
                         }
                         if (_Customer != null)
                         {
                             if (_CustomerDiscount.ToDouble() > _CustomerDiscount && _OfferTotal > 0)
                             {
-                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", MessageLevel.Information);
+                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.info);
                                 return false;
                             }
 
@@ -131,20 +131,20 @@ namespace Fly
 
                             if (_CustomerDiscount.ToDouble() > _CustomerDiscount && _CustomerDiscount != 0 && discPer > maxAllowedDisc)
                             {
-                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", MessageLevel.Information);
+                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.info);
                                 return false;
                             }
 
                             if (_CustomerDiscount == 0 && discPer > maxAllowedDisc)
                             {
-                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", MessageLevel.Information);
+                                (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.info);
                                 return false;
                             }
                         }
 
                         if (_OfferDiscount == 0 && Discount._Text.ToDouble() > 0 && Discount._Text.ToDouble() + _DiscountOnItems > _MaximumAllowedDiscount)
                         {
-                            (new IdeaMessage()).MessageBox("exceedingAllowedDiscount".Translate() + "\n" + "allowedDiscount".Translate() + ": " + ((_MaximumAllowedDiscount - _DiscountOnItems) / _TotalNoDiscount * 100).ToString("0.00") + "%", MessageLevel.Information);
+                            (new IdeaMessage()).MessageBox("exceedingAllowedDiscount".Translate() + "\n" + "allowedDiscount".Translate() + ": " + ((_MaximumAllowedDiscount - _DiscountOnItems) / _TotalNoDiscount * 100).ToString("0.00") + "%", IdeaMessage.DialogIcons.info);
                             return false;
                         }
 

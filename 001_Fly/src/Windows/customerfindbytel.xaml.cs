@@ -120,7 +120,7 @@ namespace Fly
             var d = Customers.AllCustomers.Values.Where(c => c.IsCreditCustomer == false).ToList(); 
            if (d.Count() == 0)
            {
-              dlg.MessageBox("noRecords".Translate(), IdeaMessageLevelEnum.DANGER);
+              dlg.MessageBox("noRecords".Translate(), IdeaMessage.DialogIcons.error);
               return;
            }
            DataTable dt = new DataTable();

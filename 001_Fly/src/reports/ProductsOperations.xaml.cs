@@ -43,7 +43,7 @@ namespace Fly
 
                 if (!DateTime.TryParse(DateFrom._Text, out tempDateFrom))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                     this.DateFrom.Focus();
 
@@ -56,7 +56,7 @@ namespace Fly
 
                     if (!DateTime.TryParse(DateTo._Text, out tempDateTo))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", MessageType._Warrning);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                         this.DateTo.Focus();
 
@@ -66,7 +66,7 @@ namespace Fly
 
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", IdeaMessage.DialogIcons.attention);
 
                     this.DateTo.Focus();
 
@@ -81,7 +81,7 @@ namespace Fly
 
                 if (!DateTime.TryParse(DateTo._Text, out tempDateFrom))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                     this.DateTo.Focus();
 
@@ -94,7 +94,7 @@ namespace Fly
 
                     if (!DateTime.TryParse(DateFrom._Text, out tempDateTo))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", MessageType._Warrning);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                         this.DateFrom.Focus();
 
@@ -104,7 +104,7 @@ namespace Fly
 
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", IdeaMessage.DialogIcons.attention);
 
                     this.DateFrom.Focus();
 
@@ -131,7 +131,7 @@ namespace Fly
 
                 if (!DateTime.TryParse(DateFrom._Text + " " + TimeFrom._Text + ":00", out date1))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                     this.TimeFrom.Focus();
 
@@ -143,7 +143,7 @@ namespace Fly
 
                 if (!DateTime.TryParse(DateTo._Text + " " + TimeTo._Text + ":59", out date2))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", MessageType._Warrning);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
                     this.TimeTo.Focus();
 
@@ -154,7 +154,7 @@ namespace Fly
 
             else
             {
-                new IdeaMessage().MessageBox("يجب تحديد الفترة الزمنية لإظهار التقرير", MessageType._Warrning);
+                new IdeaMessage().MessageBox("يجب تحديد الفترة الزمنية لإظهار التقرير", IdeaMessage.DialogIcons.attention);
 
                 this.DateFrom.Focus();
 
@@ -221,7 +221,7 @@ namespace Fly
 
             if (message.Length == 0 && SellectAll.IsChecked == false)
             {
-                new IdeaMessage().MessageBox(TranslateExtension.Translate("mustSelectOneOperation"), MessageType._Warrning);
+                new IdeaMessage().MessageBox(TranslateExtension.Translate("mustSelectOneOperation"), IdeaMessage.DialogIcons.attention);
                 return;
             }
 

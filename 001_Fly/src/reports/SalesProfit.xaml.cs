@@ -29,7 +29,7 @@ namespace Fly
                 DateTime _temp;
                 if (!DateTime.TryParse(this.DateFrom._Text, out _temp))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.error);
                     this.DateFrom.Focus();
 
                     return;
@@ -39,7 +39,7 @@ namespace Fly
                 {
                     if (!DateTime.TryParse(this.DateTo._Text, out _temp))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IconsTypesEnum.Critical);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.error);
                         this.DateTo.Focus();
 
                         return;
@@ -47,7 +47,7 @@ namespace Fly
                 }
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", IdeaMessage.DialogIcons.error);
                     this.DateTo.Focus();
 
                     return;
@@ -59,7 +59,7 @@ namespace Fly
                 DateTime _temp;
                 if (!DateTime.TryParse(this.DateTo._Text, out _temp))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.error);
                     this.DateTo.Focus();
 
                     return;
@@ -69,7 +69,7 @@ namespace Fly
                 {
                     if (!DateTime.TryParse(this.DateFrom._Text, out _temp))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IconsTypesEnum.Critical);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.error);
                         this.DateFrom.Focus();
 
                         return;
@@ -77,7 +77,7 @@ namespace Fly
                 }
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", IdeaMessage.DialogIcons.error);
                     this.DateFrom.Focus();
 
                     return;
@@ -91,14 +91,14 @@ namespace Fly
             {
                 if (!DateTime.TryParse(this.DateFrom._Text + " " + this.TimeFrom._Text + ":00", out dt1))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.error);
                     this.TimeFrom.Focus();
 
                     return;
                 }
                 if (!DateTime.TryParse(this.DateTo._Text + " " + this.TimeTo._Text + ":59", out dt2))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IconsTypesEnum.Critical);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.error);
                     this.TimeTo.Focus();
 
                     return;
@@ -118,7 +118,7 @@ namespace Fly
             if (this.chkSalesType.IsChecked == false && this.chkSalesType1.IsChecked == false && this.chkSalesType2.IsChecked == false &&
                 this.chkSalesType3.IsChecked == false && this.chkSalesType4.IsChecked == false && this.chkSalesType5.IsChecked == false)
             {
-                new IdeaMessage().MessageBox("لم يتم اختيار نوع المبيعات", IconsTypesEnum.Critical);
+                new IdeaMessage().MessageBox("لم يتم اختيار نوع المبيعات", IdeaMessage.DialogIcons.error);
                 this.chkSalesType.Focus();
 
                 return;

@@ -93,15 +93,6 @@ namespace Privemex.Framework
 
 namespace Privemex.Framework
 {
-    /// <summary>A message the user closes with OK: it does not close by itself.</summary>
-    public enum MessageFlagEnum { Okay = 0 }
-
     /// <summary>Seconds a passing notice stays on screen.</summary>
     public enum MessageBoxWindowTimeOut { shortTimeOut = 3 }
-
-    /// <summary>The icons a message can show, by the names the programs give them.</summary>
-    public static class Icons
-    {
-        public static readonly IdeaMessage.DialogIcons iStar = IdeaMessage.DialogIcons.info;
-    }
 }

@@ -96,11 +96,7 @@ namespace Privemex.Framework
             /// <summary>
             /// Messaggio per Eccezioni
             /// </summary>
-            error,
-            // other names the programs use for the same icons
-            ERROR = error, Error = error, Critical = error, Stop = error, DANGER = error,
-            Warning = attention, _Warrning = attention,
-            Information = info, OkRightAlign = info, y1ButtonNoIcon_10 = info
+            error
         }
         /// <summary>
         /// Evento Aggiuntivo del message Box per messaggi di tipo Questione che necessitano di conferma
@@ -298,7 +294,7 @@ namespace Privemex.Framework
         /// Richiede l'inserimento di un testo
         /// <example>
         /// <code>
-        /// string input = iMessage.InputBox("Immettere il TextBox", "Default", RulesEnum.numeric);
+        /// string input = iMessage.InputBox("Immettere il TextBox", "Default", RulesEnum.numbers_Double);
         /// 
         /// if (input != "")
         ///         textBox1.Text = input.ToString();
@@ -310,7 +306,7 @@ namespace Privemex.Framework
         /// <param name="textBoxRule">Regola della produzione del Testo</param>
         /// <param name="MaxLength">Massima lunghezza del Testo</param>
         /// <returns>Testo interno</returns>
-        public string InputBox(string message, string defaultValue = "", RulesEnum textBoxRule = RulesEnum.noRule, int MaxLength = 100)
+        public string InputBox(string message, string defaultValue = "", RulesEnum textBoxRule = RulesEnum.String, int MaxLength = 100)
         {
             ib = new InputBoxForm();
             ib.textBox1.Text = message;
@@ -372,8 +368,7 @@ namespace Privemex.Framework
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
                 mb.textBox1.Text = message;
-                string iconName = icon == DialogIcons.error ? "error" : icon == DialogIcons.attention ? "attention" : icon == DialogIcons.question ? "question" : "info";
-                mb.IconImage.Source = Engines.GetImageSourceFromResource(iconName + ".png");
+                mb.IconImage.Source = Engines.GetImageSourceFromResource(icon.ToString() + ".png");
                 mb.IconImage.Visibility = Visibility.Visible;
                 try
                 {

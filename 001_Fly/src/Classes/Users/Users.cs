@@ -190,7 +190,7 @@ namespace Fly
                 File.Delete(filePath + ".2");
 
                 new IdeaMessage().BalloonNotify("error".Translate(),
-                "Error loading Users:\n" + ex.Message, 30, IdeaMessage.DialogIcons.Error);
+                "Error loading Users:\n" + ex.Message, 30, IdeaMessage.DialogIcons.error);
                 return false;
             }
         }

@@ -418,7 +418,7 @@ namespace Fly
                 File.Delete(fileName + ".2");
 
                 new IdeaMessage().BalloonNotify("error".Translate(),
-                    "Error loading Customers:\n" + ex.Message, 30, IdeaMessage.DialogIcons.Error);
+                    "Error loading Customers:\n" + ex.Message, 30, IdeaMessage.DialogIcons.error);
                 return false;
             }
         }

@@ -112,12 +112,12 @@ namespace Fly {
                                         if (response.StatusCode == HttpStatusCode.OK) {
                                             dynamic jsonObj = JsonConvert.DeserializeObject(response.Content);
                                             if (jsonObj["Success"] == "true")
-                                                msg.BalloonNotify($"{Translate("success")}", $"{Translate("doneSuccessfully")}", 5, IdeaMessage.DialogIcons.Information);
-                                            else msg.BalloonNotify($"{Translate("error")}", string.Format("{0}", jsonObj["Message"]), 15, IdeaMessage.DialogIcons.Error);
+                                                msg.BalloonNotify($"{Translate("success")}", $"{Translate("doneSuccessfully")}", 5, IdeaMessage.DialogIcons.info);
+                                            else msg.BalloonNotify($"{Translate("error")}", string.Format("{0}", jsonObj["Message"]), 15, IdeaMessage.DialogIcons.error);
                                         }
-                                        else msg.BalloonNotify($"{Translate("error")}", "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.Error);
+                                        else msg.BalloonNotify($"{Translate("error")}", "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content, 15, IdeaMessage.DialogIcons.error);
                                     }
-                                    catch (Exception) { msg.BalloonNotify($"{Translate("error")}", "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.Error); }
+                                    catch (Exception) { msg.BalloonNotify($"{Translate("error")}", "Roboost Communication Error\nOr Service is not reachable", 5, IdeaMessage.DialogIcons.error); }
                                     return;
                                 });
                             }
@@ -178,7 +178,7 @@ namespace Fly {
                            .Bulk.Add(TicketsTranslator.Update_Work_Status(_TicketID)).Result(tmsc).Execute();
             }
             catch (Exception x) {
-                new IdeaMessage().BalloonNotify($"{Translate("saveError")}", $"{x.Message}", 15, IdeaMessage.DialogIcons.Error);
+                new IdeaMessage().BalloonNotify($"{Translate("saveError")}", $"{x.Message}", 15, IdeaMessage.DialogIcons.error);
             }
         }
     }

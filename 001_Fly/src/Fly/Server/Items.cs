@@ -278,7 +278,7 @@ namespace Fly
                 File.Delete(path);
                 File.Delete(path + ".date");
                 File.Delete(path + ".2");
-                new IdeaMessage().BalloonNotify("error".Translate(), "Error loading Items:\n" + exc.Message, 30, IdeaMessage.DialogIcons.Error);
+                new IdeaMessage().BalloonNotify("error".Translate(), "Error loading Items:\n" + exc.Message, 30, IdeaMessage.DialogIcons.error);
                 return false;
             }
         }

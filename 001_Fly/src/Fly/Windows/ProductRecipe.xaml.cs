@@ -30,7 +30,7 @@ namespace Fly
                 }
                 if (!ItemsLoader.TryGetItem(ItemName._ID.ToString(), false, out ItemClass selectedItem))
                 {
-                    msg.MessageBox(TranslateExtension.Translate("itemNotFound"), (int)MessageFlagEnum.Okay);
+                    msg.MessageBox(TranslateExtension.Translate("itemNotFound"), (int)MessageTypes.ErrorOK);
                     return;
                 }
 
@@ -38,7 +38,7 @@ namespace Fly
                 currentIngratinsAmount += (Packs._Text.ToDouble() + (Units._Text.ToDouble() / selectedItem.Parts)) * selectedItem.AverageCost;
                 if (currentIngratinsAmount > ParentRef.SalesPricetxt._Text.ToDouble())
                 {
-                    msg.MessageBox(TranslateExtension.Translate("recipeCostExceededParentSalesprice"), (int)MessageFlagEnum.Okay);
+                    msg.MessageBox(TranslateExtension.Translate("recipeCostExceededParentSalesprice"), (int)MessageTypes.ErrorOK);
                     return;
                 }
                 ParentRef.RecipeTotalCost._Text = currentIngratinsAmount.ToString("0.00");

@@ -23,32 +23,32 @@ namespace Fly
         {
             if (Message.Text.Length == 0)
             {
-                new IdeaMessage().MessageBox("يرجي ادخال الموضوع", Privemex.Framework.Icons.iStar);
+                new IdeaMessage().MessageBox("يرجي ادخال الموضوع", IdeaMessage.DialogIcons.info);
                 Message.Focus();
                 return;
             }
             if (Date._Text.Length == 0)
             {
-                new IdeaMessage().MessageBox("يرجي ادخال تاريخ", Privemex.Framework.Icons.iStar);
+                new IdeaMessage().MessageBox("يرجي ادخال تاريخ", IdeaMessage.DialogIcons.info);
                 Date.Focus();
                 return;
             }
             if (Time._Text.Length == 0)
             {
-                new IdeaMessage().MessageBox("يرجي ادخال وقت", Privemex.Framework.Icons.iStar);
+                new IdeaMessage().MessageBox("يرجي ادخال وقت", IdeaMessage.DialogIcons.info);
                 Time.Focus();
                 return;
             }
             DateTime t;
             if (!DateTime.TryParse(Date._Text + " " + Time._Text, out t))
             {
-                new IdeaMessage().MessageBox("التاريخ المدخل غير صحيح", Privemex.Framework.Icons.iStar);
+                new IdeaMessage().MessageBox("التاريخ المدخل غير صحيح", IdeaMessage.DialogIcons.info);
                 Date.Focus();
                 return;
             }
             if (DateTime.Now >= t)
             {
-                new IdeaMessage().MessageBox("الوقت المدخل اصغر من الوقت الحالي ", Privemex.Framework.Icons.iStar);
+                new IdeaMessage().MessageBox("الوقت المدخل اصغر من الوقت الحالي ", IdeaMessage.DialogIcons.info);
                 Date.Focus();
                 return;
             }

@@ -65,7 +65,7 @@ namespace Fly
                     {
                         if (!e1.Result.IsSuccessful)
                         {
-                            msg.MessageBox(TranslateExtension.Translate("errorLoading"), (int)MessageFlagEnum.Okay);
+                            msg.MessageBox(TranslateExtension.Translate("errorLoading"), (int)MessageTypes.ErrorOK);
                             return;
                         }
                         Engines.InvokeIfRequired(Dispatcher, () =>
@@ -109,7 +109,7 @@ namespace Fly
                     {
                         if (!e1.Result.IsSuccessful)
                         {
-                            msg.MessageBox(TranslateExtension.Translate("errorLoading"), (int)MessageFlagEnum.Okay);
+                            msg.MessageBox(TranslateExtension.Translate("errorLoading"), (int)MessageTypes.ErrorOK);
                             return;
                         }
                         resultsTable = e1.Result.Gets[0].Table;
@@ -203,7 +203,7 @@ namespace Fly
                                 }
                                 Engines.InvokeIfRequired(Dispatcher, () =>
                                 {
-                                    msg.MessageBox(TranslateExtension.Translate("success"), (int)MessageFlagEnum.Okay);
+                                    msg.MessageBox(TranslateExtension.Translate("success"), (int)MessageTypes.ErrorOK);
                                     Close();
                                 }, System.Windows.Threading.DispatcherPriority.Normal);
                             }

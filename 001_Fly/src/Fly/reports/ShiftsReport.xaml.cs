@@ -33,7 +33,7 @@ namespace Fly
                 // التحقق من صحة التانيخ المُدخل
                 if (!DateTime.TryParse(DateFrom._Text, out testDate))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.info);
                     DateFrom.Focus();
                     return;
                 }
@@ -43,14 +43,14 @@ namespace Fly
                     // التحقق من صحة التانيخ المُدخل
                     if (!DateTime.TryParse(DateTo._Text, out testDate2))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.info);
                         DateTo.Focus();
                         return;
                     }
                 }
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الثاني", IdeaMessage.DialogIcons.info);
                     DateTo.Focus();
                     return;
                 }
@@ -61,7 +61,7 @@ namespace Fly
                 // التحقق من صحة التانيخ المُدخل
                 if (!DateTime.TryParse(DateTo._Text, out testDate))
                 {
-                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.info);
                     DateTo.Focus();
                     return;
                 }
@@ -71,14 +71,14 @@ namespace Fly
                     // التحقق من صحة التانيخ المُدخل
                     if (!DateTime.TryParse(DateFrom._Text, out testDate2))
                     {
-                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                        new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.info);
                         DateFrom.Focus();
                         return;
                     }
                 }
                 else
                 {
-                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("يجب ادخال التاريخ الأول", IdeaMessage.DialogIcons.info);
                     DateFrom.Focus();
                     return;
                 }
@@ -97,13 +97,13 @@ namespace Fly
             {
                 if (!DateTime.TryParse(DateFrom._Text + " " + TimeFrom._Text + ":00", out date1))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.info);
                     TimeFrom.Focus();
                     return;
                 }
                 if (!DateTime.TryParse(DateTo._Text + " " + TimeTo._Text + ":59", out date2))
                 {
-                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessageBoxOptions.OkRightAlign);
+                    new IdeaMessage().MessageBox("الوقت المدخل غير صالح", IdeaMessage.DialogIcons.info);
                     TimeTo.Focus();
                     return;
                 }
@@ -120,7 +120,7 @@ namespace Fly
             // التحقق من اخذ القيمة الصحيحة للوقت
             if (date1 > date2)
             {
-                new IdeaMessage().MessageBox("يجب ان يكون تاريخ البدء قبل تاريخ الانتهاء", IdeaMessageBoxOptions.OkRightAlign);
+                new IdeaMessage().MessageBox("يجب ان يكون تاريخ البدء قبل تاريخ الانتهاء", IdeaMessage.DialogIcons.info);
                 DateFrom.Focus();
                 return;
             }

@@ -20,7 +20,7 @@ namespace Fly
                 msg.BalloonNotify("PrintableID",
                     "CallcenterIDMustSetManuallyFirly",
                     3,
-                    IdeaMessage.DialogIcons.Information);
+                    IdeaMessage.DialogIcons.info);
                 return;
             }
             ResetTicket();
@@ -280,7 +280,7 @@ namespace Fly
                         exceptionMessage = "Can't finish order due to a communication error. You may try again. If issue persists, please restart the machine";
                         break;
                 }
-                msg.BalloonNotify("Unable to save", exceptionMessage, 10, IdeaMessage.DialogIcons.Warning);
+                msg.BalloonNotify("Unable to save", exceptionMessage, 10, IdeaMessage.DialogIcons.attention);
             };
 
             orderDbTransactions.Completed += (thisLambda, e6) =>
@@ -453,14 +453,14 @@ namespace Fly
                                                 msg.BalloonNotify(TranslateExtension.Translate("success"),
                                 TranslateExtension.Translate("doneSuccessfully")
                                 ,       5,
-                                        IdeaMessage.DialogIcons.Information);
+                                        IdeaMessage.DialogIcons.info);
                                             }
                                             else
                                             {
                                                 msg.BalloonNotify(TranslateExtension.Translate("error"),
                                 $"{JsonResult["Message"]}"
                                 ,       15,
-                                        IdeaMessage.DialogIcons.Warning);
+                                        IdeaMessage.DialogIcons.attention);
                                             }
                                         }
                                         else
@@ -468,7 +468,7 @@ namespace Fly
                                             msg.BalloonNotify(TranslateExtension.Translate("error"),
                             "ResponseStatus was not successful\n" + response.StatusCode.ToString() + "\n" + response.Content,
                                            15,
-                                                IdeaMessage.DialogIcons.Warning);
+                                                IdeaMessage.DialogIcons.attention);
                                         }
 
                                     }
@@ -477,7 +477,7 @@ namespace Fly
                                         msg.BalloonNotify(TranslateExtension.Translate("error"),
 "Roboost Communication Error\nOr Service is not reachable",
                                             5,
-                                            IdeaMessage.DialogIcons.Warning);
+                                            IdeaMessage.DialogIcons.attention);
                                     }
                                 });
                         }
