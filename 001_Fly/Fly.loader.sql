@@ -872,10 +872,6 @@ INSERT INTO Translations (Key, English, Arabic) VALUES ('UncollectedSales', 'Unc
 INSERT INTO Translations (Key, English, Arabic) VALUES ('SavedSales', 'Saved', 'محفوظة');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('CallcenterBranchCollect', 'Call-center, collect from branch', 'كول سنتر استلام من الفرع');
 INSERT INTO Translations (Key, English, Arabic) VALUES ('DineIn', 'Dine in', 'صالة');
--- the enum's other names for the same values (Enum.ToString may give either name of a value)
-INSERT INTO Translations (Key, English, Arabic) VALUES ('Home', 'Home delivery', 'توصيل للمنازل');
-INSERT INTO Translations (Key, English, Arabic) VALUES ('Debit', 'Credit', 'آجل');
-INSERT INTO Translations (Key, English, Arabic) VALUES ('SeparateCashier', 'Uncollected', 'غير محصلة');
 
 -- ---- translated through a variable: Notification.CallState (caller-ID popups, NoCallarData.ShowState)
 INSERT INTO Translations (Key, English, Arabic) VALUES ('OutGoing', 'Outgoing call', 'مكالمة صادرة');

@@ -56,20 +56,20 @@ namespace Fly
 		
 		void SaveButton_Click(object sender, RoutedEventArgs e)
 		{
-			if(!Engines.IsVaildated(Login, controlsValidationEnum.TextBox, LoginLabel)) return;
+			if(!Engines.IsVaildated(Login, controlsValidationEnum.sString, LoginLabel)) return;
 			if(!Engines.IsRegexMatchExists(Login.Text,@"^[a-z@_#][a-z0-9_@$]+$")){
 				MessageBox.Show("loginNotValid".Translate());
 				Login.Focus();
 				Login.SelectAll();
 				return;
 			}
-			if(!Engines.IsVaildated(Password, controlsValidationEnum.TextBox, PasswordLabel)) return;
-			if(!Engines.IsVaildated(BusinessName, controlsValidationEnum.TextBox, BusinessNameLabel)) return;
-			if(!Engines.IsVaildated(City, controlsValidationEnum.TextBox, CityLabel)) return;
-			if(!Engines.IsVaildated(TimeZoneOffset, controlsValidationEnum.NumberScale, TimeZoneOffset)) return;
-			if(!Engines.IsVaildated(ResponsiblePerson, controlsValidationEnum.TextBox, ResponsiblePerson)) return;
-			if(!Engines.IsVaildated(Email, controlsValidationEnum.Email, Email)) return;
-			if(!Engines.IsVaildated(Telephone, controlsValidationEnum.TextBox, Telephone)) return;
+			if(!Engines.IsVaildated(Password, controlsValidationEnum.sString, PasswordLabel)) return;
+			if(!Engines.IsVaildated(BusinessName, controlsValidationEnum.sString, BusinessNameLabel)) return;
+			if(!Engines.IsVaildated(City, controlsValidationEnum.sString, CityLabel)) return;
+			if(!Engines.IsVaildated(TimeZoneOffset, controlsValidationEnum.sNumeric, TimeZoneOffset)) return;
+			if(!Engines.IsVaildated(ResponsiblePerson, controlsValidationEnum.sString, ResponsiblePerson)) return;
+			if(!Engines.IsVaildated(Email, controlsValidationEnum.sEmail, Email)) return;
+			if(!Engines.IsVaildated(Telephone, controlsValidationEnum.sString, Telephone)) return;
 			if(Password.Password.CompareTo(Repeat.Password)!=0){
 				msg.MessageBox("PasswordConfirmNotMatch".Translate(), 10);
 				Repeat.Focus();

@@ -12,9 +12,9 @@ namespace Fly
 		public BranchesStockWindow()
 		{
 			this.InitializeComponent();
-			stocksGrid._AddColumn("Branch"	, "BranchName"	, 240, ColumnDataTypesEnum.Text);
-			stocksGrid._AddColumn("Packs"	, "TotalPacks"	, 080, ColumnDataTypesEnum.Double, TextAlignment.Center);
-			stocksGrid._AddColumn("Units"	, "TotalUnits"	, 050, ColumnDataTypesEnum.Integer, TextAlignment.Center);
+			stocksGrid._AddColumn("Branch"	, "BranchName"	, 240, ColumnDataTypesEnum.String);
+			stocksGrid._AddColumn("Packs"	, "TotalPacks"	, 080, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+			stocksGrid._AddColumn("Units"	, "TotalUnits"	, 050, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
 			stocksGrid.Focus();
 			Keyboard.Focus(stocksGrid);
 		}

@@ -213,7 +213,7 @@ namespace Fly
                                     (_Type == SalesTypeEnum.Sales ? 1 : -1) * _Tendered,
                                     _TicketGUID,
                                     Settings.MachineName,
-                                    Settings.SeparateCashier ? (int)CustomerType.SeparateCashier : (int)CustomerType.Cash,
+                                    Settings.SeparateCashier ? (int)CustomerType.UncollectedSales : (int)CustomerType.Cash,
                                     _Type == SalesTypeEnum.Sales ? "1" : "2",
                                     Settings.SeparateCashier ? "0" : "1",
                                     Users.CurrentUser.Id,
@@ -689,7 +689,7 @@ namespace Fly
             bulk.Commit();
             if (itemsIdForWork.Length > 0)
             {
-                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Day) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
             }
 
             if (_CallcenterTicketID != 0)

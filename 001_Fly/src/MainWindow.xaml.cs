@@ -656,7 +656,7 @@ namespace Fly
                 calllog.IncomingGrid._AddColumn("line", "Line", 40, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
                 calllog.IncomingGrid._AddColumn("rings", "Rings", 45, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
                 calllog.IncomingGrid._AddColumn("answerd", "Answerd", 80, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
-                calllog.IncomingGrid._AddColumn("ztime", "ztime", 0, ColumnDataTypesEnum.DateTime, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap);
+                calllog.IncomingGrid._AddColumn("ztime", "ztime", 0, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap);
                 calllog.IncomingGrid._DataSource.DefaultView.Sort = "[ztime] DESC";
 
                 NotificationWindow.InitIncomigGrid(calllog.IncomingGrid);
@@ -668,7 +668,7 @@ namespace Fly
                 calllog.OutGoingGrid._AddColumn("caller", "CustomerName", 260, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
                 calllog.OutGoingGrid._AddColumn("duration", "Duration", 80, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
                 calllog.OutGoingGrid._AddColumn("line", "Line", 40, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
-                calllog.OutGoingGrid._AddColumn("ztime", "ztime", 0, ColumnDataTypesEnum.DateTime, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap);
+                calllog.OutGoingGrid._AddColumn("ztime", "ztime", 0, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap);
                 calllog.OutGoingGrid._DataSource.DefaultView.Sort = "[ztime] DESC";
 
 
@@ -779,7 +779,7 @@ namespace Fly
             if (bulk.OpenConnection())
             {
 
-                bulk.Exec("Insert into CallersLog (DateCalled, PhoneNumber, IsIncoming, IsMissed, NumberOfRings, DurationInSeconds, ModemLine) Values (" + IdeaAdo.FormatFullDate(callStartTime, DatabaseTypesEnum.Mysql) + ", '" + phoneNumber.Replace("'", "''") + "', 0, 0, 0, " + callDurationInSeconds.ToString() + ", " + lineIndex.ToString() + ")");
+                bulk.Exec("Insert into CallersLog (DateCalled, PhoneNumber, IsIncoming, IsMissed, NumberOfRings, DurationInSeconds, ModemLine) Values (" + IdeaAdo.FormatFullDate(callStartTime, DatabaseTypesEnum.SqlServer) + ", '" + phoneNumber.Replace("'", "''") + "', 0, 0, 0, " + callDurationInSeconds.ToString() + ", " + lineIndex.ToString() + ")");
                 bulk.Execute();
             }
 

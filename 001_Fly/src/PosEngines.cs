@@ -35,7 +35,7 @@ namespace Fly
                     {
                         CacheHandler.UpdateWorkLoader( e6.Result.Gets[e6.Result.Gets.Count - 1].Table );
                         string json = JsonConvert.SerializeObject( e6.Result.Gets[e6.Result.Gets.Count - 1].Table ) ?? "";
-                        IdeaSettings.Connection.Announce( AnnouncementsEnum.SaveUpdate, "works" + json, Settings.BranchCurrent.LoginName );
+                        IdeaSettings.Connection.Announce( AnnouncementsEnum.Insert, "works" + json, Settings.BranchCurrent.LoginName );
                     }
                 }
             };
@@ -43,7 +43,7 @@ namespace Fly
             _bulk.Commit();
             if ( itemsIdForWork.Length > 0 )
             {
-                _bulk.Get( "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime( "exp_date", DateTimeFormatEnum.DateTime ) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring( 0, itemsIdForWork.Length - 1 ) + ")" );
+                _bulk.Get( "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime( "exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS ) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring( 0, itemsIdForWork.Length - 1 ) + ")" );
             }
             _bulk.Execute();
         }

@@ -229,31 +229,31 @@ namespace Fly
             ItemsGrid._Reset();
             ItemsGrid._AddColumn("Code", "ItemID", 80, ColumnDataTypesEnum.String, ColumnType.Search, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("Name", "Name", 220, ColumnDataTypesEnum.String, ColumnType.Read, TextAlignment.Left, null, null, false, true);
-            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.Int, ColumnType.Write, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.Int, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 80, ColumnDataTypesEnum.Double, ColumnType.Lock, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("Discount", "Discount", 60, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("ExtraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("CostPrice", "CostPrice", 60, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.Monthyear, ColumnType.Date, TextAlignment.Center, null, null);
-            ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.Int, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddCalculatedColumn("profitPercent", "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null);
+            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.Write, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.Lock, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("Discount", "Discount", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("ExtraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("CostPrice", "CostPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.expiryDate, ColumnType.Date, TextAlignment.Center, null, null);
+            ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.intNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddCalculatedColumn("profitPercent", "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null);
             ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Int, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddColumn("vatPercent", "VatPercent", 55, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddCalculatedColumn("totalCost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddCalculatedColumn("vatValue", "VatValue", "((bonus+packs+Units/Parts)*CostPrice)*VatPercent/100", 55, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddCalculatedColumn("GainValue", "GainValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.Double, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Int, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Int, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.Int, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.Int, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.Int, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.Int, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.Double, ColumnType.Read, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddColumn("vatPercent", "VatPercent", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddCalculatedColumn("totalCost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddCalculatedColumn("vatValue", "VatValue", "((bonus+packs+Units/Parts)*CostPrice)*VatPercent/100", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddCalculatedColumn("GainValue", "GainValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.intNumber, ColumnType.RoundSearch, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.intNumber, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.intNumber, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.intNumber, ColumnType.Search, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Read, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.Read, TextAlignment.Center, null, null, true);
             StartNew.Focus();
         }
@@ -308,7 +308,7 @@ namespace Fly
             {
                 string InvoFulDate = "";
                 if (Invodate._Text.Length > 4)
-                    InvoFulDate = IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.Standerd);
+                    InvoFulDate = IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer);
                 LoadInvo("", Supplier._ID, InvoFulDate);
             }
         }
@@ -533,7 +533,7 @@ namespace Fly
                         if (bulk.OpenConnection())
                         {
                             var random = Engines.GetRandomString(5).ToUpper();
-                            bulk.Exec($"Insert into PurchaseInvoices (Settled,extracharge,extradiscount,AmountAdjustment,inv_code,inv_date,InvoiceType,SalesReturn,total,vendor_id,TotalTaxless, InvoiceRef2, CreatedBy, StoreId, VatValue, SubTotal, GUID, LastEditEmplyeeID) Values(0, 0, 0, {(-endWind.AmmountText.Text.ToDouble())}, '{InvoID._Text.Replace("'", "''")}', {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.Standerd)}, 0, 2,{(-Total._Text.ToDouble())}, {Supplier._ID}, {(-Total._Text.ToDouble())}, '{_GUID}', {Users.CurrentUser.Id}, {Store._ID}, {SqlNumber(VatTotal._Text)}, {SqlNumber(SubTotal._Text)}, '{_GUID}', {(empID == -1 ? "Null" : empID.ToString())})");
+                            bulk.Exec($"Insert into PurchaseInvoices (Settled,extracharge,extradiscount,AmountAdjustment,inv_code,inv_date,InvoiceType,SalesReturn,total,vendor_id,TotalTaxless, InvoiceRef2, CreatedBy, StoreId, VatValue, SubTotal, GUID, LastEditEmplyeeID) Values(0, 0, 0, {(-endWind.AmmountText.Text.ToDouble())}, '{InvoID._Text.Replace("'", "''")}', {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, 0, 2,{(-Total._Text.ToDouble())}, {Supplier._ID}, {(-Total._Text.ToDouble())}, '{_GUID}', {Users.CurrentUser.Id}, {Store._ID}, {SqlNumber(VatTotal._Text)}, {SqlNumber(SubTotal._Text)}, '{_GUID}', {(empID == -1 ? "Null" : empID.ToString())})");
 
                             for (int i = 0; i < ItemsGrid._Rows; i++)
                             {
@@ -548,7 +548,7 @@ namespace Fly
                                     if (ItemsGrid._GetCellValue(i, "Expirable") == "1")
                                     {
                                         if (DateTime.TryParse(eDate, out DateTime tempTime))
-                                            expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.Standerd);
+                                            expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.SqlServer);
                                         else
                                         {
                                             ItemsGrid._MoveTextBox(i, 0);
@@ -610,7 +610,7 @@ namespace Fly
                                 bulk.Exec($"Insert into BranchesSalesTickets (GUID, SupplierGuid, FromBranchID, ToBranchID, IsReceived, InvoiceCode, InvoiceDate, ztime, Discount, PaidByCustomer, " +
                                     $"MachineName, CustomerType, SalesReturn, Collected, SalesRepID, xPaid, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, SubTotal, Total, VatValue, ReceiveSecretKey) " +
                                     $"values('{_GUID}', '{supplierGUID}', {Settings.BranchCurrent.ID}, {toBranchID}, 0, '{InvoID._Text.Replace("'", "''")}' " +
-                                    $", {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.Standerd)}, '<LocalTime>', 0, 0, " +
+                                    $", {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, '<LocalTime>', 0, 0, " +
                                     $"'{Settings.MachineName}', 2, 2, 0, {Users.CurrentUser.Id}, 0, 0, null, '', {Store._ID}, '<LocalTime>', {SqlNumber(SubTotal._Text)}, " +
                                     $" {SqlNumber(Total._Text)}, {SqlNumber(VatTotal._Text)}, '{random}')");
                                 for (int i = 0; i < ItemsGrid._Rows; i++)
@@ -639,7 +639,7 @@ namespace Fly
                                          {
                                              CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                              string jsonResult = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                             IdeaSettings.Connection.Announce(AnnouncementsEnum.SendTicket, "works" + jsonResult, Settings.BranchCurrent.LoginName);
+                                             IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonResult, Settings.BranchCurrent.LoginName);
                                          }
                                          RestHeader();
                                      }
@@ -647,7 +647,7 @@ namespace Fly
                                 bulk.Commit();
                                 if (itemsIdForWork.Length > 0)
                                 {
-                                    bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Full)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
+                                    bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
                                 }
                                 bulk.Execute("Select ID From PurchaseInvoices Where GUID='" + _GUID + "'", "", false, false, false, null, "", (ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows), true);
                             }, (n) =>
@@ -677,7 +677,7 @@ namespace Fly
                             var random = Engines.GetRandomString(5).ToUpper();
                             if (isBranchTransfer)
                             {
-                                bulk.Exec($"Update BranchesSalesTickets Set SupplierGuid='{supplierGUID}', FromBranchID={Settings.BranchCurrent.ID}, ToBranchID={toBranchID}, InvoiceCode='{InvoID._Text.Replace("'", "''")}', InvoiceDate={IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.Standerd)}, ztime='<LocalTime>', " +
+                                bulk.Exec($"Update BranchesSalesTickets Set SupplierGuid='{supplierGUID}', FromBranchID={Settings.BranchCurrent.ID}, ToBranchID={toBranchID}, InvoiceCode='{InvoID._Text.Replace("'", "''")}', InvoiceDate={IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, ztime='<LocalTime>', " +
                                     $"MachineName='{Settings.MachineName}', SalesRepID={Users.CurrentUser.Id}, PinNumber=null, xMemo='', StoreId={Store._ID}, zEndTime='<LocalTime>', SubTotal={SqlNumber(SubTotal._Text)}, Total={SqlNumber(Total._Text)}, VatValue={SqlNumber(VatTotal._Text)}, ReceiveSecretKey='{random}' Where GUID='{loadedInvoiceRef2}'");
                                 //Get the id of the edited ticket in case it has changed 
                                 bulk.Get("Select Id From BranchesSalesTickets Where GUID='" + loadedInvoiceRef2 + "'");
@@ -694,7 +694,7 @@ namespace Fly
                                 }
                             }
                             string itemsIdForWork = "";
-                            string query = $"UPDATE PurchaseInvoices SET AmountAdjustment = {(-endWindEdit.AmmountText.Text.ToDouble())}, inv_code = '{InvoID._Text.Replace("'", "''")}', inv_date = {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.Standerd)}, total={-Total._Text.ToDouble()}, vendor_id={Supplier._ID}, TotalTaxless={-Total._Text.ToDouble()}, InvoiceRef2='{loadedInvoiceRef2}', LastEditedBy={Users.CurrentUser.Id}, StoreId={Store._ID}, VatValue={SqlNumber(VatTotal._Text)}, SubTotal={SqlNumber(SubTotal._Text)}, LastEditEmplyeeID={(empID == -1 ? "Null" : empID.ToString())} Where ID = " + LoadedTicketID.ToString();
+                            string query = $"UPDATE PurchaseInvoices SET AmountAdjustment = {(-endWindEdit.AmmountText.Text.ToDouble())}, inv_code = '{InvoID._Text.Replace("'", "''")}', inv_date = {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, total={-Total._Text.ToDouble()}, vendor_id={Supplier._ID}, TotalTaxless={-Total._Text.ToDouble()}, InvoiceRef2='{loadedInvoiceRef2}', LastEditedBy={Users.CurrentUser.Id}, StoreId={Store._ID}, VatValue={SqlNumber(VatTotal._Text)}, SubTotal={SqlNumber(SubTotal._Text)}, LastEditEmplyeeID={(empID == -1 ? "Null" : empID.ToString())} Where ID = " + LoadedTicketID.ToString();
                             bulk.Exec(query);
 
                             for (int i = 0; i < ItemsGrid._Rows; i++)
@@ -713,7 +713,7 @@ namespace Fly
                                         if (Expirable == "1")
                                         {
                                             if (DateTime.TryParse(eDate, out DateTime tempTime))
-                                                expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.Standerd);
+                                                expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.SqlServer);
                                             else
                                             {
                                                 ItemsGrid._MoveTextBox(i, 0);
@@ -771,7 +771,7 @@ namespace Fly
                                         if (Expirable == "1")
                                         {
                                             if (DateTime.TryParse(eDate, out DateTime tempTime))
-                                                expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.Standerd);
+                                                expirydate = IdeaAdo.FormatSimpleDate(tempTime, DatabaseTypesEnum.SqlServer);
                                             else
                                             {
                                                 ItemsGrid._MoveTextBox(i, 0);
@@ -857,7 +857,7 @@ namespace Fly
                                          {
                                              CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                              string jsonResult = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                             IdeaSettings.Connection.Announce(AnnouncementsEnum.SendTicket, "works" + jsonResult, Settings.BranchCurrent.LoginName);
+                                             IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonResult, Settings.BranchCurrent.LoginName);
                                          }
                                          RestHeader();
                                      }
@@ -866,7 +866,7 @@ namespace Fly
                                 bulk.Commit();
                                 if (itemsIdForWork.Length > 0)
                                 {
-                                    bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Full)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
+                                    bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
                                 }
                                 bulk.Execute(ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);
                             }, (n) =>
@@ -916,9 +916,9 @@ namespace Fly
                 InvoID.Textbox.Focus();
                 return false;
             }
-            if (Engines.IsVaildated(Invodate, controlsValidationEnum.Null, Invodate)
-                    && Engines.IsVaildated(Supplier, controlsValidationEnum.Zero, Supplier)
-                     && Engines.IsVaildated(Store, controlsValidationEnum.Zero, Store))
+            if (Engines.IsVaildated(Invodate, controlsValidationEnum.sString, Invodate)
+                    && Engines.IsVaildated(Supplier, controlsValidationEnum.sString, Supplier)
+                     && Engines.IsVaildated(Store, controlsValidationEnum.sString, Store))
                 return true;
             return false;
         }
@@ -928,7 +928,7 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql();
             if (bulk.OpenConnection())
             {
-                string query = "SELECT PurchaseInvoices.id, Inv_Code InvoiceID, Suppliers.Name [Vendor Name], " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.Date, DatabaseTypesEnum.Standerd) + " Date, -AmountAdjustment Total, StoreID, Settled, IsEditable FROM PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id";
+                string query = "SELECT PurchaseInvoices.id, Inv_Code InvoiceID, Suppliers.Name [Vendor Name], " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer) + " Date, -AmountAdjustment Total, StoreID, Settled, IsEditable FROM PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id";
                 query += " where SalesReturn=2 and";
                 if (InvoiceCode.Length > 0)
                     query += " inv_code='" + InvoiceCode.Replace("'", "''") + "' and";
@@ -957,7 +957,7 @@ namespace Fly
                                     IdeaBulkSql bulk2 = new IdeaBulkSql();
                                     if (bulk2.OpenConnection())
                                     {
-                                        bulk2.Get("select Suppliers.Name vendorname, AmountAdjustment, applyonepercent, Discount, extracharge, extradiscount, PurchaseInvoices.ID, inv_code, " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.Date, DatabaseTypesEnum.Standerd) + " inv_date, InvoiceType, OnePercentValue, Paid, SalesReturn, Settled, total, vendor_id, ztime, xMemo, StoreID, InvoiceRef2, TotalTaxless, IsEditable from PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id where PurchaseInvoices.id =" + r);
+                                        bulk2.Get("select Suppliers.Name vendorname, AmountAdjustment, applyonepercent, Discount, extracharge, extradiscount, PurchaseInvoices.ID, inv_code, " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer) + " inv_date, InvoiceType, OnePercentValue, Paid, SalesReturn, Settled, total, vendor_id, ztime, xMemo, StoreID, InvoiceRef2, TotalTaxless, IsEditable from PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id where PurchaseInvoices.id =" + r);
                                         bulk2.Get("select id, -bonus bonus, CostPrice, expirydate, ExtraDiscount, ID, inv_id,item_id LoadedItemID, item_id ItemID, -packs packs, Returned, sprice SalesPrice, tax, Trade_Discount Discount, -units units, VatPercent from PurchaseItems where inv_id =" + r);
                                         bulk2.Results += (object s3, ResultsEventArgs e3) =>
                                         {

@@ -21,13 +21,13 @@ namespace Fly
         {
             InitializeComponent();
             Title = TranslateExtension.Translate("purchaseSettlement"); // SupplierOptions and MotalabatBrowser look for an open settlement by this title
-            InvoGrid._AddColumn("MotalabtID", "MotalabtID", 0, ColumnDataTypesEnum.IntegerNumericType,TextAlignment.Center, false, false, null);
-            InvoGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.IntegerNumericType, TextAlignment.Center, false, false, null);
-            InvoGrid._AddColumn("invoiceCode", "inv_code", 100, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);
-            InvoGrid._AddColumn("Date", "inv_date", 80, ColumnDataTypesEnum.DateType, TextAlignment.Center, false, false);
-            InvoGrid._AddColumn("Value", "total", 80, ColumnDataTypesEnum.DecimalNumericType, TextAlignment.Center, false, false);
-            InvoGrid._AddColumn("Amount", "AmountAdjustment", 80, ColumnDataTypesEnum.DecimalNumericType, TextAlignment.Center, false, false);
-            InvoGrid._AddColumn("SalesReturn", "SalesReturn", 0, ColumnDataTypesEnum.DecimalNumericType, TextAlignment.Center, false, false);
+            InvoGrid._AddColumn("MotalabtID", "MotalabtID", 0, ColumnDataTypesEnum.intNumber,TextAlignment.Center, false, false, null);
+            InvoGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null);
+            InvoGrid._AddColumn("invoiceCode", "inv_code", 100, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            InvoGrid._AddColumn("Date", "inv_date", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false);
+            InvoGrid._AddColumn("Value", "total", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            InvoGrid._AddColumn("Amount", "AmountAdjustment", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            InvoGrid._AddColumn("SalesReturn", "SalesReturn", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
 
             if (load)
             {
@@ -38,16 +38,16 @@ namespace Fly
                 InvoGrid._AddCheckBoxColumn(TranslateExtension.Translate("Pay"), "Pay", 40, true, false);
 
             }
-            InvoGrid._AddColumn("memo", "xMemo", 80, ColumnDataTypesEnum.NonNumericType, TextAlignment.Left, false, false);
+            InvoGrid._AddColumn("memo", "xMemo", 80, ColumnDataTypesEnum.String, TextAlignment.Left, false, false);
 
-            TransGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.IntegerNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("cID", "cID", 0, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("AccountID", "AccountID", 0, ColumnDataTypesEnum.IntegerNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("Account", "Account", 280, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.DateType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("Value", "Value", 100, ColumnDataTypesEnum.DecimalNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("LoadedID", "ID", 0, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);
-            TransGrid._AddColumn("GUID", "GUID", 0, ColumnDataTypesEnum.NonNumericType, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("cID", "cID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("AccountID", "AccountID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("Account", "Account", 280, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("Value", "Value", 100, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("LoadedID", "ID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TransGrid._AddColumn("GUID", "GUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
 
 
             Loaded += PurchaseSettlement_Loaded;
@@ -198,7 +198,7 @@ namespace Fly
                 double min = Math.Min(blancedl, d - c);
                 if (min > 0)
                 {
-                    string data = new IdeaMessage().InputBox("Enter Value toy take from vendor credit", min.ToString(), RulesEnum.DecimalNumbers, 100);
+                    string data = new IdeaMessage().InputBox("Enter Value toy take from vendor credit", min.ToString(), RulesEnum.numbers_Double, 100);
                     if (data != "")
                     {
                         if (double.Parse(data) <= min)
@@ -457,7 +457,7 @@ namespace Fly
                 if (InvoGrid._GetCellValue(i, "Pay").ToBool())
                     idss += InvoGrid._GetCellValue(i, "ID") + ",";
             }
-            MotalabatName = new IdeaMessage().InputBox("ادخل وصف للمطالبة", MotalabatName, RulesEnum.None, 200);
+            MotalabatName = new IdeaMessage().InputBox("ادخل وصف للمطالبة", MotalabatName, RulesEnum.String, 200);
             if (String.IsNullOrEmpty(MotalabatName))
             {
                 return;

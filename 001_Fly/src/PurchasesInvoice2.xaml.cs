@@ -129,50 +129,50 @@ namespace Fly
         private void InitGrid2()
         {
             ItemsGrid._AddColumn(
-                "Code", "ItemID", 100, ColumnDataTypesEnum.TypeString, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, true);
+                "Code", "ItemID", 100, ColumnDataTypesEnum.String, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn(
-                "Name", "Name", 240, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Left, null, null, false, true);
+                "Name", "Name", 240, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Left, null, null, false, true);
             ItemsGrid._AddColumn(
-                "Packs", "packs", 60, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelectoPack, TextAlignment.Center, null, null, true, true, false, false, 0);
+                "Packs", "packs", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelectoPack, TextAlignment.Center, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn(
-                "Units", "Units", 40, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "Units", "Units", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "Sales Price", "SalesPrice", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDouble, TextAlignment.Center, null, null, false, false, false, false, 0);
+                "Sales Price", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDouble, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "Parts", "Parts", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                "Parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn(
-                "Expirable", "Expirable", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeCheckBox, TextAlignment.Center, null, null, true);
+                "Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.typeCheckBox, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn(
-                "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.TypeDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
+                "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.simpleDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn(
-                "PatchNumber", "PatchNumber", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "PatchNumber", "PatchNumber", 0, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
             if (InvoiceType == InvoiceTypeEnum.Discounts)
             {
                 ItemsGrid._AddColumn(
-                    "Discount", "trade_discount", 65, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Discount", "trade_discount", 65, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Extra %", "ExtraDiscount", 50, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Extra %", "ExtraDiscount", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn(
-                    "Cost price", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false);
+                    "Cost price", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false);
                 ItemsGrid._AddColumn(
-                    "VatPercent", "Vat Percent", 50, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "VatPercent", "Vat Percent", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn(
-                    "Total Cost", "TotalCost", "(packs+Units/Parts)*CostPrice", 80, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
+                    "Total Cost", "TotalCost", "(packs+Units/Parts)*CostPrice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
             }
             else
             {
                 ItemsGrid._AddColumn(
-                    "Cost price", "CostPrice", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                    "Cost price", "CostPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddCalculatedColumn(
-                    TranslateExtension.Translate("profitPercent"), "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, false);
+                    TranslateExtension.Translate("profitPercent"), "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, false);
                 ItemsGrid._AddColumn(
                     "VatPercent", "VatPercent",
-                    50, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn(
-                    "Total Cost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
+                    "Total Cost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
             }
             ItemsGrid._AddColumn(
-                    "Bonus", "bonus", 50, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeString,
+                    "Bonus", "bonus", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString,
                     TextAlignment.Center, null, null, true, false, false, false, 0);
         }
         private void InitGrid(bool buildcolumn = false)
@@ -181,90 +181,90 @@ namespace Fly
             this.ItemsGrid.Columns.Clear();
             ItemsGrid._Reset(buildcolumn);
             ItemsGrid._AddColumn(
-                "Code", "ItemID", 100, ColumnDataTypesEnum.TypeString, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, true);
+                "Code", "ItemID", 100, ColumnDataTypesEnum.String, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn(
-                "Name", "Name", 240, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Left, null, null, false, true);
+                "Name", "Name", 240, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Left, null, null, false, true);
             ItemsGrid._AddColumn(
-                "packs", "packs", 60, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelectoPack, TextAlignment.Center, null, null, true, true, false, false, 0);
+                "packs", "packs", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelectoPack, TextAlignment.Center, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn(
-                "Units", "Units", 40, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "Units", "Units", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "Sales Price", "SalesPrice", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDouble, TextAlignment.Center, null, null, false, false, false, false, 0);
+                "Sales Price", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDouble, TextAlignment.Center, null, null, false, false, false, false, 0);
             if (InvoiceType == InvoiceTypeEnum.Values)
             {
                 ItemsGrid._AddColumn(
-                    "tax", "tax", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "tax", "tax", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Discount", "trade_discount", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Discount", "trade_discount", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Extra %", "ExtraDiscount", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Extra %", "ExtraDiscount", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Cost price", "CostPrice", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                    "Cost price", "CostPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddCalculatedColumn(
-                    TranslateExtension.Translate("profitPercent"), "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, false, false);
+                    TranslateExtension.Translate("profitPercent"), "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, false, false);
                 ItemsGrid._AddColumn(
-                    "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.TypeDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
+                    "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.simpleDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
                 ItemsGrid._AddColumn(
-                    "Bonus", "bonus", 50, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Bonus", "bonus", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Expirable", "Expirable", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
+                    "Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddColumn(
-                    "Parts", "Parts", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
+                    "Parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddCalculatedColumn(
-                    "Total Cost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
+                    "Total Cost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
             }
             else
             {
 
                 ItemsGrid._AddColumn(
-                    "tax", "tax", 50, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "tax", "tax", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Discount", "trade_discount", 65, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Discount", "trade_discount", 65, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Extra %", "ExtraDiscount", 50, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Extra %", "ExtraDiscount", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn(
-                    "Cost price", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100-tax", 60, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false);
+                    "Cost price", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100-tax", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false);
                 ItemsGrid._AddColumn(
-                    "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.TypeDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
+                    "Expiry Date", "ExpiryDate", 70, ColumnDataTypesEnum.simpleDate, ColumnType.typeDate, TextAlignment.Center, null, null, true, true);
                 ItemsGrid._AddColumn(
-                    "Bonus", "bonus", 50, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                    "Bonus", "bonus", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn(
-                    "Expirable", "Expirable", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
+                    "Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddColumn(
-                    "Parts", "Parts", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
+                    "Parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true);
                 ItemsGrid._AddCalculatedColumn(
-                    "TotalCost", "TotalCost", "(packs+Units/Parts)*CostPrice + (bonus*tax)", 80, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
+                    "TotalCost", "TotalCost", "(packs+Units/Parts)*CostPrice + (bonus*tax)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
 
                 
             }
             ItemsGrid._AddCalculatedColumn(
-                 "GainValue", "GainValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
+                 "GainValue", "GainValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false);
 
             ItemsGrid._AddColumn(
-                "WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "Workunits", "Workunits", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "Workunits", "Workunits", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeDecimal, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "LoadedID", "LoadedID", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "LoadedID", "LoadedID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.TypeDecimal, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
+                "LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeIDSelector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, false, false, false, false, 0);
+                "SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddColumn(
-                "CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.TypeDouble, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, null);
+                "CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.typeString, TextAlignment.Center, null, null, true, false, false, false, null);
 
             ItemsGrid._AddColumn(
-                "dt", "dt", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                "dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn(
-                "return", "return", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                "return", "return", 0, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn(
-                "Loadedreturn", "Loadedreturn", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                "Loadedreturn", "Loadedreturn", 0, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Center, null, null, true);
             ItemsGrid._AddColumn(
-                "LoadedreturnID", "LoadedreturnID", 0, ColumnDataTypesEnum.TypeString, ColumnType.typeString, TextAlignment.Center, null, null, true);
+                "LoadedreturnID", "LoadedreturnID", 0, ColumnDataTypesEnum.String, ColumnType.typeString, TextAlignment.Center, null, null, true);
         }
         private bool SelectType()
         {

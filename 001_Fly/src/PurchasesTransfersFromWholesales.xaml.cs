@@ -63,13 +63,13 @@ namespace Fly
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.PurchasesGrid._AddColumn("invoiceCode", "InvoiceCode", 120, ColumnDataTypesEnum.String, TextAlignment.Left);
-            this.PurchasesGrid._AddColumn("invoiceDate", "InvoiceDate", 100, ColumnDataTypesEnum.DateTime, TextAlignment.Center);
+            this.PurchasesGrid._AddColumn("invoiceDate", "InvoiceDate", 100, ColumnDataTypesEnum.simpleDate, TextAlignment.Center);
             this.PurchasesGrid._AddColumn("supplier", "Supplier", 250, ColumnDataTypesEnum.String, TextAlignment.Left);
-            this.PurchasesGrid._AddColumn("total", "Total", 80, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            this.PurchasesGrid._AddColumn("ticketId", "TicketId", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center);
+            this.PurchasesGrid._AddColumn("total", "Total", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            this.PurchasesGrid._AddColumn("ticketId", "TicketId", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
             this.PurchasesGrid._AddColumn("branchGUID", "BranchGUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
-            this.PurchasesGrid._AddColumn("subTotal", "SubTotal", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            this.PurchasesGrid._AddColumn("vat", "Vat", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
+            this.PurchasesGrid._AddColumn("subTotal", "SubTotal", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            this.PurchasesGrid._AddColumn("vat", "Vat", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
 
             LoadTransfers();
 

@@ -246,7 +246,7 @@ namespace Fly
             Settings.EReceiptPrintQRThisMachine = ini.ReadSetting("Printing", "EReceiptPrintQRThisMachine", true);
 
             CheckDefaultStore();
-            Settings.BusinessType = (BusinessTypes)ini.ReadSetting("settings", "BusinessType", (int)Fly.BusinessTypes.Standard);
+            Settings.BusinessType = (BusinessTypes)ini.ReadSetting("settings", "BusinessType", (int)Fly.BusinessTypes.Pharmafly);
             Settings.CashDrawerPort = ini.ReadSetting("settings", "CashDrawerPort", "");
             Settings.ItemsReadOnly = ini.ReadSetting("settings", "ItemsReadOnly", false);
             Settings.ScaleIdentificationDigits = ini.ReadSetting("POS", "ScaleIdentificationDigits", "2");
@@ -308,7 +308,7 @@ namespace Fly
             Settings.SalesInvoiceTemplate = ini.ReadSetting("Templates", "SalesInvoiceTemplate", "SalesInvoice.tml");
             Settings.WholeSalesInvoiceTemplate = ini.ReadSetting("Templates", "WholeSalesInvoiceTemplate", "WholeSalesInvoice.tml");
             Settings.SalesReceiptTemplate = ini.ReadSetting("Templates", "SalesReceiptTemplate", "SalesReceiptLineDiscount.tml");
-            Settings.SalesTicketsPrintingItemsBehavior = (SalesTicketsPrintingItemsBehaviorEnum)ini.ReadSetting("Printing", "SalesTicketsPrintingItemsBehavior", (int)SalesTicketsPrintingItemsBehaviorEnum.DetailsContained);
+            Settings.SalesTicketsPrintingItemsBehavior = (SalesTicketsPrintingItemsBehaviorEnum)ini.ReadSetting("Printing", "SalesTicketsPrintingItemsBehavior", (int)SalesTicketsPrintingItemsBehaviorEnum.BySumAlphabetOrdered);
 
             //Extra
             Settings.DeliveryBoysEnabled = ini.ReadSetting("POS", "DeliveryBoysEnabled", false);

@@ -24,17 +24,17 @@ namespace Fly
             ((DataGrid)ItemsGrid).ColumnHeaderHeight = 50;
             ItemsGrid._AddColumn("Code", "ItemID", 80, ColumnDataTypesEnum.String, ColumnType.Code, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("Name", "Name", 200, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, true);
-            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 70, ColumnDataTypesEnum.Decimal, ColumnType.DateTime1, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.Whole, ColumnType.Packs, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
-            ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
-            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 90, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.DateTime1, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.Packs, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.Yearly, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.ApplicationBackground), null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
+            ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.intNumber, ColumnType.Yearly, TextAlignment.Center, null, null, true, false);
+            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 90, ColumnDataTypesEnum.simpleDate, ColumnType.DateTime, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("Memo", "Memo", 170, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, false);
-            ItemsGrid._AddColumn("OP", "OP", 0, ColumnDataTypesEnum.Number, ColumnType.Text, TextAlignment.Left, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Whole, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("CostPrice", "CostPrice", 70, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("OP", "OP", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Left, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.intNumber, ColumnType.Yearly, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("CostPrice", "CostPrice", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false, false, false, 0);
 
             ItemsGrid.OntextBoxMoving += ItemsGrid_OntextBoxMoveing;
             ItemsGrid.OnUserPressEnter += ItemsGrid_OnUserPressEnter;
@@ -352,13 +352,13 @@ namespace Fly
                                     {
                                         CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                         string str = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.NewCardData, "works" + str, Settings.BranchCurrent.LoginName);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + str, Settings.BranchCurrent.LoginName);
                                     }
                                 };
                                 _Bulk.Commit();
                                 if (itemsIdForWork.Length > 0)
                                 {
-                                    _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Date) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")", "", null, "", false);
+                                    _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")", "", null, "", false);
                                 }
                                 _Bulk.Execute();
                             }

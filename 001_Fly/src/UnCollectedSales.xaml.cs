@@ -33,20 +33,20 @@ namespace Fly
             Title = TranslateExtension.Translate("unCollectedSales"); // MainWindow brings this window to the front by this title
         
             // Add Columns
-            Tickets._AddColumn("id", "Id", 60, ColumnDataTypesEnum.txt, TextAlignment.Center);
-            Tickets._AddColumn("customerName", "CustomerName", 200, ColumnDataTypesEnum.txt, TextAlignment.Left, true);
+            Tickets._AddColumn("id", "Id", 60, ColumnDataTypesEnum.String, TextAlignment.Center);
+            Tickets._AddColumn("customerName", "CustomerName", 200, ColumnDataTypesEnum.String, TextAlignment.Left, true);
 
-            Tickets._AddColumn("time", "DateTime", 100, ColumnDataTypesEnum.txt, TextAlignment.Center);
-            Tickets._AddColumn("guid", "GUID", 0, ColumnDataTypesEnum.txt, TextAlignment.Center);
-            Tickets._AddColumn("salesType", "SalesType", 100, ColumnDataTypesEnum.txt, TextAlignment.Center);
+            Tickets._AddColumn("time", "DateTime", 100, ColumnDataTypesEnum.String, TextAlignment.Center);
+            Tickets._AddColumn("guid", "GUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            Tickets._AddColumn("salesType", "SalesType", 100, ColumnDataTypesEnum.String, TextAlignment.Center);
             
-            Tickets._AddColumn("expectedCash", "ExpectedCash", 100, ColumnDataTypesEnum.num, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
-            Tickets._AddColumn("type", "Type", 0, ColumnDataTypesEnum.txt, TextAlignment.Center);
+            Tickets._AddColumn("expectedCash", "ExpectedCash", 100, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
+            Tickets._AddColumn("type", "Type", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
             
-            Tickets._AddColumn("customerType", "CustomerType", 0, ColumnDataTypesEnum.txt, TextAlignment.Center);
-            Tickets._AddColumn("customerID", "CustomerID", 0, ColumnDataTypesEnum.txt, TextAlignment.Center);
-            Tickets._AddColumn("timeStamp", "TimeStamp", 0, ColumnDataTypesEnum.int32, TextAlignment.Center);
-            Tickets._AddColumn("soldBy", "SoldBy", 160, ColumnDataTypesEnum.txt, TextAlignment.Right);
+            Tickets._AddColumn("customerType", "CustomerType", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            Tickets._AddColumn("customerID", "CustomerID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            Tickets._AddColumn("timeStamp", "TimeStamp", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            Tickets._AddColumn("soldBy", "SoldBy", 160, ColumnDataTypesEnum.String, TextAlignment.Right);
 
             Tickets.MouseDoubleClick += Tickets_MouseDoubleClick;
             Loaded += UnCollectedSales_Loaded;
@@ -197,10 +197,10 @@ namespace Fly
 
                         // Update Cash In & Cards Ids
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCash, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, TicketID: Tickets._GetCellValue(index, "ID"));
 
                         // Execute
                         Sql1.Execute("Select Id From PosTickets Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");
@@ -214,9 +214,9 @@ namespace Fly
                         Sql1.Exec($"Update posTickets Set PaidByCustomer={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), xPaid={Tickets._GetCellValue(index, "expectedCash")}-Isnull(DeliveryChargeValue, 0), PaymentAccountID={_paymentAccountID}, PaymentCardID={_paymentCardID}, PaymentByCardAmount={collectSign * _paymentByCardAmount}, CollectionEmployeeID={_collectionEmployeeID} Where GUID='{Tickets._GetCellValue(index, "GUID")}'", "");
                         Sql1.Exec("Update PosSeparateCashierCredit Set Collected=1 Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=0", "");
                         if (_paymentInCashAmount != 0)
-                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCash(Sql1, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, TicketID: Tickets._GetCellValue(index, "ID"));
                         if (_paymentByCardAmount != 0)
-                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.OperationTypeCashIn : Functions.CashInOrOut.OperationTypeCashOut, TicketID: Tickets._GetCellValue(index, "ID"));
+                            Functions.UpdateCards(Sql1, _paymentCardID, _paymentByCardAmount, (int)CashOperations.SeparateCashierCollectionForCredit, Users.CurrentUser.Id, Tickets._GetCellValue(index, "CustomerId").ToInt(), _collectionEmployeeID, InOrOut: collectSign == 1 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, TicketID: Tickets._GetCellValue(index, "ID"));
                     
 
                         Sql1.Execute("Select Id From PosSeparateCashierCredit Where GUID='" + Tickets._GetCellValue(index, "GUID") + "' And Collected=1");

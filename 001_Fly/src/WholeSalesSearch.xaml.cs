@@ -41,8 +41,8 @@ namespace Fly
 		{
 			//	Query
 			string InvoQuery = "SELECT Name CustomerName, posTickets.id, Total, InvoiceCode, "
-				+ "" + IdeaAdo.FormatSelectDateTime("InvoiceDate", DateTimeFormatEnum.date, DatabaseTypesEnum.Mssql2000) + " InvoiceDate, "
-				+ "" + IdeaAdo.FormatSelectDateTime("zTime", DateTimeFormatEnum.datetimeMonthNamed) + " dateCreated FROM posTickets INNER JOIN Cards ON Cards.Id = posTickets.CustomerID where WholeSales = 1 ";
+				+ "" + IdeaAdo.FormatSelectDateTime("InvoiceDate", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer) + " InvoiceDate, "
+				+ "" + IdeaAdo.FormatSelectDateTime("zTime", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " dateCreated FROM posTickets INNER JOIN Cards ON Cards.Id = posTickets.CustomerID where WholeSales = 1 ";
 
 			InvoQuery += "and";
 

@@ -104,8 +104,8 @@ namespace Fly
         private void LabelElements_Loaded(object sender, RoutedEventArgs e)
         {
 
-            ElemntsGrid._AddColumn("elements", "elemnts", 250, ColumnDataTypesEnum.cdtString, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            ElemntsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.cdtString, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            ElemntsGrid._AddColumn("elements", "elemnts", 250, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            ElemntsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
             foreach (var item in this.LabelDesigner.Lastpaginator.LabelData)
             {
 
@@ -117,7 +117,7 @@ namespace Fly
 
 
             var TypeListitems = new ObservableCollection<KeyValuePair<int, string>>();
-            var TypeList = Enum.GetValues(typeof(LabelItemType)).Cast<LabelItemType>().Distinct();
+            var TypeList = Enum.GetValues(typeof(LabelItemType));
             var i = 0;
             foreach (var item in TypeList)
             {

@@ -23,9 +23,9 @@ namespace Fly
         {
             InitializeComponent();
             
-            this.ConsumptionsGrid._AddColumn("month", "RowHeader", 100, ColumnDataTypesEnum.TEXT, TextAlignment.Right, false, false, null, TextWrapping.NoWrap, Privemex.Framework.Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null);
-            this.ConsumptionsGrid._AddColumn("packs", "Packs", 80, ColumnDataTypesEnum.TEXT, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.ConsumptionsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.TEXT, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.ConsumptionsGrid._AddColumn("month", "RowHeader", 100, ColumnDataTypesEnum.String, TextAlignment.Right, false, false, null, TextWrapping.NoWrap, Privemex.Framework.Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null);
+            this.ConsumptionsGrid._AddColumn("packs", "Packs", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.ConsumptionsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.ConsumptionsGrid.HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Hidden;
             this.ConsumptionsGrid._Rows = 6;
             cv = new ChartValues<ObservableValue>

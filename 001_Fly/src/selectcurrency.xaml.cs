@@ -11,9 +11,9 @@ namespace Fly
         {
             InitializeComponent();
 
-            CurrList._AddColumn("Name", "CurrencyName", 200, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Left, true, false);
-            CurrList._AddColumn("rate", "CurrentRate", 0, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Left, false, false);
-            CurrList._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Left, false, false);
+            CurrList._AddColumn("Name", "CurrencyName", 200, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left, true, false);
+            CurrList._AddColumn("rate", "CurrentRate", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left, false, false);
+            CurrList._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left, false, false);
             CurrList._DataSource = ItemsLoader.Currencies;
         }
 

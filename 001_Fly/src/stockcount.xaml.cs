@@ -127,7 +127,7 @@ namespace Fly
 
             report.ShowReport(
                   new List<string> { "كود الصنف", "اسم الصنف", "سعر البيع", "العبوات", "الوحدات", "تاريخ الصلاحية", "الفئة", "المخزن" },
-                  @"Select Items.ID, Items.Name, SalesPrice, Packs, Units, " + IdeaAdo.FormatSelectDateTime("Exp_Date", DateTimeFormatEnum.Date) + @", Categories.Name, Stores.Name 
+                  @"Select Items.ID, Items.Name, SalesPrice, Packs, Units, " + IdeaAdo.FormatSelectDateTime("Exp_Date", DateTimeFormatEnum.yyyy_mm_dd) + @", Categories.Name, Stores.Name 
 From Categories Inner Join (Stores Inner join (Items Right Join [Work] On Items.ID=[Work].Item_ID) On Stores.ID=[Work].StoreID) On Categories.ID=Items.Form_ID 
 Where (Packs < 0 Or Units < 0) And Expiry=1",
                   "قائمة بأصناف لها ارصدة سالبة");
@@ -174,7 +174,7 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                             strStore = " and StoreID = " + Store._ID.ToString();
                         ssql1 = "select distinct Name from work inner join items on work.item_id=items.id " +
                                    "inner join itemswork on itemswork.ItemID = items.ID" +
-                                       " where (form_id in ( " + strSQL + ") ) and not (packs=0 and units=0) " + (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SQL) + ")" : "") + " " + strStore + " order by name";
+                                       " where (form_id in ( " + strSQL + ") ) and not (packs=0 and units=0) " + (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + strStore + " order by name";
 
                         if (bulk.OpenConnection(true))
                         {
@@ -255,7 +255,7 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                                  "On Stores.ID = [Work].StoreID" +
                                       " where (form_id  in ( " + strSQL + ")) and Items.Name >= '" + (Listitem.SelectedValue as CListItem).Name.Replace("'", "''") + "' " +
                                       "and Items.Name <= '" + (Listitem2.SelectedValue as CListItem).Name.Replace("'", "''") + "' and not (Packs = 0 and Units = 0) " + 
-                                      (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SQL) + ")" : "") + " " + strStore +
+                                      (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + strStore +
                                      @" Group by items.id, Items.Name, SalesPrice, Tax, Trade_Discount, ExtraDiscount, Parts, Expiry, 
 BarCode, StoreID, Stores.Name, itemswork.LastCounted, ID3, ID5 order by Items.Name";
                     if (bulk.OpenConnection(true))

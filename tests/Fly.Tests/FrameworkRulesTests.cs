@@ -112,10 +112,10 @@ namespace Fly.Tests
             var when = new DateTime(2026, 3, 5, 14, 7, 9);
             Assert.Equal("'2026/03/05 14:07:09'", IdeaAdo.FormatFullDate(when));
             Assert.Equal("'2026-03-05 14:07:09'", IdeaAdo.FormatFullDate(when, DatabaseTypesEnum.Sqlite));
-            Assert.Equal("'2026/03/05'", IdeaAdo.FormatSimpleDate(when, DatabaseTypesEnum.Mssql));
+            Assert.Equal("'2026/03/05'", IdeaAdo.FormatSimpleDate(when, DatabaseTypesEnum.SqlServer));
             Assert.Equal("''", IdeaAdo.FormatFullDate(null));
             Assert.Equal("Convert(VarChar(19), ztime, 121)", IdeaAdo.FormatSelectDateTime("ztime"));
-            Assert.Equal("strftime('%Y-%m-%d', ztime)", IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.DateOnly, DatabaseTypesEnum.Sqlite));
+            Assert.Equal("strftime('%Y-%m-%d', ztime)", IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.Sqlite));
             Assert.Equal("N'O''Neil ماجد'", IdeaAdo.FormatString("O'Neil ماجد"));
 
             // A machine whose date separator is not a slash writes the same literal.

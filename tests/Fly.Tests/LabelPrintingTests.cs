@@ -31,7 +31,7 @@ namespace Fly.Tests
         /// <summary>One row of LabalBag's grid as its Print button hands it over.</summary>
         static List<labelItems> Bag(string code, string name) => new List<labelItems>
         {
-            new labelItems { Type = LabelItemType.BarCode, data = code },
+            new labelItems { Type = LabelItemType.barCode, data = code },
             new labelItems { Type = LabelItemType.ItemName, data = name },
             new labelItems { Type = LabelItemType.Price, data = "25.00 EGP" },
         };

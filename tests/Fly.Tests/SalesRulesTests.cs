@@ -65,7 +65,7 @@ namespace Fly.Tests
 
             // Pos.SaveTicket, expirable line: 2 packs 3 units of item 1001 out of the default store, 15 = customer, 3 = PIN employee.
             var sale = new IdeaBulkSql(false, true);
-            Functions.ItemWork(sale, Functions.StockInOrOut.StockOut, Settings.DefaultStore, 1001, 2, 3, 25, 18, ItemOperations.sales, 10, expiry, true, 15, 3, -1, "");
+            Functions.ItemWork(sale, Functions.StockInOrOut.Out, Settings.DefaultStore, 1001, 2, 3, 25, 18, ItemOperations.sales, 10, expiry, true, 15, 3, -1, "");
             var s = Statements(sale);
             Assert.Equal(new[] { "Get", "Then", "Else" }, s.Select(x => (string)x["Kind"]));
             Assert.Equal("Select Id From Work WITH (NOLOCK) Where Item_ID=1001 and StoreID=2 And Exp_Date='2027/05/28'", Sql(s[0]));
@@ -76,14 +76,14 @@ namespace Fly.Tests
 
             // Returned: back into the same expiry, as a sales return.
             var back = new IdeaBulkSql(false, true);
-            Functions.ItemWork(back, Functions.StockInOrOut.StockIn, Settings.DefaultStore, 1001, 2, 3, 25, 18, ItemOperations.salesReturn, 10, expiry, true, 15, 3, -1, "");
+            Functions.ItemWork(back, Functions.StockInOrOut.In, Settings.DefaultStore, 1001, 2, 3, 25, 18, ItemOperations.salesReturn, 10, expiry, true, 15, 3, -1, "");
             s = Statements(back);
             Assert.StartsWith("Update Work Set Item_ID=1001, Packs=Packs+2, Units=Units+3,", Sql(s[1]));
             Assert.Contains("LastOperation=2,", Sql(s[1]));
 
             // Non-expirable line: one work row per item and store.
             var plain = new IdeaBulkSql(false, true);
-            Functions.ItemWork(plain, Functions.StockInOrOut.StockOut, Settings.DefaultStore, 1002, 1, 0, 40, 30, ItemOperations.sales, 1, true, 15, 3, -1);
+            Functions.ItemWork(plain, Functions.StockInOrOut.Out, Settings.DefaultStore, 1002, 1, 0, 40, 30, ItemOperations.sales, 1, true, 15, 3, -1);
             s = Statements(plain);
             Assert.Equal("Select Id From Work WITH (NOLOCK) Where Item_ID=1002 and StoreID=2", Sql(s[0]));
             Assert.StartsWith("Update Work Set Item_ID=1002, Packs=Packs+-1, Units=Units+0, StoreID=2, Exp_Date=NULL,", Sql(s[1]));
@@ -93,9 +93,9 @@ namespace Fly.Tests
             {
                 var service = new IdeaBulkSql(false, true);
                 if (withExpiry)
-                    Functions.ItemWork(service, Functions.StockInOrOut.StockOut, Settings.DefaultStore, 1003, 2, 1, 25, 18, ItemOperations.sales, 10, expiry, false, 15, 3, -1, "");
+                    Functions.ItemWork(service, Functions.StockInOrOut.Out, Settings.DefaultStore, 1003, 2, 1, 25, 18, ItemOperations.sales, 10, expiry, false, 15, 3, -1, "");
                 else
-                    Functions.ItemWork(service, Functions.StockInOrOut.StockOut, Settings.DefaultStore, 1003, 2, 1, 25, 18, ItemOperations.sales, 10, false, 15, 3, -1);
+                    Functions.ItemWork(service, Functions.StockInOrOut.Out, Settings.DefaultStore, 1003, 2, 1, 25, 18, ItemOperations.sales, 10, false, 15, 3, -1);
                 s = Statements(service);
                 Assert.Equal(new[] { "Get", "Then" }, s.Select(x => (string)x["Kind"]));
                 Assert.DoesNotContain(s, x => Sql(x).Contains("Work Set") || Sql(x).Contains("Into Work"));

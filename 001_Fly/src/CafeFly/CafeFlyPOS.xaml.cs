@@ -28,7 +28,7 @@ namespace Fly
 
 			var documentType = new ReceiptDocumentType
 			{
-				receiptType = _Type == SalesTypeEnum.Sale? "S" : "R",
+				receiptType = _Type == SalesTypeEnum.Sales? "S" : "R",
 				typeVersion = "1.2"
 			};
 
@@ -189,7 +189,7 @@ namespace Fly
 				DateParseHandling = DateParseHandling.None
 			};
 
-			if (_Type == SalesTypeEnum.Sale)
+			if (_Type == SalesTypeEnum.Sales)
 			{
 
 				var sh = new ReceiptHeader

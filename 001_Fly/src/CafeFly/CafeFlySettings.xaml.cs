@@ -87,10 +87,10 @@ namespace Fly
 
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            if (Engines.IsVaildated(TableLayout, controlsValidationEnum.IsNotZeroID, TableLayout) == false) return;
-            if (Engines.IsVaildated(TakeawayMenu, controlsValidationEnum.IsNotZeroID, TakeawayMenu) == false) return;
-            if (Engines.IsVaildated(DeliveryMenu, controlsValidationEnum.IsNotZeroID, DeliveryMenu) == false) return;
-            if (Engines.IsVaildated(DineinMenu, controlsValidationEnum.IsNotZeroID, DineinMenu) == false) return;
+            if (Engines.IsVaildated(TableLayout, controlsValidationEnum.sString, TableLayout) == false) return;
+            if (Engines.IsVaildated(TakeawayMenu, controlsValidationEnum.sString, TakeawayMenu) == false) return;
+            if (Engines.IsVaildated(DeliveryMenu, controlsValidationEnum.sString, DeliveryMenu) == false) return;
+            if (Engines.IsVaildated(DineinMenu, controlsValidationEnum.sString, DineinMenu) == false) return;
 
             var c = new CafeFlySettingsClass()
             {

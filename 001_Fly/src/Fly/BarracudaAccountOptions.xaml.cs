@@ -38,7 +38,7 @@ namespace Fly
                 Close();
                 return;
             }
-            if (Email._Text.Length > 0 && !Engines.IsVaildated(Email, controlsValidationEnum.Email, Email))
+            if (Email._Text.Length > 0 && !Engines.IsVaildated(Email, controlsValidationEnum.sEmail, Email))
                 return;
 
             string error;

@@ -27,14 +27,14 @@ namespace Fly
 
             //Preparing Inputter
             ItemsGrid._HeaderRowHeight = 54;
-            ItemsGrid._AddColumn("code", "ItemID", 80, ColumnDataTypesEnum._String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("itemName", "ItemName", 190, ColumnDataTypesEnum._String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 90, ColumnDataTypesEnum._Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum._Int, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("units", "Units", 60, ColumnDataTypesEnum._Int, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);           
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 80, ColumnDataTypesEnum._DateTime, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("AverageCost", "AverageCost", 0, ColumnDataTypesEnum._Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum._Int, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("code", "ItemID", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("itemName", "ItemName", 190, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 90, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("units", "Units", 60, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);           
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("AverageCost", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
             
             Loaded += (s2, e2) =>
             {         
@@ -174,7 +174,7 @@ namespace Fly
                                     {
                                         CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                         string RowWorks = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.decimalFormat, "works" + RowWorks, Settings.BranchCurrent.LoginName);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + RowWorks, Settings.BranchCurrent.LoginName);
                                     }
 
                                     Close();
@@ -185,7 +185,7 @@ namespace Fly
 
                             //Get work to send to other staffs
                             if (itemsIdForWork.Length > 0)
-                                _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.ddJanyyyyhhmmsstt) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")",
+                                _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")",
                                     "");
 
                             _Bulk.Execute($"Select Id From BranchTransfers Where Status=1 AND ID={selectedID}", "", false, false, false, null, "", ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);

@@ -281,12 +281,12 @@ namespace Fly
                                         {
                                             CacheHandler.UpdateWorkLoader(e6.Result.Gets[e6.Result.Gets.Count - 1].Table);
                                             string serializedWorkTable = JsonConvert.SerializeObject(e6.Result.Gets[e6.Result.Gets.Count - 1].Table) ?? "";
-                                            IdeaSettings.Connection.Announce(AnnouncementsEnum.DBChanged, "works" + serializedWorkTable, Settings.BranchCurrent.LoginName);
+                                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + serializedWorkTable, Settings.BranchCurrent.LoginName);
                                         }
                                     }
                                     if (wnd._CallcenterTicketID != 0)
                                     {
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.CacheHandler, "callCenterLoader", "*");
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*");
                                         IdeaMdiChild window;
 
                                         if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(TranslateExtension.Translate("callCenterOrderNotify"), out window, false))
@@ -451,7 +451,7 @@ namespace Fly
 
                     if (itemsIdForWork.Length > 0)
                     {
-                        bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Day) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                        bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                     }
 
                     if (wnd._CallcenterTicketID != 0)

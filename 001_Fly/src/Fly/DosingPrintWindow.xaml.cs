@@ -139,7 +139,7 @@ namespace Fly
             foreach (var sitem in Items)
             {
                 List<labelItems> its = new List<labelItems>();
-                its.Add(new labelItems() { Type = LabelItemType.Name, data = sitem.Name });
+                its.Add(new labelItems() { Type = LabelItemType.ItemName, data = sitem.Name });
                 its.Add(new labelItems() { Type = LabelItemType.Expiry_Date, data = $"الصلاحيه :{sitem.ExpiryDate}" });
                 its.Add(new labelItems() { Type = LabelItemType.Text, data = $"الصرف :{DateTime.Now.ToShortDateString()}" });
                 its.Add(new labelItems() { Type = LabelItemType.Customer_Name, data = $"المريض : {name.Text}" });

@@ -34,7 +34,7 @@ namespace Fly
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            var ret = msg.InputBox("Please supply a valid expiry date", "", RulesEnum.NoRules_, 100);
+            var ret = msg.InputBox("Please supply a valid expiry date", "", RulesEnum.String, 100);
             if (ret.Length == 7)
             {
               DateTime result;

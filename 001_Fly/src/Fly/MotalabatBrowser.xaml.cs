@@ -21,11 +21,11 @@ namespace Fly
             InitializeComponent();
             Title = TranslateExtension.Translate("supplierClaims"); // the window shows itself only when no window of this title is open
     
-            ItemsGrid._AddColumn("ID", "ID", 80, ColumnDataTypesEnum.Int, TextAlignment.Center); 
-            ItemsGrid._AddColumn("name", "Name", 300, ColumnDataTypesEnum.Varchar);
-            ItemsGrid._AddColumn("date", "ztime", 100, ColumnDataTypesEnum.Varchar, TextAlignment.Center);
-            ItemsGrid._AddColumn("type", "Type", 100, ColumnDataTypesEnum.Varchar);
-            ItemsGrid._AddColumn("", "BranchID",0, ColumnDataTypesEnum.Varchar);
+            ItemsGrid._AddColumn("ID", "ID", 80, ColumnDataTypesEnum.intNumber, TextAlignment.Center); 
+            ItemsGrid._AddColumn("name", "Name", 300, ColumnDataTypesEnum.String);
+            ItemsGrid._AddColumn("date", "ztime", 100, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ItemsGrid._AddColumn("type", "Type", 100, ColumnDataTypesEnum.String);
+            ItemsGrid._AddColumn("", "BranchID",0, ColumnDataTypesEnum.String);
         }
 
         private void Products_Loaded(object sender, RoutedEventArgs e)

@@ -131,12 +131,12 @@ namespace Fly
                     return;
                 }
                 HeaderGrid.IsEnabled = false;
-                ItemGrid._AddColumn("كود الصنف", "Code", 90, ColumnDataTypesEnum.Integer, ColumnType.EditableWithChooser, TextAlignment.Center, null, null, true, true);
-                ItemGrid._AddColumn("اسم الصنف", "ItemName", 220, ColumnDataTypesEnum.DoNotExport, ColumnType.ReadOnly, TextAlignment.Left, null, null);
-                ItemGrid._AddColumn("سعر البيع", "SalesPrice", 90, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center, null, null);
-                ItemGrid._AddColumn("نسبه الخصم", "DiscountPerc", 90, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true);
-                ItemGrid._AddColumn("اقل كميه", "MinmumQnt", 90, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true,false,false, 1);
-                ItemGrid._AddCalculatedColumn("السعر بعد الخصم", "PriceAfterDiscount", "SalesPrice - (SalesPrice / 100 * DiscountPerc)", 80, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center);
+                ItemGrid._AddColumn("كود الصنف", "Code", 90, ColumnDataTypesEnum.intNumber, ColumnType.EditableWithChooser, TextAlignment.Center, null, null, true, true);
+                ItemGrid._AddColumn("اسم الصنف", "ItemName", 220, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Left, null, null);
+                ItemGrid._AddColumn("سعر البيع", "SalesPrice", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null);
+                ItemGrid._AddColumn("نسبه الخصم", "DiscountPerc", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true);
+                ItemGrid._AddColumn("اقل كميه", "MinmumQnt", 90, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true,false,false, 1);
+                ItemGrid._AddCalculatedColumn("السعر بعد الخصم", "PriceAfterDiscount", "SalesPrice - (SalesPrice / 100 * DiscountPerc)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center);
                 ItemGrid.OnUserPressEnter += ItemGrid_OnUserPressEnter;
                 ItemGrid._InitializeEdit(null, false, false, 200, true);
                 this.SaveButton.Visibility = Visibility.Visible;
@@ -149,7 +149,7 @@ namespace Fly
             IdeaBulkSql BS = new IdeaBulkSql(true);
             if (BS.OpenConnection(true))
             {
-                BS.Get("select  Name,  StartDate, EndDate , " + IdeaAdo.FormatSelectDateTime("StartDate", DateTimeFormatEnum.TimeOnly, DatabaseTypesEnum.SqlDatabase) + " TimeFrom , " + IdeaAdo.FormatSelectDateTime("EndDate", DateTimeFormatEnum.TimeOnly, DatabaseTypesEnum.SqlDatabase) + " TimeTo  from DiscountOffers where id =" + ID.ToString());
+                BS.Get("select  Name,  StartDate, EndDate , " + IdeaAdo.FormatSelectDateTime("StartDate", DateTimeFormatEnum.HH_MM, DatabaseTypesEnum.SqlServer) + " TimeFrom , " + IdeaAdo.FormatSelectDateTime("EndDate", DateTimeFormatEnum.HH_MM, DatabaseTypesEnum.SqlServer) + " TimeTo  from DiscountOffers where id =" + ID.ToString());
                 BS.Get("select  ID, ItemID Code, StartDate, EndDate, Discount DiscountPerc, MinmumQnt from DiscountOffersItems where TicketID =" + ID.ToString());
                 BS.Results += (s, e2) =>
                 {
@@ -165,12 +165,12 @@ namespace Fly
                             TimeFrom._Text = row["TimeFrom"].ToString();
                             DateTo._Text = DateTime.Parse(row["EndDate"].ToString()).ToString("dd/MM/yyyy");
                             TimeTo._Text = row["TimeTo"].ToString();
-                            ItemGrid._AddColumn("كود الصنف", "Code", 90, ColumnDataTypesEnum.Integer, ColumnType.EditableWithChooser, TextAlignment.Center, null, null, true, true);
-                            ItemGrid._AddColumn("اسم الصنف", "ItemName", 220, ColumnDataTypesEnum.DoNotExport, ColumnType.ReadOnly, TextAlignment.Left, null, null);
-                            ItemGrid._AddColumn("سعر البيع", "SalesPrice", 90, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center, null, null);
-                            ItemGrid._AddColumn("نسبه الخصم", "DiscountPerc", 90, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center, null, null,true,true);
-                            ItemGrid._AddColumn("اقل كميه", "MinmumQnt", 90, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true, false, false, 1);
-                            ItemGrid._AddCalculatedColumn("السعر بعد الخصم", "PriceAfterDiscount", "SalesPrice - (SalesPrice / 100 * DiscountPerc)", 80, ColumnDataTypesEnum.Decimal, ColumnType.ReadOnly, TextAlignment.Center);
+                            ItemGrid._AddColumn("كود الصنف", "Code", 90, ColumnDataTypesEnum.intNumber, ColumnType.EditableWithChooser, TextAlignment.Center, null, null, true, true);
+                            ItemGrid._AddColumn("اسم الصنف", "ItemName", 220, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Left, null, null);
+                            ItemGrid._AddColumn("سعر البيع", "SalesPrice", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null);
+                            ItemGrid._AddColumn("نسبه الخصم", "DiscountPerc", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null,true,true);
+                            ItemGrid._AddColumn("اقل كميه", "MinmumQnt", 90, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true, false, false, 1);
+                            ItemGrid._AddCalculatedColumn("السعر بعد الخصم", "PriceAfterDiscount", "SalesPrice - (SalesPrice / 100 * DiscountPerc)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center);
                             ItemGrid._AddColumn("LoadedID", "ID", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, true);
                             ItemGrid.OnUserPressEnter += ItemGrid_OnUserPressEnter;
                             ItemGrid.OnUserPressMinus += ItemGrid_OnUserPressMinus;
@@ -302,8 +302,8 @@ namespace Fly
                     {
                         BS.Exec(string.Format("INSERT INTO DiscountOffers (zTime, StartDate, EndDate, UserID, MachineName, Name) " +
                         "VALUES ('<LocalTime>', {0}, {1}, {2}, '{3}','{4}')",
-                        IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase),
-                        IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase),
+                        IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer),
+                        IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer),
                         Users.CurrentUser.Id,
                         Settings.MachineName,
                         OfferName._Text.Replace("'", "''")));
@@ -313,7 +313,7 @@ namespace Fly
                             if (string.IsNullOrEmpty(ItemGrid._GetCellValue(i, "SalesPrice")))
                                 break;
                             BS.Then("Insert Into DiscountOffersItems (TicketID, MinmumQnt, ItemID, StartDate, EndDate, Discount, Enabled) Values " +
-                                    "(<LastInsertedID>, " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
+                                    "(<LastInsertedID>, " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
                         }
                         BS.Results += (s, e) =>
                         {
@@ -333,8 +333,8 @@ namespace Fly
                     else
                     {
                         BS.Exec(string.Format("UPDATE DiscountOffers SET StartDate = {0},EndDate = {1},UserID = {2},MachineName = '{3}',Name = '{4}' where id = ",
-                            IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase),
-                        IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase),
+                            IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer),
+                        IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer),
                         Users.CurrentUser.Id,
                         Settings.MachineName,
                         OfferName._Text.Replace("'", "''")) + LoadedID);
@@ -347,18 +347,18 @@ namespace Fly
                             {
                                 case DataRowState.Added:
                                     BS.Then("Insert Into DiscountOffersItems (TicketID, MinmumQnt, ItemID, StartDate, EndDate, Discount, Enabled) Values " +
-                                    "(" + LoadedID + ", " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code"))  + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
+                                    "(" + LoadedID + ", " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code"))  + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
                                     break;
                                 case DataRowState.Unchanged:
                                 case DataRowState.Modified:
                                     if (ItemGrid._GetCellValue(i, "ID") == "")
                                     {
                                         BS.Then("Insert Into DiscountOffersItems (TicketID, MinmumQnt, ItemID, StartDate, EndDate, Discount, Enabled) Values " +
-                                    "(" + LoadedID + ", " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
+                                    "(" + LoadedID + ", " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ", " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer) + ", " + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer) + ", " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + ",1)");
                                     }
                                     else
-                                        BS.Then("UPDATE dbo.DiscountOffersItems SET MinmumQnt = " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + " , ItemID = " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ",StartDate = " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlDatabase) + ",EndDate = "
-                                            + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlDatabase) + ",Discount = " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + " where id = "+SqlNumber(ItemGrid._GetCellValue(i, "ID")));
+                                        BS.Then("UPDATE dbo.DiscountOffersItems SET MinmumQnt = " + SqlNumber(ItemGrid._GetCellValue(i, "MinmumQnt")) + " , ItemID = " + SqlNumber(ItemGrid._GetCellValue(i, "Code")) + ",StartDate = " + IdeaAdo.FormatFullDate(DateFrom1, DatabaseTypesEnum.SqlServer) + ",EndDate = "
+                                            + IdeaAdo.FormatFullDate(DateTo1, DatabaseTypesEnum.SqlServer) + ",Discount = " + SqlNumber(ItemGrid._GetCellValue(i, "DiscountPerc")) + " where id = "+SqlNumber(ItemGrid._GetCellValue(i, "ID")));
                                     break;
                             }
                         }
@@ -391,8 +391,8 @@ namespace Fly
             IdeaBulkSql BS = new IdeaBulkSql(true);
             if (BS.OpenConnection(true))
             {
-                BS.Get("select  Name, " + IdeaAdo.FormatSelectDateTime("StartDate", DateTimeFormatEnum.DateTime) + " StartDate," +
-                    "" + IdeaAdo.FormatSelectDateTime("EndDate", DateTimeFormatEnum.DateTime) + " EndDate, ID from DiscountOffers");
+                BS.Get("select  Name, " + IdeaAdo.FormatSelectDateTime("StartDate", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " StartDate," +
+                    "" + IdeaAdo.FormatSelectDateTime("EndDate", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " EndDate, ID from DiscountOffers");
                 BS.Results += (s, e2) =>
                 {
                     if (e2.Result.IsSuccessful)

@@ -290,7 +290,7 @@ namespace Fly
             {
                 if (Settings.DeliveryBoysEnabled)
                 {
-                    if (Engines.IsVaildated(DeliveryBoy, controlsValidationEnum.Required, DeliveryBoy, DeliveryBoy) == false)
+                    if (Engines.IsVaildated(DeliveryBoy, controlsValidationEnum.sString, DeliveryBoy, DeliveryBoy) == false)
                     {
                         return;
                     }

@@ -101,92 +101,92 @@ namespace Fly
 
             if (Settings.Country == "Egypt")
             {
-                SalesGrid._AddColumn((Vat.OnSales ? "salesPriceWithVat" : "salesPrice"), "SalesPriceWithVat", 75, ColumnDataTypesEnum.decimal4, ColumnType.Decimal,
+                SalesGrid._AddColumn((Vat.OnSales ? "salesPriceWithVat" : "salesPrice"), "SalesPriceWithVat", 75, ColumnDataTypesEnum.doubleNumber, ColumnType.Decimal,
                         TextAlignment.Center, null, null, true, true, false, false);
-                SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                                    TextAlignment.Center, null, null, false, false, false, false);
-                SalesGrid._AddColumn("vat", "Vat", (Vat.OnSales ? 50 : 0), ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddColumn("vat", "Vat", (Vat.OnSales ? 50 : 0), ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false, false, false);
-                SalesGrid._AddCalculatedColumn("salesPrice", "SalesPrice", "SalesPriceWithVat-Vat", (Vat.OnSales ? 60 : 0), ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddCalculatedColumn("salesPrice", "SalesPrice", "SalesPriceWithVat-Vat", (Vat.OnSales ? 60 : 0), ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false);
             }
             else
             {
-                SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.decimal4, ColumnType.Decimal,
+                SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Decimal,
                         TextAlignment.Center, null, null, true, true, false, false);
-                SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                                    TextAlignment.Center, null, null, false, false, false, false);
-                SalesGrid._AddColumn("vat", "Vat", (Vat.OnSales ? 50 : 0), ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddColumn("vat", "Vat", (Vat.OnSales ? 50 : 0), ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false, false, false);
-                SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", (Vat.OnSales ? 70 : 0), ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+                SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", (Vat.OnSales ? 70 : 0), ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false);
             }
 
-            SalesGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.int0, ColumnType.Integer,
+            SalesGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.Integer,
                    TextAlignment.Center, null, null, false, false, false, false);
-            SalesGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.int0, ColumnType.Number,
+            SalesGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.Number,
                     TextAlignment.Center, null, null, false, false, false, false);
-            SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, true, false, false, false, 1);
-            SalesGrid._AddColumn("discount", "Discount", 70, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("discount", "Discount", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.Date, ColumnType.Date,
+            SalesGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.simpleDate, ColumnType.Date,
                    TextAlignment.Center, null, null, false, false, false, false);
 
-            SalesGrid._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                                 TextAlignment.Center, null, null, true, true, false, false);
 
-            SalesGrid._AddCalculatedColumn("", "MaximumAllowedDiscount", "(Packs+Units/parts)*SalesPrice*MaximumAllowedDiscountPercent/100", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddCalculatedColumn("", "MaximumAllowedDiscount", "(Packs+Units/parts)*SalesPrice*MaximumAllowedDiscountPercent/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false);
 
-            SalesGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false);
 
-            SalesGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                         TextAlignment.Center, null, null, false, false);
 
-            SalesGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                        TextAlignment.Center, null, null, false, false);
 
-            SalesGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.decimal4, ColumnType.Date,    //Date read only
+            SalesGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.Date,    //Date read only
                         TextAlignment.Center, null, null, false, false);
 
-            SalesGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.Integer, ColumnType.Text,
+            SalesGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.intNumber, ColumnType.Text,
                     TextAlignment.Center, null, null, true, true, false, false);
-            SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.Bool, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.bit, ColumnType.ReadOnly,
                    TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.decimal4, ColumnType.Date,//Date read only
+            SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Date,//Date read only
                        TextAlignment.Center, null, null, false, false);
 
 
-            SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
-                    TextAlignment.Center, null, null, true, false, false, false);
-
-            SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.Bool, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.bit, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("CostPrice", "CostPrice", 0, ColumnDataTypesEnum.decimal4, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
+                    TextAlignment.Center, null, null, true, false, false, false);
+
+            SalesGrid._AddColumn("CostPrice", "CostPrice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly,
                     TextAlignment.Center, null, null, false, false, false, false);
 
-            SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, false, false, false);
 
-            SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.int0, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, false, false, false);
 
             SalesGrid._AddColumn("", "GTIN", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly,
@@ -198,13 +198,13 @@ namespace Fly
             SalesGrid._AddColumn("", "SN", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly,
                    TextAlignment.Center, null, null, true, true, false, false);
 
-            SalesGrid._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, true, false, false);
 
-            SalesGrid._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, true, false, false);
 
-            SalesGrid._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly,
+            SalesGrid._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly,
                      TextAlignment.Center, null, null, true, true, false, false);
 
             SalesGrid._AddColumn("", "OfferID", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly,
@@ -217,7 +217,7 @@ namespace Fly
 
         private void IdeaMdiChild_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Settings.CloudUserClaims.CafeFly && Settings.PreferCafeflyPOS && _Type == SalesTypeEnum.NormalSales)
+            if (Settings.CloudUserClaims.CafeFly && Settings.PreferCafeflyPOS && _Type == SalesTypeEnum.Sales)
             {
                 (Application.Current.MainWindow as MainWindow)._MainCanvas.Children.Remove(this);
                 Close();

@@ -95,8 +95,8 @@ namespace Fly
             if (_BulkSql.OpenConnection(false))
             {
 
-                _BulkSql.Get("select ID," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.DateOnly, DatabaseTypesEnum.MsSql) + " Date," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.TimeOnly, DatabaseTypesEnum.MsSql) + " Time, Total value from posTicketsX where ExchangeID = " + ID + " and SalesReturn = 1 Order By ID DESC", "");
-                _BulkSql.Get("select ID," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.DateOnly, DatabaseTypesEnum.MsSql) + " Date," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.TimeOnly, DatabaseTypesEnum.MsSql) + " Time, Total value from posTicketsX where ExchangeID = " + ID + " and SalesReturn = 2 Order By ID DESC", "");
+                _BulkSql.Get("select ID," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer) + " Date," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.HH_MM, DatabaseTypesEnum.SqlServer) + " Time, Total value from posTicketsX where ExchangeID = " + ID + " and SalesReturn = 1 Order By ID DESC", "");
+                _BulkSql.Get("select ID," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer) + " Date," + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.HH_MM, DatabaseTypesEnum.SqlServer) + " Time, Total value from posTicketsX where ExchangeID = " + ID + " and SalesReturn = 2 Order By ID DESC", "");
 
                 _BulkSql.Get("select ID, InDiscount, OutDiscount, Settled from Exchange where id = " + ID, "");
 
@@ -108,12 +108,12 @@ namespace Fly
                         FromGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
                         FromGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         FromGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
-                        FromGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);
+                        FromGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.doubleNumber);
 
                         ToGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
                         ToGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.String);
                         ToGrid._AddColumn("Time", "Time", 80, ColumnDataTypesEnum.String);
-                        ToGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.Number);
+                        ToGrid._AddColumn("Value", "Value", 80, ColumnDataTypesEnum.doubleNumber);
 
                         if (e.Result.IsSuccessful)
                         {

@@ -25,47 +25,47 @@ namespace Fly.windows
         public LabalBag()
         {
             InitializeComponent();
-            ItemsGrid._AddColumn("Qnt", "Packs", 60, ColumnDataTypesEnum.integer, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("Qnt", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, true, true, false, false, 0);
 
-            ItemsGrid._AddColumn("ItemName", "ItemName", 300, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Left,
+            ItemsGrid._AddColumn("ItemName", "ItemName", 300, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Left,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 100, ColumnDataTypesEnum.Date, ColumnType.Calendar, TextAlignment.Center,
+            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 100, ColumnDataTypesEnum.simpleDate, ColumnType.Calendar, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ItemID", "ItemID", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("ItemID", "ItemID", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("InvID", "InvID", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("InvID", "InvID", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
 
-            ItemsGrid._AddColumn("PCode", "PCode", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("PCode", "PCode", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 60, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 60, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("VendorID", "VendorID", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("VendorID", "VendorID", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("InvoiceMemo", "InvoiceMemo", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("InvoiceMemo", "InvoiceMemo", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("InvoiceRefrence", "InvoiceRefrence", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("InvoiceRefrence", "InvoiceRefrence", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("VendorName", "VendorName", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("VendorName", "VendorName", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("InvoiceRef2", "InvoiceRef2", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("InvoiceRef2", "InvoiceRef2", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("EANBarCode", "EANBarCode", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("EANBarCode", "EANBarCode", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ItemMemo", "ItemMemo", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("ItemMemo", "ItemMemo", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("GuarantyInfo", "GuarantyInfo", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("GuarantyInfo", "GuarantyInfo", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ItemDescription", "ItemDescription", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("ItemDescription", "ItemDescription", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("ItemCategory", "ItemCategory", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("ItemCategory", "ItemCategory", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("PartPrice", "PartPrice", 0, ColumnDataTypesEnum.varchar, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("PartPrice", "PartPrice", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("IsVatEnabled", "IsVatEnabled", 0, ColumnDataTypesEnum.boolean, ColumnType.TextBlock, TextAlignment.Center,
+            ItemsGrid._AddColumn("IsVatEnabled", "IsVatEnabled", 0, ColumnDataTypesEnum.bit, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
             ItemsGrid._AddColumn("SalesPriceWithVat", "SalesPriceWithVat", 0, ColumnDataTypesEnum.String, ColumnType.TextBlock, TextAlignment.Center,
                         null, null, false, false, false, false, null);
@@ -224,12 +224,12 @@ namespace Fly.windows
                     {
                         string BarCode = ItemsGrid._GetCellValue(i, "PCode");
                         string barcodeNew = BarCode + ExpiryDateTime.Month.ToString("D2") + (ExpiryDateTime.Year - 2000).ToString();
-                        labelInfo.Add(new labelItems { Type = LabelItemType.BarCode, data = barcodeNew });
-                        labelInfo.Add(new labelItems { Type = LabelItemType.ExpiryDate, data = ExpiryDateTime.Month.ToString("D2") + "-" + (ExpiryDateTime.Year - 2000).ToString() });
+                        labelInfo.Add(new labelItems { Type = LabelItemType.barCode, data = barcodeNew });
+                        labelInfo.Add(new labelItems { Type = LabelItemType.Expiry_Date, data = ExpiryDateTime.Month.ToString("D2") + "-" + (ExpiryDateTime.Year - 2000).ToString() });
                     }
                     else
                     {
-                        labelInfo.Add(new labelItems { Type = LabelItemType.BarCode, data = ItemsGrid._GetCellValue(i, "PCode") });
+                        labelInfo.Add(new labelItems { Type = LabelItemType.barCode, data = ItemsGrid._GetCellValue(i, "PCode") });
                     }
                     labelInfo.Add(new labelItems { Type = LabelItemType.ItemName, data = ItemsGrid._GetCellValue(i, "ItemName") });
                     labelInfo.Add(new labelItems { Type = LabelItemType.Itemid, data = ItemsGrid._GetCellValue(i, "PCode") });

@@ -66,7 +66,7 @@ namespace Fly {
             string InvoiceCode = "";
             DateTime signingDate = IdeaSettings.LogicalTime;
             if (this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales)
-                if (Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
+                if (Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sales)
                     this.geteReceiptJSON(out TaxAuthority, out QrData, out InvoiceCode, out signingDate);
             long voucherId = 0L;
             string usedVouchers = "";
@@ -106,13 +106,13 @@ namespace Fly {
                             string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
                             string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
                             string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) Values("
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", 0, 0, '"
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", 0, 0, '"
                                 + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', 8, "
-                                + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", '"
+                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", '"
                                 + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
                                 + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
                                 + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
@@ -126,15 +126,15 @@ namespace Fly {
                             string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
                             string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                             string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) Values("
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
-                                + (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Tendered) + ", '"
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                                + (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Tendered) + ", '"
                                 + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? 5 : 1) + ", "
-                                + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
-                                + (object)Users.CurrentUser.Id + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
+                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
+                                + (object)Users.CurrentUser.Id + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
                                 + pin + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
                                 + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
                                 + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
@@ -163,16 +163,16 @@ namespace Fly {
                         string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                         string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
                         bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) values("
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * (this._Total + this._Fees)) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * (this._Total + this._Fees)) + ", "
                             + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", "
                             + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", '"
-                            + this._TicketGUID + "'," + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
-                            + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", "
+                            + this._TicketGUID + "'," + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
+                            + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", "
                             + (ticketCustomerType == 1 ? "1" : "0") + ", " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
                             + (object)this._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
                             + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)this._PaymentAccountID + ", " + (object)this._paymentCardID + ", "
                             + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + (object)Settings.ShiftCashUpdateInAccountNo + "], "
@@ -196,14 +196,14 @@ namespace Fly {
                         string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                         string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
                         bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) values("
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
                             + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(this._CallcenterTicketID == 0 ? 3 : 4) + ", "
-                            + (this._Type == SalesTypeEnum.Sale ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
+                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
                             + (object)this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
                             + (object)this._DeliveryBoyID + ", " + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + (object)this._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
@@ -212,12 +212,12 @@ namespace Fly {
                         break;
                     }
                     case CustomerType.SavedSales:
-                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sale ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)TaxAuthority), "", "");
+                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sales ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)TaxAuthority), "", "");
                         break;
                 }
                 if (this._CallcenterTicketID != 0)
                     bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
-                if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sale)
+                if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sales)
                     bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + EscapeSqlText(QrData) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "')");
                 string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
@@ -229,7 +229,7 @@ namespace Fly {
                             paid = 0.0;
                             foreach (RecipesClass recipesClass in recipes) {
                                 paid += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / ((object)recipesClass.Parts).ToDouble());
-                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((this._Type == SalesTypeEnum.Sale ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
+                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
                                 bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + (object)recipesClass.RecipeItemID);
                             }
                             if (double.IsNaN(paid))
@@ -239,7 +239,7 @@ namespace Fly {
                         }
                         if (double.IsNaN(paid))
                             paid = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
-                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)paid + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
+                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)paid + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
                         bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !postOrderItemToItemworkInThePostOrderItens ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
                     }
                 }
@@ -261,19 +261,19 @@ namespace Fly {
                                         if (table.Rows[0]["ExpiryDate"].ToString().Length > 0)
                                             expiryDate = DateTime.Parse(table.Rows[0]["ExpiryDate"].ToString());
                                     }
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sale ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, NotProcess, this._CustomerID, this.pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, NotProcess, this._CustomerID, this.pinNumber, -1, "");
                                 }
                                 else
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sale ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, NotProcess, this._CustomerID, this.pinNumber, -1);
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, NotProcess, this._CustomerID, this.pinNumber, -1);
                             }
                             NotProcess = false;
                         }
                         if (NotProcess)
                             itemsIdForWork += string.Format("{0},", (object)((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt());
                         if (bool.Parse(this.SalesGrid._GetCellValue(index1, "Expirable")))
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sale ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), NotProcess, this._CustomerID, this.pinNumber, -1, "");
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), NotProcess, this._CustomerID, this.pinNumber, -1, "");
                         else
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sale ? Functions.StockInOrOut.StockOut : Functions.StockInOrOut.StockIn, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sale ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), NotProcess, this._CustomerID, this.pinNumber, -1);
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), NotProcess, this._CustomerID, this.pinNumber, -1);
                     }
                 }
                 switch (this._CustomerType) {
@@ -287,9 +287,9 @@ namespace Fly {
                                     break;
                             }
                             if (this._paymentInCashAmount != 0.0)
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                             if (this._paymentByCardAmount != 0.0)
-                                Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                                Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                         }
                         break;
                     case CustomerType.Credit:
@@ -302,19 +302,19 @@ namespace Fly {
                                 if (ticketCustomerType == 3 || ticketCustomerType == 4)
                                     PaymentAccountBatchFor = 3;
                                 if (this._paymentInCashAmount != 0.0)
-                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                                 if (this._paymentByCardAmount != 0.0)
-                                    Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                                    Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                             }
                         }
                         break;
                     case CustomerType.SavedSales:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer, 7, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, 7, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                         break;
                     case CustomerType.HomeDelivery:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sale ? 1.0 : -1.0) * this._PaidByCustomer, 3, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sale ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, 3, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                         break;
                 }
                 if (IdeaSettings.OfflineMode)
@@ -324,7 +324,7 @@ namespace Fly {
                         bulk.Results += tmsc;
                         bulk.Commit();
                         if (itemsIdForWork.Length > 0)
-                            bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.eMulti) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                            bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                         bulk.Execute("Select ID From PosTickets WITH (NOLOCK) Where GUID='" + this._TicketGUID + "'", Settings.SeparateCashier ? "unCollectedSales" : "");
                     }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
 
@@ -348,7 +348,7 @@ namespace Fly {
                         if (itemsIdForWork.Length > 0 && e6.Result.Gets[e6.Result.Gets.Count - 1].Table.Rows.Count > 0) {
                             CacheHandler.UpdateWorkLoader(e6.Result.Gets[e6.Result.Gets.Count - 1].Table);
                             string workItems = JsonConvert.SerializeObject(e6.Result.Gets[e6.Result.Gets.Count - 1].Table) ?? "";
-                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Connection, "works" + workItems, Settings.BranchCurrent.LoginName);
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + workItems, Settings.BranchCurrent.LoginName);
                         }
 
                         if (_CallcenterTicketID != 0) {

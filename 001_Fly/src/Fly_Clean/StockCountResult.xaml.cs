@@ -22,26 +22,26 @@ namespace Fly
         public void Fill(DataTable table)
         {
 
-            ItemsGrid._AddColumn("كود", "Code", 80, ColumnDataTypesEnum.IntegerType,
+            ItemsGrid._AddColumn("كود", "Code", 80, ColumnDataTypesEnum.intNumber,
                 System.Windows.TextAlignment.Center);
 
-            ItemsGrid._AddColumn("اسم الصنف", "Name", 220, ColumnDataTypesEnum.StringType, System.Windows.TextAlignment.Left);
-            ItemsGrid._AddColumn("الكميه قبل", "Packs", 60, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("الاجزاء", "units", 45, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("سعر البيع", "SalesPrice", 60, ColumnDataTypesEnum.NumericType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddCalculatedColumn("القيمه البيعيه", "SalesValue", "(Packs+units/Parts)*SalesPrice", 60, Privemex.Framework.ColumnDataTypesEnum.NumericType, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("اسم الصنف", "Name", 220, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
+            ItemsGrid._AddColumn("الكميه قبل", "Packs", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("الاجزاء", "units", 45, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("سعر البيع", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddCalculatedColumn("القيمه البيعيه", "SalesValue", "(Packs+units/Parts)*SalesPrice", 60, Privemex.Framework.ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
 
-            ItemsGrid._AddColumn("الكميه بعد", "Packsafter", 60, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("الاجزاء", "unitsafter", 45, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("x", "x", 20, ColumnDataTypesEnum.StringType, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("الكميه بعد", "Packsafter", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("الاجزاء", "unitsafter", 45, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("x", "x", 20, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
 
-            ItemsGrid._AddColumn("المخزن", "store", 60, ColumnDataTypesEnum.StringType, System.Windows.TextAlignment.Center);
-            ItemsGrid._AddColumn("storeID", "storeID", 0, ColumnDataTypesEnum.DoubleType, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("المخزن", "store", 60, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddColumn("storeID", "storeID", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
             ItemsGrid._AddCheckBoxColumn(" ", "done", 30, true);
-            ItemsGrid._AddCalculatedColumn("القيمه البيعيه", "SalesValueAfter", "(Packsafter+unitsafter/Parts)*SalesPrice", 60, Privemex.Framework.ColumnDataTypesEnum.NumericType, System.Windows.TextAlignment.Center);
-                ItemsGrid._AddCalculatedColumn("qnt", "qnt", "Convert(Packs, 'System.String') + ' : ' + units", 0, Privemex.Framework.ColumnDataTypesEnum.StringType, System.Windows.TextAlignment.Center);
-                ItemsGrid._AddCalculatedColumn("Countedqnt", "Countedqnt", "Convert(Packsafter, 'System.String') + ' : ' + unitsafter", 0, Privemex.Framework.ColumnDataTypesEnum.StringType, System.Windows.TextAlignment.Center);
+            ItemsGrid._AddCalculatedColumn("القيمه البيعيه", "SalesValueAfter", "(Packsafter+unitsafter/Parts)*SalesPrice", 60, Privemex.Framework.ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                ItemsGrid._AddCalculatedColumn("qnt", "qnt", "Convert(Packs, 'System.String') + ' : ' + units", 0, Privemex.Framework.ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+                ItemsGrid._AddCalculatedColumn("Countedqnt", "Countedqnt", "Convert(Packsafter, 'System.String') + ' : ' + unitsafter", 0, Privemex.Framework.ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
         ItemsGrid.MouseDoubleClick += ItemsGrid_MouseDoubleClick;
             foreach (DataRow row in table.Rows)
             {

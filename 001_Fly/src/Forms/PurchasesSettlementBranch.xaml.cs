@@ -37,24 +37,24 @@ namespace Fly
                     }), DispatcherPriority.Loaded);
             };
 
-            InvoGrid._AddColumn("MotalabtID", "MotalabtID", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            InvoGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("MotalabtID", "MotalabtID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             InvoGrid._AddColumn("invoiceCode", "inv_code", 100, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            InvoGrid._AddColumn("Date", "inv_date", 80, ColumnDataTypesEnum.Date, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            InvoGrid._AddColumn("Value", "total", 80, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            InvoGrid._AddColumn("Amount", "AmountAdjustment", 80, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            InvoGrid._AddColumn("SalesReturn", "SalesReturn", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("Date", "inv_date", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("Value", "total", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("Amount", "AmountAdjustment", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            InvoGrid._AddColumn("SalesReturn", "SalesReturn", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             InvoGrid._AddCheckBoxColumn("Pay".Translate(), "Pay", 40, true, false);
             InvoGrid._AddColumn("memo", "xMemo", 80, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
 
-            TransGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            TransGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             TransGrid._AddColumn("cID", "cID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            TransGrid._AddColumn("AccountID", "AccountID", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            TransGrid._AddColumn("AccountID", "AccountID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
 
             TransGrid._AddColumn("Account", "Account", 280, ColumnDataTypesEnum.String, TextAlignment.Center, true, false, null, TextWrapping.NoWrap, null, null);
 
-            TransGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.Date, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            TransGrid._AddColumn("Value", "Value", 100, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            TransGrid._AddColumn("Date", "Date", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            TransGrid._AddColumn("Value", "Value", 100, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
 
             TransGrid._AddColumn("LoadedID", "ID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             TransGrid._AddColumn("GUID", "GUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
@@ -302,7 +302,7 @@ namespace Fly
                 double maxAmountToPay = Math.Min(availableCredit, invoiceTotal - currentPayment);
                 if (maxAmountToPay > 0)
                 {
-                    var res = msg.InputBox("Enter Value toy take from vendor credit", maxAmountToPay.ToString(), RulesEnum.RequireNumber, 100);
+                    var res = msg.InputBox("Enter Value toy take from vendor credit", maxAmountToPay.ToString(), RulesEnum.String, 100);
                     if (res != "")
                     {
                         if (double.Parse(res) <= maxAmountToPay)
@@ -410,7 +410,7 @@ namespace Fly
             {
                 invoicesIDS = invoicesIDS.Substring(0, invoicesIDS.Length - 1);
             }
-            MotalabatName = new IdeaMessage().InputBox("ادخل وصف للمطالبة", MotalabatName, RulesEnum.NoRules);
+            MotalabatName = new IdeaMessage().InputBox("ادخل وصف للمطالبة", MotalabatName, RulesEnum.String);
 
             if (string.IsNullOrEmpty(MotalabatName))
             {

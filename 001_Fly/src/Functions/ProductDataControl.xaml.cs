@@ -24,13 +24,13 @@ namespace Fly {
             if (IdeaSettings.CloudUser.IsChainMaster && Settings.Branches.Count > 1)
                 BranchesSalesprice.Visibility = this.Visibility;
             RecipeGrid._AddColumn(caption: "ingredientName", columnIdentifier: "IngredientName", width: 200, dataType: ColumnDataTypesEnum.String, align: TextAlignment.Left);
-            RecipeGrid._AddColumn(caption: "", columnIdentifier: "IngredientID", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Left);
-            RecipeGrid._AddColumn(caption: "", columnIdentifier: "Parts", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Left);
-            RecipeGrid._AddColumn(caption: "packs", columnIdentifier: "Packs", width: 55, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
-            RecipeGrid._AddColumn(caption: "units", columnIdentifier: "Units", width: 55, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
-            RecipeGrid._AddColumn(caption: "costPrice", columnIdentifier: "CostPrice", width: 70, dataType: ColumnDataTypesEnum.Float, align: TextAlignment.Center);
-            RecipeGrid._AddCalculatedColumn(caption: "total", columnIdentifier: "Total", expression: "(Packs+Units/Parts)*CostPrice", width: 90, dataType: ColumnDataTypesEnum.Float, align: TextAlignment.Center);
-            RecipeGrid._AddColumn(caption: "", columnIdentifier: "LoadedID", width: 0, dataType: ColumnDataTypesEnum.Int, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "IngredientID", width: 0, dataType: ColumnDataTypesEnum.intNumber, align: TextAlignment.Left);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "Parts", width: 0, dataType: ColumnDataTypesEnum.intNumber, align: TextAlignment.Left);
+            RecipeGrid._AddColumn(caption: "packs", columnIdentifier: "Packs", width: 55, dataType: ColumnDataTypesEnum.intNumber, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "units", columnIdentifier: "Units", width: 55, dataType: ColumnDataTypesEnum.intNumber, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "costPrice", columnIdentifier: "CostPrice", width: 70, dataType: ColumnDataTypesEnum.doubleNumber, align: TextAlignment.Center);
+            RecipeGrid._AddCalculatedColumn(caption: "total", columnIdentifier: "Total", expression: "(Packs+Units/Parts)*CostPrice", width: 90, dataType: ColumnDataTypesEnum.doubleNumber, align: TextAlignment.Center);
+            RecipeGrid._AddColumn(caption: "", columnIdentifier: "LoadedID", width: 0, dataType: ColumnDataTypesEnum.intNumber, align: TextAlignment.Center);
             ProfitMethod._EnumToUseOnTheFly = ProfitMethods.averageCost;
 
         }
@@ -66,7 +66,7 @@ namespace Fly {
             GomalDiscountValue.ApplyTemplate();
             DelegateDiscountValue.ApplyTemplate();
 
-            if (Settings.BusinessType != BusinessTypes.StoreNode) {
+            if (Settings.BusinessType != BusinessTypes.StoreFly) {
                 CostIsByValue.IsSelected = true;
             }
 
@@ -287,7 +287,7 @@ namespace Fly {
             _ID = ID;
 
             IdeaBulkSql sqlComm = new IdeaBulkSql(true);
-            if (Settings.BusinessType != BusinessTypes.StoreNode) {
+            if (Settings.BusinessType != BusinessTypes.StoreFly) {
                 IsImported.Visibility = Visibility.Collapsed;
             }
 
@@ -459,7 +459,7 @@ namespace Fly {
 
             //Max. Allowd Discount on Sales Point
             if (this.MaximumAllowedDiscount._Text.Length > 0) {
-                if (!Engines.IsVaildated(this.MaximumAllowedDiscount, controlsValidationEnum.Invaild_Number, this.MaximumAllowedDiscount))
+                if (!Engines.IsVaildated(this.MaximumAllowedDiscount, controlsValidationEnum.sNumeric, this.MaximumAllowedDiscount))
                     return false;
                 if (this.MaximumAllowedDiscount._Text.ToDouble() > Settings.MaximumDiscount) {
                     new IdeaMessage().MessageBox(TranslateExtension.Translate("exceededMaximumAllowedDiscount"), 0xa);
@@ -475,7 +475,7 @@ namespace Fly {
                 }
             }
             if (this.ProfitValue.Visibility != System.Windows.Visibility.Collapsed) {
-                if (!Engines.IsVaildated(this.ProfitValue, controlsValidationEnum.Invaild_Number, this.ProfitValue))
+                if (!Engines.IsVaildated(this.ProfitValue, controlsValidationEnum.sNumeric, this.ProfitValue))
                     return false;
             }
 
@@ -773,7 +773,7 @@ namespace Fly {
                                         if (modifiedRecipes.Count > 0) {
                                             ItemJsonAnnounce += JsonConvert.SerializeObject(modifiedRecipes);
                                         }
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Data_Modified, "items" + ItemJsonAnnounce);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "items" + ItemJsonAnnounce);
 
                                         if (this.Parent.GetType() == typeof(ProductDataWindow)) {
                                             ((ProductDataWindow)((Window)Parent)).DialogResult = true;
@@ -898,7 +898,7 @@ namespace Fly {
                                         if (modifiedRecipes.Count > 0) {
                                             ItemJsonAnnounce += JsonConvert.SerializeObject(modifiedRecipes);
                                         }
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Data_Modified, "items" + ItemJsonAnnounce);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "items" + ItemJsonAnnounce);
 
                                         if (this.Parent.GetType() == typeof(ProductDataWindow)) {
                                             ((ProductDataWindow)((Window)Parent)).DialogResult = true;

@@ -194,7 +194,7 @@ namespace Fly
                 // Memo
                 case Key.M:
                     e.Handled = true;
-                    _Memo = new IdeaMessage().InputBox("ادخل مذكره البيع ", _Memo, RulesEnum.All, 2000);
+                    _Memo = new IdeaMessage().InputBox("ادخل مذكره البيع ", _Memo, RulesEnum.String, 2000);
                     break;
 
                 // Discount
@@ -217,7 +217,7 @@ namespace Fly
                         break;
                     }
 
-                    string strDiscount = new IdeaMessage().InputBox(TranslateExtension.Translate("enterLineDiscount"), SalesGrid._GetCellValue(SalesGrid._SelectedRow - 1, "Discount"), RulesEnum.Numeric, 100);
+                    string strDiscount = new IdeaMessage().InputBox(TranslateExtension.Translate("enterLineDiscount"), SalesGrid._GetCellValue(SalesGrid._SelectedRow - 1, "Discount"), RulesEnum.numbers_Double, 100);
                     if (strDiscount.Length <= 0)
                     {
                         break;
@@ -1143,7 +1143,7 @@ namespace Fly
                         break;
                     }
 
-                    strGetIndex = msg.InputBox(TranslateExtension.Translate("voidItemConfirm"), (SalesGrid._SelectedRow < 1 ? 1 : SalesGrid._SelectedRow) + "", RulesEnum.Integer, 100);
+                    strGetIndex = msg.InputBox(TranslateExtension.Translate("voidItemConfirm"), (SalesGrid._SelectedRow < 1 ? 1 : SalesGrid._SelectedRow) + "", RulesEnum.numbers_Int, 100);
                     if (strGetIndex.Length > 0)
                     {
                         CancelIndex = int.Parse(strGetIndex) - 1;
@@ -1379,7 +1379,7 @@ namespace Fly
                     {
                         CacheHandler.UpdateWorkLoader( e6.Result.Gets[e6.Result.Gets.Count - 1].Table );
                         string json = JsonConvert.SerializeObject( e6.Result.Gets[e6.Result.Gets.Count - 1].Table ) ?? "";
-                        IdeaSettings.Connection.Announce( AnnouncementsEnum.SaveUpdate, "works" + json, Settings.BranchCurrent.LoginName );
+                        IdeaSettings.Connection.Announce( AnnouncementsEnum.Insert, "works" + json, Settings.BranchCurrent.LoginName );
                     }
                 }
             };
@@ -1387,7 +1387,7 @@ namespace Fly
             _bulk.Commit();
             if ( itemsIdForWork.Length > 0 )
             {
-                _bulk.Get( "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime( "exp_date", DateTimeFormatEnum.DateTime ) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring( 0, itemsIdForWork.Length - 1 ) + ")" );
+                _bulk.Get( "Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime( "exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS ) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring( 0, itemsIdForWork.Length - 1 ) + ")" );
             }
             _bulk.Execute();
         }

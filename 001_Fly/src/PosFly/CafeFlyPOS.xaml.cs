@@ -107,7 +107,7 @@ namespace Fly
                     PosCards pos = new PosCards();
                     pos.Owner = Application.Current.MainWindow;
 
-                    if (_TotalNoDiscount != 0 && _Type == SalesTypeEnum.Normal)
+                    if (_TotalNoDiscount != 0 && _Type == SalesTypeEnum.Sales)
                     {
                         double discPer = (_TotalNoDiscount - _OfferTotal != 0) ? ((_DiscountOnItems - _OfferDiscount + Discount._Text.ToDouble()) / (_TotalNoDiscount - _OfferTotal)) * 100 : 0;
 

@@ -39,21 +39,21 @@ namespace Fly
             _GUID  = Engines.GetGuid();
 
             ItemsGrid._HeaderRowHeight = 54;
-            ItemsGrid._AddColumn("code", "ItemID", 100, ColumnDataTypesEnum.@string, ColumnType.ItemID, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("itemName", "Name", 300, ColumnDataTypesEnum.@string, ColumnType.IsReadOnly, TextAlignment.Left, null, null, false);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.@double, ColumnType.DecimalNumber, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.int32, ColumnType.Number, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.int32, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.int32, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false, false, false, false, 1);
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 75, ColumnDataTypesEnum.DateTime, ColumnType.Date, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddColumn("averageCost", "AverageCost", 0, ColumnDataTypesEnum.@double, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddCalculatedColumn("costValue", "costValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.@double, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddCalculatedColumn("salesValue", "salesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.@double, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.@object, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.@object, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.@object, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddCalculatedColumn("qnt", "qnt", "Convert(Packs, 'System.String') + ':' + Units", 0, ColumnDataTypesEnum.@string, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
-            ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.@string, ColumnType.IsReadOnly, TextAlignment.Left, null, null, false, false);
+            ItemsGrid._AddColumn("code", "ItemID", 100, ColumnDataTypesEnum.String, ColumnType.ItemID, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("itemName", "Name", 300, ColumnDataTypesEnum.String, ColumnType.IsReadOnly, TextAlignment.Left, null, null, false);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.DecimalNumber, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.Number, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.intNumber, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false, false, false, false, 1);
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 75, ColumnDataTypesEnum.simpleDate, ColumnType.Date, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddColumn("averageCost", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddCalculatedColumn("costValue", "costValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddCalculatedColumn("salesValue", "salesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.String, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.String, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.String, ColumnType.WholeNumber, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddCalculatedColumn("qnt", "qnt", "Convert(Packs, 'System.String') + ':' + Units", 0, ColumnDataTypesEnum.String, ColumnType.IsReadOnly, TextAlignment.Center, null, null, false);
+            ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.IsReadOnly, TextAlignment.Left, null, null, false, false);
 
 
 
@@ -139,7 +139,7 @@ namespace Fly
                 if (ItemsGrid._Rows <= 1)
                     return;
                 e.Handled = true;
-                String rowToDelete = msg.InputBox(TranslateExtension.Translate("voidItemConfirm"), (((ItemsGrid._SelectedRow < 1) ? 1 : ItemsGrid._SelectedRow).ToString()), RulesEnum.WholeNumber, 100);
+                String rowToDelete = msg.InputBox(TranslateExtension.Translate("voidItemConfirm"), (((ItemsGrid._SelectedRow < 1) ? 1 : ItemsGrid._SelectedRow).ToString()), RulesEnum.numbers_Int, 100);
                 if (WindowStatus > 0 && loadedTransferID != 0)
                 {
                     if (rowToDelete.Length > 0)
@@ -325,10 +325,10 @@ namespace Fly
                          {
                         
 
-                         if (!Engines.IsVaildated(FromBranch, controlsValidationEnum.Mandatory, FromBranch)) { return; }
-                         if (!Engines.IsVaildated(ToBranch, controlsValidationEnum.Mandatory, ToBranch)) { return; }
-                         if (!Engines.IsVaildated(Datetxt, controlsValidationEnum.MandatoryDate, Datetxt)) { return; }
-                         if (!Engines.IsVaildated(Numbertxt, controlsValidationEnum.Mandatory, Numbertxt)) { return; }
+                         if (!Engines.IsVaildated(FromBranch, controlsValidationEnum.sString, FromBranch)) { return; }
+                         if (!Engines.IsVaildated(ToBranch, controlsValidationEnum.sString, ToBranch)) { return; }
+                         if (!Engines.IsVaildated(Datetxt, controlsValidationEnum.sDate, Datetxt)) { return; }
+                         if (!Engines.IsVaildated(Numbertxt, controlsValidationEnum.sString, Numbertxt)) { return; }
                          DateTime docDate;
                          bool tryParse = DateTime.TryParse(Datetxt._Text, out docDate);
                          if (!tryParse)
@@ -356,7 +356,7 @@ namespace Fly
                                 if (WindowStatus == 3 || WindowStatus == 11) // Edit
                                 {
                                     _Bulk.Exec("Update BranchTransfers set " +
-                                          "Date = " + IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.mysql) +
+                                          "Date = " + IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.SqlServer) +
                                           ", FromBranchID = " + this.FromBranch._ID.ToString() + 
                                           ", ToBranchID = " + this.ToBranch._ID.ToString() + 
                                           ", TransferGuid = '" + this.Numbertxt._Text.Replace("'", "''") + "'" +
@@ -374,7 +374,7 @@ namespace Fly
                                    
                                     _Bulk.Exec("INSERT INTO BranchTransfers (Date, zTime, FromBranchID, ToBranchID, TransferGuid, NumberOfItems, CostValue, SalesValue, LastEditUserID, LastEditEmplyeeID, GUID) " +
                                                 "VALUES (" +
-                                                    IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.mysql) + ", " +
+                                                    IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.SqlServer) + ", " +
                                                     "'<LocalTime>'" + ", " +
                                                     this.FromBranch._ID + ", " +
                                                     this.ToBranch._ID + 
@@ -409,7 +409,7 @@ namespace Fly
                                                DateTime Date;
                                                if (DateTime.TryParse(ItemRevDt, out Date))
                                                {
-                                                   ItemRevdtParam = IdeaAdo.FormatSimpleDate(Date, DatabaseTypesEnum.mysql);
+                                                   ItemRevdtParam = IdeaAdo.FormatSimpleDate(Date, DatabaseTypesEnum.SqlServer);
                                                }
                                                else
                                                {
@@ -551,7 +551,7 @@ namespace Fly
             IdeaBulkSql _Bulk = new IdeaBulkSql();
             if (_Bulk.OpenConnection(false))
             {
-                string _SearchQuery = "SELECT " + IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.mysqlDefault, DatabaseTypesEnum.mysql) + " Date, TransferGUID transferId, (SELECT Branches.BranchName FROM Branches WHERE ID = FromBranchID) fromBranch ,(SELECT Branches.BranchName  FROM Branches WHERE ID = TOBranchID) toBranch, SalesValue, ID  FROM BranchTransfers where status in (0,1,2,3,4) and ";
+                string _SearchQuery = "SELECT " + IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS, DatabaseTypesEnum.SqlServer) + " Date, TransferGUID transferId, (SELECT Branches.BranchName FROM Branches WHERE ID = FromBranchID) fromBranch ,(SELECT Branches.BranchName  FROM Branches WHERE ID = TOBranchID) toBranch, SalesValue, ID  FROM BranchTransfers where status in (0,1,2,3,4) and ";
                 if (this.FromBranch._Text.Length > 0)
                     _SearchQuery += "FromBranchID = " + this.FromBranch._ID + " and ";
                 if (this.ToBranch._Text.Length > 0)
@@ -565,7 +565,7 @@ namespace Fly
                 DateTime docDate;
                 bool tryParse = DateTime.TryParse(Datetxt._Text, out docDate);
                 if (Datetxt._Text.Length > 0 && tryParse)
-                    _SearchQuery += "Date = " + IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.mssqlDefault) + " and";
+                    _SearchQuery += "Date = " + IdeaAdo.FormatFullDate(docDate, DatabaseTypesEnum.SqlServer) + " and";
 
                 _SearchQuery = _SearchQuery.Substring(0, _SearchQuery.Length - 4) + " Order By ID DESC";
                 _Bulk.Get(_SearchQuery);
@@ -604,7 +604,7 @@ namespace Fly
             IdeaBulkSql _Bulk = new IdeaBulkSql();
             if (_Bulk.OpenConnection(false))
             {
-                _Bulk.Get(String.Format("SELECT {0}, (SELECT Branches.BranchName FROM Branches WHERE ID = FromBranchID) AS [FROM] ,(SELECT Branches.BranchName FROM Branches WHERE ID = TOBranchID) AS [TO], ID , TransferGuid, Status, TOBranchID, FromBranchID FROM BranchTransfers WHERE ID={1}", IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.mysqlDefault), selectedID));
+                _Bulk.Get(String.Format("SELECT {0}, (SELECT Branches.BranchName FROM Branches WHERE ID = FromBranchID) AS [FROM] ,(SELECT Branches.BranchName FROM Branches WHERE ID = TOBranchID) AS [TO], ID , TransferGuid, Status, TOBranchID, FromBranchID FROM BranchTransfers WHERE ID={1}", IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS), selectedID));
                 _Bulk.Get(String.Format("SELECT Name, BranchTransferItems.ID LoadedID, ItemID, BranchTransferItems.SalesPrice, ExpiryDate, Packs, Units, AverageCost, Isnull(BranchTransferItems.Parts, Items.Parts) Parts FROM Items Inner Join BranchTransferItems ON Items.ID=BranchTransferItems.ItemID Where BranchTransferID={0}", selectedID));
 
                 _Bulk.Results += (s, e) =>

@@ -42,7 +42,7 @@ namespace Fly
                 var dataBaseName = ini.ReadSetting("DataBase", "DataBaseName");
                 var myAdo = new IdeaAdo(new IdeaDataSourceClass
                 {
-                    DatabaseType = DatabaseTypesEnum.MsSql,
+                    DatabaseType = DatabaseTypesEnum.SqlServer,
                     UserName = sqlUserId,
                     DatabaseName = dataBaseName,
                     ServerName = serverName,
@@ -95,7 +95,7 @@ namespace Fly
                 var dataBaseName = ini.ReadSetting("DataBase", "DataBaseName");
                 var source = new IdeaDataSourceClass
                 {
-                    DatabaseType = DatabaseTypesEnum.MsSql,
+                    DatabaseType = DatabaseTypesEnum.SqlServer,
                     UserName = sqlUserId,
                     DatabaseName = dataBaseName,
                     ServerName = serverName,
@@ -294,7 +294,7 @@ namespace Fly
                                     }
                                     else
                                     {
-                                        line.Append(IdeaAdo.FormatFullDate(DateTime.Parse(row[j].ToString()), DatabaseTypesEnum.MsSql));
+                                        line.Append(IdeaAdo.FormatFullDate(DateTime.Parse(row[j].ToString()), DatabaseTypesEnum.SqlServer));
                                     }
                                 }
                                 else if (row[j] == DBNull.Value)

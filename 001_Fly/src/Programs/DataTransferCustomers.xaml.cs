@@ -43,7 +43,7 @@ namespace Fly
             var ini = new IdeaIni(dlg.FileName);
             var source = new IdeaDataSourceClass
             {
-                DatabaseType = DatabaseTypesEnum.MsSql,
+                DatabaseType = DatabaseTypesEnum.SqlServer,
                 UserName = ini.ReadSetting("DataBase", "SqlUserID"),
                 DatabaseName = ini.ReadSetting("DataBase", "DataBaseName"),
                 ServerName = ini.ReadSetting("DataBase", "ServerName"),

@@ -29,17 +29,17 @@ namespace Fly
             StoreID = _StoreID;
             ItemsLoader.TryGetItem(itemid.ToString(), false, out item);
             ItemName._Text = item.Name;
-            workGrid._AddColumn("expiryDate", "EXP", 85, ColumnDataTypesEnum.DateType, ColumnType.DateColumn, System.Windows.TextAlignment.Center, null, null, false, false, true, false, null);
-            workGrid._AddColumn("packsBefore", "Qntbefor", 70, ColumnDataTypesEnum.DoubleType, ColumnType.TextColumn, TextAlignment.Center);
-            workGrid._AddColumn("unitsBefore", "Partbefor", 50, ColumnDataTypesEnum.DoubleType, ColumnType.TextColumn, TextAlignment.Center);
+            workGrid._AddColumn("expiryDate", "EXP", 85, ColumnDataTypesEnum.simpleDate, ColumnType.DateColumn, System.Windows.TextAlignment.Center, null, null, false, false, true, false, null);
+            workGrid._AddColumn("packsBefore", "Qntbefor", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextColumn, TextAlignment.Center);
+            workGrid._AddColumn("unitsBefore", "Partbefor", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.TextColumn, TextAlignment.Center);
 
-            workGrid._AddColumn("packsAfter", "QntAfter", 70, ColumnDataTypesEnum.DoubleType, ColumnType.TextColumn, TextAlignment.Center, null, null, true, true, false, false, 0);
-            workGrid._AddColumn("unitsAfter", "PartAfter", 50, ColumnDataTypesEnum.DoubleType, ColumnType.TextColumn, TextAlignment.Center, null, null, item.Parts > 1, item.Parts > 1, false, false, 0);
+            workGrid._AddColumn("packsAfter", "QntAfter", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextColumn, TextAlignment.Center, null, null, true, true, false, false, 0);
+            workGrid._AddColumn("unitsAfter", "PartAfter", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.TextColumn, TextAlignment.Center, null, null, item.Parts > 1, item.Parts > 1, false, false, 0);
 
-            workGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.DoubleType, ColumnType.TextColumn, TextAlignment.Center, null, null, true, true, false, false, null);
-            workGrid._AddColumn("", "SalesPrice", 0, ColumnDataTypesEnum.NumericType, ColumnType.CheckBox, TextAlignment.Center, null, null, true, true, false, false, null);
-            workGrid._AddCalculatedColumn("", "TotalBefore", $"{item.SalesPrice}*(Qntbefor+Partbefor/{item.Parts})", 0, ColumnDataTypesEnum.NumericType, ColumnType.CheckBox, TextAlignment.Center);
-            workGrid._AddCalculatedColumn("", "TotalAfter", $"{item.SalesPrice}*(QntAfter+PartAfter/{item.Parts})", 0, ColumnDataTypesEnum.NumericType, ColumnType.CheckBox, TextAlignment.Center);
+            workGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.TextColumn, TextAlignment.Center, null, null, true, true, false, false, null);
+            workGrid._AddColumn("", "SalesPrice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.CheckBox, TextAlignment.Center, null, null, true, true, false, false, null);
+            workGrid._AddCalculatedColumn("", "TotalBefore", $"{item.SalesPrice}*(Qntbefor+Partbefor/{item.Parts})", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.CheckBox, TextAlignment.Center);
+            workGrid._AddCalculatedColumn("", "TotalAfter", $"{item.SalesPrice}*(QntAfter+PartAfter/{item.Parts})", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.CheckBox, TextAlignment.Center);
             if(!item.Expirable)
             {
                 AddDate.Visibility = Visibility.Hidden;  
@@ -179,7 +179,7 @@ namespace Fly
                                 {
                                     CacheHandler.UpdateWorkLoader(e1.Result.Gets.Last().Table);
                                     var jsonData = JsonConvert.SerializeObject(e1.Result.Gets.Last().Table)??"";
-                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.UpdateStockQntProvider, "works" + jsonData, Settings.BranchCurrent.LoginName);
+                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonData, Settings.BranchCurrent.LoginName);
                                 }
                                 this.Close();
                             }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -188,7 +188,7 @@ namespace Fly
                         if (itemsIdForWork.Length > 0)
                         {
                             bulk.Get(
-                            $@"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.Date)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
+                            $@"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
                         }
                         bulk.Execute();
                     }, (n) => { });
@@ -198,7 +198,7 @@ namespace Fly
 
         private void AddDate_Click(object sender, RoutedEventArgs e)
         {
-            string date = new IdeaMessage().InputBox("Add Date", "12/2017", RulesEnum.DateOnly);
+            string date = new IdeaMessage().InputBox("Add Date", "12/2017", RulesEnum.dateTime_mm_yyyy);
             if (date.Length == 0)
             {
                 return;

@@ -33,20 +33,20 @@ namespace Fly
         {
             if (IsBetweenBranches.IsChecked == true)
             {
-                if (!FromBranch.IsVaildated(controlsValidationEnum.EmptiessCheck, FromBranch)) return;
+                if (!FromBranch.IsVaildated(controlsValidationEnum.sString, FromBranch)) return;
 
-                if (!ToBranch.IsVaildated(controlsValidationEnum.EmptiessCheck, ToBranch)) return;
+                if (!ToBranch.IsVaildated(controlsValidationEnum.sString, ToBranch)) return;
 
                 if (toBranch == null) { msg.MessageBox("mustSelectBranch".Translate() + "\n" + "mustSetupBranchHQCashAccount".Translate(), 10); return; }
 
-                if (!ToBranchCashAccount.IsVaildated(controlsValidationEnum.EmptiessCheck, ToBranchCashAccount)) return;
+                if (!ToBranchCashAccount.IsVaildated(controlsValidationEnum.sString, ToBranchCashAccount)) return;
             }
 
 
-            if (!FromCashAccount.IsVaildated(controlsValidationEnum.EmptiessCheck, FromCashAccount)) return;
+            if (!FromCashAccount.IsVaildated(controlsValidationEnum.sString, FromCashAccount)) return;
 
             if (IsBetweenBranches.IsChecked == false)
-                if (!ToCashAccount.IsVaildated(controlsValidationEnum.EmptiessCheck, ToCashAccount)) return;
+                if (!ToCashAccount.IsVaildated(controlsValidationEnum.sString, ToCashAccount)) return;
 
             if (Amount._Text.ToDouble() == 0)
             {

@@ -84,7 +84,7 @@ namespace Fly
                                 Users.Update(user);
 
                                 var userJson = JsonConvert.SerializeObject(user);
-                                IdeaSettings.Connection.Announce(AnnouncementsEnum.DataUpdate, "users" + userJson, IdeaSettings.CloudUser.Login ?? "");
+                                IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "users" + userJson, IdeaSettings.CloudUser.Login ?? "");
                                 if (loginWindowRef != null)
                                     loginWindowRef._activeUsers = Users.AllUsers.Values.Where(u => u.IsActive).ToList();
                                 Close();

@@ -19,17 +19,17 @@ namespace Fly
 
         public void ShowDialog(DataTable table)
         {
-            ChecksGrid._AddColumn("beneficiary", "BenefeciaryName", 200, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Left);
-            ChecksGrid._AddColumn("amount", "Amount", 100, ColumnDataTypesEnum.Number);
-            ChecksGrid._AddColumn("date", "DueDate", 100, ColumnDataTypesEnum.Date);
+            ChecksGrid._AddColumn("beneficiary", "BenefeciaryName", 200, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
+            ChecksGrid._AddColumn("amount", "Amount", 100, ColumnDataTypesEnum.doubleNumber);
+            ChecksGrid._AddColumn("date", "DueDate", 100, ColumnDataTypesEnum.simpleDate);
             ChecksGrid._AddColumn("checkNumber", "checkNumber", 80);
             ChecksGrid._AddColumn("account", "Name", 120);
             ChecksGrid._AddColumn("GUID", "GUID", 0);
             ChecksGrid._AddColumn("ID", "ID", 0);
             ChecksGrid._AddColumn("Type", "Type", 0);
             ChecksGrid._AddColumn("AccountID", "AccountID", 0);
-            ChecksGrid._AddColumn("branch", "BranchName", 155, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Left);
-            ChecksGrid._AddColumn("memo", "zMemo", 200, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Left);
+            ChecksGrid._AddColumn("branch", "BranchName", 155, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
+            ChecksGrid._AddColumn("memo", "zMemo", 200, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
 
             ChecksGrid._DataSource = table;
 

@@ -17,24 +17,24 @@ namespace Fly.windows
         public CostPriceChangedWindow()
         {
             InitializeComponent();
-            ItemsGrid._AddColumn("packs", "packs", 0, ColumnDataTypesEnum.Text, ColumnType.Combo, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Units", "Units", 0, ColumnDataTypesEnum.Text, ColumnType.Decimal, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Code", "ItemID", 0, ColumnDataTypesEnum.Text, ColumnType.Numeric, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("bonus", "bonus", 0, ColumnDataTypesEnum.Text, ColumnType.Decimal, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Text, ColumnType.Decimal, TextAlignment.Center, null, null, true, false);
+            ItemsGrid._AddColumn("packs", "packs", 0, ColumnDataTypesEnum.String, ColumnType.Combo, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("Units", "Units", 0, ColumnDataTypesEnum.String, ColumnType.Decimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Code", "ItemID", 0, ColumnDataTypesEnum.String, ColumnType.Numeric, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("bonus", "bonus", 0, ColumnDataTypesEnum.String, ColumnType.Decimal, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.String, ColumnType.Decimal, TextAlignment.Center, null, null, true, false);
             ItemsGrid._AddColumn("اسم الصنف", "Name", 300, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, false);
 
-            ItemsGrid._AddColumn("", "sperator1", 1, ColumnDataTypesEnum.Numeric, ColumnType.Text, TextAlignment.Left, Brushes.Gray, Brushes.Gray, false, false);
+            ItemsGrid._AddColumn("", "sperator1", 1, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Left, Brushes.Gray, Brushes.Gray, false, false);
 
-            ItemsGrid._AddColumn("سعر البيع الحالى", "SalesPriceCopy", 80, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false);
-            ItemsGrid._AddColumn("اخر سعر تكلفه", "CostPriceCopy", 80, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false);
-            ItemsGrid._AddCalculatedColumn("نسبه الربح", "GainValue", "((SalesPriceCopy-CostPriceCopy)/SalesPriceCopy*100)", 60, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false);
+            ItemsGrid._AddColumn("سعر البيع الحالى", "SalesPriceCopy", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false);
+            ItemsGrid._AddColumn("اخر سعر تكلفه", "CostPriceCopy", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false);
+            ItemsGrid._AddCalculatedColumn("نسبه الربح", "GainValue", "((SalesPriceCopy-CostPriceCopy)/SalesPriceCopy*100)", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false);
 
-            ItemsGrid._AddColumn("", "sperator2", 1, ColumnDataTypesEnum.Numeric, ColumnType.Text, TextAlignment.Left, Brushes.Gray, Brushes.Gray, false, false);
+            ItemsGrid._AddColumn("", "sperator2", 1, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Left, Brushes.Gray, Brushes.Gray, false, false);
 
-            ItemsGrid._AddColumn("سعر البيع الجديد", "SalesPrice", 80, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, true, true);
-            ItemsGrid._AddColumn("التكلفه الجديده", "CostPrice", 80, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false);
-            ItemsGrid._AddCalculatedColumn("نسبه الربح", "NewGain", "((SalesPrice-CostPrice)/SalesPrice*100)", 60, ColumnDataTypesEnum.Decimal, ColumnType.Text, TextAlignment.Center, null, null, false, false);
+            ItemsGrid._AddColumn("سعر البيع الجديد", "SalesPrice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("التكلفه الجديده", "CostPrice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false);
+            ItemsGrid._AddCalculatedColumn("نسبه الربح", "NewGain", "((SalesPrice-CostPrice)/SalesPrice*100)", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Text, TextAlignment.Center, null, null, false, false);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

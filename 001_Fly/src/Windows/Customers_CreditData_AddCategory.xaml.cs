@@ -44,7 +44,7 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(Categorytxt, controlsValidationEnum.Empty, Categorytxt))
+            if (!Engines.IsVaildated(Categorytxt, controlsValidationEnum.sString, Categorytxt))
                 return;
 
             if (Discount._Text.ToDouble() > 100)

@@ -177,7 +177,7 @@ namespace Fly.windows
                             foreach (var item in cur) //set items testxt
                             { if (item.Type == k.ItemType) { k.Example = item.data; break; } }
                             Font font = new Font(k.FontName, (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                            if (k.ItemType == LabelItemType.Barcode)
+                            if (k.ItemType == LabelItemType.barCode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
                                 drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + TopMargin), (float)k.Angle);
@@ -204,7 +204,7 @@ namespace Fly.windows
                             foreach (var item in cur) //set items testxt
                             { if (item.Type == k.ItemType) { k.Example = item.data; break; } }
                             Font font = new Font("Arial Narrow", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                            if (k.ItemType == LabelItemType.Barcode)
+                            if (k.ItemType == LabelItemType.barCode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
                                 drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, ((i * (LabelWidth) + (float)(k.dblX + VGap) + LeftMargin)), ((j * (LabelHeight) + (float)(k.dblY + HGap)) + TopMargin), (float)(k.Angle));

@@ -14,11 +14,11 @@ namespace Fly
             this.InitializeComponent();
             ItemsGrid._AddColumn("barcode", "Barcode", 100, ColumnDataTypesEnum.String, ColumnType.TextBox, System.Windows.TextAlignment.Center, null, null, true, true, false, false, null);
             ItemsGrid._AddColumn("Product Name", "ItemName", 300, ColumnDataTypesEnum.String, ColumnType.Label, System.Windows.TextAlignment.Left, null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("Qnt", "Qnt", 60, ColumnDataTypesEnum.Int, ColumnType.Numeric, System.Windows.TextAlignment.Center, null, null, true, true, false, false, 1);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Double, ColumnType.MoneyView, System.Windows.TextAlignment.Center, null, null, false, false, false, false, null);
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.DateTime, ColumnType.Calendar, System.Windows.TextAlignment.Center, null, null, true, false, false, false, null);
-            ItemsGrid._AddColumn("itemID", "ItemID", 0, ColumnDataTypesEnum.Long, ColumnType.TextBox, System.Windows.TextAlignment.Center, null, null, true, true, false, false, null);
-            ItemsGrid._AddColumn("SalesPriceWithVat", "salesPriceWithVat", 0, ColumnDataTypesEnum.Double, ColumnType.Label, System.Windows.TextAlignment.Center, null, null, true, true, false, false, null);
+            ItemsGrid._AddColumn("Qnt", "Qnt", 60, ColumnDataTypesEnum.intNumber, ColumnType.Numeric, System.Windows.TextAlignment.Center, null, null, true, true, false, false, 1);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.MoneyView, System.Windows.TextAlignment.Center, null, null, false, false, false, false, null);
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.simpleDate, ColumnType.Calendar, System.Windows.TextAlignment.Center, null, null, true, false, false, false, null);
+            ItemsGrid._AddColumn("itemID", "ItemID", 0, ColumnDataTypesEnum.longInt, ColumnType.TextBox, System.Windows.TextAlignment.Center, null, null, true, true, false, false, null);
+            ItemsGrid._AddColumn("SalesPriceWithVat", "salesPriceWithVat", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Label, System.Windows.TextAlignment.Center, null, null, true, true, false, false, null);
             ItemsGrid.OnUserPressEnter += new IdeaGridEditable.UserPressEnter(ItemsGrid_OnUserPressEnter);
             ItemsGrid._InitializeEdit(null, false, false, 200, true);
             this.Loaded += new System.Windows.RoutedEventHandler(LabelPrint_Loaded);

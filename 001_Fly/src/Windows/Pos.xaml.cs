@@ -115,7 +115,7 @@ namespace Fly
                 DateParseHandling = DateParseHandling.None
             };
 
-            if (_Type == SalesTypeEnum.normalSales)
+            if (_Type == SalesTypeEnum.Sales)
             {
 
                 var headerNormal = new ReceiptHeader { currency = "EGP", dateTimeIssued = DateTimeIssued, receiptNumber = receiptCode, uuid = "", grossWeight = 0, netWeight = 0, exchangeRate = 0, previousUUID = "", orderdeliveryMode = "", sOrderNameCode = "" };

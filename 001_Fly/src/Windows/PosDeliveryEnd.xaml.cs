@@ -22,19 +22,19 @@ namespace Fly
         {
             InitializeComponent();
 
-            PosTicket._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Int, TextAlignment.Center);
+            PosTicket._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
             PosTicket._AddColumn("customerName", "Name", 200, ColumnDataTypesEnum.String, TextAlignment.Left, true);
             PosTicket._AddColumn("time", "DateTime", 100);
             PosTicket._AddColumn("totalAndDiscount", "TotalAndDiscount", 80);
-            PosTicket._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Double);
-            PosTicket._AddColumn("afterDiscount", "AfterDiscount", 80, ColumnDataTypesEnum.Double);
-            PosTicket._AddColumn("deliveryCharge", "DeliveryCharge", 60, ColumnDataTypesEnum.Double);
-            PosTicket._AddColumn("rest", "TheRest", 65, ColumnDataTypesEnum.Double);
-            PosTicket._AddColumn("expectedPay", "Expected", 80, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
+            PosTicket._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("afterDiscount", "AfterDiscount", 80, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("deliveryCharge", "DeliveryCharge", 60, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("rest", "TheRest", 65, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("expectedPay", "Expected", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
             PosTicket._AddColumn("soldByAndDeliveryBoy", "SoldByAndDeliveryBoy", 160, ColumnDataTypesEnum.String, TextAlignment.Right);
             PosTicket._AddColumn("CustomerID", "CustomerID", 0);
             PosTicket._AddColumn("deliveryBoyID", "DeliveryBoyID", 0, ColumnDataTypesEnum.String);
-            PosTicket._AddColumn("", "CreditDelivery", 0, ColumnDataTypesEnum.Bool);
+            PosTicket._AddColumn("", "CreditDelivery", 0, ColumnDataTypesEnum.bit);
             PosTicket._AddColumn("", "SubCustomerID", 0);
             PosTicket._AddColumn("deliveryBoyName", "DeliveryBoyName", 0, ColumnDataTypesEnum.String, TextAlignment.Right, true);
 
@@ -135,7 +135,7 @@ namespace Fly
 
                         if (e1.Result.Gets[0].HasRecords)
                         {
-                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Mini, "callCenterLoader", "*");
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*");
                         }
                     };
                     _Bulk.Execute(string.Format("Select ID From PosTickets Where ID={0} AND Collected=1 AND Delivered=1", PosID));

@@ -25,11 +25,11 @@ namespace Fly
 			this.InitializeComponent();
 			BranchesGrid._DontAllowNewRow = true;
 			BranchesGrid._AddColumn("branchName", "Branch", 260, ColumnDataTypesEnum.String, ColumnType.NORMAL, TextAlignment.Left, null, null, false, true, false, false, null);
-			BranchesGrid._AddColumn("salesprice", "Salesprice", 80, ColumnDataTypesEnum.Decimal, ColumnType.NORMAL, TextAlignment.Center, null, null, true, true, false, false, _Salesprice);
+			BranchesGrid._AddColumn("salesprice", "Salesprice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.NORMAL, TextAlignment.Center, null, null, true, true, false, false, _Salesprice);
 
 			BranchesGrid._AddColumn("", "BranchLogin", 0, ColumnDataTypesEnum.String, ColumnType.NORMAL, TextAlignment.Left, null, null, false, true, false, false, null);
-			BranchesGrid._AddColumn("", "Modified", 0, ColumnDataTypesEnum.Boolean, ColumnType.NORMAL, TextAlignment.Left, null, null, false, false, false, false, false);
-			BranchesGrid._AddColumn("", "LoadedSalesprice", 0, ColumnDataTypesEnum.Decimal, ColumnType.NORMAL, TextAlignment.Center, null, null, false, true, false, false, null);
+			BranchesGrid._AddColumn("", "Modified", 0, ColumnDataTypesEnum.bit, ColumnType.NORMAL, TextAlignment.Left, null, null, false, false, false, false, false);
+			BranchesGrid._AddColumn("", "LoadedSalesprice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NORMAL, TextAlignment.Center, null, null, false, true, false, false, null);
 
 			BranchesGrid.OnRowValueChanged += (rowID) =>
 			{

@@ -99,7 +99,7 @@ namespace Fly
                                 ItemsLoader.items[_parentRef.IDtxt._Text.ToInt()] = it;
 
                                 var itemstring = JsonConvert.SerializeObject(it) + ":=::=:";
-                                IdeaSettings.Connection.Announce(AnnouncementsEnum.reload, "items" + itemstring, IdeaSettings.CloudUser.Login);
+                                IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "items" + itemstring, IdeaSettings.CloudUser.Login);
 
                                 this.Close();
                             });

@@ -32,14 +32,14 @@ namespace Fly
 
         private void POSCreditEnd_Loaded(object sender, RoutedEventArgs e)
         {
-            _DataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Integer);
-            _DataGrid._AddColumn("date", "Date", 80, ColumnDataTypesEnum.Date);
+            _DataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
+            _DataGrid._AddColumn("date", "Date", 80, ColumnDataTypesEnum.simpleDate);
             _DataGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String);
-            _DataGrid._AddColumn("total", "Total", 60, ColumnDataTypesEnum.Numeric);
-            _DataGrid._AddColumn("discount", "Discount", 80, ColumnDataTypesEnum.Numeric);
-            _DataGrid._AddColumn("afterDiscount", "AfterDiscount", 100, ColumnDataTypesEnum.Numeric);
-            _DataGrid._AddColumn("paidByCustomer", "Paid", 60, ColumnDataTypesEnum.Numeric);
-            _DataGrid._AddColumn("remains", "Rest", 60, ColumnDataTypesEnum.Numeric);
+            _DataGrid._AddColumn("total", "Total", 60, ColumnDataTypesEnum.doubleNumber);
+            _DataGrid._AddColumn("discount", "Discount", 80, ColumnDataTypesEnum.doubleNumber);
+            _DataGrid._AddColumn("afterDiscount", "AfterDiscount", 100, ColumnDataTypesEnum.doubleNumber);
+            _DataGrid._AddColumn("paidByCustomer", "Paid", 60, ColumnDataTypesEnum.doubleNumber);
+            _DataGrid._AddColumn("remains", "Rest", 60, ColumnDataTypesEnum.doubleNumber);
             _DataGrid._AddCheckBoxColumn(" ", "check", 30, true, false);
 
             _DataGrid._DataSource.RowChanged += _DataSource_RowChanged;
@@ -73,9 +73,9 @@ namespace Fly
                 if (_Bulk.OpenConnection())
                 {
                     _Bulk.Get("SELECT ID,"
-                        + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.DateOnly, DatabaseTypesEnum.mssql)
+                        + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.yyyy_mm_dd, DatabaseTypesEnum.SqlServer)
                         + " Date,"
-                        + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.TimeOnly, DatabaseTypesEnum.mssql) +
+                        + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.HH_MM, DatabaseTypesEnum.SqlServer) +
                         " Time,subTotal Total, Discount,Total AfterDiscount,PaidByCustomer Paid,(Total - PaidByCustomer) Rest FROM posTickets WHERE CustomerID = " + Customer._ID.ToString() + " AND Collected=0 and CustomerType=2 AND Wholesales=1 Order By zTime Desc");
 
                     _Bulk.Get(string.Format("Select Name, Credit, Isnull(AttachedBranchID, 0) AttachedBranchID From Cards Where Id={0}", Customer._ID));
@@ -144,10 +144,10 @@ namespace Fly
         {
             var _Message = new IdeaMessage();
 
-            if (!Engines.IsVaildated(Customer, controlsValidationEnum.NoEmpty, Customer))
+            if (!Engines.IsVaildated(Customer, controlsValidationEnum.sString, Customer))
                 return;
 
-            if (Account.Visibility == System.Windows.Visibility.Visible && !Engines.IsVaildated(Account, controlsValidationEnum.NoEmpty, Account))
+            if (Account.Visibility == System.Windows.Visibility.Visible && !Engines.IsVaildated(Account, controlsValidationEnum.sString, Account))
                 return;
 
             if (Payment._Text.ToDouble() < AfterDiscount._Text.ToDouble() - Credit._Text.ToDouble())

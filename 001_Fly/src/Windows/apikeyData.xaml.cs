@@ -82,7 +82,7 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(Name, controlsValidationEnum.Empty, Name))
+            if (!Engines.IsVaildated(Name, controlsValidationEnum.sString, Name))
                 return;
 
             if (ClaimsList._GetCheckedItems.Count == 0)
@@ -92,7 +92,7 @@ namespace Fly
                 return;
             }
 
-            if (!Engines.IsVaildated(KeyExpiry, controlsValidationEnum.PositiveDoubleOnly, KeyExpiry))
+            if (!Engines.IsVaildated(KeyExpiry, controlsValidationEnum.sNumeric, KeyExpiry))
                 return;
 
             int rowId = _ref.KeysGrid._Rows;

@@ -41,12 +41,12 @@ namespace Fly
         {
             InitializeComponent();
 
-            KeysGrid._AddColumn("name", "Name", 100, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            KeysGrid._AddColumn("key", "Key", 0, ColumnDataTypesEnum.Text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            KeysGrid._AddColumn("keyExpiry", "KeyExpiry", 120, ColumnDataTypesEnum.Text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            KeysGrid._AddColumn("branch", "BranchName", 100, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            KeysGrid._AddColumn("service", "ServiceName", 100, ColumnDataTypesEnum.Text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            KeysGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.Int, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("name", "Name", 100, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("key", "Key", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("keyExpiry", "KeyExpiry", 120, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("branch", "BranchName", 100, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("service", "ServiceName", 100, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            KeysGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
 
             this.Loaded += (s, e) =>
             {

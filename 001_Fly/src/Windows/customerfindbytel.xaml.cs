@@ -85,8 +85,8 @@ namespace Fly
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            this.CustomersGrid._AddColumn("customerName", "CustomerName", 370, ColumnDataTypesEnum.TEXT, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.CustomersGrid._AddColumn("id", "Id", 0, ColumnDataTypesEnum.INT, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.CustomersGrid._AddColumn("customerName", "CustomerName", 370, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.CustomersGrid._AddColumn("id", "Id", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TelphonePart.Focus();
         }
 

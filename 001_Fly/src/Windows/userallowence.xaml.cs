@@ -77,7 +77,7 @@ namespace Fly
                                     }
                                     if (subMenu.ItemArray[8].ToString().Length != 0)
                                     {
-                                        if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.TableMenu)
+                                        if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.SubMenu)
                                         {
                                             MenuItem newMiss = new MenuItem() { Header = subMenu[1].ToString().Translate() };
                                             DataRow[] rowsss = SubMenus.Select($"MENUID = {subMenu.ItemArray[11].ToString()}");
@@ -187,7 +187,7 @@ namespace Fly
                                             }
                                         }
                                         string us = JsonConvert.SerializeObject(user);
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.UsersChanged, "users" + us, IdeaSettings.CloudUser.Login);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "users" + us, IdeaSettings.CloudUser.Login);
                                     }
                                     Close();
                                 }));

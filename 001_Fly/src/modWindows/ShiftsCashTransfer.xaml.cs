@@ -28,7 +28,7 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
             "expected",
             "Cash",
             90,
-            ColumnDataTypesEnum.Money,
+            ColumnDataTypesEnum.doubleNumber,
             TextAlignment.Center,
             false,
             false,
@@ -36,18 +36,18 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
             System.Windows.TextWrapping.NoWrap,
             new SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2)
         );
-        dataGrid._AddColumn("counted", "Counted", 90, ColumnDataTypesEnum.Money);
+        dataGrid._AddColumn("counted", "Counted", 90, ColumnDataTypesEnum.doubleNumber);
         dataGrid._AddCalculatedColumn(
             "difference",
             "Difference",
             "Counted-cash",
             72,
-            ColumnDataTypesEnum.Money,
+            ColumnDataTypesEnum.doubleNumber,
             TextAlignment.Center,
             false,
             false
         );
-        dataGrid._AddColumn("","Received",0,ColumnDataTypesEnum.Text,TextAlignment.Left,false,false,null,System.Windows.TextWrapping.NoWrap,null);
+        dataGrid._AddColumn("","Received",0,ColumnDataTypesEnum.String,TextAlignment.Left,false,false,null,System.Windows.TextWrapping.NoWrap,null);
         dataGrid._AddCheckBoxColumn(
             "□",
             "ReceivedCheckbox",
@@ -146,10 +146,10 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
             return;
         }
 
-        if (!Engines.IsVaildated(BranchMoneyAccount, controlsValidationEnum.IDNotNull, BranchMoneyAccount))
+        if (!Engines.IsVaildated(BranchMoneyAccount, controlsValidationEnum.sString, BranchMoneyAccount))
             return;
 
-        if (!Engines.IsVaildated(Account, controlsValidationEnum.IDNotNull, Account))
+        if (!Engines.IsVaildated(Account, controlsValidationEnum.sString, Account))
             return;
 
         int employeeID = -1;

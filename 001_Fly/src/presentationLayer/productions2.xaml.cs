@@ -35,11 +35,11 @@ namespace Fly
 			SearchCaption.Content = String.Format("searchCaption".Translate(), label);
 
 			ItemsGrid._AddColumn("id", "ID", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-			ItemsGrid._AddColumn("name", "Name", 300, ColumnDataTypesEnum.Bold, TextAlignment.Left, false, false,
+			ItemsGrid._AddColumn("name", "Name", 300, ColumnDataTypesEnum.String, TextAlignment.Left, false, false,
 				null, TextWrapping.NoWrap, null, null);
-			ItemsGrid._AddColumn("salesPrice", "SalesPrice", 90, ColumnDataTypesEnum.Number, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null,
+			ItemsGrid._AddColumn("salesPrice", "SalesPrice", 90, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null,
 				null);
-			ItemsGrid._AddColumn("qnt", "Qnt", 80, ColumnDataTypesEnum.Bold, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+			ItemsGrid._AddColumn("qnt", "Qnt", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
 			ItemsGrid.CanUserSortColumns = true;
 		}
 		void Products2_PreviewKeyDown(object sender, KeyEventArgs e)

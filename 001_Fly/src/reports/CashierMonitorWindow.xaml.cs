@@ -17,17 +17,17 @@ namespace Fly
             dataGrid._AddColumn("startTime", "StartTime", 60, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("endDate", "EndDate", 80, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("endTime", "EndTime", 60, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("expected", "Cash", 80, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, new System.Windows.Media.SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
-            dataGrid._AddColumn("counted", "Counted", 80, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
-            dataGrid._AddCalculatedColumn("difference", "Difference", "Counted-cash", 60, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("expectedCardsValue", "CardPaymentsValue", 75, ColumnDataTypesEnum.Amount, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("expected", "Cash", 80, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, new System.Windows.Media.SolidColorBrush(IdeaSettings.ThemeCurrent.AccentColor2));
+            dataGrid._AddColumn("counted", "Counted", 80, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            dataGrid._AddCalculatedColumn("difference", "Difference", "Counted-cash", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("expectedCardsValue", "CardPaymentsValue", 75, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("expectedCardsCount", "CardPaymentsCount", 65, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Center);
 
             dataGrid._AddColumn("userName", "UserName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("employeeLastEdited", "EmpName", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("EmployeeAndUser", "EmployeeAndUser", 130, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center, true);
 
-            dataGrid._AddColumn("", "AccountID", 0, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("", "AccountID", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
             dataGrid._AddColumn("moneyAccountName", "AccountName", 100, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
 
             if (Settings.Branches.Count > 1)
@@ -37,8 +37,8 @@ namespace Fly
             }
 
             dataGrid._AddColumn("memo", "Memo", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("zStartTime", "zStartTime", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
-            dataGrid._AddColumn("zEndTime", "zEndTime", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("zStartTime", "zStartTime", 0, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Center);
+            dataGrid._AddColumn("zEndTime", "zEndTime", 0, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Center);
 
             dataGrid.KeyDown += (s1, e1) => { if (e1.Key == System.Windows.Input.Key.Return) { e1.Handled = true; } };
             dataGrid.PreviewKeyDown += (s2, e2) => { if (e2.Key == System.Windows.Input.Key.Return) { e2.Handled = true; } };
@@ -113,7 +113,7 @@ namespace Fly
                 return;
             }
 
-            string countedAmount = msg.InputBox("newValue".Translate(), dataGrid._GetCellValue(dataGrid._SelectedRow, "Counted"), RulesEnum.OnlyDecimal, 100);
+            string countedAmount = msg.InputBox("newValue".Translate(), dataGrid._GetCellValue(dataGrid._SelectedRow, "Counted"), RulesEnum.numbers_Double, 100);
             if (countedAmount.Length == 0)
             {
                 return;

@@ -228,11 +228,11 @@ namespace Fly
 
             if (message.Length > 0)
             {
-                message = "Where (" + message.Substring(3) + ") And zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.Sql2012) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.Sql2012);
+                message = "Where (" + message.Substring(3) + ") And zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
             }
             else
             {
-                message = "Where zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.Sql2012) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.Sql2012);
+                message = "Where zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
             }
 
             mydic = new Dictionary<int, string>();

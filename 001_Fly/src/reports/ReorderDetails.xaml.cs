@@ -17,7 +17,7 @@ namespace Fly
 
             Data._AddColumn("Branche", "Branche", 120, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             Data._AddColumn("InHand", "InHand", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            Data._AddColumn("ToOrder", "ToOrder", 80, ColumnDataTypesEnum.Int, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            Data._AddColumn("ToOrder", "ToOrder", 80, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

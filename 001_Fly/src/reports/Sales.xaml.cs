@@ -109,8 +109,8 @@ namespace Fly
 
 
             string extraFilter =
-                " zTime >= " + IdeaAdo.FormatFullDate(d1, DatabaseTypesEnum.SqlServer2010And) +
-                " And zTime <= " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer2010And) + " and ";
+                " zTime >= " + IdeaAdo.FormatFullDate(d1, DatabaseTypesEnum.SqlServer) +
+                " And zTime <= " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer) + " and ";
 
             if (chkSales.IsChecked == false && chkReturns.IsChecked == false)
             {
@@ -268,7 +268,7 @@ selectBuilder.Append("select Case " +
                 string sql = "Select Z.* From (" + selectBuilder.ToString() + ") As Z " +
                     " Order by Z.CustomerName ASC";
 
-                r.ShowReport(headersValue, sql, "", "", true, 0, null, "", false, DatabaseTypesEnum.SqlServer2012, "");
+                r.ShowReport(headersValue, sql, "", "", true, 0, null, "", false, DatabaseTypesEnum.Barracuda, "");
             }
             else if (chkByItems.IsChecked == true)
             {

@@ -74,23 +74,23 @@ namespace Fly
             InitializeComponent();
             Title = TranslateExtension.Translate("salesMonitor"); // the customer option windows reuse this window, finding it by this title
 
-            TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.Int, TextAlignment.Center);
+            TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
             TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.String, TextAlignment.Center);
 
             if (Users.CurrentUser.IsAdmin || Users.CurrentUser.SalesMonitorTotalsAreVisible)
             {
-                TicketsGrid._AddColumn("value", "SubTotal", 65, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-                TicketsGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-                TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+                TicketsGrid._AddColumn("value", "SubTotal", 65, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+                TicketsGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+                TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
                 PaymentPanel.Visibility = Visibility.Visible;
             }
             else
             {
-                TicketsGrid._AddColumn("", "SubTotal", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-                TicketsGrid._AddColumn("", "Discount", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-                TicketsGrid._AddColumn("", "Total", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+                TicketsGrid._AddColumn("", "SubTotal", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+                TicketsGrid._AddColumn("", "Discount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+                TicketsGrid._AddColumn("", "Total", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
                 TicketsGridColumn.Width = new GridLength(355);
                 PaymentPanel.Visibility = Visibility.Collapsed;
             }
@@ -100,23 +100,23 @@ namespace Fly
             TicketsGrid._AddColumn("", "PaidByCustomer", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
             TicketsGrid._AddColumn("", "Memo", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
             TicketsGrid._AddColumn("", "xPaid", 0, ColumnDataTypesEnum.String, TextAlignment.Left);
-            TicketsGrid._AddColumn("", "VatValue", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "CustomerType", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "VatValue", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "CustomerType", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
             TicketsGrid._AddColumn("", "PaidByVouchers", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("", "PaidUsingVouchers", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("", "PaymentByCardAmount", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
             TicketsGrid._AddColumn("", "ETAXUUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
-            TicketsGrid._AddColumn("", "DeliveryCharge", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+            TicketsGrid._AddColumn("", "DeliveryCharge", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
 
             ItemsGrid._AddColumn("itemName", "Name", 185, ColumnDataTypesEnum.String, TextAlignment.Left);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 55, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("packs", "Packs", 50, ColumnDataTypesEnum.Int, TextAlignment.Center);
-            ItemsGrid._AddColumn("units", "Units", 45, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ItemsGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("total", "SalesValue", 65, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 55, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("packs", "Packs", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("units", "Units", 45, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("total", "SalesValue", 65, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
             ItemsGrid._AddColumn("FullQnt", "FullQnt", 0, ColumnDataTypesEnum.String, TextAlignment.Center);   
-            ItemsGrid._AddColumn("VatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("LineVat", "LineVat", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+            ItemsGrid._AddColumn("VatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("LineVat", "LineVat", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
             Loaded += (s, e) => { if (openFilter) OpenFilterWindow(); };
         }
 

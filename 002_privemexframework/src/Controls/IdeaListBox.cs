@@ -48,7 +48,7 @@ namespace Privemex.Framework
                 {
                     _AddButtonQuestion = "Enter New Telephone Number";
                 }
-                if (_Rule == RulesEnum.ALL)
+                if (_Rule == RulesEnum.String)
                 {
                     _Rule = RulesEnum.numbers_Long;
                 }

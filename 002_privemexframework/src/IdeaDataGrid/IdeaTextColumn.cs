@@ -128,7 +128,7 @@ namespace Privemex.Framework
                     break;
                 case ColumnDataTypesEnum.String:
 
-                    T._Rule = RulesEnum.noRule;
+                    T._Rule = RulesEnum.String;
 
                     break;
                 case ColumnDataTypesEnum.longInt:

@@ -200,10 +200,10 @@ namespace Privemex.Framework
                         colCounter++;
                         continue;
                     }
-                    datagrid._AddColumn(item, item, 100, colCounter == idIndex ? ColumnDataTypesEnum.id : ColumnDataTypesEnum.notNumericStringSimple, columnsAlignment[colCounter], true);
+                    datagrid._AddColumn(item, item, 100, colCounter == idIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.String, columnsAlignment[colCounter], true);
                     if (isActiveColumnName.Length > 0)
                     {
-                        datagridDeleted._AddColumn(item, item, 100, colCounter == idIndex ? ColumnDataTypesEnum.id : ColumnDataTypesEnum.notNumericStringSimple, columnsAlignment[colCounter], true);
+                        datagridDeleted._AddColumn(item, item, 100, colCounter == idIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.String, columnsAlignment[colCounter], true);
                     }
                     colCounter++;
                 }

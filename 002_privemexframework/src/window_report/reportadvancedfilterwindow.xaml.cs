@@ -59,7 +59,7 @@ namespace Privemex.Framework
             if (info.DataType == typeof(string))
             {
                 PopulateOperators(true, string.IsNullOrEmpty(info.Operator) ? "" : info.Operator);
-                whereBox._Rule = RulesEnum.noRule;
+                whereBox._Rule = RulesEnum.String;
             }
             else
             {

@@ -120,7 +120,7 @@ namespace Fly
                             }
 
                            
-                            string rowStr = msg.InputBox("voidItemConfirm".Translate(), (SalesGrid._SelectedRow < 0 ? 1 : SalesGrid._SelectedRow + 1).ToString(), RulesEnum.Numeric, 100);
+                            string rowStr = msg.InputBox("voidItemConfirm".Translate(), (SalesGrid._SelectedRow < 0 ? 1 : SalesGrid._SelectedRow + 1).ToString(), RulesEnum.numbers_Double, 100);
                             if (rowStr.Length > 0)
                             {
                                 var row = int.Parse(rowStr) - 1;
@@ -174,64 +174,64 @@ namespace Fly
                 _LoadMenu(Settings.TakeawayMenuID);
                 SalesGrid.ColumnHeaderHeight = 65;
                 SalesGrid._AddColumn("Barcode", "Barcode", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Center);
-                SalesGrid._AddColumn("units", "Units", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddColumn("units", "Units", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
                 SalesGrid._AddColumn("itemName", "ItemName", 324, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left, true);
                 if (Settings.Country == "Egypt")
                 {
                     if (!Settings.CloudUserClaims.CafeFly)
                     {
-                        SalesGrid._AddColumn(Vat.OnSales ? "salesPriceWithVat" : "salesPrice", "SalesPriceWithVat", 75, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                        SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Left);
-                        SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                        SalesGrid._AddCalculatedColumn("salesPrice", "SalesPrice", "SalesPriceWithVat-Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddColumn(Vat.OnSales ? "salesPriceWithVat" : "salesPrice", "SalesPriceWithVat", 75, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                        SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddCalculatedColumn("salesPrice", "SalesPrice", "SalesPriceWithVat-Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
                     }
                     else
                     {
-                        SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                        SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Left);
-                        SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                        SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                        SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                        SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
                     }
                 }
                 else
                 {
-                    SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                    SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Left);
-                    SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                    SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
+                    SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                    SalesGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                    SalesGrid._AddColumn("vat", "Vat", Vat.OnSales ? 50 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                    SalesGrid._AddCalculatedColumn("salesPriceWithVat", "SalesPriceWithVat", "SalesPrice+Vat", Vat.OnSales ? 0 : 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
                 }
-                SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("expiryDate", "ExpiryDate", 0, ColumnDataTypesEnum.Date, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("expiryDate", "ExpiryDate", 0, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
 
-                SalesGrid._AddCalculatedColumn("", "MaximumAllowedDiscount", "(Packs+Units/parts)*SalesPrice*MaximumAllowedDiscountPercent/100", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
+                SalesGrid._AddCalculatedColumn("", "MaximumAllowedDiscount", "(Packs+Units/parts)*SalesPrice*MaximumAllowedDiscountPercent/100", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
 
-                SalesGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.Boolean, System.Windows.TextAlignment.Left);
-                SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.Boolean, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("CostPrice", "CostPrice", 0, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center);
-                SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.bit, System.Windows.TextAlignment.Left);
+                SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.bit, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("CostPrice", "CostPrice", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+                SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
 
-                SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.Numeric, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Left);
                 SalesGrid._AddColumn("", "GTIN", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
                 SalesGrid._AddColumn("", "BN", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
                 SalesGrid._AddColumn("", "SN", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Left);
-                SalesGrid._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Left);
+                SalesGrid._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Left);
                 SalesGrid._AddColumn("", "OfferID", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left);
                 SalesGrid.MinRowHeight = 36;
                 SalesGrid.RowHeight = Double.NaN;

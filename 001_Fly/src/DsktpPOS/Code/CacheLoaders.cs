@@ -101,8 +101,8 @@ namespace Fly
 		                ", CallCenterTickets.ID OrderNumber, TicketCreationUserID, TicketLastEditUserID, OfficerID" +
 		                ", CustomerCollectFromBranch, DeliveryBranchID, SubTotal" +
 		                ", CallCenterTickets.DiscountPercent Discount, DeliveryCharges, VatValue" +
-		                ", Total, " + IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.TimeAndSec) + " DateStarted" +
-		                ", " + IdeaAdo.FormatSelectDateTime("DateEnded", DateTimeFormatEnum.TimeAndSec) + " DateEnded" +
+		                ", Total, " + IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " DateStarted" +
+		                ", " + IdeaAdo.FormatSelectDateTime("DateEnded", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " DateEnded" +
 		                ", OrderStatus, Memo, RefuseReason, ParentCustomer.Name ParentCustomerName From Customers ParentCustomer"
 		                + " Right Join (Customers" +
 		                " Inner Join CallCenterTickets With (NOLOCK) On Customers.Id=CallCenterTickets.CustomerID) ON ParentCustomer.ID=ParentCustomerID" +

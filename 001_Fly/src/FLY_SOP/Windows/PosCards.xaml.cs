@@ -24,10 +24,10 @@ namespace Fly
             InitializeComponent();
 
             CardsGrid._AddColumn("type", "Name", 225, ColumnDataTypesEnum.String, ColumnType.Editable, TextAlignment.Left, null, null, false, true, false, false);
-            CardsGrid._AddColumn("amount", "Amount", 140, ColumnDataTypesEnum.Double, ColumnType.Editable, TextAlignment.Center, null, null, true, true, false, false, "0.00");
-            CardsGrid._AddColumn("", "CardID", 0, ColumnDataTypesEnum.Int, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
-            CardsGrid._AddColumn("", "AccountID", 0, ColumnDataTypesEnum.Int, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
-            CardsGrid._AddColumn("", "PaymentType", 0, ColumnDataTypesEnum.Int, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
+            CardsGrid._AddColumn("amount", "Amount", 140, ColumnDataTypesEnum.doubleNumber, ColumnType.Editable, TextAlignment.Center, null, null, true, true, false, false, "0.00");
+            CardsGrid._AddColumn("", "CardID", 0, ColumnDataTypesEnum.intNumber, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
+            CardsGrid._AddColumn("", "AccountID", 0, ColumnDataTypesEnum.intNumber, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
+            CardsGrid._AddColumn("", "PaymentType", 0, ColumnDataTypesEnum.intNumber, ColumnType.Editable, TextAlignment.Left, null, null, true, true, false, false);
             CardsGrid._InitializeEdit(null, false, false, 200);
 
             List<CreditCardClass> allCards = CreditCards.getAllCards();

@@ -45,22 +45,22 @@ namespace Fly
 
             // Setup Datagrid
             ((DataGrid)OrdersGrid).MinRowHeight = 50;
-            OrdersGrid._AddColumn("customerName", "CustomerName", 240, ColumnDataTypesEnum.dataTypeString, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("orderNumber", "OrderNumber", 90, ColumnDataTypesEnum.dataTypeNumeric, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("orderType", "OrderType", 100, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("", "OrderStatusInt", 0, ColumnDataTypesEnum.dataTypeLong, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("orderStatus", "OrderStatus", 140, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("amount", "Amount", 100, ColumnDataTypesEnum.dataTypeCurrency, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("startDate", "StartDate", 110, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("startTime", "StartTime", 80, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("", "StartTimeFull", 0, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("", "EndTimeFull", 0, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("orderAge", "OrderAge", 90, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("officer", "Officer", 120, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("branch", "Branch", 120, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("deliveryBoy", "DeliveryBoy", 0, ColumnDataTypesEnum.dataTypeString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("memo", "Memo", 300, ColumnDataTypesEnum.dataTypeString, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            OrdersGrid._AddColumn("refuseReason", "RefuseReason", 200, ColumnDataTypesEnum.dataTypeString, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("customerName", "CustomerName", 240, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("orderNumber", "OrderNumber", 90, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("orderType", "OrderType", 100, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("", "OrderStatusInt", 0, ColumnDataTypesEnum.longInt, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("orderStatus", "OrderStatus", 140, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("amount", "Amount", 100, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("startDate", "StartDate", 110, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("startTime", "StartTime", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("", "StartTimeFull", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("", "EndTimeFull", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("orderAge", "OrderAge", 90, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("officer", "Officer", 120, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("branch", "Branch", 120, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("deliveryBoy", "DeliveryBoy", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("memo", "Memo", 300, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            OrdersGrid._AddColumn("refuseReason", "RefuseReason", 200, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
         }
 
         #region Search
@@ -299,7 +299,7 @@ namespace Fly
             if (br == null) { return; }
 
             // Notify the branch of the order
-            IdeaSettings.Connection.Announce(Privemex.Framework.AnnouncementsEnum.message, "callc|" + OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderNumber") + "|" + OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "CustomerName"),
+            IdeaSettings.Connection.Announce(Privemex.Framework.AnnouncementsEnum.CallCenter, "callc|" + OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderNumber") + "|" + OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "CustomerName"),
                 br.LoginName);
         }
 
@@ -335,9 +335,9 @@ namespace Fly
                 "CallCenterTickets.DiscountPercent Discount, " +
                 "DeliveryCharges, " +
                 "Total, " +
-                $"{IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.dateshort)}, " +
-                $"{IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.time)}, " +
-                $"{IdeaAdo.FormatSelectDateTime("DateEnded", DateTimeFormatEnum.time)}, " +
+                $"{IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.yyyy_mm_dd)}, " +
+                $"{IdeaAdo.FormatSelectDateTime("DateStarted", DateTimeFormatEnum.HH_MM)}, " +
+                $"{IdeaAdo.FormatSelectDateTime("DateEnded", DateTimeFormatEnum.HH_MM)}, " +
                 "RefuseReason, SalesID, Case When Returned=1 Then 'Yes' Else '' End, ReturnEmployee.Name, ChannelID, Memo " +
                 "From " +
                 "Customers ParentCustomer " +

@@ -200,27 +200,27 @@ namespace Fly.CallCenter
         {
 
 
-            Items._AddColumn("itemId", "ItemId", 90, ColumnDataTypesEnum.Long, ColumnType.dataEditor, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("itemId", "ItemId", 90, ColumnDataTypesEnum.longInt, ColumnType.dataEditor, TextAlignment.Center, null, null, true, true);
             Items._AddColumn("itemName", "ItemName", 300, ColumnDataTypesEnum.String, ColumnType.dataReadOnly, TextAlignment.Left, null, null, false, true);
-            Items._AddColumn("salesPrice", "SalesPrice", 80, ColumnDataTypesEnum.Double, ColumnType.comboBox, TextAlignment.Center, null, null, false, false, false, false, 0);
-            Items._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Int, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false, false, false, false, 1);
-            Items._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.Int, ColumnType.numericUpDown, TextAlignment.Center, null, null, true, true);
-            Items._AddColumn("units", "Units", 40, ColumnDataTypesEnum.Int, ColumnType.textBoxNumeric, TextAlignment.Center, null, null, true);
-            Items._AddColumn("discount", "Discount", 60, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, false, false, false, 0);
-            Items._AddColumn("loadedId", "LoadedId", 0, ColumnDataTypesEnum.Int, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
-            Items._AddColumn("VatPercent", "VatPercent", 0, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false, false);
-            Items._AddColumn("Vat", "Vat", 50, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
-            Items._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("salesPrice", "SalesPrice", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.comboBox, TextAlignment.Center, null, null, false, false, false, false, 0);
+            Items._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false, false, false, false, 1);
+            Items._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.intNumber, ColumnType.numericUpDown, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.textBoxNumeric, TextAlignment.Center, null, null, true);
+            Items._AddColumn("discount", "Discount", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, false, false, false, 0);
+            Items._AddColumn("loadedId", "LoadedId", 0, ColumnDataTypesEnum.intNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("VatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false, false);
+            Items._AddColumn("Vat", "Vat", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
+            Items._AddColumn("", "MaximumAllowedDiscountPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
 
 
-            Items._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
-            Items._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
-            Items._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
-            Items._AddCalculatedColumn("total", "Total", "(Packs+Units/Parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.Double, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
+            Items._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(Packs+Units/parts)*SalesPrice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
+            Items._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(Packs+Units/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
+            Items._AddCalculatedColumn("TotalVat", "TotalVat", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
+            Items._AddCalculatedColumn("total", "Total", "(Packs+Units/Parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, false);
 
-            Items._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.Int, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
-            Items._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.Int, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
-            Items._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.Int, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("", "SupplierID", 0, ColumnDataTypesEnum.intNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.intNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
+            Items._AddColumn("", "DepartmentID", 0, ColumnDataTypesEnum.intNumber, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
             Items._AddColumn("", "OfferID", 0, ColumnDataTypesEnum.String, ColumnType.dataReadOnly, TextAlignment.Center, null, null, true, true);
 
             Items.OnUserPressEnter += Items_OnUserPressEnter;
@@ -289,7 +289,7 @@ namespace Fly.CallCenter
                     {
                         string price = msg.InputBox(
                             "salesprice".Translate(),
-                            $"{item.SalesPrice}", RulesEnum.numbersAndDotOnly, 100);
+                            $"{item.SalesPrice}", RulesEnum.numbers_Double, 100);
                         if (price.Length > 0)
                         {
                             Items._SetCellValue(rowID, "SalesPrice", price);
@@ -373,8 +373,8 @@ namespace Fly.CallCenter
     
         private void SaveTicket()
         {
-            if (!Engines.IsVaildated(Customer, controlsValidationEnum.leaveEmptyAlert, Customer)) return;
-            if (!Engines.IsVaildated(Branch, controlsValidationEnum.leaveEmptyAlert, Branch)) return;
+            if (!Engines.IsVaildated(Customer, controlsValidationEnum.sString, Customer)) return;
+            if (!Engines.IsVaildated(Branch, controlsValidationEnum.sString, Branch)) return;
 
             if (OrderChannel._Text.Length == 0 && Settings.SalesChannels.Rows.Count == 1)
             {
@@ -383,7 +383,7 @@ namespace Fly.CallCenter
             }
             if(Settings.SalesChannels.Rows.Count > 1)
             {
-                if (!Engines.IsVaildated(OrderChannel, controlsValidationEnum.leaveEmptyAlert, OrderChannel)) return;
+                if (!Engines.IsVaildated(OrderChannel, controlsValidationEnum.sString, OrderChannel)) return;
             }
 
             if (AddressDetails._Text.Length == 0 && OrderType._ID == 0)
@@ -409,7 +409,7 @@ namespace Fly.CallCenter
                 return;
             }
 
-            if (HasParentCustomer.IsChecked == true && !Engines.IsVaildated(ParentCustomer, controlsValidationEnum.leaveEmptyAlert, ParentCustomer, SelectParentCustomer)) return;
+            if (HasParentCustomer.IsChecked == true && !Engines.IsVaildated(ParentCustomer, controlsValidationEnum.sString, ParentCustomer, SelectParentCustomer)) return;
 
             IdeaBulkSql bulk = new IdeaBulkSql(true, hidePb: false);
             if (bulk.OpenConnection())
@@ -479,7 +479,7 @@ namespace Fly.CallCenter
                                    {
                                        _Id = e1.Result.Execs[0].LastInsertedID;
                                    }
-                                   IdeaSettings.Connection.Announce(AnnouncementsEnum.tickets, $"callc|{_Id}|{Customer._Text + (HasParentCustomer.IsChecked == true ? " - " + ParentCustomer._Text : "")}", bc.LoginName);
+                                   IdeaSettings.Connection.Announce(AnnouncementsEnum.CallCenter, $"callc|{_Id}|{Customer._Text + (HasParentCustomer.IsChecked == true ? " - " + ParentCustomer._Text : "")}", bc.LoginName);
                                }
                                IdeaMdiChild child;
                                if (((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready("callCenterSystem".Translate(), out child, false)))
@@ -976,7 +976,7 @@ namespace Fly.CallCenter
                     DeliveryCharge._DefaultValueIfNull = Settings.DeliveryChargeEnableVat ? (_DeliveryCharge * Vat.VatPercent / 100 + _DeliveryCharge).ToString(IdeaSettings.NumberFormat) : _DeliveryCharge.ToString(IdeaSettings.NumberFormat);
                     return;
                 }
-                IdeaSettings.Connection.Announce(AnnouncementsEnum.tickets, $"callc|{Customer._Text}", branch2.LoginName);
+                IdeaSettings.Connection.Announce(AnnouncementsEnum.CallCenter, $"callc|{Customer._Text}", branch2.LoginName);
             }
         }
         private void ExitButton_Click(object sender, RoutedEventArgs e)

@@ -39,7 +39,7 @@ namespace Fly {
                         if (itemsIdForWork.Length > 0 && e6.Result.Gets[e6.Result.Gets.Count - 1].Table.Rows.Count > 0) {
                             CacheHandler.UpdateWorkLoader(e6.Result.Gets[e6.Result.Gets.Count - 1].Table);
                             string workItems = JsonConvert.SerializeObject(e6.Result.Gets[e6.Result.Gets.Count - 1].Table) ?? "";
-                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Connection, "works" + workItems, Settings.BranchCurrent.LoginName);
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + workItems, Settings.BranchCurrent.LoginName);
                         }
 
                         if (_CallcenterTicketID != 0) {

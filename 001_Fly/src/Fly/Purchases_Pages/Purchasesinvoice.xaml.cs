@@ -870,7 +870,7 @@ namespace Fly
                                                     {
                                                         CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count-1].Table);
                                                         var announceMsg = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count-1].Table) ?? "";
-                                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Post, "works"+ announceMsg, Settings.BranchCurrent.LoginName);
+                                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works"+ announceMsg, Settings.BranchCurrent.LoginName);
                                                     }
                                                     
                                                 }
@@ -903,7 +903,7 @@ namespace Fly
                                     };
                                     _Bulk.Commit();
                                     if (itemsIdForWork.Length > 0)
-                                        _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.dayMonthYearSlashesB) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                                        _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
 
                                     _Bulk.Execute(@"Select ID From PurchaseInvoices Where GUID='" + _GUID + "'", "Recipes", false, false, false, null, "", ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);
                                 },
@@ -1305,7 +1305,7 @@ namespace Fly
 
                                                     CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                                     var announceMsg = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Post, "works" + announceMsg, Settings.BranchCurrent.LoginName);
+                                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + announceMsg, Settings.BranchCurrent.LoginName);
                                                 }
 
                                                 RestHeader();
@@ -1320,7 +1320,7 @@ namespace Fly
                                     };
                                     _Bulk.Commit();
                                     if (itemsIdForWork.Length > 0)
-                                        _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.dayMonthYearSlashesB) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                                        _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
 
                                     _Bulk.Execute("", "Recipes", false, false, false, null, "", ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);
                                 },
@@ -1408,7 +1408,7 @@ namespace Fly
                 InvoID.Textbox.Focus();
                 return false;
             }
-            if (!Engines.IsVaildated(Invodate, controlsValidationEnum.Date, Invodate))
+            if (!Engines.IsVaildated(Invodate, controlsValidationEnum.sDate, Invodate))
             {
                 return false;
             }
@@ -1427,7 +1427,7 @@ namespace Fly
             IdeaBulkSql bulkFillRequestResult = new IdeaBulkSql();
             if (bulkFillRequestResult.OpenConnection())
             {
-                var cmd = "SELECT PurchaseInvoices.id, Inv_Code InvoiceID, Suppliers.Name [Vendor Name], " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.dayMonthYearSlashes) + " Date, AmountAdjustment Total, Settled, IsEditable FROM PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id ";
+                var cmd = "SELECT PurchaseInvoices.id, Inv_Code InvoiceID, Suppliers.Name [Vendor Name], " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.yyyy_mm_dd) + " Date, AmountAdjustment Total, Settled, IsEditable FROM PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id ";
 
                 if ((InvoiceCode.Length > 0) || (ID.Length > 0) || (vendorID != 0) || (date != ""))
                 {
@@ -1467,7 +1467,7 @@ namespace Fly
 
                                     if (bulkFillRequestResult.OpenConnection())
                                     {
-                                        var query = "select ReturnID,Suppliers.Name vendorname, AmountAdjustment, applyonepercent, Discount, extracharge, extradiscount, PurchaseInvoices.ID, inv_code, " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.dayMonthYearSlashes) + " inv_date, InvoiceType, OnePercentValue, Paid, SalesReturn, Settled, total, vendor_id, ztime, xMemo, StoreID, InvoiceRef2, TotalTaxless, IsEditable, Isnull(LastEditedBy, CreatedBy) UserID, Isnull(LastEditEmplyeeID, '0') LastEditEmplyeeID ";
+                                        var query = "select ReturnID,Suppliers.Name vendorname, AmountAdjustment, applyonepercent, Discount, extracharge, extradiscount, PurchaseInvoices.ID, inv_code, " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.yyyy_mm_dd) + " inv_date, InvoiceType, OnePercentValue, Paid, SalesReturn, Settled, total, vendor_id, ztime, xMemo, StoreID, InvoiceRef2, TotalTaxless, IsEditable, Isnull(LastEditedBy, CreatedBy) UserID, Isnull(LastEditEmplyeeID, '0') LastEditEmplyeeID ";
                                         query += "From PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id Where PurchaseInvoices.id =" + returnedColumnId.ToString();
                                         bulkFillRequestResult.Get(query);
 
@@ -1715,21 +1715,21 @@ namespace Fly
             ItemsGrid._Reset(buildcolumn);
             ItemsGrid._AddColumn("code", "ItemID", 80, ColumnDataTypesEnum.String, ColumnType.Selector, TextAlignment.Center, null, null, true, true, false, false, null);
             ItemsGrid._AddColumn("name", "Name", 220, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Left, null, null, false, false, true, false, null);
-            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.Double, ColumnType.NumericB, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("packs", "packs", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericB, TextAlignment.Center, null, null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericD, TextAlignment.Center, null, null, false, false, false, false, 0);
             if (_PurchasesType == PurchasesType._ByCost)
             {
                 ItemsGrid._AddColumn("tax", "tax", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn("costPrice", "CostPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
                 ItemsGrid._AddCalculatedColumn("discount", "trade_discount", "(SalesPrice-CostPrice)/SalesPrice*100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
-                ItemsGrid._AddCalculatedColumn("extraDiscount", "ExtraDiscount", "0", 0, ColumnDataTypesEnum.Integer, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
-                ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
+                ItemsGrid._AddCalculatedColumn("extraDiscount", "ExtraDiscount", "0", 0, ColumnDataTypesEnum.intNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
+                ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.simpleDate, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
                 ItemsGrid._AddColumn("batchNumber", "BatchNumber", Settings.BatchNumberEnabled ? 70 : 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, Settings.BatchNumberEnabled, Settings.BatchNumberEnabled, false, false, null);
-                ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn("profitPercent", "profitPercent", "(SalesPrice-CostPrice)/SalesPrice*100", 40, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
                 ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
-                ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
+                ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
             }
             else
             {
@@ -1737,24 +1737,24 @@ namespace Fly
                 ItemsGrid._AddColumn("discount", "trade_discount", 65, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn("extraDiscount", "ExtraDiscount", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddCalculatedColumn("costPrice", "CostPrice", "SalesPrice*(100-trade_discount)/100*(100-ExtraDiscount)/100-tax", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, null);
-                ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.DateTime, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
+                ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.simpleDate, ColumnType.DateTime, TextAlignment.Center, null, null, true, true, false, false, null);
                 ItemsGrid._AddColumn("batchNumber", "BatchNumber", Settings.BatchNumberEnabled ? 70 : 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, Settings.BatchNumberEnabled, Settings.BatchNumberEnabled, false, false, null);
-                ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+                ItemsGrid._AddColumn("bonus", "bonus", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
                 ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
-                ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
+                ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, null);
             }
             ItemsGrid._AddColumn("vatPercent", "VatPercent", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
-            ItemsGrid._AddColumn("", "ItemVatEnabled", 0, ColumnDataTypesEnum.Double, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
+            ItemsGrid._AddColumn("", "ItemVatEnabled", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddCalculatedColumn("totalCost", "TotalCost", "((packs+Units/Parts)*CostPrice)", 80, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
             ItemsGrid._AddCalculatedColumn("vatValue", "VatValue", "((bonus+packs+Units/Parts)*CostPrice)*VatPercent/100", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
             ItemsGrid._AddCalculatedColumn("", "SalesVatValue", string.Format("((bonus+packs+Units/Parts)*SalesPrice)*{0}/100*ItemVatEnabled", Vat.OnSales ? Vat.VatPercent : 0), 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, null);
             ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "((packs+bonus+Units/Parts)*SalesPrice)", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, null);
-            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.Double, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.Double, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("Workunits", "Workunits", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NumericC, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Selector, TextAlignment.Center, null, null, true, false, false, false, 0);
             ItemsGrid._AddColumn("SalesPriceCopy", "SalesPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddColumn("CostPriceCopy", "CostPriceCopy", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);
             ItemsGrid._AddColumn("dt", "dt", 0, ColumnDataTypesEnum.String, ColumnType.ReadOnly, TextAlignment.Center, null, null, true, false, false, false, null);

@@ -204,7 +204,7 @@ namespace Fly
             return (xmlVersion > ApplicationDeployment.CurrentDeployment.CurrentVersion);
         }
 
-        public enum CashInOrOut { In, Out, OperationTypeCashIn = In, OperationTypeCashOut = Out }
+        public enum CashInOrOut { In, Out }
 
 
         public static void UpdateCards(IdeaBulkSql bulk, int CardID, double Amount, int OprationID, int UserID,int DealerID, int EmployeeId = -1, string Memo = null, CashInOrOut InOrOut = CashInOrOut.In, string TicketID = null)
@@ -262,7 +262,7 @@ namespace Fly
         {
             return "case when " + iif + $" Then {value1} Else {value2} End";
         }
-        public enum StockInOrOut { In, Out, StockIn = In, StockOut = Out }
+        public enum StockInOrOut { In, Out }
 
         public static void ItemWork(IdeaBulkSql bulk, StockInOrOut inOrOut, int StoreID, int ItemID, int Packs, int Units,
             double SalesPrice, double CostPrice, ItemOperations Operation, int Parts,DateTime ExpiryDate,

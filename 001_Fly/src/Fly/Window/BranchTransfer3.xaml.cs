@@ -27,12 +27,12 @@ namespace Fly
 
             ItemsGrid._AddColumn("Code", "ItemID", 90, ColumnDataTypesEnum.String, TextAlignment.Center);
             ItemsGrid._AddColumn("ItemName", "ItemName", 250, ColumnDataTypesEnum.String, TextAlignment.Left);
-            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 90, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ItemsGrid._AddColumn("Packs", "Packs", 70, ColumnDataTypesEnum.Int32, TextAlignment.Center);
-            ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.Int32, TextAlignment.Center);
-            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.Date, TextAlignment.Center);
-            ItemsGrid._AddColumn("AverageCost", "AverageCost", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Int32, TextAlignment.Center);
+            ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 90, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("Packs", "Packs", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center);
+            ItemsGrid._AddColumn("AverageCost", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
 
             IdeaBulkSql _Bulk = new IdeaBulkSql(true, true, true, "BranchTransfer3-ItemsWork");
             if (_Bulk.OpenConnection())
@@ -50,7 +50,7 @@ namespace Fly
             {
                 DataTable pendingDT = null;
                 _Bulk.Get("SELECT " +
-                    IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.Date) + " date, " +
+                    IdeaAdo.FormatSelectDateTime("Date", DateTimeFormatEnum.yyyy_mm_dd) + " date, " +
                     "(SELECT Branches.BranchName FROM Branches WHERE ID = FromBranchID) AS [fromBranch] ," +
                     "(SELECT Branches.BranchName " +
                     " FROM Branches WHERE ID = TOBranchID) AS toBranch, ID " +
@@ -213,7 +213,7 @@ namespace Fly
                                         {
                                             CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                             string j = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                            IdeaSettings.Connection.Announce(AnnouncementsEnum.ReloadIds, "works" + j, Settings.BranchCurrent.LoginName);
+                                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + j, Settings.BranchCurrent.LoginName);
                                         }
 
                                         Close();
@@ -223,7 +223,7 @@ namespace Fly
                                 _Bulk.Commit();
                                 if (itemsIdForWork.Length > 0)
                                 {
-                                    _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.IsoDateTime) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) " + "Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                                    _Bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) " + "Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                                 }
                                 _Bulk.Execute("Select GUID From _Transactions Where GUID='" + _GUID + "'", "", false, false, false, null, "", ItemsGrid._Rows < 20 ? 30 : ItemsGrid._Rows * 2);
 

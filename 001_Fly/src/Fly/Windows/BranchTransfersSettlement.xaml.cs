@@ -17,12 +17,12 @@ namespace Fly
         private void BranchTransfersSettlement_Loaded(object sender, RoutedEventArgs e)
         {
             TransfersGrid._AddColumn("branchName", "BranchName", 225);
-            TransfersGrid._AddColumn("toBranchID", "ToBranchID", 0, ColumnDataTypesEnum.Integer);
-            TransfersGrid._AddColumn("transferID", "TransferID", 100, ColumnDataTypesEnum.Text, System.Windows.TextAlignment.Center);
-            TransfersGrid._AddColumn("transferDate", "TransferDate", 80, ColumnDataTypesEnum.DateTime, System.Windows.TextAlignment.Center);
-            TransfersGrid._AddColumn("costValue", "TransferCostValue", 80, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
-            TransfersGrid._AddColumn("salesValue", "TransferSalesValue", 80, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
-            TransfersGrid._AddColumn("", "HeadQuarterMoneyAccountID", 0, ColumnDataTypesEnum.Number, System.Windows.TextAlignment.Center);
+            TransfersGrid._AddColumn("toBranchID", "ToBranchID", 0, ColumnDataTypesEnum.intNumber);
+            TransfersGrid._AddColumn("transferID", "TransferID", 100, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center);
+            TransfersGrid._AddColumn("transferDate", "TransferDate", 80, ColumnDataTypesEnum.simpleDate, System.Windows.TextAlignment.Center);
+            TransfersGrid._AddColumn("costValue", "TransferCostValue", 80, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            TransfersGrid._AddColumn("salesValue", "TransferSalesValue", 80, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
+            TransfersGrid._AddColumn("", "HeadQuarterMoneyAccountID", 0, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center);
             TransfersGrid._AddCheckBoxColumn("", "Check", 30);
             TransfersGrid._DataSource.RowChanged += (s1, e1) =>
             {

@@ -57,9 +57,9 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!CardName.IsVaildated(controlsValidationEnum.Empty, CardName))
+            if (!CardName.IsVaildated(controlsValidationEnum.sString, CardName))
                 return;
-            if (!Account.IsVaildated(controlsValidationEnum.IdeaSelectors, Account))
+            if (!Account.IsVaildated(controlsValidationEnum.sString, Account))
                 return;
 
             IdeaBulkSql bulk = new IdeaBulkSql(true, true, true, "");

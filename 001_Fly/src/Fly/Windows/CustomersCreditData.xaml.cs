@@ -26,8 +26,8 @@ namespace Fly
             }
 
             CategoriesDiscount._AddColumn("categoryName", "CategoryName", 120);
-            CategoriesDiscount._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.Integer, TextAlignment.Left, false);
-            CategoriesDiscount._AddColumn("discountPercent", "DiscountPercent", 60, ColumnDataTypesEnum.Float, TextAlignment.Center);
+            CategoriesDiscount._AddColumn("", "CategoryID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Left, false);
+            CategoriesDiscount._AddColumn("discountPercent", "DiscountPercent", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
         }
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
@@ -165,13 +165,13 @@ Select Name, IsCreditCustomer, IsInsurance, MayHaveSub, Credit, CreditAddOnFees,
         private readonly IdeaMessage msg = new IdeaMessage();
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Name.IsVaildated(controlsValidationEnum.Required, Name))
+            if (!Name.IsVaildated(controlsValidationEnum.sString, Name))
                 return;
 
 
             if (OnlyUseInOwnerBranch.IsChecked == true)
             {
-                if (!OwnerBranch.IsVaildated(controlsValidationEnum.Required, OwnerBranch))
+                if (!OwnerBranch.IsVaildated(controlsValidationEnum.sString, OwnerBranch))
                     return;
             }
 
@@ -338,7 +338,7 @@ CanExceedBalancePaymentInSales={18}, BranchID={19}, OnlyUseInOwnerBranch={20}, C
                                     Customers.Add(customer);
 
                                 var serializedCustomer = Newtonsoft.Json.JsonConvert.SerializeObject(customer);
-                                IdeaSettings.Connection.Announce(AnnouncementsEnum.SkiwiSpecific, "custm" + serializedCustomer, "*");
+                                IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm" + serializedCustomer, "*");
 
                             
                                 Close();

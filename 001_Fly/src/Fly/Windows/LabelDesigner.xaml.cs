@@ -36,7 +36,7 @@ namespace Fly
         private void LabelDesgin_Loaded(object sender, RoutedEventArgs e)
         {
             DesignsList._AddColumn("designs", "Name", 500, ColumnDataTypesEnum.String);
-            DesignsList._AddColumn("id", "Id", 50, ColumnDataTypesEnum.Int, TextAlignment.Center);
+            DesignsList._AddColumn("id", "Id", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
 
             try  // delete the residual xps files if exist in temp
             {
@@ -408,7 +408,7 @@ namespace Fly
                     foreach (IdeaTemplatePrintingLabel.LabelSettingType st in this.LabelData.Values)
                     {
                         System.Windows.Media.FormattedText ft = GetFormattedText(st.Example, st.FontName, st.FontSize, st.FontBold, false, false, st.HighLight);
-                        if (st.ItemType == LabelItemType.I2of5)
+                        if (st.ItemType == LabelItemType.barCode)
                         {
                             ft = this.GetFormattedText(this.Get2of5I2(st.Example), "I2of5PF2 I2of5", st.FontSize, st.FontBold, false, false, st.HighLight);
                         }

@@ -61,20 +61,20 @@ namespace Fly
 
         void POSSaveEnd_Loaded(object sender, RoutedEventArgs e)
         {
-            PosTicket._AddColumn("id", "ID", 70, ColumnDataTypesEnum.Integer32);
-            PosTicket._AddColumn("name", "Name", 200, ColumnDataTypesEnum.Integer32, TextAlignment.Left);
-            PosTicket._AddColumn("total", "SubTotal", 70, ColumnDataTypesEnum.Currency);
-            PosTicket._AddColumn("discount", "Discount", 60, ColumnDataTypesEnum.Currency);
-            PosTicket._AddColumn("afterDiscount", "AfterDiscount", 70, ColumnDataTypesEnum.Currency);
-            PosTicket._AddColumn("paidByCustomer", "PaidByCustomer", 70, ColumnDataTypesEnum.Currency);
-            PosTicket._AddColumn("remains", "Remains", 70, ColumnDataTypesEnum.Currency);
-            PosTicket._AddColumn("date", "Date", 80, ColumnDataTypesEnum.DateTime);
-            PosTicket._AddColumn("time", "Time", 60, ColumnDataTypesEnum.Integer32);
+            PosTicket._AddColumn("id", "ID", 70, ColumnDataTypesEnum.String);
+            PosTicket._AddColumn("name", "Name", 200, ColumnDataTypesEnum.String, TextAlignment.Left);
+            PosTicket._AddColumn("total", "SubTotal", 70, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("discount", "Discount", 60, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("afterDiscount", "AfterDiscount", 70, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("paidByCustomer", "PaidByCustomer", 70, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("remains", "Remains", 70, ColumnDataTypesEnum.doubleNumber);
+            PosTicket._AddColumn("date", "Date", 80, ColumnDataTypesEnum.simpleDate);
+            PosTicket._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String);
 
             var bulk = new IdeaBulkSql(true);
             if (bulk.OpenConnection(true))
             {
-                bulk.Get($"SELECT ID, subCustomer Name , SubTotal, Discount, Total AfterDiscount, PaidByCustomer, (Total - PaidByCustomer) Remains, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.DateOnly)} Date, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.TimeOnly)} Time FROM PosTickets WHERE Collected = 0 AND CustomerType = 7", "", null, "", false);
+                bulk.Get($"SELECT ID, subCustomer Name , SubTotal, Discount, Total AfterDiscount, PaidByCustomer, (Total - PaidByCustomer) Remains, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.yyyy_mm_dd)} Date, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.HH_MM)} Time FROM PosTickets WHERE Collected = 0 AND CustomerType = 7", "", null, "", false);
                 bulk.Results += (s2, e2) =>
                 {
                     if (e2.Result.IsSuccessful)
@@ -93,7 +93,7 @@ namespace Fly
         {
             if (PosTicket.SelectedIndex > -1)
             {
-                var RemainingPayment = new IdeaMessage().InputBox("ادخل المبلغ المراد دفعه من تحت حساب العمليه المحفوظه", PosTicket._GetCellValue(PosTicket._SelectedRow, "Remains"), RulesEnum.DecimalOnly, 100);
+                var RemainingPayment = new IdeaMessage().InputBox("ادخل المبلغ المراد دفعه من تحت حساب العمليه المحفوظه", PosTicket._GetCellValue(PosTicket._SelectedRow, "Remains"), RulesEnum.numbers_Double, 100);
                 if (RemainingPayment.Length > 0)
                 {
                     double GrandTotal = double.Parse(PosTicket._GetCellValue(PosTicket._SelectedRow, "Remains"));

@@ -21,7 +21,7 @@ namespace Fly
         }
         private void AddButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Engines.IsVaildated(ItemName, controlsValidationEnum.Required, ItemName))
+            if (Engines.IsVaildated(ItemName, controlsValidationEnum.sString, ItemName))
             {
                 if (Packs._Text.ToInt() == 0 && Units._Text.ToInt() == 0)
                 {

@@ -134,19 +134,19 @@ namespace Fly
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            ReturnsGrid._AddColumn("itemId", "ItemId", 70, ColumnDataTypesEnum.NoChange, TextAlignment.Center);
+            ReturnsGrid._AddColumn("itemId", "ItemId", 70, ColumnDataTypesEnum.String, TextAlignment.Center);
             ReturnsGrid._AddColumn("itemName", "ItemName", 240, ColumnDataTypesEnum.String, TextAlignment.Left);
-            ReturnsGrid._AddColumn("salesPrice", "SalesPrice", 70, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ReturnsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.NoChange, TextAlignment.Center);
-            ReturnsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.NoChange, TextAlignment.Center);
-            ReturnsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.Bool, TextAlignment.Center);
+            ReturnsGrid._AddColumn("salesPrice", "SalesPrice", 70, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ReturnsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ReturnsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.bit, TextAlignment.Center);
             ReturnsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.String, TextAlignment.Center);
-            ReturnsGrid._AddColumn("bonus", "Bonus", 50, ColumnDataTypesEnum.NoChange, TextAlignment.Center);
-            ReturnsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.NoChange, TextAlignment.Center);
-            ReturnsGrid._AddColumn("costPrice", "CostPrice", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ReturnsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ReturnsGrid._AddColumn("extraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
-            ReturnsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.Double, TextAlignment.Center);
+            ReturnsGrid._AddColumn("bonus", "Bonus", 50, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ReturnsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ReturnsGrid._AddColumn("costPrice", "CostPrice", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("extraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
 
             new IdeaMessage().PleasewaitShow(m1 =>
             {
@@ -156,7 +156,7 @@ namespace Fly
 
         private void Receive_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(Store, controlsValidationEnum.Light, Store))
+            if (!Engines.IsVaildated(Store, controlsValidationEnum.sString, Store))
                 return;
 
             int pinNumber = -1;
@@ -247,7 +247,7 @@ namespace Fly
                                 CacheHandler.UpdateWorkLoader(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
 
                                 var jsonStr = JsonConvert.SerializeObject(e1.Result.Gets[e1.Result.Gets.Count - 1].Table) ?? "";
-                                IdeaSettings.Connection.Announce(Privemex.Framework.AnnouncementsEnum.UpdateTable, "works" + jsonStr, Settings.BranchCurrent.LoginName);
+                                IdeaSettings.Connection.Announce(Privemex.Framework.AnnouncementsEnum.Insert, "works" + jsonStr, Settings.BranchCurrent.LoginName);
                             }
 
                             Dispatcher.BeginInvoke(new Action(() =>
@@ -262,7 +262,7 @@ namespace Fly
 
                     if (itemsIdForWork.Length > 0)
                     {
-                        bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.SortableDateTimeFormat)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
+                        bulk.Get($"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
                     }
 
                     bulk.Execute($"Select ID From BranchesSalesTickets WITH (NOLOCK) Where IsReceived=1 AND ID={CallerWindow.ReturnsGrid._GetCellValue(CallerWindow.ReturnsGrid._SelectedRow, "TicketId").ToInt()}", "", false, false, false, null, "", ReturnsGrid._Rows < 20 ? 20 : ReturnsGrid._Rows);
@@ -282,7 +282,7 @@ namespace Fly
                 return;
             }
 
-            string expDate = new IdeaMessage().InputBox(TranslateExtension.Translate("ExpiryDate"), ReturnsGrid._GetCellValue(ReturnsGrid._SelectedRow, "ExpiryDate"), RulesEnum.ExpDate);
+            string expDate = new IdeaMessage().InputBox(TranslateExtension.Translate("ExpiryDate"), ReturnsGrid._GetCellValue(ReturnsGrid._SelectedRow, "ExpiryDate"), RulesEnum.dateTime_mm_yyyy);
             if (expDate.Length == 0)
                 return;
             if (DateTime.Parse("28/" + expDate) < DateTime.Now)

@@ -25,8 +25,8 @@ namespace Fly
 
         private void Remarks_Loaded(object sender, RoutedEventArgs e)
         {
-            ItemsGrid._AddColumn("sunbject", "Remark", 450, ColumnDataTypesEnum.Varchar,TextAlignment.Left,true);
-            ItemsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.Decimal);
+            ItemsGrid._AddColumn("sunbject", "Remark", 450, ColumnDataTypesEnum.String,TextAlignment.Left,true);
+            ItemsGrid._AddColumn("ID", "ID", 0, ColumnDataTypesEnum.doubleNumber);
             if (bulk.OpenConnection())
             {
                 bulk.Get("select ID,Remark from Remarks");

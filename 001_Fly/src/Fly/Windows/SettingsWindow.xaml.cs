@@ -21,15 +21,15 @@ namespace Fly
 	    {
 		    this.InitializeComponent();
 		    //Delivery Charges
-		    DeliveryChargesGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.AutoIncrement, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    DeliveryChargesGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    DeliveryChargesGrid._AddColumn("value", "Value", 60, ColumnDataTypesEnum.Percent2, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    DeliveryChargesGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    DeliveryChargesGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    DeliveryChargesGrid._AddColumn("value", "Value", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
 		    //Sales Channels
-		    OrderReferalChannelsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.AutoIncrement, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    OrderReferalChannelsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    OrderReferalChannelsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    OrderReferalChannelsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
 		    //  Sales Returns Reasons
-		    SalesReturnsReasonsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.AutoIncrement, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    SalesReturnsReasonsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    SalesReturnsReasonsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    SalesReturnsReasonsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
 	    }
 	
 	    #endregion
@@ -607,7 +607,7 @@ namespace Fly
 	    #region  Sales Channels (Confirmation)
 	    private void AddReferalChannel_Click(object sender, RoutedEventArgs e)
 	    {
-		    	    String s = msg.InputBox("enterValue".Translate(), "", RulesEnum.None, 50).Trim();
+		    	    String s = msg.InputBox("enterValue".Translate(), "", RulesEnum.String, 50).Trim();
 			    if(s.Length > 0)
 			    {
                     int newRow = OrderReferalChannelsGrid._Rows; OrderReferalChannelsGrid._Rows += 1;
@@ -621,7 +621,7 @@ namespace Fly
 	    private void EditReferalChannel_Click(object sender, RoutedEventArgs e)
 	    {
 		    if(OrderReferalChannelsGrid._Rows == 0) return;
-		    String s = msg.InputBox("enterValue".Translate(), OrderReferalChannelsGrid._GetCellValue(OrderReferalChannelsGrid._SelectedRow, "Name"), RulesEnum.None, 50).Trim();
+		    String s = msg.InputBox("enterValue".Translate(), OrderReferalChannelsGrid._GetCellValue(OrderReferalChannelsGrid._SelectedRow, "Name"), RulesEnum.String, 50).Trim();
 		    if(s.Length > 0)
 		    {
 			    OrderReferalChannelsGrid._SetCellValue(OrderReferalChannelsGrid._SelectedRow, "Name", s);
@@ -666,9 +666,9 @@ namespace Fly
 	    {
 		    if(!cardsGridColumnsDone)
 		    {
-			    CardsGrid._AddColumn ("name", "Name", 100, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-			    CardsGrid._AddColumn("accountName", "AccountName", 100, ColumnDataTypesEnum.Text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-			    CardsGrid._AddColumn ("id", "ID", 40, ColumnDataTypesEnum.AutoIncrement, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+			    CardsGrid._AddColumn ("name", "Name", 100, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+			    CardsGrid._AddColumn("accountName", "AccountName", 100, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+			    CardsGrid._AddColumn ("id", "ID", 40, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
 		    }
 		    cardsGridColumnsDone = true;
 			
@@ -736,7 +736,7 @@ namespace Fly
 	    #region Sales Returns Reasons
 	    private void AddsalesReturnsReasons_Click(object sender, RoutedEventArgs e)
 	    {
-		    string s = msg.InputBox("enterValue".Translate(), "", RulesEnum.None, 50).Trim();
+		    string s = msg.InputBox("enterValue".Translate(), "", RulesEnum.String, 50).Trim();
 		    if(s.Length > 0)
 		    {
                 int newRow = SalesReturnsReasonsGrid._Rows; SalesReturnsReasonsGrid._Rows += 1;
@@ -750,7 +750,7 @@ namespace Fly
 	    private void EditsalesReturnsReasons_Click(object sender, RoutedEventArgs e)
 	    {
 		    if(SalesReturnsReasonsGrid._Rows == 0) return;
-		    string s = msg.InputBox("enterValue".Translate(), SalesReturnsReasonsGrid._GetCellValue(SalesReturnsReasonsGrid._SelectedRow, "Name"), RulesEnum.None, 50).Trim();
+		    string s = msg.InputBox("enterValue".Translate(), SalesReturnsReasonsGrid._GetCellValue(SalesReturnsReasonsGrid._SelectedRow, "Name"), RulesEnum.String, 50).Trim();
 		    if(s.Length > 0)
 		    {
 			    SalesReturnsReasonsGrid._SetCellValue(SalesReturnsReasonsGrid._SelectedRow, "Name", s);

@@ -39,16 +39,16 @@ namespace Fly
                 };
             };
 
-            ItemsGrid._AddColumn("itemID", "ItemID", 80, ColumnDataTypesEnum.TString, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("itemName", "Name", 300, ColumnDataTypesEnum.TString, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.TDecimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.TDatetime, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.TNumeric, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.TNumeric, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("", "Parts", 0, ColumnDataTypesEnum.TNumeric, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("", "AverageCost", 0, ColumnDataTypesEnum.TDecimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddCalculatedColumn("costValue", "CostValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.TDecimal, TextAlignment.Center, false, false);
-            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.TDecimal, TextAlignment.Center, false, false);
+            ItemsGrid._AddColumn("itemID", "ItemID", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("itemName", "Name", 300, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.simpleDate, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("", "Parts", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddCalculatedColumn("costValue", "CostValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            ItemsGrid._AddCalculatedColumn("salesValue", "SalesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
         }
         private void LoadTransfer(int TransferID)
         {
@@ -98,7 +98,7 @@ namespace Fly
             DataTable resultsTable = null;
             if (findTransfer.OpenConnection())
             {
-                findTransfer.Get("Select TransferCode, " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.DateTimeSql) + " transferDate" +
+                findTransfer.Get("Select TransferCode, " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " transferDate" +
                 ", StoresFrom.Name FromStore, StoresTo.Name ToStore" +
                 ", CASE When IsReceived=1 Then '" + TranslateExtension.Translate("delivered").Replace("'", "''") +
                 "' Else '" + TranslateExtension.Translate("receivePending").Replace("'", "''") + "' END ReceiveStatus, Transfers.ID " +
@@ -199,7 +199,7 @@ namespace Fly
                                     CacheHandler.UpdateWorkLoader(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
 
                                     string jsonWork = JsonConvert.SerializeObject(e1.Result.Gets[e1.Result.Gets.Count - 1].Table) ?? "";
-                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Cache_Refresh, "works" + jsonWork, Settings.BranchCurrent.LoginName);
+                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonWork, Settings.BranchCurrent.LoginName);
                                 }
                                 Engines.InvokeIfRequired(Dispatcher, () =>
                                 {
@@ -211,7 +211,7 @@ namespace Fly
                         receiveTransfer.Commit();
                         if (itemsIdForWork.Length > 0)
                         {
-                            receiveTransfer.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.DateTimeEpocString) + " ExpiryDate" +
+                            receiveTransfer.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS_NNN) + " ExpiryDate" +
                             ", StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                         }
                         receiveTransfer.Execute($"Select Id From Transfers Where IsReceived=1 AND ID={loadedTransferID}", "", false, false, false, null, "", ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);

@@ -112,7 +112,7 @@ namespace Fly
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             //check for errors
-            if (!LoginTextbox.IsVaildated(controlsValidationEnum.Empty, LoginTextbox))
+            if (!LoginTextbox.IsVaildated(controlsValidationEnum.sString, LoginTextbox))
             {
                 return;
             }
@@ -237,7 +237,7 @@ namespace Fly
 
                         //send signal to change/update user
                         string jsonDevice = JsonConvert.SerializeObject(user);
-                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Updated_Settings, $"users{jsonDevice}", IdeaSettings.CloudUser.Login);
+                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, $"users{jsonDevice}", IdeaSettings.CloudUser.Login);
 
                     };
                     bulk.Execute();

@@ -28,30 +28,30 @@ namespace Fly
             {
                 this.Customer._BrowserIdentifier = "CustomersWholeSales";
             }
-            this.TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.Long, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("id", "TicketId", 70, ColumnDataTypesEnum.longInt, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("date", "TicketDate", 85, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("time", "TicketTime", 60, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("branchName", "BranchName", 140, ColumnDataTypesEnum.String, TextAlignment.Center, true, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("value", "SubTotal", 65, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("discountOnItems", "DiscountOnItems", 60, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("totalDiscount", "TotalDiscount", 60, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("value", "SubTotal", 65, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("discountOnItems", "DiscountOnItems", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("totalDiscount", "TotalDiscount", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "SoldBy", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "PaidByCustomer", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "Memo", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("", "VatValue", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("", "VatValue", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "PaymentByCardAmount", 0, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("", "DeliveryCharge", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("", "DeliveryCharge", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             
             
             this.TicketsGrid._AddColumn("IntID", "ETAXInternalID", 50, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "ETAXUUID", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "ETAXLONGID", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("", "BranchID", 0, ColumnDataTypesEnum.Integer, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("", "BranchID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("", "ticketJSON", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             this.TicketsGrid._AddColumn("status", "ETAXStatus", 90, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            this.TicketsGrid._AddColumn("", "GridRow", 0, ColumnDataTypesEnum.Integer, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.TicketsGrid._AddColumn("", "GridRow", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
 
             this.TicketsGrid._AddCheckBoxColumn("S", "Sign", 36, true, false);
             this.TicketsGrid._OnCheckboxClicked += TicketsGrid_CheckboxClicked;
@@ -70,11 +70,11 @@ namespace Fly
 
         private void ShowButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(this.DateFrom, controlsValidationEnum.MustNotBEmpty, this.DateFrom))
+            if (!Engines.IsVaildated(this.DateFrom, controlsValidationEnum.sString, this.DateFrom))
             {
                 return;
             }
-            if (!Engines.IsVaildated(this.DateTo, controlsValidationEnum.MustNotBEmpty, this.DateTo))
+            if (!Engines.IsVaildated(this.DateTo, controlsValidationEnum.sString, this.DateTo))
             {
                 return;
             }

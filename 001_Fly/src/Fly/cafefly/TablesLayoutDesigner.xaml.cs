@@ -224,7 +224,7 @@ namespace Fly
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             string lastErrorMessage;
-            if (!Engines.IsVaildated(RoomName, controlsValidationEnum.empty, RoomName))
+            if (!Engines.IsVaildated(RoomName, controlsValidationEnum.sString, RoomName))
             {
                 return;
             }

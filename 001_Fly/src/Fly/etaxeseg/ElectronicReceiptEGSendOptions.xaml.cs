@@ -9,8 +9,8 @@ namespace Fly
         {
             InitializeComponent();
             SendOptionsListbox._AddItem(CustomerType.Cash.ToInt(), "cashSales", 5 , false);
-            SendOptionsListbox._AddItem(CustomerType.Home.ToInt(), "deliverySales", 5, false);
-            SendOptionsListbox._AddItem(CustomerType.Debit.ToInt(), "creditSales", 5, false);
+            SendOptionsListbox._AddItem(CustomerType.HomeDelivery.ToInt(), "deliverySales", 5, false);
+            SendOptionsListbox._AddItem(CustomerType.Credit.ToInt(), "creditSales", 5, false);
             SendOptionsListbox._AddItem(IdsSettingsEnum.ReceiptPrintedSales.ToInt(), "receiptPrintedSales", 5, false);
             SendOptionsListbox._AddItem(IdsSettingsEnum.RandomSalesSatisfyPurchasePercent.ToInt(), "randomSalesSatisfyPurchasePercent", 5, false);
 

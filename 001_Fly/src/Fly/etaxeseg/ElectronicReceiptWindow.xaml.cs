@@ -20,19 +20,19 @@ namespace Fly
 
             #region Create Columns 
 
-            TicketsGrid._AddColumn("index", "TicketId", 70, ColumnDataTypesEnum.Int, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("code", "ReceiptCode", 140, ColumnDataTypesEnum.Text, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.Text, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.Text, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.Text, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("customerName", "CustomerName", 200, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false);
-            TicketsGrid._AddColumn("mustSend", "ReceiptMust", 50, ColumnDataTypesEnum.Bool, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("sent", "Sent", 60, ColumnDataTypesEnum.Bool, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("index", "TicketId", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("code", "ReceiptCode", 140, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("date", "Date", 85, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("time", "Time", 60, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("operation", "SalesType", 115, ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("customerName", "CustomerName", 200, ColumnDataTypesEnum.String, TextAlignment.Left, true, false);
+            TicketsGrid._AddColumn("mustSend", "ReceiptMust", 50, ColumnDataTypesEnum.bit, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("sent", "Sent", 60, ColumnDataTypesEnum.bit, TextAlignment.Center, false, false);
             TicketsGrid._AddCheckBoxColumn("S", "Checked",  40, true);
-            TicketsGrid._AddColumn("value", "SubTotal", 0, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.Double, TextAlignment.Center, false, false);
-            TicketsGrid._AddColumn("", "TicketSigned", 0,ColumnDataTypesEnum.Text, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("value", "SubTotal", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("afterDiscount", "Total", 75, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
+            TicketsGrid._AddColumn("", "TicketSigned", 0,ColumnDataTypesEnum.String, TextAlignment.Center, false, false);
             #endregion
 
             TicketsGrid._OnCheckboxClicked += (int row, string identifier,ref bool cancel) =>

@@ -101,11 +101,11 @@ namespace Privemex.Framework
                 }
                 if (this.DisplayTypeCombo.SelectedIndex == 0)
                 {
-                    sbBraches.Append("Select sum(total) ValueZ, Convert(VarChar(2), ztime, 108) Hour From " + branch.Database + "..posTickets Where " + customerCriteria + " zTime Between " + IdeaAdo.FormatFullDate(date, DatabaseTypesEnum.Mssql) + " AND " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.Mssql) + " Group by Convert(VarChar(2), ztime, 108)");
+                    sbBraches.Append("Select sum(total) ValueZ, Convert(VarChar(2), ztime, 108) Hour From " + branch.Database + "..posTickets Where " + customerCriteria + " zTime Between " + IdeaAdo.FormatFullDate(date, DatabaseTypesEnum.SqlServer) + " AND " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer) + " Group by Convert(VarChar(2), ztime, 108)");
                 }
                 else
                 {
-                    sbBraches.Append("Select count(id) ValueZ, Convert(VarChar(2), ztime, 108) Hour from " + branch.Database + "..posTickets Where " + customerCriteria + " zTime Between " + IdeaAdo.FormatFullDate(date, DatabaseTypesEnum.Mssql) + " AND " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.Mssql) + " Group by Convert(VarChar(2), ztime, 108)");
+                    sbBraches.Append("Select count(id) ValueZ, Convert(VarChar(2), ztime, 108) Hour from " + branch.Database + "..posTickets Where " + customerCriteria + " zTime Between " + IdeaAdo.FormatFullDate(date, DatabaseTypesEnum.SqlServer) + " AND " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer) + " Group by Convert(VarChar(2), ztime, 108)");
                 }
             }
             query = "Select Sum(ValueZ) ValueZ, Hour From (" + sbBraches.ToString() + ") As Z Group By Hour";
@@ -193,11 +193,11 @@ namespace Privemex.Framework
                                     DateTime d2 = new DateTime(selectedYear, selectedMonth, i, 23, 59, 59).AddHours(Settings.CloseHour);
                                     if (DisplayTypeCombo.SelectedIndex == 0)
                                     {
-                                        days_Sb.Append(string.Format("(Select ISNULL(sum(SalesValue), 0) TicketsTotal From BranchTransfers Where FromBranchID={0} And zTime Between {1} And {2}) S{3}, ", branch.ID, IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.Mssql), IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.Mssql), i.ToString("00")));
+                                        days_Sb.Append(string.Format("(Select ISNULL(sum(SalesValue), 0) TicketsTotal From BranchTransfers Where FromBranchID={0} And zTime Between {1} And {2}) S{3}, ", branch.ID, IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.SqlServer), IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer), i.ToString("00")));
                                     }
                                     else
                                     {
-                                        days_Sb.Append(string.Format("(Select count(id) TicketsCount From BranchTransfers Where FromBranchID={0} And zTime Between {1} And {2}) S{3}, ", branch.ID, IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.Mssql), IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.Mssql), i.ToString("00")));
+                                        days_Sb.Append(string.Format("(Select count(id) TicketsCount From BranchTransfers Where FromBranchID={0} And zTime Between {1} And {2}) S{3}, ", branch.ID, IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.SqlServer), IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer), i.ToString("00")));
                                     }
                                 }
                                 sbCharges.Append(days_Sb.ToString().Substring(0, days_Sb.Length - 2));
@@ -218,11 +218,11 @@ namespace Privemex.Framework
                             DateTime d2 = new DateTime(selectedYear, selectedMonth, i, 23, 59, 59).AddHours(Settings.CloseHour);
                             if (DisplayTypeCombo.SelectedIndex == 0)
                             {
-                                days_Sb.Append("(Select ISNULL(sum(Total), 0) TicketsTotal From " + branch.Database + "..PosTickets Where " + customerCriteria + "zTime Between " + IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.Mssql) + " And " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.Mssql) + ") S" + i.ToString("00") + ", ");
+                                days_Sb.Append("(Select ISNULL(sum(Total), 0) TicketsTotal From " + branch.Database + "..PosTickets Where " + customerCriteria + "zTime Between " + IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.SqlServer) + " And " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer) + ") S" + i.ToString("00") + ", ");
                             }
                             else
                             {
-                                days_Sb.Append("(Select count(id) TicketsCount From " + branch.Database + "..PosTickets Where " + customerCriteria + "zTime Between " + IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.Mssql) + " And " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.Mssql) + ") S" + i.ToString("00") + ", ");
+                                days_Sb.Append("(Select count(id) TicketsCount From " + branch.Database + "..PosTickets Where " + customerCriteria + "zTime Between " + IdeaAdo.FormatFullDate(d, DatabaseTypesEnum.SqlServer) + " And " + IdeaAdo.FormatFullDate(d2, DatabaseTypesEnum.SqlServer) + ") S" + i.ToString("00") + ", ");
                             }
                         }
                         sbBraches.Append(days_Sb.ToString().Substring(0, days_Sb.Length - 2));

@@ -43,11 +43,11 @@ namespace Fly
             ItemsGrid._AddColumn("Code", "Barcode", 100, ColumnDataTypesEnum.String, ColumnType.NoEdit, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("ItemName", "Name", 300, ColumnDataTypesEnum.String, ColumnType.TextBox, TextAlignment.Left, null, null, false, false, true);
             ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Disable, TextAlignment.Center, null, null, false, false, false, false, 0);
-            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.DateTime, ColumnType.TextBoxPlus, TextAlignment.Center, null, null, false, false, false, false);
+            ItemsGrid._AddColumn("ExpiryDate", "ExpiryDate", 80, ColumnDataTypesEnum.simpleDate, ColumnType.TextBoxPlus, TextAlignment.Center, null, null, false, false, false, false);
             ItemsGrid._AddColumn("Packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.NumericTextBox, TextAlignment.Center, null, null, true, true, false, false, 0);
             ItemsGrid._AddColumn("Units", "Units", 50, ColumnDataTypesEnum.intNumber, ColumnType.ComboBox, TextAlignment.Center, null, null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.Decimal, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 1);
-            ItemsGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.Decimal, ColumnType.NoEdit, TextAlignment.Center, null, null, true, true);
+            ItemsGrid._AddColumn("Parts", "Parts", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 1);
+            ItemsGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.NoEdit, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("averageCost", "AverageCost", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null, false, false, false, false, 0);
             ItemsGrid._AddCalculatedColumn("costValue", "costValue", "AverageCost*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null);
             ItemsGrid._AddCalculatedColumn("salesValue", "salesValue", "SalesPrice*(Packs+Units/Parts)", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.TextBox, TextAlignment.Center, null, null);
@@ -197,15 +197,15 @@ namespace Fly
             Action r = () => { Close(); };
             if (ItemsGrid._Rows > 1)
             {
-                if (!Engines.IsVaildated(TransferCode, controlsValidationEnum.NoEmpty, TransferCode))
+                if (!Engines.IsVaildated(TransferCode, controlsValidationEnum.sString, TransferCode))
                 {
                     return;
                 }
-                if (!Engines.IsVaildated(FromStore, controlsValidationEnum.NoEmpty, FromStore))
+                if (!Engines.IsVaildated(FromStore, controlsValidationEnum.sString, FromStore))
                 {
                     return;
                 }
-                if (!Engines.IsVaildated(ToStore, controlsValidationEnum.NoEmpty, ToStore))
+                if (!Engines.IsVaildated(ToStore, controlsValidationEnum.sString, ToStore))
                 {
                     return;
                 }
@@ -295,7 +295,7 @@ namespace Fly
 
                                         #region Announce Works
                                         string jsonData = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Work, "works" + jsonData, Settings.BranchCurrent.LoginName);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonData, Settings.BranchCurrent.LoginName);
                                     #endregion
                                 }
                                 Dispatcher.BeginInvoke(r);
@@ -304,7 +304,7 @@ namespace Fly
                             bulk.Commit();
                             if (itemsIdForWork.Length > 0)
                             {
-                                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.SimpleDate) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                             }
                             bulk.Execute(out _, out _, flush: false, getSchemaFirst: false, timeoutInSeconds: ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows, async: true);
                         }, (q) => { }
@@ -368,7 +368,7 @@ namespace Fly
                 }
                 else if (ID == 1)
                 {
-                    string date = msg.InputBox("ادخل تاريخ الصلاحيه المراد تحميل الاصناف التى يقل تاريخها عنه", DateTime.Now.ToString("MM/yyyy"), RulesEnum.ShortDate);
+                    string date = msg.InputBox("ادخل تاريخ الصلاحيه المراد تحميل الاصناف التى يقل تاريخها عنه", DateTime.Now.ToString("MM/yyyy"), RulesEnum.dateTime_mm_yyyy);
                     if (date.Length > 0)
                     {
                         IdeaBulkSql bulk = new IdeaBulkSql(false);
@@ -397,7 +397,7 @@ namespace Fly
             DataTable dt1 = null;
             if (bulk.OpenConnection())
             {
-                bulk.Get("SELECT " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.ShortDate) + " date, FromId, FromStore.Name fromStore, ToId, ToStore.Name toStore, CostTotal, SalesTotal, xMemo, Transfers.Id From Stores ToStore Inner Join (Stores FromStore Inner Join Transfers On FromStore.Id=Transfers.FromId) On ToStore.Id=Transfers.ToId Order By Transfers.Id DESC");
+                bulk.Get("SELECT " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.yyyy_mm_dd) + " date, FromId, FromStore.Name fromStore, ToId, ToStore.Name toStore, CostTotal, SalesTotal, xMemo, Transfers.Id From Stores ToStore Inner Join (Stores FromStore Inner Join Transfers On FromStore.Id=Transfers.FromId) On ToStore.Id=Transfers.ToId Order By Transfers.Id DESC");
                 bulk.Results += (s1, e1) =>
                 {
                     if (e1.Result.IsSuccessful)
@@ -416,7 +416,7 @@ namespace Fly
                 IdeaBulkSql bulk1 = new IdeaBulkSql(true);
                 if (bulk1.OpenConnection(false))
                 {
-                    bulk1.Get(string.Format("SELECT ItemId, Name, Case When Units = 0 then Cast(Packs as Varchar(6)) else Cast(Packs as Varchar(6)) + ':' + Cast(Units as Varchar(6)) End Qnt, TransferedItems.SalesPrice, {0}, Dbo.FormatNumber(TransferedItems.CostPrice), Dbo.FormatNumber((Packs+Units/Cast(Parts As Float))*TransferedItems.CostPrice) LineTotalCost FROM Items INNER JOIN TransferedItems ON Items.Id=TransferedItems.ItemId WHERE TransferID={1} Order By TransferedItems.Id ASC", IdeaAdo.FormatSelectDateTime("ExpiryDate", DateTimeFormatEnum.LongDate), id));
+                    bulk1.Get(string.Format("SELECT ItemId, Name, Case When Units = 0 then Cast(Packs as Varchar(6)) else Cast(Packs as Varchar(6)) + ':' + Cast(Units as Varchar(6)) End Qnt, TransferedItems.SalesPrice, {0}, Dbo.FormatNumber(TransferedItems.CostPrice), Dbo.FormatNumber((Packs+Units/Cast(Parts As Float))*TransferedItems.CostPrice) LineTotalCost FROM Items INNER JOIN TransferedItems ON Items.Id=TransferedItems.ItemId WHERE TransferID={1} Order By TransferedItems.Id ASC", IdeaAdo.FormatSelectDateTime("ExpiryDate", DateTimeFormatEnum.yyyy_mm_dd), id));
                     bulk1.Results += (s2, e2) =>
                     {
                         dtItems = e2.Result.Gets[0].Table;
@@ -443,7 +443,7 @@ namespace Fly
             DataTable dt = null;
             if (bulk.OpenConnection(false))
             {
-                bulk.Get("Select TransferCode, " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.ShortDate) + " transferDate, StoresFrom.Name FromStore, StoresTo.Name ToStore, Case When IsReceived=1 Then '" + Translate("delivered") + "' Else '" + Translate("receivePending") + "' END ReceiveStatus, Transfers.ID From Stores StoresTo Inner Join (Stores StoresFrom Inner Join Transfers On StoresFrom.ID=Transfers.FromID) On StoresTo.ID=Transfers.ToID Order By Id DESC");
+                bulk.Get("Select TransferCode, " + IdeaAdo.FormatSelectDateTime("zDate", DateTimeFormatEnum.yyyy_mm_dd) + " transferDate, StoresFrom.Name FromStore, StoresTo.Name ToStore, Case When IsReceived=1 Then '" + Translate("delivered") + "' Else '" + Translate("receivePending") + "' END ReceiveStatus, Transfers.ID From Stores StoresTo Inner Join (Stores StoresFrom Inner Join Transfers On StoresFrom.ID=Transfers.FromID) On StoresTo.ID=Transfers.ToID Order By Id DESC");
                 msg.PleasewaitShow((q) =>
                 {
                     bulk.Results += (s1, e1) =>

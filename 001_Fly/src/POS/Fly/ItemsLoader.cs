@@ -398,9 +398,9 @@ namespace Fly
             var win = new ExpiriesSelect();
             win._AllowExpired = AllowExpired;
 
-            win.ExpiriesGrid._AddColumn("expiryDate", "ExpiryDate", 90, ColumnDataTypesEnum.Date, TextAlignment.Left, true, false);
-            win.ExpiriesGrid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.Int, TextAlignment.Center);
-            win.ExpiriesGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.Int, TextAlignment.Center);
+            win.ExpiriesGrid._AddColumn("expiryDate", "ExpiryDate", 90, ColumnDataTypesEnum.simpleDate, TextAlignment.Left, true, false);
+            win.ExpiriesGrid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            win.ExpiriesGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
 
 
             if (ShowBatchNumbers)

@@ -18,11 +18,11 @@ namespace Fly
         {
             InitializeComponent();
             Owner = Application.Current.MainWindow;
-            this.PaymentGrid._AddColumn("Name", "CurrencyName", 120, ColumnDataTypesEnum.text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            this.PaymentGrid._AddColumn("Amount", "Amount", 80, ColumnDataTypesEnum.numeric, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.PaymentGrid._AddColumn("rate", "CurrentRate", 0, ColumnDataTypesEnum.numeric, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.PaymentGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.numeric, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            this.PaymentGrid._AddColumn("cardnum", "cardnum", 0, ColumnDataTypesEnum.text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.PaymentGrid._AddColumn("Name", "CurrencyName", 120, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            this.PaymentGrid._AddColumn("Amount", "Amount", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.PaymentGrid._AddColumn("rate", "CurrentRate", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.PaymentGrid._AddColumn("type", "type", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            this.PaymentGrid._AddColumn("cardnum", "cardnum", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
 
             DiscountGrid.Visibility = Visibility.Collapsed;
             Loaded += PosMultiCash_Loaded; ;
@@ -137,7 +137,7 @@ namespace Fly
 
         private void VouchertADD(object sender, RoutedEventArgs e)
         {
-            string VNum = new IdeaMessage().InputBox("Please enter Voucher Number", "", RulesEnum.text, 100);
+            string VNum = new IdeaMessage().InputBox("Please enter Voucher Number", "", RulesEnum.String, 100);
             if(!string.IsNullOrEmpty(VNum))
             {
                 IdeaBulkSql sql = new IdeaBulkSql(true, false, false, "");

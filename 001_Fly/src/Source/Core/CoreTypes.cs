@@ -96,8 +96,7 @@ namespace Fly
         StoreFly = 1,
 
         CafeFly = 2,
-        // other names the program uses
-        Standard = Pharmafly, StoreNode = StoreFly, _none = -1
+        _none = -1
     }
 
     public enum CashOperations
@@ -182,9 +181,7 @@ namespace Fly
 
         CreditInsurance = 9,
 
-        DineIn = 11,
-        // other names the program uses
-        Home = HomeDelivery, Debit = Credit, SeparateCashier = UncollectedSales
+        DineIn = 11
     }
 
     public enum ItemOperations
@@ -340,9 +337,7 @@ namespace Fly
         AsEntered = 1,
 
         [System.ComponentModel.Description("As entered Alphabetically ordered (Order By Items.Name)")]
-        AsEnteredAlphabetOrdered = 2,
-        // other names the program uses
-        AlphabetOrdered = AsEnteredAlphabetOrdered, DetailsContained = BySumAlphabetOrdered
+        AsEnteredAlphabetOrdered = 2
     }
 
     public enum SalesTypeEnum
@@ -350,9 +345,7 @@ namespace Fly
 
         Sales = 0,
 
-        Return = 1,
-        // other names the program uses
-        Sale = Sales, Normal = Sales, NormalSales = Sales, normalSales = Sales
+        Return = 1
     }
 
     public static class Vat

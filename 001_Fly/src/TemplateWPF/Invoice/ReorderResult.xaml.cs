@@ -25,13 +25,13 @@ namespace Fly {
             this.Loaded += new System.Windows.RoutedEventHandler(this.ReorderResult_Loaded);
         }
         private void ReorderResult_Loaded(object sender, RoutedEventArgs e) {
-            this.ResultGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
+            this.ResultGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
             this.ResultGrid._AddColumn("Name", "Name", 220, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            this.ResultGrid._AddColumn("المطلوب", "ToOrder", 80, ColumnDataTypesEnum.Integer, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
+            this.ResultGrid._AddColumn("المطلوب", "ToOrder", 80, ColumnDataTypesEnum.intNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
             this.ResultGrid._AddCheckBoxColumn("ط", "order", 40, true, false);
-            this.ResultGrid._AddColumn("السعر", "SalesPrice", 70, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
-            this.ResultGrid._AddColumn("الموجود", "InHand", 70, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
-            this.ResultGrid._AddColumn("المتوسط", "avg", 70, ColumnDataTypesEnum.Decimal, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
+            this.ResultGrid._AddColumn("السعر", "SalesPrice", 70, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
+            this.ResultGrid._AddColumn("الموجود", "InHand", 70, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
+            this.ResultGrid._AddColumn("المتوسط", "avg", 70, ColumnDataTypesEnum.doubleNumber, System.Windows.TextAlignment.Center, false, false, null, System.Windows.TextWrapping.NoWrap, null, null);
             this.ResultGrid._AddCheckBoxColumn("ن", "ReorderDifficult", 40, true, false);
             this.ResultGrid._AddColumn("اخر سعر شراء", "LastPurchaseCost", 0, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
             this.ResultGrid._AddColumn("lastPurchaseCostPercent", "LastPurchaseCostPercent", 70, ColumnDataTypesEnum.String, System.Windows.TextAlignment.Center, false, false, null, TextWrapping.NoWrap);
@@ -43,7 +43,7 @@ namespace Fly {
             this.ResultGrid.PreviewKeyUp += new System.Windows.Input.KeyEventHandler(ResultGrid_KeyDown);
             this.ResultGrid._DataSource = this._ReorderData;
             ReorderRemarksGrid._AddColumn("remark", "Remark", 765, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap);
-            ReorderRemarksGrid._AddColumn("id", "Id", 0, ColumnDataTypesEnum.Integer, TextAlignment.Left, false, false, null, TextWrapping.NoWrap);
+            ReorderRemarksGrid._AddColumn("id", "Id", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Left, false, false, null, TextWrapping.NoWrap);
             ReorderRemarksGrid._AddCheckBoxColumn("", "Delete", 36, true, false);
             if(this._ReorderRemarks.Rows.Count > 0) {
                 this.ReorderRemarksGrid._DataSource = this._ReorderRemarks;
@@ -298,7 +298,7 @@ namespace Fly {
                     foreach(DataRow row in rows) {
                         ids += row["ID"] + ",";
                     }
-                    string hideOption = "Update Itemswork Set LastPoFrom=" + vendorId + ", ReOrderStatus='Ordered From " + (vendorName ?? "").Replace("'", "''") + " Date '+" + IdeaAdo.FormatSelectDateTime("'<LocalTime>'", DateTimeFormatEnum.DateTimeWord, DatabaseTypesEnum.SQLSERVER) + ", LastOrderTime='<LocalTime>', DateModified='<LocalTime>' Where itemid in (" + ids.Substring(0, ids.Length - 1) + ")";
+                    string hideOption = "Update Itemswork Set LastPoFrom=" + vendorId + ", ReOrderStatus='Ordered From " + (vendorName ?? "").Replace("'", "''") + " Date '+" + IdeaAdo.FormatSelectDateTime("'<LocalTime>'", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS, DatabaseTypesEnum.SqlServer) + ", LastOrderTime='<LocalTime>', DateModified='<LocalTime>' Where itemid in (" + ids.Substring(0, ids.Length - 1) + ")";
                     string notVisible = "";
                     string notVisibleToCustomer = "";
                     string removeLastPurchaseId = "";

@@ -27,11 +27,11 @@ namespace Fly
             InitializeComponent();
 
             // UI column definitions for the items grid.
-            ItemsGrid._AddColumn("id", "ID", 50, ColumnDataTypesEnum.Enumeration, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("name", "Name", 200, ColumnDataTypesEnum.Text, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("description", "Description", 0, ColumnDataTypesEnum.Text, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Number, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
-            ItemsGrid._AddColumn("GpcCode", "ETaxBrickCode", 80, ColumnDataTypesEnum.Text, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("id", "ID", 50, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("name", "Name", 200, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("description", "Description", 0, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+            ItemsGrid._AddColumn("GpcCode", "ETaxBrickCode", 80, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.Loaded += (s, e) =>
             {
             };

@@ -44,12 +44,12 @@ namespace Fly
                 }, q => { });
             }
 
-            Grid._AddColumn("expenseID", "ExpenseID", 90, ColumnDataTypesEnum.ColumnInteger, ColumnType.Normal, TextAlignment.Center, null, null, true, true);
-            Grid._AddColumn("expenseName", "ExpenseName", 285, ColumnDataTypesEnum.ColumnString, ColumnType.Normal, TextAlignment.Left, null, null, false, true);
-            Grid._AddColumn("quantity", "Quantity", 60, ColumnDataTypesEnum.ColumnInteger, ColumnType.Normal, TextAlignment.Center, null, null, true, false, false, false, "1");
-            Grid._AddColumn("value", "Value", 70, ColumnDataTypesEnum.ColumnDouble, ColumnType.Normal, TextAlignment.Center, null, null, true, true);
-            Grid._AddCalculatedColumn("total","Total","Quantity*Value",100, ColumnDataTypesEnum.ColumnDouble, ColumnType.Normal, TextAlignment.Center);
-            Grid._AddColumn("memo", "Memo", 200, ColumnDataTypesEnum.ColumnString, ColumnType.Normal, TextAlignment.Left, null, null, true, true);
+            Grid._AddColumn("expenseID", "ExpenseID", 90, ColumnDataTypesEnum.intNumber, ColumnType.Normal, TextAlignment.Center, null, null, true, true);
+            Grid._AddColumn("expenseName", "ExpenseName", 285, ColumnDataTypesEnum.String, ColumnType.Normal, TextAlignment.Left, null, null, false, true);
+            Grid._AddColumn("quantity", "Quantity", 60, ColumnDataTypesEnum.intNumber, ColumnType.Normal, TextAlignment.Center, null, null, true, false, false, false, "1");
+            Grid._AddColumn("value", "Value", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.Normal, TextAlignment.Center, null, null, true, true);
+            Grid._AddCalculatedColumn("total","Total","Quantity*Value",100, ColumnDataTypesEnum.doubleNumber, ColumnType.Normal, TextAlignment.Center);
+            Grid._AddColumn("memo", "Memo", 200, ColumnDataTypesEnum.String, ColumnType.Normal, TextAlignment.Left, null, null, true, true);
 
             BranchClearingAccount._Text = BranchesCombo._SelectedBranches[0].headQuarterMoneyAccountName;
             BranchClearingAccount.Tag = BranchesCombo._SelectedBranches[0].headQuarterMoneyAccountID;
@@ -122,7 +122,7 @@ namespace Fly
 
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(Account,controlsValidationEnum.NonMandatory,Account))
+            if (!Engines.IsVaildated(Account,controlsValidationEnum.sString,Account))
             {
                 return;
             }

@@ -27,10 +27,10 @@ namespace Fly
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            Grid._AddColumn("expiryDate", "ExpiryDate", 100, ColumnDataTypesEnum.ColumnDate);
-            Grid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.ColumnNumber, TextAlignment.Center);
-            Grid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.ColumnNumber, TextAlignment.Center);
-            Grid._AddColumn("S", "Visual", 50, ColumnDataTypesEnum.ColumnString, TextAlignment.Center);
+            Grid._AddColumn("expiryDate", "ExpiryDate", 100, ColumnDataTypesEnum.simpleDate);
+            Grid._AddColumn("packs", "Packs", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            Grid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            Grid._AddColumn("S", "Visual", 50, ColumnDataTypesEnum.String, TextAlignment.Center);
             Grid._Rows = _workEntries.Length;
 
             for (var q=0; q<_workEntries.Length; q++)

@@ -138,12 +138,12 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Nametext.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, Nametext)) return;
-            if (!SalesType.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, SalesTypeTitle, SalesTypeButton)) return;
-            if (!PaymentMethod.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, PaymentMethod)) return;
-            if (!SalesDelegate.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, SalesDelegate)) return;
-            if (!District.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, District)) return;
-            if (!City.IsVaildated(controlsValidationEnum.SetRedBorderOnEmpty, City)) return;
+            if (!Nametext.IsVaildated(controlsValidationEnum.sString, Nametext)) return;
+            if (!SalesType.IsVaildated(controlsValidationEnum.sString, SalesTypeTitle, SalesTypeButton)) return;
+            if (!PaymentMethod.IsVaildated(controlsValidationEnum.sString, PaymentMethod)) return;
+            if (!SalesDelegate.IsVaildated(controlsValidationEnum.sString, SalesDelegate)) return;
+            if (!District.IsVaildated(controlsValidationEnum.sString, District)) return;
+            if (!City.IsVaildated(controlsValidationEnum.sString, City)) return;
 
             if (_Id == 0)
             {

@@ -94,16 +94,16 @@ namespace Fly
         private void IdeaMdiChild_Loaded(object sender, RoutedEventArgs e)
         {
             ReturnsGrid._AddColumn("invoiceCode", "InvoiceCode", 120);
-            ReturnsGrid._AddColumn("invoiceDate", "InvoiceDate", 100, ColumnDataTypesEnum.ColumnDatetime, TextAlignment.Center);
+            ReturnsGrid._AddColumn("invoiceDate", "InvoiceDate", 100, ColumnDataTypesEnum.simpleDate, TextAlignment.Center);
             ReturnsGrid._AddColumn("customer", "Customer", 250);
-            ReturnsGrid._AddColumn("total", "Total", 80, ColumnDataTypesEnum.ColumnDouble, TextAlignment.Center);
-            ReturnsGrid._AddColumn("ticketId", "TicketId", 0, ColumnDataTypesEnum.ColumnInteger, TextAlignment.Center);
-            ReturnsGrid._AddColumn("supplierGUID", "SupplierGUID", 0, ColumnDataTypesEnum.ColumnString, TextAlignment.Center);
-            ReturnsGrid._AddColumn("subTotal", "SubTotal", 0, ColumnDataTypesEnum.ColumnDouble, TextAlignment.Center);
-            ReturnsGrid._AddColumn("vat", "Vat", 0, ColumnDataTypesEnum.ColumnDouble, TextAlignment.Center);
-            ReturnsGrid._AddColumn("storeId", "StoreId", 0, ColumnDataTypesEnum.ColumnInteger, TextAlignment.Center);
-            ReturnsGrid._AddColumn("fromBranchID", "FromBranchID", 0, ColumnDataTypesEnum.ColumnInteger, TextAlignment.Center);
-            ReturnsGrid._AddColumn("puchaseReturnGuid", "PuchaseReturnGuid", 0, ColumnDataTypesEnum.ColumnString);
+            ReturnsGrid._AddColumn("total", "Total", 80, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("ticketId", "TicketId", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("supplierGUID", "SupplierGUID", 0, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ReturnsGrid._AddColumn("subTotal", "SubTotal", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("vat", "Vat", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("storeId", "StoreId", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("fromBranchID", "FromBranchID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ReturnsGrid._AddColumn("puchaseReturnGuid", "PuchaseReturnGuid", 0, ColumnDataTypesEnum.String);
 
 
             new IdeaMessage().PleasewaitShow(m => LoadTransfers());

@@ -134,15 +134,15 @@ public partial class CustomerData : IBrowserDataWindow
     private void SaveButton_Click(object sender, RoutedEventArgs e)
     {
         var msg = new IdeaMessage();
-        if (!Engines.IsVaildated(CustomerName, controlsValidationEnum.All, CustomerName)) return;
+        if (!Engines.IsVaildated(CustomerName, controlsValidationEnum.sString, CustomerName)) return;
         if (IsDeliveryCustomer.IsChecked.GetValueOrDefault())
         {
-            if (!Engines.IsVaildated(Building, controlsValidationEnum.All, Building)) return;
-            if (!Engines.IsVaildated(Street, controlsValidationEnum.All, Street)) return;
-            if (!Engines.IsVaildated(District, controlsValidationEnum.All, District)) return;
-            if (!Engines.IsVaildated(Floor, controlsValidationEnum.All, Floor)) return;
-            if (!Engines.IsVaildated(Appartment, controlsValidationEnum.All, Appartment)) return;
-            if (!Engines.IsVaildated(Branch, controlsValidationEnum.All, Branch)) return;
+            if (!Engines.IsVaildated(Building, controlsValidationEnum.sString, Building)) return;
+            if (!Engines.IsVaildated(Street, controlsValidationEnum.sString, Street)) return;
+            if (!Engines.IsVaildated(District, controlsValidationEnum.sString, District)) return;
+            if (!Engines.IsVaildated(Floor, controlsValidationEnum.sString, Floor)) return;
+            if (!Engines.IsVaildated(Appartment, controlsValidationEnum.sString, Appartment)) return;
+            if (!Engines.IsVaildated(Branch, controlsValidationEnum.sString, Branch)) return;
         }
 
         if (Telephones._Values.Count == 0)
@@ -332,7 +332,7 @@ public partial class CustomerData : IBrowserDataWindow
                             }
 
                             var data = JsonConvert.SerializeObject(customer); 
-                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Refill, "custm"+data, "*");
+                            IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm"+data, "*");
 
                             if (_Id == 0)
                             {

@@ -126,7 +126,7 @@ namespace Fly
                                 if (reportBulk.OpenConnection())
                                 {
                                     reportBulk.Get(string.Format("SELECT shifts.ID, Convert(Varchar(10), zStartTime, 111) StartDate, Convert(VarChar(8), zStartTime, 108) StartTime, Convert(Varchar(10), zEndTime, 111) EndDate, Convert(VarChar(8), zEndTime, 108) EndTime, Cash, CardsAmount CardPaymentsValue, CardsCount CardPaymentsCount, Counted Counted, Users.login UserName, Employees.Name EmpName, Case When Len(Employees.Name)>0 Then Employees.Name+'\n'+Users.login Else Users.login END EmployeeAndUser, AccountID, CashAccounts.Name AccountName, Case When IsReceived=1 Then 'True' Else 'False' END IsReceived, Memo, {0} zStartTime, {1} zEndTime FROM Employees With (NOLOCK) Right Join (Users RIGHT JOIN (Shifts INNER JOIN CashAccounts ON shifts.AccountID=CashAccounts.ID) ON users.ID=Shifts.UserID) ON Employees.ID=Shifts.PinNumber Where Shifts.ID={2}",
-                                        IdeaAdo.FormatSelectDateTime("zStartTime", DateTimeFormatEnum.yyyyMMddHHmmss), IdeaAdo.FormatSelectDateTime("zEndTime", DateTimeFormatEnum.yyyyMMddHHmmss), closedShiftID));
+                                        IdeaAdo.FormatSelectDateTime("zStartTime", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS), IdeaAdo.FormatSelectDateTime("zEndTime", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS), closedShiftID));
                                     reportBulk.Results += (s1, e1) =>
                                     {
                                         if (e1.Result.IsSuccessful == false) { return; }

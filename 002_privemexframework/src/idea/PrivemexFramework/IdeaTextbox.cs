@@ -46,7 +46,7 @@ namespace Privemex.Framework
 			};
 		}
 
-		public static readonly DependencyProperty RuleProperty = DependencyProperty.Register("_Rule", typeof(RulesEnum), typeof(IdeaTextboxB), new PropertyMetadata(RulesEnum.noRule));
+		public static readonly DependencyProperty RuleProperty = DependencyProperty.Register("_Rule", typeof(RulesEnum), typeof(IdeaTextboxB), new PropertyMetadata(RulesEnum.String));
 
 		public RulesEnum _Rule
 		{

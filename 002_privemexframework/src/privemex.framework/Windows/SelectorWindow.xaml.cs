@@ -96,7 +96,7 @@ namespace Privemex.Framework
                 }
                 else
                 {
-                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.Text, ColumnsAlignment[indx], true, true, null, TextWrapping.NoWrap, null, null);
+                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.String, ColumnsAlignment[indx], true, true, null, TextWrapping.NoWrap, null, null);
                     indx++;
                 }
             }
@@ -413,7 +413,7 @@ namespace Privemex.Framework
                 }
                 else
                 {
-                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == this.IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.Text,
+                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == this.IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.String,
                                         ColumnsAlignment[indx], true, true, null, TextWrapping.NoWrap, null, null);
                     indx++;
                 }
@@ -544,7 +544,7 @@ namespace Privemex.Framework
                 }
                 else
                 {
-                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == this.IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.Text,
+                    datagrid._AddColumn(ColumnsCaption, ColumnsCaption, 100, indx == this.IdIndex ? ColumnDataTypesEnum.longInt : ColumnDataTypesEnum.String,
                                         ColumnsAlignment[indx], true, true, null, TextWrapping.NoWrap, null, null);
                     indx++;
                 }

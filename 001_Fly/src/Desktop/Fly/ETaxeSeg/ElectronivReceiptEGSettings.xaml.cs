@@ -32,9 +32,9 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(SerialNumber, controlsValidationEnum.required, SerialNumber)) return;
-            if (!Engines.IsVaildated(ClientID, controlsValidationEnum.required, ClientID)) return;
-            if (!Engines.IsVaildated(ClientSecret, controlsValidationEnum.required, ClientSecret)) return;
+            if (!Engines.IsVaildated(SerialNumber, controlsValidationEnum.sString, SerialNumber)) return;
+            if (!Engines.IsVaildated(ClientID, controlsValidationEnum.sString, ClientID)) return;
+            if (!Engines.IsVaildated(ClientSecret, controlsValidationEnum.sString, ClientSecret)) return;
             IdeaBulkSql bulk = new IdeaBulkSql(true, false, true);
             if (bulk.OpenConnection(false))
             {

@@ -29,14 +29,14 @@ namespace Fly
             InitializeComponent();
             Title = TranslateExtension.Translate("callCenterOrderNotify"); // the POS closes this window by this title once the order is sold
 
-            ItemsGrid._AddColumn("itemID", "ItemID", 55, ColumnDataTypesEnum.Long, TextAlignment.Center, false);
+            ItemsGrid._AddColumn("itemID", "ItemID", 55, ColumnDataTypesEnum.longInt, TextAlignment.Center, false);
             ItemsGrid._AddColumn("itemName", "ItemName", 240, ColumnDataTypesEnum.String, TextAlignment.Left, false);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false);
-            ItemsGrid._AddColumn("packs", "Packs", 50, ColumnDataTypesEnum.Integer, TextAlignment.Center, false);
-            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.Integer, TextAlignment.Center, false);
-            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center, false);
-            ItemsGrid._AddColumn("discount", "Discount", 45, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false);
-            ItemsGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 65, ColumnDataTypesEnum.Decimal, TextAlignment.Center, false, false);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false);
+            ItemsGrid._AddColumn("packs", "Packs", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false);
+            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false);
+            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false);
+            ItemsGrid._AddColumn("discount", "Discount", 45, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false);
+            ItemsGrid._AddCalculatedColumn("Total", "Total", "(Packs+Units/parts)*SalesPrice*(100-Discount)/100", 65, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false);
 
             this.Loaded += CallCenterOrderNotify_Loaded;
         }
@@ -165,7 +165,7 @@ namespace Fly
             if (bs.OpenConnection())
             {
                 bs.Exec(string.Format("Update CallCenterTickets Set OrderStatus=2 Where ID={0}", _CallCenterOrderID));
-                bs.Results += (s1, e1) => { IdeaSettings.Connection.Announce(AnnouncementsEnum.NewConnection, "callCenterLoader", "*"); };
+                bs.Results += (s1, e1) => { IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*"); };
                 bs.Execute();
             }
 
@@ -199,14 +199,14 @@ namespace Fly
 
         private void RefuseOrder_Click(object sender, RoutedEventArgs e)
         {
-            string refuseReason = msg.InputBox(TranslateExtension.Translate("refuseReason"), "", RulesEnum.OnlyLetters).Trim();
+            string refuseReason = msg.InputBox(TranslateExtension.Translate("refuseReason"), "", RulesEnum.String).Trim();
             if (refuseReason.Length == 0) return;
 
             IdeaBulkSql bs = new IdeaBulkSql(true);
             if (bs.OpenConnection())
             {
                 bs.Exec(string.Format("Update CallCenterTickets Set OrderStatus=6, RefuseReason='{0}' Where ID={1}", refuseReason.Replace("'", "''"), _CallCenterOrderID));
-                bs.Results += (s1, e1) => { IdeaSettings.Connection.Announce(AnnouncementsEnum.NewConnection, "callCenterLoader", "*"); };
+                bs.Results += (s1, e1) => { IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*"); };
                 bs.Execute();
             }
             Close();

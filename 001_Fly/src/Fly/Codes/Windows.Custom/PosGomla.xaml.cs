@@ -69,37 +69,37 @@ namespace Fly
 
             SalesGrid._AddColumn("Barcode", "Barcode", 100, ColumnDataTypesEnum.String, ColumnType.Barcode, TextAlignment.Center, null, null, true, true, false, false);
             SalesGrid._AddColumn("Product Name", "ItemName", 300, ColumnDataTypesEnum.String, ColumnType.None, TextAlignment.Left, null, null, false, false, true, false);
-            SalesGrid._AddColumn("Packs", "Packs", 60, ColumnDataTypesEnum.Int, ColumnType.Numeric, TextAlignment.Center, null, null, true, true, false, false);
-            SalesGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.Int, ColumnType.text, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 1);
-            SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.Double, ColumnType.Price, TextAlignment.Center, null, null, false, false, false, false);
-            SalesGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.Date, ColumnType.Date, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("Packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.Numeric, TextAlignment.Center, null, null, true, true, false, false);
+            SalesGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.text, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 1);
+            SalesGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.Price, TextAlignment.Center, null, null, false, false, false, false);
+            SalesGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.simpleDate, ColumnType.Date, TextAlignment.Center, null, null, true, false, false, false);
             SalesGrid._AddColumn("batchNumber", "BatchNumber", Settings.BatchNumberEnabled ? 70 : 0, ColumnDataTypesEnum.String, ColumnType.None, TextAlignment.Center, null, null, Settings.BatchNumberEnabled, Settings.BatchNumberEnabled, false, false);
-            SalesGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddColumn("extra%", "ExtraDiscountPerc", 55, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddColumn("discount", "Discount", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddColumn("extra%", "ExtraDiscountPerc", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
             SalesGrid._AddCalculatedColumn("totalDiscount", "totalDiscount", "(Packs+Units/parts)*SalesPrice-(((Packs+Units/parts)*SalesPrice*(100-Discount)/100)*(100-ExtraDiscountPerc)/100)",
-                55, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null, false, false, 0);
-            SalesGrid._AddColumn("VatPercent", "VatPercent", 55, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null, false, false, false, false, 0);
-            SalesGrid._AddCalculatedColumn("VatValue", "vat", "(((Packs+Units/parts)*SalesPrice)-totalDiscount) * VatPercent / 100", 0, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null);
-            SalesGrid._AddColumn("Bonus", "Bonus", 50, ColumnDataTypesEnum.Long, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddCalculatedColumn("Total", "Total", "((Packs+Units/parts)*SalesPrice)-totalDiscount", 90, ColumnDataTypesEnum.Double, ColumnType.Date, TextAlignment.Center, null, null, false);
-            SalesGrid._AddColumn("الكود", "ItemID", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, true, false, false);
+                55, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null, false, false, 0);
+            SalesGrid._AddColumn("VatPercent", "VatPercent", 55, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null, false, false, false, false, 0);
+            SalesGrid._AddCalculatedColumn("VatValue", "vat", "(((Packs+Units/parts)*SalesPrice)-totalDiscount) * VatPercent / 100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null);
+            SalesGrid._AddColumn("Bonus", "Bonus", 50, ColumnDataTypesEnum.longInt, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddCalculatedColumn("Total", "Total", "((Packs+Units/parts)*SalesPrice)-totalDiscount", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.Date, TextAlignment.Center, null, null, false);
+            SalesGrid._AddColumn("الكود", "ItemID", 0, ColumnDataTypesEnum.longInt, ColumnType.Barcode, TextAlignment.Center, null, null, true, true, false, false);
             SalesGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.String, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.Double, ColumnType.Date, TextAlignment.Center, null, null, false);
-            SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("Cost", "Cost", 0, ColumnDataTypesEnum.Double, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.Int, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
-            SalesGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
-            SalesGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.Long, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddCalculatedColumn("SealsPricseAfterDiscount", "SealsPricseAfterDiscount", "SalesPrice*(100-Discount)/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.Date, TextAlignment.Center, null, null, false);
+            SalesGrid._AddColumn("WorkPacks", "WorkPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("WorkUnits", "WorkUnits", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("Cost", "Cost", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("SerialID", "SerialID", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("SerialData", "SerialData", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("HasGuaranteeInformation", "HasGuaranteeInformation", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("TotalPacks", "TotalPacks", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("TotalUnits", "TotalUnits", 0, ColumnDataTypesEnum.intNumber, ColumnType.None, TextAlignment.Center, null, null, true, false, false, false);
+            SalesGrid._AddColumn("LoadedItemID", "LoadedItemID", 0, ColumnDataTypesEnum.longInt, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddColumn("LoadedID", "LoadedID", 0, ColumnDataTypesEnum.longInt, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddColumn("LoadedPacks", "LoadedPacks", 0, ColumnDataTypesEnum.longInt, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
+            SalesGrid._AddColumn("LoadedUnits", "LoadedUnits", 0, ColumnDataTypesEnum.longInt, ColumnType.Barcode, TextAlignment.Center, null, null, true, false, false, false, 0);
 
             SalesGrid.OnNewRowAdded += SalesGrid_OnNewRowAdded;
             SalesGrid.OnUserPressEnter += SalesGrid_OnUserPressEnter;
@@ -858,7 +858,7 @@ namespace Fly
                                 {
                                     CacheHandler.UpdateWorkLoader(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
                                     string temp = JsonConvert.SerializeObject(e1.Result.Gets[e1.Result.Gets.Count - 1].Table) ?? "";
-                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Cache, "works" + temp, Settings.BranchCurrent.LoginName);
+                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + temp, Settings.BranchCurrent.LoginName);
                                 }
 
                                 ResetHeader();
@@ -1109,7 +1109,7 @@ namespace Fly
 
                                     CacheHandler.UpdateWorkLoader(e2.Result.Gets[e2.Result.Gets.Count - 1].Table);
                                     string temp = JsonConvert.SerializeObject(e2.Result.Gets[e2.Result.Gets.Count - 1].Table) ?? "";
-                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Cache, "works" + temp, Settings.BranchCurrent.LoginName);
+                                    IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + temp, Settings.BranchCurrent.LoginName);
                                 }
 
                                 if (msg.Confirm(TranslateExtension.Translate("printSalesInvoiceConfirm")))

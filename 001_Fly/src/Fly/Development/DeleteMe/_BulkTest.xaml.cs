@@ -142,7 +142,7 @@ namespace Fly
 								//Announce MyChangedCustomerExists
 								//	it will also update the customer in Customers of active terminal through Announcement
 								var json = JsonConvert.SerializeObject(c);
-								IdeaSettings.Connection.Announce(AnnouncementsEnum.CustomerExists, "custm" + json);
+								IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm" + json);
 							}
 						};
 						conn.Execute();
@@ -167,7 +167,7 @@ namespace Fly
 							//Announce MyChangedCustomerExists
 							//	it will also update the customer in Customers of active terminal through Announcement
 							var json = JsonConvert.SerializeObject(c);
-							IdeaSettings.Connection.Announce(AnnouncementsEnum.CustomerExists, "custm" + json);
+							IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm" + json);
 						}
 					};
 					conn.Execute();
@@ -220,7 +220,7 @@ namespace Fly
 								//Announce MyChangedCustomerExists
 								//	it will also update the customer in Customers of active terminal through Announcement
 								var json = JsonConvert.SerializeObject(c);
-								IdeaSettings.Connection.Announce(AnnouncementsEnum.CustomerExists, "custm" + json);
+								IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm" + json);
 							}
 						};
 						conn.Execute();
@@ -245,7 +245,7 @@ namespace Fly
 							//Announce MyChangedCustomerExists
 							//	it will also update the customer in Customers of active terminal through Announcement
 							var json = JsonConvert.SerializeObject(c);
-							IdeaSettings.Connection.Announce(AnnouncementsEnum.CustomerExists, "custm" + json);
+							IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "custm" + json);
 						}
 					};
 					conn.Execute();

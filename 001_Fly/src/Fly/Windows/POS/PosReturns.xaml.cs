@@ -62,30 +62,30 @@ namespace Fly
                 _DeliveryCharge = _res[0]["Value"].ToDouble();
             }
 
-            ItemsGrid._AddColumn("itemID", "ItemID", 60, ColumnDataTypesEnum.eLong, ColumnType.eNumeric, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("itemName", "ItemName", 280, ColumnDataTypesEnum.eString, ColumnType.eString, TextAlignment.Left, null, null, false, true);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.eDouble, ColumnType.ePrice, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.eInteger, ColumnType.ePositiveInteger, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.eInteger, ColumnType.eInteger, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("packs", "ReturnPacks", 60, ColumnDataTypesEnum.eInteger, ColumnType.ePositiveInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("units", "ReturnUnits", 40, ColumnDataTypesEnum.eInteger, ColumnType.eInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, false, false, false, 0);
-            ItemsGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.eInteger, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("qnt", "ReturnedQnt", 0, ColumnDataTypesEnum.eDouble, ColumnType.ePositiveInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, true, false, false, 0);
-            ItemsGrid._AddColumn("discount", "Discount", 70, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null, true);
-            ItemsGrid._AddColumn("discount", "LoadedDiscount", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.eDateTime, ColumnType.eReadOnlyString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("Vat", "Vat", 50, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(ReturnPacks+ReturnUnits/parts)*SalesPrice", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null);
-            ItemsGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null);
-            ItemsGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null);
-            ItemsGrid._AddCalculatedColumn("Total", "Total", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.eDouble, ColumnType.eReadOnlyString, TextAlignment.Center, null, null);
-            ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.eBool, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.eBool, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.eInteger, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("Cost", "Cost", 0, ColumnDataTypesEnum.eDouble, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("posItemsID", "PosItemsID", 0, ColumnDataTypesEnum.eInteger, ColumnType.eString, TextAlignment.Center, null, null, false, true);
-            ItemsGrid._AddColumn("", "ItemsOfferID", 0, ColumnDataTypesEnum.eInteger, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("itemID", "ItemID", 60, ColumnDataTypesEnum.longInt, ColumnType.eNumeric, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("itemName", "ItemName", 280, ColumnDataTypesEnum.String, ColumnType.eString, TextAlignment.Left, null, null, false, true);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 60, ColumnDataTypesEnum.doubleNumber, ColumnType.ePrice, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.intNumber, ColumnType.ePositiveInteger, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("units", "Units", 40, ColumnDataTypesEnum.intNumber, ColumnType.eInteger, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("packs", "ReturnPacks", 60, ColumnDataTypesEnum.intNumber, ColumnType.ePositiveInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("units", "ReturnUnits", 40, ColumnDataTypesEnum.intNumber, ColumnType.eInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, false, false, false, 0);
+            ItemsGrid._AddColumn("parts", "parts", 0, ColumnDataTypesEnum.intNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("qnt", "ReturnedQnt", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.ePositiveInteger, TextAlignment.Center, Extensions.ToBrush(IdeaSettings.ThemeCurrent.AccentColor2), null, true, true, false, false, 0);
+            ItemsGrid._AddColumn("discount", "Discount", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null, true);
+            ItemsGrid._AddColumn("discount", "LoadedDiscount", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 60, ColumnDataTypesEnum.simpleDate, ColumnType.eReadOnlyString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("Vat", "Vat", 50, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddCalculatedColumn("TotalNoDiscount", "TotalNoDiscount", "(ReturnPacks+ReturnUnits/parts)*SalesPrice", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null);
+            ItemsGrid._AddCalculatedColumn("DiscountOnItems", "DiscountOnItems", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*Discount/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null);
+            ItemsGrid._AddCalculatedColumn("TotalVat", "TotalVat", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*(100-Discount)/100*VatPercent/100", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null);
+            ItemsGrid._AddCalculatedColumn("Total", "Total", "(ReturnPacks+ReturnUnits/parts)*SalesPrice*(100-Discount)/100", 90, ColumnDataTypesEnum.doubleNumber, ColumnType.eReadOnlyString, TextAlignment.Center, null, null);
+            ItemsGrid._AddColumn("Expirable", "Expirable", 0, ColumnDataTypesEnum.bit, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("ServiceItem", "ServiceItem", 0, ColumnDataTypesEnum.bit, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("Container", "Container", 0, ColumnDataTypesEnum.intNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("Cost", "Cost", 0, ColumnDataTypesEnum.doubleNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("posItemsID", "PosItemsID", 0, ColumnDataTypesEnum.intNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
+            ItemsGrid._AddColumn("", "ItemsOfferID", 0, ColumnDataTypesEnum.intNumber, ColumnType.eString, TextAlignment.Center, null, null, false, true);
 
             ItemsGrid.MinRowHeight = 36;
             ItemsGrid.RowHeight = double.NaN;
@@ -236,7 +236,7 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql();
             if (bulk.OpenConnection())
             {
-                bulk.Get("SELECT PosTickets.ID SalesID, Employees.Name EmployeeName, Users.Login UserLogin, CustomerID, Customers.Name CustomerName, CASE WHEN SubTotal=0 THEN 0 ELSE PosTickets.Discount/SubTotal*100 END DiscountPercent, " + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.eDateMinus) + " ztime, DateDiff(day, ztime, GetDate()) DaysSinceSelling, CustomerType, " +
+                bulk.Get("SELECT PosTickets.ID SalesID, Employees.Name EmployeeName, Users.Login UserLogin, CustomerID, Customers.Name CustomerName, CASE WHEN SubTotal=0 THEN 0 ELSE PosTickets.Discount/SubTotal*100 END DiscountPercent, " + IdeaAdo.FormatSelectDateTime("ztime", DateTimeFormatEnum.yyyy_mm_dd) + " ztime, DateDiff(day, ztime, GetDate()) DaysSinceSelling, CustomerType, " +
                     "SalesReturn, PaidByCustomer, PaidByVouchers, PaymentByCardAmount, Customers.CreditPercentToPayBeforeDiscount, Customers.CreditPercentToPayAfterDiscount, Customers.CreditAddOnFees, DeliveryChargeValue, Total, DeliveryBoyID, OfferID, ReceiptUUID, " +
                     "ChannelID, DeliverychargeID, CustomerCollectedFromBranch, CallcenterOrderID, CallcenterOfficerID, SubCustomerID, SubCustomer.Name SubCustomer, Delivered, CreditMustPay, ReceiptUUID " +
                     string.Format("FROM Customers SubCustomer Right Join (Customers Right Join (Users Right Join (Employees Right Join PosTickets On Employees.ID=PosTickets.PinNumber) ON Users.ID=PosTickets.SalesRepID) On Customers.ID=PosTickets.CustomerID) ON SubCustomer.ID=PosTickets.SubCustomerID Where PosTickets.ID={0}", ticketID));
@@ -694,7 +694,7 @@ namespace Fly
                                         CacheHandler.UpdateWorkLoader(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
 
                                         string _WorkJSON = JsonConvert.SerializeObject(e1.Result.Gets[e1.Result.Gets.Count - 1].Table) ?? "";
-                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.IdeaRefreshData, "works" + _WorkJSON, Settings.BranchCurrent.LoginName);
+                                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + _WorkJSON, Settings.BranchCurrent.LoginName);
                                     }
                                 }
 
@@ -711,7 +711,7 @@ namespace Fly
                             bulk.Commit();
 
                             if (itemsIdForWork.Length > 0)
-                                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.eMulti) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
+                                bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
 
                             bulk.Execute("Select ID From PosTickets WITH (NOLOCK) Where GUID='" + _TicketGUID + "'", "", false, false);
                         },

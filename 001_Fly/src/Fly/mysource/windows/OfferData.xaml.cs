@@ -21,11 +21,11 @@ namespace Fly
         public OfferData()
         {
             InitializeComponent();
-            ProductsGrid._AddColumn("itemID", "Barcode", 60, ColumnDataTypesEnum.ctString, ColumnType.DataColumn, TextAlignment.Center, null, null, true, true);
-            ProductsGrid._AddColumn("itemName", "ItemName", 200, ColumnDataTypesEnum.ctString, ColumnType.DataColumn, TextAlignment.Left, null, null, false,
+            ProductsGrid._AddColumn("itemID", "Barcode", 60, ColumnDataTypesEnum.String, ColumnType.DataColumn, TextAlignment.Center, null, null, true, true);
+            ProductsGrid._AddColumn("itemName", "ItemName", 200, ColumnDataTypesEnum.String, ColumnType.DataColumn, TextAlignment.Left, null, null, false,
                 false, true);
-            ProductsGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.ctLong, ColumnType.DataColumn, TextAlignment.Left, null, null, false, true);
-            ProductsGrid._AddColumn("", "Delete", 32, ColumnDataTypesEnum.ctString, ColumnType.DataColumn, TextAlignment.Center, null, null, false, true);
+            ProductsGrid._AddColumn("", "ItemID", 0, ColumnDataTypesEnum.longInt, ColumnType.DataColumn, TextAlignment.Left, null, null, false, true);
+            ProductsGrid._AddColumn("", "Delete", 32, ColumnDataTypesEnum.String, ColumnType.DataColumn, TextAlignment.Center, null, null, false, true);
             ProductsGrid.IsReadOnly = false;
             ProductsGrid._InitializeEdit(null, false, false, 200);
             ProductsGrid.IsVisibleChanged += (s6, e6) =>
@@ -232,7 +232,7 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!Engines.IsVaildated(OfferName, controlsValidationEnum.NotEmpty, OfferName))
+            if (!Engines.IsVaildated(OfferName, controlsValidationEnum.sString, OfferName))
             {
                 return;
             }
@@ -247,7 +247,7 @@ namespace Fly
             }
             if (SupplierRadio.IsChecked == true)
             {
-                if (!Engines.IsVaildated(SupplierSelector, controlsValidationEnum.NotEmpty, SupplierSelector))
+                if (!Engines.IsVaildated(SupplierSelector, controlsValidationEnum.sString, SupplierSelector))
                 {
                     return;
                 }

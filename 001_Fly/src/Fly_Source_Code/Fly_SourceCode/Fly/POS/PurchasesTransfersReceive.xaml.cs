@@ -122,19 +122,19 @@ namespace Fly
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            ItemsGrid._AddColumn("itemId", "ItemId", 70, ColumnDataTypesEnum.Integer, TextAlignment.Center);
-            ItemsGrid._AddColumn("itemName", "ItemName", 240, ColumnDataTypesEnum.Text, TextAlignment.Left);
-            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 70, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.Integer, TextAlignment.Center);
-            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.Integer, TextAlignment.Center);
-            ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.Boolean, TextAlignment.Center);
-            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.Text, TextAlignment.Center);
-            ItemsGrid._AddColumn("bonus", "Bonus", 50, ColumnDataTypesEnum.Integer, TextAlignment.Center);
-            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.Integer, TextAlignment.Center);
-            ItemsGrid._AddColumn("costPrice", "CostPrice", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("extraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
-            ItemsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.Decimal, TextAlignment.Center);
+            ItemsGrid._AddColumn("itemId", "ItemId", 70, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("itemName", "ItemName", 240, ColumnDataTypesEnum.String, TextAlignment.Left);
+            ItemsGrid._AddColumn("salesPrice", "SalesPrice", 70, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("packs", "Packs", 60, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("Units", "Units", 40, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("expirable", "Expirable", 0, ColumnDataTypesEnum.bit, TextAlignment.Center);
+            ItemsGrid._AddColumn("expiryDate", "ExpiryDate", 70, ColumnDataTypesEnum.String, TextAlignment.Center);
+            ItemsGrid._AddColumn("bonus", "Bonus", 50, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("parts", "Parts", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("costPrice", "CostPrice", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("discount", "Discount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("extraDiscount", "ExtraDiscount", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
+            ItemsGrid._AddColumn("vatPercent", "VatPercent", 0, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center);
             new IdeaMessage().PleasewaitShow(m =>
                                              {
                                                  LoadItems();
@@ -153,7 +153,7 @@ namespace Fly
                     if (dt.Year <= 1)
                     {
                         ItemsGrid._SelectedRow = i;
-                        string mmyy = msg.InputBox("modifyExpiryDate".Translate() + "\n" + "itemName".Translate() + ":\n" + ItemsGrid._GetCellValue(i, "ItemName"), dt.ToString("MM/yyyy"), RulesEnum.Month_Year, 100);
+                        string mmyy = msg.InputBox("modifyExpiryDate".Translate() + "\n" + "itemName".Translate() + ":\n" + ItemsGrid._GetCellValue(i, "ItemName"), dt.ToString("MM/yyyy"), RulesEnum.dateTime_mm_yyyy, 100);
                         if (mmyy.Length < 7)
                             return;
                         else if (DateTime.TryParse("28/" + mmyy, out DateTime result))
@@ -171,7 +171,7 @@ namespace Fly
                 }
             }
 
-            string secretKey = msg.InputBox("supplyReceiveSecretKey".Translate(), "", RulesEnum.NoChildrenPasswords, 5);
+            string secretKey = msg.InputBox("supplyReceiveSecretKey".Translate(), "", RulesEnum.String, 5);
             if (loadedTicketSecretKey.ToLower().CompareTo(secretKey.ToLower()) != 0)
             {
                 msg.MessageBox("receiveSecretKeyMissmatched".Translate());
@@ -250,7 +250,7 @@ namespace Fly
                                                                                                //Send only current records
                                                                                                CacheHandler.UpdateWorkLoader(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
                                                                                                var json = Newtonsoft.Json.JsonConvert.SerializeObject(e1.Result.Gets[e1.Result.Gets.Count - 1].Table);
-                                                                                               IdeaSettings.Connection.Announce(AnnouncementsEnum.CLIENTS_NOTIFICATION, "works" + json, Settings.BranchCurrent.LoginName);
+                                                                                               IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + json, Settings.BranchCurrent.LoginName);
                                                                                            }
                                                                                        }
 
@@ -268,7 +268,7 @@ namespace Fly
 
                                                               if (itemsIdForWork.Length > 0)
                                                               {
-                                                                  bulk.Get($@"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.YMDTH)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
+                                                                  bulk.Get($@"Select id, item_id, packs, units, {IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS)} ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN ({itemsIdForWork.Substring(0, itemsIdForWork.Length - 1)})");
                                                               }
 
                                                               bulk.Execute($"Select ID From BranchesSalesTickets Where IsReceived=1 AND ID={_ticketId}", "itemsLoader", false, false, false, null, "", ItemsGrid._Rows < 20 ? 20 : ItemsGrid._Rows);
@@ -299,7 +299,7 @@ namespace Fly
                 return;
             }
 
-            string mmyy = new IdeaMessage().InputBox("ExpiryDate".Translate(), ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, "ExpiryDate"), RulesEnum.Month_Year, 100);
+            string mmyy = new IdeaMessage().InputBox("ExpiryDate".Translate(), ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, "ExpiryDate"), RulesEnum.dateTime_mm_yyyy, 100);
             if (mmyy.Length != 7)
                 return;
             else if (DateTime.Parse("28/" + mmyy) < DateTime.Now)

@@ -322,14 +322,14 @@ namespace Fly
                         CacheHandler.UpdateWorkLoader(((ResultsEventArgs)e6).Result.Gets[((ResultsEventArgs)e6).Result.Gets.Count - 1].Table);
 
                         string log = JsonConvert.SerializeObject(((ResultsEventArgs)e6).Result.Gets[((ResultsEventArgs)e6).Result.Gets.Count - 1].Table) ?? "";
-                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Channel_1, "works" + log, Settings.BranchCurrent.LoginName);
+                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + log, Settings.BranchCurrent.LoginName);
                     }
 
                     // trigger update callcenter site
                     if (_CallcenterTicketID != 0)
                     {
                         // update client
-                        IdeaSettings.Connection.Announce(AnnouncementsEnum.UpdateOperation, "callCenterLoader", "*");
+                        IdeaSettings.Connection.Announce(AnnouncementsEnum.RefreshCache, "callCenterLoader", "*");
 
                         // close any loaded instance of callcenter popup
                         IdeaMdiChild callCenterLoader;
