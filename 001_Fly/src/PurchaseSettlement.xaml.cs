@@ -15,7 +15,7 @@ namespace Fly
         int Loadedid = 0;
 
 
-        double Blancedl = 0;
+        double supplierCredit = 0;
         bool IsCompleted = false;
         public PurchaseSettlement()
         {
@@ -92,7 +92,7 @@ namespace Fly
                             MotalabatName = MainInfo[1].ToString();
                             Discount._Text = MainInfo["Discount"].ToString();
                             DataRow supplier = ItemsLoader.suppliers.Select("ID={0}".FormatString(MainInfo[2].ToInt())).First();
-                            Blancedl = supplier["Credit"].ToDouble();
+                            supplierCredit = supplier["Credit"].ToDouble();
                             Supplier._IsEnabled = false;
                             Supplier._ID = MainInfo[2].ToInt();
                             Supplier._Text = supplier["Name"].ToString();
@@ -162,8 +162,8 @@ namespace Fly
                                 gridLoaded = true;
                                 Supplier._ID = vendorID;
                                 Supplier._Text = supplierDT.Rows[0]["Name"].ToString();
-                                Blancedl = supplierDT.Rows[0]["Credit"].ToDouble();
-                                Balance._Text = Blancedl.ToString(IdeaSettings.NumberFormat);
+                                supplierCredit = supplierDT.Rows[0]["Credit"].ToDouble();
+                                Balance._Text = supplierCredit.ToString(IdeaSettings.NumberFormat);
                                 InvoGrid._SelectedRow = 0;
                                 return;
                             }));
@@ -189,19 +189,19 @@ namespace Fly
         }
         private void ApplyBalance_Click(object sender, RoutedEventArgs e)
         {
-            double blancedl;
-            double.TryParse(Balance._Text, out blancedl);
-            double d = double.Parse(Total._Text);
-            double c = double.Parse(TotalPayment._Text);
-            if (blancedl > 0)
+            double availableCredit;
+            double.TryParse(Balance._Text, out availableCredit);
+            double invoiceTotal = double.Parse(Total._Text);
+            double currentPayment = double.Parse(TotalPayment._Text);
+            if (availableCredit > 0)
             {
-                double min = Math.Min(blancedl, d - c);
-                if (min > 0)
+                double maxAmountToPay = Math.Min(availableCredit, invoiceTotal - currentPayment);
+                if (maxAmountToPay > 0)
                 {
-                    string data = new IdeaMessage().InputBox("Enter Value toy take from vendor credit", min.ToString(), RulesEnum.numbers_Double, 100);
+                    string data = new IdeaMessage().InputBox("Enter Value toy take from vendor credit", maxAmountToPay.ToString(), RulesEnum.numbers_Double, 100);
                     if (data != "")
                     {
-                        if (double.Parse(data) <= min)
+                        if (double.Parse(data) <= maxAmountToPay)
                         {
                             TransGrid.AddDataWithNewRow(new object[] { 0,
                                                              0,
@@ -265,12 +265,12 @@ namespace Fly
         {
             if (TransGrid.Columns.Count == 0)
                 return;
-            double t;
-            double.TryParse(TransGrid._DataSource.Compute("Sum(Value)", "").ToString(), out t);
-            TotalPayment._Text = t.ToString("0.00");
-            double y;
-            double.TryParse(InvoGrid._DataSource.Compute("Sum(AmountAdjustment)", "Pay = true").ToString(), out y);
-            Total._Text = y.ToString("0.00");
+            double totalPayment;
+            double.TryParse(TransGrid._DataSource.Compute("Sum(Value)", "").ToString(), out totalPayment);
+            TotalPayment._Text = totalPayment.ToString("0.00");
+            double invoicesTotal;
+            double.TryParse(InvoGrid._DataSource.Compute("Sum(AmountAdjustment)", "Pay = true").ToString(), out invoicesTotal);
+            Total._Text = invoicesTotal.ToString("0.00");
             TotalAfterDiscount._Text = (Total._Text.ToDouble() - Discount._Text.ToDouble()).ToString("0.00");
             TotalPayments._Text = (TransGrid._DataSource.Compute("Sum(Value)", "").ToDouble()).ToString(IdeaSettings.NumberFormat);
         }
@@ -308,7 +308,7 @@ namespace Fly
                                 {
 
 
-                                    Functions.UpdateCash(Bulk, AccountID.ToInt(), value, 21, Users.CurrentUser.Id, Supplier._ID, 0,
+                                    Functions.UpdateCash(Bulk, AccountID.ToInt(), value, (int)CashOperations.PurchaseSettlement, Users.CurrentUser.Id, Supplier._ID, 0,
                                           MotalabatName, Functions.CashInOrOut.In, null, 0, 0);
                                     break;
                                 }
@@ -322,7 +322,7 @@ namespace Fly
                             case 3:
                                 {
 
-                                    Functions.UpdateCash(Bulk, AccountID.ToInt(), value, 21, Users.CurrentUser.Id, Supplier._ID, 0,
+                                    Functions.UpdateCash(Bulk, AccountID.ToInt(), value, (int)CashOperations.PurchaseSettlement, Users.CurrentUser.Id, Supplier._ID, 0,
                                           MotalabatName, Functions.CashInOrOut.In, null, 0, 0);
 
                                     break;
@@ -550,8 +550,8 @@ namespace Fly
 
                 if (InvoOK)
                 {
-                    double _Invoice = double.Parse(TotalAfterDiscount._Text);
-                    double itemremaining = double.Parse(TotalPayment._Text) - _Invoice;
+                    double invoiceTotal = double.Parse(TotalAfterDiscount._Text);
+                    double overpayment = double.Parse(TotalPayment._Text) - invoiceTotal;
 
                     var Bulk1 = new IdeaBulkSql(true, false, true);
                     if (Bulk1.OpenConnection(false))
@@ -608,7 +608,7 @@ namespace Fly
 
                                 case 1:
                                     {
-                                        Functions.UpdateCash(Bulk1, AccountID.ToInt(), value, 21, Users.CurrentUser.Id, Supplier._ID, 0,
+                                        Functions.UpdateCash(Bulk1, AccountID.ToInt(), value, (int)CashOperations.PurchaseSettlement, Users.CurrentUser.Id, Supplier._ID, 0,
                                              MotalabatName, Functions.CashInOrOut.Out, null, 0, 0);
                                         break;
                                     }
@@ -616,26 +616,24 @@ namespace Fly
                                 case 2:
                                     {
                                         DateTime dateTime = DateTime.Parse(TransGrid._GetCellValue(i, "Date"));
-                                        string sqlstatement = "Insert into Checks (AccountId, GUID, Amount, Benefeciary, checkNumber, DueDate, type, zTime, zMemo) " +
+                                        Bulk1.Exec("Insert into Checks (AccountId, GUID, Amount, Benefeciary, checkNumber, DueDate, type, zTime, zMemo) " +
                                          "values (" + AccountID.ToString() + ", '" + TransGrid._GetCellValue(i, "GUID") + "', " + value + ", " + Supplier._ID + ", '" + SqlText(TransGrid._GetCellValue(i, "cID")) +
                                          "', " + IdeaAdo.FormatFullDate(dateTime) + " , 555" +
-                                         ", '<LocalTime>', '" + SqlText(MotalabatName) + "')";
-
-                                        Bulk1.Exec(sqlstatement);
+                                         ", '<LocalTime>', '" + SqlText(MotalabatName) + "')");
 
                                         break;
                                     }
                                 case 3:
                                     {
-                                        Functions.UpdateCash(Bulk1, AccountID.ToInt(), value, 21, Users.CurrentUser.Id, Supplier._ID, 0,
+                                        Functions.UpdateCash(Bulk1, AccountID.ToInt(), value, (int)CashOperations.PurchaseSettlement, Users.CurrentUser.Id, Supplier._ID, 0,
                                              MotalabatName, Functions.CashInOrOut.Out, null, 0, 0);
                                         break;
                                     }
                             }
                         }
-                        if (itemremaining > 0)
+                        if (overpayment > 0)
                         {
-                            Bulk1.Exec("update suppliers set Credit = Isnull(Credit, 0) + " + itemremaining + " where ID = " + Supplier._ID.ToString());
+                            Bulk1.Exec("update suppliers set Credit = Isnull(Credit, 0) + " + overpayment + " where ID = " + Supplier._ID.ToString());
                         }
                         Bulk1.Commit();
 
