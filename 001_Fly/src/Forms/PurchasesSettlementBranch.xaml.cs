@@ -424,7 +424,7 @@ namespace Fly
 
             //Calculate total payments from native variables 
             double invTotal = double.Parse(TotalAfterDiscount._Text);
-            double totalPaid = double.Parse(TotalPayment._Text) - invTotal;
+            double overpayment = double.Parse(TotalPayment._Text) - invTotal;
 
 
             IdeaBulkSql bulk = new IdeaBulkSql(true);
@@ -515,8 +515,8 @@ namespace Fly
 
                 }
 
-                if (totalPaid > 0)
-                    bulk.Exec(string.Format("Update Suppliers Set Credit=Isnull(Credit, 0) + {0} Where ID={1}", totalPaid, Supplier._ID));
+                if (overpayment > 0)
+                    bulk.Exec(string.Format("Update Suppliers Set Credit=Isnull(Credit, 0) + {0} Where ID={1}", overpayment, Supplier._ID));
 
 
                 //Save all data in DB
