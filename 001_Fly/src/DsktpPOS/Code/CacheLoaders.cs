@@ -193,14 +193,14 @@ namespace Fly
 		        {
 			        if (Application.Current.MainWindow.GetType().BaseType == typeof(IdeaMdiParent))
 			        {
-				        ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild img_, false);
-				        if (img_ != null)
-					        ((Products2)img_).Load();
+				        ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild productsWindow, false);
+				        if (productsWindow != null)
+					        ((Products2)productsWindow).Load();
                                 }
                         });
         }
 
-		public static void BuildServerCacheAndGetXXX(string[] Identifiers)
+		public static void BuildServerCacheAndSaveLocally(string[] Identifiers)
 		{
 			foreach (string ident in Identifiers)
 			{
@@ -235,8 +235,7 @@ namespace Fly
 			{
 				if (CacheIdentifiers.ContainsKey(ident))
 				{
-					string cs = CacheIdentifiers[ident];
-					bulk.WhenAllSuccessThen(cs, ident);
+					bulk.WhenAllSuccessThen(CacheIdentifiers[ident], ident);
 				}
 				else
 					Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
@@ -256,8 +255,7 @@ namespace Fly
 			{
 				if (CacheIdentifiers.ContainsKey(ident))
 				{
-					string cs = CacheIdentifiers[ident];
-					bulk.Get(cs, SaveToDisk ? ident : "", rebuildCache: RebuildCache);
+					bulk.Get(CacheIdentifiers[ident], SaveToDisk ? ident : "", rebuildCache: RebuildCache);
 				}
 				else
 					Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
@@ -289,9 +287,9 @@ namespace Fly
                                                 {
                                                         if (Application.Current.MainWindow.GetType().BaseType == typeof(IdeaMdiParent))
                                                         {
-                                                                ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild img_, false);
-                                                                if (img_ != null)
-                                                                        ((Products2)img_).Load();
+                                                                ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild productsWindow, false);
+                                                                if (productsWindow != null)
+                                                                        ((Products2)productsWindow).Load();
                                                         }
                                                 });
                                                 break;
@@ -304,9 +302,9 @@ namespace Fly
                                                         {
                                                                 if (Application.Current.MainWindow.GetType().BaseType == typeof(IdeaMdiParent))
                                                                 {
-                                                                        ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild img_, false);
-                                                                        if (img_ != null)
-                                                                                ((Products2)img_).Load();
+                                                                        ((IdeaMdiParent)Application.Current.MainWindow).IsLoadedAlready("products".Translate(), out IdeaMdiChild productsWindow, false);
+                                                                        if (productsWindow != null)
+                                                                                ((Products2)productsWindow).Load();
                                                                 }
                                                         });
                                                 }
