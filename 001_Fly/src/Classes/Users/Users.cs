@@ -68,10 +68,10 @@ namespace Fly
             if (allUsers.ContainsKey(updatedUser.Id))
             {
                 allUsers[updatedUser.Id] = updatedUser;
-                var tmpRingPath = UsersList.FirstOrDefault(p => p.Id == updatedUser.Id);
-                if (tmpRingPath != null)
+                var listedUser = UsersList.FirstOrDefault(p => p.Id == updatedUser.Id);
+                if (listedUser != null)
                 {
-                    UsersList.Remove(tmpRingPath);
+                    UsersList.Remove(listedUser);
                     UsersList.Add(updatedUser);
                 }
 
