@@ -303,13 +303,13 @@ namespace Fly
                 IdeaBulkSql bulk = new IdeaBulkSql(true, false, false, "Empty Bulk On First Connect");
                 if (bulk.OpenConnection() == true)
                 {
-                    int top;
-                    string whereCondition;
-                    bulk.Execute(out top, out whereCondition, "", "");
+                    int affected;
+                    string results;
+                    bulk.Execute(out affected, out results, "", "");
                 }
 
             };
-            IdeaSettings.Connection.MessageReceived += (s6, MessageReceivedEventArgs) => {
+            IdeaSettings.Connection.MessageReceived += (s6, e6) => {
                 Dispatcher.BeginInvoke(new Action(() => {
                     PingTimeoutLabel.Text = IdeaSettings.Connection.PingTimeout.ToString();
                 }));
@@ -382,8 +382,7 @@ namespace Fly
                                     DataRow[] rws = ItemsLoader.internationalBarcode.Select(string.Format("ItemID={0}", item.ID));
                                     for (int i = 0; i < rws.Length; i++)
                                     {
-                                        DataRow r = rws[i];
-                                        ItemsLoader.internationalBarcode.Rows.Remove(r);
+                                        ItemsLoader.internationalBarcode.Rows.Remove(rws[i]);
                                     }
                                     foreach (EanClass newEanClass in JsonConvert.DeserializeObject<List<EanClass>>(parts[1]))
                                     {
@@ -504,8 +503,7 @@ namespace Fly
                                     DataRow[] rws = ItemsLoader.internationalBarcode.Select(string.Format("ItemID={0}", item.ID));
                                     for (int i = 0; i < rws.Length; i++)
                                     {
-                                        DataRow r = rws[i];
-                                        ItemsLoader.internationalBarcode.Rows.Remove(r);
+                                        ItemsLoader.internationalBarcode.Rows.Remove(rws[i]);
                                     }
                                     foreach (EanClass newEanClass in JsonConvert.DeserializeObject<List<EanClass>>(parts[1]))
                                     {
@@ -795,7 +793,7 @@ namespace Fly
                 callStartTime.ToString("hh:mm:ss"),
                 phoneNumber,
                 customerName,
-                TimeSpan.FromSeconds(double.Parse(callDurationInSeconds.ToString())).ToString(),
+                TimeSpan.FromSeconds(callDurationInSeconds).ToString(),
                 lineIndex.ToString(),
                 DateTime.Now});
         }
@@ -1125,8 +1123,7 @@ namespace Fly
                                     {
                                         insertString += e1.Result.Gets[i].Table.Columns[c].ColumnName + ", ";
                                         updateString += e1.Result.Gets[i].Table.Columns[c].ColumnName + "=";
-                                        string dataTypeName;
-                                        switch (dataTypeName = e1.Result.Gets[i].Table.Columns[c].DataType.Name)
+                                        switch (e1.Result.Gets[i].Table.Columns[c].DataType.Name)
                                         {
                                             case "String":
                                                 rowValue = rowValue.Replace("'", "''");
