@@ -25,10 +25,10 @@ namespace Fly.Cash
         public CashOthers()
         {
             InitializeComponent();
-            this.Loaded += DifferentPayments_Loaded;
+            this.Loaded += CashOthers_Loaded;
         }
 
-        private void DifferentPayments_Loaded(object sender, RoutedEventArgs e)
+        private void CashOthers_Loaded(object sender, RoutedEventArgs e)
         {
             if (bulk.OpenConnection(true))
             {
@@ -65,8 +65,7 @@ namespace Fly.Cash
                         " values (" + accountid.ToString()+", '', "+AmountText._Text.ToDouble().ToString(CultureInfo.InvariantCulture)+", 0, '"+(CheckNumber ?? "").Replace("'", "''")+"', "+ IdeaAdo.FormatFullDate(CheckDate)+" , "+ ((int)Enum.Parse(typeof(CashOperations), OprationList.SelectedValue.ToString())).ToString()+ ", '<LocalTime>')";
                     bulk.Exec(query);
                 } else { 
-                    object opType = Enum.Parse(typeof(CashOperations), OprationList.SelectedValue.ToString());
-                    Functions.UpdateCash(bulk, accountid, AmountText._Text.ToDouble(), (int)opType, Users.CurrentUser.Id, 0, 0, MemoText._Text, type< 0? Functions.CashInOrOut.Out: Functions.CashInOrOut.In );
+                    Functions.UpdateCash(bulk, accountid, AmountText._Text.ToDouble(), (int)Enum.Parse(typeof(CashOperations), OprationList.SelectedValue.ToString()), Users.CurrentUser.Id, 0, 0, MemoText._Text, type< 0? Functions.CashInOrOut.Out: Functions.CashInOrOut.In );
                 }
                 bulk.Execute();
                 if (!new IdeaMessage().Confirm("Opration Completed do you want to continue?")) { Close(); return; }
