@@ -146,15 +146,15 @@ namespace Fly
                 dt_to = DateTime.Parse(DateTime.Now.ToString("yyyy/MM/dd 23:59:59"));
             }
 
-            Dictionary<int, string> diDict = new Dictionary<int, string>();
+            Dictionary<int, string> operationNames = new Dictionary<int, string>();
             foreach (int i in Enum.GetValues(typeof(CashOperations)))
             {
-                diDict.Add(i, Enum.GetName(typeof(CashOperations), i));
+                operationNames.Add(i, Enum.GetName(typeof(CashOperations), i));
             }
             if (coll != null)
                 foreach (KeyValuePair<string, string> kvp in coll)
                 {
-                    diDict.Add(Extensions.ToInt(kvp.Key) + 1000, kvp.Value);
+                    operationNames.Add(Extensions.ToInt(kvp.Key) + 1000, kvp.Value);
                 }
 
             ReportsFunctions.showReport(
@@ -203,7 +203,7 @@ namespace Fly
                                  "ON Customers.Id=CashFlow.DealerID) ON Employees.Id=CashFlow.EmployeeId) ON Branches.Id=CashFlow.DealerID) ON Suppliers.ID=CashFlow.DealerID) ON Exchange.ID=CashFlow.DealerID) ON Cards.ID=CashFlow.DealerID " +
             "Where zTime >= " + IdeaAdo.FormatFullDate(dt_from) +
                            " And zTime <= " + IdeaAdo.FormatFullDate(dt_to) + " " + types,
-            "Ztime DESC, CashFlowId DESC", 4, diDict);
+            "Ztime DESC, CashFlowId DESC", 4, operationNames);
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)

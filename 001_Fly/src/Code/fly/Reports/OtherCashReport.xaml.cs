@@ -29,8 +29,8 @@ namespace Fly
                 {
                     coll = new ObservableCollection<KeyValuePair<string, string>>();
                     coll.Add(new KeyValuePair<string, string>("0", "الكل"));
-                    coll.Add(new KeyValuePair<string, string>("41", "سحب من صاحب المنشأه"));
-                    coll.Add(new KeyValuePair<string, string>("42", "تمويل من صاحب المنشأه"));
+                    coll.Add(new KeyValuePair<string, string>(((int)CashOperations.OwnerTookMoney).ToString(), "سحب من صاحب المنشأه"));
+                    coll.Add(new KeyValuePair<string, string>(((int)CashOperations.OwnerPutMoney).ToString(), "تمويل من صاحب المنشأه"));
 
                     foreach (DataRow r in e1.Result.Gets[0].Table.Rows)
                     {
@@ -131,7 +131,7 @@ namespace Fly
                 dt = DateTime.Parse(DateTime.Now.ToString("yyyy/MM/dd 23:59:59"));
             }
 
-            Dictionary<int, string> sums = new Dictionary<int, string>();
+            Dictionary<int, string> operationNames = new Dictionary<int, string>();
             int index = 0;
 
             if (coll != null)
@@ -141,9 +141,9 @@ namespace Fly
                     if (pair.Key.ToInt() != 0)
                     {
                         if (index <= 3)
-                            sums.Add(pair.Key.ToInt(), pair.Value);
+                            operationNames.Add(pair.Key.ToInt(), pair.Value);
                         else
-                            sums.Add(pair.Key.ToInt() + 1000, pair.Value);
+                            operationNames.Add(pair.Key.ToInt() + 1000, pair.Value);
                     }
                 }
 
@@ -203,7 +203,7 @@ namespace Fly
                 sql,
                 Settings.FirmName + " صيدليه",
                 "حركه العمليات السحب والايداع على المنشأه ", true, 4,
-                sums,
+                operationNames,
                 "",
                 false);
         }

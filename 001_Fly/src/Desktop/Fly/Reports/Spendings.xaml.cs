@@ -17,11 +17,10 @@ namespace Fly
         public Spendings()
         {
             this.InitializeComponent();
-            string sql = "select Id, Name from CashAccountsOthers";
             IdeaBulkSql bulk = new IdeaBulkSql(true);
             if (bulk.OpenConnection(true))
             {
-                bulk.Get(sql);
+                bulk.Get("select Id, Name from CashAccountsOthers");
                 bulk.Results += (s, e1) =>
                 {
                     coll = new ObservableCollection<KeyValuePair<string, string>>();
@@ -108,12 +107,12 @@ namespace Fly
                 dateFrom = DateTime.Parse(DateTime.Now.AddYears(-1).ToString("yyyy/MM/dd") + " 00:00:00");
                 dateTo = DateTime.Parse(DateTime.Now.ToString("yyyy/MM/dd") + " 23:59:59");
             }
-            Dictionary<int, string> cashOpZip = new Dictionary<int, string>();
+            Dictionary<int, string> operationNames = new Dictionary<int, string>();
             foreach (int val in Enum.GetValues(typeof(CashOperations)))
-                cashOpZip.Add(val, Enum.GetName(typeof(CashOperations), val));
+                operationNames.Add(val, Enum.GetName(typeof(CashOperations), val));
             if (coll != null)
                 foreach (var p in coll)
-                    cashOpZip.Add(p.Key.ToInt() + 1000, p.Value);
+                    operationNames.Add(p.Key.ToInt() + 1000, p.Value);
             ReportsFunctions.showReport(new List<string> { "date", "time", "*amount", "cashAccountName", "operation", "account", "branch", "user", "employee", "memo", "machine" },
                 BranchesCombo._SelectedBranches,
                 "spendingsReport".Translate(),
@@ -122,7 +121,7 @@ namespace Fly
                 "Where CashAccounts.Type!=2 AND Operation>1000 And zTime >= " + IdeaAdo.FormatFullDate(dateFrom) + " And zTime <= " + IdeaAdo.FormatFullDate(dateTo),
                 "Ztime DESC, CashFlowId DESC",
                 4,
-                cashOpZip);
+                operationNames);
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)

@@ -94,10 +94,10 @@ namespace Fly
             var keys = new List<string> { "date", "time", "*amount", "operation", "account" };
             string sql = string.Format("select Convert(Varchar(10), ztime, 111), Convert(Varchar(5), ztime, 108), dbo.FormatNumber(amount), Type, 'Check', Case When NewBalance=-99991 then '' Else dbo.FormatNumber(NewBalance) End from Checks Where Benefeciary={0} Union All ", loadedID) +
                          string.Format("Select Convert(Varchar(10), ztime, 111), Convert(Varchar(5), ztime, 108),  dbo.FormatNumber(amount), Operation, CashAccounts.Name, Case When NewBalance=-99991 then '' Else dbo.FormatNumber(NewBalance) End From CashAccounts Right Join Cashflow On CashAccounts.ID=CashFlow.AccountID Where DealerID={0} AND Operation IN (18, 19) And CashAccounts.Type!=2 ORDER BY 1 desc, 2 desc", loadedID);
-            Dictionary<int, string> cashOpZip = new Dictionary<int, string>();
+            Dictionary<int, string> operationNames = new Dictionary<int, string>();
             foreach (int val in Enum.GetValues(typeof(CashOperations)))
-                cashOpZip.Add(val, ((CashOperations)val).ToString());
-            new IdeaReport().ShowReport(keys, sql, "paymentsReport".Translate(), this.CustomerName._Text, true, 3, cashOpZip);
+                operationNames.Add(val, ((CashOperations)val).ToString());
+            new IdeaReport().ShowReport(keys, sql, "paymentsReport".Translate(), this.CustomerName._Text, true, 3, operationNames);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
