@@ -63,15 +63,15 @@ namespace Fly
                 if (rowID == 0)
                 {
                    
-                    string t = CardsGrid._GetCellValue(0, "Amount");
-                    if ((t ?? "0").ToDouble() < _mustCollect && CardsGrid._Rows > 1)
+                    string cashAmount = CardsGrid._GetCellValue(0, "Amount");
+                    if ((cashAmount ?? "0").ToDouble() < _mustCollect && CardsGrid._Rows > 1)
                     {
                         for (int ii = 1; ii < CardsGrid._Rows; ii++)
                         {
                             if (ii != rowID) CardsGrid._SetCellValue(ii, "Amount", "0", true);
                         }
-                        CardsGrid._SetCellValue(1, "Amount", (_mustCollect - t.ToDouble()).ToString("0.00"), true);
-                        Total._Text = t.ToDouble().ToString("0.00");
+                        CardsGrid._SetCellValue(1, "Amount", (_mustCollect - cashAmount.ToDouble()).ToString("0.00"), true);
+                        Total._Text = cashAmount.ToDouble().ToString("0.00");
                         PaidByCards._Text = (CardsGrid._dataSource.Compute("Sum(Amount)", "").ToDouble() - Total._Text.ToDouble()).ToString("0.00");
                         Remains._Text = (Total._Text.ToDouble() - CardsGrid._GetCellValue(0, "Amount").ToDouble()).ToString("0.00");
                         if (Remains._Text.ToDouble() > 0)
@@ -81,9 +81,9 @@ namespace Fly
                         return;
                     }
 
-                    double otherColumAmount = CardsGrid._dataSource.Compute("Sum(Amount)", "").ToDouble() - t.ToDouble();
+                    double otherColumAmount = CardsGrid._dataSource.Compute("Sum(Amount)", "").ToDouble() - cashAmount.ToDouble();
                     CardsGrid._SetCellValue(0, "Amount", (_mustCollect- otherColumAmount).ToString("0.00"), true);
-                    Total._Text = t.ToDouble().ToString("0.00");                  
+                    Total._Text = cashAmount.ToDouble().ToString("0.00");                  
                 }
                 else
                 {
@@ -107,7 +107,7 @@ namespace Fly
                     Remains._IsFlashing = true;
                 }
             });
-            CardsGrid.OnUserPressEnter += new IdeaGridEditable.UserPressEnter(acl);
+            CardsGrid.OnUserPressEnter += new IdeaGridEditable.UserPressEnter(CardsGrid_OnUserPressEnter);
 
             Engines.InvokeIfRequired(Dispatcher, () => 
             {
@@ -177,7 +177,7 @@ namespace Fly
             Close();
         }
 
-        void acl(int rowID, int ColumnID, string text, ref bool cancel)
+        void CardsGrid_OnUserPressEnter(int rowID, int ColumnID, string text, ref bool cancel)
         {
             SaveButton.Focus();
         }
