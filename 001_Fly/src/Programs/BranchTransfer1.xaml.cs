@@ -77,10 +77,10 @@ namespace Fly
 
             this.Loaded += (s1, e1) => {
                 NewButton.Focus();
-                FromBranch._ID = (int)Settings.BranchCurrent.ID;
+                FromBranch._ID = Settings.BranchCurrent.ID;
                 FromBranch._Text = Settings.BranchCurrent.BranchName;
 
-                ToBranch._ExcludedId = (int)Settings.BranchCurrent.ID;
+                ToBranch._ExcludedId = Settings.BranchCurrent.ID;
 
             };
             ItemsGrid.OnNewRowAdded += (row) =>
@@ -222,11 +222,11 @@ namespace Fly
                 {
                     if (String.IsNullOrEmpty(text))
                     {
-                        var ss = new IdeaSearchControle();
-                        ss.ShowDialog();
-                        if (ss._SelectedID != 0)
+                        var itemsSearch = new IdeaSearchControle();
+                        itemsSearch.ShowDialog();
+                        if (itemsSearch._SelectedID != 0)
                         {
-                            text = ss._SelectedID.ToString();
+                            text = itemsSearch._SelectedID.ToString();
                         }
                     }
                     if (!String.IsNullOrEmpty(text))
@@ -330,8 +330,7 @@ namespace Fly
                          if (!Engines.IsVaildated(Datetxt, controlsValidationEnum.sDate, Datetxt)) { return; }
                          if (!Engines.IsVaildated(Numbertxt, controlsValidationEnum.sString, Numbertxt)) { return; }
                          DateTime docDate;
-                         bool tryParse = DateTime.TryParse(Datetxt._Text, out docDate);
-                         if (!tryParse)
+                         if (!DateTime.TryParse(Datetxt._Text, out docDate))
                          {
                              new IdeaMessage().MessageBox("Please enter a Valid Date", 10);
                              Datetxt.Focus();
@@ -401,15 +400,15 @@ namespace Fly
                                            string packs = ItemsGrid._GetCellValue(i, "packs").ToInt().ToString();
                                            string units = ItemsGrid._GetCellValue(i, "Units").ToInt().ToString();
                                            string AverageCost = ItemsGrid._GetCellValue(i, "AverageCost").ToDouble().ToString(CultureInfo.InvariantCulture);
-                                           string ItemRevDt = ItemsGrid._GetCellValue(i, "ExpiryDate");
-                                           string ItemRevdtParam = "NULL";
-                                           if (ItemRevDt != "")
+                                           string expiryDateText = ItemsGrid._GetCellValue(i, "ExpiryDate");
+                                           string expiryDateSql = "NULL";
+                                           if (expiryDateText != "")
                                            {
 
                                                DateTime Date;
-                                               if (DateTime.TryParse(ItemRevDt, out Date))
+                                               if (DateTime.TryParse(expiryDateText, out Date))
                                                {
-                                                   ItemRevdtParam = IdeaAdo.FormatSimpleDate(Date, DatabaseTypesEnum.SqlServer);
+                                                   expiryDateSql = IdeaAdo.FormatSimpleDate(Date, DatabaseTypesEnum.SqlServer);
                                                }
                                                else
                                                {
@@ -432,17 +431,17 @@ namespace Fly
                                                {
                                                    case DataRowState.Added:
                                                        _Bulk.Then("INSERT INTO BranchTransferItems (ItemID, SalesPrice, ExpiryDate, Packs, Units, BranchTransferID, AverageCost) " +
-                                                                   "VALUES (" + ItemID + ", " + SalesPrice + ", " + ItemRevdtParam + ", " + packs + ", " + units + ", " + selectedID.ToString() + ", " +AverageCost  + ")");
+                                                                   "VALUES (" + ItemID + ", " + SalesPrice + ", " + expiryDateSql + ", " + packs + ", " + units + ", " + selectedID.ToString() + ", " +AverageCost  + ")");
                                                        break;
                                                    case DataRowState.Modified:
                                                        if (ItemsGrid._GetCellValue(i, "LoadedID") == "0")
                                                        {
                                                            _Bulk.Then("INSERT INTO BranchTransferItems (ItemID, SalesPrice, ExpiryDate, Packs, Units, BranchTransferID, AverageCost) " +
-                                                                   "VALUES (" + ItemID + ", " + SalesPrice + ", " + ItemRevdtParam + ", " + packs + ", " + units + ", " + selectedID.ToString() + ", " + AverageCost + ")");
+                                                                   "VALUES (" + ItemID + ", " + SalesPrice + ", " + expiryDateSql + ", " + packs + ", " + units + ", " + selectedID.ToString() + ", " + AverageCost + ")");
                                                        }
                                                        else {
 
-                                                           _Bulk.Then("Update BranchTransferItems set ItemID = " + ItemID + ", SalesPrice = " + SalesPrice + ", ExpiryDate = " + ItemRevdtParam + ", Packs = " + packs + ", Units = " + units + ", AverageCost = " + AverageCost + " where id = " + ItemsGrid._GetCellValue(i, "LoadedID").ToInt());
+                                                           _Bulk.Then("Update BranchTransferItems set ItemID = " + ItemID + ", SalesPrice = " + SalesPrice + ", ExpiryDate = " + expiryDateSql + ", Packs = " + packs + ", Units = " + units + ", AverageCost = " + AverageCost + " where id = " + ItemsGrid._GetCellValue(i, "LoadedID").ToInt());
                                                        
                                                        }
                                        
@@ -459,7 +458,7 @@ namespace Fly
                                            else
                                            {
                                                _Bulk.Then("INSERT INTO BranchTransferItems (ItemID, SalesPrice, ExpiryDate, Packs, Units, BranchTransferID, AverageCost) " +
-                                                               "VALUES (" + ItemID + ", " + SalesPrice + ", " + ItemRevdtParam + ", " + packs + ", " + units + ", <LastInsertedID>, "+AverageCost +")");
+                                                               "VALUES (" + ItemID + ", " + SalesPrice + ", " + expiryDateSql + ", " + packs + ", " + units + ", <LastInsertedID>, "+AverageCost +")");
                                            }
                                         
                                        }
@@ -528,7 +527,7 @@ namespace Fly
            
 
             var newWindow = new LabalBag();
-            newWindow.LoadLabels((long)0, false);
+            newWindow.LoadLabels(0, false);
             newWindow.ItemsGrid._dataSource.Rows.Clear();
             for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
             {
@@ -672,39 +671,38 @@ namespace Fly
             {
                 return;
             }
-            IdeaTemplatePrinting tmpTest = new IdeaTemplatePrinting(5, 3, 1, 1, null, "Segoe UI", 12, 2, 10);
-            if (!(tmpTest.InitTemplate("BranchTransfer.tml", "main")))
+            IdeaTemplatePrinting printer = new IdeaTemplatePrinting(5, 3, 1, 1, null, "Segoe UI", 12, 2, 10);
+            if (!(printer.InitTemplate("BranchTransfer.tml", "main")))
             {
                 msg.MessageBox("Template BranchTransfer.tml read error", 10);
                 return;
             }
 
-            tmpTest.SingleData("<TransferID>", loadedTransferID == 0 ? savedTransferID.ToString() : loadedTransferID.ToString());
-            tmpTest.SingleData("<FromBranch>", this.FromBranch._Text);
-            tmpTest.SingleData("<ToBranch>", this.ToBranch._Text);
-            tmpTest.SingleData("<Date>", this.Datetxt._Text);
-            tmpTest.SingleData("<CostValue>", CostValue._Text);
-            tmpTest.SingleData("<SalesValue>", SalesValue._Text);
+            printer.SingleData("<TransferID>", loadedTransferID == 0 ? savedTransferID.ToString() : loadedTransferID.ToString());
+            printer.SingleData("<FromBranch>", this.FromBranch._Text);
+            printer.SingleData("<ToBranch>", this.ToBranch._Text);
+            printer.SingleData("<Date>", this.Datetxt._Text);
+            printer.SingleData("<CostValue>", CostValue._Text);
+            printer.SingleData("<SalesValue>", SalesValue._Text);
             for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
             {
-                string qq = ItemsGrid._GetCellValue(i, "ItemID");
-                if (String.IsNullOrEmpty(qq) || qq == "0")
+                string itemId = ItemsGrid._GetCellValue(i, "ItemID");
+                if (String.IsNullOrEmpty(itemId) || itemId == "0")
                 {
                     ItemsGrid._dataSource.Rows.RemoveAt(i);
                 }
                 else
                 {
                     DateTime dt;
-                    bool ParseSucceeded = DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out dt);
-                    if (ParseSucceeded)
+                    if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out dt))
                     {
                         ItemsGrid._SetCellValue(i, "dt", dt.ToString("MM/yyyy"));
                     }
                 }
             }
-            tmpTest.InitData(new string[] { "<ItemID>", "<ItemName>", "<Qnt>", "<SalesPrice>", "<ExpiryDate>", "<LineSales>" }, ItemsGrid._dataSource.DataTableSelectColumns(new int[] { 0, 1, 13, 2, 14, 9 }));
-            tmpTest._PrinterToUse = Settings.ReportsPrinter;
-            tmpTest.Preview();
+            printer.InitData(new string[] { "<ItemID>", "<ItemName>", "<Qnt>", "<SalesPrice>", "<ExpiryDate>", "<LineSales>" }, ItemsGrid._dataSource.DataTableSelectColumns(new int[] { 0, 1, 13, 2, 14, 9 }));
+            printer._PrinterToUse = Settings.ReportsPrinter;
+            printer.Preview();
 
         }
 
@@ -804,16 +802,15 @@ namespace Fly
             printer.SingleData("<PrintTime>", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
             for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
             {
-                string qq = ItemsGrid._GetCellValue(i, "ItemID");
-                if (String.IsNullOrEmpty(qq) || qq == "0")
+                string itemId = ItemsGrid._GetCellValue(i, "ItemID");
+                if (String.IsNullOrEmpty(itemId) || itemId == "0")
                 {
                     ItemsGrid._dataSource.Rows.RemoveAt(i);
                 }
                 else
                 {
                     DateTime dt;
-                    bool ParseSucceeded = DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out dt);
-                    if (ParseSucceeded)
+                    if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out dt))
                     {
                         ItemsGrid._SetCellValue(i, "dt", dt.ToString("MM/yyyy"));
                     }
