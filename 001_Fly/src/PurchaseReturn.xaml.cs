@@ -92,11 +92,10 @@ namespace Fly
                     i = ItemsGrid._GetCellValue(r, "ItemID").ToInt();
                 }
                 if (i == 0) return;
-                ProductDataWindow db = new ProductDataWindow();
-                db.ProductDataControl.Load(i);
-                db.Owner = Application.Current.MainWindow;
-                var rs = db.ShowDialog();
-                if (rs == true && ItemsLoader.TryGetItem(i.ToString(), false, out ItemClass itm, false, false))
+                ProductDataWindow productWindow = new ProductDataWindow();
+                productWindow.ProductDataControl.Load(i);
+                productWindow.Owner = Application.Current.MainWindow;
+                if (productWindow.ShowDialog() == true && ItemsLoader.TryGetItem(i.ToString(), false, out ItemClass itm, false, false))
                 {
                     ItemsGrid._SetCellValue(r, "ItemID", itm.ID.ToString());
                     ItemsGrid._SetCellValue(r, "Name", itm.Name);
@@ -390,8 +389,7 @@ namespace Fly
                     ItemsGrid._SetCellValue(rowID, "CostPrice", (ItemsGrid._GetCellValue(rowID, "SalesPrice").ToDouble() * (100 - text.ToDouble()) / 100).ToString());
                     break;
                 case "ExpiryDate":
-                    string t = text;
-                    if (ItemsGrid._GetCellValue(rowID, "Expirable") == "1" && DateTime.TryParse(t, out DateTime temp) == false)
+                    if (ItemsGrid._GetCellValue(rowID, "Expirable") == "1" && DateTime.TryParse(text, out DateTime temp) == false)
                     {
                         cancel = true;
                         new IdeaMessage().MessageBox("Please Enter valid ExpiryDate", 10);
@@ -694,8 +692,7 @@ namespace Fly
                                 }
                             }
                             string itemsIdForWork = "";
-                            string query = $"UPDATE PurchaseInvoices SET AmountAdjustment = {(-endWindEdit.AmmountText.Text.ToDouble())}, inv_code = '{InvoID._Text.Replace("'", "''")}', inv_date = {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, total={-Total._Text.ToDouble()}, vendor_id={Supplier._ID}, TotalTaxless={-Total._Text.ToDouble()}, InvoiceRef2='{loadedInvoiceRef2}', LastEditedBy={Users.CurrentUser.Id}, StoreId={Store._ID}, VatValue={SqlNumber(VatTotal._Text)}, SubTotal={SqlNumber(SubTotal._Text)}, LastEditEmplyeeID={(empID == -1 ? "Null" : empID.ToString())} Where ID = " + LoadedTicketID.ToString();
-                            bulk.Exec(query);
+                            bulk.Exec($"UPDATE PurchaseInvoices SET AmountAdjustment = {(-endWindEdit.AmmountText.Text.ToDouble())}, inv_code = '{InvoID._Text.Replace("'", "''")}', inv_date = {IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text), DatabaseTypesEnum.SqlServer)}, total={-Total._Text.ToDouble()}, vendor_id={Supplier._ID}, TotalTaxless={-Total._Text.ToDouble()}, InvoiceRef2='{loadedInvoiceRef2}', LastEditedBy={Users.CurrentUser.Id}, StoreId={Store._ID}, VatValue={SqlNumber(VatTotal._Text)}, SubTotal={SqlNumber(SubTotal._Text)}, LastEditEmplyeeID={(empID == -1 ? "Null" : empID.ToString())} Where ID = " + LoadedTicketID.ToString());
 
                             for (int i = 0; i < ItemsGrid._Rows; i++)
                             {
@@ -795,22 +792,22 @@ namespace Fly
                                         string TradeDiscount = ItemsGrid._GetCellValue(i, "Discount");
                                         string oldId = ItemsGrid._GetCellValue(i, "LoadedID");
                                         string Units = ItemsGrid._GetCellValue(i, "Units");
-                                        string d = "UPDATE PurchaseItems set bonus=" + (-Bonus.ToInt()) + " , CostPrice=" + SqlNumber(CostPrice) + " ,expirydate=" + expirydate + ", ExtraDiscount=" + SqlNumber(extraDiscount) + " ,inv_id=" + LoadedTicketID + " ,item_id=" + SqlNumber(itmID)
+                                        string updateItemSql = "UPDATE PurchaseItems set bonus=" + (-Bonus.ToInt()) + " , CostPrice=" + SqlNumber(CostPrice) + " ,expirydate=" + expirydate + ", ExtraDiscount=" + SqlNumber(extraDiscount) + " ,inv_id=" + LoadedTicketID + " ,item_id=" + SqlNumber(itmID)
                                         + ",packs=" + (-packs.ToInt()) + ", sprice=" + SqlNumber(Sprice) + ", tax = " + SqlNumber(Tax) + ", Trade_Discount=" + SqlNumber(TradeDiscount) + ", Units = " + (-Units.ToInt()) + ", VatPercent=" + SqlNumber(ItemsGrid._GetCellValue(i, "VatPercent")) + " Where id =" + SqlNumber(oldId);
 
-                                        DataRow x = LoadedData.Rows[i];
+                                        DataRow loadedRow = LoadedData.Rows[i];
 
                                         if (itmID != loaditmID)
                                         {
                                             //old
                                             if (Expirable == "0")
 
-                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(x["packs"].ToString()) + int.Parse(x["bonus"].ToString()), int.Parse(x["Units"].ToString()),
-                                        double.Parse(x["SalesPrice"].ToString()), double.Parse(x["CostPrice"].ToString()), ItemOperations.purchaseReturnsRemoveOld, x["Parts"].ToInt(), true, Supplier._ID, empID);
+                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()),
+                                        double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseReturnsRemoveOld, loadedRow["Parts"].ToInt(), true, Supplier._ID, empID);
 
                                             else
-                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(x["packs"].ToString()) + int.Parse(x["bonus"].ToString()), int.Parse(x["Units"].ToString()),
-                                        double.Parse(x["SalesPrice"].ToString()), double.Parse(x["CostPrice"].ToString()), ItemOperations.purchaseReturnsRemoveOld, x["Parts"].ToInt(), DateTime.Parse(x["ExpiryDate"].ToString()), true, Supplier._ID, empID);
+                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()),
+                                        double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseReturnsRemoveOld, loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), true, Supplier._ID, empID);
 
                                             //PART NEW
 
@@ -828,11 +825,11 @@ namespace Fly
                                         else
                                         {
                                             if (Expirable == "0")
-                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(x["packs"].ToString()) + int.Parse(x["bonus"].ToString()), int.Parse(x["Units"].ToString()),
-                                       double.Parse(x["SalesPrice"].ToString()), double.Parse(x["CostPrice"].ToString()), ItemOperations.purchaseReturnsCaseB, x["Parts"].ToInt(), true, Supplier._ID, empID);
+                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()),
+                                       double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseReturnsCaseB, loadedRow["Parts"].ToInt(), true, Supplier._ID, empID);
                                             else
-                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(x["packs"].ToString()) + int.Parse(x["bonus"].ToString()), int.Parse(x["Units"].ToString()),
-                                        double.Parse(x["SalesPrice"].ToString()), double.Parse(x["CostPrice"].ToString()), ItemOperations.purchaseReturnsCaseB, x["Parts"].ToInt(), DateTime.Parse(x["ExpiryDate"].ToString()), true, Supplier._ID, empID);
+                                                Functions.ItemWork(bulk, Functions.StockInOrOut.In, Store._ID, int.Parse(loaditmID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()),
+                                        double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseReturnsCaseB, loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), true, Supplier._ID, empID);
 
                                             if (Expirable == "0")
                                                 Functions.ItemWork(bulk, Functions.StockInOrOut.Out, Store._ID, int.Parse(itmID), int.Parse(packs) + int.Parse(Bonus), int.Parse(Units),
@@ -843,7 +840,7 @@ namespace Fly
                                             itemsIdForWork += loaditmID + ",";
                                             itemsIdForWork += itmID + ",";
                                         }
-                                        bulk.Exec(d);
+                                        bulk.Exec(updateItemSql);
                                     }
                                 }
                             }
@@ -1095,9 +1092,9 @@ namespace Fly
 
         private void Print_Click(object sender, RoutedEventArgs e)
         {
-            IdeaTemplatePrinting pp = new IdeaTemplatePrinting(5, 6, 1, 1);
-            pp.InitTemplate("PurchaseReturn.tml", "main");
-            pp.InitTemplate("PurchaseReturn.tml", "ByCostValue");
+            IdeaTemplatePrinting printer = new IdeaTemplatePrinting(5, 6, 1, 1);
+            printer.InitTemplate("PurchaseReturn.tml", "main");
+            printer.InitTemplate("PurchaseReturn.tml", "ByCostValue");
             for (int i = 0; i < ItemsGrid._Rows; i++)
             {
                 string itemID = ItemsGrid._GetCellValue(i, "ItemID");
@@ -1118,16 +1115,16 @@ namespace Fly
                     row[7] = name.Substring(0, 38);
                 }
             }
-            pp.InitData(new string[] {
+            printer.InitData(new string[] {
                 "<LineTotal>","<Bonus>","<ExpiryDate>","<LineCostPrice>", "<Units>", "<Packs>" ,"<SalesPrice>" , "<ItemName>"}, chosen);
-            pp.SingleData("<InvoiceCode>", InvoID._Text);
-            pp.SingleData("<VendorName>", Supplier._Text);
-            pp.SingleData("<InvoiceDate>", Invodate._Text);
-            pp.SingleData("<Total>", Total._Text);
-            pp.SingleData("<TotalAdjust>", (-loadedTotalPrinted).ToString("0.00"));
-            pp.SingleData("<TotalString>", "");
-            pp._PrinterToUse = Settings.ReportsPrinter;
-            pp.Preview();
+            printer.SingleData("<InvoiceCode>", InvoID._Text);
+            printer.SingleData("<VendorName>", Supplier._Text);
+            printer.SingleData("<InvoiceDate>", Invodate._Text);
+            printer.SingleData("<Total>", Total._Text);
+            printer.SingleData("<TotalAdjust>", (-loadedTotalPrinted).ToString("0.00"));
+            printer.SingleData("<TotalString>", "");
+            printer._PrinterToUse = Settings.ReportsPrinter;
+            printer.Preview();
         }
 
         private void EditButton_Click(object sender, RoutedEventArgs e)
