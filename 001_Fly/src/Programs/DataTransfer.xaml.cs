@@ -138,19 +138,19 @@ namespace Fly
                                     GetDataAsBulk(myAdo, outfile, "MainCategories", "ID,Name, IsActive, KitchenPrinter", "", "Departments");
 
                                     GetDataAsBulk(myAdo, outfile, "Categories", "ID,name, IsActive");
-                                    var s = "";
+                                    var duplicateIds = "";
                                     var rdr = myAdo.FindDataTable("WITH g AS (SELECT ID, ROW_NUMBER() OVER(PARTITION BY Id ORDER BY Id) AS row FROM Items) SELECT ID FROM g WHERE row > 1;");
                                     foreach (DataRow row in rdr.Rows)
                                     {
-                                        s += string.Format("{0},", row["ID"]);
+                                        duplicateIds += string.Format("{0},", row["ID"]);
                                     }
-                                    if (s.Length > 0)
+                                    if (duplicateIds.Length > 0)
                                     {
-                                        s = s.Substring(0, s.Length - 1);
+                                        duplicateIds = duplicateIds.Substring(0, duplicateIds.Length - 1);
                                     }
-                                    if (s.Length > 0)
+                                    if (duplicateIds.Length > 0)
                                     {
-                                        GetDataAsBulk(myAdo, outfile, "Items", "Barcode, ContainerItem, ContentItem, Discount1, Discount2, expiry, ExtraDiscount, form_id, name, Parts, SalesPrice, ServiceItem, ShowInStock, tax, trade_discount, vendor_id, xMemo, VariableSalesPrice, FreezedItem, BeforeExpired, DiscountIsByValue, HasSerialNumber, HasGuarantyInfo, GuarantyInfo, UnitPrice, Manufactured, Taxable, FridgeItem, Archived, ProfitMethod, ProfitValue, MainCategoryID, DESCRIPTION, DateCreated, DateUpdated, NameOld, OldSalesPrice, IsMedicine, IsImported, ID, IsActive, IsVatEnabled, VatID ", "Where ID Not In (" + s + ")", "", false);
+                                        GetDataAsBulk(myAdo, outfile, "Items", "Barcode, ContainerItem, ContentItem, Discount1, Discount2, expiry, ExtraDiscount, form_id, name, Parts, SalesPrice, ServiceItem, ShowInStock, tax, trade_discount, vendor_id, xMemo, VariableSalesPrice, FreezedItem, BeforeExpired, DiscountIsByValue, HasSerialNumber, HasGuarantyInfo, GuarantyInfo, UnitPrice, Manufactured, Taxable, FridgeItem, Archived, ProfitMethod, ProfitValue, MainCategoryID, DESCRIPTION, DateCreated, DateUpdated, NameOld, OldSalesPrice, IsMedicine, IsImported, ID, IsActive, IsVatEnabled, VatID ", "Where ID Not In (" + duplicateIds + ")", "", false);
                                     }
                                     else
                                     {
@@ -196,7 +196,7 @@ namespace Fly
                                 outfile.Write("ALTER TABLE Work DISABLE TRIGGER Work_Updating;" + lineEnd);
                                 GetDataAsBulk(myAdo, outfile, "Work Left Join Items On Work.Item_ID=Items.ID", "exp_date, item_id, packs, StoreID, units", "", "Work", false,
                                     new List<string> { "CostPrice", "SalesPrice" }, "LastCostPrice, LastSalesPrice, LastOperation, LastOperationTime, LastMachineName, LastUserID",
-                                    "CostPrice, SalesPrice, 250, GetDate(), '" + Settings.MachineName + "', " + Users.CurrentUser.Id.ToString());
+                                    "CostPrice, SalesPrice, " + (int)ItemOperations.transferFromLegacyFly + ", GetDate(), '" + Settings.MachineName + "', " + Users.CurrentUser.Id.ToString());
                                 outfile.Write("ALTER TABLE Work ENABLE TRIGGER Work_Inserting;" + lineEnd);
                                 outfile.Write("ALTER TABLE Work ENABLE TRIGGER Work_Updating;" + lineEnd);
 
@@ -235,7 +235,7 @@ namespace Fly
             }
         }
         private void GetDataAsBulk(IdeaAdo ado, StreamWriter outfile, string TableName, string Columns, string where = "", 
-            string NewTableName = "", bool Indinty = true, List<string> ExtraSelectColumns = null, string ExtraInsertColumns = "", 
+            string NewTableName = "", bool identityInsert = true, List<string> ExtraSelectColumns = null, string ExtraInsertColumns = "", 
             string ExtraInsertValues = "", bool TruncateTable = true, string orderByClause = "", bool HasUpdateTrigger = true)
         {
             using (var reader = ado.FindDataTable("select " + Columns + " " + (ExtraSelectColumns != null ? ", " + ExtraSelectColumns.ToConcatenatedString(false, ",") : "") + " from " + TableName + " " + where + " " + orderByClause))
@@ -250,7 +250,7 @@ namespace Fly
                     {
                         outfile.Write("ALTER TABLE " + (NewTableName.Length > 0 ? NewTableName : TableName) + " DISABLE TRIGGER " + (NewTableName.Length > 0 ? NewTableName : TableName) + "_update_trigger;" + lineEnd);
                     }
-                    if (Indinty)
+                    if (identityInsert)
                     {
                         outfile.Write("SET IDENTITY_INSERT " + (NewTableName.Length > 0 ? NewTableName : TableName) + " OFF;" + lineEnd);
                         outfile.Write("SET IDENTITY_INSERT " + (NewTableName.Length > 0 ? NewTableName : TableName) + " ON;" + lineEnd);
@@ -349,7 +349,7 @@ namespace Fly
                             outfile.Write("--[]--" + lineEnd);
                         }
                     }
-                    if (Indinty)
+                    if (identityInsert)
                     {
                         outfile.Write("SET IDENTITY_INSERT " + (NewTableName.Length > 0 ? NewTableName : TableName) + " OFF;" + lineEnd);
                     }
@@ -382,15 +382,15 @@ namespace Fly
                     {
                         ButtonsStack.IsEnabled = false;
                     });
-                    var res = new IdeaBulkSql(true, true);
-                    if (res.OpenConnection(false))
+                    var bulk = new IdeaBulkSql(true, true);
+                    if (bulk.OpenConnection(false))
                     {
-                        res.Results += (s1, e1) =>
+                        bulk.Results += (s1, e1) =>
                         {
                             var lastErrorMessage = e1.Result.LastErrorMessage;
                             goodToGo = e1.Result.IsSuccessful;
                         };
-                        res.Execute(out int _, out string _);
+                        bulk.Execute(out int _, out string _);
                     }
                     if (goodToGo)
                     {
