@@ -42,16 +42,16 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql(true, false,false, "", null);
             if (bulk.OpenConnection())
             {
-                string q1 = IdeaAdo.FormatFullDate(DateTime.Parse($"{data["StartDate"]} {data["StartTime"]}"));
-                string q2 = "";
+                string shiftStart = IdeaAdo.FormatFullDate(DateTime.Parse($"{data["StartDate"]} {data["StartTime"]}"));
+                string shiftEnd = "";
                 if (data["EndDate"].ToString().Length>0)
-                    q2 = IdeaAdo.FormatFullDate(DateTime.Parse($"{data["EndDate"]} {data["EndTime"]}"));
-                bulk.Get($"Select SUM(Amount) Total, Operation, DealerID From CashFlow Where ztime>={q1} {(q2.Length==0 ? "" : "and ztime<" + q2)} And AccountID={data["AccountID"]} Group by Operation, DealerID");
-                bulk.Get($"select SUM(Amount) Total, (select Name from CashAccounts Where ID = AccountID) AccountName, AccountID, Operation, Isnull(CashAccountsOthers.Name, 'تمويل من صاحب المنشأة') Name, CashAccountsOthers.DebitCredit From CashFlow Left Join CashAccountsOthers on CashAccountsOthers.ID = (Operation - 1000) Where ztime>={q1} {(q2.Length == 0 ? "" : " And ztime<" + q2)} And (Operation IN (41,42) OR Operation>1000) And AccountID={data["AccountID"]} Group by Operation, CashAccountsOthers.Name, DebitCredit, AccountID");
-                bulk.Get($"Select CustomerType, Sum(Total+Isnull(DeliveryChargeValue, 0)) Total, Sum(PaidByCustomer) PaidByCustomer, SalesReturn From PosTickets Where ztime>={q1} {(q2.Length == 0 ? "" : "and ztime<" + q2)} Group by CustomerType, SalesReturn");
-                bulk.Get($"Select Sum(Total) Total, Sum(PaidByCustomer) PaidByCustomer, Customers.Name, CustomerID From PosTickets inner join Customers On CustomerID=Customers.Id Where CustomerType IN (2, 9) and ztime>={q1} {(q2.Length == 0 ? "" : "and ztime<" + q2)} Group by Customers.Name, CustomerID");
-                bulk.Get($"Select Sum(Total+DeliveryChargeValue) From posTickets Where Salesreturn=2 And ztime>={q1} {(q2.Length == 0 ? "" : "and ztime<" + q2)} AND PaymentAccountID={data["AccountID"]} Group by CustomerType");
-                bulk.Get($"SELECT VALUE, CustomerID FROM Vouchers WHERE ConsumptionTime>={q1} {(q2.Length == 0 ? "" : " AND ConsumptionTime<" + (q2))} AND ConsumptionBranchId={Settings.BranchCurrent.ID} AND Consumed=1");
+                    shiftEnd = IdeaAdo.FormatFullDate(DateTime.Parse($"{data["EndDate"]} {data["EndTime"]}"));
+                bulk.Get($"Select SUM(Amount) Total, Operation, DealerID From CashFlow Where ztime>={shiftStart} {(shiftEnd.Length==0 ? "" : "and ztime<" + shiftEnd)} And AccountID={data["AccountID"]} Group by Operation, DealerID");
+                bulk.Get($"select SUM(Amount) Total, (select Name from CashAccounts Where ID = AccountID) AccountName, AccountID, Operation, Isnull(CashAccountsOthers.Name, 'تمويل من صاحب المنشأة') Name, CashAccountsOthers.DebitCredit From CashFlow Left Join CashAccountsOthers on CashAccountsOthers.ID = (Operation - 1000) Where ztime>={shiftStart} {(shiftEnd.Length == 0 ? "" : " And ztime<" + shiftEnd)} And (Operation IN (41,42) OR Operation>1000) And AccountID={data["AccountID"]} Group by Operation, CashAccountsOthers.Name, DebitCredit, AccountID");
+                bulk.Get($"Select CustomerType, Sum(Total+Isnull(DeliveryChargeValue, 0)) Total, Sum(PaidByCustomer) PaidByCustomer, SalesReturn From PosTickets Where ztime>={shiftStart} {(shiftEnd.Length == 0 ? "" : "and ztime<" + shiftEnd)} Group by CustomerType, SalesReturn");
+                bulk.Get($"Select Sum(Total) Total, Sum(PaidByCustomer) PaidByCustomer, Customers.Name, CustomerID From PosTickets inner join Customers On CustomerID=Customers.Id Where CustomerType IN (2, 9) and ztime>={shiftStart} {(shiftEnd.Length == 0 ? "" : "and ztime<" + shiftEnd)} Group by Customers.Name, CustomerID");
+                bulk.Get($"Select Sum(Total+DeliveryChargeValue) From posTickets Where Salesreturn=2 And ztime>={shiftStart} {(shiftEnd.Length == 0 ? "" : "and ztime<" + shiftEnd)} AND PaymentAccountID={data["AccountID"]} Group by CustomerType");
+                bulk.Get($"SELECT VALUE, CustomerID FROM Vouchers WHERE ConsumptionTime>={shiftStart} {(shiftEnd.Length == 0 ? "" : " AND ConsumptionTime<" + (shiftEnd))} AND ConsumptionBranchId={Settings.BranchCurrent.ID} AND Consumed=1");
                 
             }
             bulk.Results += Bulk_Results;
