@@ -68,10 +68,8 @@ namespace Fly
 
         private void ItemsGrid_OnRowValueChanged(int rowID)
         {
-            double costTotal = ItemsGrid._dataSource.Compute("Sum(costValue)", "").ToDouble();
-            CostValue._Text = costTotal.ToString(IdeaSettings.NumberFormat);
-            costTotal = ItemsGrid._dataSource.Compute("Sum(salesValue)", "").ToDouble();
-            SalesValue._Text = costTotal.ToString(IdeaSettings.NumberFormat);
+            CostValue._Text = ItemsGrid._dataSource.Compute("Sum(costValue)", "").ToDouble().ToString(IdeaSettings.NumberFormat);
+            SalesValue._Text = ItemsGrid._dataSource.Compute("Sum(salesValue)", "").ToDouble().ToString(IdeaSettings.NumberFormat);
         }
 
         private void ItemsGrid_OntextBoxMoveing(int rowID, int ColumnID, ref bool cancel)
@@ -194,7 +192,7 @@ namespace Fly
         private void ExitSaveButton_Click(object sender, RoutedEventArgs e)
         {
             IdeaBulkSql bulk = new IdeaBulkSql(true, false, true);
-            Action r = () => { Close(); };
+            Action closeWindow = () => { Close(); };
             if (ItemsGrid._Rows > 1)
             {
                 if (!Engines.IsVaildated(TransferCode, controlsValidationEnum.sString, TransferCode))
@@ -268,13 +266,13 @@ namespace Fly
                                             new IdeaMessage().MessageBox("Please Enter vaild ExpiryDate");
                                             return;
                                         }
-                                        Functions.ItemWork(bulk, Functions.StockInOrOut.Out, FromStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), (double)averageCost.ToDouble(), ItemOperations.storeTransferOut, parts.ToInt(), ExpiryDateTime);
-                                        Functions.ItemWork(bulk, Functions.StockInOrOut.In, ToStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), (double)averageCost.ToDouble(), ItemOperations.storeTransferIn, parts.ToInt(), ExpiryDateTime);
+                                        Functions.ItemWork(bulk, Functions.StockInOrOut.Out, FromStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), averageCost.ToDouble(), ItemOperations.storeTransferOut, parts.ToInt(), ExpiryDateTime);
+                                        Functions.ItemWork(bulk, Functions.StockInOrOut.In, ToStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), averageCost.ToDouble(), ItemOperations.storeTransferIn, parts.ToInt(), ExpiryDateTime);
                                     }
                                     else
                                     {
-                                        Functions.ItemWork(bulk, Functions.StockInOrOut.Out, FromStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), (double)averageCost.ToDouble(), ItemOperations.storeTransferOut, parts.ToInt());
-                                        Functions.ItemWork(bulk, Functions.StockInOrOut.In, ToStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), (double)averageCost.ToDouble(), ItemOperations.storeTransferIn, parts.ToInt());
+                                        Functions.ItemWork(bulk, Functions.StockInOrOut.Out, FromStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), averageCost.ToDouble(), ItemOperations.storeTransferOut, parts.ToInt());
+                                        Functions.ItemWork(bulk, Functions.StockInOrOut.In, ToStore._ID, itemId.ToInt(), packs.ToInt(), units.ToInt(), salesPrice.ToDouble(), averageCost.ToDouble(), ItemOperations.storeTransferIn, parts.ToInt());
                                     }
                                     itemsIdForWork = itemsIdForWork + SqlNumber(itemId) + ",";
                                 }
@@ -298,7 +296,7 @@ namespace Fly
                                         IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "works" + jsonData, Settings.BranchCurrent.LoginName);
                                     #endregion
                                 }
-                                Dispatcher.BeginInvoke(r);
+                                Dispatcher.BeginInvoke(closeWindow);
                             };
 
                             bulk.Commit();
@@ -514,10 +512,8 @@ namespace Fly
                         zMemeo.Text = drTransfer["xMemo"].ToString();
                         ItemsGrid._InitializeEdit(e1.Result.Gets[1].Table, false, false, 200, false);
                         ItemsGrid.IsReadOnly = true;
-                        double costTotal = ItemsGrid._dataSource.Compute("Sum(costValue)", "").ToDouble();
-                        CostValue._Text = costTotal.ToString(IdeaSettings.NumberFormat);
-                        costTotal = ItemsGrid._dataSource.Compute("Sum(salesValue)", "").ToDouble();
-                        SalesValue._Text = costTotal.ToString(IdeaSettings.NumberFormat);
+                        CostValue._Text = ItemsGrid._dataSource.Compute("Sum(costValue)", "").ToDouble().ToString(IdeaSettings.NumberFormat);
+                        SalesValue._Text = ItemsGrid._dataSource.Compute("Sum(salesValue)", "").ToDouble().ToString(IdeaSettings.NumberFormat);
                     }, System.Windows.Threading.DispatcherPriority.Normal);
                     };
                     bulk.Execute(out _, out _, flush: true, getSchemaFirst: false, async: false);
