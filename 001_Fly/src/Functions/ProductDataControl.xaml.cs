@@ -89,9 +89,7 @@ namespace Fly {
                 EanCodeList._Values.Clear();
                 _ID = 0;
                 if (ItemsLoader.items.Count > 0) {
-                    Int32 currentID = ItemsLoader.items.Values.Max(p => p.ID) + 1;
-
-                    IDtxt._Text = currentID.ToString();
+                    IDtxt._Text = (ItemsLoader.items.Values.Max(p => p.ID) + 1).ToString();
                 }
                 MainTab.SelectedIndex = 0;
                 NameTxt.Focus();
@@ -116,7 +114,7 @@ namespace Fly {
                         }
                         sqlComm.Exec(string.Format("Update Work Set Packs=0, Units=0, LastCostPrice={0}, LastSalesPrice={1}, " +
                                 "LastOperation={2}, LastOperationTime='<LocalTime>', LastCardID=Null, LastMachineName='{3}', LastUserID={4}, LastBranchID={5}, LastEmployeeID={6} Where item_id={7}",
-                                new object[] { AvgCosPriceTxt._Text.ToDouble(), SalesPricetxt._Text.ToDouble(), 63, Settings.MachineName, Users.CurrentUser.Id, Settings.BranchCurrent.ID, employeeID, IDtxt._Text.ToInt() }));
+                                new object[] { AvgCosPriceTxt._Text.ToDouble(), SalesPricetxt._Text.ToDouble(), (int)ItemOperations.stockAdjustResetQuantity, Settings.MachineName, Users.CurrentUser.Id, Settings.BranchCurrent.ID, employeeID, IDtxt._Text.ToInt() }));
 
                         sqlComm.Results += delegate(object s2, ResultsEventArgs e2) {
                             this.Dispatcher.BeginInvoke(
@@ -405,7 +403,7 @@ namespace Fly {
                         this.MaximumAllowedDiscount._Text = row["MaximumAllowedDiscount"].ToString();
                         this.ProfitMethod._ID = row["ProfitMethod"].ToInt();
                         this.ProfitMethod._Text = TranslateExtension.Translate(((ProfitMethods)row["ProfitMethod"].ToInt()).ToString());
-                        if (row["ProfitMethod"].ToInt() == 2 || row["ProfitMethod"].ToInt() == 3) {
+                        if (row["ProfitMethod"].ToInt() == (int)ProfitMethods.percentageOfPrice || row["ProfitMethod"].ToInt() == (int)ProfitMethods.fixedValue) {
                             this.ProfitValue._Text = row["ProfitMethodValue"].ToDouble().ToString("0.000");
                             this.ProfitValue.Visibility = System.Windows.Visibility.Visible;
                         }
@@ -590,9 +588,9 @@ namespace Fly {
                                         Categorytxt._ID, Suppliertxt._ID, GetCheckValue(PrintLabels),
                                         GetCheckValue(Expirable), GetCheckValue(EnableVatCheck), GetCheckValue(IsImported), partstxt._Text.ToDouble(), discounttext._Text.ToDouble(),
                                         this.Extadiscounttext._Text.ToDouble(), taxtext._Text.ToDouble(),
-                                        ((TextBox)BeforeExpired).Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
+                                        BeforeExpired.Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
                                         GetCheckValue(Archived), GetCheckValue(FreezedItem), GetCheckValue(HasSerialNumber), GetCheckValue(HasGuarantyInfochk),
-                                        EscapeQuotes(((TextBox)GuarantyInfotxt).Text)
+                                        EscapeQuotes(GuarantyInfotxt.Text)
 
                                         })
                                         + String.Format("DiscountIsByValue={0}, Discount1={1}, Discount2={2}, ShowInStock={3}, DisableSalesReturns={4}, ETAXCODE='{5}', ReceiptAlternativeName='{6}', MaximumAllowedDiscount={7}, ProfitMethod={8}, DateModified='<LocalTime>' Where ID={9}",
@@ -627,9 +625,9 @@ namespace Fly {
                                         Categorytxt._ID, Suppliertxt._ID, SalesPricetxt._Text.ToDouble(), GetCheckValue(PrintLabels),
                                         GetCheckValue(Expirable), GetCheckValue(EnableVatCheck), GetCheckValue(IsImported), partstxt._Text.ToDouble(), discounttext._Text.ToDouble(),
                                         this.Extadiscounttext._Text.ToDouble(), taxtext._Text.ToDouble(),
-                                        ((TextBox)BeforeExpired).Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
+                                        BeforeExpired.Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
                                         GetCheckValue(Archived), GetCheckValue(FreezedItem), GetCheckValue(HasSerialNumber), GetCheckValue(HasGuarantyInfochk),
-                                        EscapeQuotes(((TextBox)GuarantyInfotxt).Text)
+                                        EscapeQuotes(GuarantyInfotxt.Text)
 
                                         })
                                         + String.Format("DiscountIsByValue={0}, Discount1={1}, Discount2={2}, ShowInStock={3}, DisableSalesReturns={4}, ETAXCODE='{5}', ReceiptAlternativeName='{6}', MaximumAllowedDiscount={7}, ProfitMethod={8}, DateModified='<LocalTime>' Where ID={9}",
@@ -776,7 +774,7 @@ namespace Fly {
                                         IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "items" + ItemJsonAnnounce);
 
                                         if (this.Parent.GetType() == typeof(ProductDataWindow)) {
-                                            ((ProductDataWindow)((Window)Parent)).DialogResult = true;
+                                            ((ProductDataWindow)Parent).DialogResult = true;
                                         }
                                         Window window = Window.GetWindow(this);
                                         if (window != null) {
@@ -815,9 +813,9 @@ namespace Fly {
                                         partstxt._Text.ToDouble(), discounttext._Text.ToDouble(),
                                         this.Extadiscounttext._Text.ToDouble(), this.taxtext._Text.ToDouble()}) +
                                         String.Format("{0}, {1}, {2}, {3}, {4}, {5}, {6}, '{7}', ",
-                                        new object[]{((TextBox)BeforeExpired).Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
+                                        new object[]{BeforeExpired.Text.ToDouble(), GetCheckValue(ServiceItem), GetCheckValue(VariableSalesPrice),
                                         GetCheckValue(Archived), GetCheckValue(FreezedItem), GetCheckValue(HasSerialNumber), GetCheckValue(HasGuarantyInfochk),
-                                        EscapeQuotes(((TextBox)GuarantyInfotxt).Text)}) +
+                                        EscapeQuotes(GuarantyInfotxt.Text)}) +
                                         String.Format("{0}, {1}, {2}, {3}, {4}, 0,0, {5}, {6}, {7}, '{8}', '{9}', {10}, '<LocalTime>')",
                                         new object[]{this.SalesTypeTab.SelectedIndex == 0? "0" : "1", GomalDiscountPercent._Text.ToDouble(), DelegateDiscountPercent._Text.ToDouble(), GetCheckValue(ShowInStock),
                                         1, this.ProfitMethod._ID, GetCheckValue(this.IsImported), GetCheckValue(DisableSalesReturnsCheckbox), EscapeQuotes(this.EtaxCode._Text), EscapeQuotes(this.ReceiptAlternativeName._Text),
@@ -830,7 +828,7 @@ namespace Fly {
                         + (this.ProfitValue.Visibility == System.Windows.Visibility.Collapsed ? "Null" : this.ProfitValue._Text.ToDouble().ToString() ) + ", '<LocalTime>', 1, 0)");
 
                     SqlComm.Exec("INSERT INTO ItemCards(CostPrice, ExpiryDate, ItemID, Operation, Packs, SalesPrice, Units, ztime, NewPacks, NewUnits, CardID, StoreID, StoreNewPacks, StoreNewUnits, MachineName, UserID, BranchID, EmployeeID, DateModified) VALUES " +
-                        String.Format("({0}, Null, <LastGet>[0], {1}, 0, {2}, 0, '<LocalTime>', 0, 0, Null, {3}, 0, 0, '{4}', {5}, {6}, {7}, '<LocalTime>')", new object[] { AvgCosPriceTxt._Text.ToDouble(), 150, SalesPricetxt._Text.ToDouble(), Settings.DefaultStore, Settings.MachineName, Users.CurrentUser.Id, Settings.BranchCurrent.ID, employeeID }));
+                        String.Format("({0}, Null, <LastGet>[0], {1}, 0, {2}, 0, '<LocalTime>', 0, 0, Null, {3}, 0, 0, '{4}', {5}, {6}, {7}, '<LocalTime>')", new object[] { AvgCosPriceTxt._Text.ToDouble(), (int)ItemOperations.itemCreated, SalesPricetxt._Text.ToDouble(), Settings.DefaultStore, Settings.MachineName, Users.CurrentUser.Id, Settings.BranchCurrent.ID, employeeID }));
 
                     foreach (IdeaListBox.values itembarcode in EanCodeList._Values) {
                         SqlComm.Exec("Insert Into CrossRefrences (Ref, itemID, DateModified) values ('" + EscapeQuotes(itembarcode.value) + "', <LastGet>[0], '<LocalTime>')");
@@ -901,7 +899,7 @@ namespace Fly {
                                         IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, "items" + ItemJsonAnnounce);
 
                                         if (this.Parent.GetType() == typeof(ProductDataWindow)) {
-                                            ((ProductDataWindow)((Window)Parent)).DialogResult = true;
+                                            ((ProductDataWindow)Parent).DialogResult = true;
                                         }
                                         if (System.Windows.Window.GetWindow(this).GetType().BaseType == typeof(IdeaWindow)) {
                                             ((IdeaWindow)System.Windows.Window.GetWindow(this)).Close();
@@ -919,8 +917,7 @@ namespace Fly {
                                     else {
                                         if (e.Result.LastErrorMessage.Contains("Violation of PRIMARY KEY constraint")) {
                                             if (new IdeaMessage().Confirm(TranslateExtension.Translate("invalidProductID"), true)) {
-                                                Int32 itemId = IDtxt._Text.ToInt() + 1;
-                                                IDtxt._Text = itemId.ToString();
+                                                IDtxt._Text = (IDtxt._Text.ToInt() + 1).ToString();
                                                 Savebtn.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                             }
                                             else {
@@ -939,7 +936,7 @@ namespace Fly {
 
         internal ItemClass BuildItem() {
             double? profitValue = null;
-            if (this.ProfitMethod._ID == 2 || this.ProfitMethod._ID == 3) {
+            if (this.ProfitMethod._ID == (int)ProfitMethods.percentageOfPrice || this.ProfitMethod._ID == (int)ProfitMethods.fixedValue) {
                 profitValue = this.ProfitValue._Text.ToDouble();
             }
 
@@ -978,7 +975,7 @@ namespace Fly {
                 Archived = false, //currently we dont use this property
                 HasSerialNumber = HasSerialNumber.IsChecked ?? false,
                 HasGuarantyInfo = HasGuarantyInfochk.IsChecked ?? false,
-                GuarantyInfo = ((TextBox)GuarantyInfotxt).Text,
+                GuarantyInfo = GuarantyInfotxt.Text,
                 LastVendor = null,
                 LastPurchaseCost = null,
                 IsImported = IsImported.IsChecked ?? false,
@@ -1165,9 +1162,9 @@ namespace Fly {
         }
 
         private void BranchesSalesprice_Click(object sender, System.Windows.RoutedEventArgs e) {
-            ItemClass items;
-            if (ItemsLoader.TryGetItem(this.IDtxt._Text, false, out items)) {
-                var wind = new ProductBranchesSalesprice { _ID = items.ID, _Salesprice = items.ChainSalesPrice };
+            ItemClass item;
+            if (ItemsLoader.TryGetItem(this.IDtxt._Text, false, out item)) {
+                var wind = new ProductBranchesSalesprice { _ID = item.ID, _Salesprice = item.ChainSalesPrice };
                 wind.ShowDialog();
             }
         }
@@ -1193,8 +1190,7 @@ namespace Fly {
                 RecipeGrid._DeleteRow(RecipeGrid._SelectedRow);
             }
 
-            double totalCost = RecipeGrid._DataSource.Compute("Sum(Total)", "").ToDouble(); // DBNull (0) once the last ingredient is gone
-            this.RecipeTotalCost._Text = totalCost.ToString("0.00");
+            this.RecipeTotalCost._Text = RecipeGrid._DataSource.Compute("Sum(Total)", "").ToDouble().ToString("0.00"); // DBNull (0) once the last ingredient is gone
         }
 
         private void ProfitMethod__OnAfterSelect(int SelectedID) {
