@@ -75,10 +75,10 @@ namespace Fly
             window1.Name.Text = CustomerName;
             if (CustomerAddress.Length > 0)
             {
-                string[] temp = CustomerAddress.Split(new char[] { '|' });
-                window1.info1.Text = "رقم " + temp[0] + " ش " + temp[1];
-                window1.info2.Text = "الدور " + temp[3] + " شقة " + temp[4];
-                window1.info3.Text = temp[2];
+                string[] addressParts = CustomerAddress.Split(new char[] { '|' });
+                window1.info1.Text = "رقم " + addressParts[0] + " ش " + addressParts[1];
+                window1.info2.Text = "الدور " + addressParts[3] + " شقة " + addressParts[4];
+                window1.info3.Text = addressParts[2];
             }
             window1.StartCallAt = StartTime;
             window1.CustomerID = CustomerID;
