@@ -126,7 +126,7 @@ namespace Fly
                     return;
                 }
 
-                int CustomerType = Ticket[0]["CustomerType"].ToInt();
+                int customerType = Ticket[0]["CustomerType"].ToInt();
                 List<string> TemplatePageDefinition = new List<string>() { "Main" };
 
                 IdeaTemplatePrintingReceipt tmpl = new IdeaTemplatePrintingReceipt(Settings.ReceiptLeftMarginAdjustment)
@@ -159,10 +159,10 @@ namespace Fly
                     tmpl.SingleData("<CustomerTaxRegNumber>", customer.TaxRegistrationNumber);
                 }
 
-                switch (CustomerType)
+                switch (customerType)
                 {
-                    case 1:
-                    case 8:
+                    case (int)CustomerType.Cash:
+                    case (int)CustomerType.CallcenterBranchCollect:
                         TemplatePageDefinition.Add("Cash");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
 
@@ -175,8 +175,8 @@ namespace Fly
                         tmpl.SingleData("<CustomerTel>", CustomerTel);
                         if (Ticket[0]["SubCustomerID"].ToInt() > 0) tmpl.SingleData("<SubCustomerName>", Ticket[0]["SubCustomer"].ToString());
                         break;
-                    case 2:
-                    case 9:
+                    case (int)CustomerType.Credit:
+                    case (int)CustomerType.CreditInsurance:
                         TemplatePageDefinition.Add("Credit");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
                         tmpl.SingleData("<CreditCustomerName>", Ticket[0][1].ToString());
@@ -193,8 +193,8 @@ namespace Fly
                         }
                         tmpl.SingleData("<DeliveryCharge>", Ticket[0]["DeliveryChargeValue"].ToDouble().ToString("0.00"));
                         break;
-                    case 3:
-                    case 4:
+                    case (int)CustomerType.HomeDelivery:
+                    case (int)CustomerType.CallcenterDelivery:
                         TemplatePageDefinition.Add("HomeDelivery");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
                         tmpl.SingleData("<HDCustomerName>", (Ticket[0]["Title"].ToString().Length > 0 ? Ticket[0]["Title"].ToString() + " / " : "") + Ticket[0]["CustomerName"].ToString());
@@ -212,7 +212,7 @@ namespace Fly
                         tmpl.SingleData("<DeliveryTicketID>", "11" + Ticket[0]["ID"].ToInt().ToString("D12"));
                         tmpl.SingleData("<DeliveryCharge>", Ticket[0]["DeliveryChargeValue"].ToDouble().ToString("0.00"));
                         break;
-                    case 11:
+                    case (int)CustomerType.DineIn:
                         TemplatePageDefinition.Add("DineIn");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
                         tmpl.SingleData("<ReceiptHeader>", (Ticket[0]["SalesReturn"].ToInt() == 1 ? "sale".Translate() : "return".Translate()) + " " + "dineIn".Translate());
@@ -221,11 +221,11 @@ namespace Fly
                         tmpl.SingleData("<ServiceCharge>", Ticket[0]["ServiceCharge"].ToString());
                         tmpl.SingleData("<TableID>", Ticket[0]["TableID"].ToString());
                         break;
-                    case 7:
+                    case (int)CustomerType.SavedSales:
                         TemplatePageDefinition.Add("DelayedCash");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
                         break;
-                    case 5:
+                    case (int)CustomerType.UncollectedSales:
                         TemplatePageDefinition.Add("Cash");
                         tmpl.InitTemplate(TemplateFile, TemplatePageDefinition);
                         tmpl.SingleData("<ReceiptHeader>", "مبيعات نقدية لم تسدد");
@@ -236,7 +236,7 @@ namespace Fly
                 }
 
                 string tmplLineDiscountPercentTagName = "<LineDiscountPercentX>";
-                if (CustomerType == 9 || Settings.ReceiptPrintDiscountOnItemsNonInsuranceSales)
+                if (customerType == (int)CustomerType.CreditInsurance || Settings.ReceiptPrintDiscountOnItemsNonInsuranceSales)
                 {
                     tmplLineDiscountPercentTagName = "<LineDiscountPercent>";
                     tmpl.SingleData("<LineDiscountHeader>", "خصم");
@@ -305,7 +305,7 @@ namespace Fly
                     tmpl.SingleData("<DiscountHeader>", "خصم");
                 }
                 tmpl.SingleData("<Total>", (Ticket[0]["Total"].ToDouble() + Ticket[0]["DeliveryChargeValue"].ToDouble()).ToString(IdeaSettings.NumberFormat));
-                if (CustomerType == 2 || CustomerType == 9)
+                if (customerType == (int)CustomerType.Credit || customerType == (int)CustomerType.CreditInsurance)
                 {
                     if (separateCashierShouldPay != 0)
                         tmpl.SingleData("<CreditPaidByCustomer>", separateCashierShouldPay.ToString(IdeaSettings.NumberFormat));
