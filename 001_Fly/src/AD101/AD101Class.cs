@@ -227,8 +227,7 @@ internal class ad101Class
 	public static bool IsNumeric(string Expression)
 	{
 		double retNum;
-		bool isNum = Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
-		return isNum;
+		return Double.TryParse(Expression, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
 	}
 	#endregion
 
@@ -315,7 +314,7 @@ internal class ad101Class
 								tempHook = hookOn;
 								if (tempHook != null)
 								{
-									hookOn((Int32)hByte, true, 2);
+									hookOn(hByte, true, 2);
 								}
 
 								lines[hByte].CallEndTime = DateTime.Now;
@@ -352,7 +351,7 @@ internal class ad101Class
 								tempHook = hookOn;
 								if (tempHook != null)
 								{
-									hookOn((Int32)hByte, true, 2);
+									hookOn(hByte, true, 2);
 								}
 
 								lines[hByte].CallEndTime = DateTime.Now;
