@@ -51,7 +51,7 @@ namespace Fly
 
                 ItemsGrid.AddDataWithNewRow(row[0], row[1], row[3], row[4], row["Parts"], row[2], 0, row[3], row[4],x,row["NameX"],row["storeID"]);
             }
-            (Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(this as UIElement);
+            (Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(this);
             Calc();
         }
 
@@ -77,12 +77,10 @@ namespace Fly
         public void Calc()
         {
             // Get Value Befor
-            double sumB = ItemsGrid._DataSource.Compute("sum(SalesValue)","").ToDouble();
-            SalesValueBefor._Text = sumB.ToString(IdeaSettings.NumberFormat);
+            SalesValueBefor._Text = ItemsGrid._DataSource.Compute("sum(SalesValue)","").ToDouble().ToString(IdeaSettings.NumberFormat);
 
             // Get Vlaue After
-            double sumA = ItemsGrid._DataSource.Compute("sum(SalesValueAfter)", "").ToDouble();
-            SalesValueAfter._Text = sumA.ToString(IdeaSettings.NumberFormat);
+            SalesValueAfter._Text = ItemsGrid._DataSource.Compute("sum(SalesValueAfter)", "").ToDouble().ToString(IdeaSettings.NumberFormat);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
