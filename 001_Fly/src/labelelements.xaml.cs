@@ -15,7 +15,7 @@ namespace Fly
 {  
     public partial class LabelElements : IdeaWindow
     {
-        int WindowState = 0;
+        int editMode = 0;
         public int TemplateID { get; set; }
         public LabelDesigner LabelDesigner;
         LabelSettingType OrignalElemnt;
@@ -30,7 +30,7 @@ namespace Fly
         }
         private void ElemntsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            WindowState = 0;
+            editMode = 0;
             if (ElemntsGrid.SelectedIndex > -1)
             {
                 foreach (var item in this.LabelDesigner.Lastpaginator.LabelData)
@@ -116,16 +116,16 @@ namespace Fly
 
 
 
-            var TypeListitems = new ObservableCollection<KeyValuePair<int, string>>();
-            var TypeList = Enum.GetValues(typeof(LabelItemType));
+            var typeListItems = new ObservableCollection<KeyValuePair<int, string>>();
+            var itemTypes = Enum.GetValues(typeof(LabelItemType));
             var i = 0;
-            foreach (var item in TypeList)
+            foreach (var item in itemTypes)
             {
-                TypeListitems.Add(new KeyValuePair<int, string>(i, item.ToString()));
+                typeListItems.Add(new KeyValuePair<int, string>(i, item.ToString()));
                 i++;
 
             }
-            this.TypeList.ItemsSource = TypeListitems;
+            this.TypeList.ItemsSource = typeListItems;
 
 
 
@@ -154,7 +154,7 @@ namespace Fly
 
         private LabelSettingType GetLabelFromWindow()
         {
-            if (WindowState == 1)
+            if (editMode == 1)
             {
                 var typeID = (ElemntsGrid._GetCellValue(ElemntsGrid._SelectedRow, 1)).ToInt();
                 var Label = this.LabelDesigner.Lastpaginator.LabelData[(LabelItemType)typeID];
@@ -192,7 +192,7 @@ namespace Fly
 
         private void AddButton_Click(object sender, RoutedEventArgs e) //New
         {
-            WindowState = 0;
+            editMode = 0;
 
             Buttons.Visibility = ElemntsGrid.Visibility = Visibility.Hidden;
             OptionGrid.IsEnabled = true;
@@ -210,7 +210,7 @@ namespace Fly
         }
         private void EditButton_Click(object sender, RoutedEventArgs e)//Edit
         {
-            WindowState = 1;
+            editMode = 1;
             var typeID = (ElemntsGrid._GetCellValue(ElemntsGrid._SelectedRow, 1)).ToInt();
             LabelSettingType label = this.LabelDesigner.Lastpaginator.LabelData[(LabelItemType)typeID];
 
@@ -277,7 +277,7 @@ namespace Fly
                 new IdeaMessage().MessageBox("يجب اضافه عينه للعنصر", IdeaMessage.DialogIcons.error);
                 return;
             }
-            if (WindowState == 0)
+            if (editMode == 0)
             {
                 if (this.LabelDesigner.Lastpaginator.LabelData.ContainsKey((LabelItemType)TypeList.SelectedIndex))
                 {
@@ -321,8 +321,8 @@ namespace Fly
                 var bulk = new IdeaBulkSql();
                 if (bulk.OpenConnection())
                 {
-                    string FnName = FontList.SelectedItem != null ? ((KeyValuePair<int, string>)FontList.SelectedItem).Value : "Segoe UI";
-                    bulk.Exec(string.Format(CultureInfo.InvariantCulture, "UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, FnName.Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
+                    string fontName = FontList.SelectedItem != null ? ((KeyValuePair<int, string>)FontList.SelectedItem).Value : "Segoe UI";
+                    bulk.Exec(string.Format(CultureInfo.InvariantCulture, "UPDATE LabelItems SET Alignment={0}, Angle={1}, ExampleData='{2}', FontBold={3}, FontName='{4}', FontSize={5}, X={6}, Y={7} Where ItemType={8} And LabelID={9}", AlignmentList.SelectedIndex, AngelText._Text.ToDouble(), Exampletext._Text.Replace("'", "''"), (bool)IsBold.IsChecked ? 1 : 0, fontName.Replace("'", "''"), FontSizeTxt._Text.ToInt(), XPostion._Text.ToDouble(), YPostion._Text.ToDouble(), TypeList.SelectedIndex, TemplateID), "", "");
                     bulk.Results +=(s1, e1) => {  };
                     bulk.Execute();
 
@@ -343,12 +343,12 @@ namespace Fly
             CancelButton.Visibility = Visibility.Collapsed;
 
             this.LabelDesigner.PreviewLabel(this.TemplateID);
-            WindowState = 0;
+            editMode = 0;
 
         }
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            if (WindowState == 1)
+            if (editMode == 1)
             {
                 TypeList.IsEnabled = true;
                 var typeID = (ElemntsGrid._GetCellValue(ElemntsGrid._SelectedRow, 1)).ToInt();
@@ -373,7 +373,7 @@ namespace Fly
             SaveButton.Visibility = Visibility.Collapsed;
             CancelButton.Visibility = Visibility.Collapsed;
             ElemntsGrid.SelectedIndex= 0;
-            WindowState = 0;
+            editMode = 0;
 
 
         }
