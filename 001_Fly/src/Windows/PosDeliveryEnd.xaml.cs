@@ -81,7 +81,7 @@ namespace Fly
         public void FinalizeTicket()
         {
             IdeaBulkSql _Bulk = new IdeaBulkSql(true, false, true, "DeliveryEnd");
-            IdeaMessage thingy = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
             int PosID = PosTicket._GetCellValue(PosTicket._SelectedRow, "ID").ToInt();
 
             double Total = PosTicket._GetCellValue(PosTicket._SelectedRow, "AfterDiscount").ToDouble();
@@ -93,7 +93,7 @@ namespace Fly
                 return;
             }
 
-            thingy.PleasewaitShow(delegate
+            msg.PleasewaitShow(delegate
             {
                 if (_Bulk.OpenConnection())
                 {
@@ -111,9 +111,9 @@ namespace Fly
                     //This part is special for those who paid in cash as there is two change dispense
                     double paymentInCash = _paymentInCashAmount;
                     if (paymentInCash != 0)
-                        Functions.UpdateCash(_Bulk, Settings.ShiftCashUpdateInAccountNo, ((Total < 0 ? -1 : 1) * paymentInCash), 11, Users.CurrentUser.Id, PosTicket._GetCellValue(PosTicket._SelectedRow, "CustomerId").ToInt(), _collectionEmployeeID, null, Functions.CashInOrOut.In, PosID.ToString());
+                        Functions.UpdateCash(_Bulk, Settings.ShiftCashUpdateInAccountNo, ((Total < 0 ? -1 : 1) * paymentInCash), (int)CashOperations.DeliverySalesEnd, Users.CurrentUser.Id, PosTicket._GetCellValue(PosTicket._SelectedRow, "CustomerId").ToInt(), _collectionEmployeeID, null, Functions.CashInOrOut.In, PosID.ToString());
                     if (_paymentByCardAmount != 0)
-                        Functions.UpdateCards(_Bulk, _paymentCardID, ((Total < 0 ? -1 : 1) * _paymentByCardAmount), 11, Users.CurrentUser.Id, PosTicket._GetCellValue(PosTicket._SelectedRow, "CustomerId").ToInt(), _collectionEmployeeID, null, Functions.CashInOrOut.In, PosID.ToString());
+                        Functions.UpdateCards(_Bulk, _paymentCardID, ((Total < 0 ? -1 : 1) * _paymentByCardAmount), (int)CashOperations.DeliverySalesEnd, Users.CurrentUser.Id, PosTicket._GetCellValue(PosTicket._SelectedRow, "CustomerId").ToInt(), _collectionEmployeeID, null, Functions.CashInOrOut.In, PosID.ToString());
 
                     Dispatcher.BeginInvoke(new Action(() =>
                             {
@@ -175,10 +175,10 @@ namespace Fly
 
                                     switch (dr["CustomerType"].ToInt())
                                     {
-                                        case 3:
-                                        case 4:
-                                        case 5:
-                                        case 8:
+                                        case (int)CustomerType.HomeDelivery:
+                                        case (int)CustomerType.CallcenterDelivery:
+                                        case (int)CustomerType.UncollectedSales:
+                                        case (int)CustomerType.CallcenterBranchCollect:
                                             if (dr["CreditMustPay"].ToDouble() == -99991)
                                                 PosTicket.AddDataWithNewRow(new object[] { dr["ID"].ToInt(), name,
                                                                                   string.Format("{0:yyyy/MM/dd}\n{1:HH:mm:ss}", time, time),
@@ -204,8 +204,8 @@ namespace Fly
                                                                                   dr["DeliveryBoyId"].ToInt(), true, dr["SubCustomerID"].ToString(), rider
                                                                               });
                                             break;
-                                        case 2:
-                                        case 9:
+                                        case (int)CustomerType.Credit:
+                                        case (int)CustomerType.CreditInsurance:
                                             PosTicket.AddDataWithNewRow(new object[] {dr["ID"].ToInt(), name, 
                                                                                   string.Format("{0:yyyy/MM/dd}\n{1:HH:mm:ss}", time, time),
                                                                                   string.Format("{0:0.00}\n{1:0.00}", totalSubTotal, discount),
@@ -244,7 +244,7 @@ namespace Fly
 
         private void HandleDeliveryBoysFilter()
         {
-            List<string> items = (from row in PosTicket._DataSource.AsEnumerable() where (String.IsNullOrEmpty((string)row.Field<string>("DeliveryBoyName")) == false) select (string)row.Field<string>("DeliveryBoyName")).Distinct().ToList();
+            List<string> items = (from row in PosTicket._DataSource.AsEnumerable() where (String.IsNullOrEmpty(row.Field<string>("DeliveryBoyName")) == false) select row.Field<string>("DeliveryBoyName")).Distinct().ToList();
             if (DeliveryBoyFilter.SelectedIndex > 0 && items.Exists(n => n.Equals(DeliveryBoyFilter.SelectedItem)))
             {
                 PosTicket._DataSource.DefaultView.RowFilter = string.Format("DeliveryBoyName = '{0}'", Convert.ToString(DeliveryBoyFilter.SelectedItem).Replace("'", "''"));
@@ -295,23 +295,23 @@ namespace Fly
             if (PosTicket._GetCellValue(PosTicket._SelectedRow, "CustomerID").ToInt() == CustomerId)
                 return;
 
-            IdeaMessage thingy = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
 
-            Customers.CustomerClass proReplacement;
-            if (!Customers.TryGetCustomer(CustomerId.ToInt(), out proReplacement))
+            Customers.CustomerClass newCustomer;
+            if (!Customers.TryGetCustomer(CustomerId, out newCustomer))
             {
-                thingy.MessageBox(Translate("customerNotFound"), 10);
+                msg.MessageBox(Translate("customerNotFound"), 10);
                 return;
             }
 
             //Check if customer has any delivery address, if not disallow change
-            if (proReplacement.Addresses.Count == 0)
+            if (newCustomer.Addresses.Count == 0)
             {
                 new IdeaMessage().MessageBox(Translate("customerHasNoDeliveryAddress"), 10);
                 return;
             }
 
-            PosTicket._SetCellValue(PosTicket._SelectedRow, "Name", proReplacement.Name);
+            PosTicket._SetCellValue(PosTicket._SelectedRow, "Name", newCustomer.Name);
             PosTicket._SetCellValue(PosTicket._SelectedRow, "CustomerID", CustomerId.ToString());
 
             string roboostItems = "";
@@ -325,7 +325,7 @@ namespace Fly
 
                 _Bulk.Get("SELECT ItemID, Name, PosItems.Salesprice, Packs+CAST(Units AS FLOAT)/PosItems.Parts QNT FROM Items Inner Join PosItems On Items.ID=PosItems.ItemID WHERE TicketID=" + PosTicket._GetCellValue(PosTicket._SelectedRow, "ID").ToInt());
 
-                thingy.PleasewaitShow(delegate
+                msg.PleasewaitShow(delegate
                 {
                     _Bulk.Results += delegate(object s1, ResultsEventArgs e1)
                     {
@@ -372,7 +372,7 @@ namespace Fly
                     customerID = PosTicket._GetCellValue(PosTicket._SelectedRow, "SubCustomerID").ToInt();
 
                 string customerTelephones = "";
-                foreach (Customers.TelephoneClass tel in proReplacement.Telephones)
+                foreach (Customers.TelephoneClass tel in newCustomer.Telephones)
                 {
                     customerTelephones += tel.Tel + " - ";
                 }
@@ -381,8 +381,8 @@ namespace Fly
 
                 String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
                                      String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(proReplacement.Name), Functions.JsonText(customerTelephones)) +
-                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                     String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(newCustomer.Name), Functions.JsonText(customerTelephones)) +
+                                     "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(newCustomer.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(newCustomer.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(newCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(newCustomer.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(newCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(newCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
                 try
                 {
@@ -395,12 +395,12 @@ namespace Fly
                     IRestResponse response = client.Execute(request);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        dynamic mxDeserialized = JsonConvert.DeserializeObject(response.Content);
+                        dynamic responseResult = JsonConvert.DeserializeObject(response.Content);
 
-                        if (mxDeserialized["Success"] == "true")
-                            thingy.MessageBox(Translate("doneSuccessfully"), 10);
+                        if (responseResult["Success"] == "true")
+                            msg.MessageBox(Translate("doneSuccessfully"), 10);
                         else
-                            thingy.MessageBox(string.Format("{0}", mxDeserialized["Message"]), 10);
+                            msg.MessageBox(string.Format("{0}", responseResult["Message"]), 10);
                     }
                     else
                         MessageBox.Show("ResponseStatus was not successful\n" + response.Content);
@@ -425,9 +425,9 @@ namespace Fly
             int retID;
             string retName;
 
-            IdeaMessage thingy = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
             IdeaBulkSql _Bulk = new IdeaBulkSql(true, false, true);
-            if (thingy.Selector(IdeaSettings.MasterDataSource, "DeliveryBoys", out retID, out retName, null, PosTicket._GetCellValue(PosTicket._SelectedRow, "DeliveryBoyId").ToInt()) && _Bulk.OpenConnection())
+            if (msg.Selector(IdeaSettings.MasterDataSource, "DeliveryBoys", out retID, out retName, null, PosTicket._GetCellValue(PosTicket._SelectedRow, "DeliveryBoyId").ToInt()) && _Bulk.OpenConnection())
             {
                 _Bulk.Exec(string.Format("Update PosTickets Set DeliveryBoyID={0} Where ID={1}", retID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID").ToInt()));
                 _Bulk.Results += delegate(object s1, ResultsEventArgs e1)
@@ -464,7 +464,7 @@ namespace Fly
             if (PosTicket._Rows == 0)
                 return;
 
-            IdeaMessage thingy = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
 
             DateTime dateTime = DateTime.Now;
             string userDateTime = PosTicket._GetCellValue(PosTicket._SelectedRow, "DateTime").Replace('\n', ' ');
@@ -479,23 +479,23 @@ namespace Fly
             if (PosTicket._GetCellValue(PosTicket._SelectedRow, "SubCustomerID").ToInt() > 0)
                 customerID = PosTicket._GetCellValue(PosTicket._SelectedRow, "SubCustomerID").ToInt();
 
-            Customers.CustomerClass proReplacement;
-            if (!Customers.TryGetCustomer(customerID.ToInt(), out proReplacement))
+            Customers.CustomerClass customer;
+            if (!Customers.TryGetCustomer(customerID, out customer))
             {
-                thingy.MessageBox(Translate("customerNotFound"), 10);
+                msg.MessageBox(Translate("customerNotFound"), 10);
                 return;
             }
 
             //Check if customer has any delivery address, if not disallow change
-            if (proReplacement.Addresses.Count == 0)
+            if (customer.Addresses.Count == 0)
             {
-                thingy.MessageBox(Translate("customerHasNoDeliveryAddress"), 10);
+                msg.MessageBox(Translate("customerHasNoDeliveryAddress"), 10);
                 return;
             }
 
 
             string customerTelephones = "";
-            foreach (Customers.TelephoneClass tel in proReplacement.Telephones)
+            foreach (Customers.TelephoneClass tel in customer.Telephones)
             {
                 customerTelephones += tel.Tel + " - ";
             }
@@ -510,7 +510,7 @@ namespace Fly
             {
                 bulk.Get("SELECT ItemID, Name, PosItems.Salesprice, Packs+CAST(Units AS FLOAT)/PosItems.Parts QNT FROM Items Inner Join PosItems On Items.ID=PosItems.ItemID WHERE TicketID=" + PosTicket._GetCellValue(PosTicket._SelectedRow, "ID").ToInt());
                 string lastErrorMessage = "";
-                thingy.PleasewaitShow(delegate
+                msg.PleasewaitShow(delegate
                 {
                     bulk.Results += delegate(object s1, ResultsEventArgs e1)
                 {
@@ -548,8 +548,8 @@ namespace Fly
 
             String roboostData = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
                                  String.Format(CultureInfo.InvariantCulture, "\"ID\": \"{0}-{1}\",\"StoreCode\": \"{2}\",\"OrderNumber\":\"{3}-{4}\",\"Date\": \"{5}\",\"Total\": {6},\"BalanceDue\": {7},\"PaymentMethodID\": 1,\"Note\": \"\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {8},\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0,", Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), Settings.BranchCurrent.ID, Settings.BranchCurrent.ID, PosTicket._GetCellValue(PosTicket._SelectedRow, "ID"), userDate, total + deliveryCharge, total + deliveryCharge, deliveryCharge) +
-                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(proReplacement.Name), Functions.JsonText(customerTelephones)) +
-                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(proReplacement.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(proReplacement.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(proReplacement.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(proReplacement.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(proReplacement.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(proReplacement.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
+                                 String.Format("\"Customer\": {{\"ID\": \"{0}\",\"Name\": \"{1}\",\"Mobile\": \"{2}\",", customerID, Functions.JsonText(customer.Name), Functions.JsonText(customerTelephones)) +
+                                 "\"Address\": {\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(customer.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(customer.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(customer.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(customer.Addresses[0].Floor) + "\",\"Apartment\": \"" + Functions.JsonText(customer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(customer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"},\"Items\": [" + roboostItems + "],\"Skills\": [" + skillsItems + "]}";
 
             try
             {
@@ -565,9 +565,9 @@ namespace Fly
                     dynamic responseResult = JsonConvert.DeserializeObject(response.Content);
 
                     if (responseResult["Success"] == "true")
-                        thingy.MessageBox(Translate("doneSuccessfully"), 10);
+                        msg.MessageBox(Translate("doneSuccessfully"), 10);
                     else
-                        thingy.MessageBox(string.Format("{0}", responseResult["Message"]), 10);
+                        msg.MessageBox(string.Format("{0}", responseResult["Message"]), 10);
                 }
                 else
                     MessageBox.Show("ResponseStatus was not successful\n" + response.Content);
