@@ -177,13 +177,13 @@ namespace Fly
                             string Type;
                             switch (tickettype)
                             {
-                                case 3:
+                                case (int)CustomerType.HomeDelivery:
                                     Type = "Delivery Sales".Translate();
                                     break;
-                                case 2:
+                                case (int)CustomerType.Credit:
                                     Type = "Credit Sales".Translate();
                                     break;
-                                case 1:
+                                case (int)CustomerType.Cash:
                                     Type = "Cash Sales".Translate();
                                     break;
                                 default:
