@@ -21,7 +21,7 @@ namespace Fly
 
         private void InventoryAdjustment_Loaded(object sender, RoutedEventArgs e)
         {
-            ((DataGrid)ItemsGrid).ColumnHeaderHeight = 50;
+            ItemsGrid.ColumnHeaderHeight = 50;
             ItemsGrid._AddColumn("Code", "ItemID", 80, ColumnDataTypesEnum.String, ColumnType.Code, TextAlignment.Center, null, null, true, true);
             ItemsGrid._AddColumn("Name", "Name", 200, ColumnDataTypesEnum.String, ColumnType.Text, TextAlignment.Left, null, null, false, true);
             ItemsGrid._AddColumn("SalesPrice", "SalesPrice", 70, ColumnDataTypesEnum.doubleNumber, ColumnType.DateTime1, TextAlignment.Center, null, null, false, false, false, false, 0);
@@ -68,7 +68,7 @@ namespace Fly
 
         private void ItemsGrid_OnUserPressEnter(int rowID, int ColumnID, string text, ref bool cancel)
         {
-            IdeaTextColumn column = ((DataGrid)ItemsGrid).Columns[ColumnID] as IdeaTextColumn;
+            IdeaTextColumn column = ItemsGrid.Columns[ColumnID] as IdeaTextColumn;
 
             if (column.columnType == ColumnType.Packs &&
                 ItemsGrid._GetCellValue(rowID, "OP") != "2" &&
@@ -93,10 +93,10 @@ namespace Fly
             if (column.columnType == ColumnType.DateTime)
             {
                 string str = text;
-                string cannotExpired = ItemsGrid._GetCellValue(rowID, "Expirable");
+                string expirable = ItemsGrid._GetCellValue(rowID, "Expirable");
                 string operation = ItemsGrid._GetCellValue(rowID, "OP");
 
-                if (cannotExpired == "1")
+                if (expirable == "1")
                 {
                     DateTime dateTime;
                     if (DateTime.TryParse(str, out dateTime))
@@ -231,9 +231,9 @@ namespace Fly
 
         private void NewButton_Click(object sender, RoutedEventArgs e)
         {
-            ((UIElement)ItemsGrid).IsEnabled = true;
-            ((DataGrid)ItemsGrid).IsReadOnly = false;
-            ((UIElement)ItemsGrid).Focus();
+            ItemsGrid.IsEnabled = true;
+            ItemsGrid.IsReadOnly = false;
+            ItemsGrid.Focus();
             NewButton.Visibility = Visibility.Collapsed;
             ItemsGrid._InitializeEdit(null, false, false, 200, true);
         }
@@ -267,9 +267,9 @@ namespace Fly
                                     string operation = ItemsGrid._GetCellValue(i, "OP");
                                     string expiryDate = ItemsGrid._GetCellValue(i, "ExpiryDate");
                                     string str = "NULL";
-                                    string izExpired = ItemsGrid._GetCellValue(i, "Expirable");
+                                    string expirable = ItemsGrid._GetCellValue(i, "Expirable");
 
-                                    if (izExpired == "1" && operation == "2")
+                                    if (expirable == "1" && operation == "2")
                                     {
                                         DateTime dateTime;
                                         if (DateTime.TryParse(expiryDate, out dateTime))
@@ -299,7 +299,7 @@ namespace Fly
                                     switch (operation)
                                     {
                                         case "1":
-                                            if (izExpired == "1")
+                                            if (expirable == "1")
                                             {
                                                 Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinus, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
@@ -309,7 +309,7 @@ namespace Fly
                                             }
                                             break;
                                         case "2":
-                                            if (izExpired == "1")
+                                            if (expirable == "1")
                                             {
                                                 Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustAdd, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
@@ -319,16 +319,15 @@ namespace Fly
                                             }
                                             if (labelsEnabled)
                                             {
-                                                string str2 = "INSERT INTO dbo.LabelsBag (ExpiryDate, Packs, PCode, SalesPrice, ItemName, PartPrice)VALUES (" + str + ", " + packsValue + ", " + (int.Parse(itemId) + 100000) + ", " + salesPriceValue + ", N'" + itemName.Replace("'", "''") + "', " + salesPriceValue + ")";
-                                                _Bulk.Then(str2);
+                                                _Bulk.Then("INSERT INTO dbo.LabelsBag (ExpiryDate, Packs, PCode, SalesPrice, ItemName, PartPrice)VALUES (" + str + ", " + packsValue + ", " + (int.Parse(itemId) + 100000) + ", " + salesPriceValue + ", N'" + itemName.Replace("'", "''") + "', " + salesPriceValue + ")");
                                             }
                                             break;
                                         case "3":
                                             _Bulk.Exec(string.Format("Update Work Set Packs=0, Units=0, LastCostPrice={0}, LastSalesPrice={1}, LastOperation={2}, LastOperationTime='<LocalTime>', LastCardID=Null, LastMachineName='{3}', LastUserID={4}, LastBranchID={5}, LastEmployeeID={6} Where item_id={7} and StoreID={8}"
-                                                , costPrice, salesPriceValue, 63, (Settings.MachineName ?? "").Replace("'", "''"), Users.CurrentUser.Id, Settings.BranchCurrent.ID, empID, itemIdValue, Settings.DefaultStore), "", "");
+                                                , costPrice, salesPriceValue, (int)ItemOperations.stockAdjustResetQuantity, (Settings.MachineName ?? "").Replace("'", "''"), Users.CurrentUser.Id, Settings.BranchCurrent.ID, empID, itemIdValue, Settings.DefaultStore), "", "");
                                             break;
                                         case "4":
-                                            if (izExpired == "1")
+                                            if (expirable == "1")
                                             {
                                                 Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, int.Parse(itemId), packsValue, unitsValue, double.Parse(sPrice), costPrice, ItemOperations.stockAdjustMinusLost, Extensions.ToInt(ItemsGrid._GetCellValue(i, "Parts")), DateTime.Parse(ItemsGrid._GetCellValue(i, "ExpiryDate")), true, 0, empID, Users.CurrentUser.Id);
                                             }
@@ -381,7 +380,7 @@ namespace Fly
                     {
                         ItemsGrid._Reset();
                         ItemsGrid._InitializeEdit(null, false, false, 200, true);
-                        ((DataGrid)ItemsGrid).IsReadOnly = true;
+                        ItemsGrid.IsReadOnly = true;
                         NewButton.Visibility = Visibility.Visible;
                     }
                 }
