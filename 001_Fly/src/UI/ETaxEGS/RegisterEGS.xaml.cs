@@ -85,14 +85,14 @@ namespace Fly
                             if (e1.Result.Gets[0].Table.Rows.Count > 0)
                             {
                                 // Split into chunks of 1000 rows per workbook.
-                                int iFields = 1000;
-                                int fileCounter;
-                                int rowCase;
+                                int rowsPerFile = 1000;
+                                int firstRow;
+                                int fileNumber;
 
-                                rowCase = 1;
-                                for (fileCounter = 0; fileCounter < e1.Result.Gets[0].Table.Rows.Count; fileCounter += iFields)
+                                fileNumber = 1;
+                                for (firstRow = 0; firstRow < e1.Result.Gets[0].Table.Rows.Count; firstRow += rowsPerFile)
                                 {
-                                    FileInfo fi = new FileInfo(string.Format("{0}\\{1}_EGS_Registeration_{2:000}.xlsx", selectedPath, IdeaSettings.CloudUser.MasterLogin, rowCase));
+                                    FileInfo fi = new FileInfo(string.Format("{0}\\{1}_EGS_Registeration_{2:000}.xlsx", selectedPath, IdeaSettings.CloudUser.MasterLogin, fileNumber));
                                     if (fi.Exists)
                                     {
                                         fi.Delete(); // overwrite behavior when file already exists
@@ -124,7 +124,7 @@ namespace Fly
 
                                         // Write the chunked slice of source rows (8-digit ETaxBrickCode only).
                                         int row = 2;
-                                        for (int i = fileCounter; i < fileCounter + iFields; i++)
+                                        for (int i = firstRow; i < firstRow + rowsPerFile; i++)
                                         {
                                             if (i >= e1.Result.Gets[0].Table.Rows.Count)
                                             {
@@ -160,7 +160,7 @@ namespace Fly
 
                                         pck.Save();
                                     }
-                                    rowCase++;
+                                    fileNumber++;
                                 }
                             }
                         };
@@ -305,7 +305,7 @@ namespace Fly
                     }
 
                     int rowIndex = 1;
-                    string strval = "";
+                    string itemIds = "";
 
                     // Read column 2 (item code) of each row until the first empty cell, building a
                     // comma-joined list of matching item IDs for the bulk-update statement.
@@ -314,24 +314,24 @@ namespace Fly
                         ItemClass item;
                         if (ItemsLoader.TryGetItem(worksheet.Cells[rowIndex, 2].Value.ToString(), false, out item, false, false, 0, false, false, false))
                         {
-                            strval = $"{strval}{item.ID},";
+                            itemIds = $"{itemIds}{item.ID},";
                         }
                         rowIndex++;
                     }
 
-                    if (strval.Length == 0)
+                    if (itemIds.Length == 0)
                     {
                         return;
                     }
 
                     // Remove trailing comma
-                    strval = strval.Substring(0, strval.Length - 1);
+                    itemIds = itemIds.Substring(0, itemIds.Length - 1);
 
                     // Copy each matched item's own ID into ETaxCode in one statement.
                     IdeaBulkSql ib = new IdeaBulkSql(true, true, true, "", null);
                     if (ib.OpenConnection(false))
                     {
-                        ib.Exec($"Update Items Set ETaxCode=ID Where ID IN ({strval})", "", "");
+                        ib.Exec($"Update Items Set ETaxCode=ID Where ID IN ({itemIds})", "", "");
                         string strError = "";
                         msg.PleasewaitShow(q =>
                         {
@@ -407,14 +407,14 @@ namespace Fly
                             if (e1.Result.Gets[0].Table.Rows.Count > 0)
                             {
                                 // Split into chunks of 1000 rows per workbook.
-                                int iFields = 1000;
-                                int countCase;
-                                int rowCase;
+                                int rowsPerFile = 1000;
+                                int firstRow;
+                                int fileNumber;
 
-                                rowCase = 1;
-                                for (countCase = 0; countCase < e1.Result.Gets[0].Table.Rows.Count; countCase += iFields)
+                                fileNumber = 1;
+                                for (firstRow = 0; firstRow < e1.Result.Gets[0].Table.Rows.Count; firstRow += rowsPerFile)
                                 {
-                                    FileInfo fi = new FileInfo(string.Format("{0}\\{1}_GS1_Usage_{2:00}.xlsx", selectedPath, IdeaSettings.CloudUser.MasterLogin, rowCase));
+                                    FileInfo fi = new FileInfo(string.Format("{0}\\{1}_GS1_Usage_{2:00}.xlsx", selectedPath, IdeaSettings.CloudUser.MasterLogin, fileNumber));
                                     if (fi.Exists)
                                     {
                                         fi.Delete(); // overwrite behavior when file already exists
@@ -437,7 +437,7 @@ namespace Fly
 
                                         // Write the 'ref' column (GS1 code) to the ItemCode field.
                                         int row = 2;
-                                        for (int i = countCase; i < countCase + iFields; i++)
+                                        for (int i = firstRow; i < firstRow + rowsPerFile; i++)
                                         {
                                             if (i >= e1.Result.Gets[0].Table.Rows.Count)
                                             {
@@ -466,7 +466,7 @@ namespace Fly
 
                                         pck.Save();
                                     }
-                                    rowCase++;
+                                    fileNumber++;
                                 }
                             }
                         };
