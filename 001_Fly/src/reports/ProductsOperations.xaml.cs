@@ -32,7 +32,7 @@ namespace Fly
 
         private void ShowReportButton_Click(object sender, RoutedEventArgs e)
         {
-            Dictionary<int, String> mydic;
+            Dictionary<int, String> operationNames;
 
 
             DateTime date1, date2;
@@ -77,9 +77,9 @@ namespace Fly
 
             if (!string.IsNullOrEmpty(DateTo._Text))
             {
-                DateTime tempDateFrom;
+                DateTime tempDateTo;
 
-                if (!DateTime.TryParse(DateTo._Text, out tempDateFrom))
+                if (!DateTime.TryParse(DateTo._Text, out tempDateTo))
                 {
                     new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
@@ -90,9 +90,9 @@ namespace Fly
 
                 if (!string.IsNullOrEmpty(DateFrom._Text))
                 {
-                    DateTime tempDateTo;
+                    DateTime tempDateFrom;
 
-                    if (!DateTime.TryParse(DateFrom._Text, out tempDateTo))
+                    if (!DateTime.TryParse(DateFrom._Text, out tempDateFrom))
                     {
                         new IdeaMessage().MessageBox("التاريخ المدخل غير صالح", IdeaMessage.DialogIcons.attention);
 
@@ -168,81 +168,81 @@ namespace Fly
             }
 
 
-            string message = "";
+            string whereClause = "";
 
 
             if (SellectAll.IsChecked == false)
             {
                 if (chkSales.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 1 AND 30 ";
+                    whereClause += " OR Operation Between 1 AND 30 ";
                 }
 
                 if (chkPurchases.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 31 AND 60 ";
+                    whereClause += " OR Operation Between 31 AND 60 ";
                 }
                 if (chkStockAdjust.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 61 AND 80 ";
+                    whereClause += " OR Operation Between 61 AND 80 ";
                 }
 
                 if (chkCount.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 81 AND 90 ";
+                    whereClause += " OR Operation Between 81 AND 90 ";
                 }
 
                 if (chkExchange.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 91 AND 110 ";
+                    whereClause += " OR Operation Between 91 AND 110 ";
                 }
                 if (chkProductsModify.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 111 AND 150 ";
+                    whereClause += " OR Operation Between 111 AND 150 ";
                 }
                 if (chkTransfers.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 151 AND 170 ";
+                    whereClause += " OR Operation Between 151 AND 170 ";
                 }
                 if (chkBranchTransfers.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 171 AND 200 ";
+                    whereClause += " OR Operation Between 171 AND 200 ";
                 }
                 if (chkNegativeItems.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 201 AND 220 ";
+                    whereClause += " OR Operation Between 201 AND 220 ";
                 }
 
                 if (cmdManufact.IsChecked ?? false)
                 {
-                    message += " OR Operation Between 221 AND 240 ";
+                    whereClause += " OR Operation Between 221 AND 240 ";
                 }
             }
 
-            if (message.Length == 0 && SellectAll.IsChecked == false)
+            if (whereClause.Length == 0 && SellectAll.IsChecked == false)
             {
                 new IdeaMessage().MessageBox(TranslateExtension.Translate("mustSelectOneOperation"), IdeaMessage.DialogIcons.attention);
                 return;
             }
 
 
-            if (message.Length > 0)
+            if (whereClause.Length > 0)
             {
-                message = "Where (" + message.Substring(3) + ") And zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
+                whereClause = "Where (" + whereClause.Substring(3) + ") And zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
             }
             else
             {
-                message = "Where zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
+                whereClause = "Where zTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer);
             }
 
-            mydic = new Dictionary<int, string>();
+            operationNames = new Dictionary<int, string>();
 
-            foreach (ItemOperations alphName in (ItemOperations[])Enum.GetValues(typeof(ItemOperations)))
+            foreach (ItemOperations operation in Enum.GetValues(typeof(ItemOperations)))
             {
-                mydic.Add((int)alphName, alphName.ToString());
+                operationNames.Add((int)operation, operation.ToString());
             }
 
-            List<string> arrayFieldToCalc = new List<string>
+            List<string> headers = new List<string>
             {
                 "itemId",
                 "itemName",
@@ -274,15 +274,15 @@ namespace Fly
 
 
 
-            List<BranchesClass> additionalData = BranchesCombo._SelectedBranches;
+            List<BranchesClass> selectedBranches = BranchesCombo._SelectedBranches;
 
-            string Title = TranslateExtension.Translate("productsOperations");
-            string ReportParameters = string.Empty;
+            string reportTitle = TranslateExtension.Translate("productsOperations");
+            string reportSubTitle = string.Empty;
             string query = @"Select ItemID, Items.Name ItemName, Convert(Varchar(10), ztime, 111) OperationDate, Convert(VarChar(5), ztime, 108) OperationTime, Operation, Packs, Units, ItemCards.SalesPrice, (Packs+Units/Cast(Items.Parts As Float))*ItemCards.SalesPrice TotalSales, Case When ItemCards.CostPrice>0 Or ItemCards.CostPrice Is Not Null then ItemCards.CostPrice Else (Select AverageCost from Itemswork Where Itemswork.Itemid=Items.ID) End CostPrice, (Packs+Units/Cast(Items.Parts As Float))*ItemCards.CostPrice TotalCost, Convert(varchar(7),ExpiryDate , 111) ExpiryDate, Convert(varchar, StoreNewPacks) + (Case When Items.Parts=1 then '' Else ' : ' + Convert(varchar, StoreNewUnits) END) StoreQNT, Case When (Operation Between 4 AND 14) then WholeSalesCustomer.Name Else Case When (Operation Between 91 AND 110) then Exchange.Name Else Case When (Operation Between 171 AND 200) then Branches.BranchName Else Case When (Operation Between 31 AND 60) then Suppliers.Name Else Customers.Name End End End End RelatedPartyName, Convert(varchar, NewPacks) + (Case When Items.Parts=1 then '' Else ' : ' + Convert(varchar, NewUnits) END) AllStoresQNT, Departments.Name, Categories.Name, (SELECT Isnull(CAST(sum([WORK].Packs)+FLOOR(sum([WORK].Units)/CAST(Items.Parts AS FLOAT)) AS VARCHAR(12))+CASE WHEN Items.Parts>1 THEN ' : ' + CAST(Sum([WORK].units)-(FLOOR(sum([WORK].Units)/CAST(Items.Parts AS FLOAT)))*Items.Parts AS VARCHAR(5)) ELSE '' END, '0') FROM WORK WHERE ITEM_ID=Items.ID) CurrentStock, '<branchName>' BranchName, Stores.Name StoreName, Users.Login UserLogin, Employees.Name EmployeeName, MachineName, zTime zTimeGlobal From Cards WholeSalesCustomer Right Join (Employees With (NOLOCK) Right Join (Users Right Join (Branches With (NOLOCK) Right Join (Exchange Right Join (Stores Right Join (Customers With (NOLOCK) Right Join (Suppliers With (NOLOCK) Right Join ((Departments With (NOLOCK) Inner Join (Categories With (NOLOCK) Inner Join Items With (NOLOCK) On Categories.ID=Items.Form_ID) On Departments.ID=Items.MainCategoryID) Right Join ItemCards On Items.ID = ItemCards.ItemID) On Suppliers.ID=ItemCards.CardID) On Customers.ID=ItemCards.CardID) On Stores.ID=ItemCards.StoreID) On Exchange.ID=ItemCards.CardID) On Branches.ID=ItemCards.CardID) On Users.ID=ItemCards.UserID) On Employees.Id=ItemCards.EmployeeID) On WholeSalesCustomer.Id=ItemCards.CardID ";
 
 
 
-            ReportsFunctions.showReport(arrayFieldToCalc, additionalData, Title, ReportParameters, query + message + " " + (Convert.ToBoolean(SpecifyItem.IsChecked) ? string.Format("AND ItemID={0}", Item._ID) : ""), "zTimeGlobal desc", 4, mydic);
+            ReportsFunctions.showReport(headers, selectedBranches, reportTitle, reportSubTitle, query + whereClause + " " + (Convert.ToBoolean(SpecifyItem.IsChecked) ? string.Format("AND ItemID={0}", Item._ID) : ""), "zTimeGlobal desc", 4, operationNames);
 
 
 
