@@ -24,7 +24,7 @@ namespace Fly
         StringBuilder TicketIDs = new StringBuilder();
         int MaxCount = 1000;
         string FullQuery = "";
-        bool where = false;
+        bool hasWhereClause = false;
         public bool openFilter = true;
         bool isOk = true;
 
@@ -161,7 +161,7 @@ namespace Fly
                 if (where.Length > 0)
                     where = "Where " + where.Substring(0, where.Length - 5);
 
-                this.@where = where.Length > 0;
+                hasWhereClause = where.Length > 0;
                 if (SalesType == SalesTypesEnum.Quotation)
                 {
                     FullQuery = "select top " + MaxCount.ToString() +
@@ -317,7 +317,7 @@ namespace Fly
                             isOk = true;
                             if (Table.Rows.Count > 0)
                             {
-                                string TicketIDsX = TicketIDs.ToString();
+                                string ticketIds = TicketIDs.ToString();
                                 StringBuilder bigSQL = new StringBuilder();
 
                                 foreach (var item in BranchesCombo._SelectedBranches)
@@ -325,15 +325,15 @@ namespace Fly
                                     if (bigSQL.Length > 0)
                                         bigSQL.Append(" UNION ALL ");
                                     bigSQL.Append("Select name, sum(packs) Packs, sum(units) Units, Positems.SalesPrice, Isnull(PosItems.parts, Items.Parts) Parts, TicketID TicketID, Positems.Discount Discount, ISNULL(Positems.ExtraDiscount, 0) ExtraDiscount, " +
-                                        "Isnull(VatPercent, 0) VatPrcent, Max(ExpDate) ExpDate From Items With (NOLOCK) inner join " + item.Database + "..Positems With (NOLOCK) on Positems.ItemID=Items.ID Where ticketID IN (" + TicketIDsX.Substring(0, TicketIDsX.Length - 1) + ") And IsContent = 0 " +
+                                        "Isnull(VatPercent, 0) VatPrcent, Max(ExpDate) ExpDate From Items With (NOLOCK) inner join " + item.Database + "..Positems With (NOLOCK) on Positems.ItemID=Items.ID Where ticketID IN (" + ticketIds.Substring(0, ticketIds.Length - 1) + ") And IsContent = 0 " +
                                         "Group by name, positems.SalesPrice, PosItems.parts, Items.Parts, TicketID, Positems.Discount, Positems.ExtraDiscount, VatPercent");
                                 }
                                 string fullQuery2 = "Select Z.* From (" + bigSQL.ToString() + ") As Z Order By Z.TicketID DESC";
-                                IdeaBulkSql B = new IdeaBulkSql(false, false, false, "PosMonitor-Items");
-                                if (B.OpenConnection(false))
+                                IdeaBulkSql itemsBulk = new IdeaBulkSql(false, false, false, "PosMonitor-Items");
+                                if (itemsBulk.OpenConnection(false))
                                 {
-                                    B.Get(fullQuery2);
-                                    B.Results += delegate (object s, ResultsEventArgs e2)
+                                    itemsBulk.Get(fullQuery2);
+                                    itemsBulk.Results += delegate (object s, ResultsEventArgs e2)
                                     {
                                         if (e2.Result.IsSuccessful == false)
                                         {
@@ -345,39 +345,39 @@ namespace Fly
 
                                             for (int i = 0; i < Table2.Rows.Count; i++)
                                             {
-                                                POSItems X = new POSItems();
-                                                X.Name = Table2.Rows[i][0].ToString();
-                                                X.Packs = double.Parse(Table2.Rows[i][1].ToString());
-                                                X.Uints = double.Parse(Table2.Rows[i][2].ToString());
-                                                X.SalesPrice = double.Parse(Table2.Rows[i][3].ToString());
-                                                X.Parts = double.Parse(Table2.Rows[i][4].ToString());
-                                                X.TicketID = long.Parse(Table2.Rows[i][5].ToString());
-                                                X.Discount = double.Parse(Table2.Rows[i][6].ToString());
-                                                X.ExtraDiscount = double.Parse(Table2.Rows[i][7].ToString());
-                                                X.VatPercent = double.Parse(Table2.Rows[i][8].ToString());
-                                                X.LineVat = (X.Packs + (X.Uints / X.Parts)) * (Table2.Rows[i][3].ToString().ToDouble() * Table2.Rows[i][8].ToString().ToDouble() / 100);
-                                                X.ExpiryDate = Table2.Rows[i]["ExpDate"].ToString().Length > 0 ? DateTime.Parse(Table2.Rows[i]["ExpDate"].ToString()).ToString("yyyy/MM") : "";
-                                                if (TicketItems.ContainsKey(X.TicketID))
+                                                POSItems posItem = new POSItems();
+                                                posItem.Name = Table2.Rows[i][0].ToString();
+                                                posItem.Packs = double.Parse(Table2.Rows[i][1].ToString());
+                                                posItem.Uints = double.Parse(Table2.Rows[i][2].ToString());
+                                                posItem.SalesPrice = double.Parse(Table2.Rows[i][3].ToString());
+                                                posItem.Parts = double.Parse(Table2.Rows[i][4].ToString());
+                                                posItem.TicketID = long.Parse(Table2.Rows[i][5].ToString());
+                                                posItem.Discount = double.Parse(Table2.Rows[i][6].ToString());
+                                                posItem.ExtraDiscount = double.Parse(Table2.Rows[i][7].ToString());
+                                                posItem.VatPercent = double.Parse(Table2.Rows[i][8].ToString());
+                                                posItem.LineVat = (posItem.Packs + (posItem.Uints / posItem.Parts)) * (Table2.Rows[i][3].ToString().ToDouble() * Table2.Rows[i][8].ToString().ToDouble() / 100);
+                                                posItem.ExpiryDate = Table2.Rows[i]["ExpDate"].ToString().Length > 0 ? DateTime.Parse(Table2.Rows[i]["ExpDate"].ToString()).ToString("yyyy/MM") : "";
+                                                if (TicketItems.ContainsKey(posItem.TicketID))
                                                 {
-                                                    TicketItems[X.TicketID].Add(X);
+                                                    TicketItems[posItem.TicketID].Add(posItem);
                                                 }
                                                 else
                                                 {
-                                                    TicketItems.Add(X.TicketID, new List<POSItems>());
-                                                    TicketItems[X.TicketID].Add(X);
+                                                    TicketItems.Add(posItem.TicketID, new List<POSItems>());
+                                                    TicketItems[posItem.TicketID].Add(posItem);
                                                 }
                                             }
                                             Dispatcher.BeginInvoke(new Action(() =>
                                             {
                                                 TicketsGrid.Focus();
-                                                if (MaxCount >= (int)TicketsGrid._Rows)
+                                                if (MaxCount >= TicketsGrid._Rows)
                                                     TicketsGrid._SelectedRow=0;
                                                 getselected();
                                             }));
                                         }
                                     };
                                 }
-                                B.Execute();
+                                itemsBulk.Execute();
                             }
 
                         }));
@@ -402,7 +402,7 @@ namespace Fly
                     return;
                 if (bulk.OpenConnection(false))
                 {
-                    string fullQuery2 = @where ? FullQuery.Replace("[0]", " And POSTickets.ID < " + min) : FullQuery.Replace("[0]", " Where POSTickets.ID < " + min);
+                    string fullQuery2 = hasWhereClause ? FullQuery.Replace("[0]", " And POSTickets.ID < " + min) : FullQuery.Replace("[0]", " Where POSTickets.ID < " + min);
                     bulk.Get(fullQuery2);
                     bulk.Results += (s2, e2) => { if (e2.Result.IsSuccessful && e2.Result.Gets[0].Table.Rows.Count == 0) return; bulk_Results(s2, e2); };
                     isOk = false;
@@ -545,14 +545,14 @@ namespace Fly
             Filters.Children.Add(itemName);
             TrackOneItemsSales.Checked += (s1, e1) =>
             {
-                IdeaSearchControle SC = new IdeaSearchControle();
-                SC.ShowDialog();
-                ItemID = SC._SelectedID;
+                IdeaSearchControle search = new IdeaSearchControle();
+                search.ShowDialog();
+                ItemID = search._SelectedID;
                 if (ItemID == 0)
                     TrackOneItemsSales.IsChecked = false;
                 else
                 {
-                    itemName.Text = SC._SelectedName;
+                    itemName.Text = search._SelectedName;
                     itemName.Visibility = Visibility.Visible;
                 }
             };
@@ -585,12 +585,12 @@ namespace Fly
 
             if (exit) return;
             OptionsButton.IsEnabled = false;
-            async Task FunctionName()
+            async Task EnableOptionsButtonLater()
             {
                 await Task.Delay(3000);
                 OptionsButton.IsEnabled = true;
             }
-            FunctionName();
+            EnableOptionsButtonLater();
 
             if (MonitorAllSelector.IsChecked == true)
                 MonitorNew(SalesTypesEnum.none, 0, ItemID);
@@ -631,9 +631,9 @@ namespace Fly
                 Printing.SalesReceipt(TicketsGrid._GetCellValue(TicketsGrid._SelectedRow, 0).ToLong(), Settings.SalesReceiptTemplate, BranchesCombo._SelectedBranches[0].LoginName, _localTime);
                 if (Settings.CloudUserClaims.EReceiptEG)
                 {
-                    var B = new IdeaBulkSql(false, false);
-                    B.Exec("UPDATE PosTickets SET ReceiptMust=1 WHERE ID=" + TicketsGrid._GetCellValue(TicketsGrid._SelectedRow, 0).ToLong() + " AND Len(ReceiptUUID)>0");
-                    B.Execute();
+                    var bulk = new IdeaBulkSql(false, false);
+                    bulk.Exec("UPDATE PosTickets SET ReceiptMust=1 WHERE ID=" + TicketsGrid._GetCellValue(TicketsGrid._SelectedRow, 0).ToLong() + " AND Len(ReceiptUUID)>0");
+                    bulk.Execute();
                 }
             }
         }
@@ -653,13 +653,13 @@ namespace Fly
                 long TicketID = long.Parse(((DataRowView)TicketsGrid.SelectedItem)[0].ToString());
                 if (TicketItems.ContainsKey(TicketID))
                 {
-                    DosingPrintWindow D = new DosingPrintWindow();
-                    D.Items = new ObservableCollection<POSItems>();
+                    DosingPrintWindow dosingWindow = new DosingPrintWindow();
+                    dosingWindow.Items = new ObservableCollection<POSItems>();
                     foreach (var item in TicketItems[TicketID])
                     {
-                        D.Items.Add(item);
+                        dosingWindow.Items.Add(item);
                     }
-                    D.ShowDialog();
+                    dosingWindow.ShowDialog();
                 }
             }
             else
@@ -700,12 +700,11 @@ namespace Fly
                     else
                     {
                         DataRow PosTicketsRow = e1.Result.Gets[0].Table.Rows[0];
-                        if (!Customers.TryGetCustomer(PosTicketsRow["CustomerID"].ToInt(), out Customers.CustomerClass c))
+                        if (!Customers.TryGetCustomer(PosTicketsRow["CustomerID"].ToInt(), out Customers.CustomerClass Customer))
                         {
                             Engines.InvokeIfRequired(Dispatcher, () => msg.MessageBox(TranslateExtension.Translate("customerNotFound"), 10), DispatcherPriority.Normal);
                             return;
                         }
-                        Customers.CustomerClass Customer = c;
                         string dateTimeIssued = DateTime.Parse(PosTicketsRow["ztime"].ToString()).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
                         invoice = $"{{\"issuer\": {{\"address\": {{\"branchID\": \"0\",\"country\": \"{Settings.FirmCountry}\",\"governate\": \"{Settings.FirmGovernate}\",\"regionCity\": \"{Settings.FirmCity}\",\"street\": \"{Settings.FirmStreetName}\",\"buildingNumber\": \"{Settings.FirmBuildingNumber}\",\"postalCode\": \"{Settings.FirmPostalCode}\",\"floor\": \"{Settings.FirmFloor}\",\"room\": \"{Settings.FirmRoomNumber}\",\"landmark\": \"_\",\"additionalInformation\": \"\"}},\"type\": \"B\",\"id\": \"{Settings.TaxRegistrationNumber}\",\"name\": \"{Settings.FirmName}\"}},\"receiver\": {{\"address\": {{\"country\": \"EG\",\"governate\": \"Alex\",\"regionCity\": \"Alex\",\"street\": \"xxx\",\"buildingNumber\": \"1\",\"postalCode\": \"\",\"floor\": \"1\",\"room\": \"1\",\"landmark\": \"\",\"additionalInformation\": \"\"}},\"type\": \"P\",\"id\": \"\",\"name\": \"{Customer.Name}\"}},\"documentType\": \"i\",\"documentTypeVersion\": \"0.9\",\"dateTimeIssued\": \"{dateTimeIssued}\",\"taxpayerActivityCode\": \"{Settings.TaxActivityCode}\",\"internalID\": \"{PosTicketsRow["ID"]}\",\"purchaseOrderReference\": \"\",\"purchaseOrderDescription\": \"\",\"salesOrderReference\": \"\",\"salesOrderDescription\": \"\",\"proformaInvoiceNumber\": \"\",\"payment\": {{\"bankName\": \"\",\"bankAddress\": \"\",\"bankAccountNo\": \"\",\"bankAccountIBAN\": \"\",\"swiftCode\": \"\",\"terms\": \"\"}},\"delivery\": {{\"approach\": \"\",\"packaging\": \"\",\"dateValidity\": \"\",\"exportPort\": \"\",\"countryOfOrigin\": \"EG\",\"grossWeight\": 0.0,\"netWeight\": 0.0,\"terms\": \"\"}},\"invoiceLines\": [";
                         double totalSalesAmount = 0;
