@@ -37,10 +37,10 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            double SalesVal = double.Parse(CountedTextbox._Text);
+            double countedCash = double.Parse(CountedTextbox._Text);
             int EmpPinNumber = Functions.GetEmployeeID();
             if (EmpPinNumber == -1) { return; }
-            if (msg.Confirm(TranslateExtension.Translate("areYouSure") + "\n" + TranslateExtension.Translate("Counted cash: ") + SalesVal.ToString(IdeaSettings.NumberFormat), true))
+            if (msg.Confirm(TranslateExtension.Translate("areYouSure") + "\n" + TranslateExtension.Translate("Counted cash: ") + countedCash.ToString(IdeaSettings.NumberFormat), true))
             {
                 var bulk = new IdeaBulkSql(true, false, true, "CloseCachier");
                 if (bulk.OpenConnection())
@@ -48,20 +48,20 @@ namespace Fly
                     bulk.Get("SELECT ID, Cash FROM Shifts WHERE ID=<ServerCache>[CurrentShiftIDFor_" + Settings.ShiftCashUpdateInAccountNo + "]");
 
                     bulk.Exec(string.Format("Update Shifts set zEndTime='<LocalTime>', MachineName='{0}', UserId={1}, Counted={2} {3}, Memo='{4}' Where ID=<LastGet>[0]",
-                        Settings.MachineName, Users.CurrentUser.Id, SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), EmpPinNumber != -1 ? ", PinNumber=" + EmpPinNumber : "", SqlText(MemoTextbox._Text)));
+                        Settings.MachineName, Users.CurrentUser.Id, countedCash.ToString(System.Globalization.CultureInfo.InvariantCulture), EmpPinNumber != -1 ? ", PinNumber=" + EmpPinNumber : "", SqlText(MemoTextbox._Text)));
 
                     bulk.Exec(string.Format("Insert Into Shifts (AccountID, Cash, MachineName, zStartTime) values ({0}, {1}, '{2}', '<LocalTime>')",
                         Settings.ShiftCashUpdateInAccountNo, 0, Settings.MachineName), "CurrentShiftIDFor_" + Settings.ShiftCashUpdateInAccountNo, "<InsertedID>");
                     
                     bulk.Exec(string.Format("Update CashAccounts Set Balance-={0}, LastUserID={1}, LastEmployeeId={2}, LastzMemo='{3}', LastOperation={4}, LastZTime='<LocalTime>' Where ID={5}",
-                        SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 71, Settings.ShiftCashUpdateInAccountNo));
+                        countedCash.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), (int)CashOperations.CashierCloseWithdraw, Settings.ShiftCashUpdateInAccountNo));
 
                     bulk.Exec(string.Format("Update CashAccounts Set Balance+={0}, LastUserID={1}, LastEmployeeId={2}, LastzMemo='{3}', LastOperation={4}, LastZTime='<LocalTime>' Where ID={5}",
-                        SalesVal.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 72, Settings.CountedCashPostToAccountNo));
+                        countedCash.ToString(System.Globalization.CultureInfo.InvariantCulture), Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), (int)CashOperations.CashierCloseDeposit, Settings.CountedCashPostToAccountNo));
 
                     bulk.Get(string.Format("Select ID From CashAccounts Where Balance!=0 and ID={0}", Settings.ShiftCashUpdateInAccountNo));
                     bulk.Then(string.Format("Update CashAccounts Set Balance=0, LastUserID={0}, LastEmployeeId={1}, LastzMemo='{2}', LastOperation={3}, LastZTime='<LocalTime>' Where ID=<LastGet>[0]",
-                        Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), 74));
+                        Users.CurrentUser.Id, EmpPinNumber == -1 ? "null" : EmpPinNumber.ToString(), SqlText(MemoTextbox._Text), (int)CashOperations.CashierShiftDifference));
 
                     int closedShiftID = 0;
 
@@ -89,20 +89,20 @@ namespace Fly
                                     if (Settings.ShiftClosePrintReport == false && Settings.ShiftCloseShowDifference == true)
                                     {
                                         string Report = "";
-                                        double Difference = SalesVal - e2.Result.Gets[0].Table.Rows[0]["Cash"].ToDouble();
+                                        double Difference = countedCash - e2.Result.Gets[0].Table.Rows[0]["Cash"].ToDouble();
                                         Report = string.Format(
                                             "{0}: {1}" +
                                             "\n{2}: {3}" +
                                             "\n===========" +
                                             "\n{4}: {5}",
                                             TranslateExtension.Translate("expectedCash"), e2.Result.Gets[0].Table.Rows[0]["Cash"],
-                                            TranslateExtension.Translate("countedCash"), SalesVal,
+                                            TranslateExtension.Translate("countedCash"), countedCash,
                                             TranslateExtension.Translate("difference"), Difference.ToString(IdeaSettings.NumberFormat));
                                         if (Difference > 0)
                                         {
                                             Report = string.Format(
                                                 "{0}: {1}",
-                                                TranslateExtension.Translate("countedCash"), SalesVal);
+                                                TranslateExtension.Translate("countedCash"), countedCash);
                                         }
                                         msg.MessageBox(Report, closureTimeout: 60);
                                     }
