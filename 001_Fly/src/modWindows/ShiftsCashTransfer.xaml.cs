@@ -178,9 +178,9 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
         IdeaBulkSql bulk = new IdeaBulkSql(true, false, true);
         if (bulk.OpenConnection())
         {
-            Functions.UpdateCash(bulk,Account._ID,Total._Text.ToDouble(),86,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.In);
+            Functions.UpdateCash(bulk,Account._ID,Total._Text.ToDouble(),(int)CashOperations.ShiftsCashReceiveByHeadQuarter,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.In);
             
-            Functions.UpdateCash(bulk,BranchMoneyAccount._ID,Total._Text.ToDouble(),86,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.Out);
+            Functions.UpdateCash(bulk,BranchMoneyAccount._ID,Total._Text.ToDouble(),(int)CashOperations.ShiftsCashReceiveByHeadQuarter,Users.CurrentUser.Id,BranchesCombo._SelectedBranches[0].ID,employeeID,Memo._Text,Functions.CashInOrOut.Out);
             
             // تحديث حالة الوردية الى تم استلام الوردية
             for (int i = 0; i < dataGrid._Rows; i++)
@@ -196,7 +196,7 @@ public partial class ShiftsCashTransfer : IdeaMdiChild
                 
             // تحديث حالة القاصة
             bulk.Exec(
-                $"Update {BranchesCombo._SelectedBranches[0].Database }..CashAccounts Set Balance-={Total._Text.ToDouble().ToString(CultureInfo.InvariantCulture)}, LastDealerID={BranchesCombo._SelectedBranches[0].ID}, LastOperation={85}, LastUserID={Users.CurrentUser.Id}, LastzTime='<LocalTime>', LastEmployeeId={employeeID}, LastMachineName='{Settings.MachineName}' Where ID=2"
+                $"Update {BranchesCombo._SelectedBranches[0].Database }..CashAccounts Set Balance-={Total._Text.ToDouble().ToString(CultureInfo.InvariantCulture)}, LastDealerID={BranchesCombo._SelectedBranches[0].ID}, LastOperation={(int)CashOperations.ShiftsCashTransferToHeadQuarter}, LastUserID={Users.CurrentUser.Id}, LastzTime='<LocalTime>', LastEmployeeId={employeeID}, LastMachineName='{Settings.MachineName}' Where ID=2"
             );
 
             // تنفيذ أوامر السيكول قواعد
