@@ -24,13 +24,13 @@ namespace Fly
         {
             InitializeComponent();
 
-            Loaded += POSCreditEnd_Loaded;
+            Loaded += WholesaleCustomerPayment_Loaded;
 
             Customer._DataTableToUseOnTheFly = customersWholeSales;
 
         }
 
-        private void POSCreditEnd_Loaded(object sender, RoutedEventArgs e)
+        private void WholesaleCustomerPayment_Loaded(object sender, RoutedEventArgs e)
         {
             _DataGrid._AddColumn("ID", "ID", 60, ColumnDataTypesEnum.intNumber);
             _DataGrid._AddColumn("date", "Date", 80, ColumnDataTypesEnum.simpleDate);
@@ -195,13 +195,13 @@ namespace Fly
                 {
                     if (BranchMoneyAccount._ID != 0)
                     {
-                        UpdateCash(_Bulk, BranchMoneyAccount._ID, -Payment._Text.ToDouble(), 19, Users.CurrentUser.Id, Customer._ID, employeeID, Memo._Text, CashInOrOut.In);
+                        UpdateCash(_Bulk, BranchMoneyAccount._ID, -Payment._Text.ToDouble(), (int)CashOperations.wholesaleCustomerPaymentUsingClearingAccount, Users.CurrentUser.Id, Customer._ID, employeeID, Memo._Text, CashInOrOut.In);
                     }
 
                     if (Account.Visibility == System.Windows.Visibility.Visible)
                     {
 
-                        UpdateCash(_Bulk, Account._ID, Payment._Text.ToDouble(), 18, Users.CurrentUser.Id, Customer._ID, employeeID, Memo._Text, CashInOrOut.In);
+                        UpdateCash(_Bulk, Account._ID, Payment._Text.ToDouble(), (int)CashOperations.wholesaleCustomerPayment, Users.CurrentUser.Id, Customer._ID, employeeID, Memo._Text, CashInOrOut.In);
                     }
                 }
 
