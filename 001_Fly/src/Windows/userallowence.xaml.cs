@@ -56,8 +56,8 @@ namespace Fly
                     {
                         if (((MainWindow)System.Windows.Application.Current.MainWindow)._Menu[Menu["Identifier"].ToString()].IsVisible)
                         {
-                            MenuItem newMi = new MenuItem();
-                            newMi.Header = Menu.ItemArray[1].ToString().Translate();
+                            MenuItem menuHeader = new MenuItem();
+                            menuHeader.Header = Menu.ItemArray[1].ToString().Translate();
                             DataTable tmp = adoEvent.FindDataTable($"Select MENUID, NAME, GESTUREKEY, GESTURECONTROL, GESTURESHIFT, GESTUREALT, GESTUREWIN, ICONASSET, TYPE, TYPEIDENTIFIER, IDENTIFIER, ID From MENUITEMS Where IsVisible=1 AND MENUID={Menu.ItemArray[0].ToString()} Order By Id ASC");
                             foreach (DataRow subMenu in tmp.Rows)
                             {
@@ -66,61 +66,61 @@ namespace Fly
                                      || ((MainWindow)System.Windows.Application.Current.MainWindow)._MenuItems[subMenu["Identifier"].ToString()].Visibility == Visibility.Visible)
                                 {
 
-                                    bool checked1 = false;
+                                    bool isAllowed = false;
                                     if (allow != null && allow.Rows.Count > 0)
                                     {
                                         DataRow[] rows = allow.Select($"MenuItemID={subMenu[11].ToString()}");
                                         if (rows.Length > 0)
                                         {
-                                            checked1 = bool.Parse(rows[0].ItemArray[2].ToString());
+                                            isAllowed = bool.Parse(rows[0].ItemArray[2].ToString());
                                         }
                                     }
                                     if (subMenu.ItemArray[8].ToString().Length != 0)
                                     {
                                         if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.SubMenu)
                                         {
-                                            MenuItem newMiss = new MenuItem() { Header = subMenu[1].ToString().Translate() };
-                                            DataRow[] rowsss = SubMenus.Select($"MENUID = {subMenu.ItemArray[11].ToString()}");
-                                            if (rowsss.Count() > 0)
+                                            MenuItem subMenuItem = new MenuItem() { Header = subMenu[1].ToString().Translate() };
+                                            DataRow[] subMenuRows = SubMenus.Select($"MENUID = {subMenu.ItemArray[11].ToString()}");
+                                            if (subMenuRows.Count() > 0)
                                             {
-                                                foreach (DataRow subsubmenu in rowsss.CopyToDataTable().Rows)
+                                                foreach (DataRow subsubmenu in subMenuRows.CopyToDataTable().Rows)
                                                 {
-                                                    bool cheched = false;
+                                                    bool subItemAllowed = false;
                                                     if (allow != null && allow.Rows.Count > 0)
                                                     {
                                                         DataRow[] rows = allow.Select($"MenuItemID={subsubmenu[11].ToString()}");
                                                         if (rows.Length > 0)
                                                         {
-                                                            cheched = bool.Parse(rows[0].ItemArray[2].ToString());
+                                                            subItemAllowed = bool.Parse(rows[0].ItemArray[2].ToString());
                                                         }
                                                     }
                                                     if (int.Parse(subsubmenu.ItemArray[8].ToString()) ==
                                                         (int)MenuTypes.Separator)
                                                     {
-                                                        newMiss.Items.Add(new Separator());
+                                                        subMenuItem.Items.Add(new Separator());
                                                     }
                                                     else
                                                     {
-                                                        MenuItem mis = NewMenu(subsubmenu[1].ToString().Translate(), subsubmenu[11].ToInt(), cheched);
-                                                        newMiss.Items.Add(mis);
+                                                        MenuItem menuItem = NewMenu(subsubmenu[1].ToString().Translate(), subsubmenu[11].ToInt(), subItemAllowed);
+                                                        subMenuItem.Items.Add(menuItem);
                                                     }
                                                 }
                                             }
-                                            newMi.Items.Add(newMiss);
+                                            menuHeader.Items.Add(subMenuItem);
                                         }
                                         else if (int.Parse(subMenu.ItemArray[8].ToString()) == (int)MenuTypes.Separator)
                                         {
-                                            newMi.Items.Add(new Separator());
+                                            menuHeader.Items.Add(new Separator());
                                         }
                                         else
                                         {
-                                            MenuItem mis = NewMenu(subMenu[1].ToString().Translate(), subMenu[11].ToInt(), checked1);
-                                            newMi.Items.Add(mis);
+                                            MenuItem menuItem = NewMenu(subMenu[1].ToString().Translate(), subMenu[11].ToInt(), isAllowed);
+                                            menuHeader.Items.Add(menuItem);
                                         }
                                     }
                                 }
                             }
-                            MainMenu.Items.Add(newMi);
+                            MainMenu.Items.Add(menuHeader);
                         }
                     }
                 }
@@ -192,29 +192,29 @@ namespace Fly
                                     Close();
                                 }));
                     };
-                foreach (MenuItem mmm in MainMenu.Items)
+                foreach (MenuItem menu in MainMenu.Items)
                 {
-                    foreach (Object mmi in mmm.Items)
+                    foreach (Object entry in menu.Items)
                     {
-                        if (mmi.GetType() == typeof(MenuItem))
+                        if (entry.GetType() == typeof(MenuItem))
                         {
-                            MenuItem n1 = (MenuItem)mmi;
-                            if (n1.Items.Count > 0)
+                            MenuItem subMenu = (MenuItem)entry;
+                            if (subMenu.Items.Count > 0)
                             {
-                                foreach (Object mmis in n1.Items)
+                                foreach (Object subEntry in subMenu.Items)
                                 {
-                                    if (mmis.GetType() == typeof(MenuItem))
+                                    if (subEntry.GetType() == typeof(MenuItem))
                                     {
-                                        MenuItem mis = (MenuItem)mmis;
-                                        if (mis.IsChecked != mis.Tag.ToBool())
+                                        MenuItem menuItem = (MenuItem)subEntry;
+                                        if (menuItem.IsChecked != menuItem.Tag.ToBool())
                                         {
-                                            if (mis.IsChecked)
+                                            if (menuItem.IsChecked)
                                             {
-                                                bulk.Exec("INSERT INTO UsersAllowence (MenuItemID, UserID, IsEnabled) VALUES (" + mis.Name.Substring(1) + ", " + UserID + ", 1)");
+                                                bulk.Exec("INSERT INTO UsersAllowence (MenuItemID, UserID, IsEnabled) VALUES (" + menuItem.Name.Substring(1) + ", " + UserID + ", 1)");
                                             }
                                             else
                                             {
-                                                bulk.Exec("DELETE FROM UsersAllowence WHERE MenuItemID=" + mis.Name.Substring(1) + " AND UserID=" + UserID);
+                                                bulk.Exec("DELETE FROM UsersAllowence WHERE MenuItemID=" + menuItem.Name.Substring(1) + " AND UserID=" + UserID);
                                             }
                                         }
                                     }
@@ -222,17 +222,17 @@ namespace Fly
                             }
                             else
                             {
-                                MenuItem mis = (MenuItem)mmi;
-                                if (mis.IsChecked
-                                    != mis.Tag.ToBool())
+                                MenuItem menuItem = (MenuItem)entry;
+                                if (menuItem.IsChecked
+                                    != menuItem.Tag.ToBool())
                                 {
-                                    if (mis.IsChecked)
+                                    if (menuItem.IsChecked)
                                     {
-                                        bulk.Exec("INSERT INTO UsersAllowence (MenuItemID, UserID, IsEnabled) VALUES (" + ((MenuItem)mmi).Name.Substring(1) + ", " + UserID + ", 1)");
+                                        bulk.Exec("INSERT INTO UsersAllowence (MenuItemID, UserID, IsEnabled) VALUES (" + menuItem.Name.Substring(1) + ", " + UserID + ", 1)");
                                     }
                                     else
                                     {
-                                        bulk.Exec("DELETE FROM UsersAllowence WHERE MenuItemID=" + mis.Name.Substring(1) + " AND UserID=" + UserID);
+                                        bulk.Exec("DELETE FROM UsersAllowence WHERE MenuItemID=" + menuItem.Name.Substring(1) + " AND UserID=" + UserID);
                                     }
                                 }
                             }
