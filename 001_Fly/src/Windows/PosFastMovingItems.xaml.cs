@@ -35,11 +35,11 @@ namespace Fly
 
         void BuildUI()
         {
-            Boolean gets, itemsGets;
-            DataTable cats = IdeaBuf.GetDataTableFromCache("FastMovingCats", out gets);
-            DataTable items = IdeaBuf.GetDataTableFromCache("FastMovingItems", out itemsGets);
+            Boolean catsCached, itemsCached;
+            DataTable cats = IdeaBuf.GetDataTableFromCache("FastMovingCats", out catsCached);
+            DataTable items = IdeaBuf.GetDataTableFromCache("FastMovingItems", out itemsCached);
 
-            if (!gets || !itemsGets)
+            if (!catsCached || !itemsCached)
             {
                 var bulk = new IdeaBulkSql(true, false, false, "", null);
                 if (bulk.OpenConnection())
@@ -64,15 +64,15 @@ namespace Fly
             {
                 DataRow r = cats.Rows[i];
 
-                var ig = (Grid)Resources["Griditems"];
-                var tp = new TabItemBottom() { Header = r[1].ToString(), Content = ig };
-                MainTabe.Items.Add(tp);    
+                var itemsGrid = (Grid)Resources["Griditems"];
+                var tab = new TabItemBottom() { Header = r[1].ToString(), Content = itemsGrid };
+                MainTabe.Items.Add(tab);    
 
 
                 if (items.Rows.Count > 0)
                 {
                     DataRow[] foundRows = items.Select("Division=" + r[0].ToString());
-                    foreach (var ro in foundRows)
+                    foreach (var itemRow in foundRows)
                     {
                         var PriceStack = new StackPanel();
                         PriceStack.Orientation = Orientation.Vertical;
@@ -82,14 +82,14 @@ namespace Fly
                         var nameTextBlock = new TextBlock
                         {
                             Name = "NameTextBlock",
-                            Text = ro[6].ToString(),        // Display the item name
+                            Text = itemRow[6].ToString(),        // Display the item name
                             Foreground = IdeaSettings.ThemeCurrent.WindowForeground.ToBrush(),
                             Background = Brushes.Transparent,
                             TextAlignment = TextAlignment.Center,
                             TextWrapping=TextWrapping.Wrap
                         };
                         PriceStack.Children.Add(nameTextBlock);
-                        if(ItemsLoader.TryGetItem(ro[5].ToString(), false, out ItemClass product))
+                        if(ItemsLoader.TryGetItem(itemRow[5].ToString(), false, out ItemClass product))
                         {
                             var priceTextBlock = new TextBlock
                             {
@@ -109,7 +109,7 @@ namespace Fly
                             Style = null,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             VerticalAlignment = VerticalAlignment.Stretch,
-                            Tag = ro[5].ToString(),                   // Store the item ID in Tag
+                            Tag = itemRow[5].ToString(),                   // Store the item ID in Tag
                             Background = IdeaSettings.ThemeCurrent.AccentColor3.ToBrush()
                         };
 
@@ -134,18 +134,18 @@ namespace Fly
                         };
 
                         // Set the position of the button in the grid
-                        Grid.SetColumn(btn, int.Parse(ro[2].ToString()));
-                        Grid.SetRow(btn, int.Parse(ro[3].ToString()));
+                        Grid.SetColumn(btn, int.Parse(itemRow[2].ToString()));
+                        Grid.SetRow(btn, int.Parse(itemRow[3].ToString()));
 
                         // Add the button to the grid
-                        ig.Children.Add(btn);
+                        itemsGrid.Children.Add(btn);
                     }
                 }
                 for (var icol = 0; icol < 6; icol++)
                 {
                     for (var irow = 0; irow < 6; irow++)
                     {
-                        var elements = ig.Children.Cast<UIElement>().Where(e2 => Grid.GetRow(e2) == irow && Grid.GetColumn(e2) == icol);
+                        var elements = itemsGrid.Children.Cast<UIElement>().Where(e2 => Grid.GetRow(e2) == irow && Grid.GetColumn(e2) == icol);
                         var gridcellisempty = true;
                         
                         foreach (var ctrl in elements)
@@ -191,16 +191,16 @@ namespace Fly
                             Grid.SetRow(btn, irow);
 
                             // Add the button to the grid
-                            ig.Children.Add(btn);
+                            itemsGrid.Children.Add(btn);
                         }
                     }
                 }
 
-                foreach (UIElement uiu in ig.Children)
+                foreach (UIElement element in itemsGrid.Children)
                 {
-                    if (Grid.GetRow(uiu) == 0 && Grid.GetColumn(uiu) == 0 && uiu is Button)
+                    if (Grid.GetRow(element) == 0 && Grid.GetColumn(element) == 0 && element is Button)
                     {
-                        ig.Tag = (Button)uiu;
+                        itemsGrid.Tag = element;
                     }
                 }
             }
@@ -214,8 +214,7 @@ namespace Fly
         {
             if ((e.AddedItems[0] as TabItemBottom).Content is Grid grid)
             {
-                var buttonTag = grid.Tag;
-                if (buttonTag is Button firstButton)
+                if (grid.Tag is Button firstButton)
                 {
                     // Dispatcher ensures the button is updated and focused after the UI is fully loaded
                     this.MainTabe.Dispatcher.BeginInvoke(new Action(() =>
