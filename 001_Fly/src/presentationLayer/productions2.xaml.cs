@@ -122,15 +122,15 @@ namespace Fly
 			else
 				work = ItemsLoader.work.AsEnumerable();
 
-			var lost = products.AsEnumerable().LeftOuterJoin(work, i => i.ID, w => w.Field<int>("item_id"), (item, stockRow) => new { item, work = stockRow });
+			var productsWithStock = products.AsEnumerable().LeftOuterJoin(work, i => i.ID, w => w.Field<int>("item_id"), (item, stockRow) => new { item, work = stockRow });
 
-			var qs = lost.GroupBy(p => p.item.ID).Select(p => new { Packs = p.Sum(s => s.work?.Field<int>("Packs")), Units = p.Sum(s => s.work?.Field<int>("units")), Name = p.FirstOrDefault().item.Name, SalesPrice = p.FirstOrDefault().item.SalesPrice, Parts = p.FirstOrDefault().item.Parts, ID = p.FirstOrDefault().item.ID }).OrderBy(p => p.Name).ToList();
+			var quantities = productsWithStock.GroupBy(p => p.item.ID).Select(p => new { Packs = p.Sum(s => s.work?.Field<int>("Packs")), Units = p.Sum(s => s.work?.Field<int>("units")), Name = p.FirstOrDefault().item.Name, SalesPrice = p.FirstOrDefault().item.SalesPrice, Parts = p.FirstOrDefault().item.Parts, ID = p.FirstOrDefault().item.ID }).OrderBy(p => p.Name).ToList();
 
-			if (qs.Count > 0)
+			if (quantities.Count > 0)
 			{
 				var sort = ItemsGrid._DataSource.DefaultView.Sort;
 				ItemsGrid._ResetDataValues();
-				foreach (var v in qs)
+				foreach (var v in quantities)
 				{
 					ItemsGrid.AddDataWithNewRow(v.ID, v.Name, v.SalesPrice,
 						v.Packs + (v.Parts > 1 ? " : " + v.Units : ""));
@@ -174,10 +174,10 @@ namespace Fly
 
 		private void NewButton_CLick(object sender, RoutedEventArgs e)
 		{
-			ProductData a = new ProductData();
-			if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(a.Title)) return;
-			(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(a);
-			a.Focus();
+			ProductData productData = new ProductData();
+			if ((Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(productData.Title)) return;
+			(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(productData);
+			productData.Focus();
 		}
 
 		private void EditButton_CLick(object sender, RoutedEventArgs e)
@@ -189,10 +189,10 @@ namespace Fly
 				List<IdeaMdiChild> children;
 				if (!(Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(typeof(ProductData), out children, true))
 				{
-					ProductData a1 = new ProductData();
-					(a1 as ProductData).ProductDataControl.Load((ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, 0)).ToInt());
-					(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(a1);
-					a1.Focus();
+					ProductData productData = new ProductData();
+					productData.ProductDataControl.Load((ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, 0)).ToInt());
+					(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(productData);
+					productData.Focus();
 				}
 				else
 				{
@@ -200,10 +200,10 @@ namespace Fly
 					{
 						(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Remove(children[0]);
 					}
-					ProductData b1 = new ProductData();
-					(b1 as ProductData).ProductDataControl.Load((ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, 0)).ToInt());
-					(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(b1);
-					b1.Focus();
+					ProductData productData = new ProductData();
+					productData.ProductDataControl.Load((ItemsGrid._GetCellValue(ItemsGrid._SelectedRow, 0)).ToInt());
+					(Application.Current.MainWindow as IdeaMdiParent)._MainCanvas.Children.Add(productData);
+					productData.Focus();
 				}
 			}
 		}
