@@ -44,7 +44,7 @@ namespace Fly
                       case Key.Back:
                           if (TelphonePart._Text.Length > 0)
                           {
-                              TelphonePart._Text = TelphonePart._Text.ToString().Substring(0, TelphonePart._Text.Length - 1);
+                              TelphonePart._Text = TelphonePart._Text.Substring(0, TelphonePart._Text.Length - 1);
                           }
                           poppulateGrid();
                           break;
@@ -117,8 +117,8 @@ namespace Fly
         private void FindCustomerByName_Click(object sender, RoutedEventArgs e)
         {
             IdeaMessage dlg = new IdeaMessage();
-            var d = Customers.AllCustomers.Values.Where(c => c.IsCreditCustomer == false).ToList(); 
-           if (d.Count() == 0)
+            var customers = Customers.AllCustomers.Values.Where(c => c.IsCreditCustomer == false).ToList(); 
+           if (customers.Count() == 0)
            {
               dlg.MessageBox("noRecords".Translate(), IdeaMessage.DialogIcons.error);
               return;
@@ -129,22 +129,22 @@ namespace Fly
            dt.Columns.Add("Street", typeof(string));
            dt.Columns.Add("District", typeof(string));
 
-           foreach (var ps in d)
+           foreach (var customer in customers)
            {
                DataRow newRow = dt.NewRow();
 
-               newRow["Name"] = ps.Name;
-               newRow["ID"] = ps.Id;
-               if (ps.Addresses.Count() > 0) { newRow["Street"] = ps.Addresses[0].Street; newRow["District"] = ps.Addresses[0].District;}
+               newRow["Name"] = customer.Name;
+               newRow["ID"] = customer.Id;
+               if (customer.Addresses.Count() > 0) { newRow["Street"] = customer.Addresses[0].Street; newRow["District"] = customer.Addresses[0].District;}
 
                dt.Rows.Add(newRow);
            }
-           int sid; string sn;
-           dlg.Selector(dt, "customers", new List<string>() { "name", "id", "street", "district" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Center, TextAlignment.Left, TextAlignment.Left }, 1, 0, out sid, out sn, "name", true, 0, null);
-           if (sid== 0)
+           int chosenId; string chosenName;
+           dlg.Selector(dt, "customers", new List<string>() { "name", "id", "street", "district" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Center, TextAlignment.Left, TextAlignment.Left }, 1, 0, out chosenId, out chosenName, "name", true, 0, null);
+           if (chosenId== 0)
                     return;
 
-            selectedID = sid;
+            selectedID = chosenId;
             this.Close();                                                          
         }
 
