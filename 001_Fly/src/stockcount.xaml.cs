@@ -57,8 +57,8 @@ namespace Fly
         }
 
 
-        string strSQL = "";
-        string strStore = "";
+        string categoryIds = "";
+        string storeFilter = "";
         IdeaBulkSql bulk = new IdeaBulkSql(true);
         int Step = 0;
         public ObservableCollection<CListItem> CategList;
@@ -165,16 +165,16 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                     }
                     else
                     {
-                        strSQL = "";
+                        categoryIds = "";
                         foreach (CListItem child in ItemsChecked)
-                            strSQL = strSQL + child.ID.ToString() + ",";
-                        strSQL = strSQL.Substring(0, strSQL.Length - 1);
-                        strStore = "";
+                            categoryIds = categoryIds + child.ID.ToString() + ",";
+                        categoryIds = categoryIds.Substring(0, categoryIds.Length - 1);
+                        storeFilter = "";
                         if (OneStore.IsChecked == true)
-                            strStore = " and StoreID = " + Store._ID.ToString();
+                            storeFilter = " and StoreID = " + Store._ID.ToString();
                         ssql1 = "select distinct Name from work inner join items on work.item_id=items.id " +
                                    "inner join itemswork on itemswork.ItemID = items.ID" +
-                                       " where (form_id in ( " + strSQL + ") ) and not (packs=0 and units=0) " + (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + strStore + " order by name";
+                                       " where (form_id in ( " + categoryIds + ") ) and not (packs=0 and units=0) " + (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + storeFilter + " order by name";
 
                         if (bulk.OpenConnection(true))
                         {
@@ -253,9 +253,9 @@ Where (Packs < 0 Or Units < 0) And Expiry=1",
                                   "([work] inner join items on [work].item_id=items.id " +
                                   "inner join itemswork on itemswork.ItemID = items.ID) " +
                                  "On Stores.ID = [Work].StoreID" +
-                                      " where (form_id  in ( " + strSQL + ")) and Items.Name >= '" + (Listitem.SelectedValue as CListItem).Name.Replace("'", "''") + "' " +
+                                      " where (form_id  in ( " + categoryIds + ")) and Items.Name >= '" + (Listitem.SelectedValue as CListItem).Name.Replace("'", "''") + "' " +
                                       "and Items.Name <= '" + (Listitem2.SelectedValue as CListItem).Name.Replace("'", "''") + "' and not (Packs = 0 and Units = 0) " + 
-                                      (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + strStore +
+                                      (Datefrom.Text.Length > 0 ? "And (itemswork.LastCounted Is Null Or itemswork.LastCounted < " + IdeaAdo.FormatFullDate(DateTime.Parse(Datefrom.Text), DatabaseTypesEnum.SqlServer) + ")" : "") + " " + storeFilter +
                                      @" Group by items.id, Items.Name, SalesPrice, Tax, Trade_Discount, ExtraDiscount, Parts, Expiry, 
 BarCode, StoreID, Stores.Name, itemswork.LastCounted, ID3, ID5 order by Items.Name";
                     if (bulk.OpenConnection(true))
