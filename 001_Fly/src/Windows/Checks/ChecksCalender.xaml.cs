@@ -40,8 +40,8 @@ namespace Fly
                     this.MonthCombo.Items.Add(new ComboBoxItem { Content = c });
             }
             this.LoadData();
-            this.MonthCombo.SelectionChanged +=new SelectionChangedEventHandler(SalesTypeCombo_SelectionChanged);
-            this.YearCombo.SelectionChanged += new SelectionChangedEventHandler(SalesTypeCombo_SelectionChanged);
+            this.MonthCombo.SelectionChanged +=new SelectionChangedEventHandler(MonthOrYearCombo_SelectionChanged);
+            this.YearCombo.SelectionChanged += new SelectionChangedEventHandler(MonthOrYearCombo_SelectionChanged);
             this.SalesMonthlyReport.OnDayMouseDown += new IdeaCalendar.DayMouseDown(SalesMonthlyReport_OnDayMouseDown);
             this._RefreshData = delegate() { LoadData(); };
         }
@@ -131,7 +131,7 @@ namespace Fly
             }
         }
 
-        private void SalesTypeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void MonthOrYearCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int year = (this.YearCombo.SelectedValue as ComboBoxItem).Content.ToInt();
             int month = (this.MonthCombo.SelectedValue as ComboBoxItem).Content.ToInt();
