@@ -33,15 +33,15 @@ namespace Fly
 
 			BranchesGrid.OnRowValueChanged += (rowID) =>
 			{
-				double loadedValue = Convert.ToString(BranchesGrid._GetCellValue(rowID, "SalesPrice")).ToDouble();
+				double enteredSalesprice = BranchesGrid._GetCellValue(rowID, "SalesPrice").ToDouble();
 				BranchesGrid._SetCellValue(rowID, "Modified", "false");
-				if(loadedValue == 0)
+				if(enteredSalesprice == 0)
 				{
 					BranchesGrid._SetCellValue(rowID, "Salesprice", _Salesprice.ToString()); BranchesGrid._SetCellValue(rowID, "Modified", "true");
 					return;
 				}
 
-				if (Math.Abs(loadedValue - _Salesprice)/_Salesprice*100 > acceptedRange)
+				if (Math.Abs(enteredSalesprice - _Salesprice)/_Salesprice*100 > acceptedRange)
 				{
 					msg.MessageBox(TranslateExtension.Translate("branchSalespriceLimitViolation") + "\n[ " +
 										(_Salesprice * (acceptedRange/100)).ToString("0") + " - " +
@@ -51,7 +51,7 @@ namespace Fly
 					return;
 				}
 
-				if (loadedValue == Convert.ToString(BranchesGrid._GetCellValue(rowID, "LoadedSalesprice")).ToDouble()) return;
+				if (enteredSalesprice == BranchesGrid._GetCellValue(rowID, "LoadedSalesprice").ToDouble()) return;
 
 				BranchesGrid._SetCellValue(rowID, "Modified", "true");
 				return;
