@@ -84,11 +84,11 @@ public partial class CustomerData : IBrowserDataWindow
 
                                 DeliveryChargeSelector._ID = 1;
                                 DeliveryChargeSelector._Text = Settings.DeliveryCharges.Rows[DeliveryChargeSelector._ID - 1]["Name"].ToString();
-                                var dch = Settings.DeliveryCharges.Select(string.Format("ID={0}", e1.Result.Gets[1].Table.Rows[0]["DeliveryChargeID"].ToInt()));
-                                if (dch.Any())
+                                var deliveryCharges = Settings.DeliveryCharges.Select(string.Format("ID={0}", e1.Result.Gets[1].Table.Rows[0]["DeliveryChargeID"].ToInt()));
+                                if (deliveryCharges.Any())
                                 {
-                                    DeliveryChargeSelector._ID = dch[0]["ID"].ToInt();
-                                    DeliveryChargeSelector._Text = dch[0]["Name"].ToString();
+                                    DeliveryChargeSelector._ID = deliveryCharges[0]["ID"].ToInt();
+                                    DeliveryChargeSelector._Text = deliveryCharges[0]["Name"].ToString();
                                 }
                                 loadedDeliveryCharges = e1.Result.Gets[1].Table.Rows[0]["DeliveryChargeID"].ToInt();
                                 loadedAddress = e1.Result.Gets[1].Table.Rows[0]["ID"].ToInt();
@@ -154,9 +154,9 @@ public partial class CustomerData : IBrowserDataWindow
 
         if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanModifyCustomerDiscounts)
         {
-            if (loadedTotalDiscount != Convert.ToString(TotalDiscount._Text).ToDouble() ||
-                loadedLocalDiscount != Convert.ToString(LocalDiscount._Text).ToDouble() ||
-                loadedImportedDiscount != Convert.ToString(ImportedDiscount._Text).ToDouble())
+            if (loadedTotalDiscount != TotalDiscount._Text.ToDouble() ||
+                loadedLocalDiscount != LocalDiscount._Text.ToDouble() ||
+                loadedImportedDiscount != ImportedDiscount._Text.ToDouble())
             {
                 msg.MessageBox(TranslateExtension.Translate("notAllowedModifyCustomerDiscount"));
                 return;
