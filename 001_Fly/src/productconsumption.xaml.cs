@@ -28,7 +28,7 @@ namespace Fly
             this.ConsumptionsGrid._AddColumn("units", "Units", 50, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             this.ConsumptionsGrid.HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Hidden;
             this.ConsumptionsGrid._Rows = 6;
-            cv = new ChartValues<ObservableValue>
+            ConsumptionValues = new ChartValues<ObservableValue>
             {
                 new ObservableValue(0),
                 new ObservableValue(0),
@@ -41,7 +41,7 @@ namespace Fly
 
         
         public SeriesCollection SeriesCollection { get; set; }
-        public ChartValues<ObservableValue> cv { get; set; }
+        public ChartValues<ObservableValue> ConsumptionValues { get; set; }
         public string[] Labels { get;  set; }
         public Func<double, string> YFormatter { get; set; }
 
@@ -60,7 +60,7 @@ namespace Fly
             {
                 new LineSeries
                 {
-                    Values = cv
+                    Values = ConsumptionValues
                 }
             };
             DataContext = this;
@@ -141,7 +141,7 @@ namespace Fly
                         }
                         for (int i = 0; i <= 5; i++)
                         {
-                            cv[i] = new ObservableValue(this.ConsumptionsGrid._GetCellValue(i,"Packs").ToDouble() + this.ConsumptionsGrid._GetCellValue(i, "Units").ToDouble() / item.Parts);
+                            ConsumptionValues[i] = new ObservableValue(this.ConsumptionsGrid._GetCellValue(i,"Packs").ToDouble() + this.ConsumptionsGrid._GetCellValue(i, "Units").ToDouble() / item.Parts);
                         }
 
                         if (e1.Result.Gets[1].Table.Rows.Count > 0)
