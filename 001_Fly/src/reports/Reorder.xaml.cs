@@ -94,10 +94,10 @@ namespace Fly
         {
             DataTable temp = ItemsLoader.suppliers.AsEnumerable().Where(r => r.Field<Nullable<bool>>("ISActive") == true).CopyToDataTable();
             IdeaMessage msg = new IdeaMessage();
-            string rep;
-            if (msg.Selector(temp, "Select Vendor", new List<string>() { "ShortName", "Name", "ID" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Left, TextAlignment.Center }, 2, 1, out VendorID, out rep, "ShortName"))
+            string vendorShortName;
+            if (msg.Selector(temp, "Select Vendor", new List<string>() { "ShortName", "Name", "ID" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Left, TextAlignment.Center }, 2, 1, out VendorID, out vendorShortName, "ShortName"))
             {
-                this.VendorName.Text = rep;
+                this.VendorName.Text = vendorShortName;
             }
             else
             {
@@ -367,7 +367,7 @@ namespace Fly
             ChainItems = new Dictionary<string, List<item>>();
             for (int i = 0; i < (SelectedIndex == 0 ? Branches.Count : 1); i++)//for each branche
             {
-                KeyValuePair<string, string> krow = SelectedIndex == 0 ? Branches.ElementAt<KeyValuePair<string, string>>(i) : Branches.Where(p => p.Value == SelectedValue.ToString()).FirstOrDefault();
+                KeyValuePair<string, string> branch = SelectedIndex == 0 ? Branches.ElementAt<KeyValuePair<string, string>>(i) : Branches.Where(p => p.Value == SelectedValue).FirstOrDefault();
                 Dictionary<uint, item> ReOrder = new Dictionary<uint, item>();
                 Dictionary<uint, item> OldOrderedItems = new Dictionary<uint, item>();
                 List<item> Found = new List<item>();
@@ -396,8 +396,8 @@ namespace Fly
                         IsOldOrderRequireAttention = false,
                         CategoryID = ReOrderData.Rows[j][16].ToInt(),
                         LastPurchaseCost = ReOrderData.Rows[j][17].ToDouble(),
-                        branche = krow.Key,
-                        brancheDB = krow.Value
+                        branche = branch.Key,
+                        brancheDB = branch.Value
                     };
                     ReOrder.Add(uint.Parse(ReOrderData.Rows[j][0].ToString()), readOrder);
                     if (!DisableReorderChecking && (readOrder.strStatus.Length > 0 && !string.IsNullOrEmpty(ReOrderData.Rows[j][14].ToString())))
@@ -432,21 +432,21 @@ namespace Fly
                     foreach (var order in OldOrderedItems.Values.ToList())
                     {
                         string q1 = "SELECT IsNull(Sum(Packs+Units/CAST(Parts AS FLOAT)), 0)," + order.lngID.ToString() +
-                            " FROM Items inner join " + krow.Value + ".dbo.ItemsWork on Items.id = ItemsWork.Itemid LEFT JOIN " + krow.Value + ".dbo.Work ON Items.id = work.item_id WHERE Name LIKE '" + order.strName.Substring(0, (order.strName.IndexOf(" ") > 0 ? order.strName.IndexOf(" ") - 1 : order.strName.Length)).Replace("'", "''") +
+                            " FROM Items inner join " + branch.Value + ".dbo.ItemsWork on Items.id = ItemsWork.Itemid LEFT JOIN " + branch.Value + ".dbo.Work ON Items.id = work.item_id WHERE Name LIKE '" + order.strName.Substring(0, (order.strName.IndexOf(" ") > 0 ? order.strName.IndexOf(" ") - 1 : order.strName.Length)).Replace("'", "''") +
                             @"%' AND SalesPrice = CAST(" + order.dblSalesPrice.ToString() + @" AS FLOAT) /" + order.intParts.ToString() + @"*Parts AND items.id<>" + order.lngID.ToString() + @" AND ItemsWork.ReOrderVisible=1 And StoreID = " + Settings.DefaultStore.ToString() + @" And Parts <> " + order.intParts.ToString() + " AND Form_ID = " + order.CategoryID.ToString();
 
                         _Bulk.Get(q1);
 
-                        _Bulk.Then("Update " + krow.Value + ".dbo.ItemsWork Set ReOrderVisible=0, LastPOFrom=0, reorderstatus=Null Where ID =" + order.lngID.ToString());
-                        _Bulk.Else("Update " + krow.Value + ".dbo.ItemsWork Set LastPOFrom=0, reorderstatus=Null, ReOrderDateRank='<LocalTime>' Where ID =" + order.lngID.ToString());
+                        _Bulk.Then("Update " + branch.Value + ".dbo.ItemsWork Set ReOrderVisible=0, LastPOFrom=0, reorderstatus=Null Where ID =" + order.lngID.ToString());
+                        _Bulk.Else("Update " + branch.Value + ".dbo.ItemsWork Set LastPOFrom=0, reorderstatus=Null, ReOrderDateRank='<LocalTime>' Where ID =" + order.lngID.ToString());
 
                         _Bulk.Results += (s2, e2) =>
                         {
-                            foreach (var dataRow in e2.Result.Gets)
+                            foreach (var get in e2.Result.Gets)
                             {
-                                if (dataRow.Table.Rows.Count > 0 && double.Parse(dataRow.Table.Rows[0][0].ToString()) > 0)
+                                if (get.Table.Rows.Count > 0 && double.Parse(get.Table.Rows[0][0].ToString()) > 0)
                                 {
-                                    OldOrderedItems.Remove(uint.Parse(dataRow.Table.Rows[0][1].ToString()));
+                                    OldOrderedItems.Remove(uint.Parse(get.Table.Rows[0][1].ToString()));
                                 }
                             }
                         };
@@ -507,13 +507,13 @@ namespace Fly
                     }
                 }
 
-                ChainItems.Add(krow.Key, Found);
+                ChainItems.Add(branch.Key, Found);
             }//end for each branch
 
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 ReorderResult result = new ReorderResult();
-                var rows = SelectedIndex == 0 ? Branches : Branches.Where(p => p.Value == SelectedValue.ToString()).ToDictionary(t => t.Key, t => t.Value);
+                var rows = SelectedIndex == 0 ? Branches : Branches.Where(p => p.Value == SelectedValue).ToDictionary(t => t.Key, t => t.Value);
                 result._ReorderRemarks = e.Result.Gets[e.Result.Gets.Count - 1].Table;
                 result.init(ChainItems, (bool)AggregateChk.IsChecked, rows);
                 if (!(System.Windows.Application.Current.MainWindow as IdeaMdiParent).IsLoadedAlready(result.Title))
