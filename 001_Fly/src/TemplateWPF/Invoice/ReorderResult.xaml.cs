@@ -403,29 +403,29 @@ namespace Fly {
             dt.Columns.Add("strStatus", typeof(string));
             dt.Columns.Add("Branch", typeof(string));
             if(sumvalue) {
-                foreach(var chain_items_group in from ch in ChainItems from chainitem in ch.Value select new { ch, chainitem } into x group x by x.chainitem.lngID into g select new { lngID = g.Key, aItems = from x in g select new { B = x.chainitem } }) {
+                foreach(var chain_items_group in from ch in ChainItems from chainitem in ch.Value select new { ch, chainitem } into x group x by x.chainitem.lngID into g select new { lngID = g.Key, items = from x in g select new { item = x.chainitem } }) {
                     DataRow row = dt.NewRow();
                     string lastpcost = "-";
                     string lastpcper = "-";
-                    if(chain_items_group.aItems.First().B.LastPurchaseCost != 0 && chain_items_group.aItems.First().B.dblSalesPrice != 0) {
-                        lastpcost = chain_items_group.aItems.First().B.LastPurchaseCost.ToString("0.00");
-                        lastpcper = (((chain_items_group.aItems.First().B.dblSalesPrice - lastpcost.ToDouble())) / chain_items_group.aItems.First().B.dblSalesPrice * 100).ToString("0.00");
+                    if(chain_items_group.items.First().item.LastPurchaseCost != 0 && chain_items_group.items.First().item.dblSalesPrice != 0) {
+                        lastpcost = chain_items_group.items.First().item.LastPurchaseCost.ToString("0.00");
+                        lastpcper = (((chain_items_group.items.First().item.dblSalesPrice - lastpcost.ToDouble())) / chain_items_group.items.First().item.dblSalesPrice * 100).ToString("0.00");
                     }
                     row[0] = chain_items_group.lngID;
-                    row[1] = chain_items_group.aItems.First().B.strName;
-                    row[2] = chain_items_group.aItems.Sum(p => p.B.lngToOrder) - chain_items_group.aItems.Sum(p => p.B.dblInHand);
-                    row[3] = chain_items_group.aItems.First().B.dblSalesPrice;
-                    row[4] = chain_items_group.aItems.Sum(p => p.B.dblInHand);
-                    row[5] = chain_items_group.aItems.Sum(p => p.B.lngToOrder);
+                    row[1] = chain_items_group.items.First().item.strName;
+                    row[2] = chain_items_group.items.Sum(p => p.item.lngToOrder) - chain_items_group.items.Sum(p => p.item.dblInHand);
+                    row[3] = chain_items_group.items.First().item.dblSalesPrice;
+                    row[4] = chain_items_group.items.Sum(p => p.item.dblInHand);
+                    row[5] = chain_items_group.items.Sum(p => p.item.lngToOrder);
                     if(row[2].ToDouble() < 1) {
                         row[2] = 1;
                     }
-                    row[6] = chain_items_group.aItems.First().B.strVendor;
+                    row[6] = chain_items_group.items.First().item.strVendor;
                     row[7] = lastpcost;
                     row[8] = lastpcper;
-                    row[9] = chain_items_group.aItems.First().B.strStatus;
-                    row[10] = String.Join(",", chain_items_group.aItems.Select(p => p.B.branche));
-                    if((chain_items_group.aItems.Sum(p => p.B.lngToOrder) - chain_items_group.aItems.Sum(p => p.B.dblInHand)) > 0) {
+                    row[9] = chain_items_group.items.First().item.strStatus;
+                    row[10] = String.Join(",", chain_items_group.items.Select(p => p.item.branche));
+                    if((chain_items_group.items.Sum(p => p.item.lngToOrder) - chain_items_group.items.Sum(p => p.item.dblInHand)) > 0) {
                         dt.Rows.Add(row);
                     }
                 }
