@@ -147,9 +147,9 @@ namespace Fly
                 selectedSalesType += (selectedSalesType.Length > 0 ? ",3 " : "3");
             if (chkSalesType4.IsChecked == true)
                 selectedSalesType += (selectedSalesType.Length > 0 ? "," : "") +
-                    string.Format("{0}, {1}", 4, 8);
+                    "4, 8";
             if (chkSalesType5.IsChecked == true)
-                selectedSalesType += (selectedSalesType.Length > 0 ? string.Format(",{0} ", 9) : string.Format("{0}", 9));
+                selectedSalesType += (selectedSalesType.Length > 0 ? ",9 " : "9");
 
 
             if (chkSalesType3.IsChecked == true)
@@ -230,7 +230,7 @@ namespace Fly
 
                 StringBuilder selectBuilder = new StringBuilder();
 
-                foreach (BranchesClass xBranch in BranchesCombo._SelectedBranches)
+                foreach (BranchesClass branch in BranchesCombo._SelectedBranches)
                 {
                     if (selectBuilder.Length > 0)
                         selectBuilder.Append(" UNION ALL ");
@@ -249,16 +249,16 @@ selectBuilder.Append("select Case " +
                         "Sum(PaidByCustomer) PaidByCustomerValue, " +
                         "Sum(Total-Case When SalesReturn=1 Then posTickets.Discount Else (-1*posTickets.Discount) End-PaidByCustomer) Remains" +
                         (Settings.CloudUserClaims.WholeSales ? ", Cards.District, Cards.City, CardsSR.Name" : "") +
-                        ", '" + (xBranch.BranchName ?? "").Replace("'", "''") + "' BranchName" +
+                        ", '" + (branch.BranchName ?? "").Replace("'", "''") + "' BranchName" +
                         ", Stores.Name StoreName, MachineName, Users.Login UserLogin From " +
-                        (xBranch.Database + "..Stores Right Join (") +
-                        (xBranch.Database + "..Cards CardsSR Right Join (" +
-                        xBranch.Database + "..Users Right Join (" + xBranch.Database + "..Cards Right Join ((CustomersAddresses With (NOLOCK) Right Join Customers With (NOLOCK) On CustomersAddresses.CustomerID=Customers.ID) " +
-                        "Right Join " + xBranch.Database + "..posTickets On Customers.ID=" + xBranch.Database + "..PosTickets.CustomerID) " +
-                        "On " + xBranch.Database + "..Cards.ID=" + xBranch.Database + "..PosTickets.CustomerID) " +
-                        "On " + xBranch.Database + "..Users.ID=" + xBranch.Database + "..PosTickets.SalesRepID) " +
-                        "On CardsSR.ID=" + xBranch.Database + "..PosTickets.SalesRepIDW) " +
-                        "On " + xBranch.Database + "..Stores.ID=PosTickets.StoreID ") +
+                        (branch.Database + "..Stores Right Join (") +
+                        (branch.Database + "..Cards CardsSR Right Join (" +
+                        branch.Database + "..Users Right Join (" + branch.Database + "..Cards Right Join ((CustomersAddresses With (NOLOCK) Right Join Customers With (NOLOCK) On CustomersAddresses.CustomerID=Customers.ID) " +
+                        "Right Join " + branch.Database + "..posTickets On Customers.ID=" + branch.Database + "..PosTickets.CustomerID) " +
+                        "On " + branch.Database + "..Cards.ID=" + branch.Database + "..PosTickets.CustomerID) " +
+                        "On " + branch.Database + "..Users.ID=" + branch.Database + "..PosTickets.SalesRepID) " +
+                        "On CardsSR.ID=" + branch.Database + "..PosTickets.SalesRepIDW) " +
+                        "On " + branch.Database + "..Stores.ID=PosTickets.StoreID ") +
                         extraFilter +
                         " Group By CustomerType, WholeSales, Customers.Name, Cards.Name, SalesReturn" +
                         (Settings.CloudUserClaims.WholeSales ? ", Cards.District, Cards.City, CardsSR.Name" : "") +
@@ -434,8 +434,8 @@ selectBuilder.Append("select Case " +
             else
             {
                 Dictionary<int, string> salesChannels = new Dictionary<int, string>();
-                foreach (DataRow xRow in Settings.SalesChannels.Rows)
-                    salesChannels.Add(xRow["id"].ToInt(), xRow["name"].ToString());
+                foreach (DataRow channelRow in Settings.SalesChannels.Rows)
+                    salesChannels.Add(channelRow["id"].ToInt(), channelRow["name"].ToString());
 
                 List<string> headersValue = new List<string>() { 
                     "id", 
@@ -517,26 +517,26 @@ selectBuilder.Append("select Case " +
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            int xID = 0;
-            string xName = "";
-            IdeaMessage im = new IdeaMessage();
+            int selectedId = 0;
+            string selectedName = "";
+            IdeaMessage msg = new IdeaMessage();
 
-            im.Selector(IdeaSettings.MasterDataSource, "CreditCustomers2", out xID, out xName, null, 0, null, 0);
+            msg.Selector(IdeaSettings.MasterDataSource, "CreditCustomers2", out selectedId, out selectedName, null, 0, null, 0);
 
-            CustomerID = xID;
-            lblCustomerName.Text = xName;
+            CustomerID = selectedId;
+            lblCustomerName.Text = selectedName;
         }
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            int xID = 0;
-            string xName = "";
-            IdeaMessage im = new IdeaMessage();
+            int selectedId = 0;
+            string selectedName = "";
+            IdeaMessage msg = new IdeaMessage();
 
-            im.Selector(IdeaSettings.MasterDataSource, "Customers", out xID, out xName, null, 0, null, 0);
+            msg.Selector(IdeaSettings.MasterDataSource, "Customers", out selectedId, out selectedName, null, 0, null, 0);
 
-            CustomerID = xID;
-            lblCustomerName.Text = xName;
+            CustomerID = selectedId;
+            lblCustomerName.Text = selectedName;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
