@@ -110,7 +110,7 @@ namespace Fly
 
 
                     theMessage.PleasewaitShow(
-                            Action =>
+                            pleaseWait =>
                             {
 
                                 IdeaReport r = new IdeaReport();
@@ -124,7 +124,7 @@ namespace Fly
 
 
                             },
-    Action =>
+    pleaseWait =>
     {
         // Action to perform after processing
 
