@@ -132,17 +132,17 @@ namespace Fly
             }
 
             string StatusIn = "";
-            List<checkedListReturnClass> _GetCheckedItems = StatusList._GetCheckedItems;
-            if (_GetCheckedItems.Count == 0)
+            List<checkedListReturnClass> checkedItems = StatusList._GetCheckedItems;
+            if (checkedItems.Count == 0)
             {
                 new IdeaMessage().MessageBox("nothing selected", 10);
                 return;
             }
             else
             {
-                if (_GetCheckedItems.Count < 3)
+                if (checkedItems.Count < 3)
                 {
-                    foreach (checkedListReturnClass item in _GetCheckedItems)
+                    foreach (checkedListReturnClass item in checkedItems)
                     {
                         StatusIn += string.Format("{0},", item.Id);
                     }
@@ -154,7 +154,7 @@ namespace Fly
             }
 
 
-            string Name = "branchTransfersReport".Translate();
+            string reportTitle = "branchTransfersReport".Translate();
 
             new IdeaReport().ShowReport(new List<string>()
 {
@@ -194,7 +194,7 @@ BranchFrom.ID= FromBranchID) ON BranchTo.ID = ToBranchID) ON
 Users.ID = LastEditUserID) ON Employees.ID = LastEditEmplyeeID
 Where Date Between '" + From.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + @"' And '" + To.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + @"'
  " + (StatusIn.Length > 0 ? "And Status IN (" + StatusIn + ")" : "") + @" " + (IdeaSettings.CloudUser.IsChainMaster ? "" : string.Format("AND (FromBranchID={0} OR ToBranchID={1})", Settings.BranchCurrent.ID, Settings.BranchCurrent.ID)) + @" Order By ID DESC"
-                , Name, "", true, 0, null, "", false, DatabaseTypesEnum.Barracuda, "");
+                , reportTitle, "", true, 0, null, "", false, DatabaseTypesEnum.Barracuda, "");
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)
