@@ -230,11 +230,11 @@ namespace Fly.windows
                 g.DrawString(txt, font, Brushes.Black, x, (y1 - topMargin) * 10);
             else if (Angel > 0)
             {
-                float rotateAtX = (float)(x1 * 10);
-                float rotateAtY = (float)(y1 * 10);
+                float rotateAtX = x1 * 10;
+                float rotateAtY = y1 * 10;
 
                 g.TranslateTransform(rotateAtX, rotateAtY); //apply rotation at x,y is middle of text
-                g.RotateTransform(-(float)Angel);
+                g.RotateTransform(-Angel);
                 g.TranslateTransform(-rotateAtX, -rotateAtY);
                 g.DrawString(txt, font, Brushes.Black, (x1 - leftMargin) * 10, (y1 - topMargin) * 10);
                 g.ResetTransform(); //reset the transform unless all labels will rotate
@@ -290,7 +290,7 @@ namespace Fly.windows
             int check;
             code = ICode; check = 0;
             string Left = null; int numLength = 0;
-            string Lcur = null;
+            string currentChar = null;
             int iCountDigit = 0;
             string num2 = null;
             int numLength2 = 0; char checkChar = ' ';
@@ -299,8 +299,8 @@ namespace Fly.windows
             numLength = code.Length;
             for (i = 0; i <= numLength - 1; i++)
             {
-                Lcur = code.Substring(i, 1);
-                if (Lcur[0] <= '9' & Lcur[0] >= '0') { Left = Left + Lcur; }
+                currentChar = code.Substring(i, 1);
+                if (currentChar[0] <= '9' & currentChar[0] >= '0') { Left = Left + currentChar; }
             }
             num2 = Left;
             numLength2 = num2.Length;
@@ -308,11 +308,11 @@ namespace Fly.windows
             {
                 if (numLength2 > 253) { num2 = num2.Substring(0, 253); }
                 if ((((double)num2.Length) % 2) == 0) { num2 = "0" + num2; }
-                int odd = 0; int c = 0; int cChar = 0; Lcur = ""; iCountDigit = 0;
+                int odd = 0; int c = 0; int cChar = 0; currentChar = ""; iCountDigit = 0;
                 odd = 1; c = 0;
                 for (i = num2.Length - 1; i >= 0; i += -1)
                 {
-                    Lcur = num2.Substring(i, 1); iCountDigit = Convert.ToInt32(Lcur) - 48;
+                    currentChar = num2.Substring(i, 1); iCountDigit = Convert.ToInt32(currentChar) - 48;
                     if (odd == 1) { c = c + (iCountDigit * 3); odd = 0; } else { c = c + iCountDigit; odd = 1; }
                 }
                 if ((c % 10) == 0) { cChar = Convert.ToInt32("0"); } else { cChar = 10 - (c % 10) + Convert.ToInt32("0"); }
