@@ -74,7 +74,7 @@ namespace Fly.windows
                     double Cost, Gain;
                     if (!double.TryParse(CostPrice, out Cost) || !double.TryParse(GainValue, out Gain))
                         continue;
-                    var SalesPrice = (Cost / (double.Parse("100") - Gain)) * 100;
+                    var SalesPrice = (Cost / (100 - Gain)) * 100;
                     if (double.IsNaN(SalesPrice) || double.IsInfinity(SalesPrice))
                         continue;
                     ItemsGrid._SetCellValue(i, "SalesPrice", SalesPrice.ToString(), false);

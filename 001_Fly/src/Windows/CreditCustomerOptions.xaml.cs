@@ -34,22 +34,20 @@ namespace Fly
             {
                 loadedID = ID;
                 Customers.CustomerClass customer;
-                if (Customers.TryGetCustomer(ID.ToInt(), out customer))
+                if (Customers.TryGetCustomer(ID, out customer))
                 {
                     IdeaBulkSql bulk1 = new IdeaBulkSql();
                     if (bulk1.OpenConnection(true))
                     {
                         var branchesLoopSQL = new StringBuilder();
-                        foreach (var branch1 in Settings.Branches)
+                        foreach (var branch in Settings.Branches)
                         {
-                            var branch = branch1;
                             if (branchesLoopSQL.Length > 0)
                                 branchesLoopSQL.Append(" UNION ALL ");
                             branchesLoopSQL.Append(string.Format("SELECT Isnull(Sum(Total), 0) Total, Isnull(Sum(PaidByCustomer), 0) PaidByCustomer FROM {0}..PosTickets WHERE CustomerID={1} AND Collected=0 And (WholeSales=0 OR WholeSales IS NULL)", branch.Database, ID));
 
                         }
-                        var totalsSQL = string.Format("Select Sum(Total) Total, Sum(PaidByCustomer) PaidByCustomer From ({0}) As Z", branchesLoopSQL);
-                        bulk1.Get(totalsSQL);
+                        bulk1.Get(string.Format("Select Sum(Total) Total, Sum(PaidByCustomer) PaidByCustomer From ({0}) As Z", branchesLoopSQL));
 
                         bulk1.Get(string.Format("Select Name, Credit From Customers Where ID={0}", ID));
 

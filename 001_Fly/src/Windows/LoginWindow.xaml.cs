@@ -98,7 +98,7 @@ namespace Fly
         }
         private Boolean CheckUser()
         {
-            Users.UserClass us = _activeUsers.Find(x => x.Name == LoginTextbox.Text.ToString());
+            Users.UserClass us = _activeUsers.Find(x => x.Name == LoginTextbox.Text);
             if (String.IsNullOrEmpty(us?.Name))
             {
                 return false;
@@ -129,7 +129,7 @@ namespace Fly
         private void ChangePassword_MouseUp(object sender, MouseButtonEventArgs e)
         {
             changeP = new ChangePassword();
-            changeP.Login = LoginTextbox.Text.ToString();
+            changeP.Login = LoginTextbox.Text;
             changeP.Owner = this;
             changeP.loginWindowRef = this;
             changeP.ShowDialog();

@@ -161,7 +161,7 @@ namespace Fly
         {
             if (ByValueTextbox.Textbox.IsFocused)
             {
-                double qty = (ByValueTextbox._Text.ToDouble() / (SalesPrice / Parts)).ToDouble();
+                double qty = ByValueTextbox._Text.ToDouble() / (SalesPrice / Parts);
                 PacksTextBox.Text = Math.Floor(qty / Parts).ToString();
                 UnitsTextBox.Text = Math.Floor(qty - (PacksTextBox.Text.ToDouble() * Parts)).ToString();
             }
