@@ -59,7 +59,7 @@ namespace Fly
 
         private void PosGomla_Loaded(object sender, RoutedEventArgs e)
         {
-            Engines.InvokeIfRequired(this.Dispatcher, (Action)(() => { Sales.Focus(); }), System.Windows.Threading.DispatcherPriority.Loaded);
+            Engines.InvokeIfRequired(this.Dispatcher, () => { Sales.Focus(); }, System.Windows.Threading.DispatcherPriority.Loaded);
             if (Settings.BranchCurrent.ID == 0)
             {
                 new IdeaMessage().MessageBox("لم يتم تحميل الفروع بشكل صحيح الرجاء الخروج من البرنامج ثم الدخول مرة اخرى", 10);
@@ -182,8 +182,8 @@ namespace Fly
                 {
                     if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
                     {
-                        double currentPrice = (Extensions.ToDouble(ItemsLoader.work.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"item_id={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))} And StoreID={Settings.DefaultStore}")));
-                        if (Extensions.ToDouble(SalesGrid._dataSource.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"ItemID={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))}")) - Extensions.ToInt(SalesGrid._GetCellValue(rowID, "Packs")) + Extensions.ToInt(text) > currentPrice)
+                        double availableStock = (Extensions.ToDouble(ItemsLoader.work.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"item_id={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))} And StoreID={Settings.DefaultStore}")));
+                        if (Extensions.ToDouble(SalesGrid._dataSource.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"ItemID={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))}")) - Extensions.ToInt(SalesGrid._GetCellValue(rowID, "Packs")) + Extensions.ToInt(text) > availableStock)
                         {
                             new IdeaMessage().MessageBox(TranslateExtension.Translate("notEnoughStock"));
                             cancel = true;
@@ -198,8 +198,8 @@ namespace Fly
                 {
                     if (!Users.CurrentUser.IsAdmin && !Users.CurrentUser.CanSellZeroStockItems)
                     {
-                        double currentPrice = (Extensions.ToDouble(ItemsLoader.work.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"item_id={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))} And StoreID={Settings.DefaultStore}")));
-                        if (Extensions.ToDouble(SalesGrid._dataSource.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"ItemID={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))}")) - (Extensions.ToInt(SalesGrid._GetCellValue(rowID, "Units")) + Extensions.ToInt(text)) / Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts")) > currentPrice)
+                        double availableStock = (Extensions.ToDouble(ItemsLoader.work.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"item_id={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))} And StoreID={Settings.DefaultStore}")));
+                        if (Extensions.ToDouble(SalesGrid._dataSource.Compute($"Sum(Packs)+(Sum(Units)/{Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts"))})", $"ItemID={Extensions.ToInt(SalesGrid._GetCellValue(rowID, "ItemID"))}")) - (Extensions.ToInt(SalesGrid._GetCellValue(rowID, "Units")) + Extensions.ToInt(text)) / Extensions.ToDouble(SalesGrid._GetCellValue(rowID, "Parts")) > availableStock)
                         {
                             new IdeaMessage().MessageBox(TranslateExtension.Translate("notEnoughStock"));
                             cancel = true;
@@ -295,12 +295,12 @@ namespace Fly
                         SalesGrid._SetCellValue(rowID, "Cost", itemCost.ToString(), false);
                         SalesGrid._SetCellValue(rowID, "VatPercent", ((Taxable.IsChecked.Value && tempItem.IsVatEnabled && Vat.OnSales) ? Vat.VatPercent : 0).ToString(), false);
 
-                        double workPrice;
-                        double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + tempItem.ID.ToString() + " and StoreID =" + StoreID.ToString()).ToString(), out workPrice);
-                        double workPriceunits;
-                        double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + tempItem.ID.ToString() + " and StoreID =" + StoreID.ToString()).ToString(), out workPriceunits);
-                        SalesGrid._SetCellValue(rowID, "WorkPacks", workPrice.ToString(), false);
-                        SalesGrid._SetCellValue(rowID, "Workunits", workPriceunits.ToString(), false);
+                        double workPacks;
+                        double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + tempItem.ID.ToString() + " and StoreID =" + StoreID.ToString()).ToString(), out workPacks);
+                        double workUnits;
+                        double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + tempItem.ID.ToString() + " and StoreID =" + StoreID.ToString()).ToString(), out workUnits);
+                        SalesGrid._SetCellValue(rowID, "WorkPacks", workPacks.ToString(), false);
+                        SalesGrid._SetCellValue(rowID, "Workunits", workUnits.ToString(), false);
 
                         if (SalesGrid._dataSource.Rows[rowID].RowState != DataRowState.Modified)
                         {
@@ -394,14 +394,14 @@ namespace Fly
                 };
                 b.Execute();
             }
-            Engines.InvokeIfRequired(this.Dispatcher, (Action)(() =>
+            Engines.InvokeIfRequired(this.Dispatcher, () =>
             {
                 ClientInfo.IsEnabled = true;
                 SalesGrid.IsReadOnly = false;
                 SalesGrid._InitializeEdit();
                 SalesGrid._MoveTextBox(0, 0);
                 SalesGrid.Focus();
-            }));
+            });
         }
 
 
@@ -435,11 +435,11 @@ namespace Fly
                 {
                     WindowState = State.Edit;
                     LoadTicket(sh.SelectedID);
-                    Engines.InvokeIfRequired(this.Dispatcher, (Action)(() =>
+                    Engines.InvokeIfRequired(this.Dispatcher, () =>
                     {
                         Return.Visibility = Search.Visibility = Sales.Visibility = Visibility.Collapsed;
                         EditButton.Focus();
-                    }), System.Windows.Threading.DispatcherPriority.Loaded);
+                    }, System.Windows.Threading.DispatcherPriority.Loaded);
 
 
 
@@ -557,11 +557,11 @@ namespace Fly
                             SalesDelegate._Text = matchingRows.FirstOrDefault()?["Name"].ToString();
                             SalesRep = Extensions.ToInt(matchingRows.FirstOrDefault()["ID"]);
 
-                            DataRow[] matchingRowsd = ItemsLoader.customersWholeSales.Select("ID=" + (dr["CustomerID"].ToString()));
+                            DataRow[] customerRows = ItemsLoader.customersWholeSales.Select("ID=" + (dr["CustomerID"].ToString()));
                             Customer._ID = CustomerID;
-                            Customer._Text = matchingRowsd.FirstOrDefault()["Name"].ToString();
+                            Customer._Text = customerRows.FirstOrDefault()["Name"].ToString();
 
-                            Address.Text = matchingRowsd.FirstOrDefault()["AddressDetails"].ToString();
+                            Address.Text = customerRows.FirstOrDefault()["AddressDetails"].ToString();
 
                             InvoID._Text = dr["InvoiceCode"].ToString();
                             InvoDate._Text = DateTime.Parse(dr["InvoiceDate"].ToString()).ToString("dd/MM/yyyy");
@@ -571,12 +571,12 @@ namespace Fly
                             PricingID = Extensions.ToInt(dr["PricingTypeID"]);
                             Taxable.IsChecked = Convert.ToBoolean(dr["Taxable"].ToString());
 
-                            LineDiscount = Extensions.ToDouble(matchingRowsd.FirstOrDefault()["LineDiscount"]);
-                            Extra_Charge = Extensions.ToDouble(matchingRowsd.FirstOrDefault()["Extra_Charge"]);
-                            Extra_Discount = Extensions.ToDouble(matchingRowsd.FirstOrDefault()["Extra_Discount"]);
+                            LineDiscount = Extensions.ToDouble(customerRows.FirstOrDefault()["LineDiscount"]);
+                            Extra_Charge = Extensions.ToDouble(customerRows.FirstOrDefault()["Extra_Charge"]);
+                            Extra_Discount = Extensions.ToDouble(customerRows.FirstOrDefault()["Extra_Discount"]);
 
-                            DataRow[] matchingRowsm = Settings.SaleingTypeDataTable.Select("ID = " + PricingID.ToString());
-                            SalesType.Text = matchingRowsm.First()["Type"].ToString();
+                            DataRow[] pricingTypeRows = Settings.SaleingTypeDataTable.Select("ID = " + PricingID.ToString());
+                            SalesType.Text = pricingTypeRows.First()["Type"].ToString();
 
                             StoreID = Extensions.ToInt(dr["StoreID"]);
                             Store._Text = (ItemsLoader.Stores.Select(string.Format("Id={0}", StoreID)))[0]["Name"].ToString();
@@ -698,7 +698,7 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql(true, true, true, "PosGomla - Save");
             if (bulk.OpenConnection(true))
             {
-                string IsDispatched = Engines.GetRandomString(5).ToUpper();
+                string secretKey = Engines.GetRandomString(5).ToUpper();
                 isTransfer = false;
                 if (attachedBranchID != 0)
                     isTransfer = true;
@@ -811,7 +811,7 @@ namespace Fly
                "ReceiveSecretKey)" +
                "values(" +
                $"'{_TicketGUID}', '{supplierGuid}', {Settings.BranchCurrent.ID}, {attachedBranchID}, 0, {(Taxable.IsChecked == true ? 1 : 0)}, {PricingID},  {SalesRep},  {PaymentMethod._ID}, '{SqlText(InvoID._Text)}'," +
-               $" {IdeaAdo.FormatFullDate(DateTime.Parse(InvoDate._Text))},'<LocalTime>', {SqlNumber(ExtraDiscount._Text)}, 0, '{Settings.MachineName}', 2, {(isReturn ? "2" : "1")}, 0, {Users.CurrentUser.Id}, 0, {charge}, null, {CustomerID}, '', {StoreID}, '<LocalTime>', {SqlNumber(SubTotal._Text)}, {SqlNumber(Total._Text)}, {SqlNumber(Tax._Text)}, '{IsDispatched}')");
+               $" {IdeaAdo.FormatFullDate(DateTime.Parse(InvoDate._Text))},'<LocalTime>', {SqlNumber(ExtraDiscount._Text)}, 0, '{Settings.MachineName}', 2, {(isReturn ? "2" : "1")}, 0, {Users.CurrentUser.Id}, 0, {charge}, null, {CustomerID}, '', {StoreID}, '<LocalTime>', {SqlNumber(SubTotal._Text)}, {SqlNumber(Total._Text)}, {SqlNumber(Tax._Text)}, '{secretKey}')");
                     for (int i = 0; i < SalesGrid._Rows; i++)
                     {
                         if (!string.IsNullOrEmpty(SalesGrid._GetCellValue(i, "ItemID")))
@@ -863,7 +863,7 @@ namespace Fly
 
                                 ResetHeader();
 
-                                ticketID = Extensions.ToInt(((BulkSqlResult.ExecResultMini)e1.Result.Execs[0]).LastInsertedID);
+                                ticketID = Extensions.ToInt(e1.Result.Execs[0].LastInsertedID);
 
                             }
                             else
@@ -1017,7 +1017,7 @@ namespace Fly
                                 itemsIdForWork += ItemID + ",";
                                 break;
                             case DataRowState.Modified:
-                                string newItemID = SalesGrid._GetCellValue(i, "LoadedItemID");
+                                string loadedItemID = SalesGrid._GetCellValue(i, "LoadedItemID");
                                 if (!string.IsNullOrEmpty(ItemID))
                                 {
                                     string bonus = SalesGrid._GetCellValue(i, "bonus");
@@ -1034,15 +1034,15 @@ namespace Fly
                                     string vatPercent = SalesGrid._GetCellValue(i, "VatPercent");
                                     string updateString = "UPDATE PosItems set VatPercent = " + SqlNumber(vatPercent) + ", ExtraDiscount=" + SqlNumber(extraDiscount) + ", Discount=" + SqlNumber(discount) + ", ItemID=" + SqlNumber(ItemID) + ", SalesPrice=" + SqlNumber(price) + ", Packs=" + SqlNumber(packs) + ", Units=" + SqlNumber(units) + ", bonus=" + SqlNumber(bonus) + " , Cost=" + SqlNumber(cost) + " ,ExpDate='" + (SalesGrid._GetCellValue(i, "ExpiryDate").Length > 0 ? DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', BatchNumber='" + SqlText(SalesGrid._GetCellValue(i, "BatchNumber")) + "' Where id =" + SqlNumber(ID);
                                     DataRow loadedRow = LoadedData.Rows[i];
-                                    if (ItemID != newItemID)
+                                    if (ItemID != loadedItemID)
                                     {
                                         if (Extensions.ToBool(SalesGrid._GetCellValue(i, "Expirable")))
                                         {
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, StoreID, int.Parse(newItemID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["cost"].ToString()), ItemOperations.wholeSalesRemoveItem, Extensions.ToInt(loadedRow["parts"]), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), true, CustomerID, employeeID);
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, StoreID, int.Parse(loadedItemID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["cost"].ToString()), ItemOperations.wholeSalesRemoveItem, Extensions.ToInt(loadedRow["parts"]), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), true, CustomerID, employeeID);
                                         }
                                         else
                                         {
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, StoreID, int.Parse(newItemID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["cost"].ToString()), ItemOperations.wholeSalesRemoveItem, Extensions.ToInt(loadedRow["parts"]), true, CustomerID, employeeID);
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, StoreID, int.Parse(loadedItemID), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["cost"].ToString()), ItemOperations.wholeSalesRemoveItem, Extensions.ToInt(loadedRow["parts"]), true, CustomerID, employeeID);
                                         }
                                         if (Extensions.ToBool(SalesGrid._GetCellValue(i, "Expirable")))
                                         {
@@ -1052,7 +1052,7 @@ namespace Fly
                                         {
                                             Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, StoreID, int.Parse(ItemID), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(price), double.Parse(cost), ItemOperations.wholeSales, Extensions.ToInt(SalesGrid._GetCellValue(i, "parts")), true, CustomerID, employeeID);
                                         }
-                                        itemsIdForWork += newItemID + ",";
+                                        itemsIdForWork += loadedItemID + ",";
                                         itemsIdForWork += ItemID + ",";
                                     }
                                     else
@@ -1297,9 +1297,9 @@ namespace Fly
                 {
                     items.Add(dr["Name"].ToString());
                 }
-                if (msg.Selector(items, "selectCustomer", out int matchesID))
+                if (msg.Selector(items, "selectCustomer", out int matchIndex))
                 {
-                    int selectedCustomerID = Extensions.ToInt(matches[matchesID]["ID"]);
+                    int selectedCustomerID = Extensions.ToInt(matches[matchIndex]["ID"]);
 
                     IdeaBulkSql bulk = new IdeaBulkSql(true, false, true);
                     if (bulk.OpenConnection(false))
@@ -1308,7 +1308,7 @@ namespace Fly
                         if (isTransfer)
                         {
                             receiveSecretKey = Engines.GetRandomString(5).ToUpper();
-                            int newAttachedBranchID = Extensions.ToInt(matches[matchesID]["AttachedBranchID"]);
+                            int newAttachedBranchID = Extensions.ToInt(matches[matchIndex]["AttachedBranchID"]);
                             bulk.Exec($"Update BranchesSalesTickets Set ReceiveSecretKey='{receiveSecretKey}', ToBranchID={newAttachedBranchID}, CustomerID={selectedCustomerID} Where GUID='{loadedTicketGuid}'");
                         }
 
