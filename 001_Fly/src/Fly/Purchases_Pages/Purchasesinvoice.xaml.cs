@@ -123,7 +123,7 @@ namespace Fly
                         }
                         else
                         {
-                            ItemsGrid._SetCellValue(selectedrow, "trade_discount", item.SalesPrice != 0 ? ((double?)((item.SalesPrice - item.CostPrice) / item.SalesPrice * 100)).ToString() : "0");
+                            ItemsGrid._SetCellValue(selectedrow, "trade_discount", item.SalesPrice != 0 ? ((item.SalesPrice - item.CostPrice) / item.SalesPrice * 100).ToString() : "0");
                             ItemsGrid._SetCellValue(selectedrow, "ExtraDiscount", "0");
                         }
                         if (_PurchasesType == PurchasesType._ByCost)
@@ -160,13 +160,13 @@ namespace Fly
                             {
                                 if (e1.Result.Gets[0].Table.Rows.Count == 0)
                                 {
-                                    IdeaMessage eee = new IdeaMessage();
-                                    eee.MessageBox("لا توجد ارصده مسجله لهذا الصنف ", 10);
+                                    IdeaMessage message = new IdeaMessage();
+                                    message.MessageBox("لا توجد ارصده مسجله لهذا الصنف ", 10);
                                     return;
                                 }
-                                StockCountResult sssss = new StockCountResult();
-                                sssss.Fill(e1.Result.Gets[0].Table);
-                                sssss.Closing += delegate (object s4, EventArgs e4)
+                                StockCountResult stockCountResult = new StockCountResult();
+                                stockCountResult.Fill(e1.Result.Gets[0].Table);
+                                stockCountResult.Closing += delegate (object s4, EventArgs e4)
                                 {
                                     ItemsGrid.Focus();
                                 };
@@ -230,11 +230,11 @@ namespace Fly
                             tb.Columns.Add("n", typeof(int));
                             foreach (var item in files)
                             {
-                                var iii = File.ReadAllLines(item)[0].Split('|');
+                                var fileHeader = File.ReadAllLines(item)[0].Split('|');
                                 DataRow dr = tb.NewRow();
-                                dr[0] = iii[2];//ID
-                                dr[1] = iii[3];//Date
-                                dr[2] = iii[5];//Vendor
+                                dr[0] = fileHeader[2];//ID
+                                dr[1] = fileHeader[3];//Date
+                                dr[2] = fileHeader[5];//Vendor
                                 dr[3] = item.Replace("PurchasesCach\\", "").Replace(".txt", "");
                                 dr[4] = 0;
                                 tb.Rows.Add(dr);
@@ -243,8 +243,8 @@ namespace Fly
                             msg.Selector(tb, "Select From Cach", new List<string>() { "ID", "Date", "Vendor", "guid", "n" }, new List<TextAlignment>() { TextAlignment.Center, TextAlignment.Center, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center }, 4, 3, out int selected, out selecteditem, "ID", true);
                             if (selecteditem.Length == 0) return;
                         }
-                        string pp = selecteditem.Length > 0 ? "PurchasesCach\\" + selecteditem + ".txt" : files.First();
-                        var lines = File.ReadAllLines(pp);
+                        string cacheFile = selecteditem.Length > 0 ? "PurchasesCach\\" + selecteditem + ".txt" : files.First();
+                        var lines = File.ReadAllLines(cacheFile);
                         var header = lines[0].Split('|');
                         if (header.Length < 5)
                         {
@@ -252,7 +252,7 @@ namespace Fly
                             Directory.Delete("PurchasesCach", true);
                             return;
                         }
-                        identifier = pp;
+                        identifier = cacheFile;
                         Search.Visibility = Visibility.Collapsed;
                         StartNew.Visibility = Visibility.Collapsed;
                         WindowState = (State)header[0].ToInt();
@@ -291,10 +291,10 @@ namespace Fly
                                         ItemsGrid._SetCellValue(l, "CostPriceCopy", item.CostPrice.HasValue ? item.CostPrice.ToString() : (item.SalesPrice * (100 - item.TradeDiscount) / 100 * (100 - item.ExtraDiscount) / 100 - item.Tax).ToString());
                                     }
                                     ItemsGrid._SetCellValue(l, "VatPercent", (item.IsVatEnabled && Vat.OnPurchases ? Vat.VatPercent : 0).ToString());
-                                    double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + item.ID.ToString()).ToString(), out double w1);
-                                    double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + item.ID.ToString()).ToString(), out double w2);
-                                    ItemsGrid._SetCellValue(l, "WorkPacks", w1.ToString());
-                                    ItemsGrid._SetCellValue(l, "Workunits", w2.ToString());
+                                    double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + item.ID.ToString()).ToString(), out double workPacks);
+                                    double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + item.ID.ToString()).ToString(), out double workUnits);
+                                    ItemsGrid._SetCellValue(l, "WorkPacks", workPacks.ToString());
+                                    ItemsGrid._SetCellValue(l, "Workunits", workUnits.ToString());
                                     if (ItemsGrid._dataSource.Rows[l].RowState != DataRowState.Modified)
                                     {
                                         ItemsGrid._dataSource.Rows[l].AcceptChanges();
@@ -430,13 +430,12 @@ namespace Fly
             var totalItemsValueBySales = ItemsGrid._dataSource.Compute("Sum(SalesValue)", "").ToDouble();
             if (Vat.OnSales)
             {
-                var itemsValueoWithVatdBySales = ItemsGrid._dataSource.Compute("Sum(SalesVatValue)", "").ToDouble();
-                totalItemsValueBySales += itemsValueoWithVatdBySales;
+                totalItemsValueBySales += ItemsGrid._dataSource.Compute("Sum(SalesVatValue)", "").ToDouble();
             }
             SalesValue._Text = totalItemsValueBySales.ToString(IdeaSettings.NumberFormat);
             VatTotal._Text = vattotal.ToString("0.00");
             Total._Text = (subtotal + vattotal + ExtraCharge._Text.ToDouble() - ExtraDiscount._Text.ToDouble()).ToString(IdeaSettings.NumberFormat);
-            if (totalItemsValueBySales.ToDouble() == 0)
+            if (totalItemsValueBySales == 0)
             {
                 GainPerc._Text = "0";
                 return;
@@ -475,18 +474,17 @@ namespace Fly
                 }
                 if (Clmn.columnType == ColumnType.DateTime)
                 {
-                    var strExpiry = text;
-                    if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                    if (DateTime.TryParse(text, out DateTime expiry))
                     {
-                        if (thiDate < IdeaSettings.LogicalTime)
+                        if (expiry < IdeaSettings.LogicalTime)
                         {
                             cancel = true;
                             msg.MessageBox("Please Enter valid ExpiryDate");
                             return;
                         }
-                        else if (thiDate.AddMonths(-Settings.AllowedPurchasingValidityMonthes) < IdeaSettings.LogicalTime)
+                        else if (expiry.AddMonths(-Settings.AllowedPurchasingValidityMonthes) < IdeaSettings.LogicalTime)
                         {
-                            if (!msg.Confirm("التاريخ المدخل للصنف متبقى على انتهاء صلاحيته " + (((thiDate - IdeaSettings.LogicalTime).Days / 30) + 1) + " شهر\nهل تود فى الاستمرار؟"))
+                            if (!msg.Confirm("التاريخ المدخل للصنف متبقى على انتهاء صلاحيته " + (((expiry - IdeaSettings.LogicalTime).Days / 30) + 1) + " شهر\nهل تود فى الاستمرار؟"))
                             {
                                 cancel = true;
                                 return;
@@ -538,7 +536,7 @@ namespace Fly
                             }
                             else
                             {
-                                ItemsGrid._SetCellValue(rowID, "trade_discount", item.SalesPrice != 0 ? ((double?)((item.SalesPrice - item.CostPrice) / item.SalesPrice * 100)).ToString() : "0");
+                                ItemsGrid._SetCellValue(rowID, "trade_discount", item.SalesPrice != 0 ? ((item.SalesPrice - item.CostPrice) / item.SalesPrice * 100).ToString() : "0");
                                 ItemsGrid._SetCellValue(rowID, "ExtraDiscount", "0");
                             }
                             if (_PurchasesType == PurchasesType._ByCost)
@@ -547,10 +545,10 @@ namespace Fly
                                 ItemsGrid._SetCellValue(rowID, "CostPriceCopy", item.CostPrice.HasValue ? item.CostPrice.ToString() : (item.SalesPrice * (100 - item.TradeDiscount) / 100 * (100 - item.ExtraDiscount) / 100 - item.Tax).ToString());
                             }
                             ItemsGrid._SetCellValue(rowID, "VatPercent", (item.IsVatEnabled && Vat.OnPurchases ? Vat.VatPercent : 0).ToString());
-                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + item.ID.ToString()).ToString(), out double w1);
-                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + item.ID.ToString()).ToString(), out double w2);
-                            ItemsGrid._SetCellValue(rowID, "WorkPacks", w1.ToString());
-                            ItemsGrid._SetCellValue(rowID, "Workunits", w2.ToString());
+                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + item.ID.ToString()).ToString(), out double workPacks);
+                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + item.ID.ToString()).ToString(), out double workUnits);
+                            ItemsGrid._SetCellValue(rowID, "WorkPacks", workPacks.ToString());
+                            ItemsGrid._SetCellValue(rowID, "Workunits", workUnits.ToString());
                             if (ItemsGrid._dataSource.Rows[rowID].RowState != DataRowState.Modified)
                             {
                                 ItemsGrid._dataSource.Rows[rowID].AcceptChanges();
@@ -636,10 +634,10 @@ namespace Fly
                     break;
                 case State.InvNewNewItem:
                     {
-                        var ee = new windows.EndPurchaseWindow();
-                        ee.AmmountText.Text = Total._Text;
-                        ee.ShowDialog();
-                        if (ee.DontSave)
+                        var endWindow = new windows.EndPurchaseWindow();
+                        endWindow.AmmountText.Text = Total._Text;
+                        endWindow.ShowDialog();
+                        if (endWindow.DontSave)
                         {
                             RestHeader();
                             if (identifier.Contains(".txt"))
@@ -650,7 +648,7 @@ namespace Fly
                                 File.Delete("PurchasesCach\\" + identifier + ".txt");
                             return;
                         }
-                        if (ee.Save)
+                        if (endWindow.Save)
                         {
                             if (!ValidateHeader()) return;
                             if (_PurchasesType == PurchasesType._ByCost)
@@ -705,16 +703,16 @@ namespace Fly
                                     string salesprice = ItemsGrid._GetCellValue(i, "SalesPrice");
                                     if (expirable == "1")
                                     {
-                                        if (DateTime.TryParse(exp, out DateTime thiDate))
+                                        if (DateTime.TryParse(exp, out DateTime expiry))
                                         {
-                                            if (thiDate < IdeaSettings.LogicalTime)
+                                            if (expiry < IdeaSettings.LogicalTime)
                                             {
                                                 ItemsGrid._MoveTextBox(i, 0);
 
                                                 msg.MessageBox("Please Enter valid ExpiryDate");
                                                 return;
                                             }
-                                            IdeaAdo.FormatSimpleDate(thiDate);
+                                            IdeaAdo.FormatSimpleDate(expiry);
                                         }
                                         else
                                         {
@@ -733,10 +731,10 @@ namespace Fly
                                     }
                                 }
                             }
-                            DataRow[] return1 = ItemsGrid._dataSource.Select("return = 1");
+                            DataRow[] returnedRows = ItemsGrid._dataSource.Select("return = 1");
                             double subtotal = 0;
                             double vatValue = 0;
-                            foreach (var item in return1)
+                            foreach (var item in returnedRows)
                             {
                                 subtotal += item.Field<double>("TotalCost");
                                 vatValue += item.Field<double>("VatValue");
@@ -758,20 +756,20 @@ namespace Fly
                                         _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", strItemCode, packs, CostPrice, _Bonus, _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), strItemCode));
                                         if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                         {
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID, EmployeeId);
                                         }
                                         else
                                         {
-                                            if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                                            if (DateTime.TryParse(strExpiry, out DateTime expiry))
                                             {
-                                                if (thiDate < IdeaSettings.LogicalTime)
+                                                if (expiry < IdeaSettings.LogicalTime)
                                                 {
                                                     ItemsGrid._MoveTextBox(i, 0);
 
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                IdeaAdo.FormatSimpleDate(thiDate);
+                                                IdeaAdo.FormatSimpleDate(expiry);
                                             }
                                             else
                                             {
@@ -780,12 +778,12 @@ namespace Fly
                                                 msg.MessageBox("Please Enter valid ExpiryDate");
                                                 return;
                                             }
-                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                            Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(strItemCode), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchases, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID, EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
                                         }
                                         itemsIdForWork += strItemCode + ",";
                                     }
                                 }
-                                _Bulk.Exec("Insert Into PurchaseInvoices (Settled,extracharge,extradiscount,AmountAdjustment,inv_code,inv_date,InvoiceType,SalesReturn,SubTotal, VatValue, Total, vendor_id,TotalTaxless, CreatedBy, LastEditEmplyeeID, GUID, xMemo) Values(0," + ExtraCharge._Text + ", " + ExtraDiscount._Text + ", " + ((windows.EndPurchaseWindow)ee).AmmountText.Text + ", '" + SqlText(InvoID._Text) + "', " + IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text)) + ", " + (_PurchasesType == PurchasesType._ByCost ? "1" : "0") + ", 1," + SubTotal._Text + ", " + VatTotal._Text + ", " + Total._Text + ", " + Supplier._ID + "," + SubTotal._Text + ", " + Users.CurrentUser.Id + ", " + EmployeeId + ", '" + _GUID + "', '" + SqlText(MemoTextbox._Text) + "')");
+                                _Bulk.Exec("Insert Into PurchaseInvoices (Settled,extracharge,extradiscount,AmountAdjustment,inv_code,inv_date,InvoiceType,SalesReturn,SubTotal, VatValue, Total, vendor_id,TotalTaxless, CreatedBy, LastEditEmplyeeID, GUID, xMemo) Values(0," + ExtraCharge._Text + ", " + ExtraDiscount._Text + ", " + endWindow.AmmountText.Text + ", '" + SqlText(InvoID._Text) + "', " + IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text)) + ", " + (_PurchasesType == PurchasesType._ByCost ? "1" : "0") + ", 1," + SubTotal._Text + ", " + VatTotal._Text + ", " + Total._Text + ", " + Supplier._ID + "," + SubTotal._Text + ", " + Users.CurrentUser.Id + ", " + EmployeeId + ", '" + _GUID + "', '" + SqlText(MemoTextbox._Text) + "')");
                                 for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
                                 {
                                     var strItemCode = ItemsGrid._GetCellValue(i, "ItemID");
@@ -804,16 +802,16 @@ namespace Fly
                                         var units = ItemsGrid._GetCellValue(i, "Units");
                                         if (expirable == "1")
                                         {
-                                            if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                                            if (DateTime.TryParse(strExpiry, out DateTime expiry))
                                             {
-                                                if (thiDate < IdeaSettings.LogicalTime)
+                                                if (expiry < IdeaSettings.LogicalTime)
                                                 {
                                                     ItemsGrid._MoveTextBox(i, 0);
 
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                expirydate = IdeaAdo.FormatSimpleDate(thiDate);
+                                                expirydate = IdeaAdo.FormatSimpleDate(expiry);
                                             }
                                             else
                                             {
@@ -916,15 +914,15 @@ namespace Fly
                     break;
                 case State.InvUpdate:
                     {
-                        var ee = new windows.EndPurchaseWindow();
-                        ee.AmmountText.Text = Total._Text;
-                        ee.ShowDialog();
-                        if (ee.DontSave)
+                        var endWindow = new windows.EndPurchaseWindow();
+                        endWindow.AmmountText.Text = Total._Text;
+                        endWindow.ShowDialog();
+                        if (endWindow.DontSave)
                         {
                             RestHeader();
                             return;
                         }
-                        if (ee.Save)
+                        if (endWindow.Save)
                         {
                             IdeaBulkSql _Bulk = new IdeaBulkSql(true, useTransaction: true);
                             if (!ValidateHeader()) return;
@@ -941,11 +939,11 @@ namespace Fly
                             {
                                 if (_Bulk.OpenConnection())
                                 {
-                                    DataRow[] return1 = ItemsGrid._dataSource.Select("return = 1");
+                                    DataRow[] returnedRows = ItemsGrid._dataSource.Select("return = 1");
                                     double subtotal = 0;
                                     double vatValue = 0;
                                     double total = 0;
-                                    foreach (var item in return1)
+                                    foreach (var item in returnedRows)
                                     {
                                         subtotal += item.Field<double>("TotalCost");
                                         vatValue += item.Field<double>("VatValue");
@@ -954,7 +952,7 @@ namespace Fly
                                     _Bulk.Exec("insert into PurchaseInvoices (Settled,extracharge,extradiscount,AmountAdjustment,inv_code,inv_date,InvoiceType,SalesReturn,SubTotal, VatValue, Total, vendor_id,TotalTaxless, CreatedBy, xMemo) Values(0, 0, 0, " + (-total) + ", '~" + SqlText(InvoID._Text) + "', " + IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text)) + ", " + (_PurchasesType == PurchasesType._ByCost ? "1" : "0") + ", 2,"+ (-subtotal) + ", " + (-vatValue) + ", " + (-total) + ", " + Supplier._ID + "," + (-subtotal) + ", " + Users.CurrentUser.Id + ", '" + SqlText(MemoTextbox._Text) + "')");
                                     _Bulk.Results += delegate (object s, ResultsEventArgs e1)
                                     {
-                                        RetunTicketID = (ulong)((BulkSqlResult.ExecResultMini)e1.Result.Execs[0]).LastInsertedID;
+                                        RetunTicketID = (ulong)e1.Result.Execs[0].LastInsertedID;
                                     };
                                     _Bulk.Execute();
                                 }
@@ -973,11 +971,11 @@ namespace Fly
                             {
                                 if (_Bulk.OpenConnection(true))
                                 {
-                                    DataRow[] return1 = ItemsGrid._dataSource.Select("return = 1");
+                                    DataRow[] returnedRows = ItemsGrid._dataSource.Select("return = 1");
                                     double subtotal = 0;
                                     double vatValue = 0;
                                     double total = 0;
-                                    foreach (var item in return1)
+                                    foreach (var item in returnedRows)
                                     {
                                         subtotal += item.Field<double>("TotalCost");
                                         vatValue += item.Field<double>("VatValue");
@@ -1006,14 +1004,14 @@ namespace Fly
                                             _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", ItemId, packs, ItemsGrid._GetCellValue(i, "CostPrice"), ItemsGrid._GetCellValue(i, "bonus").ToInt(), _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), ItemId));
                                             if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID, EmployeeId);
                                             }
                                             else
                                             {
                                                 var strExpiry = ItemsGrid._GetCellValue(i, "ExpiryDate");
-                                                if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                                                if (DateTime.TryParse(strExpiry, out DateTime expiry))
                                                 {
-                                                    if (thiDate < IdeaSettings.LogicalTime)
+                                                    if (expiry < IdeaSettings.LogicalTime)
                                                     {
                                                         ItemsGrid._MoveTextBox(i, 0);
 
@@ -1028,36 +1026,36 @@ namespace Fly
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditAddItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, Supplier._ID, EmployeeId, -1, ItemsGrid._GetCellValue(i, "BatchNumber"));
                                             }
                                             break;
                                         case DataRowState.Modified:
                                             itemsIdForWork += ItemId + ",";
                                             var packs1 = double.Parse(ItemsGrid._GetCellValue(i, "packs")) + double.Parse(ItemsGrid._GetCellValue(i, "Units")) / double.Parse(ItemsGrid._GetCellValue(i, "Parts"));
                                             if (double.IsNaN(packs1)) packs1 = 0;
-                                            var pandu = LoadedData.Rows[i];
-                                            double loadedPandu = pandu["Packs"].ToDouble() + pandu["Units"].ToDouble() / pandu["Parts"].ToDouble();
-                                            if (double.IsNaN(loadedPandu)) loadedPandu = 0;
-                                            _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}), DateModified='<LocalTime>' Where itemID = ", pandu["ItemID"], -1 * loadedPandu, pandu["CostPrice"], -1 * pandu["Bonus"].ToInt()) + ItemId, "", "");
-                                            if (ItemsGrid._GetCellValue(i, "Expirable") == "0" || pandu["ExpiryDate"].ToString().Length == 0)
+                                            var loadedRow = LoadedData.Rows[i];
+                                            double loadedPacks = loadedRow["Packs"].ToDouble() + loadedRow["Units"].ToDouble() / loadedRow["Parts"].ToDouble();
+                                            if (double.IsNaN(loadedPacks)) loadedPacks = 0;
+                                            _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}), DateModified='<LocalTime>' Where itemID = ", loadedRow["ItemID"], -1 * loadedPacks, loadedRow["CostPrice"], -1 * loadedRow["Bonus"].ToInt()) + ItemId, "", "");
+                                            if (ItemsGrid._GetCellValue(i, "Expirable") == "0" || loadedRow["ExpiryDate"].ToString().Length == 0)
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, loadedRow["Parts"].ToInt(), Workable: true, Supplier._ID, EmployeeId);
                                             }
                                             else
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()), int.Parse(pandu["Units"].ToString()), double.Parse(pandu["SalesPrice"].ToString()), double.Parse(pandu["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: true, Supplier._ID.ToInt(), EmployeeId, -1, "");
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore, ItemsGrid._GetCellValue(i, "LoadedItemID").ToInt(), int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()), int.Parse(loadedRow["Units"].ToString()), double.Parse(loadedRow["SalesPrice"].ToString()), double.Parse(loadedRow["CostPrice"].ToString()), ItemOperations.purchaseEditCaseA, loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), Workable: true, Supplier._ID, EmployeeId, -1, "");
                                             }
                                             _Bulk.Exec(string.Format("Update Itemswork Set AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, {3}){4}, LastVendor={5}, ReOrderVisible=1, ReorderDifficult=0, ReOrderStatus=Null, LastPurchased='<LocalTime>', LastPurchaseCost={6}, DateModified='<LocalTime>' Where itemID={7}", ItemId, packs1, ItemsGrid._GetCellValue(i, "CostPrice"), ItemsGrid._GetCellValue(i, "bonus").ToInt(), _PurchasesType == PurchasesType._ByCost ? ", CostPrice = " + ItemsGrid._GetCellValue(i, "CostPrice").ToDouble().ToString() : "", Supplier._ID, ItemsGrid._GetCellValue(i, "CostPrice"), ItemId));
                                             if (ItemsGrid._GetCellValue(i, "Expirable") == "0")
                                             {
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID.ToInt(), EmployeeId);
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, Supplier._ID, EmployeeId);
                                             }
                                             else
                                             {
                                                 var strExpiry1 = ItemsGrid._GetCellValue(i, "ExpiryDate");
-                                                if (DateTime.TryParse(strExpiry1, out DateTime thiDate))
+                                                if (DateTime.TryParse(strExpiry1, out DateTime expiry))
                                                 {
-                                                    if (thiDate < IdeaSettings.LogicalTime)
+                                                    if (expiry < IdeaSettings.LogicalTime)
                                                     {
                                                         ItemsGrid._MoveTextBox(i, 0);
 
@@ -1072,7 +1070,7 @@ namespace Fly
                                                     msg.MessageBox("Please Enter valid ExpiryDate");
                                                     return;
                                                 }
-                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry1), Workable: true, Supplier._ID.ToInt(), EmployeeId, BatchNumber: ItemsGrid._GetCellValue(i, "BatchNumber"));
+                                                Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), ItemsGrid._GetCellValue(i, "Packs").ToInt() + ItemsGrid._GetCellValue(i, "Bonus").ToInt(), ItemsGrid._GetCellValue(i, "Units").ToInt(), ItemsGrid._GetCellValue(i, "SalesPrice").ToDouble(), ItemsGrid._GetCellValue(i, "CostPrice").ToDouble(), ItemOperations.purchaseEditCaseA, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry1), Workable: true, Supplier._ID, EmployeeId, BatchNumber: ItemsGrid._GetCellValue(i, "BatchNumber"));
                                             }
                                             break;
                                         default:
@@ -1080,11 +1078,10 @@ namespace Fly
                                     }
                                 }
                                 ;
-                                _Bulk.Exec("UPDATE PurchaseInvoices SET ReturnID = " + RetunTicketID.ToString() + ", AmountAdjustment = " + ((windows.EndPurchaseWindow)ee).AmmountText.Text + ", extracharge = " + ExtraCharge._Text + ", extradiscount = " + ExtraDiscount._Text + ", inv_code = '" + SqlText(InvoID._Text) + "', inv_date = " + IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text)) + ", SubTotal = " + SubTotal._Text + ", VatValue = " + VatTotal._Text + ", Total = " + Total._Text + ", vendor_id = " + Supplier._ID + ", TotalTaxless = " + SubTotal._Text + ", LastEditedBy=" + Users.CurrentUser.Id + ", LastEditEmplyeeID=" + EmployeeId + ", xMemo='" + SqlText(MemoTextbox._Text) + "' Where ID = " + LoadedTicketID.ToString());
+                                _Bulk.Exec("UPDATE PurchaseInvoices SET ReturnID = " + RetunTicketID.ToString() + ", AmountAdjustment = " + endWindow.AmmountText.Text + ", extracharge = " + ExtraCharge._Text + ", extradiscount = " + ExtraDiscount._Text + ", inv_code = '" + SqlText(InvoID._Text) + "', inv_date = " + IdeaAdo.FormatFullDate(DateTime.Parse(Invodate._Text)) + ", SubTotal = " + SubTotal._Text + ", VatValue = " + VatTotal._Text + ", Total = " + Total._Text + ", vendor_id = " + Supplier._ID + ", TotalTaxless = " + SubTotal._Text + ", LastEditedBy=" + Users.CurrentUser.Id + ", LastEditEmplyeeID=" + EmployeeId + ", xMemo='" + SqlText(MemoTextbox._Text) + "' Where ID = " + LoadedTicketID.ToString());
                                 for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
                                 {
-                                    var a2 = ItemsGrid._dataSource.Rows[i].RowState;
-                                    switch (a2)
+                                    switch (ItemsGrid._dataSource.Rows[i].RowState)
                                     {
                                         case DataRowState.Added:
                                             {
@@ -1099,16 +1096,16 @@ namespace Fly
                                                 var returned = ItemsGrid._GetCellValue(i, "return").ToInt();
                                                 if (expirable == "1")
                                                 {
-                                                    if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                                                    if (DateTime.TryParse(strExpiry, out DateTime expiry))
                                                     {
-                                                        if (thiDate < IdeaSettings.LogicalTime)
+                                                        if (expiry < IdeaSettings.LogicalTime)
                                                         {
                                                             ItemsGrid._MoveTextBox(i, 0);
 
                                                             msg.MessageBox("Please Enter valid ExpiryDate");
                                                             return;
                                                         }
-                                                        expirydate = IdeaAdo.FormatSimpleDate(thiDate);
+                                                        expirydate = IdeaAdo.FormatSimpleDate(expiry);
                                                     }
                                                     else
                                                     {
@@ -1141,7 +1138,7 @@ namespace Fly
                                         case DataRowState.Modified:
                                             {
                                                 var ItemId = ItemsGrid._GetCellValue(i, "ItemID");
-                                                var ItemIdL = ItemsGrid._GetCellValue(i, "LoadedItemID");
+                                                var loadedItemId = ItemsGrid._GetCellValue(i, "LoadedItemID");
                                                 if (string.IsNullOrEmpty(ItemId)) continue;
                                                 itemsIdForWork += ItemId + ",";
                                                 var edRet = ItemsGrid._GetCellValue(i, "return").ToInt();
@@ -1153,16 +1150,16 @@ namespace Fly
                                                 var expirable = ItemsGrid._GetCellValue(i, "Expirable");
                                                 if (expirable == "1")
                                                 {
-                                                    if (DateTime.TryParse(strExpiry, out DateTime thiDate))
+                                                    if (DateTime.TryParse(strExpiry, out DateTime expiry))
                                                     {
-                                                        if (thiDate < IdeaSettings.LogicalTime)
+                                                        if (expiry < IdeaSettings.LogicalTime)
                                                         {
                                                             ItemsGrid._MoveTextBox(i, 0);
 
                                                             msg.MessageBox("Please Enter valid ExpiryDate");
                                                             return;
                                                         }
-                                                        expirydate = IdeaAdo.FormatSimpleDate(thiDate);
+                                                        expirydate = IdeaAdo.FormatSimpleDate(expiry);
                                                     }
                                                     else
                                                     {
@@ -1187,96 +1184,96 @@ namespace Fly
                                                 var id = ItemsGrid._GetCellValue(i, "LoadedID");
                                                 var units = ItemsGrid._GetCellValue(i, "Units");
 
-                                                var edRetB = ItemsGrid._GetCellValue(i, "return").ToInt() == 1;
-                                                var ledRetB = ItemsGrid._GetCellValue(i, "Loadedreturn").ToInt() == 1;
-                                                var ledRetID= ItemsGrid._GetCellValue(i, "LoadedreturnID").ToInt();
-                                                var pandu = LoadedData.Rows[i];
+                                                var isReturned = ItemsGrid._GetCellValue(i, "return").ToInt() == 1;
+                                                var wasReturned = ItemsGrid._GetCellValue(i, "Loadedreturn").ToInt() == 1;
+                                                var loadedReturnID= ItemsGrid._GetCellValue(i, "LoadedreturnID").ToInt();
+                                                var loadedRow = LoadedData.Rows[i];
 
-                                                if (ledRetB && edRetB)
+                                                if (wasReturned && isReturned)
                                                 {
-                                                    _Bulk.Exec("UPDATE PurchaseItems set bonus=" + bonus + " , CostPrice=" + costPrice + " ,expirydate=" + expirydate + ", ExtraDiscount=" + extraDiscount + " ,item_id=" + ItemId + ",packs=" + packs + " ,sprice=" + salesprice + " ,tax = 0" + tax + " , trade_discount=" + tradediscount + ", VatPercent=" + ItemsGrid._GetCellValue(i, "VatPercent") + ", Units = " + units + " where id =" + ledRetID);
+                                                    _Bulk.Exec("UPDATE PurchaseItems set bonus=" + bonus + " , CostPrice=" + costPrice + " ,expirydate=" + expirydate + ", ExtraDiscount=" + extraDiscount + " ,item_id=" + ItemId + ",packs=" + packs + " ,sprice=" + salesprice + " ,tax = 0" + tax + " , trade_discount=" + tradediscount + ", VatPercent=" + ItemsGrid._GetCellValue(i, "VatPercent") + ", Units = " + units + " where id =" + loadedReturnID);
                                                     _Bulk.Exec("UPDATE PurchaseItems set bonus=" + bonus + " , CostPrice=" + costPrice + " ,expirydate=" + expirydate + ", ExtraDiscount=" + extraDiscount + " ,item_id=" + ItemId + ",packs=" + packs + " ,sprice=" + salesprice + " ,tax = 0" + tax + " , trade_discount=" + tradediscount + ", VatPercent=" + ItemsGrid._GetCellValue(i, "VatPercent") + ", Units = " + units + " where id =" + id);
                                                     if (expirable == "0")
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditReturnItem,
-                                                            pandu["Parts"].ToInt(), Workable: false, 0, -1, -1);
+                                                            loadedRow["Parts"].ToInt(), Workable: false, 0, -1, -1);
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: false, 0, -1, -1);
                                                     }
                                                     else
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditReturnItem,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
+                                                            loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditReturnItem, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: false, 0, -1, -1, "");
                                                     }
                                                 }
-                                                else if (ledRetB && !edRetB)
+                                                else if (wasReturned && !isReturned)
                                                 {
                                                     _Bulk.Exec("UPDATE PurchaseItems set Returned = 0, bonus=" + bonus + " , CostPrice=" + costPrice + " ,expirydate=" + expirydate + ", ExtraDiscount=" + extraDiscount + " , item_id=" + ItemId + ",packs=" + packs + " ,sprice=" + salesprice + " ,tax = 0" + tax + " , trade_discount=" + tradediscount + " ,Units = " + units + ", VatPercent=" + ItemsGrid._GetCellValue(i, "VatPercent") + " where id =" + id);
-                                                    _Bulk.Exec("delete from PurchaseItems where id = " + ledRetID);
+                                                    _Bulk.Exec("delete from PurchaseItems where id = " + loadedReturnID);
                                                     if (expirable == "0")
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), Workable: false, 0, -1, -1);
+                                                            loadedRow["Parts"].ToInt(), Workable: false, 0, -1, -1);
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: true, 0, -1, -1);
                                                     }
                                                     else
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
+                                                            loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), Workable: false, 0, -1, -1, "");
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: true, 0, -1, -1, "");
                                                     }
                                                 }
-                                                else if (!ledRetB && edRetB)
+                                                else if (!wasReturned && isReturned)
                                                 {
                                                     _Bulk.Exec("INSERT INTO PurchaseItems (bonus, CostPrice, expirydate, ExtraDiscount, inv_id, item_id, packs, sprice, tax, trade_discount, units, VatPercent, BatchNumber) VALUES (" + bonus + ", " + costPrice + "," + expirydate + ", " + extraDiscount + ", " + RetunTicketID.ToString() + ", " + ItemId + "," + packs + ", " + salesprice + ", " + tax + ", " + tradediscount + ", " + units + ", " + ItemsGrid._GetCellValue(i, "VatPercent") + ", '" + SqlText(ItemsGrid._GetCellValue(i, "BatchNumber")) + "')");
                                                     _Bulk.Then("UPDATE PurchaseItems set Returned = <LastInsertedID>, bonus=" + bonus + " , CostPrice=" + costPrice + " ,expirydate=" + expirydate + ", ExtraDiscount=" + extraDiscount + " ,item_id=" + ItemId + ",packs=" + packs + " ,sprice=" + salesprice + " ,tax = 0" + tax + " , trade_discount=" + tradediscount + " ,Units = " + units + ", VatPercent=" + ItemsGrid._GetCellValue(i, "VatPercent") + " where id =" + id);
                                                     if (expirable == "0")
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), Workable: true, 0, -1, -1);
+                                                            loadedRow["Parts"].ToInt(), Workable: true, 0, -1, -1);
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), Workable: false, 0, -1, -1);
 
                                                     }
                                                     else
                                                     {
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.Out, Settings.DefaultStore,
-                                                            int.Parse(ItemIdL),
-                                                            int.Parse(pandu["packs"].ToString()) + int.Parse(pandu["bonus"].ToString()),
-                                                            int.Parse(pandu["Units"].ToString()),
-                                                            double.Parse(pandu["SalesPrice"].ToString()),
-                                                            double.Parse(pandu["CostPrice"].ToString()),
+                                                            int.Parse(loadedItemId),
+                                                            int.Parse(loadedRow["packs"].ToString()) + int.Parse(loadedRow["bonus"].ToString()),
+                                                            int.Parse(loadedRow["Units"].ToString()),
+                                                            double.Parse(loadedRow["SalesPrice"].ToString()),
+                                                            double.Parse(loadedRow["CostPrice"].ToString()),
                                                             ItemOperations.purchaseEditCancelItemReturn,
-                                                            pandu["Parts"].ToInt(), DateTime.Parse(pandu["ExpiryDate"].ToString()), Workable: true, 0, -1, -1, "");
+                                                            loadedRow["Parts"].ToInt(), DateTime.Parse(loadedRow["ExpiryDate"].ToString()), Workable: true, 0, -1, -1, "");
                                                         Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemId), int.Parse(packs) + int.Parse(bonus), int.Parse(units), double.Parse(salesprice), double.Parse(costPrice), ItemOperations.purchaseEditCancelItemReturn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), DateTime.Parse(strExpiry), Workable: false, 0, -1, -1, "");
                                                     }
                                                 }
@@ -1344,9 +1341,9 @@ namespace Fly
                 var ItemCode = ItemsGrid._GetCellValue(i, "ItemID");
                 if (!string.IsNullOrEmpty(ItemCode))
                 {
-                    var CostPriceChangedByUser = ItemsGrid._GetCellValue(i, "CostPriceCopy");
+                    var originalCostPrice = ItemsGrid._GetCellValue(i, "CostPriceCopy");
                     var cost = ItemsGrid._GetCellValue(i, "CostPrice");
-                    if (CostPriceChangedByUser != cost)
+                    if (originalCostPrice != cost)
                     {
                         dtChangedCostPrice.Rows.Add(ItemsGrid._dataSource.Rows[i].ItemArray);
                     }
@@ -1461,17 +1458,17 @@ namespace Fly
                         {
                             if (e2.Result.Gets[0].Table.Rows.Count > 0) //document found
                             {
-                                int returnedColumnId; string returnedValue;
-                                if (msg.Selector(e2.Result.Gets[0].Table, "نتيجه البحث عن فواتير المشتريات", new List<string> { "InvoiceID", "Vendor Name", "Date", "Total", "ID" }, new List<TextAlignment> { TextAlignment.Center, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center }, 4, 1, out returnedColumnId, out returnedValue, "[Vendor Name]"))
+                                int selectedInvoiceID; string returnedValue;
+                                if (msg.Selector(e2.Result.Gets[0].Table, "نتيجه البحث عن فواتير المشتريات", new List<string> { "InvoiceID", "Vendor Name", "Date", "Total", "ID" }, new List<TextAlignment> { TextAlignment.Center, TextAlignment.Left, TextAlignment.Center, TextAlignment.Center, TextAlignment.Center }, 4, 1, out selectedInvoiceID, out returnedValue, "[Vendor Name]"))
                                 {
 
                                     if (bulkFillRequestResult.OpenConnection())
                                     {
                                         var query = "select ReturnID,Suppliers.Name vendorname, AmountAdjustment, applyonepercent, Discount, extracharge, extradiscount, PurchaseInvoices.ID, inv_code, " + IdeaAdo.FormatSelectDateTime("inv_date", DateTimeFormatEnum.yyyy_mm_dd) + " inv_date, InvoiceType, OnePercentValue, Paid, SalesReturn, Settled, total, vendor_id, ztime, xMemo, StoreID, InvoiceRef2, TotalTaxless, IsEditable, Isnull(LastEditedBy, CreatedBy) UserID, Isnull(LastEditEmplyeeID, '0') LastEditEmplyeeID ";
-                                        query += "From PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id Where PurchaseInvoices.id =" + returnedColumnId.ToString();
+                                        query += "From PurchaseInvoices INNER JOIN Suppliers ON Suppliers.Id = PurchaseInvoices.vendor_id Where PurchaseInvoices.id =" + selectedInvoiceID.ToString();
                                         bulkFillRequestResult.Get(query);
 
-                                        bulkFillRequestResult.Get("select id, bonus, CostPrice, expirydate, ExtraDiscount, ID, inv_id,item_id LoadedItemID, item_id ItemID, packs, Returned, sprice SalesPrice, tax, trade_discount, units, VatPercent, BatchNumber From PurchaseItems Where inv_id =" + returnedColumnId.ToString());
+                                        bulkFillRequestResult.Get("select id, bonus, CostPrice, expirydate, ExtraDiscount, ID, inv_id,item_id LoadedItemID, item_id ItemID, packs, Returned, sprice SalesPrice, tax, trade_discount, units, VatPercent, BatchNumber From PurchaseItems Where inv_id =" + selectedInvoiceID.ToString());
                                         bulkFillRequestResult.Results += delegate (object s3, ResultsEventArgs e3)
                                         {
                                             if (e3.Result.IsSuccessful)
@@ -1539,10 +1536,10 @@ namespace Fly
                                                             ItemsGrid._SetCellValue(i, "CostPrice", tableDetails.Rows[i]["CostPrice"].ToString());
                                                             ItemsGrid._SetCellValue(i, "CostPriceCopy", tableDetails.Rows[i]["CostPrice"].ToString());
 
-                                                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + ItemCode).ToString(), out double w1);
-                                                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + ItemCode).ToString(), out double w2);
-                                                            ItemsGrid._SetCellValue(i, "WorkPacks", w1.ToString());
-                                                            ItemsGrid._SetCellValue(i, "Workunits", w2.ToString());
+                                                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + ItemCode).ToString(), out double workPacks);
+                                                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + ItemCode).ToString(), out double workUnits);
+                                                            ItemsGrid._SetCellValue(i, "WorkPacks", workPacks.ToString());
+                                                            ItemsGrid._SetCellValue(i, "Workunits", workUnits.ToString());
                                                         }
                                                     }
                                                     for (int i = 0; i < ItemsGrid._dataSource.Rows.Count; i++)
@@ -1566,10 +1563,10 @@ namespace Fly
                                                             ItemsGrid._SetCellValue(i, "CostPrice", tableDetails.Rows[i]["CostPrice"].ToString());
                                                             ItemsGrid._SetCellValue(i, "CostPriceCopy", tableDetails.Rows[i]["CostPrice"].ToString());
 
-                                                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + ItemCode).ToString(), out double w1);
-                                                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + ItemCode).ToString(), out double w2);
-                                                            ItemsGrid._SetCellValue(i, "WorkPacks", w1.ToString());
-                                                            ItemsGrid._SetCellValue(i, "Workunits", w2.ToString());
+                                                            double.TryParse(ItemsLoader.work.Compute("Sum(Packs)", "item_id = " + ItemCode).ToString(), out double workPacks);
+                                                            double.TryParse(ItemsLoader.work.Compute("Sum(units) ", "item_id = " + ItemCode).ToString(), out double workUnits);
+                                                            ItemsGrid._SetCellValue(i, "WorkPacks", workPacks.ToString());
+                                                            ItemsGrid._SetCellValue(i, "Workunits", workUnits.ToString());
                                                             if (tableDetails.Rows[i]["Returned"].ToInt() > 0)
                                                             {
                                                                 ItemsGrid._HighLighRow(i, true);
@@ -1675,14 +1672,14 @@ namespace Fly
             DataTable _DataSource = new DataTable();
             _DataSource.Columns.Add("ID");
             _DataSource.Columns.Add("Type");
-            DataRow Clmn = _DataSource.NewRow();
-            Clmn[0] = 0;
-            Clmn[1] = "بحساب نسبه الخصم للأصناف";
-            DataRow Clmn2 = _DataSource.NewRow();
-            Clmn2[0] = 1;
-            Clmn2[1] = "بحساب سعر التكلفه لكل صنف";
-            _DataSource.Rows.Add(Clmn);
-            _DataSource.Rows.Add(Clmn2);
+            DataRow byDiscountRow = _DataSource.NewRow();
+            byDiscountRow[0] = (int)PurchasesType._ByDiscount;
+            byDiscountRow[1] = "بحساب نسبه الخصم للأصناف";
+            DataRow byCostRow = _DataSource.NewRow();
+            byCostRow[0] = (int)PurchasesType._ByCost;
+            byCostRow[1] = "بحساب سعر التكلفه لكل صنف";
+            _DataSource.Rows.Add(byDiscountRow);
+            _DataSource.Rows.Add(byCostRow);
             IdeaMessage msg = new IdeaMessage();
             if (msg.Selector(_DataSource, "اختيار نوع الفاتوره", new List<string>
             {
@@ -1692,16 +1689,16 @@ namespace Fly
             {
                 TextAlignment.Center,
                 TextAlignment.Left
-            }, 0, 1, out int returnedColumnId, out string returnedValue, "Type"))
+            }, 0, 1, out int selectedTypeID, out string returnedValue, "Type"))
             {
-                if ((int)_PurchasesType != returnedColumnId)
+                if ((int)_PurchasesType != selectedTypeID)
                 {
-                    _PurchasesType = (PurchasesType)returnedColumnId;
+                    _PurchasesType = (PurchasesType)selectedTypeID;
                     Gridinit(true);
                 }
                 else
                 {
-                    _PurchasesType = (PurchasesType)returnedColumnId;
+                    _PurchasesType = (PurchasesType)selectedTypeID;
                     Gridinit(true);
                 }
                 return true;
@@ -1785,38 +1782,36 @@ namespace Fly
             }
             if (_PurchasesType == PurchasesType._ByCost)
             {
-                DataTable tbbbb = ItemsGrid._dataSource.DataTableSelectColumns(0, 17, 18, 11, 9, 6, 3, 2, 4, 1, 10);
-                DataColumn cln3 = new DataColumn("ExpiryDateFormatted", typeof(string));
-                tbbbb.Columns.Add(cln3);
-                foreach (DataRow i in tbbbb.Rows)
+                DataTable printTable = ItemsGrid._dataSource.DataTableSelectColumns(0, 17, 18, 11, 9, 6, 3, 2, 4, 1, 10);
+                printTable.Columns.Add(new DataColumn("ExpiryDateFormatted", typeof(string)));
+                foreach (DataRow i in printTable.Rows)
                 {
                     if (i["Name"].ToString().Length > 35)
                     {
                         i["Name"] = i["Name"].ToString().Substring(0, 35).Trim();
                     }
-                    if (DateTime.TryParse(i["ExpiryDate"].ToString(), out DateTime tt))
-                        i["ExpiryDateFormatted"] = tt.ToString("yyyy/MM");
+                    if (DateTime.TryParse(i["ExpiryDate"].ToString(), out DateTime expiry))
+                        i["ExpiryDateFormatted"] = expiry.ToString("yyyy/MM");
                 }
                 print.InitTemplate("PurchaseInvoice.tml", "ByCostValue");
-                print.InitData(new string[] { "<itemID>", "<LineTotal>", "<LineVat>", "<Bonus>", "<ExpiryDate>", "<LineCostPrice>", "<Units>", "<Packs>", "<SalesPrice>", "<ItemName>", "<BatchNumber>", "<ExpiryDate>" }, tbbbb);
+                print.InitData(new string[] { "<itemID>", "<LineTotal>", "<LineVat>", "<Bonus>", "<ExpiryDate>", "<LineCostPrice>", "<Units>", "<Packs>", "<SalesPrice>", "<ItemName>", "<BatchNumber>", "<ExpiryDate>" }, printTable);
 
             }
             else
             {
-                DataTable tbbbb = ItemsGrid._dataSource.DataTableSelectColumns(0, 16, 11, 9, 17, 7, 6, 3, 2, 4, 1, 10);
-                DataColumn cln3 = new DataColumn("ExpiryDateFormatted", typeof(string));
-                tbbbb.Columns.Add(cln3);
-                foreach (DataRow i in tbbbb.Rows)
+                DataTable printTable = ItemsGrid._dataSource.DataTableSelectColumns(0, 16, 11, 9, 17, 7, 6, 3, 2, 4, 1, 10);
+                printTable.Columns.Add(new DataColumn("ExpiryDateFormatted", typeof(string)));
+                foreach (DataRow i in printTable.Rows)
                 {
                     if (i["Name"].ToString().Length > 35)
                     {
                         i["Name"] = i["Name"].ToString().Substring(0, 35).Trim();
                     }
-                    if (DateTime.TryParse(i["ExpiryDate"].ToString(), out DateTime tt))
-                        i["ExpiryDateFormatted"] = tt.ToString("yyyy/MM");
+                    if (DateTime.TryParse(i["ExpiryDate"].ToString(), out DateTime expiry))
+                        i["ExpiryDateFormatted"] = expiry.ToString("yyyy/MM");
                 }
                 print.InitTemplate("PurchaseInvoice.tml", "ByDiscount");
-                print.InitData(new string[] { "<itemID>", "<LineTotal>", "<Bonus>", "<ExpiryDateX>", "<LineVat>", "<LineExtraDiscount>", "<LineDiscount>", "<Units>", "<Packs>", "<SalesPrice>", "<ItemName>", "<BatchNumber>", "<ExpiryDate>" }, tbbbb);
+                print.InitData(new string[] { "<itemID>", "<LineTotal>", "<Bonus>", "<ExpiryDateX>", "<LineVat>", "<LineExtraDiscount>", "<LineDiscount>", "<Units>", "<Packs>", "<SalesPrice>", "<ItemName>", "<BatchNumber>", "<ExpiryDate>" }, printTable);
 
             }
             print.SingleData("<InvoiceID>", LoadedTicketID.ToString());
