@@ -106,12 +106,12 @@ namespace Fly
             _DiscountOnTotal = _SubTotal * _CustomerDiscountPercent / 100;
             DiscountTextbox._Text = _DiscountOnTotal.ToString(IdeaSettings.NumberFormat);
 
-            double _TotalVat = ItemsGrid._dataSource.Compute("Sum(TotalVat)", "").ToDouble() + (_CustomerType == 3 && Settings.DeliveryChargeEnableVat ? _DeliveryCharge * Vat.VatPercent / 100 : 0);
+            double _TotalVat = ItemsGrid._dataSource.Compute("Sum(TotalVat)", "").ToDouble() + (_CustomerType == (int)CustomerType.HomeDelivery && Settings.DeliveryChargeEnableVat ? _DeliveryCharge * Vat.VatPercent / 100 : 0);
             VatTotalTextbox._Text = _TotalVat.ToString(IdeaSettings.NumberFormat);
 
             _Total = _SubTotal - _DiscountOnTotal + _TotalVat;
 
-            if (_CustomerType == 2 || _CustomerType == 9)
+            if (_CustomerType == (int)CustomerType.Credit || _CustomerType == (int)CustomerType.CreditInsurance)
             {
                 TotalTextbox._Text = _Total.ToString(IdeaSettings.NumberFormat);
             }
@@ -129,13 +129,13 @@ namespace Fly
                 ItemsGrid._SetCellValue(rowID, "ReturnPacks", "0", false);
                 ItemsGrid._SetCellValue(rowID, "ReturnUnits", "0", false);
                 ItemsGrid._MoveTextBox(rowID, 5);
-                var _ReurnedQnt = ItemsGrid._GetCellValue(rowID, "ReturnedQnt").ToDouble();
-                string r_Text = "exceededSoldQuantity".Translate();
-                if (_ReurnedQnt > 0)
+                var returnedQuantity = ItemsGrid._GetCellValue(rowID, "ReturnedQnt").ToDouble();
+                string message = "exceededSoldQuantity".Translate();
+                if (returnedQuantity > 0)
                 {
-                    r_Text += "\n" + "posReturnFoundPreviousReturn".Translate() + ItemsGrid._GetCellValue(rowID, "ReturnedQnt").ToDouble().ToString("0.00");
+                    message += "\n" + "posReturnFoundPreviousReturn".Translate() + ItemsGrid._GetCellValue(rowID, "ReturnedQnt").ToDouble().ToString("0.00");
                 }
-                msg.MessageBox(r_Text, 10);
+                msg.MessageBox(message, 10);
                 return false;
             }
             return true;
@@ -454,10 +454,10 @@ namespace Fly
                     return;
 
                 //Get reasons
-                PosReturnsEnd _CashEnd = new PosReturnsEnd();
-                _CashEnd._ParentRef = this;
+                PosReturnsEnd returnsEnd = new PosReturnsEnd();
+                returnsEnd._ParentRef = this;
 
-                if (_CustomerType == 9 || _CustomerType == 2)
+                if (_CustomerType == (int)CustomerType.CreditInsurance || _CustomerType == (int)CustomerType.Credit)
                 {
                     //Calculate _PaidByCreditCustomer
                     if (_CreditPercentToPayBeforeDiscount>0)
@@ -469,35 +469,35 @@ namespace Fly
                         _PaidByCreditCustomer = _CreditAddOnFees + (TotalTextbox._Text.ToDouble()) * _CreditPercentToPayAfterDiscount / 100;
                     }
 
-                    _CashEnd.Total._Text = _PaidByCreditCustomer.ToString(IdeaSettings.NumberFormat);
+                    returnsEnd.Total._Text = _PaidByCreditCustomer.ToString(IdeaSettings.NumberFormat);
                 }
                 else
                 {
-                    _CashEnd.Total._Text = TotalTextbox._Text;
+                    returnsEnd.Total._Text = TotalTextbox._Text;
                 }
 
                 foreach (DataRow _Reason in Settings.SalesReturnsReasons.Rows)
                 {
-                    _CashEnd.ReasonsList._AddItem(_Reason["ID"].ToInt(), _Reason["Name"].ToString(), 5);
+                    returnsEnd.ReasonsList._AddItem(_Reason["ID"].ToInt(), _Reason["Name"].ToString(), 5);
                 }
 
                 if (Customer._ID == 0)
                 {
-                    _CashEnd._CollectCustomerInfo = true;
+                    returnsEnd._CollectCustomerInfo = true;
                 }
 
                 if (TotalTextbox._Text == Engines.Fix(_TotalLoaded, Settings.SalesTotalRounding).ToString(IdeaSettings.NumberFormat) && _DeliveryCharge > 0)
                 {
-                    _CashEnd.DeliveryCharge.Visibility = Visibility.Visible;
-                    _CashEnd.DeliveryCharge._Text = _DeliveryCharge.ToString(IdeaSettings.NumberFormat);
-                    _CashEnd.Total._Text = (_Total + _DeliveryCharge).ToString(IdeaSettings.NumberFormat);
+                    returnsEnd.DeliveryCharge.Visibility = Visibility.Visible;
+                    returnsEnd.DeliveryCharge._Text = _DeliveryCharge.ToString(IdeaSettings.NumberFormat);
+                    returnsEnd.Total._Text = (_Total + _DeliveryCharge).ToString(IdeaSettings.NumberFormat);
                 }
 
-                if (_CashEnd.ShowDialog() == true)
+                if (returnsEnd.ShowDialog() == true)
                 {
                     string uuid = ""; string signedTicket = ""; string receiptCode = "";
                     DateTime signingDate = DateTime.Now;
-                    if (_CustomerType == 1 || (_CustomerType == 8 && Settings.EReceiptForCashSales) || _CustomerType == 3 || (_CustomerType == 4 && Settings.EReceiptForDeliverySales) || (_CustomerType == 2 && Settings.EReceiptForCreditSales) || (_CustomerType == 9 && Settings.EReceiptForInsuranceSales))
+                    if (_CustomerType == (int)CustomerType.Cash || (_CustomerType == (int)CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales) || _CustomerType == (int)CustomerType.HomeDelivery || (_CustomerType == (int)CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales) || (_CustomerType == (int)CustomerType.Credit && Settings.EReceiptForCreditSales) || (_CustomerType == (int)CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
                     {
                         if (Settings.CloudUserClaims.EReceiptEG && _SalesReceiptUUID.Length > 0)
                         {
@@ -528,7 +528,7 @@ namespace Fly
                             _PaidByBuyer = (_SubTotal - _DiscountOnTotal) * _CreditPercentToPayAfterDiscount / 100;
                         }
 
-                        if (_CustomerType == 9 || _CustomerType == 2)
+                        if (_CustomerType == (int)CustomerType.CreditInsurance || _CustomerType == (int)CustomerType.Credit)
                         {
                             bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, ParentSalesID, DeliveryChargeValue, ShiftID, OfferID, ChannelID, DeliverychargeID, CustomerCollectedFromBranch, CallcenterOrderID, CallcenterOfficerID, SubCustomerID, Delivered, CreditMustPay, ReceiptCode, ReceiptUUID) " +
                                 string.Format("Values({0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, 2, 0, {9}, {10}, {11}, '{12}', {13}, '<LocalTime>', {14}, {15}, '{16}', {17}, {18}, <ServerCache>[CurrentShiftIDFor_{19}], {20}, {21}, {22}, {23}, {24}, {25}, {26}, {27}, {28}, '{29}', '{30}')", -_SubTotal, -_DiscountOnTotal, -VatTotalTextbox._Text.ToDouble(), -_Total, Settings.SeparateCashier ? 0 : -_PaidByCreditCustomer, -_PaidByCreditCustomer, _TicketGUID, Settings.MachineName, _CustomerType,
@@ -538,7 +538,7 @@ namespace Fly
                                 bulk.Then(string.Format("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified) VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", -_PaidByCreditCustomer - _ReturnDeliveryCharge, Customer._ID, "Null", _TicketGUID));
                             }
                         }
-                        else if (_CustomerType == 3 || _CustomerType == 4 || _CustomerType == 8)
+                        else if (_CustomerType == (int)CustomerType.HomeDelivery || _CustomerType == (int)CustomerType.CallcenterDelivery || _CustomerType == (int)CustomerType.CallcenterBranchCollect)
                         {
                             bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, ParentSalesID, DeliveryChargeValue, ShiftID, DeliveryBoyID, OfferID, ChannelID, DeliverychargeID, CustomerCollectedFromBranch, CallcenterOrderID, CallcenterOfficerID, SubCustomerID, Delivered, CreditMustPay, ReceiptCode, ReceiptUUID) " +
                                 string.Format("Values({0}, {1}, {2}, {3}, 0, 0, '{4}','<LocalTime>', '{5}', {6}, 2, {7}, {8}, {9}, {10}, '{11}', {12}, '<LocalTime>', {13}, {14}, '{15}', {16}, {17}, <ServerCache>[CurrentShiftIDFor_{18}], {19}, {20}, {21}, {22}, {23}, {24}, {25}, {26}, 0, {27}, '{28}', '{29}')", -_SubTotal, -_DiscountOnTotal, -VatTotalTextbox._Text.ToDouble(), -_Total, _TicketGUID, Settings.MachineName, _CustomerType,
@@ -552,12 +552,12 @@ namespace Fly
                         {
                             bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, ParentSalesID, DeliveryChargeValue, ShiftID, OfferID, ChannelID, DeliverychargeID, CustomerCollectedFromBranch, CallcenterOrderID, CallcenterOfficerID, SubCustomerID, ReceiptCode, ReceiptUUID) " +
                                 string.Format("Values({0}, {1}, {2}, {3}, {4}, {5}, '{6}','<LocalTime>', '{7}', {8}, 2, {9}, {10}, {11}, {12}, '{13}', {14}, '<LocalTime>', {15}, {16}, '{17}', {18}, {19}, <ServerCache>[CurrentShiftIDFor_{20}], {21}, {22}, {23}, {24}, {25}, {26}, {27}, '{28}', '{29}')", -_SubTotal, -_DiscountOnTotal, -VatTotalTextbox._Text.ToDouble(), -_Total,
-                                Settings.SeparateCashier ? 0 : -_Total, -_Tendered, _TicketGUID, Settings.MachineName, (Settings.SeparateCashier ? 5 : _CustomerType), (Settings.SeparateCashier ? 0 : 1), _ReturnEmployeeID, -_DiscountOnItems, _EmpID == 0 ? "null": _EmpID.ToString(), (_ReturnReasons ?? "").Replace("'", "''"), Settings.DefaultStore, Customer._ID, 0, "", SalesID._Text.ToInt(), -_ReturnDeliveryCharge, Settings.ShiftCashUpdateInAccountNo, _OfferID, _ChannelID == 0 ? "Null" : _ChannelID.ToString(), _DeliverychargeID, _CustomerCollectedFromBranch ? 1 : 0, _CallcenterOrderID, _CallcenterOfficerID, _SubCustomerID == 0 ? "NULL" : _SubCustomerID.ToString(), receiptCode, uuid), "", "");
+                                Settings.SeparateCashier ? 0 : -_Total, -_Tendered, _TicketGUID, Settings.MachineName, (Settings.SeparateCashier ? (int)CustomerType.UncollectedSales : _CustomerType), (Settings.SeparateCashier ? 0 : 1), _ReturnEmployeeID, -_DiscountOnItems, _EmpID == 0 ? "null": _EmpID.ToString(), (_ReturnReasons ?? "").Replace("'", "''"), Settings.DefaultStore, Customer._ID, 0, "", SalesID._Text.ToInt(), -_ReturnDeliveryCharge, Settings.ShiftCashUpdateInAccountNo, _OfferID, _ChannelID == 0 ? "Null" : _ChannelID.ToString(), _DeliverychargeID, _CustomerCollectedFromBranch ? 1 : 0, _CallcenterOrderID, _CallcenterOfficerID, _SubCustomerID == 0 ? "NULL" : _SubCustomerID.ToString(), receiptCode, uuid), "", "");
 
                         }
                         bulk.Then("Update PosTickets Set ReturnedIDs=Isnull(ReturnedIDs, '')+'<LastInsertedID>,' Where Id=" + SalesID._Text.ToInt());
                         
-                        if (_CustomerType == 1 || (_CustomerType == 8 && Settings.EReceiptForCashSales) || _CustomerType == 3 || (_CustomerType == 4 && Settings.EReceiptForDeliverySales) || (_CustomerType == 2 && Settings.EReceiptForCreditSales) || (_CustomerType == 9 && Settings.EReceiptForInsuranceSales))
+                        if (_CustomerType == (int)CustomerType.Cash || (_CustomerType == (int)CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales) || _CustomerType == (int)CustomerType.HomeDelivery || (_CustomerType == (int)CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales) || (_CustomerType == (int)CustomerType.Credit && Settings.EReceiptForCreditSales) || (_CustomerType == (int)CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales))
                         {
                             if (Settings.CloudUserClaims.EReceiptEG)
                             {
@@ -665,17 +665,17 @@ namespace Fly
                         double _OldDebit = TotalTextbox._Text.ToDouble() + _ReturnDeliveryCharge - 0;
                         if (!Settings.SeparateCashier)
                         {
-                            if (_CustomerType == 9 || _CustomerType == 2)
+                            if (_CustomerType == (int)CustomerType.CreditInsurance || _CustomerType == (int)CustomerType.Credit)
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _PaidByCreditCustomer, 2, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _PaidByCreditCustomer, (int)CashOperations.CreditSalesPayment, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
                             }
-                            else if (_CustomerType == 3 || _CustomerType == 4 || _CustomerType == 8)
+                            else if (_CustomerType == (int)CustomerType.HomeDelivery || _CustomerType == (int)CustomerType.CallcenterDelivery || _CustomerType == (int)CustomerType.CallcenterBranchCollect)
                             {
 
                             }
                             else
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _OldDebit, 1, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _OldDebit, (int)CashOperations.CashSalesPayment, _ReturnEmployeeID, Customer._ID, _EmpID, null, Functions.CashInOrOut.Out);
                             }
                         }
                         msg.PleasewaitShow(n =>
@@ -702,7 +702,7 @@ namespace Fly
                                 {
                                     if (Settings.ReceiptPrintingCashEnabled)
                                     {
-                                        Printing.SalesReceipt((e1.Result.Execs[0] as BulkSqlResult.ExecResultMini).LastInsertedID, Settings.SalesReceiptTemplate);
+                                        Printing.SalesReceipt(e1.Result.Execs[0].LastInsertedID, Settings.SalesReceiptTemplate);
                                     }
                                     this.Close();
                                 });
@@ -837,9 +837,9 @@ namespace Fly
 
                     receiptItemData.Add(new ReceiptItemData()
                     {
-                        internalCode = ItemsGrid._GetCellValue(x, "ItemID").ToString(),
+                        internalCode = ItemsGrid._GetCellValue(x, "ItemID"),
                         itemCode = ItemCode,
-                        description = ItemsGrid._GetCellValue(x, "ItemName").ToString(),
+                        description = ItemsGrid._GetCellValue(x, "ItemName"),
                         unitType = "CS", // Case
                         itemType = "GS1",
                         quantity = (ItemsGrid._GetCellValue(x, "ReturnPacks").ToDouble() + ItemsGrid._GetCellValue(x, "ReturnUnits").ToDouble() / ItemsGrid._GetCellValue(x, "Parts").ToDouble()).ToString("0.000").ToDouble(),
@@ -941,8 +941,8 @@ namespace Fly
             };
 
             signedJson = JsonConvert.SerializeObject(receipt);
-            var l_JON2 = JsonConvert.DeserializeObject<JObject>(signedJson, jsonSerializerSettings);
-            string signedCanonicalString = SerializeToken(l_JON2);
+            var receiptJson = JsonConvert.DeserializeObject<JObject>(signedJson, jsonSerializerSettings);
+            string signedCanonicalString = SerializeToken(receiptJson);
             uuid = Engines.GetSha256Hash(signedCanonicalString);
             receipt.header.uuid = uuid;
             signedJson = JsonConvert.SerializeObject(receipt);
@@ -950,7 +950,7 @@ namespace Fly
 
         private string SerializeToken(JToken request)
         {
-            string generateHMAC_SHA256_HashString = "";
+            string serialized = "";
 
             if (request.Parent == null)
             {
@@ -961,21 +961,21 @@ namespace Fly
             else if (request.Type == JTokenType.Property)
             {
                 string name = ((JProperty)request).Name.ToUpper();
-                generateHMAC_SHA256_HashString += $"\"{name}\"";
+                serialized += $"\"{name}\"";
 
                 foreach (var item in request)
                 {
                     if (item.Type == JTokenType.Object)
                     {
-                        generateHMAC_SHA256_HashString += SerializeToken(item);
+                        serialized += SerializeToken(item);
                     }
                     if (item.Type == JTokenType.Float || item.Type == JTokenType.Integer || item.Type == JTokenType.Boolean || item.Type == JTokenType.Date)
                     {
-                        generateHMAC_SHA256_HashString += "\"" + item.Value<string>() + "\"";
+                        serialized += "\"" + item.Value<string>() + "\"";
                     }
                     if (item.Type == JTokenType.String)
                     {
-                        generateHMAC_SHA256_HashString += JsonConvert.ToString(item.Value<string>());
+                        serialized += JsonConvert.ToString(item.Value<string>());
                     }
 
                     // Array item in document
@@ -983,8 +983,8 @@ namespace Fly
                     {
                         foreach (var arrayItem in item.Children())
                         {
-                            generateHMAC_SHA256_HashString += $"\"{((JProperty)request).Name.ToUpper()}\"";
-                            generateHMAC_SHA256_HashString += SerializeToken(arrayItem);
+                            serialized += $"\"{((JProperty)request).Name.ToUpper()}\"";
+                            serialized += SerializeToken(arrayItem);
                         }
                     }
                 }
@@ -997,11 +997,11 @@ namespace Fly
                 {
                     if (child.Type == JTokenType.Object || child.Type == JTokenType.Property)
                     {
-                        generateHMAC_SHA256_HashString += SerializeToken(child);
+                        serialized += SerializeToken(child);
                     }
                 }
             }
-            return generateHMAC_SHA256_HashString;
+            return serialized;
         }
     }
 }
