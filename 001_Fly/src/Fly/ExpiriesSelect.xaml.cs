@@ -13,7 +13,7 @@ namespace Fly
     {
         public Boolean _AllowExpired { get; set; }
 
-        public ItemClass ReturnTtem;
+        public ItemClass ReturnItem;
 
         IdeaMessage msg = new IdeaMessage();
 
@@ -28,7 +28,7 @@ namespace Fly
 
         private void SelectButton_Click(object sender, RoutedEventArgs e)
         {
-            this.ReturnTtem.ExpiryDate = DateTime.Parse(ExpiriesGrid._GetCellValue(ExpiriesGrid._SelectedRow, 0));
+            this.ReturnItem.ExpiryDate = DateTime.Parse(ExpiriesGrid._GetCellValue(ExpiriesGrid._SelectedRow, 0));
             this.Close();
         }
 
@@ -49,7 +49,7 @@ namespace Fly
                       }
                   }
 
-                  ReturnTtem.ExpiryDate = result;
+                  ReturnItem.ExpiryDate = result;
                   this.Close();
               }
               else

@@ -417,7 +417,7 @@ namespace Fly
                 }
             }
             win.ExpiriesGrid._SelectedRow = 0;
-            win.ReturnTtem = Item;
+            win.ReturnItem = Item;
             win.Owner = Application.Current.MainWindow;
             win.ShowDialog();
             if (Item.ExpiryDate.Year == 1)
