@@ -290,14 +290,14 @@ namespace Fly
                 return false;
             }
 
-            JObject tokenResponse = JsonConvert.DeserializeObject<JObject>(resContent);
-            string status = tokenResponse["status"].ToString();
+            JObject documentResponse = JsonConvert.DeserializeObject<JObject>(resContent);
+            string status = documentResponse["status"].ToString();
 
             if (status == "Invalid" || status == "Submitted")
             {
-                IEnumerable<JToken> Enu = (tokenResponse["validationResults"]["validationSteps"] as JArray).Where(jt => (string)jt["status"] == "Invalid").AsEnumerable();
+                IEnumerable<JToken> invalidSteps = (documentResponse["validationResults"]["validationSteps"] as JArray).Where(jt => (string)jt["status"] == "Invalid").AsEnumerable();
 
-                foreach (JObject Jt in Enu)
+                foreach (JObject Jt in invalidSteps)
                 {
                     ErrorMessageIfInvalid = ErrorMessageIfInvalid + Jt["error"]["innerError"][0]["error"].ToString() + "\n";
                 }
@@ -427,12 +427,12 @@ namespace Fly
         {
             try
             {
-                int cou = 0;
+                int attempts = 0;
                 IRestResponse response;
                 do
                 {
-                    cou++;
-                    if (cou > 10)
+                    attempts++;
+                    if (attempts > 10)
                     {
                         return "Wrong AccessToken";
                     }

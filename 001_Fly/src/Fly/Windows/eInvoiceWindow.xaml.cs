@@ -92,14 +92,14 @@ namespace Fly
                 return;
             }
 
-            string s3 = "";
+            string statusFilter = "";
             if (this.Signed.IsChecked == true && this.UnSigned.IsChecked == false)
             {
-                s3 = "And ETAXStatus Is Not Null";
+                statusFilter = "And ETAXStatus Is Not Null";
             }
             if (this.Signed.IsChecked == false && this.UnSigned.IsChecked == true)
             {
-                s3 = "And ETAXStatus Is Null";
+                statusFilter = "And ETAXStatus Is Null";
             }
             if (this.Signed.IsChecked == false && this.UnSigned.IsChecked == false)
             {
@@ -122,18 +122,17 @@ namespace Fly
                         this.Customer._ID,
                         this.DateFrom1.ToString("yyyy/MM/dd HH:mm:ss"),
                         this.DateTo1.ToString("yyyy/MM/dd HH:mm:ss"),
-                        s3
+                        statusFilter
                     }));
                 }
-                string s2 = string.Format("Select * From ({0}) As Z Order By Z.Z1 ASC", sb);
-                bulk.Get(s2);
+                bulk.Get(string.Format("Select * From ({0}) As Z Order By Z.Z1 ASC", sb));
                 bulk.Get("Select eInvoicesSignedCounter From Settings Where ID=1");
                 new IdeaMessage().PleasewaitShow(delegate (PleaseWaitWindow n)
                 {
                     bulk.Results += (delegate (object s1, ResultsEventArgs e1)
                     {
                         lastSignedInvoice = e1.Result.Gets[1].Table.Rows[0]["eInvoicesSignedCounter"].ToLong();
-                        Engines.InvokeIfRequired(Dispatcher, (Action)(() =>
+                        Engines.InvokeIfRequired(Dispatcher, () =>
                         {
                             var counting = (from t in e1.Result.Gets[0].Table.AsEnumerable()
                                             select new
@@ -174,13 +173,13 @@ namespace Fly
 
 
 
-                                    string issuedTime; string loc;
+                                    string issuedTime; string invoiceJson;
                                     double tSalesTotal = 0, tDiscountTotal = 0, tExtraDiscountTotal = 0, tTotalAmount = 0;
 
                                     issuedTime = DateTime.Parse(dr[0]["Z1"].ToString()).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
 
 
-                                    loc = "{\"issuer\": " +
+                                    invoiceJson = "{\"issuer\": " +
                                         "{\"address\": {" +
                                             "\"branchID\": \"0\"," +
                                             "\"country\": \"" + Settings.FirmCountry + "\"," +
@@ -239,16 +238,16 @@ namespace Fly
                                     {
                                         if (!ItemsLoader.TryGetItem(r["ItemID"].ToString(), false, out var item))
                                         {
-                                            Engines.InvokeIfRequired(Dispatcher, (Action)(() =>
+                                            Engines.InvokeIfRequired(Dispatcher, () =>
                                             {
                                                 this.msg.MessageBox(string.Format("{0}\nID:{1}", TranslateExtension.Translate("itemNotFound"), r["ItemID"]), 10);
-                                            }));
+                                            });
                                             return;
                                         }
-                                        double units = r["Packs"].ToDouble() + r["Units"].ToDouble() / (Settings.ETaxWholeSale ?
+                                        double quantity = r["Packs"].ToDouble() + r["Units"].ToDouble() / (Settings.ETaxWholeSale ?
                                             item.Parts.ToDouble() : r["Parts"].ToDouble());
 
-                                        double subTotal = units
+                                        double subTotal = quantity
                                             * r["Salesprice"].ToDouble();
                                         double discAmount = subTotal * r["Discount"].ToDouble() / 100;
 
@@ -282,14 +281,14 @@ namespace Fly
 
                                         if (string.IsNullOrEmpty(itemAuthCode))
                                         {
-                                            Engines.InvokeIfRequired(Dispatcher, (Action)(() =>
+                                            Engines.InvokeIfRequired(Dispatcher, () =>
                                             {
                                                 this.msg.MessageBox("item: " + item.Name + " has no etax authority code", 10);
-                                            }));
+                                            });
                                             return;
                                         }
-                                        loc += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{Functions.JsonText(item.Name)}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
-                                            $"\"unitType\": \"EA\", \"quantity\": {units.ToString("0.00000").ToDouble().ToIntegralDoubleIfNoFraction()}," +
+                                        invoiceJson += $"{{\"internalCode\": \"{item.ID}\", \"description\": \"{Functions.JsonText(item.Name)}\", \"itemType\": \"{itemType}\", \"itemCode\": \"{itemAuthCode}\"," +
+                                            $"\"unitType\": \"EA\", \"quantity\": {quantity.ToString("0.00000").ToDouble().ToIntegralDoubleIfNoFraction()}," +
                                                 $"\"unitValue\": {{ \"currencySold\": \"EGP\", \"amountSold\": 0.0, \"currencyExchangeRate\": 0.0, \"amountEGP\": {r["SalesPrice"]:0.00000} }}," +
                                                 $"\"salesTotal\": {subTotal:0.00000}, " +
                                                 $"\"valueDifference\": 0.0," +
@@ -300,15 +299,15 @@ namespace Fly
                                                 $" \"amount\": {(subTotal - discAmount) * r["VatPercent"].ToDouble() / 100:0.00000}}}]," +
                                                 $"\"total\":{totalForItem:0.00000}}},";
                                     }
-                                    loc = loc.Substring(0, loc.Length - 1);
+                                    invoiceJson = invoiceJson.Substring(0, invoiceJson.Length - 1);
 
-                                    loc = loc +
+                                    invoiceJson = invoiceJson +
                                          $"],\"totalSalesAmount\": {tSalesTotal:0.00000}," +
                                             $"\"totalDiscountAmount\": {tDiscountTotal:0.00000}," +
                                             $"\"netAmount\": {(tSalesTotal - tDiscountTotal):0.00000}," +
                                             $"\"taxTotals\": [{{\"taxType\": \"T1\",\"amount\": {dr[0]["VatValue"]:0.00000}}}],\"extraDiscountAmount\": {dr[0]["TotalDiscount"]:0.00000},\"totalItemsDiscountAmount\": {tExtraDiscountTotal:0.00000},\"totalAmount\": {(tTotalAmount - dr[0]["TotalDiscount"].ToDouble()):0.00000}}}";
 
-                                    this.TicketsGrid._SetCellValue(i, "ticketJSON", loc);
+                                    this.TicketsGrid._SetCellValue(i, "ticketJSON", invoiceJson);
                                     this.TicketsGrid._SetCellValue(i, "GridRow", i.ToString());
                                     i++;
                                 }
@@ -318,7 +317,7 @@ namespace Fly
                                 this.TicketsGrid._SelectedRow = 0;
                                 this.TicketsGrid.Focus();
                             }
-                        }), System.Windows.Threading.DispatcherPriority.Loaded);
+                        }, System.Windows.Threading.DispatcherPriority.Loaded);
                         return;
                     });
                     bulk.Execute("", "", false, true, false, null, "", 0, true);
@@ -337,20 +336,20 @@ namespace Fly
             {
                 if (this.TicketsGrid._GetCellValue(i, "Sign").ToBool())
                 {
-                    string loc;
+                    string invoiceJson;
                     if (this.TicketsGrid._GetCellValue(i, "ETAXInternalID").Length > 0)
                     {
-                        loc = this.TicketsGrid._GetCellValue(i, "ticketJSON").Replace("InvCode-XXX",
+                        invoiceJson = this.TicketsGrid._GetCellValue(i, "ticketJSON").Replace("InvCode-XXX",
                                     String.Format("{0:000000000}", this.TicketsGrid._GetCellValue(i, "ETAXInternalID").ToLong()));
-                        res.Add(loc);
+                        res.Add(invoiceJson);
                     }
                     else
                     {
                         lastSignedInvoice++;
                         this.TicketsGrid._SetCellValue(i, "ETAXInternalID", lastSignedInvoice.ToString());
-                        loc = this.TicketsGrid._GetCellValue(i, "ticketJSON").Replace("InvCode-XXX",
+                        invoiceJson = this.TicketsGrid._GetCellValue(i, "ticketJSON").Replace("InvCode-XXX",
                                     String.Format("{0:000000000}", lastSignedInvoice));
-                        res.Add(loc);
+                        res.Add(invoiceJson);
                     }
                 }
                 
@@ -432,11 +431,11 @@ namespace Fly
 
                     bulk.Results += ((s1, e1) =>
                     {   
-                        Engines.InvokeIfRequired(Dispatcher, (Action)(() =>
+                        Engines.InvokeIfRequired(Dispatcher, () =>
                         {
                             MessageBox.Show($"invoicesSent: {invJson.Count}\nacceptedInvoices{acceptedInvoices}");
                             this.ShowButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-                        }));
+                        });
                     });
                     bulk.Execute();
                 }
@@ -471,7 +470,7 @@ namespace Fly
 
             msg.PleasewaitShow(delegate (PleaseWaitWindow q)
             {
-                Engines.InvokeIfRequired(Dispatcher, (Action)(() =>
+                Engines.InvokeIfRequired(Dispatcher, () =>
                 {
                     for (int i = 0; i < this.TicketsGrid._Rows; i++)
                     {
@@ -491,7 +490,7 @@ namespace Fly
                             }
                         }
                     }
-                }), System.Windows.Threading.DispatcherPriority.Normal);
+                }, System.Windows.Threading.DispatcherPriority.Normal);
             }, delegate (PleaseWaitWindow q)
             {
 

@@ -100,12 +100,12 @@ namespace Fly
                                     TicketsGrid._SetCellValue(row, "ReceiptCode", dr["ReceiptCode"].ToString());
                                     TicketsGrid._SetCellValue(row, "Date", DateTime.Parse(dr["zTime"].ToString()).ToString("dd/MM/yyyy"));
                                     TicketsGrid._SetCellValue(row, "Time", DateTime.Parse(dr["zTime"].ToString()).ToString("HH:mm:ss"));
-                                    string zstr = Extensions.ToInt(dr["SalesReturn"]) == 1 ? "sales".Translate() + " " : "returns".Translate() + " ";
+                                    string salesType = Extensions.ToInt(dr["SalesReturn"]) == 1 ? "sales".Translate() + " " : "returns".Translate() + " ";
                                     if (Extensions.ToBool(dr["WholeSales"]))
-                                        zstr += "wholeSales".Translate();
+                                        salesType += "wholeSales".Translate();
                                     else
-                                        zstr += ((CustomerType)(Extensions.ToInt(dr["CustomerType"]))).ToString().Translate();
-                                    TicketsGrid._SetCellValue(row, "SalesType", zstr);
+                                        salesType += ((CustomerType)(Extensions.ToInt(dr["CustomerType"]))).ToString().Translate();
+                                    TicketsGrid._SetCellValue(row, "SalesType", salesType);
                                     TicketsGrid._SetCellValue(row, "CustomerName", dr["CustomerName"].ToString());
                                     TicketsGrid._SetCellValue(row, "Sent", Extensions.ToBool(dr["ReceiptSent"]) ? "True" : "False");
                                     TicketsGrid._SetCellValue(row, "ReceiptMust", Extensions.ToBool(dr["ReceiptMust"]) ? "True" : "False");
@@ -156,7 +156,7 @@ namespace Fly
             }
 
 
-            ElectronicReceiptEG.SubmissionResult ResultRegisterPos;
+            ElectronicReceiptEG.SubmissionResult submissionResult;
             
 
             #region Sales Receipts
@@ -172,21 +172,21 @@ namespace Fly
             if (ReceiptJsons.Count == 0)
                 return;
 
-            ResultRegisterPos = electronicReceiptEG.SignSalesTickets(errMsg, ReceiptJsons);
-            if (!ResultRegisterPos.IsSuccess)
+            submissionResult = electronicReceiptEG.SignSalesTickets(errMsg, ReceiptJsons);
+            if (!submissionResult.IsSuccess)
             {
-                string errMsgX = ResultRegisterPos.ErrorMessage + "\n";
-                foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in ResultRegisterPos.RejectedReceipts)
+                string errMsgX = submissionResult.ErrorMessage + "\n";
+                foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in submissionResult.RejectedReceipts)
                 {
                     errMsgX += Rr.ReceiptNumber + " => " + Rr.ErrorMessage + "\n";
                 }
                 Engines.InvokeIfRequired(Dispatcher, () => { MessageBox.Show(errMsgX); }, DispatcherPriority.Normal);
                 return;
             }
-            if (ResultRegisterPos.RejectedReceipts.Count > 0)
+            if (submissionResult.RejectedReceipts.Count > 0)
             {
                 string rejected = "";
-                foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in ResultRegisterPos.RejectedReceipts)
+                foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in submissionResult.RejectedReceipts)
                 {
                     rejected += Rr.ReceiptNumber + " => " + Rr.ErrorMessage + "\n";
                 }
@@ -194,7 +194,7 @@ namespace Fly
             }
 
             string ReceiptsList = "";
-            foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in ResultRegisterPos.AcceptedReceipts)
+            foreach (ElectronicReceiptEG.ReceiptReturnClass Rr in submissionResult.AcceptedReceipts)
             {
                 ReceiptsList += "'" + SqlText(Rr.ReceiptNumber) + "',";
             }
@@ -206,7 +206,7 @@ namespace Fly
 
                 if (TicketsEGSql.OpenConnection(false))
                 {
-                    TicketsEGSql.Exec("Update PosTickets Set ReceiptSent=1, ReceiptSubmissionID='" + SqlText(ResultRegisterPos.SubmissionID) + "' Where ReceiptCode IN (" + ReceiptsList + ")");
+                    TicketsEGSql.Exec("Update PosTickets Set ReceiptSent=1, ReceiptSubmissionID='" + SqlText(submissionResult.SubmissionID) + "' Where ReceiptCode IN (" + ReceiptsList + ")");
 
                     string lastErrorMessage = "";
                     msg.PleasewaitShow((q) =>
