@@ -316,7 +316,7 @@ namespace Fly
         public static bool Load()
         {
             var fileName = "";
-            string dt;
+            string syncDateText;
 
             try
             {
@@ -329,7 +329,7 @@ namespace Fly
 
                 lock (locker)
                 {
-                    dt = File.ReadAllText(fileName + ".date");
+                    syncDateText = File.ReadAllText(fileName + ".date");
                     bytes = File.ReadAllBytes(fileName);
                 }
 
@@ -406,8 +406,8 @@ namespace Fly
                     }
                 }
 
-                if (!string.IsNullOrEmpty(dt))
-                    lastSyncDate = DateTime.Parse(dt);
+                if (!string.IsNullOrEmpty(syncDateText))
+                    lastSyncDate = DateTime.Parse(syncDateText);
 
                 return true;
             }
@@ -440,9 +440,9 @@ namespace Fly
                 {
                     if (e1.Result.IsSuccessful)
                     {
-                        var dtb1 = e1.Result.Gets[1].Table; //Addresses
-                        var dtb2 = e1.Result.Gets[2].Table; //Telephone
-                        var dtb3 = e1.Result.Gets[4].Table; // Categories
+                        var addressesTable = e1.Result.Gets[1].Table;
+                        var telephonesTable = e1.Result.Gets[2].Table;
+                        var categoriesTable = e1.Result.Gets[4].Table;
 
                         //Deleted customers logic
                         foreach (DataRow dr in e1.Result.Gets[3].Table.Rows)
@@ -487,10 +487,10 @@ namespace Fly
                             var allCategories = dr["CategoriesDiscount"].ToString().Split(new[] { ":~:" }, StringSplitOptions.RemoveEmptyEntries);
                             for (int i = 0; i < allCategories.Length; i++)
                             {
-                                var abc = allCategories[i].Split(new[] { ":-:" }, StringSplitOptions.None);
-                                if (dtb3.AsEnumerable().Where(row => row.Field<int>("ID") == abc[0].ToInt()).Any())
+                                var categoryAndDiscount = allCategories[i].Split(new[] { ":-:" }, StringSplitOptions.None);
+                                if (categoriesTable.AsEnumerable().Where(row => row.Field<int>("ID") == categoryAndDiscount[0].ToInt()).Any())
                                 {
-                                    CategoriesDiscount.Add(abc[0].ToInt(), abc[1].ToDouble());
+                                    CategoriesDiscount.Add(categoryAndDiscount[0].ToInt(), categoryAndDiscount[1].ToDouble());
                                 }
                             }
 
@@ -526,7 +526,7 @@ namespace Fly
                                 });
 
                             foreach (DataRow a in
-                                dtb1.Select(string.Format("CustomerId = {0}", customer.Id)))
+                                addressesTable.Select(string.Format("CustomerId = {0}", customer.Id)))
                             {
                                 var address = new AddressClass()
                                 {
@@ -546,7 +546,7 @@ namespace Fly
                             }
 
                             foreach (DataRow t in
-                                dtb2.Select(string.Format("CustomerId = {0}", customer.Id)))
+                                telephonesTable.Select(string.Format("CustomerId = {0}", customer.Id)))
                             {
                                 var telephone = new TelephoneClass()
                                 {

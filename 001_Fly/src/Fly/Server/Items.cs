@@ -419,11 +419,11 @@ namespace Fly
                                 IsExpirable = item.Expirable,
                                 Parts = item.Parts
                             };
-                            if (TryGetItem(row["MasterItemID"].ToInt(), out ItemClass newItem))
+                            if (TryGetItem(row["MasterItemID"].ToInt(), out ItemClass masterItem))
                             {
-                                newItem.Recipes.RemoveAll(r => r.RowID == recipeRow.RowID);
-                                newItem.Recipes.Add(recipeRow);
-                                Update(newItem);
+                                masterItem.Recipes.RemoveAll(r => r.RowID == recipeRow.RowID);
+                                masterItem.Recipes.Add(recipeRow);
+                                Update(masterItem);
                             }
                         }
                     }
