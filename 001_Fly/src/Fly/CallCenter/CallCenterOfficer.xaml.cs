@@ -44,7 +44,7 @@ namespace Fly
             PreviewKeyDown += CallCenterOfficer_PreviewKeyDown;
 
             // Setup Datagrid
-            ((DataGrid)OrdersGrid).MinRowHeight = 50;
+            OrdersGrid.MinRowHeight = 50;
             OrdersGrid._AddColumn("customerName", "CustomerName", 240, ColumnDataTypesEnum.String, TextAlignment.Left, false, false, null, TextWrapping.NoWrap, null, null);
             OrdersGrid._AddColumn("orderNumber", "OrderNumber", 90, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
             OrdersGrid._AddColumn("orderType", "OrderType", 100, ColumnDataTypesEnum.String, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
@@ -195,7 +195,7 @@ namespace Fly
                                 for (int i = 0; i < OrdersGrid._DataSource.DefaultView.Count; i++)
                                 {
                                     int orderStatus = OrdersGrid._GetCellValue(i, "OrderStatusInt").ToInt();
-                                    if (orderStatus is not 4 and not 5)
+                                    if (orderStatus is not (int)OrderStatusEnum.orderDelivered and not (int)OrderStatusEnum.orderCancelled)
                                     {
                                         DateTime dateTimeStart = DateTime.Parse(OrdersGrid._GetCellValue(i, "StartTimeFull"));
                                         DateTime dateTimeEnd = OrdersGrid._GetCellValue(i, "EndTimeFull").Length == 0 ? DateTime.Now : DateTime.Parse(OrdersGrid._GetCellValue(i, "EndTimeFull"));
@@ -249,7 +249,7 @@ namespace Fly
                 return;
             }
 
-            if (OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderStatusInt").ToInt() == 4)
+            if (OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderStatusInt").ToInt() == (int)OrderStatusEnum.orderDelivered)
             {
                 msg.MessageBox("Order already delivered!", 10);
                 return;
@@ -352,7 +352,7 @@ namespace Fly
         {
             if (OrdersGrid._Rows == 0) { return; }
 
-            if (OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderStatusInt").ToInt() == 4)
+            if (OrdersGrid._GetCellValue(OrdersGrid._SelectedRow, "OrderStatusInt").ToInt() == (int)OrderStatusEnum.orderDelivered)
             {
                 msg.MessageBox("Order already delivered!", 10);
                 return;

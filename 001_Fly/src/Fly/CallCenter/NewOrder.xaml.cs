@@ -153,7 +153,7 @@ namespace Fly.CallCenter
 
                            if (ticket["CustomerCollectFromBranch"].ToBool())
                            {
-                               OrderType._ID = 1;
+                               OrderType._ID = (int)OrderTypesEnum.collectFromBranch;
                                OrderType._Text = OrderTypesEnum.collectFromBranch.ToString().Translate();
                                OrderType._IsFlashing = true;
                                _DeliveryCharge = 0.00;
@@ -165,8 +165,7 @@ namespace Fly.CallCenter
 
                            if (_Customer.Addresses.Count > 0)
                            {
-                               int aid = 0;
-                               Customers.AddressClass address = _Customer.Addresses[aid];
+                               Customers.AddressClass address = _Customer.Addresses[0];
                                AddressDetails._Text = "no.".Translate() + " " + address.Building + " " + "street".Translate() + " " +
                                    address.Street + " - " + address.District + "\n" + "floor".Translate() + " " +
                                    address.Floor + " - " + "appartment".Translate() + " " + address.Apartment + "\n" +
@@ -234,7 +233,7 @@ namespace Fly.CallCenter
             DeliveryCharge._Text = Settings.DeliveryChargeEnableVat ? (_DeliveryCharge * Vat.VatPercent / 100 + _DeliveryCharge).ToString(IdeaSettings.NumberFormat) : _DeliveryCharge.ToString(IdeaSettings.NumberFormat);
 
             OrderType._EnumToUseOnTheFly = orderTypes;
-            OrderType._ID = 0;
+            OrderType._ID = (int)OrderTypesEnum.delivery;
             OrderType._Text = OrderTypesEnum.delivery.ToString().Translate();
 
             Customer.Focus();
@@ -259,17 +258,17 @@ namespace Fly.CallCenter
 
                 if (text.Length == 0)
                 {
-                    IdeaSearchControle customers = new IdeaSearchControle();
-                    customers.Owner = Application.Current.MainWindow;
-                    customers.ShowDialog();
-                    if (customers._SelectedID == 0)
+                    IdeaSearchControle itemSearch = new IdeaSearchControle();
+                    itemSearch.Owner = Application.Current.MainWindow;
+                    itemSearch.ShowDialog();
+                    if (itemSearch._SelectedID == 0)
                     {
                         cancel = true;
                         return;
                     }
                     else
                     {
-                        text = customers._SelectedID.ToString();
+                        text = itemSearch._SelectedID.ToString();
                         Items._SetCellValue(rowID, "ItemId", text);
                     }
                 }
@@ -386,16 +385,16 @@ namespace Fly.CallCenter
                 if (!Engines.IsVaildated(OrderChannel, controlsValidationEnum.sString, OrderChannel)) return;
             }
 
-            if (AddressDetails._Text.Length == 0 && OrderType._ID == 0)
+            if (AddressDetails._Text.Length == 0 && OrderType._ID == (int)OrderTypesEnum.delivery)
             {
-                OrderType._ID = 1;
+                OrderType._ID = (int)OrderTypesEnum.collectFromBranch;
                 OrderType._Text = OrderTypesEnum.collectFromBranch.ToString().Translate();
                 msg.MessageBox("customerHasNoDeliveryAddress".Translate(), (int)MessageBoxWindowTimeOut.shortTimeOut);
                 OrderType._IsFlashing = true ;
                 return;
             }
 
-            if (DeliveryCharge._Text.ToDouble() > 0 && OrderType._ID == 1)
+            if (DeliveryCharge._Text.ToDouble() > 0 && OrderType._ID == (int)OrderTypesEnum.collectFromBranch)
             {
                 msg.MessageBox("noDeliveryChargesWhenCollectFromBranch".Translate(), (int)MessageBoxWindowTimeOut.shortTimeOut);
                 DeliveryCharge.Focus();
@@ -527,7 +526,7 @@ namespace Fly.CallCenter
 
             if (!_Customer.IsDeliveryCustomer || _Customer.Addresses.Count == 0)
             {
-                OrderType._ID = 1;
+                OrderType._ID = (int)OrderTypesEnum.collectFromBranch;
                 OrderType._Text = OrderTypesEnum.collectFromBranch.ToString().Translate();
                 OrderType._IsFlashing = true;
                 _DeliveryCharge = 0.00;
@@ -800,8 +799,8 @@ namespace Fly.CallCenter
                         switch (offer.OfferScope)
                         {
                             case "Item":
-                                var suspectItemsS = itemsList.Where(p => offer.ScopeIDs.Contains(p.itemsID)).OrderByDescending(q => q.salesPrice).AsEnumerable();
-                                if (ApplyOffer(suspectItemsS, offer))
+                                var itemScopeCandidates = itemsList.Where(p => offer.ScopeIDs.Contains(p.itemsID)).OrderByDescending(q => q.salesPrice).AsEnumerable();
+                                if (ApplyOffer(itemScopeCandidates, offer))
                                 {
                                     Offer.Tag = offer.OfferID;
                                     Offer._Text = offer.OfferName;
@@ -809,8 +808,8 @@ namespace Fly.CallCenter
                                 }
                                 break;
                             case "Supplier":
-                                var suspectItemsD = itemsList.Where(p => offer.ScopeIDs.Contains(p.supplierID)).OrderByDescending(q => q.salesPrice).AsEnumerable();
-                                if (ApplyOffer(suspectItemsD, offer))
+                                var supplierScopeCandidates = itemsList.Where(p => offer.ScopeIDs.Contains(p.supplierID)).OrderByDescending(q => q.salesPrice).AsEnumerable();
+                                if (ApplyOffer(supplierScopeCandidates, offer))
                                 {
                                     Offer.Tag = offer.OfferID;
                                     Offer._Text = offer.OfferName;
@@ -901,11 +900,11 @@ namespace Fly.CallCenter
         }
         private void OrderType__OnAfterSelect(int SelectedID)
         {
-            if (SelectedID == 0)
+            if (SelectedID == (int)OrderTypesEnum.delivery)
             {
                 if (AddressDetails._Text.Length == 0)
                 {
-                    OrderType._ID = 1;
+                    OrderType._ID = (int)OrderTypesEnum.collectFromBranch;
                     OrderType._Text = OrderTypesEnum.collectFromBranch.ToString().Translate();
                     msg.MessageBox("customerHasNoDeliveryAddress".Translate(), (int)MessageBoxWindowTimeOut.shortTimeOut);
                     OrderType._IsFlashing = true;
