@@ -225,7 +225,7 @@ namespace Fly
 
             if (FeesAmmount > 0)
             {
-                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({(-FeesAmmount).ToString(CultureInfo.InvariantCulture)}, {DealerID}, 201, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
+                bulk.Exec($"INSERT INTO CashDeductions (Amount, DealerID, Operation, UserID, ztime, EmployeeID, TicketID) VALUES ({(-FeesAmmount).ToString(CultureInfo.InvariantCulture)}, {DealerID}, {(int)CashOperations.CreditCardsTransactionCost}, {UserID}, '<LocalTime>', {EmployeeId}, {TicketID??"NULL"})");
             }
             bulk.Exec($"Update Shifts Set {(Settings.ShiftCashUpdateInAccountNo == card.AccountID ? $"Cash=(Select Balance from CashAccounts WITH (NOLOCK) Where ID={card.AccountID}), " : "")} CardsAmount{(InOrOut == CashInOrOut.In ? "+=" : "-=")}{Amount.ToString(CultureInfo.InvariantCulture)}, CardsCount+=1 Where id=<ServerCache>[CurrentShiftIDFor_{Settings.ShiftCashUpdateInAccountNo}]");
 
@@ -510,13 +510,13 @@ namespace Fly
                                         break;
                                     }
                                 case 2:
-                                    int Workpacks = (workDataRow[0]["Packs"].ToInt() + (workDataRow[0]["Units"].ToInt() / row["Parts"].ToInt()));
-                                    int Itempacks = (workDataRow[1]["Packs"].ToInt() + (workDataRow[1]["Units"].ToInt() / row["Parts"].ToInt()));
-                                    if (Itempacks > Workpacks)
+                                    int firstPacks = (workDataRow[0]["Packs"].ToInt() + (workDataRow[0]["Units"].ToInt() / row["Parts"].ToInt()));
+                                    int secondPacks = (workDataRow[1]["Packs"].ToInt() + (workDataRow[1]["Units"].ToInt() / row["Parts"].ToInt()));
+                                    if (secondPacks > firstPacks)
                                     {
                                         if (workDataRow[0]["Exp_Date"].ToString().Length == 0)
                                         {
-                                            if (Itempacks + Workpacks >= 0)
+                                            if (secondPacks + firstPacks >= 0)
                                             {
                                                 ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), workDataRow[0]["Packs"].ToInt(),
                                                 workDataRow[0]["Units"].ToInt(), row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
@@ -532,7 +532,7 @@ namespace Fly
                                         }
                                         else
                                         {
-                                            if (DateTime.Parse(workDataRow[1]["Exp_Date"].ToString()) > DateTime.Now && Itempacks + Workpacks >= 0)
+                                            if (DateTime.Parse(workDataRow[1]["Exp_Date"].ToString()) > DateTime.Now && secondPacks + firstPacks >= 0)
                                             {
                                                 ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), workDataRow[0]["Packs"].ToInt(),
                                                   workDataRow[0]["Units"].ToInt(), row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
@@ -553,7 +553,7 @@ namespace Fly
                                     {
                                         if (workDataRow[0]["Exp_Date"].ToString().Length == 0)
                                         {
-                                            if (Itempacks + Workpacks >= 0)
+                                            if (secondPacks + firstPacks >= 0)
                                             {
                                                 ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), workDataRow[0]["Packs"].ToInt(),
                                                  workDataRow[0]["Units"].ToInt(), row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
@@ -569,7 +569,7 @@ namespace Fly
                                         }
                                         else
                                         {
-                                            if (DateTime.Parse(workDataRow[0]["Exp_Date"].ToString()) > DateTime.Now && Itempacks + Workpacks >= 0)
+                                            if (DateTime.Parse(workDataRow[0]["Exp_Date"].ToString()) > DateTime.Now && secondPacks + firstPacks >= 0)
                                             {
                                                 ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), workDataRow[1]["Packs"].ToInt(),
                                                 workDataRow[1]["Units"].ToInt(), row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
@@ -596,25 +596,25 @@ namespace Fly
                                         if ((i == workDataRow.Count() - 1) & row[7].Equals(workDataRow[i][3]))
                                         {
                                             Workadjusted = true;
-                                            int AJStock;
-                                            int AJUnits;
+                                            int adjustPacks;
+                                            int adjustUnits;
                                             if (Math.Abs(row[5].ToDouble() + (row[6].ToDouble() / row[2].ToDouble())) >
                                             Math.Abs(workDataRow[i - 1][1].ToDouble() + (workDataRow[i - 1][2].ToDouble() / row[2].ToDouble())))
                                             {
-                                                AJStock = -workDataRow[i - 1][1].ToInt();
-                                                AJUnits = -workDataRow[i - 1][2].ToInt();
+                                                adjustPacks = -workDataRow[i - 1][1].ToInt();
+                                                adjustUnits = -workDataRow[i - 1][2].ToInt();
 
                                             }
                                             else
                                             {
-                                                AJStock = row[5].ToInt();
-                                                AJUnits = row[6].ToInt();
+                                                adjustPacks = row[5].ToInt();
+                                                adjustUnits = row[6].ToInt();
                                             }
-                                            ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                                  AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                            ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                                  adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                                   DateTime.Parse(workDataRow[i - 1]["Exp_Date"].ToString()));
-                                            ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                                AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                            ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                                adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                                 DateTime.Parse(row[7].ToString()));
                                             counter++;
                                             break;
@@ -627,25 +627,25 @@ namespace Fly
                                              && ((DateTime)row[7]).Month == ((DateTime)workDataRow[i][3]).Month)
                                             {
                                                 Workadjusted = true;
-                                                int AJStock;
-                                                int AJUnits;
+                                                int adjustPacks;
+                                                int adjustUnits;
                                                 if (Math.Abs(row[5].ToDouble() + (row[6].ToDouble() / row[2].ToDouble())) >
                                                 Math.Abs(workDataRow[i][1].ToDouble() + (workDataRow[i][2].ToDouble() / row[2].ToDouble())))
                                                 {
-                                                    AJStock = -workDataRow[i][1].ToInt();
-                                                    AJUnits = -workDataRow[i][2].ToInt();
+                                                    adjustPacks = -workDataRow[i][1].ToInt();
+                                                    adjustUnits = -workDataRow[i][2].ToInt();
 
                                                 }
                                                 else
                                                 {
-                                                    AJStock = row[5].ToInt();
-                                                    AJUnits = row[6].ToInt();
+                                                    adjustPacks = row[5].ToInt();
+                                                    adjustUnits = row[6].ToInt();
                                                 }
-                                                ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                                  AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                                ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                                  adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                                   DateTime.Parse(workDataRow[i]["Exp_Date"].ToString()));
-                                                ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                                AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                                ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                                adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                                 DateTime.Parse(row[7].ToString()));
                                                 counter++;
                                                 break;
@@ -659,25 +659,25 @@ namespace Fly
                                     if (!Workadjusted && !(row[4] == workDataRow[workDataRow.Count() - 1][0]) && row[7].ToString().Length != 0 && workDataRow[workDataRow.Count() - 1]["Exp_Date"].ToString().Length != 0 && (DateTime)row[7] < (DateTime)workDataRow[workDataRow.Count() - 1][3]
                                          && (DateTime)workDataRow[workDataRow.Count() - 1][3] > DateTime.Now)
                                     {
-                                        int AJStock;
-                                        int AJUnits;
+                                        int adjustPacks;
+                                        int adjustUnits;
                                         if (Math.Abs(row[5].ToDouble() + (row[6].ToDouble() / row[2].ToDouble())) >
                                         Math.Abs(workDataRow[workDataRow.Count() - 1][1].ToDouble() + (workDataRow[workDataRow.Count() - 1][2].ToDouble() / row[2].ToDouble())))
                                         {
-                                            AJStock = -workDataRow[workDataRow.Count() - 1][1].ToInt();
-                                            AJUnits = -workDataRow[workDataRow.Count() - 1][2].ToInt();
+                                            adjustPacks = -workDataRow[workDataRow.Count() - 1][1].ToInt();
+                                            adjustUnits = -workDataRow[workDataRow.Count() - 1][2].ToInt();
 
                                         }
                                         else
                                         {
-                                            AJStock = row[5].ToInt();
-                                            AJUnits = row[6].ToInt();
+                                            adjustPacks = row[5].ToInt();
+                                            adjustUnits = row[6].ToInt();
                                         }
-                                        ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                          AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                        ItemWork(bulk, StockInOrOut.In, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                          adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                           DateTime.Parse(workDataRow[workDataRow.Count() - 1]["Exp_Date"].ToString()));
-                                        ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), AJStock,
-                                        AJUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
+                                        ItemWork(bulk, StockInOrOut.Out, row["StoreID"].ToInt(), row["ID"].ToInt(), adjustPacks,
+                                        adjustUnits, row["SalesPrice"].ToDouble(), 0, ItemOperations.negativeItemAdjustment31, row["Parts"].ToInt(),
                                         DateTime.Parse(row[7].ToString()));
                                         counter++;
                                         break;
