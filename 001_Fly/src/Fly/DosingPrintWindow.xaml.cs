@@ -31,16 +31,16 @@ namespace Fly
         {
             if(e.Key == Key.Insert)
             {
-                var RText = new IdeaMessage().InputBox("قم بادخال الجرعه وطريقه الاستخدام", "");
-                if(!string.IsNullOrEmpty(RText))
+                var dosingText = new IdeaMessage().InputBox("قم بادخال الجرعه وطريقه الاستخدام", "");
+                if(!string.IsNullOrEmpty(dosingText))
                 {
-                    if (!ItemsLoader.DosingNames.Contains(RText))
+                    if (!ItemsLoader.DosingNames.Contains(dosingText))
                     {
-                        ItemsLoader.DosingNames.Add(RText);
+                        ItemsLoader.DosingNames.Add(dosingText);
                         var BSql = new IdeaBulkSql();
                         if (BSql.OpenConnection(true))
                         {
-                            BSql.Exec($@"insert into Dosing (Name) values ('{RText.Replace("'", "''")}')");
+                            BSql.Exec($@"insert into Dosing (Name) values ('{dosingText.Replace("'", "''")}')");
                             BSql.Execute();
                         }
                     }
@@ -66,23 +66,23 @@ namespace Fly
 
             if (Settings.DosingDesign == 0)
             {
-                var Bbsql = new IdeaBulkSql(true, false, true);
-                if (Bbsql.OpenConnection())
+                var insertBulk = new IdeaBulkSql(true, false, true);
+                if (insertBulk.OpenConnection())
                 {
-                    Bbsql.Exec($@"INSERT INTO Labels (Height, HGap, HorizontalCount, LabelType, LeftMargin, Name, PgHeight, PgWidth, TopMargin, VerticalCount, VGap, Width, GUID) VALUES (2.4, 0, 1, 1, 0.2, 'DosageLabels', 2.785, 4.15, 0.3, 1, 0, 3.7, '{{A304D23F-D8DD-464A-94C6-B3651F3F101A}}')");
-                    Bbsql.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'PIASCLEDINE 300MG 14CAPS', 0, 'AdvertisingMedium', 10, 0, <LastInsertedID>, 0, 0.25)");
-                    Bbsql.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'الصرف: 25/02/2022', 0, 'AdvertisingMedium', 8, 15, <LastInsertedID>, 0, 2.1)");
-                    Bbsql.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(0, 90, 'المريض: سامي يوسف', 0, 'AdvertisingMedium', 7, 12, <LastInsertedID>, 0.2, 2.2)");
-                    Bbsql.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(0, 90, 'الصيدلي: د. خالد منير', 1, 'AdvertisingMedium', 7, 4, <LastInsertedID>, 3.3, 2.2)");
-                    Bbsql.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'قرص 3 مرات بعد الاكل', 1, 'AdvertisingMedium', 10, 14, <LastInsertedID>, 0, 0.6)");
-                    Bbsql.Results += (s2, e2) =>
+                    insertBulk.Exec($@"INSERT INTO Labels (Height, HGap, HorizontalCount, LabelType, LeftMargin, Name, PgHeight, PgWidth, TopMargin, VerticalCount, VGap, Width, GUID) VALUES (2.4, 0, 1, 1, 0.2, 'DosageLabels', 2.785, 4.15, 0.3, 1, 0, 3.7, '{{A304D23F-D8DD-464A-94C6-B3651F3F101A}}')");
+                    insertBulk.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'PIASCLEDINE 300MG 14CAPS', 0, 'AdvertisingMedium', 10, 0, <LastInsertedID>, 0, 0.25)");
+                    insertBulk.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'الصرف: 25/02/2022', 0, 'AdvertisingMedium', 8, 15, <LastInsertedID>, 0, 2.1)");
+                    insertBulk.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(0, 90, 'المريض: سامي يوسف', 0, 'AdvertisingMedium', 7, 12, <LastInsertedID>, 0.2, 2.2)");
+                    insertBulk.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(0, 90, 'الصيدلي: د. خالد منير', 1, 'AdvertisingMedium', 7, 4, <LastInsertedID>, 3.3, 2.2)");
+                    insertBulk.Then($"INSERT INTO dbo.LabelItems(Alignment, Angle, ExampleData, FontBold, FontName, FontSize, ItemType, LabelID, X, Y) VALUES(1, 0, 'قرص 3 مرات بعد الاكل', 1, 'AdvertisingMedium', 10, 14, <LastInsertedID>, 0, 0.6)");
+                    insertBulk.Results += (s2, e2) =>
                     {
                         if (e2.Result.IsSuccessful)
                         {
-                            Settings.DosingDesign = ((BulkSqlResult.ExecResultMini)e2.Result.Execs[0]).LastInsertedID.ToInt();
+                            Settings.DosingDesign = e2.Result.Execs[0].LastInsertedID.ToInt();
                         }
                     };
-                    Bbsql.Execute();
+                    insertBulk.Execute();
                 }
             }
             Dispatcher.Invoke(() => { itemsDatagrid.ItemsSource = Items; }, System.Windows.Threading.DispatcherPriority.Loaded);
@@ -154,7 +154,7 @@ namespace Fly
         {
             if (itemsDatagrid.SelectedIndex > -1 && string.IsNullOrEmpty(Items[itemsDatagrid.SelectedIndex].Dosing))
             {
-                Items[itemsDatagrid.SelectedIndex].Dosing = (sender as ComboBox).Text.ToString();
+                Items[itemsDatagrid.SelectedIndex].Dosing = (sender as ComboBox).Text;
             }
         }
 
@@ -166,14 +166,14 @@ namespace Fly
                 if (res)
                 {
                     if (itemsDatagrid.SelectedIndex > -1) Items[itemsDatagrid.SelectedIndex].Dosing = "";
-                    string sc = (sender as ComboBox).SelectedValue.ToString();
+                    string dosingName = (sender as ComboBox).SelectedValue.ToString();
 
-                    ItemsLoader.DosingNames.Remove(sc);
+                    ItemsLoader.DosingNames.Remove(dosingName);
 
                     var BSql = new IdeaBulkSql();
                     if (BSql.OpenConnection(true))
                     {
-                        BSql.Exec($"delete from Dosing where name = '{sc.Replace("'", "''")}'");
+                        BSql.Exec($"delete from Dosing where name = '{dosingName.Replace("'", "''")}'");
                         BSql.Execute();
                     }
                 }

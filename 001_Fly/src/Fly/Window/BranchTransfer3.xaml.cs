@@ -157,12 +157,12 @@ namespace Fly
                         {
                             if (ItemsLoader.EmpData.Rows.Count > 0)
                             {
-                                PinWindow x = new PinWindow();
-                                x.Owner = Application.Current.MainWindow;
-                                x.ShowDialog();
-                                if (x.pinNumber != -1)
+                                PinWindow pinWindow = new PinWindow();
+                                pinWindow.Owner = Application.Current.MainWindow;
+                                pinWindow.ShowDialog();
+                                if (pinWindow.pinNumber != -1)
                                 {
-                                    this.pinNumber = x.pinNumber;
+                                    this.pinNumber = pinWindow.pinNumber;
                                 }
                                 else { return; }
                             }
@@ -183,9 +183,9 @@ namespace Fly
                                 double q = double.Parse(ItemsGrid._GetCellValue(i, "Packs")) + (double.Parse(ItemsGrid._GetCellValue(i, "Units")) / it.Parts);
                                 _Bulk.Exec(string.Format("Update Itemswork set ReorderVisible=1, AverageCost=dbo.GetItemNewAverageCost2({0}, {1}, {2}, 0), DateModified='<LocalTime>' " + "Where itemID={3}"
                                     , it.ID, q.ToString(CultureInfo.InvariantCulture), double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")).ToString(CultureInfo.InvariantCulture), it.ID));
-                                if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out DateTime h))
+                                if (DateTime.TryParse(ItemsGrid._GetCellValue(i, "ExpiryDate"), out DateTime expiryDate))
                                 {
-                                    Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemsGrid._GetCellValue(i, "ItemID")), int.Parse(ItemsGrid._GetCellValue(i, "Packs")), int.Parse(ItemsGrid._GetCellValue(i, "Units")), double.Parse(ItemsGrid._GetCellValue(i, "SalesPrice")), double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")), ItemOperations.branchTransferIn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), h, true, FromBranchID, pinNumber);
+                                    Functions.ItemWork(_Bulk, Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(ItemsGrid._GetCellValue(i, "ItemID")), int.Parse(ItemsGrid._GetCellValue(i, "Packs")), int.Parse(ItemsGrid._GetCellValue(i, "Units")), double.Parse(ItemsGrid._GetCellValue(i, "SalesPrice")), double.Parse(ItemsGrid._GetCellValue(i, "AverageCost")), ItemOperations.branchTransferIn, ItemsGrid._GetCellValue(i, "Parts").ToInt(), expiryDate, true, FromBranchID, pinNumber);
                                 }
                                 else
                                 {

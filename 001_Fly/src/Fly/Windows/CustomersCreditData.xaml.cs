@@ -121,18 +121,18 @@ Select Name, IsCreditCustomer, IsInsurance, MayHaveSub, Credit, CreditAddOnFees,
 
                                     OnlyUseInOwnerBranch.IsChecked = dr["OnlyUseInOwnerBranch"].ToBool();
 
-                                    var cd = dr["CategoriesDiscount"].ToString().Split(new[] {":~:"}, StringSplitOptions.RemoveEmptyEntries);
-                                    CategoriesDiscount._Rows = cd.Length;
-                                    for (int i = 0; i < cd.Length; i++)
+                                    var categoryDiscounts = dr["CategoriesDiscount"].ToString().Split(new[] {":~:"}, StringSplitOptions.RemoveEmptyEntries);
+                                    CategoriesDiscount._Rows = categoryDiscounts.Length;
+                                    for (int i = 0; i < categoryDiscounts.Length; i++)
                                     {
-                                        var parentRow = cd[i].Split(new[] {":-:"}, StringSplitOptions.None);
+                                        var categoryDiscount = categoryDiscounts[i].Split(new[] {":-:"}, StringSplitOptions.None);
 
-                                        var catRow = cats.AsEnumerable().Where(row => row.Field<int>("ID") == parentRow[0].ToInt());
+                                        var catRow = cats.AsEnumerable().Where(row => row.Field<int>("ID") == categoryDiscount[0].ToInt());
                                         if (catRow.Any())
                                         {
                                             CategoriesDiscount._SetCellValue(i, "CategoryName", catRow.First().Field<string>("Name"));
-                                            CategoriesDiscount._SetCellValue(i, "CategoryID", parentRow[0]);
-                                            CategoriesDiscount._SetCellValue(i, "DiscountPercent", parentRow[1]);
+                                            CategoriesDiscount._SetCellValue(i, "CategoryID", categoryDiscount[0]);
+                                            CategoriesDiscount._SetCellValue(i, "DiscountPercent", categoryDiscount[1]);
                                         }
                                     }
 
@@ -201,7 +201,7 @@ Select Name, IsCreditCustomer, IsInsurance, MayHaveSub, Credit, CreditAddOnFees,
                 return;
             }
 
-            if (((bool?) HandleSalesAsCash.IsChecked == true) && MinimumPaymentAfterDiscount._Text.ToDouble() != 100)
+            if ((HandleSalesAsCash.IsChecked == true) && MinimumPaymentAfterDiscount._Text.ToDouble() != 100)
             {
                 MinimumPaymentAfterDiscount.Focus();
                 msg.MessageBox("cashSalesMustPayFullAmount".Translate() ?? "");

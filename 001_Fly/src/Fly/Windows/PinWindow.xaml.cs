@@ -21,10 +21,10 @@ namespace Fly
         {
             if (Pin.Password.Length > 0)
             {
-                DataRow[] S = ItemsLoader.EmpData.Select(string.Format("PinNumber={0}", Pin.Password.ToInt()));
-                if (S.Length > 0)
+                DataRow[] matches = ItemsLoader.EmpData.Select(string.Format("PinNumber={0}", Pin.Password.ToInt()));
+                if (matches.Length > 0)
                 {
-                    pinNumber = S.First()["ID"].ToInt();
+                    pinNumber = matches.First()["ID"].ToInt();
                     Close();
                     return;
                 }

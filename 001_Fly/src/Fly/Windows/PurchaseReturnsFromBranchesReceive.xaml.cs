@@ -65,15 +65,15 @@ namespace Fly
 
                             var table = e1.Result.Gets[0].Table;
 
-                            var sDt = ItemsLoader.suppliers.Select($"GUID='{EscapeQuotes(_supplierGuid)}'");
+                            var supplierRows = ItemsLoader.suppliers.Select($"GUID='{EscapeQuotes(_supplierGuid)}'");
 
-                            if (sDt.Length == 0)
+                            if (supplierRows.Length == 0)
                             {
-                                string bName = ItemsLoader.BranchesLoader.Select($"GUID='{EscapeQuotes(_supplierGuid)}'")[0]["BranchName"].ToString();
+                                string branchName = ItemsLoader.BranchesLoader.Select($"GUID='{EscapeQuotes(_supplierGuid)}'")[0]["BranchName"].ToString();
                                 IdeaBulkSql bulk1 = new IdeaBulkSql(true);
                                 if (bulk1.OpenConnection(false))
                                 {
-                                    bulk1.Exec($"Insert Into Suppliers (Name, GUID, Credit, IsActive) Values ('{bName.Replace("'", "''")}', '{EscapeQuotes(_supplierGuid)}', 0, 1)");
+                                    bulk1.Exec($"Insert Into Suppliers (Name, GUID, Credit, IsActive) Values ('{branchName.Replace("'", "''")}', '{EscapeQuotes(_supplierGuid)}', 0, 1)");
                                     bulk1.Results += (s2, e2) =>
                                     {
                                         supplierId = e2.Result.Execs[0].LastInsertedID.ToInt();
@@ -83,7 +83,7 @@ namespace Fly
                             }
                             else
                             {
-                                supplierId = sDt[0]["ID"].ToInt();
+                                supplierId = supplierRows[0]["ID"].ToInt();
                             }
 
                             ReturnsGrid._Rows = table.Rows.Count;
@@ -112,8 +112,8 @@ namespace Fly
                                 }
                                 ReturnsGrid._SetCellValue(row, "Bonus", tableRow["Bonus"].ToString());
                                 ReturnsGrid._SetCellValue(row, "Parts", tableRow["Parts"].ToString());
-                                var cst = tableRow["SalesPrice"].ToDouble() * (100 - tableRow["Discount"].ToDouble()) / 100 * (100 - tableRow["ExtraDiscount"].ToDouble()) / 100;
-                                ReturnsGrid._SetCellValue(row, "CostPrice", cst.ToString());
+                                var costPrice = tableRow["SalesPrice"].ToDouble() * (100 - tableRow["Discount"].ToDouble()) / 100 * (100 - tableRow["ExtraDiscount"].ToDouble()) / 100;
+                                ReturnsGrid._SetCellValue(row, "CostPrice", costPrice.ToString());
                                 ReturnsGrid._SetCellValue(row, "Discount", tableRow["Discount"].ToString());
                                 ReturnsGrid._SetCellValue(row, "ExtraDiscount", tableRow["ExtraDiscount"].ToString());
                                 ReturnsGrid._SetCellValue(row, "VatPercent", tableRow["VatPercent"].ToString());

@@ -47,19 +47,19 @@ namespace Fly
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            string mess = msg.InputBox("Enter Reminder");
-            if (mess.Length > 0 && bulk.OpenConnection())
+            string remark = msg.InputBox("Enter Reminder");
+            if (remark.Length > 0 && bulk.OpenConnection())
             {
-                bulk.Exec("insert into Remarks (Remark,zTime) values (" + IdeaAdo.FormatString(mess) + ",'<LocalTime>')");
+                bulk.Exec("insert into Remarks (Remark,zTime) values (" + IdeaAdo.FormatString(remark) + ",'<LocalTime>')");
                 bulk.Results += (s, e1) =>
                 {
-                    if (!Marquee.AllText.Contains(mess))
+                    if (!Marquee.AllText.Contains(remark))
                     {
-                        Marquee.AllText.Add(mess);
+                        Marquee.AllText.Add(remark);
                     }
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        ItemsGrid.AddDataWithNewRow(new object[] {mess, e1.Result.Execs[0].LastInsertedID });
+                        ItemsGrid.AddDataWithNewRow(new object[] {remark, e1.Result.Execs[0].LastInsertedID });
                     }));
                 };
                 bulk.Execute();

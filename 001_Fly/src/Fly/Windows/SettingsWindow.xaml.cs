@@ -21,15 +21,15 @@ namespace Fly
 	    {
 		    this.InitializeComponent();
 		    //Delivery Charges
-		    DeliveryChargesGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    DeliveryChargesGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    DeliveryChargesGrid._AddColumn("value", "Value", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    DeliveryChargesGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+		    DeliveryChargesGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
+		    DeliveryChargesGrid._AddColumn("value", "Value", 60, ColumnDataTypesEnum.doubleNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
 		    //Sales Channels
-		    OrderReferalChannelsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    OrderReferalChannelsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    OrderReferalChannelsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+		    OrderReferalChannelsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
 		    //  Sales Returns Reasons
-		    SalesReturnsReasonsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
-		    SalesReturnsReasonsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, (Brush)null, (Brush)null);
+		    SalesReturnsReasonsGrid._AddColumn("id", "ID", 0, ColumnDataTypesEnum.intNumber, TextAlignment.Center, false, false, null, TextWrapping.NoWrap, null, null);
+		    SalesReturnsReasonsGrid._AddColumn("name", "Name", 180, ColumnDataTypesEnum.String, TextAlignment.Left, true, false, null, TextWrapping.NoWrap, null, null);
 	    }
 	
 	    #endregion
@@ -180,14 +180,14 @@ namespace Fly
 				    MaximumDiscount._Text = "20";
 
 			    Settings.MaximumDiscount = MaximumDiscount._Text.ToDouble();
-			    Settings.CanSellBelowCost = (CanSellBelowCost.IsChecked ?? false).ToBool();
-			    Settings.VariableSalespriceAllProducts = (VariableSalespriceAllProducts.IsChecked ?? false).ToBool();
+			    Settings.CanSellBelowCost = CanSellBelowCost.IsChecked ?? false;
+			    Settings.VariableSalespriceAllProducts = VariableSalespriceAllProducts.IsChecked ?? false;
 			    Settings.MustSelectCustomersInSales = (MustSelectCustomersInSales.IsChecked == true);
                 Settings.AllowedCashDiscount = AllowedCashDiscount._Text.ToDouble();
                 Settings.AllowedCreditDiscount = AllowedCreditDiscount._Text.ToDouble();
                 Settings.AllowedDeliveryDiscount = AllowedDeliveryDiscount._Text.ToDouble();
 			    Settings.SalesTotalRounding = SalesTotalRounding._Text.ToDouble();
-			    Settings.DeliveryChargeEnableVat = (DeliveryChargeEnableVat.IsChecked ?? false).ToBool();
+			    Settings.DeliveryChargeEnableVat = DeliveryChargeEnableVat.IsChecked ?? false;
 			    Settings.SalesReceiptPrintProductDetails = (SalesReceiptPrintProductDetails.IsChecked == true);
 			    Settings.PreferPosCardsSalesEnd = (PreferPosCardsSalesEnd.IsChecked == true);
 
@@ -227,17 +227,17 @@ namespace Fly
 			    IdeaSettings.DefaultLanguage = (LanguagesEnum)LanguageCombo.SelectedIndex;
 			    i.WriteSetting("settings", "DefaultLanguage", LanguageCombo.SelectedIndex);
 
-			    Settings.ReportsPrinter = ReportsPrinter.Text.ToString();
-			    i.WriteSetting("Printing", "ReportsPrinter", ReportsPrinter.Text.ToString());
+			    Settings.ReportsPrinter = ReportsPrinter.Text;
+			    i.WriteSetting("Printing", "ReportsPrinter", ReportsPrinter.Text);
 
-			    Settings.ReceiptPrinter = ReceiptPrinter.Text.ToString();
-			    i.WriteSetting("Printing", "ReceiptPrinter", ReceiptPrinter.Text.ToString());
+			    Settings.ReceiptPrinter = ReceiptPrinter.Text;
+			    i.WriteSetting("Printing", "ReceiptPrinter", ReceiptPrinter.Text);
 
-			    Settings.LabelsPrinter = LabelPrinter.Text.ToString();
-			    i.WriteSetting("Printing", "LabelsPrinter", LabelPrinter.Text.ToString());
+			    Settings.LabelsPrinter = LabelPrinter.Text;
+			    i.WriteSetting("Printing", "LabelsPrinter", LabelPrinter.Text);
 
-			    Settings.CashDrawerPort = CasherDrawer.Text.ToString();
-			    i.WriteSetting("settings", "CashDrawerPort", CasherDrawer.Text.ToString());
+			    Settings.CashDrawerPort = CasherDrawer.Text;
+			    i.WriteSetting("settings", "CashDrawerPort", CasherDrawer.Text);
                 i.WriteSetting("Pos", "SalesReceiptPrintProductDetails", Settings.SalesReceiptPrintProductDetails);
                 i.WriteSetting("Delivery", "DeliveryFlyEnabled", Settings.DeliveryFlyEnabled);
 
@@ -252,12 +252,12 @@ namespace Fly
 			    Settings.DeliveryCharges.Rows.Clear();
 			    foreach(string s1 in DcString.Split(new string[]{":~:"}, StringSplitOptions.RemoveEmptyEntries))
 			    {
-				    string[] ds = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
-				    DataRow _ds = Settings.DeliveryCharges.NewRow();
-				    _ds["id"] = ds[0].ToInt();
-				    _ds["name"] = ds[1].ToString();
-				    _ds["value"] = ds[2].ToDouble();
-				    Settings.DeliveryCharges.Rows.Add(_ds);
+				    string[] fields = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
+				    DataRow row = Settings.DeliveryCharges.NewRow();
+				    row["id"] = fields[0].ToInt();
+				    row["name"] = fields[1];
+				    row["value"] = fields[2].ToDouble();
+				    Settings.DeliveryCharges.Rows.Add(row);
 			    }
 
 			    //Sales Channels
@@ -270,11 +270,11 @@ namespace Fly
 			    Settings.SalesChannels.Rows.Clear();
 			    foreach(String s1 in ChannelsString.Split(new string[]{":~:"}, StringSplitOptions.RemoveEmptyEntries))
 			    {
-				    string[] ds = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
-				    DataRow _ds = Settings.SalesChannels.NewRow();
-				    _ds["id"] = ds[0].ToInt();
-				    _ds["name"] = ds[1].ToString();
-				    Settings.SalesChannels.Rows.Add(_ds);
+				    string[] fields = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
+				    DataRow row = Settings.SalesChannels.NewRow();
+				    row["id"] = fields[0].ToInt();
+				    row["name"] = fields[1];
+				    Settings.SalesChannels.Rows.Add(row);
 			    }
 
 			    //Sales Returns Reasons
@@ -286,11 +286,11 @@ namespace Fly
 			    Settings.SalesReturnsReasons.Rows.Clear();
 			    foreach(String s1 in ReasonsString.Split(new string[]{":~:"}, StringSplitOptions.RemoveEmptyEntries))
 			    {
-				    string[] ds = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
-				    DataRow _ds = Settings.SalesReturnsReasons.NewRow();
-				    _ds["id"] = ds[0].ToInt();
-				    _ds["name"] = ds[1].ToString();
-				    Settings.SalesReturnsReasons.Rows.Add(_ds);
+				    string[] fields = s1.Split(new string[]{":-:"}, StringSplitOptions.None);
+				    DataRow row = Settings.SalesReturnsReasons.NewRow();
+				    row["id"] = fields[0].ToInt();
+				    row["name"] = fields[1];
+				    Settings.SalesReturnsReasons.Rows.Add(row);
 			    }
 
 			    b.Exec(String.Format(System.Globalization.CultureInfo.InvariantCulture, "Update Settings set FirmName='{0}', FirmBuilding='{1}', FirmStreet='{2}', FirmDistrict='{3}', FirmCity='{4}', FirmPostalCode='{5}', TaxRegistrationNumber='{6}', TaxActivityCode='{7}', FirmTel ='{8}', TimeZone = '{9}', Country = '{10}' ,  OpenHour = {11}, CloseHour ={12}, MaximumDiscount={13}, AllowedCashDiscount={14}, AllowedCreditDiscount={15}, AllowedDeliveryDiscount={16}, SalesTotalRounding={17}, DeliveryChargeEnableVat={18}, WholesalesAverageCostPlusProfitPercent={19}, EnableRewardTracking={20}, RewardsEnableForNewCustomers={21}, RewardRedemptionPercentRate={22}, RewardExpirationInMonthes={23}, PurchaseMinimum={24}, RewardBlockDays={25}, ShiftCloseShowDifference={26}, ShiftClosePrintReport={27}, SeparateCashier={28}, UsePinNumberInSales={29}, StoreTransferOnTwoSteps={30}, BatchNumberEnabled={31}, CanSellBelowCost={32}, VariableSalespriceAllProducts={33}, MustSelectCustomersInSales={34}, PreferPosCardsSalesEnd={35}, UsePinInSalesCashCollection={36}, ReceiptPrintDiscountOnItemsNonInsuranceSales={37}, DateModified=GetDate()"

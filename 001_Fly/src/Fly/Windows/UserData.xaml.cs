@@ -193,7 +193,7 @@ namespace Fly
                         //if last inserted id then set
                         if(user.Id == 0)
                         {
-                            user.Id = ((BulkSqlResult.ExecResultMini)e1.Result.Execs[0]).LastInsertedID.ToInt();
+                            user.Id = e1.Result.Execs[0].LastInsertedID.ToInt();
                         }
 
                         Engines.InvokeIfRequired(Dispatcher, () =>
@@ -236,8 +236,8 @@ namespace Fly
                         }
 
                         //send signal to change/update user
-                        string jsonDevice = JsonConvert.SerializeObject(user);
-                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, $"users{jsonDevice}", IdeaSettings.CloudUser.Login);
+                        string serializedUser = JsonConvert.SerializeObject(user);
+                        IdeaSettings.Connection.Announce(AnnouncementsEnum.Insert, $"users{serializedUser}", IdeaSettings.CloudUser.Login);
 
                     };
                     bulk.Execute();

@@ -46,17 +46,17 @@ namespace Fly
         {
             int year = (int)(YearCombo.SelectedValue as ComboBoxItem).Content;
             int month = (int)(MonthCombo.SelectedValue as ComboBoxItem).Content;
-            string lessThanDate = "'" + year + "/" + month + "/28' and ";
+            string whereFilter = "'" + year + "/" + month + "/28' and ";
 
             if (MainCat._Text.Length > 0)
-                lessThanDate += "MainCategoryID =" + MainCat._ID + " and ";
+                whereFilter += "MainCategoryID =" + MainCat._ID + " and ";
             if (Cat._Text.Length > 0)
-                lessThanDate += "Categories.id =" + Cat._ID + " and ";
+                whereFilter += "Categories.id =" + Cat._ID + " and ";
             if (Vendor._Text.Length > 0)
-                lessThanDate += "Suppliers.id =" + Vendor._ID + " and ";
+                whereFilter += "Suppliers.id =" + Vendor._ID + " and ";
             if (Store._Text.Length > 0)
-                lessThanDate += "StoreID =" + Store._ID + " and ";
-            lessThanDate = lessThanDate.Substring(0, lessThanDate.Length - 4);
+                whereFilter += "StoreID =" + Store._ID + " and ";
+            whereFilter = whereFilter.Substring(0, whereFilter.Length - 4);
 
             System.Text.StringBuilder strB = new System.Text.StringBuilder();
             foreach (BranchesClass branch in BranchesCombo._SelectedBranches)
@@ -69,7 +69,7 @@ namespace Fly
                     + branch.Database + ".DBO.GetItemCost(Items.Id) " + "AverageCost"
                     + ", Packs, Units, (Packs+Units/Cast(Items.Parts as float))*Items.SalesPrice SalesValue, (Packs+Units/Cast(Items.Parts as float))*" + branch.Database + ".DBO.GetItemCost(Items.Id) CostValue, Suppliers.Name SupplierName, Departments.Name DepartmentName, Categories.Name CategoryName, '" + branch.BranchName + "' BranchName"
                     + ", Stores.Name StoreName, Convert(Varchar(7), DateAdd(MONTH, -Items.BeforeExpired, exp_date), 111) LogicalExpiryDate" // Logical Expiry columns
-                    + " from Departments With (NOLOCK) Inner Join (Categories With (NOLOCK) Inner Join (" + branch.Database + "..Stores Inner Join (" + branch.Database + "..work inner join (items With (NOLOCK) inner join Suppliers With (NOLOCK) on items.vendor_id=Suppliers.id) on items.id=" + branch.Database + "..Work.item_id) On " + branch.Database + "..Stores.ID = " + branch.Database + "..Work.StoreID) On Categories.Id=Items.Form_ID) ON Departments.ID=Items.MainCategoryID Where Expiry=1 And (" + branch.Database + "..work.Packs <> 0 or " + branch.Database + "..Work.units <> 0) And " + branch.Database + "..Work.exp_date <= " + lessThanDate);
+                    + " from Departments With (NOLOCK) Inner Join (Categories With (NOLOCK) Inner Join (" + branch.Database + "..Stores Inner Join (" + branch.Database + "..work inner join (items With (NOLOCK) inner join Suppliers With (NOLOCK) on items.vendor_id=Suppliers.id) on items.id=" + branch.Database + "..Work.item_id) On " + branch.Database + "..Stores.ID = " + branch.Database + "..Work.StoreID) On Categories.Id=Items.Form_ID) ON Departments.ID=Items.MainCategoryID Where Expiry=1 And (" + branch.Database + "..work.Packs <> 0 or " + branch.Database + "..Work.units <> 0) And " + branch.Database + "..Work.exp_date <= " + whereFilter);
             }
             string sqlquery = "Select Z.* From (" + strB.ToString() + ") As Z Order by Z.ItemName, Z.LogicalExpiryDate";
 

@@ -138,8 +138,8 @@ namespace Fly
                 string branchName = (branch.BranchName ?? "").Replace("'", "''");
                 query.Append(@"SELECT shifts.ID ShiftId, Convert(Varchar(10), zStartTime, 111) StartDate, Convert(VarChar(5), zStartTime, 108) StartTime,Convert(Varchar(10),zEndTime, 111) EndDate, Convert(VarChar(5), zEndTime, 108) EndTime, Cash, Counted Counted, Counted-Cash Difference, '" + branchName + @"' BranchName, Isnull(Users.login, '') UserName, Employees.Name EmpName, CashAccounts.Name AccountName, Memo FROM Employees With (NOLOCK) Right Join (" + branch.Database + @"..Users RIGHT JOIN (" + branch.Database + @"..Shifts INNER JOIN " + branch.Database + @"..CashAccounts ON shifts.AccountID=CashAccounts.ID) ON users.ID=Shifts.UserID) ON Employees.ID=Shifts.PinNumber Where zStartTime >= " + IdeaAdo.FormatFullDate(date1, DatabaseTypesEnum.SqlServer) + " And zStartTime <= " + IdeaAdo.FormatFullDate(date2, DatabaseTypesEnum.SqlServer));
             }
-            string tablename= "Select Z.* From (" + query.ToString() + ") As Z ORDER BY Z.BranchName Asc, Z.ShiftId DESC";
-            new IdeaReport().ShowReport(titles, tablename, Settings.FirmName, " تقرير تسليم الدرج");
+            string sqlQuery= "Select Z.* From (" + query.ToString() + ") As Z ORDER BY Z.BranchName Asc, Z.ShiftId DESC";
+            new IdeaReport().ShowReport(titles, sqlQuery, Settings.FirmName, " تقرير تسليم الدرج");
         }
     }
 }
