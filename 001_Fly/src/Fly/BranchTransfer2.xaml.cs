@@ -126,8 +126,7 @@ namespace Fly
             if (!msg.Confirm("wouldYouLikeToSave".Translate()))
                 return;
 
-            int appLoginId = -1;
-            appLoginId = Functions.GetEmployeeID();
+            int appLoginId = Functions.GetEmployeeID();
 
             if (appLoginId == -1)
                 return;

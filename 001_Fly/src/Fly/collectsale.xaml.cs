@@ -16,7 +16,7 @@ namespace Fly
             TenderedTextbox.TextChanged += (s3, e3) =>
             {
 
-                RemainsTextbox.Text = (TenderedTextbox.Text.ToString().ToDouble() - TotalTextbox.Text.ToDouble()).ToString(IdeaSettings.NumberFormat);
+                RemainsTextbox.Text = (TenderedTextbox.Text.ToDouble() - TotalTextbox.Text.ToDouble()).ToString(IdeaSettings.NumberFormat);
 
 
             };

@@ -268,7 +268,7 @@ namespace Fly
                                        foreach (System.Data.DataRow row1 in e1.Result.Gets[1].Table.Rows)
                                            output.Append(FormattableString.Invariant($"{row1["ItemType"]}:=:{row1["X"]}:=:{row1["Y"]}:=:{row1["Alignment"]}:=:{row1["FontName"]}:=:{row1["FontSize"]}:=:{row1["FontBold"]}:=:{row1["Angle"]}:=:{row1["ExampleData"]}\r\n"));
                                        
-                                       Engines.InvokeIfRequired(Dispatcher, (Action)delegate ()
+                                       Engines.InvokeIfRequired(Dispatcher, delegate ()
                                        {
                                            var dialog = new SaveFileDialog();
                                            dialog.DefaultExt = ".fld"; // Required file extension 

@@ -98,10 +98,10 @@ namespace Fly
                 SqlSend.Results += (s1, e1) =>
                 {
                     Engines.InvokeIfRequired(Dispatcher, 
-                        new Action(() =>
+                        () =>
                         {
                             Close();
-                        })
+                        }
                         , System.Windows.Threading.DispatcherPriority.Normal);
                 };
 

@@ -20,7 +20,7 @@ namespace Fly
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             double PaidByCustomer;
-            if (!double.TryParse(TenderedTextbox.Text.ToString(), out PaidByCustomer))
+            if (!double.TryParse(TenderedTextbox.Text, out PaidByCustomer))
             {
                 new IdeaMessage().MessageBox("يرجي ادخال المبلغ المدفوع ", 10);
                 return;

@@ -200,7 +200,7 @@ namespace Fly
 
             poscards.posRef = posRef;
             poscards._discount = posRef._DiscountOnTotal;
-            poscards._mustCollect = Paid.Text.ToDouble().ToDouble().ToString("0.00").ToDouble();
+            poscards._mustCollect = Paid.Text.ToDouble().ToString("0.00").ToDouble();
 
             Close();
             poscards.ShowDialog();

@@ -21,9 +21,7 @@ namespace Fly
         {
             if (this.chkAccumulated != null)
             {
-                bool? isChecked = this.chkByItems.IsChecked;
-                bool flag = true;
-                if ((isChecked.GetValueOrDefault() == flag) ? isChecked.HasValue : false)
+                if (this.chkByItems.IsChecked == true)
                 {
                     this.chkAccumulated.Visibility = Visibility.Visible;
                 }
@@ -38,9 +36,7 @@ namespace Fly
         {
             if (this.chkByItems != null)
             {
-                bool? isChecked = this.chkVendAccum.IsChecked;
-                bool flag = true;
-                if ((isChecked.GetValueOrDefault() == flag) ? isChecked.HasValue : false)
+                if (this.chkVendAccum.IsChecked == true)
                 {
                     this.chkByItems.IsChecked = false;
                     this.chkByItems.Visibility = Visibility.Hidden;

@@ -157,7 +157,7 @@ namespace Fly
         private void Button_Click_1(object sender, RoutedEventArgs e1)
         {
             remind.Done = false;
-            remind.AgainAfter = ((KeyValuePair<int, string>)this.TimeList.SelectedItem).Key.ToInt();
+            remind.AgainAfter = ((KeyValuePair<int, string>)this.TimeList.SelectedItem).Key;
             remind.LastShow = DateTime.Now;
             this.Close();
         }
