@@ -64,7 +64,7 @@ namespace Fly
 
                         _BulkSql.Exec("update Exchange set Settled = 1, IsActive = 0, InDiscount = " + FromDiscountPerc.Text.ToDouble().ToString(CultureInfo.InvariantCulture) + ", OutDiscount = " + ToDiscountPerc.Text.ToDouble().ToString(CultureInfo.InvariantCulture) + " where ID = " + ID, "");
 
-                        Functions.UpdateCash(_BulkSql, AccountNum._ID, Math.Abs(double.Parse(Difference.Text.ToString())), 61, Users.CurrentUser.Id, _ExchangeID, 0, null, Difference.Text.ToDouble() > 0 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, null, 0, 0);
+                        Functions.UpdateCash(_BulkSql, AccountNum._ID, Math.Abs(double.Parse(Difference.Text)), (int)CashOperations.Exchange, Users.CurrentUser.Id, _ExchangeID, 0, null, Difference.Text.ToDouble() > 0 ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, null, 0, 0);
 
 
                         _BulkSql.Results += (s, e2) =>
@@ -152,8 +152,8 @@ namespace Fly
             double FromValue = FromGrid._DataSource.Compute("Sum(Value)", "").ToString().ToDouble();
             FromTotal.Text = (FromValue * -1).ToString(IdeaSettings.NumberFormat);
 
-            ToDiscountValue.Text = (double.Parse(ToTotal.Text.ToString()) * ToDiscountPerc.Text.ToDouble() / 100).ToString(IdeaSettings.NumberFormat);
-            FromDiscountValue.Text = (double.Parse(FromTotal.Text.ToString()) * FromDiscountPerc.Text.ToDouble() / 100 * -1).ToString(IdeaSettings.NumberFormat);
+            ToDiscountValue.Text = (double.Parse(ToTotal.Text) * ToDiscountPerc.Text.ToDouble() / 100).ToString(IdeaSettings.NumberFormat);
+            FromDiscountValue.Text = (double.Parse(FromTotal.Text) * FromDiscountPerc.Text.ToDouble() / 100 * -1).ToString(IdeaSettings.NumberFormat);
 
             ToTotalAfterDiscount.Text = (ToValue - ToDiscountValue.Text.ToDouble()).ToString(IdeaSettings.NumberFormat);
             FromTotalAfterDiscount.Text = ((FromValue - FromDiscountValue.Text.ToDouble()) * -1).ToString(IdeaSettings.NumberFormat);

@@ -140,10 +140,10 @@ namespace Fly
                     bulk.Exec("Update BranchTransfers Set IsCleared=1 Where ID=" + TransfersGrid._GetCellValue(i, "TransferID").ToInt());
                     //Chain cash operation
                     Functions.UpdateCash(bulk, BranchClearingAccount._ID, TransfersGrid._GetCellValue(i, "TransferCostValue").ToDouble(), 
-                        101, Users.CurrentUser.Id, TransfersGrid._GetCellValue(i, "ToBranchID").ToInt(), 
+                        (int)CashOperations.GoodsTransferToBranchUsingClearingAccount, Users.CurrentUser.Id, TransfersGrid._GetCellValue(i, "ToBranchID").ToInt(), 
                         pinNumber, Memo._Text, Functions.CashInOrOut.In);
                     Functions.UpdateCash(bulk, TransfersGrid._GetCellValue(i, "HeadQuarterMoneyAccountID").ToInt(), 
-                        TransfersGrid._GetCellValue(i, "TransferCostValue").ToDouble(), 102, 
+                        TransfersGrid._GetCellValue(i, "TransferCostValue").ToDouble(), (int)CashOperations.GoodsReceiveFromBranchUsingClearingAccount, 
                         Users.CurrentUser.Id, BranchesCombo._SelectedBranches[0].ID, pinNumber, Memo._Text, Functions.CashInOrOut.Out);
                 }
             }        

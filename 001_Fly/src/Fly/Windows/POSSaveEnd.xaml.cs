@@ -74,7 +74,7 @@ namespace Fly
             var bulk = new IdeaBulkSql(true);
             if (bulk.OpenConnection(true))
             {
-                bulk.Get($"SELECT ID, subCustomer Name , SubTotal, Discount, Total AfterDiscount, PaidByCustomer, (Total - PaidByCustomer) Remains, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.yyyy_mm_dd)} Date, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.HH_MM)} Time FROM PosTickets WHERE Collected = 0 AND CustomerType = 7", "", null, "", false);
+                bulk.Get($"SELECT ID, subCustomer Name , SubTotal, Discount, Total AfterDiscount, PaidByCustomer, (Total - PaidByCustomer) Remains, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.yyyy_mm_dd)} Date, {IdeaAdo.FormatSelectDateTime("Ztime", DateTimeFormatEnum.HH_MM)} Time FROM PosTickets WHERE Collected = 0 AND CustomerType = {(int)CustomerType.SavedSales}", "", null, "", false);
                 bulk.Results += (s2, e2) =>
                 {
                     if (e2.Result.IsSuccessful)
@@ -105,7 +105,7 @@ namespace Fly
                         if (double.Parse(RemainingPayment) >= GrandTotal)
                         {
                             Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, GrandTotal, (int)CashOperations.SavedSalesPayment, 0, 0, 0, null, Functions.CashInOrOut.In);
-                            bulk.Exec($"Update PosTickets Set Collected=1, PaidByCustomer=Total, xPaid=Total, CustomerType=1 Where ID={PosTicketID}");
+                            bulk.Exec($"Update PosTickets Set Collected=1, PaidByCustomer=Total, xPaid=Total, CustomerType={(int)CustomerType.Cash} Where ID={PosTicketID}");
                         }
                         else
                         {

@@ -55,27 +55,27 @@ namespace Privemex.Framework
             int selectedMonth = (int)(MonthCombo.SelectedValue as ComboBoxItem).Content;
             if (this.SalesTypeCombo.SelectedIndex == 1)
             {
-                customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", 1, 5);
+                customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", (int)CustomerType.Cash, (int)CustomerType.UncollectedSales);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 2)
             {
-                customerCriteria = string.Format("Wholesales Is Null And CustomerType IN ({0}) And ", 2);
+                customerCriteria = string.Format("Wholesales Is Null And CustomerType IN ({0}) And ", (int)CustomerType.Credit);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 3)
             {
-                customerCriteria = string.Format("CustomerType IN ({0}) And ", 9);
+                customerCriteria = string.Format("CustomerType IN ({0}) And ", (int)CustomerType.CreditInsurance);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 4)
             {
-                customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}) And ", 3, 4, 8);
+                customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}) And ", (int)CustomerType.HomeDelivery, (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 5)
             {
-                customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", 4, 8);
+                customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 6)
             {
-                customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}, {3}, {4}) And ", 1, 5, 3, 4, 8);
+                customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}, {3}, {4}) And ", (int)CustomerType.Cash, (int)CustomerType.UncollectedSales, (int)CustomerType.HomeDelivery, (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
             }
             else if (this.SalesTypeCombo.SelectedIndex == 7)
             {
@@ -89,8 +89,8 @@ namespace Privemex.Framework
             {
                 customerCriteria = " ";
             }
-            DateTime date = new DateTime(selectedYear, selectedMonth, day,0,0,0).AddHours(double.Parse(Settings.OpenHour.ToString()));
-            DateTime date2 = new DateTime(selectedYear, selectedMonth, day, 23, 59, 59).AddHours(double.Parse(Settings.CloseHour.ToString()));
+            DateTime date = new DateTime(selectedYear, selectedMonth, day,0,0,0).AddHours(Settings.OpenHour);
+            DateTime date2 = new DateTime(selectedYear, selectedMonth, day, 23, 59, 59).AddHours(Settings.CloseHour);
             StringBuilder sbBraches = new StringBuilder();
             string query;
             foreach (BranchesClass branch in BranchesCombo._SelectedBranches)
@@ -140,27 +140,27 @@ namespace Privemex.Framework
                     int selectedMonth = (int)(MonthCombo.SelectedValue as ComboBoxItem).Content;
                     if (this.SalesTypeCombo.SelectedIndex == 1)
                     {
-                        customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", 1, 5);
+                        customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", (int)CustomerType.Cash, (int)CustomerType.UncollectedSales);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 2)
                     {
-                        customerCriteria = string.Format("Wholesales Is Null And CustomerType IN ({0}) And ", 2);
+                        customerCriteria = string.Format("Wholesales Is Null And CustomerType IN ({0}) And ", (int)CustomerType.Credit);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 3)
                     {
-                        customerCriteria = string.Format("CustomerType IN ({0}) And ", 9);
+                        customerCriteria = string.Format("CustomerType IN ({0}) And ", (int)CustomerType.CreditInsurance);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 4)
                     {
-                        customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}) And ", 3, 4, 8);
+                        customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}) And ", (int)CustomerType.HomeDelivery, (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 5)
                     {
-                        customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", 4, 8);
+                        customerCriteria = string.Format("CustomerType IN ({0}, {1}) And ", (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 6)
                     {
-                        customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}, {3}, {4}) And ", 1, 5, 3, 4, 8);
+                        customerCriteria = string.Format("CustomerType IN ({0}, {1}, {2}, {3}, {4}) And ", (int)CustomerType.Cash, (int)CustomerType.UncollectedSales, (int)CustomerType.HomeDelivery, (int)CustomerType.CallcenterDelivery, (int)CustomerType.CallcenterBranchCollect);
                     }
                     else if (this.SalesTypeCombo.SelectedIndex == 7)
                     {

@@ -171,23 +171,23 @@ namespace Fly
                                 OfferName._Text = dr["OfferName"].ToString();
                                 switch (dr["OfferScope"].ToInt())
                                 {
-                                    case 0:
+                                    case (int)Offers.OfferScopesEnum.Item:
                                         ProductRadio.IsChecked = true;
                                         var products = dr["ScopeID"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                         ProductsGrid._Rows = products.Length + 1;
                                         int acc = 0;
                                         foreach (var p in products)
                                         {
-                                            if (ItemsLoader.TryGetItem(p.ToString(), false, out ItemClass ic))
+                                            if (ItemsLoader.TryGetItem(p, false, out ItemClass ic))
                                             {
-                                                ProductsGrid._SetCellValue(acc, "Barcode", p.ToString(), false);
+                                                ProductsGrid._SetCellValue(acc, "Barcode", p, false);
                                                 ProductsGrid._SetCellValue(acc, "ItemName", ic.Name, false);
                                                 ProductsGrid._SetCellValue(acc, "ItemID", ic.ID.ToString(), false);
                                                 acc++;
                                             }
                                         }
                                         break;
-                                    case 1:
+                                    case (int)Offers.OfferScopesEnum.Supplier:
                                         SupplierRadio.IsChecked = true;
                                         var supprow = ItemsLoader.suppliers.Select($"ID={dr["ScopeID"]}").FirstOrDefault();
                                         if (supprow != null)
@@ -199,10 +199,10 @@ namespace Fly
                                 }
                                 switch (dr["DiscountType"].ToInt())
                                 {
-                                    case 0:
+                                    case (int)Offers.DiscountTypesEnum.DiscountOnAll:
                                         DiscountOnAllRadio.IsChecked = true;
                                         break;
-                                    case 1:
+                                    case (int)Offers.DiscountTypesEnum.DiscountOnLast:
                                         DiscountOnLastRadio.IsChecked = true;
                                         break;
                                 }
@@ -280,11 +280,11 @@ namespace Fly
                 if (_Id == 0) // add new
                 {
                     bulk.Exec($"INSERT INTO Offers (OfferName, DateFrom, DateTo, Branches, OfferScope, ScopeID, DiscountType, OfferDiscountPercent, OfferMinimumQuantity, LastPiecesCount, ActiveTillStockLast, Tarteeb, IsActive) " +
-                        $"Values ('{offerName}', {(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, {(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, '{checkedList}', {(ProductRadio.IsChecked == true ? 0 : SupplierRadio.IsChecked == true ? 1 : -1)}, '{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', {(DiscountOnAllRadio.IsChecked == true ? 0 : 1)}, {SqlNumber(DiscountPercent._Text)}, {SqlNumber(MinimumOfferQuantity._Text)}, {SqlNumber(LastQuantityToDiscount._Text)}, 0, 0, {(IsActiveCheck.IsChecked == true ? 1 : 0)})");
+                        $"Values ('{offerName}', {(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, {(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, '{checkedList}', {(ProductRadio.IsChecked == true ? (int)Offers.OfferScopesEnum.Item : SupplierRadio.IsChecked == true ? (int)Offers.OfferScopesEnum.Supplier : -1)}, '{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', {(DiscountOnAllRadio.IsChecked == true ? (int)Offers.DiscountTypesEnum.DiscountOnAll : (int)Offers.DiscountTypesEnum.DiscountOnLast)}, {SqlNumber(DiscountPercent._Text)}, {SqlNumber(MinimumOfferQuantity._Text)}, {SqlNumber(LastQuantityToDiscount._Text)}, 0, 0, {(IsActiveCheck.IsChecked == true ? 1 : 0)})");
                 }
                 else
                 {
-                    bulk.Exec($"Update Offers Set OfferName='{offerName}', DateFrom={(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, DateTo={(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, Branches='{checkedList}', OfferScope={(ProductRadio.IsChecked == true ? 0 : SupplierRadio.IsChecked == true ? 1 : -1)}, ScopeID='{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', DiscountType={(DiscountOnAllRadio.IsChecked == true ? 0 : 1)}, OfferDiscountPercent={SqlNumber(DiscountPercent._Text)}, OfferMinimumQuantity={SqlNumber(MinimumOfferQuantity._Text)}, LastPiecesCount={SqlNumber(LastQuantityToDiscount._Text)}, ActiveTillStockLast=0, Tarteeb=0, IsActive={(IsActiveCheck.IsChecked == true ? 1 : 0)} Where ID={_Id}");
+                    bulk.Exec($"Update Offers Set OfferName='{offerName}', DateFrom={(Date1.Year == 1 ? "Null" : $"'{Date1.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, DateTo={(Date2.Year == 1 ? "Null" : $"'{Date2.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}'")}, Branches='{checkedList}', OfferScope={(ProductRadio.IsChecked == true ? (int)Offers.OfferScopesEnum.Item : SupplierRadio.IsChecked == true ? (int)Offers.OfferScopesEnum.Supplier : -1)}, ScopeID='{(ProductRadio.IsChecked == true ? products : SupplierRadio.IsChecked == true ? SupplierSelector._ID.ToString() : "-1")}', DiscountType={(DiscountOnAllRadio.IsChecked == true ? (int)Offers.DiscountTypesEnum.DiscountOnAll : (int)Offers.DiscountTypesEnum.DiscountOnLast)}, OfferDiscountPercent={SqlNumber(DiscountPercent._Text)}, OfferMinimumQuantity={SqlNumber(MinimumOfferQuantity._Text)}, LastPiecesCount={SqlNumber(LastQuantityToDiscount._Text)}, ActiveTillStockLast=0, Tarteeb=0, IsActive={(IsActiveCheck.IsChecked == true ? 1 : 0)} Where ID={_Id}");
                 }
                 string lastErrorMessage = "";
                 msg.PleasewaitShow((q) =>
