@@ -61,13 +61,13 @@ namespace Fly {
                     return false;
                 }
             }
-            string TaxAuthority = "";
-            string QrData = "";
+            string eReceiptUUID = "";
+            string eReceiptSigned = "";
             string InvoiceCode = "";
             DateTime signingDate = IdeaSettings.LogicalTime;
             if (this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales)
                 if (Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sales)
-                    this.geteReceiptJSON(out TaxAuthority, out QrData, out InvoiceCode, out signingDate);
+                    this.geteReceiptJSON(out eReceiptUUID, out eReceiptSigned, out InvoiceCode, out signingDate);
             long voucherId = 0L;
             string usedVouchers = "";
             bool correct = true;
@@ -116,7 +116,7 @@ namespace Fly {
                                 + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
                                 + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
                                 + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
-                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', "
+                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
                                 + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + deliveryChargeId + ", " + collectedFromBranch + ")";
                             bulk.Exec(day, "", "");
                         }
@@ -138,7 +138,7 @@ namespace Fly {
                                 + pin + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
                                 + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
                                 + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
-                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', " + channelId + ")";
+                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + channelId + ")";
                             bulk.Exec(day, "", "");
                         }
                         break;
@@ -176,7 +176,7 @@ namespace Fly {
                             + (object)this._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
                             + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)this._PaymentAccountID + ", " + (object)this._paymentCardID + ", "
                             + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + (object)Settings.ShiftCashUpdateInAccountNo + "], "
-                            + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', " + subCustomerId + ", " + (object)this._DeliveryCharge + ", "
+                            + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + subCustomerId + ", " + (object)this._DeliveryCharge + ", "
                             + deliveryChargeId + ", " + delivered + ", " + (object)(this._PaidByCustomer - this._DeliveryCharge) + ", "
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + collectedFromBranch + ")", "", "");
                         if (Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
@@ -207,45 +207,45 @@ namespace Fly {
                             + (object)this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
                             + (object)this._DeliveryBoyID + ", " + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + (object)this._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
-                            + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + TaxAuthority + "', "
+                            + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
                             + channelId + ", " + deliveryChargeId + ", 0)", "", "");
                         break;
                     }
                     case CustomerType.SavedSales:
-                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sales ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)TaxAuthority), "", "");
+                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sales ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)eReceiptUUID), "", "");
                         break;
                 }
                 if (this._CallcenterTicketID != 0)
                     bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
                 if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sales)
-                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + TaxAuthority + "', '" + EscapeSqlText(QrData) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "')");
+                    bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + eReceiptUUID + "', '" + EscapeSqlText(eReceiptSigned) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "')");
                 string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
-                        double paid = ((object)this.SalesGrid._GetCellValue(index, "CostPrice")).ToDouble();
-                        bool postOrderItemToItemworkInThePostOrderItens = false;
+                        double itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "CostPrice")).ToDouble();
+                        bool recipeHandled = false;
                         List<RecipesClass> recipes;
                         if (Recipes.TryGetRecipe(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt(), out recipes)) {
-                            paid = 0.0;
+                            itemCostPrice = 0.0;
                             foreach (RecipesClass recipesClass in recipes) {
-                                paid += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / ((object)recipesClass.Parts).ToDouble());
+                                itemCostPrice += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / ((object)recipesClass.Parts).ToDouble());
                                 bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
                                 bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + (object)recipesClass.RecipeItemID);
                             }
-                            if (double.IsNaN(paid))
-                                paid = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
-                            this.SalesGrid._SetCellValue(index, "CostPrice", paid.ToString(), false);
-                            postOrderItemToItemworkInThePostOrderItens = true;
+                            if (double.IsNaN(itemCostPrice))
+                                itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
+                            this.SalesGrid._SetCellValue(index, "CostPrice", itemCostPrice.ToString(), false);
+                            recipeHandled = true;
                         }
-                        if (double.IsNaN(paid))
-                            paid = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
-                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)paid + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
-                        bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !postOrderItemToItemworkInThePostOrderItens ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
+                        if (double.IsNaN(itemCostPrice))
+                            itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
+                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)itemCostPrice + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
+                        bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !recipeHandled ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
                     }
                 }
                 for (int index1 = 0; index1 < this.SalesGrid._Rows; ++index1) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index1, "Total"))) {
-                        bool NotProcess = !bool.Parse(this.SalesGrid._GetCellValue(index1, "ServiceItem"));
+                        bool workable = !bool.Parse(this.SalesGrid._GetCellValue(index1, "ServiceItem"));
                         List<RecipesClass> RecipesClassList;
                         if (Recipes.TryGetRecipe(((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt(), out RecipesClassList)) {
                             foreach (RecipesClass recipesClass in RecipesClassList) {
@@ -261,19 +261,19 @@ namespace Fly {
                                         if (table.Rows[0]["ExpiryDate"].ToString().Length > 0)
                                             expiryDate = DateTime.Parse(table.Rows[0]["ExpiryDate"].ToString());
                                     }
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, NotProcess, this._CustomerID, this.pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, workable, this._CustomerID, this.pinNumber, -1, "");
                                 }
                                 else
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, NotProcess, this._CustomerID, this.pinNumber, -1);
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, workable, this._CustomerID, this.pinNumber, -1);
                             }
-                            NotProcess = false;
+                            workable = false;
                         }
-                        if (NotProcess)
+                        if (workable)
                             itemsIdForWork += string.Format("{0},", (object)((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt());
                         if (bool.Parse(this.SalesGrid._GetCellValue(index1, "Expirable")))
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), NotProcess, this._CustomerID, this.pinNumber, -1, "");
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), workable, this._CustomerID, this.pinNumber, -1, "");
                         else
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), NotProcess, this._CustomerID, this.pinNumber, -1);
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), workable, this._CustomerID, this.pinNumber, -1);
                     }
                 }
                 switch (this._CustomerType) {
@@ -296,15 +296,15 @@ namespace Fly {
                         if (!Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
                             int? deliveryChargeId = this._DeliveryChargeID;
                             if (!deliveryChargeId.HasValue) {
-                                int PaymentAccountBatchFor = 2;
+                                int cashOperation = 2;
                                 if (ticketCustomerType == 1 || ticketCustomerType == 8)
-                                    PaymentAccountBatchFor = 1;
+                                    cashOperation = 1;
                                 if (ticketCustomerType == 3 || ticketCustomerType == 4)
-                                    PaymentAccountBatchFor = 3;
+                                    cashOperation = 3;
                                 if (this._paymentInCashAmount != 0.0)
-                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
                                 if (this._paymentByCardAmount != 0.0)
-                                    Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, PaymentAccountBatchFor, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                                    Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                             }
                         }
                         break;
@@ -321,7 +321,7 @@ namespace Fly {
                     MessageBox.Show("currently disabled");
                 else
                     msg.PleasewaitShow(pleasewait => {
-                        bulk.Results += tmsc;
+                        bulk.Results += OnTicketSaved;
                         bulk.Commit();
                         if (itemsIdForWork.Length > 0)
                             bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
@@ -329,13 +329,13 @@ namespace Fly {
                     }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
 
                 // after the save: the stock of the sold items, the call-centre order, the receipt, Roboost and RSD, then a new ticket
-                void tmsc(object s6, ResultsEventArgs e6) {
+                void OnTicketSaved(object s6, ResultsEventArgs e6) {
                     Dispatcher.InvokeIfRequired(() => {
                     if (e6.Result.Abort) {
-                        string ooa = "";
+                        string callCenterOrder = "";
                         if (_CallcenterTicketID != 0)
-                            ooa = $"{Translate("callcenterOrderCanceledOrTransfered")}\n{Translate("or")}\n";
-                        if (new IdeaMessage().Confirm($"{ooa}{Translate("bulkOperationExecutedBefore")}\nهل تود تصفير الأصناف؟", true)) {
+                            callCenterOrder = $"{Translate("callcenterOrderCanceledOrTransfered")}\n{Translate("or")}\n";
+                        if (new IdeaMessage().Confirm($"{callCenterOrder}{Translate("bulkOperationExecutedBefore")}\nهل تود تصفير الأصناف؟", true)) {
                             if (_Type == SalesTypeEnum.Sales)
                                 ResetTicket();
                             else Close();
@@ -364,22 +364,22 @@ namespace Fly {
 
                         if (Settings.CloudUserClaims.Roboost) {
                             if ((_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery) || (_DeliveryChargeID != null && _SubCustomerID != null)) {
-                                string ord_date = e6.Result.LocalTime.ToString("yyyy-MM-ddTHH:mm:00Z");
-                                int dso_id = _SubCustomerID.HasValue ? _SubCustomerID.ToInt() : _CustomerID;
+                                string roboostReadyTime = e6.Result.LocalTime.ToString("yyyy-MM-ddTHH:mm:00Z");
+                                int customerID = _SubCustomerID.HasValue ? _SubCustomerID.ToInt() : _CustomerID;
 
-                                if (!Customers.TryGetCustomer(dso_id.ToInt(), out Customers.CustomerClass selectedCustomer)) {
+                                if (!Customers.TryGetCustomer(customerID.ToInt(), out Customers.CustomerClass selectedCustomer)) {
                                     msg.MessageBox($"{Translate("customerNotFound")}");
                                 }
                                 else if (selectedCustomer.Addresses.Count == 0) {
                                     msg.MessageBox($"{Translate("customerHasNoDeliveryAddress")}");
                                 }
                                 else {
-                                string TEL = "";
+                                string telephones = "";
                                 foreach (Customers.TelephoneClass item in selectedCustomer.Telephones) {
-                                    TEL += $"{item.Tel} - ";
+                                    telephones += $"{item.Tel} - ";
                                 }
-                                if (TEL.Length > 0)
-                                    TEL = TEL.Substring(0, TEL.Length - 3);
+                                if (telephones.Length > 0)
+                                    telephones = telephones.Substring(0, telephones.Length - 3);
 
                                 // Order Items
                                 string items = "", skills = "";
@@ -400,11 +400,11 @@ namespace Fly {
                                 string roboostJSON = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
                                     $"\"ID\": \"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\"," +
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
-                                    $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{ord_date}\"," +
+                                    $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{roboostReadyTime}\"," +
                                     $"\"Total\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)},\"BalanceDue\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"PaymentMethodID\": 1,\"Note\": \"{Functions.JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge.ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
-                                    $"\"Customer\": {{\"ID\": \"{dso_id}\",\"Name\": \"{Functions.JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{Functions.JsonText(TEL)}\"," +
+                                    $"\"Customer\": {{\"ID\": \"{customerID}\",\"Name\": \"{Functions.JsonText(selectedCustomer.Name)}\",\"Mobile\": \"{Functions.JsonText(telephones)}\"," +
                                     $"\"Address\": {{\"Latitude\": 0,\"Longitude\": 0,\"District\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].District) + "\",\"Street\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Street) + "\",\"Building\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Building) + "\",\"Floor\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Floor) + "\"," +
                                     "\"Apartment\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].Apartment) + "\",\"Landmark\": \"" + Functions.JsonText(selectedCustomer.Addresses[0].ExtraAddressInformation) + "\",\"Note\": \"\"},\"Note\": \"\"}," +
                                     $"\"Items\": [{items}],\"Skills\": [{skills}]" + "}";
