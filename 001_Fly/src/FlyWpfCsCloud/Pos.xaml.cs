@@ -92,7 +92,7 @@ namespace Fly {
                 usedVouchers += string.Format("{0}{1}", this.consumedVouchers.Count > 0 ? (object)"," : (object)"", (object)voucherId);
             IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave", (IdeaTcpClient)null);
             if (bulk.OpenConnection(true)) {
-                int ticketCustomerType = this._InsuranceCustomer ? 9 : 2;
+                int ticketCustomerType = this._InsuranceCustomer ? (int)CustomerType.CreditInsurance : (int)CustomerType.Credit;
                 switch (this._CustomerType) {
                     case CustomerType.Cash:
                     case CustomerType.CallcenterBranchCollect:
@@ -132,7 +132,7 @@ namespace Fly {
                                 + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
                                 + (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
                                 + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Tendered) + ", '"
-                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? 5 : 1) + ", "
+                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? (int)CustomerType.UncollectedSales : (int)CustomerType.Cash) + ", "
                                 + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
                                 + (object)Users.CurrentUser.Id + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
                                 + pin + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
@@ -145,14 +145,14 @@ namespace Fly {
                     case CustomerType.Credit:
                     case CustomerType.CreditInsurance: {
                         if (this._Customer.Calculations[0].HandleSalesAsCash.GetValueOrDefault()) {
-                            ticketCustomerType = !Settings.SeparateCashier ? 1 : 5;
+                            ticketCustomerType = !Settings.SeparateCashier ? (int)CustomerType.Cash : (int)CustomerType.UncollectedSales;
                             if (this._DeliveryChargeID.HasValue)
-                                ticketCustomerType = 3;
+                                ticketCustomerType = (int)CustomerType.HomeDelivery;
                         }
                         if (this._DeliveryChargeID.HasValue && this._CallcenterTicketID > 0)
-                            ticketCustomerType = 4;
+                            ticketCustomerType = (int)CustomerType.CallcenterDelivery;
                         if ((!this._DeliveryChargeID.HasValue && this._CallcenterTicketID > 0) || this._CustomerCollectFromBranch == true)
-                            ticketCustomerType = 8;
+                            ticketCustomerType = (int)CustomerType.CallcenterBranchCollect;
                         string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
                         string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
                         string subCustomerId = this._SubCustomerID.HasValue ? this._SubCustomerID.ToString() : "NULL";
@@ -171,7 +171,7 @@ namespace Fly {
                             + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", '"
                             + this._TicketGUID + "'," + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
                             + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", "
-                            + (ticketCustomerType == 1 ? "1" : "0") + ", " + (object)Users.CurrentUser.Id + ", "
+                            + (ticketCustomerType == (int)CustomerType.Cash ? "1" : "0") + ", " + (object)Users.CurrentUser.Id + ", "
                             + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
                             + (object)this._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
                             + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)this._PaymentAccountID + ", " + (object)this._paymentCardID + ", "
@@ -181,7 +181,7 @@ namespace Fly {
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + collectedFromBranch + ")", "", "");
                         if (Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
                             if (!this._DeliveryChargeID.HasValue) {
-                                if (!this._CustomerCollectFromBranch.HasValue && ticketCustomerType != 5)
+                                if (!this._CustomerCollectFromBranch.HasValue && ticketCustomerType != (int)CustomerType.UncollectedSales)
                                     bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" + string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", (object)this._PaidByCustomer, (object)this._CustomerID, (object)this._NewDepit, (object)this._TicketGUID));
                             }
                         }
@@ -201,7 +201,7 @@ namespace Fly {
                             + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
                             + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
                             + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
-                            + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(this._CallcenterTicketID == 0 ? 3 : 4) + ", "
+                            + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(this._CallcenterTicketID == 0 ? (int)CustomerType.HomeDelivery : (int)CustomerType.CallcenterDelivery) + ", "
                             + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
                             + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
                             + (object)this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
@@ -287,22 +287,22 @@ namespace Fly {
                                     break;
                             }
                             if (this._paymentInCashAmount != 0.0)
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                             if (this._paymentByCardAmount != 0.0)
-                                Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, 1, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
+                                Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                         }
                         break;
                     case CustomerType.Credit:
                         if (!Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
                             int? deliveryChargeId = this._DeliveryChargeID;
                             if (!deliveryChargeId.HasValue) {
-                                int cashOperation = 2;
-                                if (ticketCustomerType == 1 || ticketCustomerType == 8)
-                                    cashOperation = 1;
-                                if (ticketCustomerType == 3 || ticketCustomerType == 4)
-                                    cashOperation = 3;
+                                int cashOperation = (int)CashOperations.CreditSalesPayment;
+                                if (ticketCustomerType == (int)CustomerType.Cash || ticketCustomerType == (int)CustomerType.CallcenterBranchCollect)
+                                    cashOperation = (int)CashOperations.CashSalesPayment;
+                                if (ticketCustomerType == (int)CustomerType.HomeDelivery || ticketCustomerType == (int)CustomerType.CallcenterDelivery)
+                                    cashOperation = (int)CashOperations.DeliverySalesPayment;
                                 if (this._paymentInCashAmount != 0.0)
-                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                                 if (this._paymentByCardAmount != 0.0)
                                     Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                             }
@@ -310,11 +310,11 @@ namespace Fly {
                         break;
                     case CustomerType.SavedSales:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, 7, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.SavedSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                         break;
                     case CustomerType.HomeDelivery:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, 3, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, 202);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.DeliverySalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                         break;
                 }
                 if (IdeaSettings.OfflineMode)
