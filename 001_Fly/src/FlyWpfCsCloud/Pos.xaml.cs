@@ -25,14 +25,14 @@ namespace Fly {
                     return false;
                 }
             }
-            this._Total = this._SubTotal + ((object)this.VatTotalTextbox._Text).ToDouble() - this._DiscountOnTotal;
+            this._Total = this._SubTotal + this.VatTotalTextbox._Text.ToDouble() - this._DiscountOnTotal;
             if (this._CallcenterTicketID != 0) {
                 List<int> gridItemIds = new List<int>();
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
-                        if (!gridItemIds.Contains(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt()))
-                            gridItemIds.Add(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt());
-                        if (!this._OrderItems.Contains(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt())) {
+                        if (!gridItemIds.Contains(this.SalesGrid._GetCellValue(index, "ItemID").ToInt()))
+                            gridItemIds.Add(this.SalesGrid._GetCellValue(index, "ItemID").ToInt());
+                        if (!this._OrderItems.Contains(this.SalesGrid._GetCellValue(index, "ItemID").ToInt())) {
                             msg.MessageBox(TranslateExtension.Translate("theItem") + "\n" + this.SalesGrid._GetCellValue(index, "ItemID") + " - " + this.SalesGrid._GetCellValue(index, "ItemName") + "\n" + TranslateExtension.Translate("wasNotFoundInTheSentOrder"), 10);
                             return false;
                         }
@@ -72,10 +72,10 @@ namespace Fly {
             string usedVouchers = "";
             bool correct = true;
             if (this.rewardsCanPayAmount > 0.0 && this.consumedSales.Count > 0 && (this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.HomeDelivery)) {
-                IdeaBulkSql vBulk = new IdeaBulkSql(true, false, true, "", (IdeaTcpClient)null);
+                IdeaBulkSql vBulk = new IdeaBulkSql(true, false, true, "", null);
                 if (vBulk.OpenConnection(false)) {
-                    vBulk.Exec("Insert Into Vouchers (Guid, VoucherCode, CustomerId, VoucherType, Value, CreationTime, CreationCloudLogin, CreationUserLogin, RedeemBefore, Consumed, ConsumedInSaleGuid, ConsumptionTime, ConsumptionBranchId, DateModified) Values (NewID(), '" + Engines.GetRandomString(15) + "', " + (object)this._CustomerID + ", 0, " + (object)this.rewardsCanPayAmount + ", '<LocalTime>', '" + EscapeSqlText(IdeaSettings.CloudUser.Login) + "', '" + EscapeSqlText(Users.CurrentUser.Name) + "', " + "DATEADD(month, " + (object)Settings.RewardExpirationInMonthes + ", '<LocalTime>'), 1, '" + this._TicketGUID + "', '<LocalTime>', " + (object)Settings.BranchCurrent.ID + ", '<LocalTime>')", "", "");
-                    vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + string.Join(",", (IEnumerable<int>)this.consumedSales.ToArray()) + ")");
+                    vBulk.Exec("Insert Into Vouchers (Guid, VoucherCode, CustomerId, VoucherType, Value, CreationTime, CreationCloudLogin, CreationUserLogin, RedeemBefore, Consumed, ConsumedInSaleGuid, ConsumptionTime, ConsumptionBranchId, DateModified) Values (NewID(), '" + Engines.GetRandomString(15) + "', " + this._CustomerID + ", 0, " + this.rewardsCanPayAmount + ", '<LocalTime>', '" + EscapeSqlText(IdeaSettings.CloudUser.Login) + "', '" + EscapeSqlText(Users.CurrentUser.Name) + "', " + "DATEADD(month, " + Settings.RewardExpirationInMonthes + ", '<LocalTime>'), 1, '" + this._TicketGUID + "', '<LocalTime>', " + Settings.BranchCurrent.ID + ", '<LocalTime>')", "", "");
+                    vBulk.Then("Update PosTickets Set Redeemed=1, RedemptionVoucherId=<LastInsertedID> Where Id In (" + string.Join(",", this.consumedSales.ToArray()) + ")");
                     msg.PleasewaitShow(pleasewait => {
                         // the voucher made of the redeemed sales pays this ticket: its ID joins the used vouchers below
                         vBulk.Results += (s1, e1) => {
@@ -83,14 +83,14 @@ namespace Fly {
                                 voucherId = e1.Result.Execs[0].LastInsertedID;
                         };
                         vBulk.Execute();
-                    }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
+                    }, n => { }, null, "", false, false, 100);
                 }
             }
             if (this.consumedVouchers.Count > 0)
-                usedVouchers = string.Join(",", (IEnumerable<int>)this.consumedVouchers.ToArray());
+                usedVouchers = string.Join(",", this.consumedVouchers.ToArray());
             if (voucherId != 0L)
-                usedVouchers += string.Format("{0}{1}", this.consumedVouchers.Count > 0 ? (object)"," : (object)"", (object)voucherId);
-            IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave", (IdeaTcpClient)null);
+                usedVouchers += string.Format("{0}{1}", this.consumedVouchers.Count > 0 ? "," : "", voucherId);
+            IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave", null);
             if (bulk.OpenConnection(true)) {
                 int ticketCustomerType = this._InsuranceCustomer ? (int)CustomerType.CreditInsurance : (int)CustomerType.Credit;
                 switch (this._CustomerType) {
@@ -99,47 +99,45 @@ namespace Fly {
                         if (this._CustomerCollectFromBranch.GetValueOrDefault() == true && this._CustomerCollectFromBranch.HasValue) {
                             string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
                             string customerId = this._CustomerID != 0 ? this._CustomerID.ToString() : "''";
-                            string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
+                            string offerId = this.Offer._Text.Length != 0 ? this.Offer.Tag.ToString() : "null";
                             string callcenterOrderId = this._CallcenterTicketID != 0 ? this._CallcenterTicketID.ToString() : "Null";
                             string callcenterOfficerId = this._CallcenterOfficerID != 0 ? this._CallcenterOfficerID.ToString() : "Null";
                             string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                             string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
                             string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
-                            string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) Values("
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", 0, 0, '"
+                            bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, CallcenterOrderID, CallcenterOfficerID, ChannelID, DeliveryChargeID, CustomerCollectedFromBranch) Values("
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.VatTotalTextbox._Text.ToDouble()) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", 0, 0, '"
                                 + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', 8, "
-                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", '"
-                                + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
-                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
-                                + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
-                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
-                                + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + deliveryChargeId + ", " + collectedFromBranch + ")";
-                            bulk.Exec(day, "", "");
+                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + Users.CurrentUser.Id + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", '"
+                                + EscapeSqlText(this._Memo) + "', " + Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
+                                + this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + this._PaymentAccountID + ", "
+                                + this._paymentCardID + ", " + this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
+                                + Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
+                                + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + deliveryChargeId + ", " + collectedFromBranch + ")", "", "");
                         }
                         else {
                             string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
                             string customerId = this._CustomerID != 0 ? this._CustomerID.ToString() : "''";
-                            string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
+                            string offerId = this.Offer._Text.Length != 0 ? this.Offer.Tag.ToString() : "null";
                             string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
-                            string day = "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) Values("
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
-                                + (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
-                                + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Tendered) + ", '"
-                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(Settings.SeparateCashier ? (int)CustomerType.UncollectedSales : (int)CustomerType.Cash) + ", "
-                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", " + (object)(Settings.SeparateCashier ? 0 : 1) + ", "
-                                + (object)Users.CurrentUser.Id + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
-                                + pin + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
-                                + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + (object)this._PaymentAccountID + ", "
-                                + (object)this._paymentCardID + ", " + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
-                                + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + channelId + ")";
-                            bulk.Exec(day, "", "");
+                            bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, xMemo, StoreId, zEndTime, CustomerID, PaidByVouchers, PaidUsingVouchers, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID) Values("
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.VatTotalTextbox._Text.ToDouble()) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                                + (Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                                + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Tendered) + ", '"
+                                + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (Settings.SeparateCashier ? (int)CustomerType.UncollectedSales : (int)CustomerType.Cash) + ", "
+                                + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", " + (Settings.SeparateCashier ? 0 : 1) + ", "
+                                + Users.CurrentUser.Id + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", "
+                                + pin + ", '" + EscapeSqlText(this._Memo) + "', " + Settings.DefaultStore + ", '<LocalTime>', " + customerId + ", "
+                                + this.rewardsCanPayAmount + ", '" + usedVouchers + "', " + this._PaymentAccountID + ", "
+                                + this._paymentCardID + ", " + this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_"
+                                + Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + channelId + ")", "", "");
                         }
                         break;
                     case CustomerType.Credit:
@@ -154,7 +152,7 @@ namespace Fly {
                         if ((!this._DeliveryChargeID.HasValue && this._CallcenterTicketID > 0) || this._CustomerCollectFromBranch == true)
                             ticketCustomerType = (int)CustomerType.CallcenterBranchCollect;
                         string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
-                        string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
+                        string offerId = this.Offer._Text.Length != 0 ? this.Offer.Tag.ToString() : "null";
                         string subCustomerId = this._SubCustomerID.HasValue ? this._SubCustomerID.ToString() : "NULL";
                         string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
                         string delivered = !this._DeliveryChargeID.HasValue && !this._CustomerCollectFromBranch.HasValue ? "Null" : "0";
@@ -163,26 +161,26 @@ namespace Fly {
                         string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                         string collectedFromBranch = this._CustomerCollectFromBranch.HasValue ? (this._CustomerCollectFromBranch.Value ? "1" : "0") : "Null";
                         bulk.Exec("Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) values("
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * (this._Total + this._Fees)) + ", "
-                            + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", "
-                            + (object)(Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", '"
-                            + this._TicketGUID + "'," + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
-                            + Settings.MachineName + "', " + (object)ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", "
-                            + (ticketCustomerType == (int)CustomerType.Cash ? "1" : "0") + ", " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
-                            + (object)this._CustomerID + ", " + (object)this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
-                            + (object)Settings.DefaultStore + ", '<LocalTime>', " + (object)this._PaymentAccountID + ", " + (object)this._paymentCardID + ", "
-                            + (object)this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + (object)Settings.ShiftCashUpdateInAccountNo + "], "
-                            + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + subCustomerId + ", " + (object)this._DeliveryCharge + ", "
-                            + deliveryChargeId + ", " + delivered + ", " + (object)(this._PaidByCustomer - this._DeliveryCharge) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.VatTotalTextbox._Text.ToDouble()) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * (this._Total + this._Fees)) + ", "
+                            + (Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", "
+                            + (Settings.SeparateCashier ? 0.0 : this._PaidByCustomer - this._DeliveryCharge) + ", '"
+                            + this._TicketGUID + "'," + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._NewDepit) + ", '<LocalTime>', '"
+                            + Settings.MachineName + "', " + ticketCustomerType + ", " + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", "
+                            + (ticketCustomerType == (int)CustomerType.Cash ? "1" : "0") + ", " + Users.CurrentUser.Id + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + this._CustomerID + ", " + this.rewardsCanPayAmount + ", '" + EscapeSqlText(this._Memo) + "', "
+                            + Settings.DefaultStore + ", '<LocalTime>', " + this._PaymentAccountID + ", " + this._paymentCardID + ", "
+                            + this._paymentByCardAmount + ", <ServerCache>[CurrentShiftIDFor_" + Settings.ShiftCashUpdateInAccountNo + "], "
+                            + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', " + subCustomerId + ", " + this._DeliveryCharge + ", "
+                            + deliveryChargeId + ", " + delivered + ", " + (this._PaidByCustomer - this._DeliveryCharge) + ", "
                             + callcenterOrderId + ", " + callcenterOfficerId + ", " + channelId + ", " + collectedFromBranch + ")", "", "");
                         if (Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
                             if (!this._DeliveryChargeID.HasValue) {
                                 if (!this._CustomerCollectFromBranch.HasValue && ticketCustomerType != (int)CustomerType.UncollectedSales)
-                                    bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" + string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", (object)this._PaidByCustomer, (object)this._CustomerID, (object)this._NewDepit, (object)this._TicketGUID));
+                                    bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" + string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", this._PaidByCustomer, this._CustomerID, this._NewDepit, this._TicketGUID));
                             }
                         }
                         break;
@@ -192,54 +190,54 @@ namespace Fly {
                         string pin = this.pinNumber == -1 ? "null" : this.pinNumber.ToString();
                         string callcenterOrderId = this._CallcenterTicketID != 0 ? this._CallcenterTicketID.ToString() : "Null";
                         string callcenterOfficerId = this._CallcenterOfficerID != 0 ? this._CallcenterOfficerID.ToString() : "Null";
-                        string offerId = this.Offer._Text.Length != 0 ? ((FrameworkElement)this.Offer).Tag.ToString() : "null";
+                        string offerId = this.Offer._Text.Length != 0 ? this.Offer.Tag.ToString() : "null";
                         string channelId = this._ChannelID.HasValue ? this._ChannelID.ToString() : "Null";
                         string deliveryChargeId = this._DeliveryChargeID.HasValue ? this._DeliveryChargeID.ToString() : "Null";
                         bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, DeliveryBoyID, PaidByVouchers, PaidUsingVouchers, CallcenterOrderID, CallcenterOfficerID, DeliveryChargeValue, ShiftID, OfferID, ReceiptCode, ReceiptUUID, ChannelID, DeliveryChargeID, Delivered) values("
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
-                            + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (object)(this._CallcenterTicketID == 0 ? (int)CustomerType.HomeDelivery : (int)CustomerType.CallcenterDelivery) + ", "
-                            + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + (object)Users.CurrentUser.Id + ", "
-                            + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
-                            + (object)this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + (object)Settings.DefaultStore + ", '<LocalTime>', "
-                            + (object)this._DeliveryBoyID + ", " + (object)this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
-                            + callcenterOrderId + ", " + callcenterOfficerId + ", " + (object)this._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
-                            + (object)Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.VatTotalTextbox._Text.ToDouble()) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total) + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * -this._PaidByCustomer) + ", 0, '"
+                            + this._TicketGUID + "','<LocalTime>', '" + Settings.MachineName + "', " + (this._CallcenterTicketID == 0 ? (int)CustomerType.HomeDelivery : (int)CustomerType.CallcenterDelivery) + ", "
+                            + (this._Type == SalesTypeEnum.Sales ? "1" : "2") + ", 0, " + Users.CurrentUser.Id + ", "
+                            + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems) + ", " + pin + ", "
+                            + this._CustomerID + ", '" + EscapeSqlText(this._Memo) + "', " + Settings.DefaultStore + ", '<LocalTime>', "
+                            + this._DeliveryBoyID + ", " + this.rewardsCanPayAmount + ", '" + usedVouchers + "', "
+                            + callcenterOrderId + ", " + callcenterOfficerId + ", " + this._DeliveryCharge + ", <ServerCache>[CurrentShiftIDFor_"
+                            + Settings.ShiftCashUpdateInAccountNo + "], " + offerId + ", '" + InvoiceCode + "', '" + eReceiptUUID + "', "
                             + channelId + ", " + deliveryChargeId + ", 0)", "", "");
                         break;
                     }
                     case CustomerType.SavedSales:
-                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.VatTotalTextbox._Text).ToDouble()), (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total), (object)(Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer), (object)this._TicketGUID, (object)EscapeSqlText(this._SaleName), (object)Settings.MachineName, (object)(int)this._CustomerType, this._Type == SalesTypeEnum.Sales ? (object)"1" : (object)"2", (object)Users.CurrentUser.Id, (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems), (object)(this.pinNumber == -1 ? "null" : this.pinNumber.ToString()), (object)this._CustomerID, (object)EscapeSqlText(this._Memo), (object)Settings.DefaultStore, (object)Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? (object)"null" : (object)((FrameworkElement)this.Offer).Tag.ToString(), (object)InvoiceCode, (object)eReceiptUUID), "", "");
+                        bulk.Exec("Insert into PosTickets (SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, subCustomer, ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, xMemo, StoreId, zEndTime, ShiftID, OfferID, ReceiptCode, ReceiptUUID) " + string.Format("values({0}, {1}, {2}, {3}, {4}, 0, '{5}', '{6}', '<LocalTime>', '{7}', {8}, {9}, 0, {10}, {11}, {12}, {13}, '{14}', {15}, '<LocalTime>', <ServerCache>[CurrentShiftIDFor_{16}], {17}, '{18}', '{19}')", (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._SubTotal, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnTotal, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.VatTotalTextbox._Text.ToDouble(), (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._Total, Settings.SeparateCashier ? 0.0 : (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, this._TicketGUID, EscapeSqlText(this._SaleName), Settings.MachineName, (int)this._CustomerType, this._Type == SalesTypeEnum.Sales ? "1" : "2", Users.CurrentUser.Id, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._DiscountOnItems, this.pinNumber == -1 ? "null" : this.pinNumber.ToString(), this._CustomerID, EscapeSqlText(this._Memo), Settings.DefaultStore, Settings.ShiftCashUpdateInAccountNo, this.Offer._Text.Length == 0 ? "null" : this.Offer.Tag.ToString(), InvoiceCode, eReceiptUUID), "", "");
                         break;
                 }
                 if (this._CallcenterTicketID != 0)
-                    bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + (object)this._Total + ", OrderStatus=3 Where ID=" + (object)this._CallcenterTicketID);
+                    bulk.Then("Update CallCenterTickets Set SalesID=<LastInsertedID>, ActualSalesTotal=" + this._Total + ", OrderStatus=3 Where ID=" + this._CallcenterTicketID);
                 if ((this._CustomerType == CustomerType.Cash || this._CustomerType == CustomerType.CallcenterBranchCollect && Settings.EReceiptForCashSales || this._CustomerType == CustomerType.HomeDelivery || this._CustomerType == CustomerType.CallcenterDelivery && Settings.EReceiptForDeliverySales || this._CustomerType == CustomerType.Credit && Settings.EReceiptForCreditSales || this._CustomerType == CustomerType.CreditInsurance && Settings.EReceiptForInsuranceSales) && Settings.CloudUserClaims.EReceiptEG && this._Type == SalesTypeEnum.Sales)
                     bulk.Then("INSERT INTO PosTicketsSigned (TicketID, TaxAuthorityUUID, TicketSigned, IsReceipt, InvoiceCode, SigningDate) VALUES (<LastInsertedID>, '" + eReceiptUUID + "', '" + EscapeSqlText(eReceiptSigned) + "', 1, '" + InvoiceCode + "', '" + signingDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "')");
                 string itemsIdForWork = "";
                 for (int index = 0; index < this.SalesGrid._Rows; ++index) {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index, "Total"))) {
-                        double itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "CostPrice")).ToDouble();
+                        double itemCostPrice = this.SalesGrid._GetCellValue(index, "CostPrice").ToDouble();
                         bool recipeHandled = false;
                         List<RecipesClass> recipes;
-                        if (Recipes.TryGetRecipe(((object)this.SalesGrid._GetCellValue(index, "ItemID")).ToInt(), out recipes)) {
+                        if (Recipes.TryGetRecipe(this.SalesGrid._GetCellValue(index, "ItemID").ToInt(), out recipes)) {
                             itemCostPrice = 0.0;
                             foreach (RecipesClass recipesClass in recipes) {
-                                itemCostPrice += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / ((object)recipesClass.Parts).ToDouble());
-                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + (object)recipesClass.RecipeItemID + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble() * recipesClass.Packs) + ", " + (object)((this._Type == SalesTypeEnum.Sales ? 1 : -1) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToInt() * recipesClass.Units) + ", " + (object)recipesClass.SalesPrice + ", 1, " + (object)recipesClass.CostPrice + ", 0, 0, " + (object)recipesClass.Parts + ")");
-                                bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + (object)recipesClass.RecipeItemID);
+                                itemCostPrice += recipesClass.CostPrice * (recipesClass.Packs + recipesClass.Units / recipesClass.Parts.ToDouble());
+                                bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, SalesPrice, IsContent, Cost, Discount, VatPercent, Parts) Values (<LastInsertedID>, " + recipesClass.RecipeItemID + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.SalesGrid._GetCellValue(index, "Packs").ToDouble() * recipesClass.Packs) + ", " + ((this._Type == SalesTypeEnum.Sales ? 1 : -1) * this.SalesGrid._GetCellValue(index, "Packs").ToInt() * recipesClass.Units) + ", " + recipesClass.SalesPrice + ", 1, " + recipesClass.CostPrice + ", 0, 0, " + recipesClass.Parts + ")");
+                                bulk.Then("Update ItemsWork Set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID = " + recipesClass.RecipeItemID);
                             }
                             if (double.IsNaN(itemCostPrice))
-                                itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
+                                itemCostPrice = this.SalesGrid._GetCellValue(index, "SalesPrice").ToDouble() * 0.8;
                             this.SalesGrid._SetCellValue(index, "CostPrice", itemCostPrice.ToString(), false);
                             recipeHandled = true;
                         }
                         if (double.IsNaN(itemCostPrice))
-                            itemCostPrice = ((object)this.SalesGrid._GetCellValue(index, "SalesPrice")).ToDouble() * 0.8;
-                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Packs")).ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * ((object)this.SalesGrid._GetCellValue(index, "Units")).ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + (object)itemCostPrice + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
+                            itemCostPrice = this.SalesGrid._GetCellValue(index, "SalesPrice").ToDouble() * 0.8;
+                        bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) Values (<LastInsertedID>, " + this.SalesGrid._GetCellValue(index, "ItemID") + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.SalesGrid._GetCellValue(index, "Packs").ToDouble()).ToString() + ", " + ((this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this.SalesGrid._GetCellValue(index, "Units").ToDouble()).ToString() + ", '" + (this.SalesGrid._GetCellValue(index, "ExpiryDate").Length > 0 ? DateTime.Parse(this.SalesGrid._GetCellValue(index, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + this.SalesGrid._GetCellValue(index, "SalesPrice") + ", 0, " + itemCostPrice + ", " + this.SalesGrid._GetCellValue(index, "Discount") + ", 0, '', " + this.SalesGrid._GetCellValue(index, "VatPercent") + ", " + this.SalesGrid._GetCellValue(index, "Parts") + ", " + (this.SalesGrid._GetCellValue(index, "OfferID").Length == 0 ? "null" : this.SalesGrid._GetCellValue(index, "OfferID")) + ")");
                         bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !recipeHandled ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + this.SalesGrid._GetCellValue(index, "ItemID"));
                     }
                 }
@@ -247,12 +245,12 @@ namespace Fly {
                     if (!string.IsNullOrEmpty(this.SalesGrid._GetCellValue(index1, "Total"))) {
                         bool workable = !bool.Parse(this.SalesGrid._GetCellValue(index1, "ServiceItem"));
                         List<RecipesClass> RecipesClassList;
-                        if (Recipes.TryGetRecipe(((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt(), out RecipesClassList)) {
+                        if (Recipes.TryGetRecipe(this.SalesGrid._GetCellValue(index1, "ItemID").ToInt(), out RecipesClassList)) {
                             foreach (RecipesClass recipesClass in RecipesClassList) {
-                                itemsIdForWork = itemsIdForWork + string.Format("{0},", (object)recipesClass.RecipeItemID);
+                                itemsIdForWork = itemsIdForWork + string.Format("{0},", recipesClass.RecipeItemID);
                                 if (recipesClass.IsExpirable) {
                                     DateTime expiryDate = new DateTime(2099, 12, 31);
-                                    DataRow[] dataRowArray = ItemsLoader.work.Select(string.Format("Item_ID={0} and StoreID={1}", (object)recipesClass.RecipeItemID, (object)Settings.DefaultStore));
+                                    DataRow[] dataRowArray = ItemsLoader.work.Select(string.Format("Item_ID={0} and StoreID={1}", recipesClass.RecipeItemID, Settings.DefaultStore));
                                     if (dataRowArray.Length != 0) {
                                         DataTable dataTable = dataRowArray.CopyToDataTable<DataRow>();
                                         DataView dataView = dataTable.DefaultView;
@@ -261,19 +259,19 @@ namespace Fly {
                                         if (table.Rows[0]["ExpiryDate"].ToString().Length > 0)
                                             expiryDate = DateTime.Parse(table.Rows[0]["ExpiryDate"].ToString());
                                     }
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, workable, this._CustomerID, this.pinNumber, -1, "");
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, this.SalesGrid._GetCellValue(index1, "Packs").ToInt() * recipesClass.Packs, this.SalesGrid._GetCellValue(index1, "Packs").ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, expiryDate, workable, this._CustomerID, this.pinNumber, -1, "");
                                 }
                                 else
-                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Packs, ((object)this.SalesGrid._GetCellValue(index1, "Packs")).ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, workable, this._CustomerID, this.pinNumber, -1);
+                                    Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, recipesClass.RecipeItemID, this.SalesGrid._GetCellValue(index1, "Packs").ToInt() * recipesClass.Packs, this.SalesGrid._GetCellValue(index1, "Packs").ToInt() * recipesClass.Units, recipesClass.SalesPrice, recipesClass.CostPrice, this._Type == SalesTypeEnum.Sales ? ItemOperations.salesOfIngredients : ItemOperations.salesReturnOfIngredients, recipesClass.Parts, workable, this._CustomerID, this.pinNumber, -1);
                             }
                             workable = false;
                         }
                         if (workable)
-                            itemsIdForWork += string.Format("{0},", (object)((object)this.SalesGrid._GetCellValue(index1, "ItemID")).ToInt());
+                            itemsIdForWork += string.Format("{0},", this.SalesGrid._GetCellValue(index1, "ItemID").ToInt());
                         if (bool.Parse(this.SalesGrid._GetCellValue(index1, "Expirable")))
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), workable, this._CustomerID, this.pinNumber, -1, "");
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), this.SalesGrid._GetCellValue(index1, "SalesPrice").ToDouble(), this.SalesGrid._GetCellValue(index1, "CostPrice").ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, this.SalesGrid._GetCellValue(index1, "Parts").ToInt(), DateTime.Parse(this.SalesGrid._GetCellValue(index1, "ExpiryDate")), workable, this._CustomerID, this.pinNumber, -1, "");
                         else
-                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), ((object)this.SalesGrid._GetCellValue(index1, "SalesPrice")).ToDouble(), ((object)this.SalesGrid._GetCellValue(index1, "CostPrice")).ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, ((object)this.SalesGrid._GetCellValue(index1, "Parts")).ToInt(), workable, this._CustomerID, this.pinNumber, -1);
+                            Functions.ItemWork(bulk, this._Type == SalesTypeEnum.Sales ? Functions.StockInOrOut.Out : Functions.StockInOrOut.In, Settings.DefaultStore, int.Parse(this.SalesGrid._GetCellValue(index1, "ItemID")), int.Parse(this.SalesGrid._GetCellValue(index1, "Packs")), int.Parse(this.SalesGrid._GetCellValue(index1, "Units")), this.SalesGrid._GetCellValue(index1, "SalesPrice").ToDouble(), this.SalesGrid._GetCellValue(index1, "CostPrice").ToDouble(), this._Type == SalesTypeEnum.Sales ? ItemOperations.sales : ItemOperations.salesReturn, this.SalesGrid._GetCellValue(index1, "Parts").ToInt(), workable, this._CustomerID, this.pinNumber, -1);
                     }
                 }
                 switch (this._CustomerType) {
@@ -281,28 +279,25 @@ namespace Fly {
                         if (!Settings.SeparateCashier) {
                             bool? collectFromBranch = this._CustomerCollectFromBranch;
                             if (collectFromBranch.HasValue) {
-                                collectFromBranch = this._CustomerCollectFromBranch;
-                                bool notCollected = false;
-                                if (!(collectFromBranch.GetValueOrDefault() == notCollected & collectFromBranch.HasValue))
+                                if (!(collectFromBranch.GetValueOrDefault() == false & collectFromBranch.HasValue))
                                     break;
                             }
                             if (this._paymentInCashAmount != 0.0)
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                             if (this._paymentByCardAmount != 0.0)
                                 Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                         }
                         break;
                     case CustomerType.Credit:
                         if (!Settings.SeparateCashier && this._PaidByCustomer != 0.0) {
-                            int? deliveryChargeId = this._DeliveryChargeID;
-                            if (!deliveryChargeId.HasValue) {
+                            if (!this._DeliveryChargeID.HasValue) {
                                 int cashOperation = (int)CashOperations.CreditSalesPayment;
                                 if (ticketCustomerType == (int)CustomerType.Cash || ticketCustomerType == (int)CustomerType.CallcenterBranchCollect)
                                     cashOperation = (int)CashOperations.CashSalesPayment;
                                 if (ticketCustomerType == (int)CustomerType.HomeDelivery || ticketCustomerType == (int)CustomerType.CallcenterDelivery)
                                     cashOperation = (int)CashOperations.DeliverySalesPayment;
                                 if (this._paymentInCashAmount != 0.0)
-                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
+                                    Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, this._paymentInCashAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                                 if (this._paymentByCardAmount != 0.0)
                                     Functions.UpdateCards(bulk, this._paymentCardID, this._paymentByCardAmount, cashOperation, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>");
                             }
@@ -310,11 +305,11 @@ namespace Fly {
                         break;
                     case CustomerType.SavedSales:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.SavedSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.SavedSalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                         break;
                     case CustomerType.HomeDelivery:
                         if (this._PaidByCustomer != 0.0)
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.DeliverySalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, (string)null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (this._Type == SalesTypeEnum.Sales ? 1.0 : -1.0) * this._PaidByCustomer, (int)CashOperations.DeliverySalesPayment, Users.CurrentUser.Id, this._CustomerID, this.pinNumber, null, this._Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, "<FirstInsertedID>", this._DiscountOnTotal + this._DiscountOnItems, (int)CashOperations.SalesDiscount);
                         break;
                 }
                 if (IdeaSettings.OfflineMode)
@@ -326,7 +321,7 @@ namespace Fly {
                         if (itemsIdForWork.Length > 0)
                             bulk.Get("Select id, item_id, packs, units, " + IdeaAdo.FormatSelectDateTime("exp_date", DateTimeFormatEnum.yyyy_mm_dd_HH_MM_SS) + " ExpiryDate, StoreID, BatchNumbers from Work WITH (NOLOCK) Where Item_ID IN (" + itemsIdForWork.Substring(0, itemsIdForWork.Length - 1) + ")");
                         bulk.Execute("Select ID From PosTickets WITH (NOLOCK) Where GUID='" + this._TicketGUID + "'", Settings.SeparateCashier ? "unCollectedSales" : "");
-                    }, (Action<PleaseWaitWindow>)(n => { }), (Action<PleaseWaitWindow>)null, "", false, false, 100);
+                    }, n => { }, null, "", false, false, 100);
 
                 // after the save: the stock of the sold items, the call-centre order, the receipt, Roboost and RSD, then a new ticket
                 void OnTicketSaved(object s6, ResultsEventArgs e6) {
@@ -360,14 +355,14 @@ namespace Fly {
                         if ((Settings.ReceiptPrintingCashEnabled && (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.CallcenterBranchCollect || _CustomerType == CustomerType.UncollectedSales)) ||
                             (Settings.ReceiptPrintingDeliveryEnabled && (_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery)) ||
                             (Settings.ReceiptPrintingCreditEnabled && (_CustomerType == CustomerType.Credit || _CustomerType == CustomerType.CreditInsurance)))
-                            Printing.SalesReceipt(((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, Settings.SalesReceiptTemplate);
+                            Printing.SalesReceipt(e6.Result.Execs[0].LastInsertedID, Settings.SalesReceiptTemplate);
 
                         if (Settings.CloudUserClaims.Roboost) {
                             if ((_CustomerType == CustomerType.HomeDelivery || _CustomerType == CustomerType.CallcenterDelivery) || (_DeliveryChargeID != null && _SubCustomerID != null)) {
                                 string roboostReadyTime = e6.Result.LocalTime.ToString("yyyy-MM-ddTHH:mm:00Z");
                                 int customerID = _SubCustomerID.HasValue ? _SubCustomerID.ToInt() : _CustomerID;
 
-                                if (!Customers.TryGetCustomer(customerID.ToInt(), out Customers.CustomerClass selectedCustomer)) {
+                                if (!Customers.TryGetCustomer(customerID, out Customers.CustomerClass selectedCustomer)) {
                                     msg.MessageBox($"{Translate("customerNotFound")}");
                                 }
                                 else if (selectedCustomer.Addresses.Count == 0) {
@@ -398,9 +393,9 @@ namespace Fly {
                                 // Order Items
 
                                 string roboostJSON = "{\"APIKey\": \"" + Settings.RoboostAPIKey + "\"," +
-                                    $"\"ID\": \"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\"," +
+                                    $"\"ID\": \"{Settings.BranchCurrent.ID}-{e6.Result.Execs[0].LastInsertedID}\"," +
                                     $"\"StoreCode\": \"{Settings.BranchCurrent.ID}\"," +
-                                    $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{((ExecResultMini)e6.Result.Execs[0]).LastInsertedID}\",\"Date\": \"{roboostReadyTime}\"," +
+                                    $"\"OrderNumber\":\"{Settings.BranchCurrent.ID}-{e6.Result.Execs[0].LastInsertedID}\",\"Date\": \"{roboostReadyTime}\"," +
                                     $"\"Total\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)},\"BalanceDue\": {(_Total + _DeliveryCharge).ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"PaymentMethodID\": 1,\"Note\": \"{Functions.JsonText(_Memo ?? "")}\",\"IsTopPriority\": false,\"Discount\": 0,\"DeliveryFees\": {_DeliveryCharge.ToString(CultureInfo.InvariantCulture)}," +
                                     $"\"TaxAmount\": 0,\"DeliveryVerificationCode\": \"\",\"CallbackUrl\": \"\",\"Status\": 0," +
@@ -447,7 +442,7 @@ namespace Fly {
 
                                 if (rsdProducts.Count > 0) {
                                     Task.Run(() => {
-                                        RSDSalesNotify(rsdProducts.ToArray(), ((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, DateTime.Now, "0000000000000", "0000000000000", "0000000000000");
+                                        RSDSalesNotify(rsdProducts.ToArray(), e6.Result.Execs[0].LastInsertedID, DateTime.Now, "0000000000000", "0000000000000", "0000000000000");
                                     });
                                 }
                             }
@@ -464,7 +459,7 @@ namespace Fly {
 
                                 if (rsdProducts.Count > 0) {
                                     Task.Run(() => {
-                                        RSDSalesCancelNotify(rsdProducts.ToArray(), ((ExecResultMini)e6.Result.Execs[0]).LastInsertedID, "0000000000000");
+                                        RSDSalesCancelNotify(rsdProducts.ToArray(), e6.Result.Execs[0].LastInsertedID, "0000000000000");
                                     });
                                 }
                             }
