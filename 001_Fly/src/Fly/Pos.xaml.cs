@@ -228,7 +228,7 @@ namespace Fly
             SalesGrid.OnUserPressEnter += SalesGrid_OnUserPressEnter;
             SalesGrid.OnRowValueChanged += SalesGrid_OnRowValueChanged;
             SalesGrid.OnRowDeleted += () => Calculate();
-            SalesGrid.OntextBoxMoving += aju;
+            SalesGrid.OntextBoxMoving += SalesGrid_OntextBoxMoving;
             KeyDown += Pos_PreviewKeyDown;
             if (!ItemsLoader.IsLoaded)
             {

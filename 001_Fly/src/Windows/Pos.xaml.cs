@@ -32,12 +32,8 @@ namespace Fly
 
             signingDate = DateTime.Now;
             receiptCode = string.Format("{0:yyMMddHHmmss}-{1}", signingDate, Engines.GetRandomString(5).ToUpper());
-            string DateTimeIssued;
-            {
-                var dateValue = signingDate.ToUniversalTime();
-                DateTimeIssued = dateValue.ToString("yyyy-MM-ddTHH:mm:ssZ");
-            }
-            var documentType = new ReceiptDocumentType { receiptType = _Type == 0 ? "S" : "R", typeVersion = "1.2" };
+            string DateTimeIssued = signingDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+            var documentType = new ReceiptDocumentType { receiptType = _Type == SalesTypeEnum.Sales ? "S" : "R", typeVersion = "1.2" };
             var receiptBuyer = new ReceiptBuyer { type = "P", id = "", name = "Cash Customer", mobileNumber = "01200000000", paymentNumber = receiptCode };
             if (_Customer != null)
             {
@@ -59,11 +55,11 @@ namespace Fly
                         Engines.InvokeIfRequired(Dispatcher, () => msg.MessageBox(TranslateExtension.Translate("itemNotFound") + "\nID:" + SalesGrid._GetCellValue(i, "ItemID")), DispatcherPriority.Normal);
                         continue;
                     }
-                    string brickcode = product.ETaxBrickCode;
+                    string itemCode = product.ETaxBrickCode;
                     string ItemType = "GS1";
                     if (!string.IsNullOrEmpty(product.ETaxItemCode))
                     {
-                        brickcode = "EG-" + Settings.TaxRegistrationNumber + "-" + product.ETaxItemCode;
+                        itemCode = "EG-" + Settings.TaxRegistrationNumber + "-" + product.ETaxItemCode;
                         ItemType = "EGS";
                     }
                     if (string.IsNullOrEmpty(product.ETaxItemCode))
@@ -71,12 +67,12 @@ namespace Fly
                         DataRow[] ibarcode = ItemsLoader.internationalBarcode.Select(string.Format("ItemID={0}", product.ID));
                         if (ibarcode.Length > 0)
                         {
-                            brickcode = ibarcode[0]["Ref"].ToString();
+                            itemCode = ibarcode[0]["Ref"].ToString();
                             ItemType = "GS1";
                         }
                     }
 
-                    if (string.IsNullOrEmpty(brickcode))
+                    if (string.IsNullOrEmpty(itemCode))
                     {
                         Engines.InvokeIfRequired(Dispatcher, () => msg.MessageBox("item: " + product.Name + " has no etax authority code"), DispatcherPriority.Normal);
                         continue;
@@ -89,7 +85,7 @@ namespace Fly
                     itemdata.Add(new ReceiptItemData
                     {
                         internalCode = SalesGrid._GetCellValue(i, "ItemID").ToString(),
-                        itemCode = brickcode,
+                        itemCode = itemCode,
                         description = SalesGrid._GetCellValue(i, "ItemName").ToString(),
                         unitType = "CS",
                         itemType = ItemType,
@@ -234,7 +230,7 @@ namespace Fly
             return serializedJson;
         }
 
-        private void aju(int rowID, int ColumnID, ref bool cancel)
+        private void SalesGrid_OntextBoxMoving(int rowID, int ColumnID, ref bool cancel)
         {
             if (SalesGrid.Columns[ColumnID] is IdeaTextColumn)
             {
