@@ -371,7 +371,7 @@ namespace Fly
                                 }
                                 else
                                 {
-                                    double maxPossibleDiscount = Math.Max(_Customer.Calculations[0].LocalLineDiscount, Extensions.ToDouble(_Customer.Calculations[0].ImportedLineDiscount));
+                                    double maxPossibleDiscount = Math.Max(_Customer.Calculations[0].LocalLineDiscount, _Customer.Calculations[0].ImportedLineDiscount);
                                     maxPossibleDiscount = Math.Max(Math.Max(maxPossibleDiscount, Settings.MaximumDiscount), _CustomerDiscount) * 1.005;
 
                                     if (Extensions.ToDouble(_CustomerDiscount) > _CustomerDiscount && _CustomerDiscount != 0 && totalDiscountPercentAfterLineDiscount > maxPossibleDiscount)
@@ -514,7 +514,7 @@ namespace Fly
                     }
 
                     Customers.CustomerClass tempCustomer;
-                    if (!Customers.TryGetCustomer(Extensions.ToInt(_CustomerID), out tempCustomer))
+                    if (!Customers.TryGetCustomer(_CustomerID, out tempCustomer))
                     {
                         msg.MessageBox(TranslateExtension.Translate("customerNotFound"), 10);
                         break;
@@ -679,7 +679,7 @@ namespace Fly
                     {
                         creditBulk.Get
                         (
-                            "Select Credit, DisableSelling, CreditMaximumTicketVolume, CreditLimit, MayHaveSub From Customers Where ID=" + Extensions.ToInt(_CustomerID),
+                            "Select Credit, DisableSelling, CreditMaximumTicketVolume, CreditLimit, MayHaveSub From Customers Where ID=" + _CustomerID,
                             "", // Name
                             null  // Tag
                         );
@@ -689,7 +689,7 @@ namespace Fly
                             "Select " +
                             "Isnull(Sum(Total), 0) TotalBefore, " + // Alias names must be 'TotalBefore' and 'PaidBefore'
                             "Isnull(Sum(PaidByCustomer), 0) PaidBefore " +
-                            "From PosTickets Where CustomerID=" + Extensions.ToInt(_CustomerID) + " And Collected=0 And (WholeSales=0 OR WholeSales IS NULL)",
+                            "From PosTickets Where CustomerID=" + _CustomerID + " And Collected=0 And (WholeSales=0 OR WholeSales IS NULL)",
                             "", // Name
                             null  // Tag
                         );
@@ -720,7 +720,7 @@ namespace Fly
 
                     if (_Customer.Calculations[0].CreditPercentToPayBeforeDiscount > 0)
                     {
-                        credit._MinimumPayment = _Customer.Calculations[0].CreditAddOnFees + (_TotalNoDiscount + Extensions.ToDouble(VatTotalTextbox._Text)) * Extensions.ToDouble(_Customer.Calculations[0].CreditPercentToPayBeforeDiscount) / 100.0;
+                        credit._MinimumPayment = _Customer.Calculations[0].CreditAddOnFees + (_TotalNoDiscount + Extensions.ToDouble(VatTotalTextbox._Text)) * _Customer.Calculations[0].CreditPercentToPayBeforeDiscount / 100.0;
                     }
                     else
                     {
@@ -867,7 +867,7 @@ namespace Fly
                         break;
                     }
 
-                    double D = 0;
+                    double discountOnItems = 0;
                     if (_Type == SalesTypeEnum.Sales)
                     {
                         _bulk.Exec
@@ -906,7 +906,7 @@ namespace Fly
                             ", " +
                             _Tendered +
                             ", " +
-                            D +
+                            discountOnItems +
                             ", " +
                             (pinNumber == -1 ? "null" : pinNumber.ToString()) +
                             ", " +
@@ -960,7 +960,7 @@ namespace Fly
                             ", " +
                             (-1 * _Tendered) +
                             ", " +
-                            (-1 * D) +
+                            (-1 * discountOnItems) +
                             ", " +
                             (pinNumber == -1 ? "null" : pinNumber.ToString()) +
                             ", " +
@@ -1185,7 +1185,7 @@ namespace Fly
                     Engines.InvokeIfRequired(this.Dispatcher, () =>
                     {
                         e.Handled = true;
-                        _GetDoubleMagnitude(this, e);
+                        RaiseKeypadDivide(this, e);
                     });
                     break;
 
@@ -1300,20 +1300,20 @@ namespace Fly
                 case Key.Multiply:
                     e.Handled = true;
 
-                    PosFastMovingItems vc = new PosFastMovingItems();
+                    PosFastMovingItems fastMovingItems = new PosFastMovingItems();
 
-                    int mult = vc.OpenSelector();
-                    if (mult == 0)
+                    int itemID = fastMovingItems.OpenSelector();
+                    if (itemID == 0)
                     {
                         break;
                     }
-                    SalesGrid._SetCellValue(SalesGrid._SelectedRow, "Barcode", mult.ToString(), false);
-                    KeyEventArgs os = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(SalesGrid), 0, Key.Return);
-                    os.RoutedEvent = Keyboard.PreviewKeyDownEvent;
+                    SalesGrid._SetCellValue(SalesGrid._SelectedRow, "Barcode", itemID.ToString(), false);
+                    KeyEventArgs enter = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(SalesGrid), 0, Key.Return);
+                    enter.RoutedEvent = Keyboard.PreviewKeyDownEvent;
                     // important to set source so we don't get a null reference exception!
-                    os.Source = SalesGrid._GetDataGridCell(SalesGrid._SelectedRow, 0);
+                    enter.Source = SalesGrid._GetDataGridCell(SalesGrid._SelectedRow, 0);
                     // raise the event on the dataGrid instance
-                    SalesGrid.RaiseEvent(os);
+                    SalesGrid.RaiseEvent(enter);
                     CalculateOffers();
                     break;
 
@@ -1323,20 +1323,20 @@ namespace Fly
                     {
                         e.Handled = true;
 
-                        PosFastMovingItems fastv = new PosFastMovingItems();
+                        PosFastMovingItems fastMovingSelector = new PosFastMovingItems();
 
-                        int mult1 = fastv.OpenSelector();
-                        if (mult1 == 0)
+                        int selectedItemID = fastMovingSelector.OpenSelector();
+                        if (selectedItemID == 0)
                         {
                             break;
                         }
-                        SalesGrid._SetCellValue(SalesGrid._SelectedRow, "Barcode", mult1.ToString(), false);
-                        KeyEventArgs a1 = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(SalesGrid), 0, Key.Return);
-                        a1.RoutedEvent = Keyboard.PreviewKeyDownEvent;
+                        SalesGrid._SetCellValue(SalesGrid._SelectedRow, "Barcode", selectedItemID.ToString(), false);
+                        KeyEventArgs enterKey = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(SalesGrid), 0, Key.Return);
+                        enterKey.RoutedEvent = Keyboard.PreviewKeyDownEvent;
                         // important to set source so we don't get a null reference exception!
-                        a1.Source = SalesGrid._GetDataGridCell(SalesGrid._SelectedRow, 0);
+                        enterKey.Source = SalesGrid._GetDataGridCell(SalesGrid._SelectedRow, 0);
                         // raise the event on the dataGrid instance
-                        SalesGrid.RaiseEvent(a1);
+                        SalesGrid.RaiseEvent(enterKey);
 
                         break;
                     }
@@ -1359,7 +1359,7 @@ namespace Fly
         }
 
         // Shift+"/" on the main keyboard: the "/" of the keypad, the sale of an uncoded item at the price the cashier enters
-        void _GetDoubleMagnitude(object sender, KeyEventArgs e)
+        void RaiseKeypadDivide(object sender, KeyEventArgs e)
         {
             KeyEventArgs divide = new KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, Key.Divide);
             divide.RoutedEvent = e.RoutedEvent;
