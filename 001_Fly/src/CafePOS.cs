@@ -156,7 +156,7 @@ namespace Fly
             IdeaBulkSql bulk = new IdeaBulkSql(true, false, true, "PosSave CafeFly");
             if (bulk.OpenConnection(true))
             {
-                int customerTypeForDataEntry = _InsuranceCustomer ? 9 : 2;
+                int customerTypeForDataEntry = _InsuranceCustomer ? (int)CustomerType.CreditInsurance : (int)CustomerType.Credit;
 
                 switch (_CustomerType)
                 {
@@ -243,18 +243,18 @@ namespace Fly
                         if (_Customer.Calculations[0].HandleSalesAsCash == true)
                         {
                             if (Settings.SeparateCashier)
-                                customerTypeForDataEntry = 5;
+                                customerTypeForDataEntry = (int)CustomerType.UncollectedSales;
                             else
-                                customerTypeForDataEntry = 1;
+                                customerTypeForDataEntry = (int)CustomerType.Cash;
                             if (_DeliveryChargeID != null)
-                                customerTypeForDataEntry = 3;
+                                customerTypeForDataEntry = (int)CustomerType.HomeDelivery;
                         }
 
                         if (_DeliveryChargeID != null && _CallcenterTicketID > 0)
-                            customerTypeForDataEntry = 4;
+                            customerTypeForDataEntry = (int)CustomerType.CallcenterDelivery;
 
                         if ((_DeliveryChargeID == null && _CallcenterTicketID > 0) || _CustomerCollectFromBranch == true)
-                            customerTypeForDataEntry = 8;
+                            customerTypeForDataEntry = (int)CustomerType.CallcenterBranchCollect;
 
                         bulk.Exec(
                             "Insert into PosTickets(SubTotal, Discount, VatValue, Total, PaidByCustomer, xPaid, GUID, NewBalance , ztime, MachineName, CustomerType, SalesReturn, Collected, SalesRepID, DiscountOnItems, PinNumber, CustomerID, PaidByVouchers, xMemo, StoreId, zEndTime, PaymentAccountID, PaymentCardID, PaymentByCardAmount, ShiftID, OfferID, ReceiptCode, ReceiptUUID, SubCustomerID, DeliveryChargeValue, DeliveryChargeID, Delivered, CreditMustPay, CallcenterOrderID, CallcenterOfficerID, ChannelID, CustomerCollectedFromBranch) " +
@@ -270,7 +270,7 @@ namespace Fly
                                 Settings.MachineName,
                                 customerTypeForDataEntry,
                                 _Type == SalesTypeEnum.Sales ? "1" : "2",
-                                (customerTypeForDataEntry == 1) ? "1" : "0", // if the customer is a cash customer then no depit
+                                (customerTypeForDataEntry == (int)CustomerType.Cash) ? "1" : "0", // if the customer is a cash customer then no depit
                                 Users.CurrentUser.Id,
                                 (_Type == SalesTypeEnum.Sales ? 1 : -1) * _DiscountOnItems,
                                 (pinNumber == -1) ? "null" : pinNumber.ToString(),
@@ -298,7 +298,7 @@ namespace Fly
 
                         if (Settings.SeparateCashier && _PaidByCustomer != 0)
                         {
-                            if (_DeliveryChargeID == null && _CustomerCollectFromBranch == null && customerTypeForDataEntry != 5)
+                            if (_DeliveryChargeID == null && _CustomerCollectFromBranch == null && customerTypeForDataEntry != (int)CustomerType.UncollectedSales)
                             {
                                 bulk.Then("INSERT INTO PosSeparateCashierCredit (Amount, Collected, CustomerID, RemainOnAccount, TicketID, GUID, DateModified)" +
                                           string.Format("VALUES({0}, 0, {1}, {2}, <LastInsertedID>, '{3}', GetDate())", _PaidByCustomer, _CustomerID, _NewDepit, _TicketGUID));
@@ -477,7 +477,7 @@ namespace Fly
                         }
                         
                         bulk.Then("Insert Into PosItems (TicketID, ItemID, Packs, Units, ExpDate, SalesPrice, IsContent, Cost, Discount, HasGuaranteeInfo, SerialNumberID, VatPercent, Parts, ItemsOfferID) " +
-                          "Values (<LastInsertedID>, " + SalesGrid._GetCellValue(i, "ItemID") + ", " + ((_Type == 0 ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble()) + ", " + ((_Type == 0 ? 1 : -1) * SalesGrid._GetCellValue(i, "Units").ToDouble()) + ", '" + (SalesGrid._GetCellValue(i, "ExpiryDate").Length > 0 ? DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + SalesGrid._GetCellValue(i, "SalesPrice") + ", " + 0 + ", " + itemCostPrice.ToString() + ", " + SalesGrid._GetCellValue(i, "Discount") + ", " + "0" + ", '', " + SalesGrid._GetCellValue(i, "VatPercent") + ", " + SalesGrid._GetCellValue(i, "Parts") + ", " + (SalesGrid._GetCellValue(i, "OfferID").Length == 0 ? "null" : SalesGrid._GetCellValue(i, "OfferID")) +  ")");
+                          "Values (<LastInsertedID>, " + SalesGrid._GetCellValue(i, "ItemID") + ", " + ((_Type == SalesTypeEnum.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Packs").ToDouble()) + ", " + ((_Type == SalesTypeEnum.Sales ? 1 : -1) * SalesGrid._GetCellValue(i, "Units").ToDouble()) + ", '" + (SalesGrid._GetCellValue(i, "ExpiryDate").Length > 0 ? DateTime.Parse(SalesGrid._GetCellValue(i, "ExpiryDate")).ToString("yyyy/MM/28") : "") + "', " + SalesGrid._GetCellValue(i, "SalesPrice") + ", " + 0 + ", " + itemCostPrice.ToString() + ", " + SalesGrid._GetCellValue(i, "Discount") + ", " + "0" + ", '', " + SalesGrid._GetCellValue(i, "VatPercent") + ", " + SalesGrid._GetCellValue(i, "Parts") + ", " + (SalesGrid._GetCellValue(i, "OfferID").Length == 0 ? "null" : SalesGrid._GetCellValue(i, "OfferID")) +  ")");
 
                         bulk.Then("Update itemsWork set ReOrderDateRank='<LocalTime>', LastSold='<LocalTime>' " + (Settings.ReorderEnableViaSales && !handled ? ", ReOrderVisible=1, ReorderDifficult=0" : "") + ", DateModified='<LocalTime>' Where ItemID=" + SalesGrid._GetCellValue(i, "ItemID"));
                     }
@@ -548,14 +548,14 @@ namespace Fly
                         {
                             if (_paymentInCashAmount != 0)
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
                                     (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
-                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, (int)CashOperations.SalesDiscount);
                             }
 
                             if (_paymentByCardAmount != 0)
                             {
-                                Functions.UpdateCards(bulk,_paymentCardID, _paymentByCardAmount, 1, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                Functions.UpdateCards(bulk,_paymentCardID, _paymentByCardAmount, (int)CashOperations.CashSalesPayment, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
                                     (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>");
                             }
@@ -565,19 +565,19 @@ namespace Fly
                     case CustomerType.Credit:
                         if (Settings.SeparateCashier == false && _PaidByCustomer != 0 && _DeliveryChargeID == null)
                         {
-                            int caseNb = 2;
-                            if (customerTypeForDataEntry == 1 || customerTypeForDataEntry == 8) caseNb = 1;
-                            if (customerTypeForDataEntry == 3 || customerTypeForDataEntry == 4) caseNb = 3;
+                            int cashOperation = (int)CashOperations.CreditSalesPayment;
+                            if (customerTypeForDataEntry == (int)CustomerType.Cash || customerTypeForDataEntry == (int)CustomerType.CallcenterBranchCollect) cashOperation = (int)CashOperations.CashSalesPayment;
+                            if (customerTypeForDataEntry == (int)CustomerType.HomeDelivery || customerTypeForDataEntry == (int)CustomerType.CallcenterDelivery) cashOperation = (int)CashOperations.DeliverySalesPayment;
                             if (_paymentInCashAmount != 0)
                             {
-                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, _paymentInCashAmount, cashOperation, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
                                     (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
-                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                                    "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, (int)CashOperations.SalesDiscount);
                             }
 
                             if (_paymentByCardAmount != 0)
                             {
-                                Functions.UpdateCards(bulk, _paymentCardID, _paymentByCardAmount, caseNb, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                                Functions.UpdateCards(bulk, _paymentCardID, _paymentByCardAmount, cashOperation, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
                                     (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
                                     "<FirstInsertedID>");
                             }
@@ -587,9 +587,9 @@ namespace Fly
                     case CustomerType.SavedSales:
                         if (_PaidByCustomer != 0)
                         {
-                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (_Type == SalesTypeEnum.Sales ? 1 : -1) * _PaidByCustomer, 7, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
+                            Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo, (_Type == SalesTypeEnum.Sales ? 1 : -1) * _PaidByCustomer, (int)CashOperations.SavedSalesPayment, Users.CurrentUser.Id, _CustomerID, pinNumber, null,
                                 (_Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.In : Functions.CashInOrOut.Out),
-                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, (int)CashOperations.SalesDiscount);
                         }
                         break;
 
@@ -597,10 +597,10 @@ namespace Fly
                         if (_PaidByCustomer != 0)
                         {
                             Functions.UpdateCash(bulk, Settings.ShiftCashUpdateInAccountNo,
-                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _paymentInCashAmount, 3, Users.CurrentUser.Id, _CustomerID,
+                                (_Type == SalesTypeEnum.Sales ? 1 : -1) * _paymentInCashAmount, (int)CashOperations.DeliverySalesPayment, Users.CurrentUser.Id, _CustomerID,
                                 pinNumber, null,
                                 _Type == SalesTypeEnum.Sales ? Functions.CashInOrOut.Out : Functions.CashInOrOut.In, 
-                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, 202);
+                                "<FirstInsertedID>", _DiscountOnTotal + _DiscountOnItems, (int)CashOperations.SalesDiscount);
                         }
                         break;
                     
@@ -722,7 +722,7 @@ namespace Fly
                 customerID = _SubCustomerID.ToInt();
 
             Customers.CustomerClass customer;
-            if (!Customers.TryGetCustomer(customerID.ToInt(), out customer))
+            if (!Customers.TryGetCustomer(customerID, out customer))
             {
                 msg.MessageBox("customerNotFound".Translate(), 10);
                 return;
