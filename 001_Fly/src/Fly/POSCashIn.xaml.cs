@@ -18,7 +18,7 @@ namespace Fly
         public PosCashIn()
         {
             this.InitializeComponent();
-            this.KeyDown += POSEndWindow_KeyDown;
+            this.KeyDown += PosCashIn_KeyDown;
             SizeToContent = SizeToContent.Height;
 
             DeliveryCharge._TextChanged += delegate { Calculate(); };
@@ -81,7 +81,7 @@ namespace Fly
 
             DiscountPercent._TextChanged += delegate(string text)
               {
-                  DiscountValue._Text = (double.Parse(Total._Text.ToString()) * double.Parse(DiscountPercent._Text.ToString()) / 100).ToString(IdeaSettings.NumberFormat);
+                  DiscountValue._Text = (double.Parse(Total._Text) * double.Parse(DiscountPercent._Text) / 100).ToString(IdeaSettings.NumberFormat);
                   Calculate();
               };
 
@@ -98,7 +98,7 @@ namespace Fly
             };
             Tendered._TextChanged += delegate(string s)
               {
-                  Remains._Text = (double.Parse(Tendered._Text.ToString()) - double.Parse(AfterRewards._Text)).ToString(IdeaSettings.NumberFormat);
+                  Remains._Text = (double.Parse(Tendered._Text) - double.Parse(AfterRewards._Text)).ToString(IdeaSettings.NumberFormat);
               };
             if (posRef._CustomerType == CustomerType.HomeDelivery || posRef._CustomerType == CustomerType.CallcenterDelivery)
             {
@@ -110,7 +110,7 @@ namespace Fly
             Tendered.Focus();
         }
 
-        private void POSEndWindow_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void PosCashIn_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
 
             if (!DiscountGrid.IsEnabled)
@@ -145,7 +145,7 @@ namespace Fly
                     }
                     double tmpAfterDiscount = Engines.Fix(double.Parse(Total._Text) - double.Parse(Total._Text) * Settings.DefaultDiscount / 100.0, Settings.SalesTotalRounding, true);
                     DiscountValue._Text = (double.Parse(Total._Text) - tmpAfterDiscount).ToString(IdeaSettings.NumberFormat);
-                    DiscountPercent._Text = (double.Parse(DiscountValue._Text.ToString()) / double.Parse(Total._Text.ToString()) * 100).ToString("0.00000");
+                    DiscountPercent._Text = (double.Parse(DiscountValue._Text) / double.Parse(Total._Text) * 100).ToString("0.00000");
                     DiscountGrid.Visibility = Visibility.Visible;
                     break;
                 case Key.F5:
@@ -322,7 +322,7 @@ namespace Fly
 
         private void CardsButton_Click(object sender, RoutedEventArgs e)
         {
-            PosCards ccfw = new PosCards();
+            PosCards cardsWindow = new PosCards();
             DiscountValue.RaiseEvent(new RoutedEventArgs(UIElement.LostFocusEvent, this.DiscountValue));
             if (posRef._TotalNoDiscount != 0 && posRef._Type == SalesTypeEnum.Sales)
             {
@@ -389,11 +389,11 @@ namespace Fly
                 return;
             }
 
-            ccfw.posRef = this.posRef;
-            ccfw._discount = Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text);
-            ccfw._mustCollect = Privemex.Framework.Extensions.ToDouble(Privemex.Framework.Extensions.ToDouble(this.AfterRewards._Text).ToString("0.00"));
+            cardsWindow.posRef = this.posRef;
+            cardsWindow._discount = Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text);
+            cardsWindow._mustCollect = Privemex.Framework.Extensions.ToDouble(Privemex.Framework.Extensions.ToDouble(this.AfterRewards._Text).ToString("0.00"));
             this.Close();
-            ccfw.ShowDialog();
+            cardsWindow.ShowDialog();
         }
     }
 }
