@@ -30,7 +30,7 @@ namespace Fly
                     return false;
                 }
                 Customers.CustomerClass newCustomer;
-                if (!Customers.TryGetCustomer(_CustomerID.ToInt(), out newCustomer))
+                if (!Customers.TryGetCustomer(_CustomerID, out newCustomer))
                 {
                     msg.MessageBox("customerNotFound".Translate(), IdeaMessage.DialogIcons.info);
                     return false;
@@ -104,8 +104,8 @@ namespace Fly
             {
                 if (_CustomerType == CustomerType.Cash || _CustomerType == CustomerType.CallcenterBranchCollect)
                 {
-                    PosCards pos = new PosCards();
-                    pos.Owner = Application.Current.MainWindow;
+                    PosCards posCards = new PosCards();
+                    posCards.Owner = Application.Current.MainWindow;
 
                     if (_TotalNoDiscount != 0 && _Type == SalesTypeEnum.Sales)
                     {
@@ -125,7 +125,7 @@ namespace Fly
                             }
 
                             double maxAllowedDisc = _Customer.Calculations[0].LocalLineDiscount;
-                            maxAllowedDisc = Math.Max(maxAllowedDisc, _Customer.Calculations[0].ImportedLineDiscount.ToDouble());
+                            maxAllowedDisc = Math.Max(maxAllowedDisc, _Customer.Calculations[0].ImportedLineDiscount);
                             maxAllowedDisc = Math.Max(Math.Max(maxAllowedDisc, Settings.MaximumDiscount), _CustomerDiscount);
                             maxAllowedDisc = maxAllowedDisc * 1.005;
 
@@ -153,12 +153,12 @@ namespace Fly
                                 return false;
                     }
 
-                    pos.posRef = this;
-                    pos._discount = Discount._Text.ToDouble();
-                    pos._mustCollect = Total._Text.ToDouble();
+                    posCards.posRef = this;
+                    posCards._discount = Discount._Text.ToDouble();
+                    posCards._mustCollect = Total._Text.ToDouble();
 
                     IdeaCashDrawer.OpenCashDrawer(Settings.CashDrawerPort);
-                    pos.ShowDialog();
+                    posCards.ShowDialog();
 
                     return true;
                 }
@@ -178,8 +178,8 @@ namespace Fly
                     cash.WarningLabel.Visibility = Visibility.Visible;
                     cash.WarningLabel.Text = "cashSalesToCreditCustomerWarning".Translate();
                     bool flashingOn = true;
-                    System.Timers.Timer dt = new System.Timers.Timer(500);
-                    dt.Elapsed += delegate
+                    System.Timers.Timer timer = new System.Timers.Timer(500);
+                    timer.Elapsed += delegate
                     {
                         this.Dispatcher.InvokeIfRequired(() =>
                         {
@@ -190,7 +190,7 @@ namespace Fly
                         });
                         flashingOn = !flashingOn;
                     };
-                    dt.Start();
+                    timer.Start();
                 }
             }
 
