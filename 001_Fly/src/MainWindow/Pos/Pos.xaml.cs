@@ -113,13 +113,13 @@ namespace Fly
                             // 1- we consider discount % = 100-profit%
                             // 2- convert the value after discount to % from sales price using simple calc (ie 89.91 is 89.91% of 99.99)
                             // 3- convert the % back to absolute value
-                            case 2:
+                            case (int)ProfitMethods.percentageOfPrice:
                                 SalesGrid._SetCellValue(rowID, "CostPrice",
                                     ((price * (100 - item.ProfitValue)) / 100).ToString());
                                 break;
 
                             // For fixed, the cost is "SalesPrice - Profit"
-                            case 3:
+                            case (int)ProfitMethods.fixedValue:
                                 SalesGrid._SetCellValue(rowID, "CostPrice", (price - item.ProfitValue).ToString());
                                 break;
                         }
@@ -153,8 +153,8 @@ namespace Fly
                         if (!_InsuranceCustomer && ItemsLoader.TryGetItem(SalesGrid._GetCellValue(rowID, "ItemID"),
                                 false, out Discountitem, true))
                         {
-                            var customerDiscountpercent = Extensions.ToDouble(text);
-                            if (customerDiscountpercent > (Discountitem.MaximumAllowedDiscount ?? 100))
+                            var lineDiscountPercent = Extensions.ToDouble(text);
+                            if (lineDiscountPercent > (Discountitem.MaximumAllowedDiscount ?? 100))
                             {
                                 msg.MessageBox($"{"discountItemMaximumDiscount".Translate()}\n{Discountitem.MaximumAllowedDiscount}%", 10);
                                 cancel = true;
@@ -234,7 +234,7 @@ namespace Fly
                                 dbinstance.Then("Update CallCenterTickets Set OrderStatus=4, DateEnded='<LocalTime>' Where ID=<LastGet>[0]");
                                 Functions.UpdateCash(dbinstance, Settings.ShiftCashUpdateInAccountNo,
                                     ticket.Rows[0]["Total"].ToDouble() + ticket.Rows[0]["DeliveryChargeValue"].ToDouble() - ticket.Rows[0]["PaidByCustomer"].ToDouble(),
-                                    11,
+                                    (int)CashOperations.DeliverySalesEnd,
                                     Users.CurrentUser.Id,
                                     ticket.Rows[0]["CustomerID"].ToInt(), -1,
                                     null, Functions.CashInOrOut.In, null, 0, 0);
@@ -254,7 +254,7 @@ namespace Fly
                             }
 
                             var cost = item2.AverageCost;
-                            if (item2.ProfitMethod == 2 && item2.ProfitValue == 100)
+                            if (item2.ProfitMethod == (int)ProfitMethods.percentageOfPrice && item2.ProfitValue == 100)
                                 cost = 0;
 
                             var isReceipe = false;
@@ -404,16 +404,16 @@ namespace Fly
                                     item2.ExpiryDate.ToString("yyyy/MM"), false);
                             SalesGrid._SetCellValue(rowID, "CostPrice", cost.ToString(), false);
 
-                            double cusAllStoresPacks;
-                            double cusAllStoresUnits;
+                            double workPacks;
+                            double workUnits;
 
-                            cusAllStoresPacks = ItemsLoader.work
+                            workPacks = ItemsLoader.work
                                 .Compute("Sum(Packs)", "item_id = " + item2.ID.ToString() + " and StoreID =" + Settings.DefaultStore.ToString()).ToDouble();
-                            cusAllStoresUnits = ItemsLoader.work
+                            workUnits = ItemsLoader.work
                                 .Compute("Sum(units) ", "item_id = " + item2.ID.ToString() + " and StoreID =" + Settings.DefaultStore.ToString()).ToDouble();
-                            SalesGrid._SetCellValue(rowID, "WorkPacks", cusAllStoresPacks.ToString(), false);
-                            if (cusAllStoresUnits > 0)
-                                SalesGrid._SetCellValue(rowID, "Workunits", cusAllStoresUnits.ToString(), false);
+                            SalesGrid._SetCellValue(rowID, "WorkPacks", workPacks.ToString(), false);
+                            if (workUnits > 0)
+                                SalesGrid._SetCellValue(rowID, "Workunits", workUnits.ToString(), false);
 
                             SalesGrid._SetCellValue(rowID, "ServiceItem", item2.ServiceItem.ToString());
 
