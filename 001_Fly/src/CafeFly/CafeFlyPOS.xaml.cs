@@ -68,7 +68,7 @@ namespace Fly
 					{
 						Engines.InvokeIfRequired(Dispatcher, () =>
 						{
-							msg.MessageBox((string)"itemNotFound".Translate() + "\nID:" + SalesGrid._GetCellValue(i, "ItemID"));
+							msg.MessageBox("itemNotFound".Translate() + "\nID:" + SalesGrid._GetCellValue(i, "ItemID"));
 						});
 						continue;
 					}
@@ -394,7 +394,7 @@ namespace Fly
 				ciw.ShowDialog();
 			}
 			Customers.CustomerClass cust;
-			if (Customers.TryGetCustomer(_CustomerID.ToInt(), out cust))
+			if (Customers.TryGetCustomer(_CustomerID, out cust))
 			{
 				_Customer = cust;
 				Customer._Text = _Customer.Name;

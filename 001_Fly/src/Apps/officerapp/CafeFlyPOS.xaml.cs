@@ -294,7 +294,7 @@ namespace Fly
         public void _ActivateCustomer(int CustomerId, CustomerType customerType)
         {
             CustomerGrid.Visibility = Visibility.Visible;
-            if (!Customers.TryGetCustomer(CustomerId.ToInt(), out var customer))
+            if (!Customers.TryGetCustomer(CustomerId, out var customer))
             {
                 return;
             }
@@ -380,14 +380,14 @@ namespace Fly
                     if (pricing.IsImported == true)
                     {
                         SalesGrid._SetCellValue(i, "Discount",
-                                                Math.Min((pricing.MaximumAllowedDiscount ?? 100).ToDouble(),
+                                                Math.Min(pricing.MaximumAllowedDiscount ?? 100,
                                                          _Customer.Calculations[0].ImportedLineDiscount)
                                                     .ToString());
                     }
                     else
                     {
                         SalesGrid._SetCellValue(i, "Discount",
-                                                Math.Min((pricing.MaximumAllowedDiscount ?? 100).ToDouble(),
+                                                Math.Min(pricing.MaximumAllowedDiscount ?? 100,
                                                          _Customer.Calculations[0].LocalLineDiscount)
                                                     .ToString());
                     }

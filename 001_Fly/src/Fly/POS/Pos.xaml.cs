@@ -15,7 +15,7 @@ namespace Fly
 
         private void open_Click(object sender, RoutedEventArgs e)
         {
-            Window wnd = (Window)new PosOptions();
+            Window wnd = new PosOptions();
             wnd.Owner = App.Current.MainWindow;
             wnd.ShowDialog();
         }
@@ -97,7 +97,7 @@ namespace Fly
         public void _ActivateCustomer(int CustomerId, CustomerType customerType)
         {
             Customers.CustomerClass c;
-            if (Customers.TryGetCustomer(CustomerId.ToInt(), out c) == false)
+            if (Customers.TryGetCustomer(CustomerId, out c) == false)
             {
                 this.NoCustomerPanel.Visibility = Visibility.Visible;
                 this.CustomerSelectedPanel.Visibility = Visibility.Hidden;

@@ -284,7 +284,7 @@ namespace Fly
 
                 double _costPrice = i.AverageCost;
 
-                if (i.ProfitMethod == 2 && i.ProfitValue == 100)
+                if (i.ProfitMethod == (int)ProfitMethods.percentageOfPrice && i.ProfitValue == 100)
                 {
                     _costPrice = 0;
                 }
@@ -389,11 +389,11 @@ namespace Fly
                     {
                         if (i.IsImported == true)
                         {
-                            SalesGrid._SetCellValue(row, "Discount", Math.Min((i.MaximumAllowedDiscount ?? 100).ToDouble(), _Customer.Calculations[0].ImportedLineDiscount).ToString());
+                            SalesGrid._SetCellValue(row, "Discount", Math.Min(i.MaximumAllowedDiscount ?? 100, _Customer.Calculations[0].ImportedLineDiscount).ToString());
                         }
                         else
                         {
-                            SalesGrid._SetCellValue(row, "Discount", Math.Min((i.MaximumAllowedDiscount ?? 100).ToDouble(), _Customer.Calculations[0].LocalLineDiscount).ToString());
+                            SalesGrid._SetCellValue(row, "Discount", Math.Min(i.MaximumAllowedDiscount ?? 100, _Customer.Calculations[0].LocalLineDiscount).ToString());
                         }
                     }
                 }
@@ -490,7 +490,7 @@ namespace Fly
                     {
                         lineDiscount = lineItem.IsImported == true ? _Customer.Calculations[0].ImportedLineDiscount : _Customer.Calculations[0].LocalLineDiscount;
                         if (!_Customer.IsInsurance)
-                            lineDiscount = Math.Min((lineItem.MaximumAllowedDiscount ?? 100).ToDouble(), lineDiscount);
+                            lineDiscount = Math.Min(lineItem.MaximumAllowedDiscount ?? 100, lineDiscount);
                     }
                     SalesGrid._SetCellValue(i, "Discount", lineDiscount.ToString());
                     SalesGrid._SetCellValue(i, "OfferID", "");
