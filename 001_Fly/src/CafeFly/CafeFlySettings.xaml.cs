@@ -94,10 +94,10 @@ namespace Fly
 
             var c = new CafeFlySettingsClass()
             {
-                TableLayoutID = (int)TableLayout._ID,
-                TakeawayMenuID = (int)TakeawayMenu._ID,
-                DeliveryMenuID = (int)DeliveryMenu._ID,
-                DineinMenuID = (int)DineinMenu._ID,
+                TableLayoutID = TableLayout._ID,
+                TakeawayMenuID = TakeawayMenu._ID,
+                DeliveryMenuID = DeliveryMenu._ID,
+                DineinMenuID = DineinMenu._ID,
                 PreferCafeflyPOS = PreferCafeflyPOS.IsChecked.GetValueOrDefault()
             };
             var cs = JsonConvert.SerializeObject(c, Formatting.None);
