@@ -84,14 +84,14 @@ namespace Fly
                                                 }
                                                 else
                                                 {
-                                                    Point occupiedPoint = new Point { X = table.X, Y = table.Y };
-                                                    AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
+                                                    Point position = new Point { X = table.X, Y = table.Y };
+                                                    AddTableToCanvas(position, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
                                                 }
                                             }
                                             else
                                             {
-                                                Point occupiedPoint = new Point { X = table.X, Y = table.Y };
-                                                AddTableToCanvas(occupiedPoint, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
+                                                Point position = new Point { X = table.X, Y = table.Y };
+                                                AddTableToCanvas(position, img, table.TableType, table.Name, table.IsRotated, _tablesType == TablesSelectorEnum.occupied ? true : false);
                                             }
                                         }
                                     }
@@ -214,7 +214,7 @@ namespace Fly
             var bulk = new IdeaBulkSql(true, true, false);
             if (bulk.OpenConnection(false))
             {
-                bulk.Get($"SELECT ID, TableID FROM PosTickets WHERE Collected=0 AND CustomerType={11}");
+                bulk.Get($"SELECT ID, TableID FROM PosTickets WHERE Collected=0 AND CustomerType={(int)CustomerType.DineIn}");
                 lastErrorMessage = "";
                 msg.PleasewaitShow(q =>
                 {

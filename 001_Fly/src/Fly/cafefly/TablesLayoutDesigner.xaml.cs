@@ -94,7 +94,7 @@ namespace Fly
                 if (item != null)
                 {
 
-                    Image img = (item as ListBoxItem)?.Content as Image;
+                    Image img = item.Content as Image;
                     Point position = e.GetPosition(DiningAreaCanvas);
                     AddTableToCanvas(position, img, TableListBox.SelectedIndex, (DiningAreaCanvas.Children.Count + 1).ToString(), false);
                 }
@@ -122,7 +122,7 @@ namespace Fly
                 i.LayoutTransform = rt;
                 grid.Tag = 1;
             }
-            IdeaTextbox textBlock = new IdeaTextbox { 
+            IdeaTextbox tableNumberBox = new IdeaTextbox { 
                 Text = TableNumber, 
                 _DefaultValueIfNull = TableNumber,
                 MaxLength = 3,
@@ -134,7 +134,7 @@ namespace Fly
                 Width = 32,
                 Tag = TableType
             };
-            grid.Children.Add(textBlock);
+            grid.Children.Add(tableNumberBox);
 
             i.MouseLeftButtonDown += (sender, e) =>
             {

@@ -48,8 +48,7 @@ namespace Fly
                         result = true;
                         if (e1.Result.Gets[0].Table.Rows.Count > 0)
                         {
-                            string da = e1.Result.Gets[0].Table.Rows[0]["Data"].ToString()!;
-                            menu = JsonConvert.DeserializeObject<Menus.MenuClass>(da)!;
+                            menu = JsonConvert.DeserializeObject<Menus.MenuClass>(e1.Result.Gets[0].Table.Rows[0]["Data"].ToString()!)!;
                             Engines.InvokeIfRequired(Dispatcher, () =>
                             {
                                 MenuName._Text = menu.Name;
@@ -324,7 +323,7 @@ namespace Fly
                         {
                             if (ItemsLoader.TryGetItem(textBlock.Tag.ToString()!, false, out var item))
                             {
-                                mw.ItemName.Tag = item.ID.ToInt();
+                                mw.ItemName.Tag = item.ID;
                                 mw.ItemName._Text = item.Name;
                                 mw.Description._Text = textBlock.Text;
                             }
