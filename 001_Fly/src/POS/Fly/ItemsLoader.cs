@@ -216,13 +216,13 @@ namespace Fly
                         if (Barcode.StartsWith("0"))
                         {
                             /*format:2 ,ItemID:5, Month:1, year :2 */
-                            ExpiryDate = new DateTime(Convert.ToInt32(2000 + int.Parse(Barcode.Substring(8, 2))), int.Parse(Barcode.Substring(7, 1)), 28);
+                            ExpiryDate = new DateTime(2000 + int.Parse(Barcode.Substring(8, 2)), int.Parse(Barcode.Substring(7, 1)), 28);
                             itemID = int.Parse(Barcode.Substring(2, 5));
                         }
                         else
                         {
                             //ItemID<100000
-                            ExpiryDate = new DateTime(Convert.ToInt32(2000 + int.Parse(Barcode.Substring(8, 2))), int.Parse(Barcode.Substring(6, 2)), 28);
+                            ExpiryDate = new DateTime(2000 + int.Parse(Barcode.Substring(8, 2)), int.Parse(Barcode.Substring(6, 2)), 28);
                         }
 
                         if (!items.TryGetValue(itemID, out Item))
@@ -528,7 +528,7 @@ namespace Fly
             {
                 string[] itemDetails = item.Split(new[] { ":-:" }, StringSplitOptions.None);
                 DataRow row = Settings.DeliveryCharges.NewRow();
-                row["name"] = itemDetails[1].ToString();
+                row["name"] = itemDetails[1];
                 row["value"] = Extensions.ToDouble(itemDetails[2]);
                 row["id"] = Extensions.ToInt(itemDetails[0]);
                 Settings.DeliveryCharges.Rows.Add(row);
@@ -546,7 +546,7 @@ namespace Fly
             {
                 string[] itemDetails = item.Split(new[] { ":-:" }, StringSplitOptions.None);
                 DataRow row = Settings.SalesChannels.NewRow();
-                row["name"] = itemDetails[1].ToString();
+                row["name"] = itemDetails[1];
                 row["id"] = Extensions.ToInt(itemDetails[0]);
                 Settings.SalesChannels.Rows.Add(row);
             }
@@ -568,7 +568,7 @@ namespace Fly
             {
                 string[] itemDetails = item.Split(new[] { ":-:" }, StringSplitOptions.None);
                 DataRow row = Settings.SalesReturnsReasons.NewRow();
-                row["name"] = itemDetails[1].ToString();
+                row["name"] = itemDetails[1];
                 row["id"] = Extensions.ToInt(itemDetails[0]);
                 Settings.SalesReturnsReasons.Rows.Add(row);
             }
