@@ -35,15 +35,15 @@ namespace Fly
             DiscountPercent.TextChanged += (object s1, TextChangedEventArgs e1) =>
             {
                 Double percent;
-                Double.TryParse(DiscountPercent.Text.ToString(), out percent);
-                DiscountValue.Text = ((Double.Parse(TotalTextbox.Text.ToString()) * percent) / 100).ToString(IdeaSettings.NumberFormat);
+                Double.TryParse(DiscountPercent.Text, out percent);
+                DiscountValue.Text = ((Double.Parse(TotalTextbox.Text) * percent) / 100).ToString(IdeaSettings.NumberFormat);
 
                 Calculate();
             };
 
             DiscountValue.LostFocus += (object s2, RoutedEventArgs e2) =>
             {
-                DiscountPercent.Text = ((Double.Parse(DiscountValue.Text.ToString()) / Double.Parse(TotalTextbox.Text.ToString())) * 100).ToString(IdeaSettings.NumberFormat);
+                DiscountPercent.Text = ((Double.Parse(DiscountValue.Text) / Double.Parse(TotalTextbox.Text)) * 100).ToString(IdeaSettings.NumberFormat);
             };
         }
 
@@ -87,8 +87,8 @@ namespace Fly
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            posRef._DiscountOnTotal = double.Parse(DiscountValue.Text.ToString());
-            posRef._Tendered = double.Parse(TenderedTextbox.Text.ToString());
+            posRef._DiscountOnTotal = double.Parse(DiscountValue.Text);
+            posRef._Tendered = double.Parse(TenderedTextbox.Text);
 
             if (SaveTicket()) Close();
         }
@@ -132,7 +132,7 @@ namespace Fly
 
             TotalAfterDiscount.Text = (Double.Parse(TotalTextbox.Text) - Double.Parse(DiscountValue.Text)).ToString(IdeaSettings.NumberFormat);
 
-            RemainsTextbox.Text = (Double.Parse(TenderedTextbox.Text.ToString()) - Double.Parse(TotalAfterDiscount.Text.ToString())).ToString(IdeaSettings.NumberFormat);
+            RemainsTextbox.Text = (Double.Parse(TenderedTextbox.Text) - Double.Parse(TotalAfterDiscount.Text)).ToString(IdeaSettings.NumberFormat);
         }
 
         private void VouchertADD(object sender, RoutedEventArgs e)
