@@ -195,8 +195,7 @@ namespace Privemex.Framework
                         {
                             if (isConnected())
                             {
-                                string ping = "\x01" + "xping";
-                                this.Send(ping);
+                                this.Send("\x01" + "xping");
                             }
                         }
                         catch (Exception e) { }
@@ -279,56 +278,56 @@ namespace Privemex.Framework
                         var received = data.Separate(Encoding.ASCII.GetBytes("<eof>"));
                         if (received.Length != 0)
                         {
-                            foreach (var data1 in received)
+                            foreach (var packet in received)
                             {
                                 if (useCompression)
                                 {
-                                    var data2 = Engines.Decompress(data1);
+                                    var decompressed = Engines.Decompress(packet);
 
-                                    if (data2 != null)
+                                    if (decompressed != null)
                                     {
-                                        if (data2.Length != 0)
+                                        if (decompressed.Length != 0)
                                         {
                                             try
                                             {
                                                 elap.Stop();
                                                 PingTimeout = elap.ElapsedInMilliSeconds;
 
-                                                var data3 = Encoding.UTF8.GetString(data2);
-                                                if (data3.Length >= 5)
+                                                var text = Encoding.UTF8.GetString(decompressed);
+                                                if (text.Length >= 5)
                                                 {
-                                                    if (data3.Substring(0, 1).CompareTo("\x01") == 0)
+                                                    if (text.Substring(0, 1).CompareTo("\x01") == 0)
                                                     {
-                                                        OnInstructionReceived?.Invoke(data3.Substring(1));
+                                                        OnInstructionReceived?.Invoke(text.Substring(1));
                                                     }
-                                                    else if (data3.Substring(0, 5).CompareTo("anoun") == 0)
+                                                    else if (text.Substring(0, 5).CompareTo("anoun") == 0)
                                                     {
 
                                                         // Announce Received
-                                                        var splited = data3.Split('\x01');
-                                                        var IsBalloon = false;
-                                                        long Duration = -1;
+                                                        var splited = text.Split('\x01');
+                                                        var isChainSerialization = false;
+                                                        long messageSerial = -1;
 
                                                         if (splited[1] == "3")
                                                         {
-                                                            Duration = long.Parse(splited[3].Substring(1));
+                                                            messageSerial = long.Parse(splited[3].Substring(1));
                                                             if (splited[3].Substring(0, 1) == "c")
-                                                                IsBalloon = true;
+                                                                isChainSerialization = true;
                                                         }
 
-                                                        var AnnounceMessage = splited[splited.Length - 1];
+                                                        var senderLogin = splited[splited.Length - 1];
                                                         OnAnnounceReceived(
-                                                                                    new AnnounceReceivedEventArgs((AnnouncementsEnum)int.Parse(splited[1]), splited[2], Duration, IsBalloon, AnnounceMessage)
+                                                                                    new AnnounceReceivedEventArgs((AnnouncementsEnum)int.Parse(splited[1]), splited[2], messageSerial, isChainSerialization, senderLogin)
                                                                                 );
                                                     }
                                                     else
                                                     {
-                                                        OnMessageReceived(new MessageReceivedEventArgs(data2));
+                                                        OnMessageReceived(new MessageReceivedEventArgs(decompressed));
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    OnMessageReceived(new MessageReceivedEventArgs(data2));
+                                                    OnMessageReceived(new MessageReceivedEventArgs(decompressed));
                                                 }
                                             }
                                             catch (Exception error)
@@ -372,12 +371,12 @@ namespace Privemex.Framework
             }
             catch (SocketException ex)
             {
-                if (ex.ErrorCode == 10054)
+                if (ex.ErrorCode == (int)SocketError.ConnectionReset)
                 {
                     this.Disconnect();
                     OnDisconnected(new EventArgs());
                 }
-                else if (ex.ErrorCode == 10060)
+                else if (ex.ErrorCode == (int)SocketError.TimedOut)
                 {
                     this.Disconnect();
                     OnDisconnected(new EventArgs());
@@ -404,8 +403,7 @@ namespace Privemex.Framework
         {
             try
             {
-                var _Data = Encoding.UTF8.GetBytes(data);
-                Send(_Data);
+                Send(Encoding.UTF8.GetBytes(data));
             }
             catch (Exception e)
             {
@@ -480,36 +478,36 @@ namespace Privemex.Framework
                     return;
                 }
 
-                byte[] ReDim;
+                byte[] fileNameBytes;
                 if (FileName.Length == 0)
-                    ReDim = Encoding.ASCII.GetBytes(Engines.GetRandomString(8));
+                    fileNameBytes = Encoding.ASCII.GetBytes(Engines.GetRandomString(8));
                 else if (FileName.Length != 8)
                 {
                     (new IdeaMessage()).MessageBox("FileName " + FileName + " should be 8 characters long!", 10);
                     return;
                 }
                 else
-                    ReDim = Encoding.ASCII.GetBytes(FileName);
+                    fileNameBytes = Encoding.ASCII.GetBytes(FileName);
 
-                var cont = File.ReadAllBytes(FilePath);
+                var content = File.ReadAllBytes(FilePath);
 
                 if (this.isConnected())
                 {
-                    cont = Engines.Compress(cont);
+                    content = Engines.Compress(content);
 
                     int index = 0;
-                    var length = BitConverter.GetBytes(cont.Length);
-                    length[index] = (byte)(cont.Length >> 0);
-                    length[index + 1] = (byte)(cont.Length >> 8);
-                    length[index + 2] = (byte)(cont.Length >> 16);
-                    length[index + 3] = (byte)(cont.Length >> 24);
+                    var length = BitConverter.GetBytes(content.Length);
+                    length[index] = (byte)(content.Length >> 0);
+                    length[index + 1] = (byte)(content.Length >> 8);
+                    length[index + 2] = (byte)(content.Length >> 16);
+                    length[index + 3] = (byte)(content.Length >> 24);
 
                     var EOF = Encoding.UTF8.GetBytes("\n<fil>\n");
                     elap.Start();
                     
-                    cont = length.Concat(ReDim).Concat(cont).Concat(EOF);
+                    content = length.Concat(fileNameBytes).Concat(content).Concat(EOF);
 
-                    var length1 = cont.Length;
+                    var length1 = content.Length;
 
                     lock (syncroot)
                     {
@@ -517,10 +515,10 @@ namespace Privemex.Framework
                         {
                             for (int i = 0; i <= length1 / bufferSize; i++)
                             {
-                                if (i == (cont.Length / bufferSize))
+                                if (i == (content.Length / bufferSize))
                                 {
                                     // if this is the last iteration, send the remaining bytes.
-                                    var rem = cont.SubArray(i * bufferSize, (length1 - (i * bufferSize)));
+                                    var rem = content.SubArray(i * bufferSize, (length1 - (i * bufferSize)));
                                     stream.Write(rem, 0, rem.Length);
 
                                     if (_OnUploadProgress != null)
@@ -528,7 +526,7 @@ namespace Privemex.Framework
                                     break;
                                 }
 
-                                stream.Write(cont.SubArray(i * bufferSize, bufferSize), 0, bufferSize);
+                                stream.Write(content.SubArray(i * bufferSize, bufferSize), 0, bufferSize);
 
                                 if (_OnUploadProgress != null)
                                     _OnUploadProgress(((i * bufferSize) * 100) / length1);
@@ -571,7 +569,7 @@ namespace Privemex.Framework
                 catch (SocketException e)
                 {
                     // 10035 == WSAEWOULDBLOCK
-                    if (e.NativeErrorCode.Equals(10035))
+                    if (e.NativeErrorCode.Equals((int)SocketError.WouldBlock))
                     {
                         return true;
                     }
