@@ -113,13 +113,13 @@ namespace Privemex.Framework
 
                                 if (FoundMdiChild == this._FrontChild)
                                 {
-                                    foreach (object abc in childs.GetChildren(FoundMdiChild, 5))
+                                    foreach (object descendant in childs.GetChildren(FoundMdiChild, 5))
                                     {
-                                        if (abc.GetType() == typeof(Button))
+                                        if (descendant.GetType() == typeof(Button))
                                         {
-                                            if (((Button)abc).IsDefault && ((Button)abc).IsVisible && ((Button)abc).IsEnabled)
+                                            if (((Button)descendant).IsDefault && ((Button)descendant).IsVisible && ((Button)descendant).IsEnabled)
                                             {
-                                                ((Button)abc).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                                                ((Button)descendant).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                                 e.Handled = true;
                                                 break;
                                             }
@@ -147,13 +147,13 @@ namespace Privemex.Framework
 
                                 if (FoundMdiChild == this._FrontChild)
                                 {
-                                    foreach (object abc in childs.GetChildren(FoundMdiChild, 5))
+                                    foreach (object descendant in childs.GetChildren(FoundMdiChild, 5))
                                     {
-                                        if (abc.GetType() == typeof(Button))
+                                        if (descendant.GetType() == typeof(Button))
                                         {
-                                            if (((Button)abc).IsCancel && ((Button)abc).IsEnabled)
+                                            if (((Button)descendant).IsCancel && ((Button)descendant).IsEnabled)
                                             {
-                                                ((Button)abc).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                                                ((Button)descendant).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                                                 break;
                                             }
                                         }
@@ -538,10 +538,10 @@ namespace Privemex.Framework
 
             List<TextAlignment> colAlignments = new List<string>(BrowserDt.Rows[0].ItemArray[14].ToString().Split('|').AsEnumerable()).ConvertAll(x => (TextAlignment)Enum.Parse(typeof(TextAlignment), x));
 
-            List<string> hidents = null;
+            List<string> tablesExcludedFromCache = null;
             if (BrowserDt.Rows[0].ItemArray[18].ToString().Length > 0)
             {
-                hidents = new List<string>(BrowserDt.Rows[0].ItemArray[18].ToString().Split('|').AsEnumerable());
+                tablesExcludedFromCache = new List<string>(BrowserDt.Rows[0].ItemArray[18].ToString().Split('|').AsEnumerable());
             }
 
             IdeaBrowser Browser = new IdeaBrowser(
@@ -562,7 +562,7 @@ namespace Privemex.Framework
                 BrowserDt.Rows[0].ItemArray[11].ToString(),
                 new List<string>(BrowserDt.Rows[0].ItemArray[9].ToString().Split('|').AsEnumerable()),
                 new List<string>(BrowserDt.Rows[0].ItemArray[10].ToString().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries)), IdeaSettings.MasterDataSource,
-                hidents, BrowserDt.Rows[0].ItemArray[19].ToString(), BrowserDt.Rows[0].ItemArray[20].ToBool(), BrowserDt.Rows[0].ItemArray[21].ToString());
+                tablesExcludedFromCache, BrowserDt.Rows[0].ItemArray[19].ToString(), BrowserDt.Rows[0].ItemArray[20].ToBool(), BrowserDt.Rows[0].ItemArray[21].ToString());
             Browser.SelectedRow = 0;
             IdeaMdiChild browserHolder = new IdeaMdiChild();
             browserHolder.Content = Browser;
