@@ -121,8 +121,7 @@ namespace Privemex.Framework
 
             if (_HideHeader == true)
             {
-                Grid gridHeader = new Grid();
-                gridHeader = (this.GetTemplateChild("HeaderPanel") as Grid);
+                Grid gridHeader = this.GetTemplateChild("HeaderPanel") as Grid;
                 gridHeader.Visibility = Visibility.Collapsed;
             }
             IdeaChildControls ideaChildControls = new IdeaChildControls();
@@ -196,8 +195,7 @@ namespace Privemex.Framework
                 }
             };
 
-            Label closeButton = new Label();
-            closeButton = (this.GetTemplateChild("CloseLabel") as Label);
+            Label closeButton = this.GetTemplateChild("CloseLabel") as Label;
             if (!_AllowClose)
             {
                 (this.GetTemplateChild("CloseCircle") as Ellipse).Visibility = Visibility.Hidden;
@@ -213,8 +211,8 @@ namespace Privemex.Framework
 
 
             RegistryKey subKey = Registry.CurrentUser.CreateSubKey("Privemex Software\\Windows Settings");
-            double _rslLeft = double.Parse(subKey.GetValue(Title + "-Left", -1).ToString());
-            double _rslTop = double.Parse(subKey.GetValue(Title + "-Top", -1).ToString());
+            double savedLeft = double.Parse(subKey.GetValue(Title + "-Left", -1).ToString());
+            double savedTop = double.Parse(subKey.GetValue(Title + "-Top", -1).ToString());
             subKey.Close();
             Binding _widthBinding = new Binding();
             Binding _heightBinding = new Binding();
@@ -222,7 +220,7 @@ namespace Privemex.Framework
             switch (_WindowStartupSize)
             {
                 case WindowStartupSizeEnum.Normal:
-                    if (_rslLeft == -1)
+                    if (savedLeft == -1)
                     {
                         this.Measure(new Size(_parentCanvas.ActualWidth, _parentCanvas.ActualHeight));
                         this.Arrange(new Rect(0, 0, this.ActualWidth, this.ActualHeight));
@@ -239,12 +237,12 @@ namespace Privemex.Framework
                     }
                     else
                     {
-                        transform.X = _rslLeft > _parentCanvas.ActualWidth - 200 ? 0 : _rslLeft;
-                        transform.Y = _rslTop > _parentCanvas.ActualHeight - 200 ? 0 : _rslTop;
+                        transform.X = savedLeft > _parentCanvas.ActualWidth - 200 ? 0 : savedLeft;
+                        transform.Y = savedTop > _parentCanvas.ActualHeight - 200 ? 0 : savedTop;
                     }
                     break;
                 case WindowStartupSizeEnum.FillHeight:
-                    transform.X = _rslLeft > _parentCanvas.ActualWidth - 200 ? 0 : _rslLeft;
+                    transform.X = savedLeft > _parentCanvas.ActualWidth - 200 ? 0 : savedLeft;
                     transform.Y = 0;
 
                     _heightBinding.Mode = BindingMode.OneWay;
@@ -255,7 +253,7 @@ namespace Privemex.Framework
                     break;
                 case WindowStartupSizeEnum.FillWidth:
                     transform.X = 0;
-                    transform.Y = _rslTop > _parentCanvas.ActualHeight - 200 ? 0 : _rslTop;
+                    transform.Y = savedTop > _parentCanvas.ActualHeight - 200 ? 0 : savedTop;
 
                     _widthBinding.Mode = BindingMode.OneWay;
                     _widthBinding.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor,
