@@ -28,7 +28,7 @@ namespace Privemex.Framework
             {1}
         }";
 
-        static string NameSpaces = @"using Privemex.Framework;
+        static string SourceTemplate = @"using Privemex.Framework;
 using System;
 using System.Data;
 using System.IO;
@@ -53,9 +53,9 @@ namespace Privemex.Controles
 
         public static void Load()
         {
-            bool ado;
-            var au = new IdeaAdo(datasrc, out ado, false, false, 10);
-            var dt = au.FindDataTable("select * from BrowserButtons Order By Tarteeb, ID ASC", false);
+            bool connected;
+            var ado = new IdeaAdo(datasrc, out connected, false, false, 10);
+            var dt = ado.FindDataTable("select * from BrowserButtons Order By Tarteeb, ID ASC", false);
 
             var sb = new System.Text.StringBuilder();
 
@@ -76,12 +76,12 @@ namespace Privemex.Controles
                     var button = (Button)XamlReader.Load(
                         new XmlTextReader(new StringReader(ButtonXaml)));
 
-                    var x = new BrowserButtonInfo();
-                    x.Identifer = ButtonIdentifer;
-                    x.BrowserID = BrowserID;
-                    x.Button = button;
+                    var info = new BrowserButtonInfo();
+                    info.Identifer = ButtonIdentifer;
+                    info.BrowserID = BrowserID;
+                    info.Button = button;
 
-                    BrowserButtonsArray.Add(x.Identifer, x);
+                    BrowserButtonsArray.Add(info.Identifer, info);
                 }
             }
 
@@ -93,12 +93,12 @@ namespace Privemex.Controles
                 GenerateExecutable = false,
             };
 
-            var allasms = AppDomain.CurrentDomain.GetAssemblies();
-            for (int loop2 = 0; loop2 < allasms.Length; loop2++)
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            for (int i = 0; i < assemblies.Length; i++)
             {
                 try
                 {
-                    var a = allasms[loop2];
+                    var a = assemblies[i];
                     if (a.IsDynamic)
                     {
                         continue;
@@ -113,20 +113,20 @@ namespace Privemex.Controles
 
             compilerParams.ReferencedAssemblies.Add("Privemex.Framework.dll");
 
-            var NameSpaceRepl = NameSpaces.Replace("{0}", sb.ToString());
+            var source = SourceTemplate.Replace("{0}", sb.ToString());
 
-            CompilerResults results = codeProvider.CompileAssemblyFromSource(compilerParams, NameSpaceRepl);
+            CompilerResults results = codeProvider.CompileAssemblyFromSource(compilerParams, source);
             if (results.Errors.Count != 0)
             {
-                var linnez = NameSpaceRepl.Split(new string[] { "\n" }, StringSplitOptions.None);
-                var lamin = (int)results.Errors[0].Line;
-                MessageBox.Show($"BrowserButtons error in the following line:\n\n{(lamin > 0 ? linnez[(int)lamin-1].Trim() : string.Empty)}\n\n{results.Errors[0]}");
+                var sourceLines = source.Split(new string[] { "\n" }, StringSplitOptions.None);
+                var errorLine = results.Errors[0].Line;
+                MessageBox.Show($"BrowserButtons error in the following line:\n\n{(errorLine > 0 ? sourceLines[errorLine-1].Trim() : string.Empty)}\n\n{results.Errors[0]}");
                 if (results.Errors.HasErrors)
                     return;
             }
             Assembly dllAssembly = results.CompiledAssembly;
-            var customerClass = dllAssembly.CreateInstance("Privemex.Controles.ButtonsForBrowser", true).GetType();
-            foreach (MethodInfo method in customerClass.GetMethods())
+            var buttonsType = dllAssembly.CreateInstance("Privemex.Controles.ButtonsForBrowser", true).GetType();
+            foreach (MethodInfo method in buttonsType.GetMethods())
             {
                 if (BrowserButtonsArray.ContainsKey(method.Name))
                 {
