@@ -20,8 +20,8 @@ namespace Privemex.Framework
         
         public static UserControl OpenBrowser(string Identifer, int LoadID)
         {
-            IdeaAdo x = new IdeaAdo(new IdeaDataSourceClass() { SqliteDbPath = @".\" + Engines.GetApplicationName + ".loader", DatabaseType = DatabaseTypesEnum.Sqlite }, out bool _, false, false, 10);
-            var table = x.FindDataTable("select Identifier,BrowserDataTableName,BrowserDataXaml,BrowserDataCode from browsers where Identifier = '" + (Identifer ?? "").Replace("'", "''") + "'");
+            IdeaAdo ado = new IdeaAdo(new IdeaDataSourceClass() { SqliteDbPath = @".\" + Engines.GetApplicationName + ".loader", DatabaseType = DatabaseTypesEnum.Sqlite }, out bool _, false, false, 10);
+            var table = ado.FindDataTable("select Identifier,BrowserDataTableName,BrowserDataXaml,BrowserDataCode from browsers where Identifier = '" + (Identifer ?? "").Replace("'", "''") + "'");
             if (table.Rows.Count > 0)
             {
                 return new IdeaBrowserData(table.Rows[0][0].ToString(),table.Rows[0][1].ToString(), table.Rows[0][2].ToString(), table.Rows[0][3].ToString()){_ID = LoadID }.UI;
@@ -44,7 +44,7 @@ namespace Privemex.Framework
 
 
 
-        string NameSpaces = @"using Privemex.Framework;
+        string SourceTemplate = @"using Privemex.Framework;
 using System;
 using System.Data;
 using System.IO;
@@ -821,10 +821,10 @@ namespace Privemex.Controles
             }
                
 
-            string thecode = NameSpaces.Replace("{0}",Identifer).Replace("{1}",CodeMethods);
+            string source = SourceTemplate.Replace("{0}",Identifer).Replace("{1}",CodeMethods);
 
 
-            CompilerResults cr = c.CompileAssemblyFromSource(cp, new string[] { thecode });
+            CompilerResults cr = c.CompileAssemblyFromSource(cp, new string[] { source });
 
             if (cr.Errors.Count > 0)
             {
