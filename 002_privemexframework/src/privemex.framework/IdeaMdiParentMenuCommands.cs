@@ -30,8 +30,8 @@ namespace Privemex.Framework
             SqliteDbPath = ".\\" + Engines.GetApplicationName + ".loader",
             DatabaseType = DatabaseTypesEnum.Sqlite
         };
-        private static string Method = "public static void {0} (MenuItem menuItem = null)\r\n        {\r\n            {1}\r\n        }";
-        private static string NameSpaces =
+        private static string MethodTemplate = "public static void {0} (MenuItem menuItem = null)\r\n        {\r\n            {1}\r\n        }";
+        private static string SourceTemplate =
         @"using Privemex.Framework;
 using System;
 using System.Data;
@@ -61,10 +61,10 @@ namespace Privemex.Controls
             IdeaAdo Ado = new IdeaAdo(datasrc, out IsSuccessful, false, false, 10);
             // Methodlist contains now an array of our Retreived menu item Methods
             DataTable MethodList = Ado.FindDataTable(
-                "select * from menuitems where type = 6" +
+                "select * from menuitems where type = " + (int)MenuTypes.Code +
                 " and Identifier Is Not Null and Identifier !='' and TYPEIDENTIFIER Is Not Null and TYPEIDENTIFIER !=''", false);
             DataTable SubMethodList = Ado.FindDataTable(
-                "select * from SUBMENUITEMS where type = 6" +
+                "select * from SUBMENUITEMS where type = " + (int)MenuTypes.Code +
                 " and Identifier Is Not Null and Identifier !='' and TYPEIDENTIFIER Is Not Null and TYPEIDENTIFIER !=''", false);
             StringBuilder MethodsToBeLoad = new StringBuilder();
 
@@ -73,8 +73,8 @@ namespace Privemex.Controls
                 string ID = rw["Identifier"].ToString();
                 if (!MenusCommandsArray.ContainsKey(ID))
                 {
-                    string MID = rw["TYPEIDENTIFIER"].ToString();
-                    MethodsToBeLoad.AppendLine(Method.Replace("{0}", ID).Replace("{1}", MID));
+                    string methodBody = rw["TYPEIDENTIFIER"].ToString();
+                    MethodsToBeLoad.AppendLine(MethodTemplate.Replace("{0}", ID).Replace("{1}", methodBody));
                     CommandInfo cmdinfo = new CommandInfo();
                     cmdinfo.Identifer = ID;
                     MenusCommandsArray.Add(cmdinfo.Identifer, cmdinfo);
@@ -86,8 +86,8 @@ namespace Privemex.Controls
                 string ID = rw["Identifier"].ToString();
                 if (!MenusCommandsArray.ContainsKey(ID))
                 {
-                    string MID = rw["TYPEIDENTIFIER"].ToString();
-                    MethodsToBeLoad.AppendLine(Method.Replace("{0}", ID).Replace("{1}", MID));
+                    string methodBody = rw["TYPEIDENTIFIER"].ToString();
+                    MethodsToBeLoad.AppendLine(MethodTemplate.Replace("{0}", ID).Replace("{1}", methodBody));
                     CommandInfo cmdinfo = new CommandInfo();
                     cmdinfo.Identifer = ID;
                     MenusCommandsArray.Add(cmdinfo.Identifer, cmdinfo);
@@ -109,7 +109,7 @@ namespace Privemex.Controls
                 }
             }
             parameters.ReferencedAssemblies.Add("Privemex.Framework.dll");
-            string code = NameSpaces.Replace("{0}", MethodsToBeLoad.ToString());
+            string code = SourceTemplate.Replace("{0}", MethodsToBeLoad.ToString());
 
             CompilerResults results = compiler.CompileAssemblyFromSource(parameters, new[] { code });
             if (results.Errors.Count != 0)
