@@ -16,8 +16,8 @@ namespace Privemex.Framework
         IdeaTextbox IdTextbox;
         private Button button;
         private int mID = 0;
-        private int ID;
-        private string Str = "";
+        private int selectedId;
+        private string selectedText = "";
 
         public delegate void AfterSelect(int SelectedID);
         public event IdeaSelectorControl.AfterSelect _OnAfterSelect;
@@ -285,20 +285,20 @@ namespace Privemex.Framework
 
         private void IdTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            IdeaMessage sql = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
             if (e.Key == Key.Return)
             {
                 if (!string.IsNullOrEmpty(IdTextbox.Text))
                 {
                     if (!string.IsNullOrEmpty(_BrowserIdentifier))
                     {
-                        if (sql.Selector(IdeaSettings.MasterDataSource, _BrowserIdentifier, out ID, out Str,
+                        if (msg.Selector(IdeaSettings.MasterDataSource, _BrowserIdentifier, out selectedId, out selectedText,
                                 _DataTableToUseOnTheFly, _ID, null, IdTextbox.Text.ToInt(), _ResultSelectFilter))
                         {
-                            _ID = ID;
-                            _Text = Str;
-                            IdTextbox.Text = ID.ToString();
-                            Textbox.Text = Str;
+                            _ID = selectedId;
+                            _Text = selectedText;
+                            IdTextbox.Text = selectedId.ToString();
+                            Textbox.Text = selectedText;
                             _OnAfterSelect?.Invoke(_ID);
                             var uie = Keyboard.FocusedElement as FrameworkElement;
                             uie?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
@@ -318,13 +318,13 @@ namespace Privemex.Framework
 
         string OpenSelector()
         {
-            IdeaMessage sql = new IdeaMessage();
+            IdeaMessage msg = new IdeaMessage();
             if (_BrowserableOnTheFly != null)
             {
                 string str = "";
                 int newid = 0;
 
-                if (sql.Selector(_BrowserableOnTheFly, "select", out newid, out str, _ID))
+                if (msg.Selector(_BrowserableOnTheFly, "select", out newid, out str, _ID))
                 {
                     _ID = newid;
                     _Text = str;
@@ -344,14 +344,14 @@ namespace Privemex.Framework
             if (_EnumToUseOnTheFly != null)
             {
                 int selectedIndex = 0;
-                if (sql.Selector(_EnumToUseOnTheFly, "select", out selectedIndex))
+                if (msg.Selector(_EnumToUseOnTheFly, "select", out selectedIndex))
                 {
                     string[] names = Enum.GetNames(_EnumToUseOnTheFly.GetType());
-                    Str = names[selectedIndex].Translate();
+                    selectedText = names[selectedIndex].Translate();
                     _ID = selectedIndex;
-                    _Text = Str;
+                    _Text = selectedText;
                     IdTextbox.Text = selectedIndex.ToString();
-                    Textbox.Text = Str;
+                    Textbox.Text = selectedText;
                     _OnAfterSelect?.Invoke(_ID);
                     var uie = Keyboard.FocusedElement as FrameworkElement;
                     uie?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
@@ -361,7 +361,7 @@ namespace Privemex.Framework
                     _OnEscapeWithNoSelect?.Invoke();
                 }
 
-                return Str;
+                return selectedText;
             }
             else
             if ((_DataTableToUseOnTheFly != null) &&
@@ -376,13 +376,13 @@ namespace Privemex.Framework
             else
             if (!string.IsNullOrEmpty(_BrowserIdentifier))
             {
-                if (sql.Selector(IdeaSettings.MasterDataSource, _BrowserIdentifier, out ID, out Str,
+                if (msg.Selector(IdeaSettings.MasterDataSource, _BrowserIdentifier, out selectedId, out selectedText,
                              _DataTableToUseOnTheFly, _ID, _ExcludedId == 0 ? null : new List<int>() { _ExcludedId }, 0, _ResultSelectFilter))
                 {
-                    _ID = ID;
-                    _Text = Str;
-                    IdTextbox.Text = ID.ToString();
-                    Textbox.Text = Str;
+                    _ID = selectedId;
+                    _Text = selectedText;
+                    IdTextbox.Text = selectedId.ToString();
+                    Textbox.Text = selectedText;
                     _OnAfterSelect?.Invoke(_ID);
                     var uie = Keyboard.FocusedElement as FrameworkElement;
                     uie?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
@@ -391,7 +391,7 @@ namespace Privemex.Framework
                 {
                     _OnEscapeWithNoSelect?.Invoke();
                 }
-                return Str;
+                return selectedText;
             }
 
             if (_ColumnsTitles != null)
@@ -399,12 +399,12 @@ namespace Privemex.Framework
                 List<string> Columns = _ColumnsTitles.Split('|').ToList();
                 ColumnsAlignment = (new System.Collections.Generic.List<string>(_ColumnsAlignment.Split(new char[] { '|' }))).ConvertAll(x => (TextAlignment)Enum.Parse(typeof(TextAlignment), x));
 
-                if (sql.Selector(IdeaSettings.MasterDataSource, _Title, Columns, ColumnsAlignment, _TableName, _SelectColumns, _WhereClause, _OtherClause,
-                    _IDColumnIndex, _NameColumnIndex, out ID, out Str, "NAME", "IsActive", false, 0, null))
+                if (msg.Selector(IdeaSettings.MasterDataSource, _Title, Columns, ColumnsAlignment, _TableName, _SelectColumns, _WhereClause, _OtherClause,
+                    _IDColumnIndex, _NameColumnIndex, out selectedId, out selectedText, "NAME", "IsActive", false, 0, null))
                 {
-                    _ID = ID;
-                    _Text = Str;
-                    Textbox.Text = Str;
+                    _ID = selectedId;
+                    _Text = selectedText;
+                    Textbox.Text = selectedText;
                     _OnAfterSelect?.Invoke(_ID);
                     var uie = Keyboard.FocusedElement as FrameworkElement;
                     uie.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
@@ -414,7 +414,7 @@ namespace Privemex.Framework
                     _OnEscapeWithNoSelect?.Invoke();
                 }
 
-                return Str;
+                return selectedText;
             }
 
             return "";
