@@ -106,7 +106,7 @@ namespace Privemex.Framework
             this.PreviewMouseUp += new MouseButtonEventHandler(IdeaGrid_PreviewMouseUp);
             CurrentCellChanged += new EventHandler<EventArgs>(IdeaGrid_CurrentCellChanged);
 
-            LoadingRow += new EventHandler<DataGridRowEventArgs>(MyDataGrid_LoadingRow);
+            LoadingRow += new EventHandler<DataGridRowEventArgs>(IdeaGrid_LoadingRow);
             this.GotKeyboardFocus += IdeaGrid_GotKeyboardFocus;
             this.PreviewKeyDown += IdeaGrid_PreviewKeyDown;
             SelectedCellsChanged += IdeaGrid_SelectedCellsChanged;
@@ -133,9 +133,9 @@ namespace Privemex.Framework
                 return;
             if (Columns[_SelectedColumn] is IdeaCheckBoxColumn && !(e.OriginalSource as DependencyObject is DataGridColumnHeader))
             {
-                string IdeaCheackBox = (Columns[_SelectedColumn] as IdeaCheckBoxColumn).columnIdentifier;
+                string columnIdentifier = (Columns[_SelectedColumn] as IdeaCheckBoxColumn).columnIdentifier;
                 Boolean cancel = false;
-                this._OnCheckboxClicked?.Invoke(_SelectedRow, IdeaCheackBox, ref cancel);
+                this._OnCheckboxClicked?.Invoke(_SelectedRow, columnIdentifier, ref cancel);
                 if (cancel)
                 {
                     e.Handled = true;
@@ -155,18 +155,18 @@ namespace Privemex.Framework
             if (source is DataGridColumnHeader)
             {
 
-                DataGridColumnHeader colom = (source as DataGridColumnHeader);
-                var x = ((colom.Column as DataGridBoundColumn).Binding as System.Windows.Data.Binding).Path.Path.Replace("[","").Replace("]", "");
+                DataGridColumnHeader header = (source as DataGridColumnHeader);
+                var sortColumn = ((header.Column as DataGridBoundColumn).Binding as System.Windows.Data.Binding).Path.Path.Replace("[","").Replace("]", "");
                 // if the sort direction  is Ascending change it to Descending
-                if (colom.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
+                if (header.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                 {
-                    colom.Column.SetValue(DataGridColumn.SortDirectionProperty, ListSortDirection.Descending);
-                    _DataSource.DefaultView.Sort = x + " DESC";
+                    header.Column.SetValue(DataGridColumn.SortDirectionProperty, ListSortDirection.Descending);
+                    _DataSource.DefaultView.Sort = sortColumn + " DESC";
                 }
                 else// else change it to Ascending
                 {
-                    colom.Column.SetValue(DataGridColumn.SortDirectionProperty, ListSortDirection.Ascending);
-                    _DataSource.DefaultView.Sort = x + " ASC";
+                    header.Column.SetValue(DataGridColumn.SortDirectionProperty, ListSortDirection.Ascending);
+                    _DataSource.DefaultView.Sort = sortColumn + " ASC";
                 }
             }
         }
@@ -358,7 +358,7 @@ namespace Privemex.Framework
             }
         }
 
-        void MyDataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
+        void IdeaGrid_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             e.Row.Header = e.Row.GetIndex() + 1;
         }
@@ -855,7 +855,7 @@ namespace Privemex.Framework
             else
                 if (this.Columns[ColumnId] != null && this._dataSource.Rows[rowId] != null)
                 {
-                    DataRow row = (DataRow)this._dataSource.Rows[rowId];
+                    DataRow row = this._dataSource.Rows[rowId];
                     this.CellContent = row[ColumnId].ToString();
                 }
             return CellContent;
@@ -877,7 +877,7 @@ namespace Privemex.Framework
                     else
                         if (this.Columns[index] != null && this._dataSource.Rows[rowId] != null)
                     {
-                        DataRow row = (DataRow)this._dataSource.Rows[rowId];
+                        DataRow row = this._dataSource.Rows[rowId];
                         this.CellContent = row[index].ToString();
                     }
                 }
@@ -1095,7 +1095,7 @@ namespace Privemex.Framework
                 if (this._dataSource.Columns.Contains(Identifier))
                 {
                     int index = this._dataSource.Columns.IndexOf(this._dataSource.Columns[Identifier]);
-                    DataRow row = (DataRow)this._dataSource.Rows[rowId];
+                    DataRow row = this._dataSource.Rows[rowId];
                     if (_IsFilterd)
                         row = this._dataSource.DefaultView[rowId].Row;
                     try
@@ -1247,9 +1247,7 @@ namespace Privemex.Framework
                             case ColumnDataTypesEnum.expiryDate:
                             case ColumnDataTypesEnum.time:
 
-                                var ww = Convert.ToDateTime(param[i]);
-
-                                data[i] = (ww);
+                                data[i] = Convert.ToDateTime(param[i]);
                                 break;
                             case ColumnDataTypesEnum.intNumber:
                                 int q;
@@ -1260,9 +1258,9 @@ namespace Privemex.Framework
 
                                 break;
                             case ColumnDataTypesEnum.longInt:
-                                long ww1;
-                                if (long.TryParse(param[i].ToString(), out ww1))
-                                    data[i] = (ww1);
+                                long longValue;
+                                if (long.TryParse(param[i].ToString(), out longValue))
+                                    data[i] = (longValue);
                                 else
                                 { System.Windows.MessageBox.Show("Column number :" + i + " must be long Type"); return; }
 
@@ -1328,8 +1326,7 @@ namespace Privemex.Framework
                             case ColumnDataTypesEnum.simpleDate:
                             case ColumnDataTypesEnum.expiryDate:
                             case ColumnDataTypesEnum.time:
-                                var ww = Convert.ToDateTime(param[i]);
-                                data[i] = (ww);
+                                data[i] = Convert.ToDateTime(param[i]);
                                 break;
                             case ColumnDataTypesEnum.intNumber:
                                 int q;
@@ -1340,9 +1337,9 @@ namespace Privemex.Framework
 
                                 break;
                             case ColumnDataTypesEnum.longInt:
-                                long ww1;
-                                if (long.TryParse(param[i].ToString(), out ww1))
-                                    data[i] = (ww1);
+                                long longValue;
+                                if (long.TryParse(param[i].ToString(), out longValue))
+                                    data[i] = (longValue);
                                 else
                                 { System.Windows.MessageBox.Show("Column number :" + i + " must be long Type"); return; }
 
@@ -1366,31 +1363,31 @@ namespace Privemex.Framework
             TextWrapping wrapping = TextWrapping.NoWrap, Brush BGColor = null, Brush ForegroundColor = null)
         {
             UsingBuilder = true;
-            IdeaTextColumn col2 = new IdeaTextColumn();
-            col2.Title = (caption =="HighLight")?caption:TranslateExtension.Translate(caption);
-            col2.Width = (DataGridLength)width;
-            col2.columnIdentifier = columnIdentifier;
-            col2.IsReadOnly = true;
-            col2.colDataType = dataType;
-            col2.CanUserReorder = false;
-            col2.CanUserResize = true;
-            col2.CanUserSort = true;
-            col2.Alignment = align;
+            IdeaTextColumn column = new IdeaTextColumn();
+            column.Title = (caption =="HighLight")?caption:TranslateExtension.Translate(caption);
+            column.Width = (DataGridLength)width;
+            column.columnIdentifier = columnIdentifier;
+            column.IsReadOnly = true;
+            column.colDataType = dataType;
+            column.CanUserReorder = false;
+            column.CanUserResize = true;
+            column.CanUserSort = true;
+            column.Alignment = align;
 
-            col2.BeginStretchWidth = width;
+            column.BeginStretchWidth = width;
             if (AutoResponsive == true)
             {
-                col2.BeginStretchWidth = width;
-                col2.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
-                col2.Stretch = AutoResponsive;
+                column.BeginStretchWidth = width;
+                column.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+                column.Stretch = AutoResponsive;
             }
             if (HeaderAutoContentWidth)
             {
-                col2.Width = DataGridLength.Auto;
+                column.Width = DataGridLength.Auto;
             }
             if (width == 0)
             {
-                col2.Visibility = Visibility.Hidden;
+                column.Visibility = Visibility.Hidden;
             }
 
             Binding binding = new Binding(columnIdentifier);
@@ -1418,15 +1415,15 @@ namespace Privemex.Framework
 
             binding.Mode = System.Windows.Data.BindingMode.OneWay;
             binding.UpdateSourceTrigger = UpdateSourceTrigger.Explicit;
-            col2.Binding = binding;
+            column.Binding = binding;
 
             Style gridCellStyle = new Style();
             gridCellStyle.TargetType = typeof(DataGridCell);
             gridCellStyle.Setters.Add(new Setter(System.Windows.Controls.TextBox.TextAlignmentProperty, align));
             if (wrapping != TextWrapping.NoWrap)
-                col2.TextWrapping = wrapping;
-            if (col2.CellStyle != null)
-                gridCellStyle.BasedOn = col2.CellStyle;
+                column.TextWrapping = wrapping;
+            if (column.CellStyle != null)
+                gridCellStyle.BasedOn = column.CellStyle;
 
             Trigger triggureBG = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
             triggureBG.Setters.Add(new Setter(Control.BackgroundProperty, this._SelectedCellBackgroundColor));
@@ -1441,20 +1438,20 @@ namespace Privemex.Framework
 
             gridCellStyle.Triggers.Add(triggureBG);
             gridCellStyle.Triggers.Add(triggureFG);
-            col2.CellStyle = gridCellStyle;
+            column.CellStyle = gridCellStyle;
 
             Style colStyle = new Style(typeof(DataGridColumnHeader));
             colStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty,
                 Enum.Parse(typeof(HorizontalAlignment), Enum.GetName(typeof(TextAlignment), align), true)));
             if (this.ColumnHeaderStyle != null)
                 colStyle.BasedOn = this.ColumnHeaderStyle;
-            col2.HeaderStyle = colStyle;
+            column.HeaderStyle = colStyle;
 
             DataColumn dataSourceColumn = new DataColumn(columnIdentifier);
             dataSourceColumn.DataType = System.Type.GetType(GetSystemDataType(dataType));
             dataSourceColumn.DefaultValue = DefaultValue;
             this._dataSource.Columns.Add(dataSourceColumn);
-            this.Columns.Add(col2);
+            this.Columns.Add(column);
             this.ItemsSource = _dataSource.DefaultView;
 
         }
@@ -1462,27 +1459,27 @@ namespace Privemex.Framework
         public void _AddCheckBoxColumn(string caption, string columnIdentifier, int width = 40, Boolean Isclickable = false, Boolean DefaultValue = false)
         {
             UsingBuilder = true;
-            IdeaCheckBoxColumn col2 = new IdeaCheckBoxColumn();
-            col2.Header = caption;
-            col2.isclickable = Isclickable;
-            col2.columnIdentifier = columnIdentifier;
-            col2.CanUserReorder = false;
-            col2.CanUserResize = false;
-            col2.CanUserSort = false;
-            col2.Width = (DataGridLength)width;
-            col2.IsReadOnly = !Isclickable;
-            col2.colDataType = ColumnDataTypesEnum.bit;
+            IdeaCheckBoxColumn column = new IdeaCheckBoxColumn();
+            column.Header = caption;
+            column.isclickable = Isclickable;
+            column.columnIdentifier = columnIdentifier;
+            column.CanUserReorder = false;
+            column.CanUserResize = false;
+            column.CanUserSort = false;
+            column.Width = (DataGridLength)width;
+            column.IsReadOnly = !Isclickable;
+            column.colDataType = ColumnDataTypesEnum.bit;
 
             if (width == 0)
             {
-                col2.Visibility = Visibility.Hidden;
+                column.Visibility = Visibility.Hidden;
             }
 
             Style colStyle = new Style(typeof(DataGridColumnHeader));
             colStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, System.Windows.HorizontalAlignment.Center));
             if (this.ColumnHeaderStyle != null)
                 colStyle.BasedOn = this.ColumnHeaderStyle;
-            col2.HeaderStyle = colStyle;
+            column.HeaderStyle = colStyle;
             Binding b = new Binding(columnIdentifier);
             if (Isclickable)
             {
@@ -1493,44 +1490,44 @@ namespace Privemex.Framework
                 b.Mode = System.Windows.Data.BindingMode.OneWay;
             }
             b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            col2.Binding = b;
+            column.Binding = b;
 
             DataColumn dataSourceColumn = new DataColumn(columnIdentifier, typeof(bool));
             dataSourceColumn.DefaultValue = DefaultValue;
             this._dataSource.Columns.Add(dataSourceColumn);
 
             if (firstCheckBoxColumn == null)
-                firstCheckBoxColumn = col2;
-            this.Columns.Add(col2);
+                firstCheckBoxColumn = column;
+            this.Columns.Add(column);
             this.ItemsSource = _dataSource.DefaultView;
         }
         public void _AddCalculatedColumn(string caption, string columnIdentifier, String expression, int width, ColumnDataTypesEnum dataType, TextAlignment align = TextAlignment.Center, Boolean AutoResponsive = false, Boolean AutoContentWidth = false)
         {
             UsingBuilder = true;
-            IdeaTextColumn col2 = new IdeaTextColumn();
-            col2.Title = (caption == "HighLight") ? caption : TranslateExtension.Translate(caption);
-            col2.Width = (DataGridLength)width;
-            col2.columnIdentifier = columnIdentifier;
-            col2.IsReadOnly = true;
-            col2.colDataType = dataType;
-            col2.isInitiallyEditable = false;
-            col2.CanUserReorder = false;
-            col2.CanUserResize = true;
-            col2.CanUserSort = true;
-            col2.Alignment = align;
+            IdeaTextColumn column = new IdeaTextColumn();
+            column.Title = (caption == "HighLight") ? caption : TranslateExtension.Translate(caption);
+            column.Width = (DataGridLength)width;
+            column.columnIdentifier = columnIdentifier;
+            column.IsReadOnly = true;
+            column.colDataType = dataType;
+            column.isInitiallyEditable = false;
+            column.CanUserReorder = false;
+            column.CanUserResize = true;
+            column.CanUserSort = true;
+            column.Alignment = align;
             if (AutoResponsive == true)
             {
-                col2.BeginStretchWidth = width;
-                col2.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
-                col2.Stretch = AutoResponsive;
+                column.BeginStretchWidth = width;
+                column.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+                column.Stretch = AutoResponsive;
             }
             if (AutoContentWidth)
             {
-                col2.Width = DataGridLength.Auto;
+                column.Width = DataGridLength.Auto;
             }
             if (width == 0)
             {
-                col2.Visibility = Visibility.Hidden;
+                column.Visibility = Visibility.Hidden;
             }
 
             Binding binding = new Binding(columnIdentifier);
@@ -1546,13 +1543,13 @@ namespace Privemex.Framework
                     break;
             }
             binding.Mode = BindingMode.OneWay;
-            col2.Binding = binding;
+            column.Binding = binding;
 
             Style gridCellStyle = new Style();
             gridCellStyle.TargetType = typeof(DataGridCell);
             gridCellStyle.Setters.Add(new Setter(System.Windows.Controls.TextBox.TextAlignmentProperty, align));
-            if (col2.CellStyle != null)
-                gridCellStyle.BasedOn = col2.CellStyle;
+            if (column.CellStyle != null)
+                gridCellStyle.BasedOn = column.CellStyle;
 
             Trigger triggureBG = new Trigger { Property = DataGridCell.IsSelectedProperty, Value = true };
             triggureBG.Setters.Add(new Setter(Control.BackgroundProperty, this._SelectedCellBackgroundColor));
@@ -1562,19 +1559,19 @@ namespace Privemex.Framework
 
             gridCellStyle.Triggers.Add(triggureBG);
             gridCellStyle.Triggers.Add(triggureFG);
-            col2.CellStyle = gridCellStyle;
+            column.CellStyle = gridCellStyle;
 
             Style colStyle = new Style(typeof(DataGridColumnHeader));
             colStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty,
                   Enum.Parse(typeof(HorizontalAlignment), Enum.GetName(typeof(TextAlignment), align), true)));
             if (this.ColumnHeaderStyle != null)
                 colStyle.BasedOn = this.ColumnHeaderStyle;
-            col2.HeaderStyle = colStyle;
+            column.HeaderStyle = colStyle;
 
             DataColumn dataSourceColumn = new DataColumn(columnIdentifier, System.Type.GetType(GetSystemDataType(dataType)), expression);
             this._dataSource.Columns.Add(dataSourceColumn);
 
-            this.Columns.Add(col2);
+            this.Columns.Add(column);
             this.ItemsSource = _dataSource.DefaultView;
         }
 
@@ -1637,8 +1634,7 @@ namespace Privemex.Framework
         }
         private DataGridCell GetCell(int row, int column)
         {
-            DataGridRow rowContainer = GetRow(row);
-            return GetCell(rowContainer, column);
+            return GetCell(GetRow(row), column);
 
         }
     }
