@@ -534,7 +534,7 @@ namespace Privemex.Framework
             this.CellEditEnding += MyDataGrid_CellEditEnding;
             this.PreviewKeyDown += MyDataGrid_PreviewKeyDown;
             this.SelectedCellsChanged += MyDataGrid_SelectedCellsChanged;
-            this.LoadingRow += MyDataGrid_LoadingRow;
+            this.LoadingRow += IdeaGridEditable_LoadingRow;
             this.LostFocus += MyDataGrid_LostFocus;
             this.SizeChanged += ideaDataGrid_SizeChanged;
             this.GotKeyboardFocus += IdeaGridEditable_GotKeyboardFocus;
@@ -603,7 +603,7 @@ namespace Privemex.Framework
                  BeginEdit();
              }));
         }
-        private void MyDataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
+        private void IdeaGridEditable_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             e.Row.Header = e.Row.GetIndex() + 1;
             if (OnLoadedRowLoaded != null)
@@ -701,8 +701,8 @@ namespace Privemex.Framework
             if (e.Key == Key.Tab)
             {
                 e.Handled = true;
-                var Keyhigher = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual((Visual)sender), 0, Key.Return) { RoutedEvent = Keyboard.PreviewKeyDownEvent };
-                InputManager.Current.ProcessInput(Keyhigher);
+                var returnKeyArgs = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual((Visual)sender), 0, Key.Return) { RoutedEvent = Keyboard.PreviewKeyDownEvent };
+                InputManager.Current.ProcessInput(returnKeyArgs);
             }
             if (e.Key == Key.Return && RowID == Items.Count - 1 && ColumnID == lastEditableColumnIndex)
             {
@@ -1302,7 +1302,7 @@ namespace Privemex.Framework
                         var col = item as IdeaCustomControle;
                         if (col.Stretch)
                         {
-                            item.Width = new DataGridLength((double)col.BeginStretchWidth, DataGridLengthUnitType.Star);
+                            item.Width = new DataGridLength(col.BeginStretchWidth, DataGridLengthUnitType.Star);
 
                         }
                         if (!col.isInitiallyEditable && !item.IsReadOnly)
@@ -1329,7 +1329,6 @@ namespace Privemex.Framework
             {
                 _dataSource.Rows.Add(_dataSource.NewRow());
             }
-            var v1 = Items;
             bool Ishaveheighlight = false;
             foreach (var item in Columns)
             {
@@ -1341,7 +1340,7 @@ namespace Privemex.Framework
             }
             if (!Ishaveheighlight)
                 _AddColumn("HighLight", "HighLight", 0, ColumnDataTypesEnum.intNumber, ColumnType.Others, TextAlignment.Center, null, null, false, false, false, false, 0);
-            if (v1 != null)
+            if (Items != null)
             {
                 ColumnID = firstEditableColumnIndex;
                 this.Focus();
