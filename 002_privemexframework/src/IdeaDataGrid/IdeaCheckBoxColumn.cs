@@ -20,7 +20,7 @@ namespace Privemex.Framework
         {
             CheckBox checkBox = (CheckBox)base.GenerateElement(cell, dataItem);
             checkBox.Focusable = false;
-            checkBox.PreviewMouseDown += T_PreviewMouseDown;
+            checkBox.PreviewMouseDown += CheckBox_PreviewMouseDown;
             checkBox.VerticalAlignment = VerticalAlignment.Center;
             checkBox.Style = (System.Windows.Style)checkBox.FindResource(
                   "CoulmnCheack");
@@ -31,7 +31,7 @@ namespace Privemex.Framework
             return checkBox;
         }
 
-        private void T_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void CheckBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             if (!isclickable)
             {
@@ -91,9 +91,7 @@ namespace Privemex.Framework
                   <Grid HorizontalAlignment=""{Binding Path=HorizontalAlignment, RelativeSource={RelativeSource FindAncestor, AncestorType={x:Type ContentPresenter}}, Mode=OneWayToSource}"" >
                         <" + type.Name + "  TextAlignment=\"" + aligment.ToString() + "\" TextWrapping=\"Wrap\"  Text=\"" + SecurityElement.Escape(text) + "\"/> \r\n                  </Grid>\r\n              </DataTemplate>";
 
-            var dataTemplate = XamlReader.Load(XmlReader.Create(new StringReader(xaml))) as DataTemplate;
-
-            return dataTemplate;
+            return XamlReader.Load(XmlReader.Create(new StringReader(xaml))) as DataTemplate;
         }
 
 

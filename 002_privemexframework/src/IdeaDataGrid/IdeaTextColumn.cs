@@ -27,10 +27,7 @@ namespace Privemex.Framework
                 // Incase we aren't using a DataTemplate, add the content as the column header
                 Header = value;
 
-                Grid tblock = Create(typeof(TextBlock), Title, Alignment);
-
-
-                Header = tblock;
+                Header = Create(typeof(TextBlock), Title, Alignment);
 
             }
         }
@@ -40,9 +37,7 @@ namespace Privemex.Framework
             set
             {
                 _Alignment = value;
-                Grid tblock = Create(typeof(TextBlock), Title, Alignment);
-
-                Header = tblock;
+                Header = Create(typeof(TextBlock), Title, Alignment);
 
             }
         }
@@ -73,76 +68,76 @@ namespace Privemex.Framework
         public object DefaultValue { get; set; }
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
-            TextBlock T = (TextBlock)base.GenerateElement(cell, dataItem);
+            TextBlock textBlock = (TextBlock)base.GenerateElement(cell, dataItem);
 
-            T.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            textBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 
             cell.BorderThickness = new Thickness(0);
 
 
-            return T;
+            return textBlock;
         }
 
 
         protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
         {
-            IdeaTextbox T = new IdeaTextbox()
+            IdeaTextbox textBox = new IdeaTextbox()
             {
                 _ArrowKeysMovesFocus = false,
                 _ReturnKeyMovesFocus = false,
                 _DontMoveIfNotVaildated = false
             };
 
-            T.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+            textBox.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
-            T.TextAlignment = System.Windows.TextAlignment.Center;
-            T.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
-            T.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
-            T.Height = Double.NaN;
-            T.FontSize = cell.FontSize;
-            T.FontWeight = cell.FontWeight;
-            T.FontFamily = cell.FontFamily;
+            textBox.TextAlignment = System.Windows.TextAlignment.Center;
+            textBox.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
+            textBox.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            textBox.Height = Double.NaN;
+            textBox.FontSize = cell.FontSize;
+            textBox.FontWeight = cell.FontWeight;
+            textBox.FontFamily = cell.FontFamily;
             switch (colDataType)
             {
                 case ColumnDataTypesEnum.doubleNumber:
 
-                    T._Rule = RulesEnum.numbers_Double;
+                    textBox._Rule = RulesEnum.numbers_Double;
 
                     break;
                 case ColumnDataTypesEnum.expiryDate:
 
-                    T._Rule = RulesEnum.dateTime_mm_yyyy;
+                    textBox._Rule = RulesEnum.dateTime_mm_yyyy;
 
 
                     break;
                 case ColumnDataTypesEnum.simpleDate:
 
-                    T._Rule = RulesEnum.dateTime_dd_mm_yyyy;
+                    textBox._Rule = RulesEnum.dateTime_dd_mm_yyyy;
 
                    
                     break;
                 case ColumnDataTypesEnum.intNumber:
 
-                    T._Rule = RulesEnum.numbers_Int;
+                    textBox._Rule = RulesEnum.numbers_Int;
 
                     break;
                 case ColumnDataTypesEnum.String:
 
-                    T._Rule = RulesEnum.String;
+                    textBox._Rule = RulesEnum.String;
 
                     break;
                 case ColumnDataTypesEnum.longInt:
 
-                    T._Rule = RulesEnum.numbers_Long;
+                    textBox._Rule = RulesEnum.numbers_Long;
                     break;
                 default:
                     break;
             }
-            T.SetBinding(TextBox.TextProperty, Binding);
+            textBox.SetBinding(TextBox.TextProperty, Binding);
 
 
 
-            return T;
+            return textBox;
         }
 
         Grid Create(Type type, string text, TextAlignment aligment)
@@ -151,9 +146,7 @@ namespace Privemex.Framework
                   <Grid xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation""   xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" HorizontalAlignment=""{Binding Path=HorizontalAlignment, RelativeSource={RelativeSource FindAncestor, AncestorType={x:Type ContentPresenter}}, Mode=OneWayToSource}"" >
                         <" + type.Name + " x:Name='tblock' TextAlignment=\"" + aligment.ToString() + "\" TextWrapping=\"Wrap\"  Text=\"" + SecurityElement.Escape(text) + "\"/> \r\n                  </Grid>\r\n              ";
 
-            var dataTemplate = XamlReader.Load(XmlReader.Create(new StringReader(xaml))) as Grid;
-
-            return dataTemplate;
+            return XamlReader.Load(XmlReader.Create(new StringReader(xaml))) as Grid;
         }
         IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
         {
