@@ -63,9 +63,9 @@ namespace Privemex.Framework
         public override void OnApplyTemplate()
         {
             addButton = GetTemplateChild("ADDButton") as Button;
-            addButton.Click += Button_Click;
+            addButton.Click += AddButton_Click;
             var deleteButton = GetTemplateChild("DeleteButton") as Button;
-            deleteButton.Click += Button_Click_1;
+            deleteButton.Click += DeleteButton_Click;
 
 
             MyList = this.GetTemplateChild("MyList") as ListBox;
@@ -89,7 +89,7 @@ namespace Privemex.Framework
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void AddButton_Click(object sender, RoutedEventArgs e)
         {
 
             ListBoxEventArgs args = new ListBoxEventArgs();
@@ -108,7 +108,7 @@ namespace Privemex.Framework
             }
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
             if (MyList.SelectedItem is values)
             {
