@@ -379,7 +379,7 @@ namespace Privemex.Framework
 
                 }
 
-                DrawDataRecords2(dc, startRow, endRow, _callerRefrence.LeftMargin * 96.0 / 2.54);
+                DrawDataTableRecords(dc, startRow, endRow, _callerRefrence.LeftMargin * 96.0 / 2.54);
             }
 
 
@@ -388,7 +388,7 @@ namespace Privemex.Framework
 
         }
 
-        private void DrawDataRecords2(DrawingContext dc, int startIndex, int endIndex,
+        private void DrawDataTableRecords(DrawingContext dc, int startIndex, int endIndex,
                                                                                      double xPosition)
         {
             var currRow = 0;
@@ -715,8 +715,6 @@ namespace Privemex.Framework
         /// <returns></returns>
         private Color ColorConvert(int LongColor)
         {
-            Color FormattedColor;
-
             byte redColor;
             byte blueColor;
             byte greenColor;
@@ -728,10 +726,7 @@ namespace Privemex.Framework
             value2 = value2 / 256;
             blueColor = (byte)(value2 % 256);
 
-            FormattedColor = Color.FromRgb(redColor, greenColor, blueColor);
-
-
-            return FormattedColor;
+            return Color.FromRgb(redColor, greenColor, blueColor);
         }
 
 
