@@ -117,80 +117,79 @@ namespace Privemex.Framework
                 while ((TemplateLine = s.ReadLine()) != null)
                 {
 
-                    string[] STR = TemplateLine.Split(new string[] { ":=:" }, StringSplitOptions.None);
-                    if (STR[0].ToLower() == "section")
-                        Section = STR[1];
+                    string[] fields = TemplateLine.Split(new string[] { ":=:" }, StringSplitOptions.None);
+                    if (fields[0].ToLower() == "section")
+                        Section = fields[1];
                     if (Section.ToLower() == SectionName.ToLower() || Section == "")
                     {
-                        switch (STR[0].ToLower())
+                        switch (fields[0].ToLower())
                         {
                             case "endsection":
-                                if (Section.ToLower() == STR[1].ToLower())
+                                if (Section.ToLower() == fields[1].ToLower())
                                 {
                                     return true;
                                 }
                                 else
                                     continue;
                             case "include":
-                                InitTemplate(STR[1], "main");
+                                InitTemplate(fields[1], "main");
                                 break;
                             case "intext":
                                 TemplateInTextClass2 inT = new TemplateInTextClass2();
-                                inT.Left = double.Parse(STR[1], CultureInfo.InvariantCulture);
-                                inT.Top = double.Parse(STR[2], CultureInfo.InvariantCulture);
-                                inT.Width = double.Parse(STR[3], CultureInfo.InvariantCulture);
-                                inT.Height = double.Parse(STR[4], CultureInfo.InvariantCulture);
-                                inT.Alignment = STR[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : STR[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : STR[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
-                                inT.Text = TranslateExtension.Translate(STR[6]);
-                                inT.FontName = STR[7];
-                                inT.FontSize = double.Parse(STR[8], CultureInfo.InvariantCulture);
-                                inT.FontBold = bool.Parse(STR[9]);
-                                inT.FontItalic = bool.Parse(STR[10]);
-                                inT.FontUnderline = bool.Parse(STR[11]);
-                                inT.RotationAngle = double.Parse(STR[12], CultureInfo.InvariantCulture);
-                                inT.Pages = STR[13].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[13].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
+                                inT.Left = double.Parse(fields[1], CultureInfo.InvariantCulture);
+                                inT.Top = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                                inT.Width = double.Parse(fields[3], CultureInfo.InvariantCulture);
+                                inT.Height = double.Parse(fields[4], CultureInfo.InvariantCulture);
+                                inT.Alignment = fields[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : fields[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : fields[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
+                                inT.Text = TranslateExtension.Translate(fields[6]);
+                                inT.FontName = fields[7];
+                                inT.FontSize = double.Parse(fields[8], CultureInfo.InvariantCulture);
+                                inT.FontBold = bool.Parse(fields[9]);
+                                inT.FontItalic = bool.Parse(fields[10]);
+                                inT.FontUnderline = bool.Parse(fields[11]);
+                                inT.RotationAngle = double.Parse(fields[12], CultureInfo.InvariantCulture);
+                                inT.Pages = fields[13].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : fields[13].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
                                 InText.Add(inT);
                                 break;
                             case "outtext":
                                 TemplateOutTextClass2 outT = new TemplateOutTextClass2();
-                                outT.Left = double.Parse(STR[1], CultureInfo.InvariantCulture);
-                                outT.Top = double.Parse(STR[2], CultureInfo.InvariantCulture);
-                                outT.Width = double.Parse(STR[3], CultureInfo.InvariantCulture);
-                                outT.Height = double.Parse(STR[4], CultureInfo.InvariantCulture);
-                                outT.Alignment = STR[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : STR[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : STR[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
-                                outT.Identifier = STR[6];
-                                outT.FontName = STR[7];
-                                outT.FontSize = double.Parse(STR[8], CultureInfo.InvariantCulture);
-                                outT.FontBold = bool.Parse(STR[9]);
-                                outT.FontItalic = bool.Parse(STR[10]);
-                                outT.Pages = STR[11].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[11].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
+                                outT.Left = double.Parse(fields[1], CultureInfo.InvariantCulture);
+                                outT.Top = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                                outT.Width = double.Parse(fields[3], CultureInfo.InvariantCulture);
+                                outT.Height = double.Parse(fields[4], CultureInfo.InvariantCulture);
+                                outT.Alignment = fields[5].ToLower().CompareTo("left") == 0 ? TemplateTextAlignment.Left : fields[5].ToLower().CompareTo("right") == 0 ? TemplateTextAlignment.Right : fields[5].ToLower().CompareTo("center") == 0 ? TemplateTextAlignment.Center : TemplateTextAlignment.Left;
+                                outT.Identifier = fields[6];
+                                outT.FontName = fields[7];
+                                outT.FontSize = double.Parse(fields[8], CultureInfo.InvariantCulture);
+                                outT.FontBold = bool.Parse(fields[9]);
+                                outT.FontItalic = bool.Parse(fields[10]);
+                                outT.Pages = fields[11].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : fields[11].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
                                 OutText.Add(outT);
                                 break;
                             case "image":
                                 //INT FilePath :=:Left :=:Top :=:Width :=:Height :=:Page"
-                                if (!File.Exists(STR[1]))
+                                if (!File.Exists(fields[1]))
                                     continue;
                                 TemplateImagesClass2 img = new TemplateImagesClass2();
-                                System.Drawing.Bitmap BitmapForImage = new System.Drawing.Bitmap(STR[1]);
-                                img.bitmap = BitmapForImage;
-                                img.Left = double.Parse(STR[2], CultureInfo.InvariantCulture);
-                                img.Top = double.Parse(STR[3], CultureInfo.InvariantCulture);
-                                img.Width = double.Parse(STR[4], CultureInfo.InvariantCulture);
-                                img.Height = double.Parse(STR[5], CultureInfo.InvariantCulture);
-                                img.Pages = STR[6].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[6].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
+                                img.bitmap = new System.Drawing.Bitmap(fields[1]);
+                                img.Left = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                                img.Top = double.Parse(fields[3], CultureInfo.InvariantCulture);
+                                img.Width = double.Parse(fields[4], CultureInfo.InvariantCulture);
+                                img.Height = double.Parse(fields[5], CultureInfo.InvariantCulture);
+                                img.Pages = fields[6].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : fields[6].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
                                 Images.Add(img);
                                 break;
                             case "line":
-                                TemplateLinesClass2 TL = new TemplateLinesClass2();
-                                TL.X1 = double.Parse(STR[1], CultureInfo.InvariantCulture);
-                                TL.Y1 = double.Parse(STR[2], CultureInfo.InvariantCulture);
-                                TL.X2 = double.Parse(STR[3], CultureInfo.InvariantCulture);
-                                TL.Y2 = double.Parse(STR[4], CultureInfo.InvariantCulture);
-                                TL.Rectangle = bool.Parse(STR[5]);
-                                TL.Obaque = bool.Parse(STR[6]);
-                                TL.FillColor = int.Parse(STR[7]);
-                                TL.Pages = STR[8].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : STR[8].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
-                                Lines.Add(TL);
+                                TemplateLinesClass2 line = new TemplateLinesClass2();
+                                line.X1 = double.Parse(fields[1], CultureInfo.InvariantCulture);
+                                line.Y1 = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                                line.X2 = double.Parse(fields[3], CultureInfo.InvariantCulture);
+                                line.Y2 = double.Parse(fields[4], CultureInfo.InvariantCulture);
+                                line.Rectangle = bool.Parse(fields[5]);
+                                line.Obaque = bool.Parse(fields[6]);
+                                line.FillColor = int.Parse(fields[7]);
+                                line.Pages = fields[8].ToLower().CompareTo("firstpage") == 0 ? TemplatePagesDefinition.FirstPage : fields[8].ToLower().CompareTo("lastpage") == 0 ? TemplatePagesDefinition.LastPage : TemplatePagesDefinition.EveryPage;
+                                Lines.Add(line);
                                 break;
                         }
                     }
@@ -265,12 +264,10 @@ namespace Privemex.Framework
              {
                  if (string.IsNullOrEmpty(_PrinterToUse))
                  {
-                     System.Drawing.Printing.PrinterSettings p = new System.Drawing.Printing.PrinterSettings();
-                     _PrinterToUse = p.PrinterName;
+                     _PrinterToUse = new System.Drawing.Printing.PrinterSettings().PrinterName;
                  }
 
-                 PrintPreviewForm p2 = new PrintPreviewForm(_PrinterToUse, copies, pageRange, paginator);
-                 p2.Show();
+                 new PrintPreviewForm(_PrinterToUse, copies, pageRange, paginator).Show();
              }
          ), System.Windows.Threading.DispatcherPriority.Normal);
         }
@@ -297,8 +294,7 @@ namespace Privemex.Framework
 
                 }
 
-                PrintPreviewForm p2 = new PrintPreviewForm(_PrinterToUse, 1, new PageRange(1, PageCount), paginator);
-                p2.Show();
+                new PrintPreviewForm(_PrinterToUse, 1, new PageRange(1, PageCount), paginator).Show();
             }
         ), System.Windows.Threading.DispatcherPriority.Normal);
         }
@@ -336,8 +332,7 @@ namespace Privemex.Framework
             if (File.Exists(imagePath))
             {
 
-                System.Drawing.Bitmap BitmapForImage = new System.Drawing.Bitmap(imagePath);
-                AddImage(BitmapForImage, left, top, width, height, page);
+                AddImage(new System.Drawing.Bitmap(imagePath), left, top, width, height, page);
             }
 
 
