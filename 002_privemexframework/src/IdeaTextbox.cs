@@ -156,8 +156,7 @@ namespace Privemex.Framework
                     #region "Jump to end code"
                     if (this.Text.Length != MaxLength || this.Text.Length==0)
                         return;
-                    var index = this.MaxLength - 1;
-                    this.SelectionStart = index;
+                    this.SelectionStart = this.MaxLength - 1;
                     this.SelectionLength = 1;
                     return;
                     #endregion
@@ -293,132 +292,132 @@ namespace Privemex.Framework
                     break;
 
             }
-            TextBox i;
-            i = sender as TextBox;
+            TextBox textBox;
+            textBox = sender as TextBox;
             if (_Rule == RulesEnum.numbers_Int)
             {
                 int result;
                 IamValied =
-                    int.TryParse(i.Text, out result);
+                    int.TryParse(textBox.Text, out result);
                 if (!IamValied)
                 {
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
             }
             else if (_Rule == RulesEnum.numbers_Double)
             {
                 double result;
                 IamValied =
-                    double.TryParse(i.Text, out result);
+                    double.TryParse(textBox.Text, out result);
                 if (!IamValied)
                 {
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
             }
             else if (_Rule == RulesEnum.numbers_Long)
             {
                 long result;
                 IamValied =
-                    long.TryParse(i.Text, out result);
+                    long.TryParse(textBox.Text, out result);
                 if (!IamValied)
                 {
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
             }
             else if (_Rule == RulesEnum.dateTime_Hh_Mm)
             {
-                if (i.Text.Length > 5)
+                if (textBox.Text.Length > 5)
                 {
                     DateTime t;
-                    DateTime.TryParse(i.Text, out t);
-                    i.Text = t.ToString("HH:mm");
+                    DateTime.TryParse(textBox.Text, out t);
+                    textBox.Text = t.ToString("HH:mm");
                 }
-                if (i.Text.Length > 5)
+                if (textBox.Text.Length > 5)
                 {
                     IamValied = true;
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
                 else { this.IamValied = false; }
-                if (i.Text.Length == 2)
+                if (textBox.Text.Length == 2)
                 {
-                    i.Text += ":";
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text += ":";
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
-                if (i.Text.Length == 5)
+                if (textBox.Text.Length == 5)
                 {
                     System.DateTime parsedDate;
 
-                    if (System.DateTime.TryParseExact(i.Text, "HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
+                    if (System.DateTime.TryParseExact(textBox.Text, "HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
                     {
-                        i.Select(i.Text.Length - 1, 1);
+                        textBox.Select(textBox.Text.Length - 1, 1);
                         IamValied = true;
                     }
                     else
                     {
-                        i.Text = "00:00";
-                        i.SelectAll();
+                        textBox.Text = "00:00";
+                        textBox.SelectAll();
                         IamValied = false;
                     }
                 }
             }
             else if (_Rule == RulesEnum.dateTime_mm_yyyy)
             {
-                if (i.Text.Length > 7)
+                if (textBox.Text.Length > 7)
                 {
                     IamValied = true;
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
                 else { this.IamValied = false; }
-                if (i.Text.Length == 2)
+                if (textBox.Text.Length == 2)
                 {
-                    i.Text += "/";
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text += "/";
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
-                if (i.Text.Length == 7)
+                if (textBox.Text.Length == 7)
                 {
                     System.DateTime parsedDate;
 
-                    if (System.DateTime.TryParseExact(i.Text, "MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
+                    if (System.DateTime.TryParseExact(textBox.Text, "MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
                     {
-                        i.Select(i.Text.Length - 1, 1);
+                        textBox.Select(textBox.Text.Length - 1, 1);
                         IamValied = true;
                     }
                     else
                     {
-                        i.SelectAll();
+                        textBox.SelectAll();
                         IamValied = false;
                     }
                 }
             }
             else if (_Rule == RulesEnum.dateTime_dd_mm_yyyy)
             {
-                if (i.Text.Length > 10)
+                if (textBox.Text.Length > 10)
                 {
-                    i.Text = i.Text.Substring(0, Math.Max(0, i.Text.Length - 1));
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text = textBox.Text.Substring(0, Math.Max(0, textBox.Text.Length - 1));
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
-                if (i.Text.Length == 2 || i.Text.Length == 5)
+                if (textBox.Text.Length == 2 || textBox.Text.Length == 5)
                 {
-                    i.Text += "/";
-                    i.CaretIndex = i.Text.Length;
+                    textBox.Text += "/";
+                    textBox.CaretIndex = textBox.Text.Length;
                 }
-                if (i.Text.Length == 10)
+                if (textBox.Text.Length == 10)
                 {
                     System.DateTime parsedDate;
 
-                    if (System.DateTime.TryParseExact(i.Text, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
+                    if (System.DateTime.TryParseExact(textBox.Text, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out parsedDate))
                     {
-                        i.Select(i.Text.Length - 1, 1);
+                        textBox.Select(textBox.Text.Length - 1, 1);
                         IamValied = true;
                     }
                     else
                     {
-                        i.SelectAll();
+                        textBox.SelectAll();
                         IamValied = false;
                     }
                 }
