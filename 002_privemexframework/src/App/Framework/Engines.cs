@@ -73,9 +73,7 @@ public static class Engines
     }
     public static bool IsNumeric(string Expression)
     {
-        double retNum;
-        bool isNum = double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, NumberFormatInfo.InvariantInfo, out retNum);
-        return isNum;
+        return double.TryParse(Expression, System.Globalization.NumberStyles.Any, NumberFormatInfo.InvariantInfo, out _);
     }
     public static bool IsDate(string anyString)
     {
@@ -1051,19 +1049,19 @@ public static class Engines
         string[] parts = hashedPassword.Replace("$HASH:=:V1$", "").Split('$');
 
         int iterations = int.Parse(parts[0]);
-        byte[] base64Hash = Convert.FromBase64String(parts[1]);
+        byte[] hashBytes = Convert.FromBase64String(parts[1]);
 
         byte[] salt = new byte[SaltSize];
-        Array.Copy(base64Hash, 0, salt, 0, SaltSize);
+        Array.Copy(hashBytes, 0, salt, 0, SaltSize);
 
         using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, iterations))
         {
             byte[] hash = pbkdf2.GetBytes(HashSize);
 
-            bool isEqual = (base64Hash.Length == salt.Length + hash.Length);
-            for (int i = 0; i < hash.Length && i + SaltSize < base64Hash.Length; i++)
+            bool isEqual = (hashBytes.Length == salt.Length + hash.Length);
+            for (int i = 0; i < hash.Length && i + SaltSize < hashBytes.Length; i++)
             {
-                isEqual &= base64Hash[i + SaltSize] == hash[i];
+                isEqual &= hashBytes[i + SaltSize] == hash[i];
             }
             return isEqual;
         }
