@@ -401,14 +401,14 @@ namespace Privemex.Framework
         {
             if (_Rule== RulesEnum.dateTime_dd_mm_yyyy)
             {
-                var splitout = ((Textbox == null ? storedvalueText : Textbox.Text) ?? "").Trim();
-                if (splitout.Length < 10)
+                var dateText = ((Textbox == null ? storedvalueText : Textbox.Text) ?? "").Trim();
+                if (dateText.Length < 10)
                 {
                     Date = DateTime.MinValue;
                     return false;
                 }
-                splitout = splitout.Substring(6, 4) + "/" + splitout.Substring(3, 2) + "/" + splitout.Substring(0, 2);
-                return DateTime.TryParse(splitout, out Date);
+                dateText = dateText.Substring(6, 4) + "/" + dateText.Substring(3, 2) + "/" + dateText.Substring(0, 2);
+                return DateTime.TryParse(dateText, out Date);
             }
             Date = DateTime.MinValue;
             return false;
