@@ -39,8 +39,7 @@ namespace Privemex.Framework
 						CheckBox cb = o as CheckBox;
 						if (cb.IsChecked == true)
 						{
-							int Id = cb.Tag.ToInt();
-							checkedItems.Add(new checkedListReturnClass { Id = Id, Content = cb.Content.ToString() });
+							checkedItems.Add(new checkedListReturnClass { Id = cb.Tag.ToInt(), Content = cb.Content.ToString() });
 						}
 					}
 				}
