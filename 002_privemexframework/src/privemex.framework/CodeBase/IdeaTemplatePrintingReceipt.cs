@@ -246,7 +246,7 @@ namespace Privemex.Framework
                 idIndex = 0;
                 for (var i = idIndex; i < datatable.data.Rows.Count; i++)
                 {
-                    float subLogoIndex = 0;
+                    float subTableOffset = 0;
                     columnIndex = 0;
                     foreach (var readIdentifier in datatable.identifiers)
                     {
@@ -298,7 +298,7 @@ namespace Privemex.Framework
                                 var subItem = OutTextList.Where(item => item.Identifier == sub.identifier).ToList();
                                 if (subItem.Count > 0)
                                 {
-                                    subLogoIndex += lineHeight;
+                                    subTableOffset += lineHeight;
                                     var font = new Font(subItem[0].FontName, subItem[0].FontSize,
                                         subItem[0].FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point,
                                         178);
@@ -309,22 +309,22 @@ namespace Privemex.Framework
                                     {
                                         drawText(e.Graphics, DataOut2, subItem[0].Alignment, font, subItem[0].Left,
                                             Math.Max(MaxTOP, subItem[0].AfterFillTOP) + subItem[0].Top + lastTop +
-                                            subLogoIndex,
+                                            subTableOffset,
                                             subItem[0].Width, subItem[0].Height);
                                         if (MaxTOP < Math.Max(MaxTOP, subItem[0].AfterFillTOP) + subItem[0].Top)
                                             MaxTOP = Math.Max(MaxTOP, subItem[0].AfterFillTOP) + subItem[0].Top;
 
-                                        subLogoIndex += subLineHeight;
+                                        subTableOffset += subLineHeight;
                                     }
 
-                                    subLogoIndex -= subLineHeight;
+                                    subTableOffset -= subLineHeight;
                                 }
                             }
                         }
                     }
 
 
-                    lastTop += subLogoIndex + lineHeight;
+                    lastTop += subTableOffset + lineHeight;
                     idIndex++;
                 }
             }
@@ -549,10 +549,10 @@ namespace Privemex.Framework
             foreach (var LineTemp in Lines)
             {
                 if (LineTemp.StartsWith("'") || LineTemp.Length < 1) continue;
-                var heat = LineTemp.Split(new[] {":=:"}, StringSplitOptions.None);
-                if (heat[0] == "Section")
-                    section = heat[1];
-                if (heat[0] == "EndSection")
+                var fields = LineTemp.Split(new[] {":=:"}, StringSplitOptions.None);
+                if (fields[0] == "Section")
+                    section = fields[1];
+                if (fields[0] == "EndSection")
                     section = "";
 
                 if (!Sections.Contains(section))
@@ -560,87 +560,87 @@ namespace Privemex.Framework
                     continue;
                 }
 
-                switch (heat[0].ToLower())
+                switch (fields[0].ToLower())
                 {
                     case "line":
                         var newLinesItems = new TemplateLinesClass2();
                         newLinesItems.SectionName = section;
-                        newLinesItems.X1 = float.Parse(heat[1], CultureInfo.InvariantCulture);
-                        newLinesItems.Y1 = float.Parse(heat[2], CultureInfo.InvariantCulture);
-                        newLinesItems.X2 = float.Parse(heat[3], CultureInfo.InvariantCulture);
-                        newLinesItems.Y2 = float.Parse(heat[4], CultureInfo.InvariantCulture);
-                        newLinesItems.Rectangle = bool.Parse(heat[5]);
-                        newLinesItems.Obaque = bool.Parse(heat[6]);
-                        newLinesItems.FillColor = int.Parse(heat[7]);
-                        newLinesItems.AfterFillTOP = float.Parse(heat[8], CultureInfo.InvariantCulture);
+                        newLinesItems.X1 = float.Parse(fields[1], CultureInfo.InvariantCulture);
+                        newLinesItems.Y1 = float.Parse(fields[2], CultureInfo.InvariantCulture);
+                        newLinesItems.X2 = float.Parse(fields[3], CultureInfo.InvariantCulture);
+                        newLinesItems.Y2 = float.Parse(fields[4], CultureInfo.InvariantCulture);
+                        newLinesItems.Rectangle = bool.Parse(fields[5]);
+                        newLinesItems.Obaque = bool.Parse(fields[6]);
+                        newLinesItems.FillColor = int.Parse(fields[7]);
+                        newLinesItems.AfterFillTOP = float.Parse(fields[8], CultureInfo.InvariantCulture);
                         LinesList.Add(newLinesItems);
                         continue;
                     case "intext":
                         var newInTextItem = new TemplateInTextClass2();
                         newInTextItem.SectionName = section;
-                        newInTextItem.Left = float.Parse(heat[1], CultureInfo.InvariantCulture);
-                        newInTextItem.Top = float.Parse(heat[2], CultureInfo.InvariantCulture);
-                        newInTextItem.Width = float.Parse(heat[3], CultureInfo.InvariantCulture);
-                        newInTextItem.Height = float.Parse(heat[4], CultureInfo.InvariantCulture);
+                        newInTextItem.Left = float.Parse(fields[1], CultureInfo.InvariantCulture);
+                        newInTextItem.Top = float.Parse(fields[2], CultureInfo.InvariantCulture);
+                        newInTextItem.Width = float.Parse(fields[3], CultureInfo.InvariantCulture);
+                        newInTextItem.Height = float.Parse(fields[4], CultureInfo.InvariantCulture);
                         newInTextItem.Alignment =
-                            heat[5].ToLower().CompareTo("right") == 0
+                            fields[5].ToLower().CompareTo("right") == 0
                                 ? TemplateTextAlignment.Right
-                                : heat[5].ToLower().CompareTo("center") == 0
+                                : fields[5].ToLower().CompareTo("center") == 0
                                     ? TemplateTextAlignment.Center
                                     : TemplateTextAlignment.Left;
-                        newInTextItem.Text = heat[6];
-                        newInTextItem.FontName = heat[7];
-                        newInTextItem.FontSize = float.Parse(heat[8], CultureInfo.InvariantCulture);
-                        newInTextItem.FontBold = bool.Parse(heat[9]);
-                        newInTextItem.FontItalic = bool.Parse(heat[10]);
-                        newInTextItem.FontUnderline = bool.Parse(heat[11]);
-                        newInTextItem.RotationAngle = double.Parse(heat[12], CultureInfo.InvariantCulture);
-                        newInTextItem.AfterFillTOP = float.Parse(heat[13], CultureInfo.InvariantCulture);
+                        newInTextItem.Text = fields[6];
+                        newInTextItem.FontName = fields[7];
+                        newInTextItem.FontSize = float.Parse(fields[8], CultureInfo.InvariantCulture);
+                        newInTextItem.FontBold = bool.Parse(fields[9]);
+                        newInTextItem.FontItalic = bool.Parse(fields[10]);
+                        newInTextItem.FontUnderline = bool.Parse(fields[11]);
+                        newInTextItem.RotationAngle = double.Parse(fields[12], CultureInfo.InvariantCulture);
+                        newInTextItem.AfterFillTOP = float.Parse(fields[13], CultureInfo.InvariantCulture);
                         InTextList.Add(newInTextItem);
                         continue;
                     case "outtext":
                     case "multiline":
                         var newTemplateOutText = new TemplateOutTextClass2();
                         newTemplateOutText.SectionName = section;
-                        newTemplateOutText.Left = float.Parse(heat[1], CultureInfo.InvariantCulture);
-                        newTemplateOutText.Top = float.Parse(heat[2], CultureInfo.InvariantCulture);
-                        newTemplateOutText.Width = float.Parse(heat[3], CultureInfo.InvariantCulture);
-                        newTemplateOutText.Height = float.Parse(heat[4], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Left = float.Parse(fields[1], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Top = float.Parse(fields[2], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Width = float.Parse(fields[3], CultureInfo.InvariantCulture);
+                        newTemplateOutText.Height = float.Parse(fields[4], CultureInfo.InvariantCulture);
                         newTemplateOutText.Alignment =
-                            heat[5].ToLower().CompareTo("right") == 0
+                            fields[5].ToLower().CompareTo("right") == 0
                                 ? TemplateTextAlignment.Right
-                                : heat[5].ToLower().CompareTo("center") == 0
+                                : fields[5].ToLower().CompareTo("center") == 0
                                     ? TemplateTextAlignment.Center
                                     : TemplateTextAlignment.Left;
-                        newTemplateOutText.Identifier = heat[6];
-                        newTemplateOutText.FontName = heat[7];
-                        newTemplateOutText.FontSize = float.Parse(heat[8], CultureInfo.InvariantCulture);
-                        newTemplateOutText.FontBold = bool.Parse(heat[9]);
-                        newTemplateOutText.FontItalic = bool.Parse(heat[10]);
-                        if (heat[0].ToLower() == "outtext")
+                        newTemplateOutText.Identifier = fields[6];
+                        newTemplateOutText.FontName = fields[7];
+                        newTemplateOutText.FontSize = float.Parse(fields[8], CultureInfo.InvariantCulture);
+                        newTemplateOutText.FontBold = bool.Parse(fields[9]);
+                        newTemplateOutText.FontItalic = bool.Parse(fields[10]);
+                        if (fields[0].ToLower() == "outtext")
                         {
-                            newTemplateOutText.AfterFillTOP = float.Parse(heat[11], CultureInfo.InvariantCulture);
+                            newTemplateOutText.AfterFillTOP = float.Parse(fields[11], CultureInfo.InvariantCulture);
                             OutTextList.Add(newTemplateOutText);
                         }
                         else
                         {
-                            newTemplateOutText.DrawRectAround = heat[11].ToBool();
-                            newTemplateOutText.AfterFillTOP = float.Parse(heat[12], CultureInfo.InvariantCulture);
+                            newTemplateOutText.DrawRectAround = fields[11].ToBool();
+                            newTemplateOutText.AfterFillTOP = float.Parse(fields[12], CultureInfo.InvariantCulture);
                             MultiLineList.Add(newTemplateOutText);
                         }
 
                         break;
                     case "image":
-                        if (File.Exists(heat[1]))
+                        if (File.Exists(fields[1]))
                         {
                             var newTemplateImage = new TemplateImagesClass2();
-                            var orininalImage = new Bitmap(heat[1]);
+                            var orininalImage = new Bitmap(fields[1]);
                             newTemplateImage.bitmap = orininalImage;
-                            newTemplateImage.Left = float.Parse(heat[2], CultureInfo.InvariantCulture);
-                            newTemplateImage.Top = float.Parse(heat[3], CultureInfo.InvariantCulture);
-                            newTemplateImage.Width = float.Parse(heat[4], CultureInfo.InvariantCulture);
-                            newTemplateImage.Height = float.Parse(heat[5], CultureInfo.InvariantCulture);
-                            newTemplateImage.AfterFillTOP = float.Parse(heat[6], CultureInfo.InvariantCulture);
+                            newTemplateImage.Left = float.Parse(fields[2], CultureInfo.InvariantCulture);
+                            newTemplateImage.Top = float.Parse(fields[3], CultureInfo.InvariantCulture);
+                            newTemplateImage.Width = float.Parse(fields[4], CultureInfo.InvariantCulture);
+                            newTemplateImage.Height = float.Parse(fields[5], CultureInfo.InvariantCulture);
+                            newTemplateImage.AfterFillTOP = float.Parse(fields[6], CultureInfo.InvariantCulture);
                             ImagesList.Add(newTemplateImage);
                         }
 
