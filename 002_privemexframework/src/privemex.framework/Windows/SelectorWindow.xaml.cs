@@ -306,19 +306,19 @@ namespace Privemex.Framework
             }
             else
             {
-                bool AlreadySorted = false;
-                AllDataTable = IdeaBuf.GetDataTableFromCache(BrowserIdentifier, out AlreadySorted);
+                bool isSuccessful = false;
+                AllDataTable = IdeaBuf.GetDataTableFromCache(BrowserIdentifier, out isSuccessful);
 
                 if (ResultSelectFilter.Length > 0)
                 {
-                    DataRow[] CopedTable = AllDataTable.Select(ResultSelectFilter);
-                    if (CopedTable.Count() == 0)
+                    DataRow[] FilteredRows = AllDataTable.Select(ResultSelectFilter);
+                    if (FilteredRows.Count() == 0)
                     {
                         msg.MessageBox("noRecords".Translate(), 10);
                         Close();
                         return false;
                     }
-                    AllDataTable = CopedTable.CopyToDataTable();
+                    AllDataTable = FilteredRows.CopyToDataTable();
                 }
 
                 if (GetOnlyOneId != 0)
@@ -341,25 +341,25 @@ namespace Privemex.Framework
 
                 if (ExcludedIDs != null && ExcludedIDs.Count > 0)
                 {
-                    DataRow[] CopedTable = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
-                    if (CopedTable.Count() == 0)
+                    DataRow[] RemainingRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
+                    if (RemainingRows.Count() == 0)
                     {
                         return false;
                     }
-                    AllDataTable = CopedTable.CopyToDataTable();
+                    AllDataTable = RemainingRows.CopyToDataTable();
                 }
 
                 if (IsActiveColumn.Length > 0)
                 {
-                    DataRow[] CopedTable = AllDataTable.Select(IsActiveColumn + "=1");
-                    if (!CopedTable.Any())
+                    DataRow[] ActiveRows = AllDataTable.Select(IsActiveColumn + "=1");
+                    if (!ActiveRows.Any())
                     {
                         return false;
                     }
-                    AllDataTable = CopedTable.CopyToDataTable();
+                    AllDataTable = ActiveRows.CopyToDataTable();
                 }
 
-                if (AlreadySorted && AllDataTable.Rows.Count > 1 && SelectedID != 0)
+                if (isSuccessful && AllDataTable.Rows.Count > 1 && SelectedID != 0)
                 {
                     DataRow[] SelectedRows = AllDataTable.Select("ID=" + SelectedID);
                     if (SelectedRows.Length != 0)
@@ -484,10 +484,10 @@ namespace Privemex.Framework
 
             foreach (IBrowserable row in BrowsableData)
             {
-                DataRow DataRow = DatSourceDataTable.NewRow();
-                DataRow["Name"] = row.Name;
-                DataRow["Id"] = row.Id;
-                DatSourceDataTable.Rows.Add(DataRow);
+                DataRow newRow = DatSourceDataTable.NewRow();
+                newRow["Name"] = row.Name;
+                newRow["Id"] = row.Id;
+                DatSourceDataTable.Rows.Add(newRow);
             }
 
             return LoadCategories(DatSourceDataTable, new List<string>() { "Name", "ID" }, new List<TextAlignment>() { TextAlignment.Left, TextAlignment.Center }, 1, 0, "Name", false, SelectedID, ExcludedIDs);
@@ -515,13 +515,13 @@ namespace Privemex.Framework
 
             if (ExcludedIDs != null && ExcludedIDs.Count > 0)
             {
-                DataRow[] SelectedRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
-                if (SelectedRows.Count() == 0)
+                DataRow[] RemainingRows = AllDataTable.Select("ID NOT IN (" + ExcludedIDs.ToConcatenatedString(false, ",") + ")");
+                if (RemainingRows.Count() == 0)
                 {
                     msg.MessageBox("noRecords".Translate(), 10);
                     return false;
                 }
-                AllDataTable = SelectedRows.CopyToDataTable();
+                AllDataTable = RemainingRows.CopyToDataTable();
             }
 
             if (ColumnsCaptions.Count != ColumnsAlignment.Count)
