@@ -160,8 +160,7 @@ namespace Privemex.Framework
             columnsAlignment = ColumnsAlignment;
             extraRowsFromOtherTablesToBeDeleted = ExtraRowsFromOtherTablesToBeDeleted;
 
-            var sp = SearchColumnName.Split('|');
-            searchColumnList = sp.ToList();
+            searchColumnList = SearchColumnName.Split('|').ToList();
             searchColumnName = searchColumnList[0];
             otherSQL = OtherSQL;
             barracudaTablesExcludedFromCache = BarracudaTablesExcludedFromCache;
@@ -208,8 +207,7 @@ namespace Privemex.Framework
                     colCounter++;
                 }
             }
-            string translatedColumnTitle = searchColumnName;
-            translatedColumnTitle = TranslateExtension.Translate(translatedColumnTitle);
+            string translatedColumnTitle = TranslateExtension.Translate(searchColumnName);
             searchCaption.Content = string.Format(TranslateExtension.Translate("searchCaption"), translatedColumnTitle);
 
             if (loadData) { LoadData(RebuildCache); }
@@ -226,7 +224,7 @@ namespace Privemex.Framework
             {
                 return;
             }
-            int selected = (int)datagrid._SelectedRow;
+            int selected = datagrid._SelectedRow;
             if (_DataTableToUseOnTheFly != null)
             {
                 DataRow[] activeRows = _DataTableToUseOnTheFly.Select(isActiveColumnName + "=1");
@@ -239,8 +237,8 @@ namespace Privemex.Framework
 
                 elap.Stop();
                 timeoutLabel.Text = "Loaded in: " + elap.ElapsedInSeconds.ToString("0.00") + "S";
-                int cols = datagrid._DataSource.DefaultView.Count;
-                rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                int shownRows = datagrid._DataSource.DefaultView.Count;
+                rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 datagrid.Focus();
                 if (selected > datagrid._DataSource.Rows.Count - 1) { selected = datagrid._DataSource.Rows.Count - 1; }
                 datagrid._SelectedRow = (selected == -1 ? SelectedRow : selected);
@@ -282,8 +280,8 @@ namespace Privemex.Framework
 
                 elap.Stop();
                 timeoutLabel.Text = "Loaded in: " + elap.ElapsedInSeconds.ToString("0.00") + "S";
-                int cols = datagrid._DataSource.DefaultView.Count;
-                rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                int shownRows = datagrid._DataSource.DefaultView.Count;
+                rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 datagrid.Focus();
                 if (selected > datagrid._DataSource.Rows.Count - 1) { selected = datagrid._DataSource.Rows.Count - 1; }
                 datagrid._SelectedRow = (selected == -1 ? SelectedRow : selected);
@@ -344,8 +342,8 @@ namespace Privemex.Framework
                         }
                         elap.Stop();
                         timeoutLabel.Text = "Loaded in: " + elap.ElapsedInSeconds.ToString("0.00") + "S";
-                        int cols = datagrid._DataSource.DefaultView.Count;
-                        rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                        int shownRows = datagrid._DataSource.DefaultView.Count;
+                        rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                         datagrid.Focus();
                         if (selected > datagrid._DataSource.Rows.Count - 1) { selected = datagrid._DataSource.Rows.Count - 1; }
                         datagrid._SelectedRow = (selected == -1 ? SelectedRow : selected);
@@ -368,22 +366,22 @@ namespace Privemex.Framework
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
 
-                    bool isActiveIntColumn;
-                    allDataTable = IdeaBuf.GetDataTableFromCache(identifier, out isActiveIntColumn);
+                    bool isSuccessful;
+                    allDataTable = IdeaBuf.GetDataTableFromCache(identifier, out isSuccessful);
                     datagrid._AutoColumnSize = true;
                     datagrid._DataSource = allDataTable;
                     datagrid._SelectedRow = 0;
                     if (isActiveColumnName.Length > 0)
                     {
-                        DataTable deletedTable = IdeaBuf.GetDataTableFromCache(identifier + "DeletedOps", out isActiveIntColumn);
+                        DataTable deletedTable = IdeaBuf.GetDataTableFromCache(identifier + "DeletedOps", out isSuccessful);
                         datagridDeleted._AutoColumnSize = true;
                         datagridDeleted._DataSource = deletedTable;
                         datagridDeleted._SelectedRow = 0;
                     }
                     elap.Stop();
                     timeoutLabel.Text = "Loaded from cache in: " + elap.ElapsedInSeconds.ToString("0.00") + "S";
-                    int cols = datagrid._DataSource.DefaultView.Count;
-                    rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                    int shownRows = datagrid._DataSource.DefaultView.Count;
+                    rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 }));
 
             }
@@ -404,8 +402,8 @@ namespace Privemex.Framework
             if (searchLabel.Content.ToString().Length == 0)
             {
                 selDatagrid._DataSource.DefaultView.RowFilter = string.Empty;
-                int cols = selDatagrid._DataSource.DefaultView.Count;
-                rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                int shownRows = selDatagrid._DataSource.DefaultView.Count;
+                rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 selDatagrid._SelectedRow = 0;
                 return;
             }
@@ -414,14 +412,14 @@ namespace Privemex.Framework
             try
             {
                 selDatagrid._DataSource.DefaultView.RowFilter = ColumnName + " like '%" + searchLabel.Content.ToString().Replace("'", "''") + "%'";
-                int cols = selDatagrid._DataSource.DefaultView.Count;
-                rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                int shownRows = selDatagrid._DataSource.DefaultView.Count;
+                rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 if (selDatagrid._DataSource.DefaultView.Count == 0)
                 {
                     searchLabel.Content = searchLabel.Content.ToString().Substring(0, searchLabel.Content.ToString().Length - 1);
                     selDatagrid._DataSource.DefaultView.RowFilter = ColumnName + " like '%" + searchLabel.Content.ToString().Replace("'", "''") + "%'";
-                    cols = selDatagrid._DataSource.DefaultView.Count;
-                    rowsCount.Text = "Showing " + cols.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
+                    shownRows = selDatagrid._DataSource.DefaultView.Count;
+                    rowsCount.Text = "Showing " + shownRows.ToString() + " out of " + datagrid._DataSource.Rows.Count.ToString();
                 }
                 selDatagrid._SelectedRow = 0;
             }
@@ -507,12 +505,12 @@ namespace Privemex.Framework
                     if (tab2.IsSelected)
                     {
                         if (datagridDeleted._Rows == 0) { return; }
-                        if (!Int32.TryParse(datagridDeleted._GetCellValue((int)datagridDeleted._SelectedRow, idIndex), out id)) { id = -1; }
+                        if (!Int32.TryParse(datagridDeleted._GetCellValue(datagridDeleted._SelectedRow, idIndex), out id)) { id = -1; }
                     }
                     else
                     {
                         if (datagrid._Rows == 0) { return; }
-                        if (!Int32.TryParse(datagrid._GetCellValue((int)datagrid._SelectedRow, idIndex), out id)) { id = -1; }
+                        if (!Int32.TryParse(datagrid._GetCellValue(datagrid._SelectedRow, idIndex), out id)) { id = -1; }
                     }
                     if (id == -1) { return; }
                     if (addEditWindow.Length > 0)
@@ -570,7 +568,7 @@ namespace Privemex.Framework
                     {
                         if (datagridDeleted._Rows == 0) { return; }
                         if (datagridDeleted._SelectedRow > datagridDeleted._DataSource.Rows.Count - 1) { datagridDeleted._SelectedRow = datagridDeleted._DataSource.Rows.Count - 1; return; }
-                        if (!Int32.TryParse(datagridDeleted._GetCellValue((int)datagridDeleted._SelectedRow, idIndex), out selectedID)) { selectedID = -1; }
+                        if (!Int32.TryParse(datagridDeleted._GetCellValue(datagridDeleted._SelectedRow, idIndex), out selectedID)) { selectedID = -1; }
                         if (msg.Confirm(TranslateExtension.Translate("UndeleteConfirm"), false))
                         {
                             IdeaBulkSql sql = new IdeaBulkSql(true);
@@ -598,7 +596,7 @@ namespace Privemex.Framework
                     {
                         if (datagrid._Rows == 0) { return; }
                         if (datagrid._SelectedRow > datagrid._DataSource.Rows.Count - 1) { datagrid._SelectedRow = datagrid._DataSource.Rows.Count - 1; return; }
-                        if (!Int32.TryParse(datagrid._GetCellValue((int)datagrid._SelectedRow, idIndex), out selectedID)) { selectedID = -1; }
+                        if (!Int32.TryParse(datagrid._GetCellValue(datagrid._SelectedRow, idIndex), out selectedID)) { selectedID = -1; }
                         if (selectedID == -1) { return; }
                         if (!msg.Confirm(TranslateExtension.Translate("deleteSelected"), false)) { return; }
 
@@ -743,8 +741,7 @@ namespace Privemex.Framework
                                     msg.MessageBox(searchColumnName + "was not found in the ColumnsTitlesList");
                                     break;
                                 }
-                                string headerCaption = headerCaptions[indexOfCol];
-                                headerCaption = TranslateExtension.Translate(headerCaption);
+                                string headerCaption = TranslateExtension.Translate(headerCaptions[indexOfCol]);
 
                                 searchCaption.Content = string.Format(TranslateExtension.Translate("searchCaption"), headerCaption);
                                 break;
@@ -845,7 +842,7 @@ namespace Privemex.Framework
                                 dtg = datagrid;
                             }
                             if (dtg.Items.Count > 0)
-                                item.Method?.Invoke(null, new object[] { (dtg.Items[(int)dtg._SelectedRow] as DataRowView).Row });
+                                item.Method?.Invoke(null, new object[] { (dtg.Items[dtg._SelectedRow] as DataRowView).Row });
                         }
                     ;
                 }
