@@ -336,7 +336,7 @@ namespace Privemex.Framework
                     // if no columns where provided then just do nothing
                     if (ListColumn.Count != 0)
                     {
-                        int displayableColor = 0;
+                        int sliceDegrees = 0;
                         double sumOfValues = 0;
                         double PieCenterX = chartsWidth / 2;
                         double PieCenterY = chartsHeight / 2;
@@ -374,7 +374,7 @@ namespace Privemex.Framework
                                 spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
-                                    displayableColor = Convert.ToInt32(currentColumnValue * 360);
+                                    sliceDegrees = Convert.ToInt32(currentColumnValue * 360);
                                     spaceBarAngle = 2 * Math.PI * currentColumnValue;
                                 }
                             }
@@ -384,7 +384,7 @@ namespace Privemex.Framework
                                 spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
-                                    displayableColor = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
+                                    sliceDegrees = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
                                     spaceBarAngle = 2 * Math.PI * currentColumnValue / sumOfValues;
                                 }
                             }
@@ -448,7 +448,7 @@ namespace Privemex.Framework
 
                             lifeSegment1_PieBar.Point = new Point(PieCenterX + Radius * Math.Cos(initialAngle), PieCenterY + Radius * Math.Sin(initialAngle));
                             arcSegment.SweepDirection = SweepDirection.Clockwise;
-                            if (displayableColor > 180)
+                            if (sliceDegrees > 180)
                             {
                                 arcSegment.IsLargeArc = true;
                             }
@@ -481,7 +481,7 @@ namespace Privemex.Framework
                                 spaceBarAngle = 0;
                                 if (currentColumnValue != 0)
                                 {
-                                    displayableColor = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
+                                    sliceDegrees = Convert.ToInt32(currentColumnValue / sumOfValues * 360);
                                     spaceBarAngle = 2 * Math.PI * currentColumnValue / sumOfValues;
                                 }
                             }
