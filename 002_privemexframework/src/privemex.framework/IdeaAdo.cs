@@ -160,7 +160,7 @@ namespace Privemex.Framework
       }
       catch (DbException ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         if (!(SilentOnError)) Engines.InvokeIfRequired(Dispatcher.CurrentDispatcher, () => MessageBox.Show(ex.ToString()), DispatcherPriority.Normal);
         return false;
       }
@@ -181,7 +181,7 @@ namespace Privemex.Framework
       }
       catch (Exception ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         MessageBox.Show(ex.Message);
       }
     }
@@ -246,14 +246,14 @@ namespace Privemex.Framework
       }
       catch (DbException ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         if (!(SilentError)) Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => MessageBox.Show(ex.Message + "\n" + (Engines.IsRunningInIde ? SqlStatementString : ""))));
         OutErrorNumber = ex.ErrorCode;
         OutErrorDescription = ex.Message;
       }
       catch (Exception ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         if (!(SilentError)) Engines.InvokeIfRequired(Dispatcher.CurrentDispatcher, () => MessageBox.Show(ex.ToString() + "\n" + (Engines.IsRunningInIde ? SqlStatementString : "")), DispatcherPriority.Normal);
         OutErrorNumber = ex.GetHashCode();
         OutErrorDescription = ex.Message;
@@ -301,7 +301,7 @@ namespace Privemex.Framework
       }
       catch (DbException ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         if (!(SilentError)) Engines.InvokeIfRequired(Dispatcher.CurrentDispatcher, () => MessageBox.Show(ex.ToString() + "\n" + (Engines.IsRunningInIde ? SqlStatementString : "")), DispatcherPriority.Normal);
         OutErrorNumber = ex.ErrorCode;
         OutErrorDescription = ex.Message;
@@ -309,7 +309,7 @@ namespace Privemex.Framework
       }
       catch (Exception ex)
       {
-        this._LastErrorMessage = ex.Message.ToString();
+        this._LastErrorMessage = ex.Message;
         if (!(SilentError)) Engines.InvokeIfRequired(Dispatcher.CurrentDispatcher, () => MessageBox.Show(ex.ToString() + "\n" + (Engines.IsRunningInIde ? SqlStatementString : "")), DispatcherPriority.Normal);
         OutErrorNumber = ex.GetHashCode();
         OutErrorDescription = ex.Message;
@@ -356,13 +356,13 @@ namespace Privemex.Framework
       {
         case DatabaseTypesEnum.SqlServer:
           if (int.TryParse((FindDataTable("Select SCOPE_IDENTITY()")).Rows[0].ItemArray[0].ToString(), out id))
-            return (long)id;
+            return id;
           else
             return 0;
 
         case DatabaseTypesEnum.Sqlite:
           if (int.TryParse((FindDataTable("Select last_insert_rowid()")).Rows[0].ItemArray[0].ToString(), out id))
-            return (long)id;
+            return id;
           else
             return 0;
       }
@@ -626,7 +626,7 @@ namespace Privemex.Framework
     {
       List<string> Instances = new List<string>();
 
-      var hklm = Environment.MachineName;
+      var machineName = Environment.MachineName;
       RegistryView registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
       using (RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
       {
@@ -635,7 +635,7 @@ namespace Privemex.Framework
         {
           foreach (var Instance in rk.GetValueNames())
           {
-            Instances.Add((hklm + @"\" + Instance));
+            Instances.Add((machineName + @"\" + Instance));
           }
         }
       }
