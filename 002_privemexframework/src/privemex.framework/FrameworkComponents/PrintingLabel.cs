@@ -75,12 +75,12 @@ namespace Privemex.Framework
         {
             ISLabelPrinter = IsLabelPrinter;
             
-            IdeaBulkSql i = new IdeaBulkSql();
-            if (i.OpenConnection())
+            IdeaBulkSql bulk = new IdeaBulkSql();
+            if (bulk.OpenConnection())
             {
-                i.Get("select * from Labels where ID = " + LabelID.ToString(), "");
-                i.Get("SELECT * FROM LabelItems WHERE LabelID = " + LabelID.ToString(), "");
-                i.Results += delegate(object s, ResultsEventArgs e)
+                bulk.Get("select * from Labels where ID = " + LabelID.ToString(), "");
+                bulk.Get("SELECT * FROM LabelItems WHERE LabelID = " + LabelID.ToString(), "");
+                bulk.Results += delegate(object s, ResultsEventArgs e)
                 {
                     DataTable dtLabel = e.Result.Gets[0].Table;
                     if (dtLabel.Rows.Count > 0)
@@ -133,7 +133,7 @@ namespace Privemex.Framework
 
                 };
                 
-                    i.Execute();
+                    bulk.Execute();
 
                 
             }
@@ -221,12 +221,12 @@ namespace Privemex.Framework
                             }
 
                             Font Font = new System.Drawing.Font(
-                              "Arial Narrow", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
+                              "Arial Narrow", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
                             if (ItemSetting.ItemType == LabelItemType.barCode)
                             {
                                 Font Font2 = new System.Drawing.Font(
-                                   "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
+                                   "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
                                 drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
@@ -268,12 +268,12 @@ namespace Privemex.Framework
                             }
 
                             Font Font = new System.Drawing.Font(
-                              "Arial Narrow", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
+                              "Arial Narrow", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
                             if (ItemSetting.ItemType == LabelItemType.barCode)
                             {
                                 Font Font2 = new System.Drawing.Font(
-                                   "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, ((byte)(178)));
+                                   "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
                                 drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
                             }
@@ -334,7 +334,7 @@ namespace Privemex.Framework
                 float xpos = x1 * 10;
                 float ypos =  y1 * 10;
                 g.TranslateTransform(xpos, ypos);
-                g.RotateTransform(-(float)Angel);
+                g.RotateTransform(-Angel);
                 g.TranslateTransform(-xpos, -ypos);
                 g.DrawString(txt, font, Brushes.Black, (x1 - leftMargin) * 10, (y1 - topMargin) * 10);
 
