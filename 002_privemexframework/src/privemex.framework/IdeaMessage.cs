@@ -157,8 +157,7 @@ namespace Privemex.Framework
                 BalloonWindows ballon = new BalloonWindows();
 
                 //Setto Colori
-                Color? color = backColor;
-                var bColor1 = (Color)(color == null ? Colors.Black : color);
+                var bColor1 = (Color)(backColor == null ? Colors.Black : backColor);
                 ballon.GradientBorder.Background = new LinearGradientBrush(bColor1, bColor1.ToModifiedColor(0.35F), new Point(0.5, 0), new Point(0.5, 1));
                 ballon.CloseButton.Fill = bColor1.ToModifiedColor(0.5F).ToBrush();                
 
@@ -309,10 +308,10 @@ namespace Privemex.Framework
         public string InputBox(string message, string defaultValue = "", RulesEnum textBoxRule = RulesEnum.String, int MaxLength = 100)
         {
             ib = new InputBoxForm();
-            ib.textBox1.Text = message;
-            ib.myTextBox1._Rule = textBoxRule;
-            ib.myTextBox1.MaxLength = MaxLength;
-            ib.myTextBox1.Text = defaultValue;
+            ib.MessageText.Text = message;
+            ib.InputText._Rule = textBoxRule;
+            ib.InputText.MaxLength = MaxLength;
+            ib.InputText.Text = defaultValue;
             try
             {
                 if (Application.Current.MainWindow.GetType() != typeof(InputBoxForm))
@@ -343,7 +342,7 @@ namespace Privemex.Framework
             Application.Current.Dispatcher.BeginInvoke(new System.Action(() => {
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
-                mb.textBox1.Text = message;
+                mb.MessageText.Text = message;
                 try
                 {
                     if (Application.Current.MainWindow.GetType() != typeof(MessageBoxForm))
@@ -367,7 +366,7 @@ namespace Privemex.Framework
             Application.Current.Dispatcher.BeginInvoke(new System.Action(() => {
                 mb = new MessageBoxForm();
                 mb.timeOut = closureTimeout;
-                mb.textBox1.Text = message;
+                mb.MessageText.Text = message;
                 mb.IconImage.Source = Engines.GetImageSourceFromResource(icon.ToString() + ".png");
                 mb.IconImage.Visibility = Visibility.Visible;
                 try
@@ -396,7 +395,7 @@ namespace Privemex.Framework
         public bool Confirm(string message, bool focusOnYes = false)
         {
             cf = new ConfirmationForm();
-            cf.textBox1.Text = message;
+            cf.MessageText.Text = message;
             if (focusOnYes)
                 cf.YesButton.Focus();
             else
@@ -441,21 +440,21 @@ namespace Privemex.Framework
         {
             Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
             {
-                PleaseWaitWindow testWindow = new PleaseWaitWindow();
+                PleaseWaitWindow waitWindow = new PleaseWaitWindow();
 
-                testWindow.Progress.Maximum = ProgressBarMaximum;
+                waitWindow.Progress.Maximum = ProgressBarMaximum;
                 if (IsCancelable == false)
-                    testWindow.CancelButton.Visibility = Visibility.Collapsed;
+                    waitWindow.CancelButton.Visibility = Visibility.Collapsed;
                 if (ShowProgressBar == false)
-                    testWindow.Progress.Visibility = Visibility.Collapsed;
+                    waitWindow.Progress.Visibility = Visibility.Collapsed;
 
-                testWindow.StatusText.Text = StatusMessage;
-                testWindow.TaskToDO = TaskToDo;
+                waitWindow.StatusText.Text = StatusMessage;
+                waitWindow.TaskToDO = TaskToDo;
                 if (OnComplete != null)
-                    testWindow.OnComplete = OnComplete;
+                    waitWindow.OnComplete = OnComplete;
                 if (OnCancel != null)
-                    testWindow.OnCancel = OnCancel;
-                testWindow.Start();
+                    waitWindow.OnCancel = OnCancel;
+                waitWindow.Start();
             }, DispatcherPriority.Normal);
         }
 

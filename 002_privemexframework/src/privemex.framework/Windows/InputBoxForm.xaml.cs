@@ -13,13 +13,13 @@ namespace Privemex.Framework
 
         private void IdeaWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            myTextBox1.Focus();
-            myTextBox1.SelectAll();
+            InputText.Focus();
+            InputText.SelectAll();
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            IdeaMessage.inputBoxReturn = myTextBox1.Text;
+            IdeaMessage.inputBoxReturn = InputText.Text;
             Close();
         }
 
