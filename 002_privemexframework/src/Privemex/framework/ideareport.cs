@@ -177,7 +177,7 @@ namespace Privemex.Framework
                         if (!w.PleaseWaitUpdate(2))
                         { return; }
                         
-                        bulk.Execute(out int aaa,out string bbb, SubAccountCloudLogin: SubAccountCloudLogin,sync:true);
+                        bulk.Execute(out int affected,out string results, SubAccountCloudLogin: SubAccountCloudLogin,sync:true);
 
                     }
                     else
@@ -188,8 +188,7 @@ namespace Privemex.Framework
                 {
                     if (connectionFailed)
                     {
-                        System.Windows.Threading.Dispatcher c = Application.Current.Dispatcher;
-                        Engines.InvokeIfRequired(c, () =>
+                        Engines.InvokeIfRequired(Application.Current.Dispatcher, () =>
                         {
                             msg.MessageBox("errorLoading".Translate());
 
@@ -203,12 +202,12 @@ namespace Privemex.Framework
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    IdeaDataSourceClass filesrdata = new IdeaDataSourceClass();
+                    IdeaDataSourceClass fileDataSource = new IdeaDataSourceClass();
 
-                    filesrdata.DatabaseType = DatabaseTypesEnum.Sqlite;
-                        filesrdata.SqliteDbPath= DataBasePath;
-                        filesrdata.SqlitePassword = "";
-                        using (IdeaAdo adoCation = new IdeaAdo(filesrdata, out bool isOK,false,false))
+                    fileDataSource.DatabaseType = DatabaseTypesEnum.Sqlite;
+                        fileDataSource.SqliteDbPath= DataBasePath;
+                        fileDataSource.SqlitePassword = "";
+                        using (IdeaAdo ado = new IdeaAdo(fileDataSource, out bool isOK,false,false))
                         {
                         if (isOK==false)
                         {
@@ -217,8 +216,8 @@ namespace Privemex.Framework
                         }
                             if (!w.PleaseWaitUpdate(1))
                             { return; }
-                            DataTable get = adoCation.FindDataTable(sqlQuery,false);
-                            if (get.Rows.Count == 0)
+                            DataTable reportTable = ado.FindDataTable(sqlQuery,false);
+                            if (reportTable.Rows.Count == 0)
                             {
                                 return;
                             }
@@ -227,11 +226,11 @@ namespace Privemex.Framework
                             reportWindow = new ReportWindow();
                             if (SwitchValuesDictionary != null)
                             {
-                                get = SwithValues(get, SwitchValuesColumnIndex, SwitchValuesDictionary);
+                                reportTable = SwithValues(reportTable, SwitchValuesColumnIndex, SwitchValuesDictionary);
                             }
                             if (!w.PleaseWaitUpdate(3))
                             { return; }
-                            reportWindow.DataTable = get;
+                            reportWindow.DataTable = reportTable;
                             reportWindow.HeaderCaptions = HeaderCaptions;
                             reportWindow.HeaderTitle = reportTitle;
                             reportWindow.SubHeaderTitle = reportSubTitle;
