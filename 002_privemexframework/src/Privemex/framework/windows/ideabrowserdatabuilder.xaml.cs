@@ -23,46 +23,46 @@ namespace Privemex.Framework
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-           bool aaa;
-            IdeaAdo datast = new IdeaAdo(datasrc, out aaa, false, false, 10);
-            Data = datast.FindDataTable("select * from browsers", false);
+           bool isConnected;
+            IdeaAdo loaderAdo = new IdeaAdo(datasrc, out isConnected, false, false, 10);
+            Data = loaderAdo.FindDataTable("select * from browsers", false);
             IDCombo.ItemsSource = Data.DefaultView;
             IDCombo.SelectedIndex = 0;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void TestButton_Click(object sender, RoutedEventArgs e)
         {
             
-            IdeaBrowserData aa = new IdeaBrowserData("test", "Departments", xmlcode.Text, ccode.Text);
-            if (aa.UI == null) return;
-            IdeaWindow kk = new IdeaWindow();
-            kk.Content = aa.UI;
-            kk.ShowDialog();
+            IdeaBrowserData browserData = new IdeaBrowserData("test", "Departments", xmlcode.Text, ccode.Text);
+            if (browserData.UI == null) return;
+            IdeaWindow previewWindow = new IdeaWindow();
+            previewWindow.Content = browserData.UI;
+            previewWindow.ShowDialog();
         }
 
         private void IDCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (IDCombo.SelectedIndex > -1)
             {
-                DataRowView a = (DataRowView)IDCombo.SelectedItem;
-                ccode.Text =a["BrowserDataCode"].ToString() ;
-                xmlcode.Text = a["BrowserDataXaml"].ToString();
-                IDnumtxt._Text = a["ID"].ToString();
-                IDtxt._Text = a["Identifier"].ToString();
-                Titletxt._Text = a["Title"].ToString();
-                Widthtxt._Text = a["Width"].ToString();
-                Heighttxt._Text = a["Height"].ToString();
-                ColumnsTitletxt._Text = a["ColumnsTitlesList"].ToString();
-                Tabletxt._Text = a["TableName"].ToString();
-                SelectColumntxt._Text = a["SelectColumns"].ToString();
-                Wheretxt._Text = a["WhereClause"].ToString();
-                idIndexTxt._Text = a["IdIndex"].ToString();
-                NotToDeleteWhenList._Text = a["NotToDeleteWhenList"].ToString();
-                ExtraRowsFromOtherTablesToDeleteList._Text = a["ExtraRowsFromOtherTablesToDeleteList"].ToString();
-               SearchColumnName._Text = a["SearchColumnName"].ToString();
-                IsActiveColumnName._Text = a["IsActiveColumnName"].ToString();
-                ColumnsAlignment._Text = a["ColumnsAlignment"].ToString();
-                BrowserDataTableName._Text = a["BrowserDataTableName"].ToString();
+                DataRowView row = (DataRowView)IDCombo.SelectedItem;
+                ccode.Text =row["BrowserDataCode"].ToString() ;
+                xmlcode.Text = row["BrowserDataXaml"].ToString();
+                IDnumtxt._Text = row["ID"].ToString();
+                IDtxt._Text = row["Identifier"].ToString();
+                Titletxt._Text = row["Title"].ToString();
+                Widthtxt._Text = row["Width"].ToString();
+                Heighttxt._Text = row["Height"].ToString();
+                ColumnsTitletxt._Text = row["ColumnsTitlesList"].ToString();
+                Tabletxt._Text = row["TableName"].ToString();
+                SelectColumntxt._Text = row["SelectColumns"].ToString();
+                Wheretxt._Text = row["WhereClause"].ToString();
+                idIndexTxt._Text = row["IdIndex"].ToString();
+                NotToDeleteWhenList._Text = row["NotToDeleteWhenList"].ToString();
+                ExtraRowsFromOtherTablesToDeleteList._Text = row["ExtraRowsFromOtherTablesToDeleteList"].ToString();
+               SearchColumnName._Text = row["SearchColumnName"].ToString();
+                IsActiveColumnName._Text = row["IsActiveColumnName"].ToString();
+                ColumnsAlignment._Text = row["ColumnsAlignment"].ToString();
+                BrowserDataTableName._Text = row["BrowserDataTableName"].ToString();
             }
             else
             {
@@ -73,22 +73,22 @@ namespace Privemex.Framework
             }
         }
                
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            bool aaa;
-            IdeaAdo datast = new IdeaAdo(datasrc,out aaa,false,false,10);
+            bool isConnected;
+            IdeaAdo loaderAdo = new IdeaAdo(datasrc,out isConnected,false,false,10);
             if (IDCombo.SelectedIndex > -1)
             {
-                string aa = "update browsers set BrowserDataCode = '" + ccode.Text.Replace("'", "''") + "',BrowserDataXaml = '" + xmlcode.Text.Replace("'", "''")
+                string updateSql = "update browsers set BrowserDataCode = '" + ccode.Text.Replace("'", "''") + "',BrowserDataXaml = '" + xmlcode.Text.Replace("'", "''")
                     + "', Title ='" + SqlText(Titletxt._Text) + "',Width = " + SqlNumber(Widthtxt._Text) + " ,Height= " + SqlNumber(Heighttxt._Text) + " , ColumnsTitlesList='" + SqlText(ColumnsTitletxt._Text) + "',TableName='" + SqlText(Tabletxt._Text) 
                     + "',SelectColumns='" + SqlText(SelectColumntxt._Text) + "',WhereClause='" + SqlText(Wheretxt._Text) + "',IdIndex=" + SqlNumber(idIndexTxt._Text) + " ,NotToDeleteWhenList='" + SqlText(NotToDeleteWhenList._Text)
                     + "',ExtraRowsFromOtherTablesToDeleteList='" + SqlText(ExtraRowsFromOtherTablesToDeleteList._Text) + "',SearchColumnName='" + SqlText(SearchColumnName._Text) + "',IsActiveColumnName='" + SqlText(IsActiveColumnName._Text) 
                     + "',ColumnsAlignment='" + SqlText(ColumnsAlignment._Text) + "',BrowserDataTableName='" + SqlText(BrowserDataTableName._Text) + "' where ID = " + SqlNumber(IDnumtxt._Text);
-                datast.Execute(aa, false);
-            int kk = IDCombo.SelectedIndex;
-                 Data = datast.FindDataTable("select * from browsers", false);
+                loaderAdo.Execute(updateSql, false);
+            int selectedIndex = IDCombo.SelectedIndex;
+                 Data = loaderAdo.FindDataTable("select * from browsers", false);
                 IDCombo.ItemsSource = Data.DefaultView;
-                IDCombo.SelectedIndex = kk;
+                IDCombo.SelectedIndex = selectedIndex;
                 MessageBox.Show("Saved Complete");
             }
 
