@@ -57,9 +57,9 @@ namespace Privemex.Framework
             {
                 DataView view = rtnDataTable.DefaultView;
                 view.Sort = OrderByClause; // this is typed ie userid DESC or userid ASC
-                DataTable dataView = view.ToTable();
+                DataTable sortedTable = view.ToTable();
                 IsSuccessful = IsSuccessfulConvertion;
-                return dataView;
+                return sortedTable;
             }
             IsSuccessful = IsSuccessfulConvertion;
             return rtnDataTable;
