@@ -26,14 +26,14 @@ namespace Privemex.Framework
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("_Minimum", typeof(double), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((double)0, FrameworkPropertyMetadataOptions.AffectsRender, MinimumPropertyChanged, CoerceMinimum));
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("_Maximum", typeof(double), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((double)100, FrameworkPropertyMetadataOptions.AffectsRender, MaximumPropertyChanged, CoerceMaximum));
-        public static readonly DependencyProperty TictProperty = DependencyProperty.Register("_Tict", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((int)5, FrameworkPropertyMetadataOptions.AffectsRender, TictPropertyChanged));
+        public static readonly DependencyProperty TictProperty = DependencyProperty.Register("_Tict", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(5, FrameworkPropertyMetadataOptions.AffectsRender, TictPropertyChanged));
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("_Value", typeof(double), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((double)0, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, CurrentValuePropertyChanged, CoerceCurrent));
-        public static readonly DependencyProperty OldValueProperty = DependencyProperty.Register("_OldValue", typeof(double), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((double)-0.999, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OldValuePropertyChanged, CoerceOld));
-        public static readonly DependencyProperty IndicatorLengthProperty = DependencyProperty.Register("_IndicatorLength", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((int)110, FrameworkPropertyMetadataOptions.AffectsRender, IndicatorLengthPropertyChanged, CoerceIndicatorLength));
-        public static readonly DependencyProperty IndicatorSizeProperty = DependencyProperty.Register("_IndicatorSize", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((int)15, FrameworkPropertyMetadataOptions.AffectsRender, IndicatorSizePropertyChanged));
-        public static readonly DependencyProperty TicktLengthProperty = DependencyProperty.Register("_TicktLength", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((int)15, FrameworkPropertyMetadataOptions.AffectsRender, TicktLengthPropertyChanged));
-        public static readonly DependencyProperty DistanceBetweenArcsProperty = DependencyProperty.Register("_DistanceBetweenArcs", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((int)50, FrameworkPropertyMetadataOptions.AffectsRender, DistanceBetweenArcsPropertyChanged));
-        public static readonly DependencyProperty InternalArcVisibilityProperty = DependencyProperty.Register("_InternalArcVisibility", typeof(Boolean), typeof(IdeaSpeedo), new FrameworkPropertyMetadata((Boolean)true, FrameworkPropertyMetadataOptions.AffectsRender, InternalArcVisibilityPropertyChanged));
+        public static readonly DependencyProperty OldValueProperty = DependencyProperty.Register("_OldValue", typeof(double), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(-0.999, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OldValuePropertyChanged, CoerceOld));
+        public static readonly DependencyProperty IndicatorLengthProperty = DependencyProperty.Register("_IndicatorLength", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(110, FrameworkPropertyMetadataOptions.AffectsRender, IndicatorLengthPropertyChanged, CoerceIndicatorLength));
+        public static readonly DependencyProperty IndicatorSizeProperty = DependencyProperty.Register("_IndicatorSize", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(15, FrameworkPropertyMetadataOptions.AffectsRender, IndicatorSizePropertyChanged));
+        public static readonly DependencyProperty TicktLengthProperty = DependencyProperty.Register("_TicktLength", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(15, FrameworkPropertyMetadataOptions.AffectsRender, TicktLengthPropertyChanged));
+        public static readonly DependencyProperty DistanceBetweenArcsProperty = DependencyProperty.Register("_DistanceBetweenArcs", typeof(int), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(50, FrameworkPropertyMetadataOptions.AffectsRender, DistanceBetweenArcsPropertyChanged));
+        public static readonly DependencyProperty InternalArcVisibilityProperty = DependencyProperty.Register("_InternalArcVisibility", typeof(Boolean), typeof(IdeaSpeedo), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, InternalArcVisibilityPropertyChanged));
 
 
         public double _Minimum
@@ -329,8 +329,8 @@ namespace Privemex.Framework
             double Angle2 = Math.PI;
             double Angle1 = 0;
             double Angle3 = -Math.PI / 2;
-            double tortalMinutes = (_Tict * ((_Maximum - (double)_Value) / ((double)_Maximum - (double)_Minimum)));
-            double OldTotalMinute1 = (_Tict * ((_Maximum - (double)_OldValue) / ((double)_Maximum - (double)_Minimum)));
+            double tortalMinutes = (_Tict * ((_Maximum - _Value) / (_Maximum - _Minimum)));
+            double OldTotalMinute1 = (_Tict * ((_Maximum - _OldValue) / (_Maximum - _Minimum)));
             double OldTotalMinute2 = (OldTotalMinute1) * 10 * ((double)18 / (double)_Tict);
             var oldAngle = -0.017453292519943295 * (OldTotalMinute2);
             var radius = CoordinateForCenterX < CoordinateForCenterY ?
@@ -377,8 +377,8 @@ namespace Privemex.Framework
             }
             #endregion
 
-            var A = (double)_Minimum;
-            double B = (double)(_Maximum - _Minimum) / (_Tict - 1);
+            var A = _Minimum;
+            double B = (_Maximum - _Minimum) / (_Tict - 1);
             double B2 = Convert.ToDouble(_Tict) / (_Tict - 1);
             double C = Convert.ToDouble(_Tict);
             for (double t = _Tict; t > 0; t--)
