@@ -87,24 +87,21 @@ namespace Privemex.Framework
         {
             get
             {
-                DateTime day = new DateTime(_Year, _Month, 1);
-                return day;
+                return new DateTime(_Year, _Month, 1);
             }
         }
         private int daysCount
         {
             get
             {
-                int days = DateTime.DaysInMonth(_Year, _Month);
-                return days;
+                return DateTime.DaysInMonth(_Year, _Month);
             }
         }
         private DateTime lastDay
         {
             get
             {
-                DateTime day = new DateTime(_Year, _Month, daysCount);
-                return day;
+                return new DateTime(_Year, _Month, daysCount);
             }
         }
 
