@@ -219,8 +219,7 @@ namespace Privemex.Framework
 
         private void ZoomComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            double a = Convert.ToDouble(ZoomComboBox.SelectedValue);
-            viewer.Zoom = a;
+            viewer.Zoom = Convert.ToDouble(ZoomComboBox.SelectedValue);
         }
 
         private void ExitButton_Click(object sender, RoutedEventArgs e)
