@@ -227,8 +227,7 @@ namespace Privemex.Framework
 
             if (this._HideHeader == true)
             {
-                Grid hdrPanel = new Grid();
-                hdrPanel = this.GetTemplateChild("HeaderPanel") as System.Windows.Controls.Grid;
+                Grid hdrPanel = this.GetTemplateChild("HeaderPanel") as System.Windows.Controls.Grid;
                 hdrPanel.Visibility = Visibility.Collapsed;
             }
 
