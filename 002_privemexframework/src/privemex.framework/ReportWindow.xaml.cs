@@ -78,8 +78,8 @@ namespace Privemex.Framework
             foreach (IdeaTextColumn item in this.ReportDataGrid.Columns)
             {
                 var itemName = ((Binding)item.Binding).Path.Path.Replace("[", "").Replace("]", "");
-                if (((IdeaTextColumn)item).Title.CompareTo("HighLight") != 0)
-                    columns.Add(new ColumnInfo() { Caption = ((IdeaTextColumn)item).Title, Name = itemName, DataType = this.OriginalDataTable.Columns[itemName].DataType });
+                if (item.Title.CompareTo("HighLight") != 0)
+                    columns.Add(new ColumnInfo() { Caption = item.Title, Name = itemName, DataType = this.OriginalDataTable.Columns[itemName].DataType });
             }
 
             var af = new ReportAdvancedFilterWindow();
@@ -334,8 +334,7 @@ namespace Privemex.Framework
 
             if (result == true)
             {
-                string fileName = dlg.FileName;
-                SaveToExcelFile(fileName);
+                SaveToExcelFile(dlg.FileName);
             }
         }
 
@@ -606,8 +605,7 @@ namespace Privemex.Framework
             }
 
 
-            DataTable totalTable = new DataTable();
-            totalTable = OriginalDataTable.Clone();
+            DataTable totalTable = OriginalDataTable.Clone();
             DataRow workRow = totalTable.NewRow();
 
             foreach (System.Windows.Controls.DataGridBoundColumn column in ReportDataGrid.Columns)
@@ -688,7 +686,7 @@ namespace Privemex.Framework
             var Headrs = new System.Collections.Generic.List<string>();
             for (int i = 0; i < ReportDataGrid.Columns.Count; i++)
             {
-                Headrs.Add(((TextBlock)((Grid)ReportDataGrid.Columns[i].Header).Children[0]).Text.ToString());
+                Headrs.Add(((TextBlock)((Grid)ReportDataGrid.Columns[i].Header).Children[0]).Text);
             }
 
             var dataitems = ReportDataGrid.Items;
@@ -708,8 +706,7 @@ namespace Privemex.Framework
                     if (!p.PleaseWaitUpdate(Row)) return;
                     for (var Col = 0; Col <= Headrs.Count - 1; Col++)
                     {
-                        var cellValue = ((DataRowView)dataitems[Row])[Col].ToString();
-                        worksheet.Cells[Row + 2, Col + 1] = cellValue;
+                        worksheet.Cells[Row + 2, Col + 1] = ((DataRowView)dataitems[Row])[Col].ToString();
                     }
                 }
 
