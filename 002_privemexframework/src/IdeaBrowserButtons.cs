@@ -23,7 +23,7 @@ namespace Privemex.Framework
         public static Dictionary<string, BrowserButtonInfo> BrowserButtonsArray
             = new Dictionary<string, BrowserButtonInfo>();
 
-        static string Method = @"public static void {0} (DataRow SelectedRow)
+        static string MethodTemplate = @"public static void {0} (DataRow SelectedRow)
         {
             {1}
         }";
@@ -68,7 +68,7 @@ namespace Privemex.Controles
                     var ButtonXaml = row["ButtonXaml"].ToString()
                                         .Replace("<Button ", "<Button xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' ");
                     var BrowserID = row["BrowserID"].ToString();
-                    sb.AppendLine(Method.Replace("{0}", ButtonIdentifer)
+                    sb.AppendLine(MethodTemplate.Replace("{0}", ButtonIdentifer)
                         .Replace("{1}", ButtonCode));
                         
                     
