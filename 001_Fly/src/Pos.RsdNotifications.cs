@@ -76,6 +76,10 @@ public partial class Pos : iAcceptCustomer, IPosWindow
                 msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
             }
+            finally
+            {
+                if (service.State == System.ServiceModel.CommunicationState.Faulted) service.Abort();
+            }
         }
     }
 
@@ -142,6 +146,10 @@ public partial class Pos : iAcceptCustomer, IPosWindow
             {
                 msg.BalloonNotify("RSD Exception:", e.Message, 5, IdeaMessage.DialogIcons.error);
                 return;
+            }
+            finally
+            {
+                if (service.State == System.ServiceModel.CommunicationState.Faulted) service.Abort();
             }
         }
     }

@@ -746,7 +746,7 @@ namespace Privemex.Framework
             {
                 try
                 {
-                    if (value == null)
+                    if (value == null || value == this._dataSource)
                         return;
                     if (UsingBuilder)
                     {

@@ -110,6 +110,12 @@ namespace Fly.Tests
             margin.AddLabelData(Bag("6221", "Vit C"), 1);
             Assert.Equal(new[] { ".#" }, PrintPage(margin, out more));
 
+            // A gap between columns of one label's width (LabelEditWindow's ColumnsGap, read as VGap) comes between each two labels.
+            var gap = Design(1, 3, false);
+            typeof(IdeaTemplatePrintingLabel).GetField("VGap", Private).SetValue(gap, 5f);
+            gap.AddLabelData(Bag("6221", "Vit C"), 2);
+            Assert.Equal(new[] { "#.#" }, PrintPage(gap, out more));
+
             // Right-aligned texts end at the right edge of their own label, in every column.
             var right = Design(1, 2, false);
             var settings = (Dictionary<LabelItemType, IdeaTemplatePrintingLabel.LabelSettingType>)typeof(IdeaTemplatePrintingLabel).GetField("LabelData", Private).GetValue(right);

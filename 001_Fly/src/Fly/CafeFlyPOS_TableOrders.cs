@@ -120,7 +120,7 @@ namespace Fly
                         {
                             voucherId = e3.Result.Execs[0].LastInsertedID;
 
-                            _paymentInCashAmount -= rewardsCanPayAmount;
+                            _paymentInCashAmount -= _voucherWin.txtVTot.Text.ToDouble();
                         };
                         vBulk.Execute();
                     }));

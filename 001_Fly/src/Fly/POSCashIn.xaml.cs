@@ -330,13 +330,10 @@ namespace Fly
                 double discountPercent = (posRef._TotalNoDiscount - posRef._OfferTotal != 0) ? (posRef._DiscountOnItems - posRef._OfferDiscount + Privemex.Framework.Extensions.ToDouble(this.DiscountValue._Text)) / (posRef._TotalNoDiscount - posRef._OfferTotal) * 100 : 0;
                 if (posRef._Customer == null)
                 {
-                    if (posRef._OfferTotal > 0)
+                    if (discountPercent > Settings.MaximumDiscount)
                     {
-                        if (discountPercent > Settings.MaximumDiscount)
-                        {
-                            new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
-                            return;
-                        }
+                        new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.attention);
+                        return;
                     }
                 }
                 else

@@ -357,7 +357,7 @@ namespace Fly
                         {
                             double totalDiscountPercentAfterLineDiscount = (_TotalNoDiscount - _OfferTotal != 0) ? ((_DiscountOnItems - _OfferDiscount + Extensions.ToDouble(DiscountTextbox._Text)) / (_TotalNoDiscount - _OfferTotal)) * 100 : 0;
 
-                            if ((_Customer == null && _OfferTotal > 0) && totalDiscountPercentAfterLineDiscount > Settings.MaximumDiscount)
+                            if (_Customer == null && totalDiscountPercentAfterLineDiscount > Settings.MaximumDiscount)
                             {
                                 new IdeaMessage().MessageBox(TranslateExtension.Translate("salesMaxDiscountExceeded") + "\n" + Settings.MaximumDiscount + "%", 10);
                                 break;

@@ -111,7 +111,7 @@ namespace Fly
                     {
                         double discPer = (_TotalNoDiscount - _OfferTotal != 0) ? ((_DiscountOnItems - _OfferDiscount + Discount._Text.ToDouble()) / (_TotalNoDiscount - _OfferTotal)) * 100 : 0;
 
-                        if (_Customer == null && _OfferTotal > 0 && discPer > Settings.MaximumDiscount)
+                        if (_Customer == null && discPer > Settings.MaximumDiscount)
                         {
                             (new IdeaMessage()).MessageBox("salesMaxDiscountExceeded".Translate() + "\n" + Settings.MaximumDiscount.ToString() + "%", IdeaMessage.DialogIcons.info);
                             return false;

@@ -96,7 +96,7 @@ namespace Fly
                         }));
                     };
 
-                sql.Exec(string.Format(@"Update Users Set Passwd='{0}', HashedPassword='{1}' Where ID={2}", NewPassword.Password.Replace("'", "''"), newPasswordHash, user.Id));
+                sql.Exec(string.Format(@"Update Users Set Passwd='{0}', HashedPassword='{1}' Where ID={2}", "", newPasswordHash, user.Id));
                 sql.Execute();
             }
             else

@@ -180,10 +180,10 @@ namespace Fly.windows
                             if (k.ItemType == LabelItemType.barCode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + TopMargin), (float)k.Angle);
+                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, (float)(i * (LabelWidth + VGap) + k.dblX + LeftMargin), (float)(j * (LabelHeight + HGap) + (float)k.dblY + TopMargin), (float)k.Angle);
                             }
                             else
-                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + ((float)k.dblY + HGap) + TopMargin), (float)k.Angle);
+                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth + VGap) + k.dblX + LeftMargin), (float)(j * (LabelHeight + HGap) + (float)k.dblY + TopMargin), (float)k.Angle);
                         }
 
 
@@ -207,10 +207,10 @@ namespace Fly.windows
                             if (k.ItemType == LabelItemType.barCode)
                             {
                                 Font font2 = new Font("I2of5PF2", (float)k.FontSize, k.FontBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point, (byte)178);
-                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, ((i * (LabelWidth) + (float)(k.dblX + VGap) + LeftMargin)), ((j * (LabelHeight) + (float)(k.dblY + HGap)) + TopMargin), (float)(k.Angle));
+                                drawText(e.Graphics, Get2of5I2(k.Example), (textAlignment)k.Alignment, font2, ((i * (LabelWidth + VGap) + (float)k.dblX + LeftMargin)), ((j * (LabelHeight + HGap) + (float)k.dblY) + TopMargin), (float)(k.Angle));
                             }
                             else
-                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth) + (k.dblX + VGap) + LeftMargin), (float)(j * (LabelHeight) + (k.dblY + HGap) + TopMargin), (float)k.Angle);
+                                drawText(e.Graphics, k.Example, (textAlignment)k.Alignment, font, (float)(i * (LabelWidth + VGap) + k.dblX + LeftMargin), (float)(j * (LabelHeight + HGap) + k.dblY + TopMargin), (float)k.Angle);
                         }
                         LabelItems.RemoveAt(0);
                     }

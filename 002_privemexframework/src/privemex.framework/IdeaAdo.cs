@@ -355,7 +355,7 @@ namespace Privemex.Framework
       switch (this.DataSource.DatabaseType)
       {
         case DatabaseTypesEnum.SqlServer:
-          if (int.TryParse((FindDataTable("Select SCOPE_IDENTITY()")).Rows[0].ItemArray[0].ToString(), out id))
+          if (int.TryParse((FindDataTable("Select @@IDENTITY")).Rows[0].ItemArray[0].ToString(), out id))
             return id;
           else
             return 0;

@@ -8,7 +8,8 @@ namespace Privemex.Framework {
 
     public class IdeaCheckedComboBox : ComboBox {
 
-        public bool _HideCheckAllItem { get; set; }
+        bool hideCheckAllItem;
+        public bool _HideCheckAllItem { get { return hideCheckAllItem; } set { hideCheckAllItem = value; if (value) Items.Remove(checkAll); } }
         CheckBox checkAll { get; }
         bool disableCheckEvent = false;
         bool checkedItemsChanged = false;

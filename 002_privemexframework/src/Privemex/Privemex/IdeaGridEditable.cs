@@ -844,7 +844,7 @@ namespace Privemex.Framework
                 return;
             }
 
-            _GetCellValue(RowID, ColumnID);
+            CellContent = e.EditingElement is TextBox ? (e.EditingElement as TextBox).Text : _GetCellValue(RowID, ColumnID);
 
             bool cancel = false;
             if (OnBeforeTextBoxMove != null)
@@ -860,7 +860,7 @@ namespace Privemex.Framework
         {
             RowID = e.Row.GetIndex();
             ColumnID = e.Column.DisplayIndex;
-            _GetCellValue(RowID, ColumnID);
+            CellContent = _GetCellValue(RowID, ColumnID);
             if (OnAfterTextBoxMove != null)
             {
                 OnAfterTextBoxMove(e.Row.GetIndex(), e.Column.DisplayIndex, CellContent);

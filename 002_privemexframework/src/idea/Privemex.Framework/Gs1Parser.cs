@@ -3,6 +3,10 @@ namespace Privemex.Framework
 	public static class Gs1Parser
 	{
 		private static char groupSeparator = (char)29;
+		//GS1 AIs OF PREDEFINED LENGTH (AI AND DATA) BY THEIR FIRST TWO DIGITS, ALL OTHERS END AT A GROUP SEPARATOR
+		private static System.Collections.Generic.Dictionary<string, int> predefinedLengths = new System.Collections.Generic.Dictionary<string, int> {
+			{ "00", 20 }, { "02", 16 }, { "03", 16 }, { "04", 18 }, { "12", 8 }, { "13", 8 }, { "14", 8 }, { "16", 8 }, { "18", 8 }, { "19", 8 }, { "20", 4 },
+			{ "31", 10 }, { "32", 10 }, { "33", 10 }, { "34", 10 }, { "35", 10 }, { "36", 10 }, { "41", 16 } };
 
 		public static Gs1Type Parse(string code)
 		{
@@ -58,7 +62,9 @@ namespace Privemex.Framework
 							break;
 
 						default:
-							i = i + 8;
+							if (predefinedLengths.TryGetValue(code.Substring(i, 2), out j)) { i = i + j; break; }
+							i = i + 2;
+							i = i + getElememtSize(code, i, code.Length - i, "");
 							break;
 					}
 				}

@@ -228,11 +228,11 @@ namespace Privemex.Framework
                                 Font Font2 = new System.Drawing.Font(
                                    "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
-                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * (LabelWidth + VGap) + (float)ItemSetting.dblX + LeftMargin, row * (LabelHeight + HGap) + (float)ItemSetting.dblY + TopMargin, (float)ItemSetting.Angle);
                             }
                             else
                             {
-                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * (LabelWidth + VGap) + (float)ItemSetting.dblX + LeftMargin, row * (LabelHeight + HGap) + (float)ItemSetting.dblY + TopMargin, (float)ItemSetting.Angle);
                             }
                         }
                         #endregion
@@ -275,11 +275,11 @@ namespace Privemex.Framework
                                 Font Font2 = new System.Drawing.Font(
                                    "I2of5PF2", (float)ItemSetting.FontSize, ItemSetting.FontBold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular, GraphicsUnit.Point, 178);
 
-                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, Get2of5I2(ItemSetting.Example), (textAlignment)ItemSetting.Alignment, Font2, col * (LabelWidth + VGap) + (float)ItemSetting.dblX + LeftMargin, row * (LabelHeight + HGap) + (float)ItemSetting.dblY + TopMargin, (float)ItemSetting.Angle);
                             }
                             else
                             {
-                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * LabelWidth + ((float)ItemSetting.dblX + VGap) + LeftMargin, row * LabelHeight + ((float)ItemSetting.dblY + HGap) + TopMargin, (float)ItemSetting.Angle);
+                                drawText(e.Graphics, ItemSetting.Example, (textAlignment)ItemSetting.Alignment, Font, col * (LabelWidth + VGap) + (float)ItemSetting.dblX + LeftMargin, row * (LabelHeight + HGap) + (float)ItemSetting.dblY + TopMargin, (float)ItemSetting.Angle);
                             }
                         }
                         #endregion

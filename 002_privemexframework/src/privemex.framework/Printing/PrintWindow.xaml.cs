@@ -226,7 +226,7 @@ namespace Privemex.Framework
                 foreach (DataGridTextColumn column in tableData.Columns)
                 {
                     TemplateInTextClass2 cl = new TemplateInTextClass2();
-                    cl.Text = dataRow[column.DisplayIndex].ToString();
+                    cl.Text = dataRow[((System.Windows.Data.Binding)column.Binding).Path.Path.Replace("[", "").Replace("]", "")].ToString();
                     cl.FontItalic = false;
                     cl.FontBold = false;
                     cl.FontUnderline = false;
@@ -258,9 +258,10 @@ namespace Privemex.Framework
                     foreach (DataGridTextColumn column in Totalgrid.Columns)
                     {
                         TemplateInTextClass2 cl = new TemplateInTextClass2();
-                        if (column.DisplayIndex < dataRow.Row.Table.Columns.Count)
+                        string field = ((System.Windows.Data.Binding)column.Binding).Path.Path.Replace("[", "").Replace("]", "");
+                        if (dataRow.Row.Table.Columns.Contains(field))
                         {
-                            cl.Text = dataRow[column.DisplayIndex].ToString();
+                            cl.Text = dataRow[field].ToString();
                             cl.FontItalic = false;
                             cl.FontBold = true;
                             cl.FontUnderline = false;
